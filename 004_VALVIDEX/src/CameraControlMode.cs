@@ -1,0 +1,9 @@
+/// <summary>
+/// Members are stored as integers, so reordering them changes their values.
+/// </summary>
+public enum CameraControlMode
+{
+	Gis,
+	Orbit,
+	None
+}

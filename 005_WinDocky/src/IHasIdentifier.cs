@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace WinDocky
+{
+    public interface IHasIdentifier
+    {
+        string ID { get; }
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Application versioning settings bound to the model
+/// </summary>
+public class ApplicationVersioning : EventfulValue<ApplicationVersioningInfo>, IApplicationVersioning
+{
+}

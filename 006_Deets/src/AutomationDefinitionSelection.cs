@@ -1,0 +1,9 @@
+using Automation;
+
+/// <summary>
+/// A selection view limited to AutomationDefinition items.
+/// </summary>
+public class AutomationDefinitionSelection : TypedSelection<AutomationDefinition>, IAutomationDefinitionSelection
+{
+  public AutomationDefinitionSelection(ISelection selection) : base(selection) { }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// The full log to display.
+/// </summary>
+public class DevConsoleLog : EventfulList<DevConsoleRootData> { }

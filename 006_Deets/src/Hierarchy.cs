@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Defines the <see cref="IHierarchyNode" />.
+/// </summary>
+public interface IHierarchyNode<T>
+{
+    /// <summary>
+    /// The Collect.
+    /// </summary>
+    /// <param name="nodes">The nodes<see cref="HashSet{T}"/>.</param>
+    public void Collect(HashSet<T> nodes);
+
+    /// <summary>
+    /// Applies the given <see cref="HierarchyNodeOperation"/>.
+    /// </summary>
+    /// <param name="operation">The Operation<see cref="HierarchyNodeOperation"/>.</param>
+    public void ApplyOperation(HierarchyNodeOperation operation);
+}
+
+/// <summary>
+/// Defines the <see cref="IHierarchyParentNode" />.
+/// </summary>
+public interface IHierarchyParentNode<T>
+{
+    /// <summary>
+    /// Gets or sets a value indicating whether AreChildNodesExpanded.
+    /// </summary>
+    bool AreChildNodesExpanded { get; set; }
+
+    /// <summary>
+    /// Gets the Children.
+    /// </summary>
+    List<T> Children { get; }
+}
+
+/// <summary>
+/// Defines the <see cref="Hierarchy" />.
+/// </summary>
+public static class Hierarchy
+{
+    /// <summary>
+    /// The Collect.
+    /// </summary>
+    /// <param name="node">The node<see cref="T"/>.</param>
+    /// <param name="nodes">The nodes<see cref="HashSet{T}"/>.</param>
+    public static void Collect<T>(T node, HashSet<T> nodes) where T : IHierarchyNode<T>
+    {
+        // Adds only the node itself; the children are added by CollectChildren.
+        nodes.Add(node);
+    }
+
+    /// <summary>
+    /// The CollectChildren.
+    /// </summary>
+    /// <param name="parent">The parent<see cref="IHierarchyParentNode{T}"/>.</param>
+    /// <param name="nodes">The nodes<see cref="HashSet{T}"/>.</param>
+    public static void CollectChildren<T>(IHierarchyParentNode<T> parent, HashSet<T> nodes) where T : IHierarchyNode<T>
+    {
+        // Collapsed parents contribute no descendants, so the collected set holds only visible
+        // rows.
+        if (parent.AreChildNodesExpanded)
+        {
+            for (int i = 0; i < parent.Children.Count; i++)
+            {
+                parent.Children[i].Collect(nodes);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The ApplyOperationToChildren.
+    /// </summary>
+    /// <param name="parent">The parent<see cref="IHierarchyParentNode{T}"/>.</param>
+    /// <param name="operation">The operation<see cref="HierarchyNodeOperation"/>.</param>
+    public static void ApplyOperationToChildren<T>(IHierarchyParentNode<T> parent, HierarchyNodeOperation operation) where T : IHierarchyNode<T>
+    {
+        // The previous state is read before it is overwritten, so a collapse still reaches
+        // children that were visible until now.
+        var arePreviouslyExpanded = parent.AreChildNodesExpanded;
+        // A zero operation leaves the expanded state alone and only forwards itself to the
+        // children.
+        var shouldBeExpanded = (operation & HierarchyNodeOperation.Expand) > 0;
+
+        if (operation > 0)
+        {
+            parent.AreChildNodesExpanded = shouldBeExpanded;
+
+            // Without RecurseChildren, the children get the zero operation, so only this level
+            // changes. For example, Expand alone opens one level, and Expand | RecurseChildren
+            // opens the whole subtree.
+            if ((operation & HierarchyNodeOperation.RecurseChildren) == 0)
+            {
+                operation = default(HierarchyNodeOperation);
+            }
+        }
+
+        // Children of a parent that was collapsed and stays collapsed are left untouched.
+        if (arePreviouslyExpanded || shouldBeExpanded)
+        {
+            for (int i = 0; i < parent.Children.Count; i++)
+            {
+                parent.Children[i].ApplyOperation(operation);
+            }
+        }
+    }
+}

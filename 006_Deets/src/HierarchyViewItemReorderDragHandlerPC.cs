@@ -1,0 +1,4 @@
+/// <summary>
+/// Concrete type that binds the generic reorder handler to hierarchy rows.
+/// </summary>
+public sealed class HierarchyViewItemReorderDragHandlerPC : ReorderDragHandler<HierarchyViewItemPC> { }

@@ -1,0 +1,308 @@
+using System.Collections.Generic;
+using System.Linq;
+using Lorsania;
+using UnityEngine;
+
+/// <summary>
+/// Mirrors the data controller's history records as row views, keeps a parallel list of filter
+/// chips and their lower-cased terms, and reorders or hides rows in response to view events.
+/// </summary>
+public class HistoryController : IHistoryController, System.IDisposable
+{
+    public readonly IHistoryDataController DataController;
+    public readonly IHistoryView HistoryView;
+    /// <summary>
+    /// Not readonly because SortHistories replaces it with a freshly ordered list; its order is the
+    /// on-screen row order after each repopulate.
+    /// </summary>
+    private List<HistoryItemView> _historyItemViews = new();
+    private readonly List<HistoryFilterItemView> FilterItemViews = new();
+    /// <summary>
+    /// Holds each active term once per selection, lower-cased so matching ignores case; Remove
+    /// drops only the first equal entry, so two chips with the same word share matches.
+    /// </summary>
+    private readonly List<string> FilterTermList = new();
+    public HistoryController(IHistoryDataController dataController, IHistoryView historyView)
+    {
+        DataController = dataController;
+        HistoryView = historyView;
+
+        // Subscriptions made here must be mirrored in Dispose, otherwise the publishers keep this
+        // controller alive and keep calling it.
+        DataController.OnHistoryCreate += AddHistoryItem;
+        HistoryView.OnSortHistory += SortHistories;
+        HistoryView.OnFilterHistory += AddFilterItem;
+    }
+
+    public void Dispose()
+    {
+        DataController.OnHistoryCreate -= AddHistoryItem;
+        HistoryView.OnSortHistory -= SortHistories;
+        HistoryView.OnFilterHistory -= AddFilterItem;
+    }
+
+    /// <summary>
+    /// Used both for live events and for rebuilding after a sort, so it must not touch
+    /// DataController.HistoryDataList.
+    /// </summary>
+    private void AddHistoryItem(HistoryData historyData)
+    {
+        var historyItemView = HistoryView.AddHistoryItem(historyData);
+        BindHistoryItemViewSelected(historyItemView);
+        _historyItemViews.Add(historyItemView);
+    }
+
+    public void AddFilterItem(string filter)
+    {
+        var historyFilterItemView = HistoryView.AddFilterView(filter);
+        BindFilterItemView(historyFilterItemView);
+        FilterItemViews.Add(historyFilterItemView);
+        // Setting the toggle without notifying avoids firing OnFilterSelected, which would add the
+        // term a second time on top of the explicit AddFilterTerm below.
+        historyFilterItemView.SetInitialState(true);
+        AddFilterTerm(historyFilterItemView);
+    }
+    public void BindHistoryItemViewSelected(HistoryItemView historyItemView)
+    {
+        historyItemView.OnChangeDescriptionBox += ChangeDescriptionBox;
+    }
+
+    public void BindFilterItemView(HistoryFilterItemView historyFilterItemView)
+    {
+        historyFilterItemView.OnFilterSelected += AddFilterTerm;
+        historyFilterItemView.OnFilterUnselected += RemoveFilterTerm;
+        historyFilterItemView.OnFilterDeleted += DeleteFilterTerm;
+    }
+
+    void ChangeDescriptionBox(HistoryItemView historyItemView)
+    {
+        HistoryView.ChangeDescription(historyItemView.historyData);
+    }
+
+    public enum SortBy
+    {
+        None,
+        Ascending,
+        Descending,
+
+    }
+
+    /// <summary>
+    /// Destroys every current row and rebuilds one row per entry in the given order; rows rebuilt
+    /// this way are all active again until FilterHistories runs.
+    /// </summary>
+    private void ClearAndRepopulate(List<HistoryData> historyDatas)
+    {
+        foreach (var historyItemView in _historyItemViews)
+        {
+            // Object.Destroy is deferred to the end of the frame, so the old GameObjects still
+            // exist until then even though the list is cleared below.
+            Object.Destroy(historyItemView.gameObject);
+        }
+        _historyItemViews.Clear();
+
+        foreach (var historyData in historyDatas)
+        {
+            AddHistoryItem(historyData);
+        }
+    }
+
+    private void AddFilterTerm(HistoryFilterItemView historyFilterItemView)
+    {
+        FilterTermList.Add(historyFilterItemView.filterTerm.ToLower());
+        FilterHistories();
+    }
+
+    void RemoveFilterTerm(HistoryFilterItemView historyFilterItemView)
+    {
+        FilterTermList.Remove(historyFilterItemView.filterTerm.ToLower());
+        FilterHistories();
+    }
+
+    void DeleteFilterTerm(HistoryFilterItemView historyFilterItemView)
+    {
+        FilterItemViews.Remove(historyFilterItemView);
+        FilterTermList.Remove(historyFilterItemView.filterTerm.ToLower());
+
+        Object.Destroy(historyFilterItemView.gameObject);
+        HistoryView.SetFilterPanel();
+
+        FilterHistories();
+    }
+
+    /// <summary>
+    /// A row stays visible only if its description contains every active term (logical AND); with
+    /// no terms the loop never runs and every row is shown. Example: terms "door" and "moved" keep
+    /// "door 7 was moved on ..." but hide "door 7 was deleted on ...".
+    /// </summary>
+    public void FilterHistories()
+    {
+        foreach (var historyItem in _historyItemViews)
+        {
+            // Matching runs against the full sentence, so a term can hit the type, id, event,
+            // timestamp or user text, and also the literal words "was", "on" and "by".
+            var historyItemDescription = historyItem.historyData.Description.ToLower();
+            var containsFilterWord = true;
+
+            for (var i =0; i< FilterTermList.Count; i++)
+            {
+                if (historyItemDescription.Contains(FilterTermList[i]))
+                {
+                    containsFilterWord = true;
+                }
+                else
+                {
+                    containsFilterWord = false;
+                    break;
+                }
+            }
+
+            historyItem.gameObject.SetActive(containsFilterWord);
+        }
+    }
+
+
+    /// <summary>
+    /// Each argument is cast to SortBy, so 0 means the column is unsorted, 1 ascending, 2
+    /// descending. Priority is fixed as object type, then object id, then event path: the first
+    /// non-None column is the primary key and later ones break ties. Example: (0, 2, 1) orders by
+    /// id descending, then event path ascending.
+    /// </summary>
+    public void SortHistories(int objT, int objId, int eventP)
+    {
+        SortBy sortingType = (SortBy)objT;
+        SortBy sortBy = (SortBy)objId;
+        SortBy sortByEvent = (SortBy)eventP;
+
+        if (sortingType == SortBy.Ascending && sortBy == SortBy.None && sortByEvent == SortBy.None)
+        {
+            // OrderBy and ThenBy are stable and compare strings with the current culture, so equal
+            // keys keep their previous relative order and ids sort as text, not numbers ("10"
+            // before "9").
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.Ascending && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectId).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.None && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Ascending && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.Ascending && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.None && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.None && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.Descending && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectId).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.None && sortByEvent == SortBy.Descending)
+        {
+           _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.Descending && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.Descending && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.Descending && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.None && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Descending && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.Descending && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Descending && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.Descending && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.None && sortBy == SortBy.Ascending && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.None && sortByEvent == SortBy.Descending)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.None && sortByEvent == SortBy.Ascending)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.EventPath).ToList();
+        }
+        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Descending && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ToList();
+        }
+        else if (sortingType == SortBy.Descending && sortBy == SortBy.Ascending && sortByEvent == SortBy.None)
+        {
+            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ToList();
+        }
+
+        // With all three columns None, no branch above reorders anything and rows are rebuilt in
+        // the data controller's arrival order instead.
+        var tmpHistoryDatas = new List<HistoryData>();
+        if(sortingType == SortBy.None && sortBy == SortBy.None && sortByEvent == SortBy.None)
+        {
+            // This aliases the data controller's live list; ClearAndRepopulate only reads it, and
+            // AddHistoryItem never adds to it, so the loop does not modify the list it is
+            // iterating.
+            tmpHistoryDatas = DataController.HistoryDataList;
+        }
+        else
+        {
+            foreach (var item in _historyItemViews)
+            {
+                tmpHistoryDatas.Add(item.historyData);
+            }
+        }
+
+        // Rebuilding creates new rows, so active filters are not reapplied here and previously
+        // hidden rows become visible again.
+        ClearAndRepopulate(tmpHistoryDatas);
+    }
+
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IArGroundAnchor : ISelectable {
+   EventfulValue<VbPosition> Position { get; }
+}

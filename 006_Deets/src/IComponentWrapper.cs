@@ -1,0 +1,6 @@
+public interface IComponentWrapper<T> {
+	/// <summary>
+	/// Exposes the wrapped object.
+	/// </summary>
+	T Target { get; }
+}

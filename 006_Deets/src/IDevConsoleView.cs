@@ -1,0 +1,4 @@
+public interface IDevConsoleView {
+	bool IsVisible { get; }
+	void SetVisible(bool show);
+}

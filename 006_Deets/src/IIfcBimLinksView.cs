@@ -1,0 +1,6 @@
+public interface IIfcBimLinksView
+{
+   event System.Action OnSelect;
+
+   bool CanSelect { get; set; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Opens the preferences dialog.
+/// </summary>
+public interface IPreferencesPopup
+{
+    void Show();
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine.UIElements;
+
+/// <summary>
+/// Menu bar events for the project.
+/// </summary>
+public interface IProjectMenuBarView
+{
+    event Action OnUpdateProjectPressed;
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// View that lists project users.
+/// </summary>
+public interface IProjectUsersView
+{
+    void AddItem(ProjectUserItemData data);
+    void ClearView();
+}
+
+public interface IProjectUsersViewItem
+{
+    void Set(ProjectUserItemData data);
+}

@@ -1,0 +1,7 @@
+public interface IResourcesDataView
+{
+    /// <summary>
+    /// Turns input on or off for the view.
+    /// </summary>
+    bool IsInteractable { get; set; }
+}

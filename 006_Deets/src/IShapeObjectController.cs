@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Scene objects for shapes, looked up by guid.
+/// </summary>
+public interface IShapeObjectController
+{
+	IEnumerable<IShapeObject> AllShapes();
+	bool TryGetShape(string guid, out IShapeObject shape);
+}

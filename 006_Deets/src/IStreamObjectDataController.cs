@@ -1,0 +1,7 @@
+/// <summary>
+/// Loads the projects first, then begins streaming updates for them.
+/// </summary>
+public interface IStreamObjectDataController
+{
+	void GetProjectsThenStartUpdates();
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Settings view for the task filter.
+/// </summary>
+public interface ITaskFilterSettingsView
+{
+    event Action OnPDSFilterButtonClicked;
+
+    void UpdatePDSFilterToggleDisplayState();
+}

@@ -1,0 +1,11 @@
+using System;
+using LorsaniaConfiguration;
+
+/// <summary>
+/// Raised for each toast; IsMuted is kept as a local preference.
+/// </summary>
+public interface IToast
+{
+    event Action<ToastData> OnNewToastCreated;
+    LocalPrefs.ILocalPref<bool> IsMuted { get; }
+}

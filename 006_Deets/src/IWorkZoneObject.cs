@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Work zone shape with a generated polygon mesh.
+/// </summary>
+public interface IWorkZoneObject : IShapeObject<WorkZoneData>
+{
+    ProceduralPolygonShape ProceduralModel { get; }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using Esri.GameEngine.Geometry;
+using VALVIDEX.Model.Forge.DataManagement;
+using VALVIDEX.Widget;
+using VALVIDEX.Utility;
+using VALVIDEX.Layers;
+using Lorsania;
+
+/// <summary>
+/// Base selectable for browser entries. The display name is both Name and SelectableName.
+/// </summary>
+public class Importable : ISelectable
+{
+    public string Name { get; private set; }
+    
+    public string SelectableName => Name;
+    public virtual string SelectableType => "Importable";
+    
+    public Importable(string name)
+    {
+        Name = name;
+    }
+}

@@ -1,0 +1,6 @@
+using Zenject;
+
+public class LocalImportMenuInstaller : SelectableMenuInstaller<LocalImportMenuController>
+{
+    protected override Feature Feature => Features.ProjectFile;
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Selection view limited to alerts.
+/// </summary>
+public class LorsaniaSensGridAlertSelection : TypedSelection<LorsaniaSensGridAlert>, ILorsaniaSensGridAlertSelection
+{
+    public LorsaniaSensGridAlertSelection(ISelection selection) : base(selection)
+    {
+    }
+}

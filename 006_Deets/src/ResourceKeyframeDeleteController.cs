@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+using VB.Features;
+
+public class ResourceKeyframeDeleteController : IDisposable, IKeyInputHandler
+{
+	public readonly IResourceKeyframeEditor ResourceKeyframeEditor;
+	public readonly IKeyInputManager KeyInputManager;
+	
+	KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Normal;
+	KeyCode[] IKeyInputHandler.KeysHandled { get; }
+
+	public void Dispose()
+	{
+		KeyInputManager.RemoveHandler(this);
+	}
+	
+	void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
+	{
+		// Only a Delete click with an existing keyframe is handled; the key is consumed only when
+		// deletion succeeds.
+		if(keyEvent.Key != KeyCode.Delete || keyEvent.Phase != KeyInputPhase.Click || !ResourceKeyframeEditor.HasExistingKeyframe)
+		{
+			return;
+		}
+		
+		if (ResourceKeyframeEditor.TryDelete())
+		{
+			keyEvent.Use();
+		}
+	}
+}

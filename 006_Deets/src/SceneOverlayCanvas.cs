@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// A canvas overlay on the environment but is not the main canvas
+public class SceneOverlayCanvas : MonoBehaviour, ISceneOverlayCanvas
+{
+}

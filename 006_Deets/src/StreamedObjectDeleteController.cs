@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// "Deleting" a streamed object only deactivates it.
+/// </summary>
+public class StreamedObjectDeleteController : DeleteHandler<StreamObject>, IStreamedObjectDeleteController
+{
+    private readonly ISensGridModels _models;
+
+    public override DeletePriority Priority => DeletePriority.LiveAsBuilt;
+    public override Feature Feature => Features.LiveAsBuilt;
+    protected override string DeleteVerb => "Deactivate";
+
+    public StreamedObjectDeleteController(IDeleteManager deleteManager, IStreamedObjectSelection steamedObjectSelection, ISensGridModels models) : base(deleteManager, steamedObjectSelection)
+    {
+        _models = models;
+    }
+
+    /// <summary>
+    /// Objects that are already inactive are dropped, so they are never deactivated twice.
+    /// </summary>
+    public override IEnumerable<StreamObject> FilterDeletableItems(IEnumerable<StreamObject> streamObjects)
+    {
+        foreach (var streadObject in streamObjects)
+        {
+            if (streadObject.Active.Value)
+            {
+                yield return streadObject;
+            }
+        }
+    }
+
+    protected override void OnDelete(IEnumerable<StreamObject> streamObjects)
+    {
+        foreach (var streamObject in streamObjects)
+        {
+            _models.SetActive(streamObject, false);
+        }
+    }
+}

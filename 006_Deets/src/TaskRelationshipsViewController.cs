@@ -1,0 +1,50 @@
+using VALVIDEX.Controller;
+using VB.Features;
+
+public class TaskRelationshipsViewController : DynamicInfoViewController
+{
+	public const string DateTimeFormat = "dd/MM/yy HH:mm";
+
+	public TaskRelationshipsViewController(IActiveTask activeTask, IDynamicInfoView view) : base(activeTask, view) { }
+
+	protected override void OnCurrentTaskChanged(ProgrammeTask task)
+	{
+		View.ClearItems();
+		if (task is null)
+		{
+			return;
+		}
+
+		foreach (ProgrammeTask predecessor in task.Predecessors)
+		{
+			AddItem(predecessor, "Precessor");
+		}
+
+		foreach (ProgrammeTask successor in task.Sucessors)
+		{
+			AddItem(successor, "Successor");
+		}
+
+		foreach (ProgrammeTask childTask in task.ChildTasks)
+		{
+			AddItem(childTask, "Sub Task");
+		}
+
+		// Root tasks and tasks not yet created show no parent row.
+		if (!task.IsRootTask && task.IsCreated)
+		{
+			AddItem(task.ParentTask, "Parent");
+		}
+	}
+
+	private void AddItem(ProgrammeTask task, string type)
+	{
+		// Missing start or finish dates pass null; clicking a row makes that task active.
+		View.AddItem(() => OnTaskItemSelected(task), task.Name, task.StartDateTime?.ToString(DateTimeFormat), task.FinishDateTime?.ToString(DateTimeFormat), type);
+	}
+
+	private void OnTaskItemSelected(ProgrammeTask task)
+	{
+		ActiveTask.Value = task;
+	}
+}

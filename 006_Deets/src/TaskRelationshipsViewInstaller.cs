@@ -1,0 +1,12 @@
+using VB.Features;
+
+public class TaskRelationshipsViewInstaller : VBMonoInstaller
+{
+	public override void InstallBindings()
+	{
+		base.InstallBindings();
+
+		BindFromComponent<IDynamicInfoView>();
+		BindNewInstance<TaskRelationshipsViewController>();
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// One timeline row. Cake rows may hold several bars.
+/// </summary>
+public class TaskTimelineRow : TimelineRow<TaskTimelineLabel, TaskTimelineBar, TaskTimelineRow>
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Selection view restricted to XR mode toggles.
+/// </summary>
+public class XRModeSelection : TypedSelection<XRModeToggle>, IXRModeSelection
+{
+    public XRModeSelection(ISelection selection) : base(selection) { }
+}

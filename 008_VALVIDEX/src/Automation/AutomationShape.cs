@@ -1,0 +1,4 @@
+namespace Automation
+{
+    public enum AutomationShape { Line, Box, Polygon }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.Networking;
+using Zenject;
+
+[assembly: InternalsVisibleTo("Lorsania.Editor")]
+// ReSharper disable once CheckNamespace
+public class BrimetoIdentityToken : AuthenticationApi, IBrimetoIdentityToken
+{
+	const string ClientId = "YOUR_BRIMETO_CLIENT_ID";
+	private const string AuthorizeType = "code";
+	private const string AuthorizeScope = "VALVIDEX_VirtualBuilder openid";
+	private const string RedirectPath = "/brimetoconnect";
+	private const string AuthorizeUri = "https://id.brimeto.com/oauth/authorize";
+	private static readonly LocalPrefs.String TokenStoreValue = "brimetoTokenStore";
+
+	public readonly IOAuthServerBase Server;
+	public readonly ILoginPrefs LoginPrefs;
+	public readonly IGlobalCoroutineRunner Coroutines;
+	public readonly IAuthenticationApi MainToken;
+	bool _postingRefreshToken;
+	string RedirectUri => Server.RedirectPath(RedirectPath);
+	protected override string _fullAuthorizeUri => "https://id.brimeto.com/oauth/authorize?scope=VALVIDEX_VirtualBuilder openid&response_type=code&redirect_uri=" + RedirectUri + "&client_id=YOUR_BRIMETO_CLIENT_ID";
+	ConsumptionAPI API => LorsaniaCloud.ConsumptionAPI;
+
+	protected override event Action OnAuthenticated = () => { };
+
+	protected override event Action OnUserIdentified = () => { };
+
+	protected override event Action OnRefreshing = () => { };
+
+	protected override event Action OnRefreshed = () => { };
+
+	Action _onAuthenticated = () => { };
+
+	protected BrimetoIdentityToken(
+		IOAuthServerBase server,
+		ILoginPrefs loginPrefs,
+		IGlobalCoroutineRunner coroutines,
+		IMainToken mainToken)
+	{
+		Server = server;
+		LoginPrefs = loginPrefs;
+		Coroutines = coroutines;
+		MainToken = mainToken;
+	}
+
+	public override void Dispose()
+	{
+		Coroutines.RemoveUpdateAction(Update);
+	}
+
+	public override void Initialize()
+	{
+	}
+
+	public override void Startup()
+	{
+		Coroutines.AddUpdateAction(Update);
+		_onAuthenticated += () => OnAuthenticated(); //so that we always refer to its latest value
+
+		if (string.IsNullOrEmpty(TokenStoreValue)) return;
+
+		TokenStore tokenStore;
+
+		try { tokenStore = JsonConvert.DeserializeObject<TokenStore>(TokenStoreValue); }
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+			return;
+		}
+		if (!tokenStore.Valid()) return;
+		PostRefreshToken(tokenStore.refresh_token, _onAuthenticated);
+	}
+
+	void Update()
+	{
+		var responseCode = Server.Poll(RedirectPath);
+
+		if (responseCode != null)
+		{
+			PostGetToken(responseCode, () =>
+			{
+				_onAuthenticated(); //Instead of referring to it directly, in case it's changed since then
+			});
+			return;
+		}
+
+		if (!_postingRefreshToken && _tokenStore != null && _tokenStore.ExpiresWithin(60))
+		{
+			_postingRefreshToken = true;
+			RefreshToken();
+		}
+	}
+
+	void RefreshToken()
+	{
+		OnRefreshing();
+		PostRefreshToken(_tokenStore.refresh_token, () =>
+		{
+			_postingRefreshToken = false;
+			OnRefreshed();
+		});
+	}
+
+	void PostGetToken(string code, Action onComplete = null)
+	{
+		var form = new WWWForm();
+		form.AddField("grant_type", "authorization_code");
+		form.AddField(AuthorizeType, code);
+		form.AddField("redirect_uri", RedirectUri);
+		form.AddField("tenantDomain", "brimeto.com");
+		Coroutines.StartCoroutine(PostToken(API.BrimetoToken, form, onComplete));
+	}
+
+	void PostRefreshToken(string refreshToken, Action onComplete = null)
+	{
+		if (refreshToken == null) return;
+		var form = new WWWForm();
+		form.AddField("grant_type", "refresh_token");
+		form.AddField("refresh_token", refreshToken);
+		form.AddField("tenantDomain", "brimeto.com");
+		Coroutines.StartCoroutine(PostToken(API.BrimetoToken, form, onComplete));
+	}
+
+	IEnumerator PostToken(string uri, WWWForm form, Action onComplete = null)
+	{
+		while (!MainToken.IsAuthenticated()) yield return null;
+
+		using var request = UnityWebRequest.Post(uri, form);
+		MainToken.Authenticate(request);
+		request.SendWebRequest();
+		_currentWebRequest = request;
+		while (!request.isDone) yield return null;
+		_currentWebRequest = null;
+
+		if (request.result != UnityWebRequest.Result.Success)
+		{
+			Debug.LogError($"{uri}, {request.result}: {request.responseCode}: {request.error} {request.downloadHandler?.text}");
+			yield break;
+		}
+
+		var rawData = request.downloadHandler.text;
+
+		_tokenStore = JsonConvert.DeserializeObject<TokenStore>(rawData);
+		_tokenStore.StartExpiry();
+		TokenStoreValue.Value = rawData;
+		onComplete?.Invoke();
+	}
+
+	public override void GetProfilePicture(Action<Texture> onProfilePictureDownloaded) => throw new NotImplementedException();
+
+	public override string GetUserId() => throw new NotImplementedException();
+
+	public override void ClearToken()
+	{
+		base.ClearToken();
+		TokenStoreValue.DeleteStoredValue();
+		_tokenStore = null;
+	}
+}

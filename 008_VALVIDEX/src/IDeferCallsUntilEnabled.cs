@@ -1,0 +1,7 @@
+public interface IDeferCallsUntilEnabled : IComponent
+{
+    /// <summary>
+    /// Calls queued here run when the component is next enabled.
+    /// </summary>
+    OnceOffAction CallWhenEnabled { get; }
+}

@@ -1,0 +1,9 @@
+using System;
+
+public interface ILoginController
+{
+    /// <summary>
+    /// Raised once sign-in succeeds.
+    /// </summary>
+    event Action OnAuthenticated;
+}

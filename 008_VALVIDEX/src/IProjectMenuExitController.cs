@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IProjectMenuExitController
+{
+    void BackToLoginMenu();
+    void Exit();
+}

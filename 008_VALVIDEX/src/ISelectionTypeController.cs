@@ -1,0 +1,18 @@
+/// <summary>
+/// Tells how a new pick combines with the current selection.
+/// </summary>
+public enum SelectionType
+{
+    Set,
+    Add,
+    AddRange,
+    RemoveRange,
+    Toggle
+}
+
+public interface ISelectionTypeController
+{
+    bool IsToggle { get; }
+    bool IsAdd { get; }
+    SelectionType CurrentType { get; }
+}

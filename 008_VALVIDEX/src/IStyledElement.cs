@@ -1,0 +1,4 @@
+public interface IStyledElement
+{
+    void UpdateColor();
+}

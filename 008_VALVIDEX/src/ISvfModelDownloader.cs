@@ -1,0 +1,13 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using VALVIDEX.Download;
+
+public interface ISvfModelDownloader
+{
+    void QueueConvertAndDownload(LoadPayload payload);
+    /// <summary>
+    /// A coroutine cannot return a value, so the result is written into success.
+    /// </summary>
+    IEnumerator Convert(LoadPayload payload, SvfConversionRequest conversion, Reference<bool> success);
+}

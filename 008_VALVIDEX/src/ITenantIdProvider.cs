@@ -1,0 +1,4 @@
+public interface ITenantIdProvider
+{
+    int TenantId { get; }
+}

@@ -1,0 +1,6 @@
+public interface ITooltipController
+{
+    IEventfulHashSet<IPersistentHoverTooltip> ToolTips { get; }
+    void Register(IPersistentHoverTooltip persistentHoverTooltip);
+    void UnRegister(IPersistentHoverTooltip persistentHoverTooltip);
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ITooltipView
+{
+    void Show(RectTransform source, string heading, string body, Color borderColor);
+}

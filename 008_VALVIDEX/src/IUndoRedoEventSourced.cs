@@ -1,0 +1,5 @@
+public interface IUndoRedoEventSourced : IUndoRedoEvent, IHasDependencies
+{
+    IUndoRedoGroup Group { get; }
+    string ObjectId { get; }
+}

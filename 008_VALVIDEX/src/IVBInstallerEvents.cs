@@ -1,0 +1,10 @@
+using System;
+
+public interface IVBInstallerEvents
+{
+    event Action OnSceneInstalled;
+    event Action OnSceneUninstalled;
+
+    void SceneInstalled();
+    void SceneUninstalled();
+}

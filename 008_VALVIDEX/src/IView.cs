@@ -1,0 +1,4 @@
+public interface IView : IPopupView
+{
+    void ShowAtMousePosition();
+}

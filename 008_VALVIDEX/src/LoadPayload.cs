@@ -1,0 +1,42 @@
+using System.Threading;
+
+/// <summary>
+/// Carries one load request: the object data whose file paths the downloader fills in, its
+/// notification, callbacks and cancellation token.
+/// </summary>
+public class LoadPayload
+{
+    public readonly ProjectObjectData ProjectObjectData;
+    public readonly IRootNotification Notification;
+    public readonly LoadCompleteDelegate OnComplete;
+    public readonly ApiProgressAction OnProgress;
+    public readonly CancellationToken Cancellation;
+
+    public LoadPayload(ProjectObjectData projectObjectData, IRootNotification notification, LoadCompleteDelegate onComplete, ApiProgressAction onProgress, CancellationToken cancellation)
+    {
+        ProjectObjectData = projectObjectData;
+        Notification = notification;
+        OnComplete = onComplete;
+        OnProgress = onProgress;
+        Cancellation = cancellation;
+    }
+
+    /// <summary>
+    /// Lets the notification fade out; called once the request has reached its final state.
+    /// </summary>
+    public void Expire()
+    {
+        Notification.DeactivateAfterTime(false);
+    }
+
+    public void Complete(IProjectObject projectObject, bool success)
+    {
+        OnComplete?.Invoke(projectObject, ProjectObjectData, success);
+    }
+
+    public void Progress(ulong received, ulong expected)
+    { 
+        // Both callbacks are optional and are skipped when null.
+        OnProgress?.Invoke(received, expected);
+    }
+}

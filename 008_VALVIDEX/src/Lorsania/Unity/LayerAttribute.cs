@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Lorsania.Unity
+{
+	/// Usage: 
+	/// [Layer]
+	/// public int layer;
+	public class LayerAttribute : PropertyAttribute
+	{
+    }
+}

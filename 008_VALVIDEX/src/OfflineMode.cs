@@ -1,0 +1,7 @@
+public class OfflineMode : IOfflineMode
+{
+    /// <summary>
+    /// Defaults to false; reachable only through IOfflineMode.
+    /// </summary>
+    bool IOfflineMode.Value { get; set;}
+}

@@ -1,0 +1,4 @@
+public static class ProjectObjectRendering
+{
+    public const string DitherKeyword = "_DITHER";
+}

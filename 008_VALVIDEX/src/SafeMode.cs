@@ -1,0 +1,10 @@
+using VALVIDEX.Controller;
+using UnityScriptableSettings;
+using UnityEngine;
+
+/// <summary>
+/// Observable boolean setting; its behaviour all comes from EventfulValue.
+/// </summary>
+public class SafeMode : EventfulValue<bool>, ISafeMode
+{
+}

@@ -1,0 +1,7 @@
+namespace TELSANIA.Resources
+{
+    public interface IResourceConstraint
+    {
+        void Apply();
+    }
+}

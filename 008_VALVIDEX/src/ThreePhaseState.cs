@@ -1,0 +1,6 @@
+public enum ThreePhaseState
+{
+    Off,
+    Positive,
+    Negative
+}

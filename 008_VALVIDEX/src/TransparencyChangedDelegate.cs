@@ -1,0 +1,1 @@
+public delegate void TransparencyChangedDelegate(IProjectObject projectObject, float prevAlpha, float newAlpha);

@@ -1,0 +1,22 @@
+using LorsaniaUnity;
+using UnityEngine;
+using UnityEngine.UI;
+using Zenject;
+
+public class UndoRedoButtons : MonoBehaviour
+{
+  [Inject]
+  public readonly IUndoRedo UndoRedo;
+
+  [field: SerializeField]
+  public Button UndoButton { get; private set; }
+  
+  [field: SerializeField]
+  public Button RedoButton { get; private set; }
+
+  /// <summary>
+  /// Nothing shown hooks these to UndoButton or RedoButton.
+  /// </summary>
+  private void Undo() => UndoRedo.Undo();
+  private void Redo() => UndoRedo.Redo();
+}

@@ -1,0 +1,24 @@
+#nullable enable
+using System.Runtime.CompilerServices;
+using VALVIDEX.Resources;
+
+namespace VALVIDEX
+{
+    public static class ShapeObjectExtensions
+    {
+        /// <summary>
+        /// Skips shape objects that are null or whose Unity object has been destroyed.
+        /// </summary>
+        public static void SetEnabledSafe(this IShapeObject? shapeObject, bool enabled)
+        {
+            if (!shapeObject.IsNullOrDestroyed())
+                shapeObject.SetEnabled(enabled);
+        }
+
+        public static void SetTemporaryEnabledSafe(this IShapeObject? shapeObject, bool enabled)
+        {
+            if (!shapeObject.IsNullOrDestroyed())
+                shapeObject.SetTemporaryEnabled(enabled);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace VALVIDEX.Utility {
+    /// <summary>
+    /// It has no members of its own beyond MonoBehaviour's.
+    /// </summary>
+    public class UpdateHook : MonoBehaviour { }
+}
