@@ -5,5 +5,10 @@ public enum CameraControlMode
 {
 	Gis,
 	Orbit,
-	None
+	None,
+	Pan,
+	Normal,
+	FirstPerson,
+	RTS,
+	XRMode
 }

@@ -23,7 +23,7 @@ public class Feature
             // When project user permissions are Read or lower, any stored level above Read is
             // reported as Read. Full and features that ignore project permissions are exempt. The
             // stored level is kept, so raising project permissions brings it back.
-            if (!IgnoreCurrentProjectUserPermissions && this != Full && _level > FeatureLevel.Read && CurrentProjectUserPermissions.Instance != null && CurrentProjectUserPermissions.Instance.Value <= FeatureLevel.Read)
+            if (!IgnoreCurrentProjectUserPermissions && this != Full && _level > FeatureLevel.Read && CurrentProjectUserPermissions.Instance != null && CurrentProjectUserPermissions.Instance.Value <= UserAccessPermissions.Read)
             {
                 return FeatureLevel.Read;
             }

@@ -340,12 +340,8 @@ public class KeyFrameList<T> : KeyFrameList
 
 }
 
-public class KeyFrameList
+public partial class KeyFrameList
 {
-
-    [JsonIgnore]
-    public DateTimeTrim Trim { get; protected set; }
-
     public override string ToString()
     {
         return this.GetType().Name;

@@ -1,4 +1,4 @@
-public abstract class KeyFrameList {
+public abstract partial class KeyFrameList {
     /// <summary>
     /// Only Hour becomes Minute; other trims are left as they are.
     /// </summary>
@@ -7,5 +7,6 @@ public abstract class KeyFrameList {
             Trim = DateTimeTrim.Minute;
     }
 
+    [Newtonsoft.Json.JsonIgnore]
     public DateTimeTrim Trim { get; protected set; } = DateTimeTrim.Hour;
 }

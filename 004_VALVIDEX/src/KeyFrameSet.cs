@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
-using Lorsania.Utility;
 using static ITransformer;
 
 public class KeyFrameSet
@@ -929,7 +928,7 @@ public class KeyFrameSet
             interpolated.keyFrame = new ResourceKeyFrame(
                 dateTime: dateTime,
                 interpolate: true,
-                transformAfter: Interpolation.Interpolate(before.TransformAfter, after.TransformBefore, interpolated.t),
+                transform: Interpolation.Interpolate(before.TransformAfter, after.TransformBefore, interpolated.t),
                 animationKeys: AnimationStateInterpolator.Interpolate(interpolated.beforeKeys, interpolated.afterKeys, interpolated.t),
                 parentIndex: before.ParentIndex,
                 progress: progress);

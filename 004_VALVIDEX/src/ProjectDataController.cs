@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Db.Lorsania.Common.EventData;
 
 /// <summary>
 /// Keeps ProjectDatas in step with "project" events. The API is resolved lazily, so nothing is

@@ -27,6 +27,17 @@ public static class ModelTypeExtensions
         
         return output;
     }
+
+    /// <summary>
+    /// The kind of object as shown to the user.
+    /// </summary>
+    public static string GetObjectTypeName(this ProjectObjectData data) => data switch
+    {
+        Automation.AutomationObjectData => "Automation",
+        ProjectObjectDataPrefab => "Prefab",
+        ProjectFileObjectData => "Project File",
+        _ => "BIM",
+    };
 }
 
 public class ProjectFileObjectData : ProjectObjectData

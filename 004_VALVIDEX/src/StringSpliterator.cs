@@ -48,9 +48,9 @@ public class StringSpliterator : IEnumerator<string>, IEnumerable<string>
 
 		do
 		{
-			_currentStart = _currentEnd + MarginRequired;
+			// A segment starts where the last separator found ended (0 at first).
+			_currentStart = _lastFindEnd;
 			_currentEnd = _input.IndexOfSeparatorAnyBetween(_separators, ref _lastFindEnd);
-			MarginRequired = 0; // only start on a new char if we ended with a split char
 			// A negative find end means no separator is left; the remainder counts only if it is
 			// non-empty.
 			if (_lastFindEnd >= 0)

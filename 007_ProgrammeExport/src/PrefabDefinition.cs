@@ -1,4 +1,5 @@
 using System;
+using TELSANIA.Resources;
 
 /// <summary>
 /// A reusable resource template built from its create event and grouped as Prefab.

@@ -108,12 +108,12 @@ public static class ResourceInstanceExtensions
 	/// </summary>
 	public static DateTime RoundKeyframeDate(this ResourceTaskAssignment assignment, DateTime dateTime)
 	{
-		if (assignment == null || assignment.Instances.IsNullOrEmpty()) return dateTime.TrimDate(DateTimeTrim.Seconds);
+		if (assignment == null || assignment.Instances.IsNullOrEmpty()) return DateTimeTrim.Second.TrimDate(dateTime);
 
-		var roundTrim = DateTimeTrim.Days;
+		var roundTrim = DateTimeTrim.Day;
 		foreach (var instance in assignment.Instances)
 			if (instance.KeyFrames != null && roundTrim < instance.KeyFrames.Trim)
 				roundTrim = instance.KeyFrames.Trim;
-		return dateTime.TrimDate(roundTrim);
+		return roundTrim.TrimDate(dateTime);
 	}
 }

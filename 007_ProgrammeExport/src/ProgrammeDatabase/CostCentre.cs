@@ -18,5 +18,14 @@ namespace ProgrammeDatabase
         public int allocType;
         public int calculationType;
         public double allocValue;
+
+        /// <summary>
+        /// Values of calculationType.
+        /// </summary>
+        public static class CalculationType
+        {
+            public const int Lump = 0;
+            public const int FixedRate = 1;
+        }
     }
 }

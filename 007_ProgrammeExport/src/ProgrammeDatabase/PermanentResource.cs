@@ -26,5 +26,13 @@ namespace ProgrammeDatabase
         public int allocType;
         public int rateType;
         public double allocValue;
+
+        /// <summary>
+        /// Values of rateType.
+        /// </summary>
+        public static class RateType
+        {
+            public const int Time = 0;
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using PDSX.PDSObjectSystem;
 
 namespace ProgrammeExport
 {

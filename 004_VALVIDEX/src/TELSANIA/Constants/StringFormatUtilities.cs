@@ -1,8 +1,8 @@
 namespace TELSANIA.Constants
 {
-	public class StringFormatUtilities
+	public static class StringFormatUtilities
 	{
-		public static string ToCurrencyString(double amount)
+		public static string ToCurrencyString(this double amount)
 		{
 			// Up to two decimals, trailing zeros dropped: 1234.5 gives "$1,234.5" and 3 gives
 			// "$3".

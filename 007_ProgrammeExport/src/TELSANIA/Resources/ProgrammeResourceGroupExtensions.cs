@@ -1,6 +1,5 @@
 using VALVIDEX;
 using VALVIDEX.Controller;
-using TELSANIA.Programme;
 
 namespace TELSANIA.Resources
 {

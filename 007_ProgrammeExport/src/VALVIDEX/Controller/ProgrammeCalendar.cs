@@ -7,6 +7,7 @@ namespace VALVIDEX.Controller
     using System.Diagnostics.Contracts;
     using System.Xml;
     using System.Xml.Serialization;
+    using TELSANIA.Resources;
 
     public enum WorkingDayType
     {
@@ -337,7 +338,7 @@ namespace VALVIDEX.Controller
                     // gives 8/24 ≈ 0.333.
                     nonWorkingNormalisedTimes.Add
                     (
-                        startDateTime.TotalSecondsBetween(earliestStart) / totalSeconds
+                        (float)(startDateTime.TotalSecondsBetween(earliestStart) / totalSeconds)
                     );
                 }
 
@@ -348,7 +349,7 @@ namespace VALVIDEX.Controller
 
                 nonWorkingNormalisedTimes.Add
                 (
-                    startDateTime.TotalSecondsBetween(latestFinish) / totalSeconds
+                    (float)(startDateTime.TotalSecondsBetween(latestFinish) / totalSeconds)
                 );
             }
             

@@ -2,10 +2,10 @@ using System;
 using VALVIDEX.Controller;
 using TELSANIA;
 using TELSANIA.Resources;
-using CostCentre = VALVIDEX.Controller.ProgrammeDatabase.CostCentre;
-using IBudget = VALVIDEX.Controller.ProgrammeDatabase.IBudget;
-using ConsumableResource = VALVIDEX.Controller.ProgrammeDatabase.ConsumableResource;
-using PermanentResource = VALVIDEX.Controller.ProgrammeDatabase.PermanentResource;
+using CostCentre = ProgrammeDatabase.CostCentre;
+using IBudget = ProgrammeDatabase.IBudget;
+using ConsumableResource = ProgrammeDatabase.ConsumableResource;
+using PermanentResource = ProgrammeDatabase.PermanentResource;
 
 namespace VALVIDEX.Controller
 {

@@ -56,7 +56,7 @@ namespace VALVIDEX.Controller
         private ResourceTaskAssignment()
         {}
 
-        public ResourceTaskAssignment(ProgrammeTask task, ProgrammeResource resource, string guid)
+        public ResourceTaskAssignment(ProgrammeTask task, ProgrammeResource resource, string guid = null)
         {
             Task = task;
             Resource = resource;
@@ -195,7 +195,7 @@ namespace VALVIDEX.Controller
         /// </summary>
         private void CalculateResourceGrowth(long currentTimeTicks, ref int amount)
         {
-            if (GrowthType == ResourceGrowthType.Static)
+            if (GrowthType == ResourceGrowthType.Constant)
                 return;
 
             var task = Task;

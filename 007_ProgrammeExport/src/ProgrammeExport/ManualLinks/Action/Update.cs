@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using VALVIDEX;
 using VALVIDEX.Controller;
-using TELSANIA.Programme;
 
 namespace ProgrammeExport.ManualLinks.Action
 {

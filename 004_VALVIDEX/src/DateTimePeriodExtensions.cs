@@ -1,0 +1,40 @@
+using System;
+
+public static class DateTimePeriodExtensions
+{
+    public static TimeSpan GetSpan<T>(this T period) where T : IDateTimePeriod => period.FinishDateTime - period.StartDateTime;
+
+    /// <summary>
+    /// True when the period lasts longer than thresholdSeconds.
+    /// </summary>
+    public static bool HasDuration<T>(this T period, double thresholdSeconds) where T : IDateTimePeriod
+        => period.GetSpan().TotalSeconds > thresholdSeconds;
+
+    /// <summary>
+    /// The start is always inside; the finish only when includeFinish is set.
+    /// </summary>
+    public static bool DoDatesContain<T>(this T period, DateTime dateTime, bool includeFinish = true) where T : IDateTimePeriod
+        => dateTime >= period.StartDateTime && (includeFinish ? dateTime <= period.FinishDateTime : dateTime < period.FinishDateTime);
+
+    public static bool DoDatesOverlap<T, U>(this T a, U b) where T : IDateTimePeriod where U : IDateTimePeriod
+        => a.StartDateTime < b.FinishDateTime && b.StartDateTime < a.FinishDateTime;
+
+    /// <summary>
+    /// A null side gives the other side.
+    /// </summary>
+    public static DateTimePeriod? Encapsulate(DateTimePeriod? a, DateTimePeriod? b)
+    {
+        if (!a.HasValue) return b;
+        if (!b.HasValue) return a;
+        return a.Value.Encapsulate(b.Value);
+    }
+
+    /// <summary>
+    /// Orders by start, then by finish.
+    /// </summary>
+    public static int CompareDates<T>(T a, T b) where T : IDateTimePeriod
+    {
+        var result = a.StartDateTime.CompareTo(b.StartDateTime);
+        return result != 0 ? result : a.FinishDateTime.CompareTo(b.FinishDateTime);
+    }
+}

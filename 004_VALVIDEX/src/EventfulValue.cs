@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Holds one value and raises events when it changes. OnValueChanging may alter an incoming value
+/// first; a value equal to the current one changes nothing.
+/// </summary>
+public class EventfulValue<T> : IEventfulValue<T>
+{
+	private T _value;
+
+	public event RefFunc<T> OnValueChanging;
+	public event Action OnValueChanged;
+	public event Action<T> OnValueChangedTo;
+	public event Action<T, T> OnValueChangedFromTo;
+
+	public EventfulValue()
+	{
+	}
+
+	public EventfulValue(T value)
+	{
+		_value = value;
+	}
+
+	public T Value
+	{
+		get => GetValue();
+		set => TrySetValue(value);
+	}
+
+	public virtual T GetValue() => _value;
+
+	/// <summary>
+	/// Returns true when the value changed and the events were raised.
+	/// </summary>
+	public virtual bool TrySetValue(T value)
+	{
+		value = RefFuncExtensions.Invoke(OnValueChanging, value);
+		if (EqualityComparer<T>.Default.Equals(_value, value))
+			return false;
+
+		var from = _value;
+		_value = value;
+		Invoke(from, value);
+		return true;
+	}
+
+	public bool SetValue(T value) => TrySetValue(value);
+
+	/// <summary>
+	/// Sets and raises the events even when the value is unchanged.
+	/// </summary>
+	public void ForceSetValue(T value)
+	{
+		value = RefFuncExtensions.Invoke(OnValueChanging, value);
+		var from = _value;
+		_value = value;
+		Invoke(from, value);
+	}
+
+	public void SetValueWithoutNotify(T value)
+	{
+		_value = value;
+	}
+
+	public void InvokeOnValueChanged()
+	{
+		Invoke(_value, _value);
+	}
+
+	public void InvokeAndRegisterOnValueChanged(Action onValueChanged)
+	{
+		onValueChanged();
+		OnValueChanged += onValueChanged;
+	}
+
+	public void InvokeAndRegisterOnValueChangedTo(Action<T> onValueChangedTo)
+	{
+		onValueChangedTo(Value);
+		OnValueChangedTo += onValueChangedTo;
+	}
+
+	private void Invoke(T from, T to)
+	{
+		OnValueChanged?.Invoke();
+		OnValueChangedTo?.Invoke(to);
+		OnValueChangedFromTo?.Invoke(from, to);
+	}
+
+	public override string ToString() => $"{GetType().Name}({_value})";
+}

@@ -1,0 +1,4 @@
+public interface IEventSourcingApiResolver
+{
+	IEventSourcingApi Resolve();
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// A value that raises events when it changes.
+/// </summary>
+public interface IEventfulValue<T> : IReadOnlyEventfulValue<T>
+{
+	new T Value { get; set; }
+
+	/// <summary>
+	/// Raised before a change; handlers may alter the incoming value.
+	/// </summary>
+	event RefFunc<T> OnValueChanging;
+
+	bool TrySetValue(T value);
+	bool SetValue(T value);
+	void ForceSetValue(T value);
+	void SetValueWithoutNotify(T value);
+	void InvokeOnValueChanged();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives the current project's data.
+/// </summary>
+public interface IProjectDataProvider
+{
+    ProjectData Value { get; }
+}

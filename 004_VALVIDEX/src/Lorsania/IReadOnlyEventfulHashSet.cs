@@ -1,0 +1,7 @@
+#nullable enable
+namespace Lorsania
+{
+    public interface IReadOnlyEventfulHashSet<T> : IReadOnlyEventfulCollection<T>
+    {
+    }
+}
