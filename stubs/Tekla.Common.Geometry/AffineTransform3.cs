@@ -39,16 +39,16 @@ namespace Tekla.Common.Geometry
         public Vector3 Transform(Vector3 point) => Origin + Rotate(point) * Scale;
 
         /// <summary>Directions are only turned: neither the origin nor the scale applies.</summary>
-        public UnitVector3 Transform(UnitVector3 direction) => Rotate(direction).GetNormalized();
+        public UnitVector3 Transform(UnitVector3 direction) => Unit(Rotate(direction));
 
         /// <summary>
         /// Composes the two: the result maps a point first by <paramref name="inner"/>, then by this.
         /// </summary>
         public AffineTransform3 Transform(AffineTransform3 inner) =>
             new AffineTransform3(
-                Rotate(inner.AxisX).GetNormalized(),
-                Rotate(inner.AxisY).GetNormalized(),
-                Rotate(inner.AxisZ).GetNormalized(),
+                Unit(Rotate(inner.AxisX)),
+                Unit(Rotate(inner.AxisY)),
+                Unit(Rotate(inner.AxisZ)),
                 Transform(inner.Origin),
                 Scale * inner.Scale);
 
@@ -69,6 +69,9 @@ namespace Tekla.Common.Geometry
         }
 
         private Vector3 Rotate(Vector3 v) => AxisX * v.X + AxisY * v.Y + AxisZ * v.Z;
+
+        // A zero result (from a default transform) stays zero instead of failing.
+        private static UnitVector3 Unit(Vector3 v) => v.TryGetNormalized(out var unit) ? unit : default;
 
         public override string ToString() => $"X {AxisX}, Y {AxisY}, Z {AxisZ}, origin {Origin}, scale {Scale}";
     }

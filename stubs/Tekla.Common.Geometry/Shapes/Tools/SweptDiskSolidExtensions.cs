@@ -40,7 +40,8 @@ namespace Tekla.Common.Geometry.Shapes.Tools
                 // At a bend the ring lies in the plane halfway between the two directions (a
                 // mitre), found by moving each disk point along the incoming direction.
                 var planeNormal = direction;
-                if (i > 0 && hasNext && ((Vector3)direction + next).TryGetNormalized(out var bisector))
+                // Near-reversals (over about 170 degrees) get no mitre, which would reach far out.
+                if (i > 0 && hasNext && ((Vector3)direction + next).TryGetNormalized(out var bisector) && direction.Dot(bisector) > 0.1)
                     planeNormal = bisector;
 
                 for (var k = 0; k < sides; k++)
