@@ -12,7 +12,7 @@ namespace Tekla.Common.Geometry
             Scale = scale;
         }
 
-        public static AffineTransform2 Identity => new AffineTransform2(UnitVector2.UnitX, UnitVector2.UnitY, Vector2.Zero, 1);
+        public static AffineTransform2 Identity => new AffineTransform2(UnitVector2.UnitX, new UnitVector2(0, 1), Vector2.Zero, 1);
 
         public UnitVector2 AxisX { get; }
 
@@ -21,7 +21,5 @@ namespace Tekla.Common.Geometry
         public Vector2 Origin { get; }
 
         public double Scale { get; }
-
-        public Vector2 Transform(Vector2 point) => Origin + (AxisX * point.X + AxisY * point.Y) * Scale;
     }
 }

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace Tekla.Common.Geometry
 {
-    public struct Angle : IEquatable<Angle>, IComparable<Angle>
+    public struct Angle : IEquatable<Angle>
     {
         private Angle(double radians)
         {
@@ -42,15 +42,9 @@ namespace Tekla.Common.Geometry
         /// <summary>The ratio of two angles, e.g. a full circle over 20 degrees gives 18.</summary>
         public static double operator /(Angle a, Angle b) => a.Radians / b.Radians;
 
-        public static bool operator <(Angle a, Angle b) => a.Radians < b.Radians;
-
-        public static bool operator >(Angle a, Angle b) => a.Radians > b.Radians;
-
         public static bool operator ==(Angle a, Angle b) => a.Radians == b.Radians;
 
         public static bool operator !=(Angle a, Angle b) => a.Radians != b.Radians;
-
-        public int CompareTo(Angle other) => Radians.CompareTo(other.Radians);
 
         public bool Equals(Angle other) => Radians == other.Radians;
 

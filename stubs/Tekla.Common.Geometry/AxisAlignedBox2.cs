@@ -23,8 +23,6 @@ namespace Tekla.Common.Geometry
 
         public double MaxY => Max.Y;
 
-        public Vector2 Center => (Min + Max) * 0.5;
-
         public AxisAlignedBox2 CreateMergedWith(AxisAlignedBox2 other) =>
             new AxisAlignedBox2(Vector2.Min(Min, other.Min), Vector2.Max(Max, other.Max));
 

@@ -26,14 +26,6 @@ namespace Tekla.Common.Geometry
 
         public double ExtentZ => (Max.Z - Min.Z) * 0.5;
 
-        public bool Contains(Vector3 point) =>
-            point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
-
-        public bool Intersects(AxisAlignedBox3 other) =>
-            Min.X <= other.Max.X && Max.X >= other.Min.X &&
-            Min.Y <= other.Max.Y && Max.Y >= other.Min.Y &&
-            Min.Z <= other.Max.Z && Max.Z >= other.Min.Z;
-
         public AxisAlignedBox3 CreateMergedWith(AxisAlignedBox3 other) =>
             new AxisAlignedBox3(Vector3.Min(Min, other.Min), Vector3.Max(Max, other.Max));
 

@@ -12,7 +12,5 @@ namespace Tekla.Common.Geometry
         public Vector3 Origin { get; }
 
         public UnitVector3 Direction { get; }
-
-        public Vector3 GetPointAt(double distance) => Origin + Direction * distance;
     }
 }

@@ -12,7 +12,5 @@ namespace Tekla.Common.Geometry
         public Vector3 NegativeEnd { get; }
 
         public Vector3 PositiveEnd { get; }
-
-        public double Length => NegativeEnd.DistanceTo(PositiveEnd);
     }
 }

@@ -20,17 +20,7 @@ namespace Tekla.Common.Geometry
 
         public static UnitVector2 UnitX => new UnitVector2(1, 0);
 
-        public static UnitVector2 UnitY => new UnitVector2(0, 1);
-
-        public double Dot(Vector2 other) => X * other.X + Y * other.Y;
-
         public static implicit operator Vector2(UnitVector2 v) => new Vector2(v.X, v.Y);
-
-        public static Vector2 operator *(UnitVector2 a, double s) => new Vector2(a.X * s, a.Y * s);
-
-        public static Vector2 operator *(double s, UnitVector2 a) => new Vector2(a.X * s, a.Y * s);
-
-        public static UnitVector2 operator -(UnitVector2 a) => new UnitVector2(-a.X, -a.Y);
 
         public bool Equals(UnitVector2 other) => X == other.X && Y == other.Y;
 

@@ -46,8 +46,6 @@ namespace Tekla.Common.Geometry
 
         public static Vector3 operator *(double s, UnitVector3 a) => new Vector3(a.X * s, a.Y * s, a.Z * s);
 
-        public static UnitVector3 operator -(UnitVector3 a) => new UnitVector3(-a.X, -a.Y, -a.Z, true);
-
         public bool Equals(UnitVector3 other) => X == other.X && Y == other.Y && Z == other.Z;
 
         public override bool Equals(object obj) => obj is UnitVector3 other && Equals(other);

@@ -17,10 +17,6 @@ namespace Tekla.Common.Geometry
 
         public static Vector2 Zero => new Vector2(0, 0);
 
-        public double Length => Math.Sqrt(X * X + Y * Y);
-
-        public double Dot(Vector2 other) => X * other.X + Y * other.Y;
-
         public UnitVector2 GetNormalized() => new UnitVector2(X, Y);
 
         public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y));
@@ -31,13 +27,9 @@ namespace Tekla.Common.Geometry
 
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
 
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.X, -a.Y);
-
         public static Vector2 operator *(Vector2 a, double s) => new Vector2(a.X * s, a.Y * s);
 
         public static Vector2 operator *(double s, Vector2 a) => new Vector2(a.X * s, a.Y * s);
-
-        public static Vector2 operator /(Vector2 a, double s) => new Vector2(a.X / s, a.Y / s);
 
         public static bool operator ==(Vector2 a, Vector2 b) => a.Equals(b);
 

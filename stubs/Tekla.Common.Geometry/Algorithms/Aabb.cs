@@ -49,7 +49,5 @@ namespace Tekla.Common.Geometry.Algorithms
         }
 
         public static explicit operator Aabb(AxisAlignedBox3 box) => new Aabb(box.Min, box.Max);
-
-        public static explicit operator AxisAlignedBox3(Aabb box) => new AxisAlignedBox3(box.Min, box.Max);
     }
 }

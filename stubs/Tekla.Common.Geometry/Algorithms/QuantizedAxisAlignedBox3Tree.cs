@@ -29,8 +29,6 @@ namespace Tekla.Common.Geometry.Algorithms
                 Build(0, _items.Length);
         }
 
-        public int Count => _items.Length;
-
         /// <summary>The ids of all items whose box touches the query box.</summary>
         public List<int> BoxQuery(AxisAlignedBox3 box)
         {

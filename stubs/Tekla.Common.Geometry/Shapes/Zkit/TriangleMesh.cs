@@ -1,6 +1,7 @@
 // Stand-in for Tekla.Common.Geometry.Shapes.Zkit.TriangleMesh: a compact render mesh. Vertices
 // (floats, relative to Origin) and normals are shared through corners, each corner pairing one
-// normal with one vertex; triangles index corners. The lists are kept as given, not copied.
+// normal with one vertex; triangles index corners. The lists are kept as given, not copied; the
+// line lists and the cost are taken but not kept, as nothing reads them.
 using System.Collections.Generic;
 
 namespace Tekla.Common.Geometry.Shapes.Zkit
@@ -22,13 +23,8 @@ namespace Tekla.Common.Geometry.Shapes.Zkit
             Origin = origin;
             Normals = normals;
             Vertices = vertices;
-            EdgeLines = edgeLines;
-            SurfaceLines = surfaceLines;
-            Lines = lines;
             Corners = corners;
             Triangles = triangles;
-            ReferenceLines = referenceLines;
-            Cost = cost;
         }
 
         public Vector3 Origin { get; }
@@ -37,19 +33,9 @@ namespace Tekla.Common.Geometry.Shapes.Zkit
 
         public IList<Vertex> Vertices { get; }
 
-        public IList<EdgeLine> EdgeLines { get; }
-
-        public IList<SurfaceLine> SurfaceLines { get; }
-
-        public IList<Line> Lines { get; }
-
         public IList<Corner> Corners { get; }
 
         public IList<Triangle> Triangles { get; }
-
-        public IList<ReferenceLine> ReferenceLines { get; }
-
-        public double Cost { get; }
 
         public struct Vertex
         {
