@@ -17,6 +17,8 @@ namespace Tekla.Common.Geometry
 
         public Angle DeltaAngle { get; }
 
+        public Vector3 EndPoint => GetEdgePoint(DeltaAngle);
+
         /// <summary>The arc point at the given angle measured from the arc start.</summary>
         public Vector3 GetEdgePoint(Angle angleFromStart) => Circle.GetPointAt(StartAngle + angleFromStart);
     }
