@@ -1,0 +1,87 @@
+// Stand-in for the Unity engine: meshes, materials, renderers; they keep their values and draw nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Shader : Object
+    {
+        internal Shader() { }
+        static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
+        public static Shader Find(string name) => new Shader { name = name };
+        public static int PropertyToID(string name) { lock (s_Ids) { if (!s_Ids.TryGetValue(name, out var id)) s_Ids[name] = id = s_Ids.Count + 1; return id; } }
+        internal static string NameOf(int id) { lock (s_Ids) return s_Ids.FirstOrDefault(kv => kv.Value == id).Key ?? "#" + id; }
+        public bool isSupported => true;
+        public int renderQueue { get; set; } = 2000;
+    }
+
+    public class Material : Object
+    {
+        internal readonly Dictionary<string, object> Props = new Dictionary<string, object>();
+        internal readonly HashSet<string> Keywords = new HashSet<string>();
+        internal Material() { HeadlessPlayer.AddAsset(this); }
+        public Material(Shader shader) : this() { this.shader = shader; }
+        public Material(Material source) : this() { CopyPropertiesFromMaterial(source); shader = source.shader; name = source.name; }
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = 2000;
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+        public string[] shaderKeywords { get => Keywords.ToArray(); set { Keywords.Clear(); foreach (var k in value) Keywords.Add(k); } }
+        public bool enableInstancing { get; set; }
+        public int passCount => 1;
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
+
+        T Get<T>(string n, T def) => Props.TryGetValue(n, out var v) && v is T t ? t : def;
+        public bool HasProperty(string n) => Props.ContainsKey(n) || n == "_Color" || n == "_MainTex";
+        public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
+        public void SetColor(string n, Color c) => Props[n] = c;
+        public void SetColor(int id, Color c) => SetColor(Shader.NameOf(id), c);
+        public Color GetColor(string n) => Get(n, n == "_Color" ? Color.white : Color.clear);
+        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
+        public void SetFloat(string n, float v) => Props[n] = v;
+        public void SetFloat(int id, float v) => SetFloat(Shader.NameOf(id), v);
+        public float GetFloat(string n) => Get(n, 0f);
+        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
+        public void SetInt(string n, int v) => Props[n] = (float)v;
+        public void SetInt(int id, int v) => SetInt(Shader.NameOf(id), v);
+        public int GetInt(string n) => (int)Get(n, 0f);
+        public int GetInt(int id) => GetInt(Shader.NameOf(id));
+        public void SetInteger(string n, int v) => SetInt(n, v);
+        public void SetInteger(int id, int v) => SetInt(id, v);
+        public int GetInteger(string n) => GetInt(n);
+        public void SetVector(string n, Vector4 v) => Props[n] = v;
+        public void SetVector(int id, Vector4 v) => SetVector(Shader.NameOf(id), v);
+        public Vector4 GetVector(string n) => Get(n, Vector4.zero);
+        public Vector4 GetVector(int id) => GetVector(Shader.NameOf(id));
+        public void SetMatrix(string n, Matrix4x4 m) => Props[n] = m;
+        public void SetMatrix(int id, Matrix4x4 m) => SetMatrix(Shader.NameOf(id), m);
+        public Matrix4x4 GetMatrix(string n) => Get(n, Matrix4x4.identity);
+        public void SetTexture(string n, Texture t) => Props[n] = t;
+        public void SetTexture(int id, Texture t) => SetTexture(Shader.NameOf(id), t);
+        public Texture GetTexture(string n) => Get<Texture>(n, null);
+        public Texture GetTexture(int id) => GetTexture(Shader.NameOf(id));
+        public void SetTextureOffset(string n, Vector2 v) => Props[n + "_ST_offset"] = v;
+        public Vector2 GetTextureOffset(string n) => Get(n + "_ST_offset", Vector2.zero);
+        public void SetTextureScale(string n, Vector2 v) => Props[n + "_ST_scale"] = v;
+        public Vector2 GetTextureScale(string n) => Get(n + "_ST_scale", Vector2.one);
+        public void SetFloatArray(string n, float[] v) => Props[n] = v;
+        public void SetFloatArray(string n, List<float> v) => Props[n] = v.ToArray();
+        public void SetVectorArray(string n, Vector4[] v) => Props[n] = v;
+        public void SetVectorArray(string n, List<Vector4> v) => Props[n] = v.ToArray();
+        public void SetColorArray(string n, Color[] v) => Props[n] = v;
+        public void SetBuffer(string n, object buffer) => Props[n] = buffer;
+        public void EnableKeyword(string k) => Keywords.Add(k);
+        public void DisableKeyword(string k) => Keywords.Remove(k);
+        public bool IsKeywordEnabled(string k) => Keywords.Contains(k);
+        public void SetOverrideTag(string tag, string val) => Props["tag:" + tag] = val;
+        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "") => Get("tag:" + tag, defaultValue);
+        public void SetPass(int pass) { }
+        public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m.Props) Props[kv.Key] = kv.Value; foreach (var k in m.Keywords) Keywords.Add(k); }
+        public void Lerp(Material start, Material end, float t) { CopyPropertiesFromMaterial(t < 0.5f ? start : end); }
+        internal override Object CloneAsset() => new Material(this);
+    }
+    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
+}

@@ -1,0 +1,153 @@
+// Stand-in for the Unity engine: what Unity's serializer does to scripts' fields (no null lists/strings,
+// blank placeholders for the null object fields that scenes and prefabs would have set).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+[assembly: UnityEngine.StandInAssembly]
+
+namespace UnityEngine
+{
+    /// <summary>Marks an assembly of the engine stand-in: its types' fields are engine state, not script fields.</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class StandInAssemblyAttribute : Attribute { }
+
+    static class SerializedFields
+    {
+        static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, FieldInfo[]> s_AllFields = new Dictionary<Type, FieldInfo[]>();
+
+        internal static bool IsStandIn(Type t) => t.Assembly.IsDefined(typeof(StandInAssemblyAttribute));
+
+        static bool Stop(Type t) => t == null || t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(Object) || t == typeof(ScriptableObject) || t == typeof(object) || t == typeof(ValueType);
+
+        /// <summary>The fields Unity would serialize, script types only.</summary>
+        internal static FieldInfo[] Of(Type type)
+        {
+            lock (s_Fields)
+            {
+                if (s_Fields.TryGetValue(type, out var r)) return r;
+                var list = new List<FieldInfo>();
+                for (var t = type; !Stop(t); t = t.BaseType)
+                {
+                    if (IsStandIn(t)) continue;
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference))) && Serializable(f.FieldType))
+                            list.Add(f);
+                }
+                return s_Fields[type] = list.ToArray();
+            }
+        }
+
+        /// <summary>Every instance field (for the stand-in's own components, whose state is copied whole).</summary>
+        internal static FieldInfo[] All(Type type)
+        {
+            lock (s_AllFields)
+            {
+                if (s_AllFields.TryGetValue(type, out var r)) return r;
+                var list = new List<FieldInfo>();
+                for (var t = type; !Stop(t) && t != typeof(Transform); t = t.BaseType)
+                    list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                return s_AllFields[type] = list.ToArray();
+            }
+        }
+
+        internal static bool Serializable(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsPointer || t.IsInterface || t.IsAbstract) return false;
+            if (t.IsGenericType && !IsUnityEvent(t)) return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(IEnumerable).IsAssignableFrom(t);
+            if (t.Namespace != null && t.Namespace.StartsWith("UnityEngine") && t.IsValueType) return true;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(IEnumerable).IsAssignableFrom(t) && t.Namespace != "System";
+        }
+
+        internal static bool IsUnityEvent(Type t) { for (; t != null; t = t.BaseType) if (t.FullName == "UnityEngine.Events.UnityEventBase") return true; return false; }
+
+        /// <summary>Sets what Unity's serializer never leaves null: strings, arrays, lists, serializable classes.</summary>
+        internal static void Normalize(object o, int depth = 0)
+        {
+            if (o == null || depth > 6) return;
+            foreach (var f in Of(o.GetType()))
+            {
+                if (f.GetValue(o) != null) continue;
+                var t = f.FieldType;
+                object v = null;
+                if (t == typeof(string)) v = "";
+                else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                else if (!t.IsValueType && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    v = Activator.CreateInstance(t, true);
+                    Normalize(v, depth + 1);
+                }
+                if (v != null) f.SetValue(o, v);
+            }
+        }
+    }
+
+    static class Placeholders
+    {
+        [ThreadStatic] static int s_Depth;
+        /// <summary>Stand-in only: placeholders are made this many levels deep at most.</summary>
+        internal const int MaxDepth = 3;
+
+        static bool PrefabLike(string fieldName)
+        {
+            var n = fieldName.ToLowerInvariant();
+            return n.Contains("prefab") || n.Contains("template");
+        }
+
+        internal static void Fill(MonoBehaviour mb)
+        {
+            var type = mb.GetType();
+            if (SerializedFields.IsStandIn(type)) return;
+            SerializedFields.Normalize(mb);
+            if (s_Depth >= MaxDepth) return;
+            s_Depth++;
+            try
+            {
+                foreach (var f in SerializedFields.Of(type))
+                {
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.GetValue(mb) is Object cur && cur != null) continue;
+                    var v = Make(f.FieldType, f.Name, mb);
+                    if (v != null) f.SetValue(mb, v);
+                }
+            }
+            finally { s_Depth--; }
+        }
+
+        static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
+        /// <summary>Stand-in only: the type made for a field of an abstract type (e.g. Graphic gets an Image).</summary>
+        public static void MapAbstract(Type declared, Type made) => s_Concrete[declared] = made;
+
+        internal static Object Make(Type t, string fieldName, MonoBehaviour owner)
+        {
+            if (t.IsAbstract && !s_Concrete.TryGetValue(t, out t)) return null;
+            if (t == typeof(Object)) return null;
+            bool prefab = PrefabLike(fieldName);
+            bool ui = owner.transform is RectTransform;
+            if (typeof(GameObject) == t || typeof(Component).IsAssignableFrom(t))
+            {
+                GameObject go;
+                var prev = HeadlessPlayer.CreatingAsset;
+                HeadlessPlayer.CreatingAsset = prefab;
+                try { go = ui ? new GameObject(fieldName, typeof(RectTransform)) : new GameObject(fieldName); }
+                finally { HeadlessPlayer.CreatingAsset = prev; }
+                if (!prefab) go.transform.SetParent(owner.transform, false);
+                if (t == typeof(GameObject)) return go;
+                if (typeof(Transform).IsAssignableFrom(t)) return t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : go.transform;
+                return go.AddComponent(t);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(t)) { var so = ScriptableObject.CreateInstance(t); so.name = fieldName; return so; }
+            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+            var o = (Object)Activator.CreateInstance(t, true);
+            o.name = fieldName;
+            return o;
+        }
+    }
+}
