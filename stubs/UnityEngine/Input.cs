@@ -23,6 +23,9 @@ namespace UnityEngine
         public float maximumPossiblePressure { get; set; }
         public TouchType type { get; set; }
         public float radius { get; set; }
+        public float radiusVariance { get; set; }
+        public float altitudeAngle { get; set; }
+        public float azimuthAngle { get; set; }
     }
 
     public static class Input

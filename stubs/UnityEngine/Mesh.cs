@@ -130,12 +130,16 @@ namespace UnityEngine
             {
                 var mf = GetComponent<MeshFilter>();
                 if (mf == null || mf.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                var lb = mf.sharedMesh.bounds; var m = transform.localToWorldMatrix;
-                var b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(m.MultiplyPoint3x4(lb.center + Vector3.Scale(lb.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-                return b;
+                return WorldBounds(transform, mf.sharedMesh.bounds);
             }
+        }
+        internal static Bounds WorldBounds(Transform t, Bounds lb)
+        {
+            var m = t.localToWorldMatrix;
+            var b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(m.MultiplyPoint3x4(lb.center + Vector3.Scale(lb.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+            return b;
         }
         public Bounds localBounds { get { var mf = GetComponent<MeshFilter>(); return mf != null && mf.sharedMesh != null ? mf.sharedMesh.bounds : default; } }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;

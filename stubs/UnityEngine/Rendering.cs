@@ -85,3 +85,45 @@ namespace UnityEngine
     }
     [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
 }
+
+namespace UnityEngine.Rendering
+{
+    public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer, BeforeLighting, AfterLighting, BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox, BeforeForwardAlpha, AfterForwardAlpha, BeforeImageEffects, AfterImageEffects, AfterEverything }
+    /// <summary>A recorded list of rendering commands; nothing is rendered here, the list only keeps its name.</summary>
+    public class CommandBuffer : System.IDisposable
+    {
+        public string name { get; set; } = "";
+        public int sizeInBytes => 0;
+        public void Clear() { }
+        public void Release() { }
+        public void Dispose() { }
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) { }
+        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
+        public void SetRenderTarget(RenderTargetIdentifier rt) { }
+        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
+        public void Blit(Texture source, RenderTargetIdentifier dest) { }
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat) { }
+        public void SetGlobalFloat(string name, float value) { }
+        public void SetGlobalVector(string name, Vector4 value) { }
+        public void SetGlobalColor(string name, Color value) { }
+        public void SetGlobalTexture(string name, RenderTargetIdentifier value) { }
+        public void SetGlobalMatrix(string name, Matrix4x4 value) { }
+        public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) { }
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer = 0) { }
+        public void ReleaseTemporaryRT(int nameID) { }
+        public void EnableShaderKeyword(string keyword) { }
+        public void DisableShaderKeyword(string keyword) { }
+    }
+    public struct RenderTargetIdentifier
+    {
+        readonly object m_Target;
+        public RenderTargetIdentifier(Texture tex) { m_Target = tex; }
+        public RenderTargetIdentifier(int nameID) { m_Target = nameID; }
+        public RenderTargetIdentifier(BuiltinRenderTextureType type) { m_Target = type; }
+        public static implicit operator RenderTargetIdentifier(Texture tex) => new RenderTargetIdentifier(tex);
+        public static implicit operator RenderTargetIdentifier(int nameID) => new RenderTargetIdentifier(nameID);
+        public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) => new RenderTargetIdentifier(type);
+    }
+    public enum BuiltinRenderTextureType { None = 0, CurrentActive = 1, CameraTarget = 2, Depth = 3, DepthNormals = 4 }
+}
