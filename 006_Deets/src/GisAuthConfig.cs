@@ -3,6 +3,6 @@
 /// </summary>
 public struct GisAuthConfig
 {
-	public string Name { get; set; }
+	public string Domain { get; set; }
 	public string ClientID { get; set; }
 }

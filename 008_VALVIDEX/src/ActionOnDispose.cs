@@ -1,5 +1,4 @@
 using System;
-using LorsaniaUnity.Programme;
 
 /// <summary>
 /// Execute some action upon being disposed. Intended for use as a using statement.<br/>

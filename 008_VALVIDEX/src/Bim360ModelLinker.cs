@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using VALVIDEX.ExtensionMethods;
-using VALVIDEX.Tasks;
 using UnityEngine;
 
 public abstract class Bim360ModelLinker : ModelLinker

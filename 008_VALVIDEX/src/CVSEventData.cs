@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALVIDEX.ApiStructs;
 using Newtonsoft.Json;
 
 public abstract class BimLinkVisualisationEventData : IEventData

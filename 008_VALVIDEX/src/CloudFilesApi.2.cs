@@ -5,7 +5,6 @@ using System.Threading;
 using VALVIDEX.Api;
 using VALVIDEX.Api.Forge;
 using Newtonsoft.Json;
-using LorsaniaCloud;
 using UnityEngine;
 using UnityEngine.Networking;
 

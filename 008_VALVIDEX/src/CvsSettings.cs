@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALVIDEX.Components;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using LocalisationUnits;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;

@@ -1,4 +1,3 @@
-using VALVIDEX.ExtensionMethods;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Zenject;
-using VB.Common;
-using VB.Management;
 
 
 public abstract class GlobalInstaller : VBMonoInstaller

@@ -1,5 +1,4 @@
 using System;
-using VALVIDEX.ExtensionMethods;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using VALVIDEX.Api;
-using VALVIDEX.Api.Forge.Controller;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALVIDEX.Logging;
-using VALVIDEX.Messages.Request;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using LocalPrefs;
+using static LocalPrefs;
 
 public struct LorsaniaTenant
 {
@@ -17,7 +17,7 @@ public struct LorsaniaTenantUserAccess
     public string accessCreator;
 }
 
-public interface ITenantSettings
+public interface ITenantSettings : ICurrentTenantIdProvider
 {
     event Action OnServerError;
     event Action<string> OnCreateTenantConflict;

@@ -1,9 +1,4 @@
 /// <summary>
-/// Raised with the object and its new transparency value.
-/// </summary>
-public delegate void TransparencyChangedDelegate(IProjectObject projectObject, float transparencyValue);
-
-/// <summary>
 /// Access to global transparency setters.
 /// </summary>
 public interface IModelVisibilityController

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Utils;
 
 public static class LorsaniaCloud
 {

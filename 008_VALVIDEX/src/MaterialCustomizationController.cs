@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Lorsania.Common;
 using UnityEngine;
 
 public class MaterialCustomizationController : IDisposable, IMaterialCustomizationController

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using VisualBinding.Bindings;
 
 /// <summary>
 /// Panel that lists jobs and their sub-notifications, reusing pooled entries across refreshes

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LorsaniaUnity.Programme;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,4 +1,3 @@
-using LorsaniaUnity.Programme;
 
 public static class ObjectRegistryExtensions
 {

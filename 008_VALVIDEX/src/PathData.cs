@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Lorsania.Common;
-using Lorsania.UIManager.Variables;
 using UnityEngine;
 
     /// <summary>

@@ -1,7 +1,3 @@
-using Lorsania.Common;
-using Lorsania.Programme;
-using Lorsania.Programme.Event;
-using Lorsania.UIManager.Variables;
 using UnityEngine;
 
     /// <summary>

@@ -6,7 +6,7 @@ public class PooledReference<T> : Reference<T>, System.IDisposable
 
 	public static PooledReference<T> Acquire(T value = default)
 	{
-		PooledReference<T> reference = ObjectPool<PooledReference<T>>.Acquire();
+		PooledReference<T> reference = ObjectPool.Acquire<PooledReference<T>>();
 		reference.value = value;
 		return reference;
 
@@ -16,7 +16,7 @@ public class PooledReference<T> : Reference<T>, System.IDisposable
 	{
 		// Cleared before pooling so a pooled instance never holds on to its last value.
 		reference.value = default;
-		ObjectPool<PooledReference<T>>.Release(reference);;
+		ObjectPool.Release<PooledReference<T>>(reference);;
 	}
 
 

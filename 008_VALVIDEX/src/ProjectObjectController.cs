@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX.Api.Forge.OSS;
-using Lorsania.Common;
 using UnityEngine.Scripting;
 using Zenject;
 

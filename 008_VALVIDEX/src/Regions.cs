@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Lorsania;
-using LocalPrefs;
 
+using static LocalPrefs;
 using static System.Linq.Enumerable;
 
 /// <summary>

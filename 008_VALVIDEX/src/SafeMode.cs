@@ -1,5 +1,4 @@
 using VALVIDEX.Controller;
-using UnityScriptableSettings;
 using UnityEngine;
 
 /// <summary>

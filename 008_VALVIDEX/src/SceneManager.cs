@@ -1,4 +1,3 @@
-using VALVIDEX.Simulation;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using VALVIDEX.Unity.Channeling;
-using VALVIDEX.Unity.Channels;
 using UnityEngine;
 
 public class SelectableTransformables : ISelectableTransformables

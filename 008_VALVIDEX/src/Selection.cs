@@ -1,8 +1,5 @@
 using VALVIDEX.Controller;
-using VALVIDEX.Models;
-using VALVIDEX.TCP.Data.Request;
 using VALVIDEX.Utility;
-using VALVIDEX.Views;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using UnityEngine;

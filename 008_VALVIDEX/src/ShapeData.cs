@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lorsania.Common;
-using Lorsania.UIManager.Variables;
 using Lorsania.Unity;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Lorsania.Common;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

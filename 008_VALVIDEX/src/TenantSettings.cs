@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Lorsania.CloudServices;
 using UnityEngine;
 
 public class TenantSettings : ITenantSettings

@@ -1,4 +1,3 @@
-using Events;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LorsaniaUnity.Programme;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using LorsaniaUnity;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -1,5 +1,4 @@
 using System;
-using LorsaniaUnity.Programme;
 
 public class UndoRedoDelegates : IUndoRedoEvent
 {

@@ -1,4 +1,3 @@
-using EventSourcing;
 
 public class UndoRedoEventSourced<TData> : IUndoRedoEventSourced where TData : class, IEventData
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EventSourcing;
 
 /// <summary>
 /// Links undo history to server events. Undo and redo are sent as events, and outside edits prune

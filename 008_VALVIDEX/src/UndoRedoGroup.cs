@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorsaniaUnity;
-using LorsaniaUnity.Programme;
 using UnityEngine;
 
 public class UndoRedoGroup : IUndoRedoGroup

@@ -1,5 +1,3 @@
-using LorsaniaUnity;
-using LorsaniaUnity.Programme;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

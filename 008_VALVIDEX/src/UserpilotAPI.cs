@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Grit.Synq;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,4 +1,3 @@
-using LorsaniaCommon;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lorsania.Common;
-using Lorsania.Programme;
-using Lorsania.Programme.Event;
-using Lorsania.UIManager.Variables;
 using UnityEngine;
 
     /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using LorsaniaUnity;
-using LorsaniaUnity.Programme;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using VALVIDEX.Controller;
-using VALVIDEX.Resources;
 using UnityEngine;
 
 namespace VALVIDEX

@@ -2,13 +2,9 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using VALVIDEX.Controller;
-using VALVIDEX.Services.Storage;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;
-using VB.Core.Color32;
-using VB.Vector2;
-using VB.Vector3;
 using AABB = VB.Physics.AABB;
 using Geometry = VB.Signal.Geometry;
 

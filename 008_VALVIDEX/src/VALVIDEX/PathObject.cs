@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using VALVIDEX.Controller;
 using UnityEngine;
 using TELSANIA;
-using VB.Core;
-using VB.Physics;
-using VB.Services.Platform;
-using VB.Signal;
-using VB.Vector3;
 using LorsaniaLayers = VALVIDEX.Constants.LorsaniaLayers;
 
 namespace VALVIDEX

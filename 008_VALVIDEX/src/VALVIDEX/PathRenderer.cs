@@ -3,8 +3,6 @@ using VALVIDEX.Controller;
 using UnityEngine;
 using UnityEngine.Rendering;
 using TELSANIA;
-using VB.Vector2;
-using VB.Vector3;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 

@@ -2,9 +2,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using VALVIDEX.Controller;
-using VALVIDEX.Services.Storage;
 using UnityEngine;
-using VB.Vector3;
 
 namespace VALVIDEX
 {

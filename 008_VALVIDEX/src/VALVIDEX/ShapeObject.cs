@@ -2,20 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using VALVIDEX.Signals;
 using VALVIDEX.Utility;
 using UnityEngine;
 using UnityEngine.Events;
 using TELSANIA;
-using VB.Color32;
-using VB.Core;
-using VB.Event;
-using VB.Physics;
-using TELSANIA.Resources.Rendering;
-using VB.Services.Platform;
-using VB.Signal;
-using VB.Utility;
-using VB.Vector3;
 
 namespace VALVIDEX
 {

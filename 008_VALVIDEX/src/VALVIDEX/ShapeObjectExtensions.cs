@@ -1,6 +1,5 @@
 #nullable enable
 using System.Runtime.CompilerServices;
-using VALVIDEX.Resources;
 
 namespace VALVIDEX
 {

@@ -1,5 +1,4 @@
 using Zenject;
-using Lorsania.Common;
 
 namespace Lorsania.Unity
 {

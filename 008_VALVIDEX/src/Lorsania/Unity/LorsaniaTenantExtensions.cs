@@ -1,4 +1,3 @@
-using Lorsania.Common;
 
 namespace Lorsania.Unity
 {

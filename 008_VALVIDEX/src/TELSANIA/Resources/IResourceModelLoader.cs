@@ -1,5 +1,4 @@
 using System;
-using VALVIDEX.Download;
 
 namespace TELSANIA.Resources
 {

@@ -1,8 +1,6 @@
 using VALVIDEX.Api;
 using VALVIDEX.Api.Forge;
 using VALVIDEX.Api.Forge.OSS;
-using VALVIDEX.Debugging;
-using VALVIDEX.IO;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

@@ -2,7 +2,6 @@ using System.Text;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Lorsania.Common;
 using Quanovia.Runtime.Common;
 
 namespace Quanovia.Runtime.Features.Annotations

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BucketObject = LorsaniaCloud.Cloud.Objects.GenericDataContract.Forge.BucketObject;
 
 namespace VALVIDEX.Api.Forge.OSS
 {

@@ -1,7 +1,4 @@
 using System;
-using VALVIDEX.Global;
-using VALVIDEX.Messages;
-using VALVIDEX.Model.Svf;
 using VALVIDEX.Utility;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;

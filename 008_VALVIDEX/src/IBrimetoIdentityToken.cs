@@ -1,0 +1,6 @@
+/// <summary>
+/// The Brimeto identity sign-in.
+/// </summary>
+public interface IBrimetoIdentityToken : IAuthenticationApi
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The event hub connection of the chosen tenant.
+/// </summary>
+public interface ICurrentTenantEventSignalR : IEventSignalR
+{
+}

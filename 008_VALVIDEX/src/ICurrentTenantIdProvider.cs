@@ -1,0 +1,6 @@
+/// <summary>
+/// Gives the id of the tenant the user has chosen.
+/// </summary>
+public interface ICurrentTenantIdProvider : ITenantIdProvider
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The coroutine runner of the project context, which outlives the scenes.
+/// </summary>
+public interface IGlobalCoroutineRunner : ICoroutineRunner
+{
+}

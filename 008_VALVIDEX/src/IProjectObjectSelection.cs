@@ -1,0 +1,6 @@
+/// <summary>
+/// The project objects in the shared selection.
+/// </summary>
+public interface IProjectObjectSelection : ITypedSelection<IProjectObject>
+{
+}

@@ -1,0 +1,20 @@
+/// <summary>
+/// The backend hosts of a region, as served by the config host; LorsaniaCloud.SetHosts builds every
+/// API from them.
+/// </summary>
+public struct LorsaniaHosts
+{
+	public LorsaniaHost Consumption;
+	public LorsaniaHost ConvertStart;
+	public LorsaniaHost Rhino;
+	public LorsaniaHost ArPublish;
+	public LorsaniaHost Programme;
+	public LorsaniaHost Tenants;
+	public LorsaniaHost Materials;
+	public LorsaniaHost Resources;
+	public LorsaniaHost CloudFiles;
+	public LorsaniaHost Sensgrid;
+
+	public GisAuthConfig[] GisAuthConfigs;
+	public string GisApiKey;
+}

@@ -1,0 +1,21 @@
+/// <summary>
+/// Endpoint URLs of the automation (Grasshopper generator) host.
+/// </summary>
+public readonly struct RhinoAPI
+{
+	readonly string Url;
+	readonly string Key;
+
+	public string Generators => $"{Url}generators?code={Key}";
+
+	/// <summary>
+	/// A format string: {0} is the generator's name.
+	/// </summary>
+	public string GeneratorDefinitions => $"{Url}generators/{{0}}/definition?code={Key}";
+
+	public RhinoAPI(LorsaniaHosts host)
+	{
+		Url = host.Rhino.Url;
+		Key = host.Rhino.Key;
+	}
+}
