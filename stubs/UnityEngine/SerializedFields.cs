@@ -89,7 +89,8 @@ namespace UnityEngine
         }
     }
 
-    static class Placeholders
+    /// <summary>Stand-in only: the blank objects given to null object fields when a script wakes.</summary>
+    public static class Placeholders
     {
         [ThreadStatic] static int s_Depth;
         /// <summary>Stand-in only: placeholders are made this many levels deep at most.</summary>
