@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using ProgrammeExport;
+using Xunit;
+
+public class ProgrammeExportTests
+{
+    [Fact]
+    public void ExportedTasksComeBackAsChangesAndBadRowsAreRefused()
+    {
+        var programme = ProgrammeFixtures.Programme();
+        var controller = new RecordingProgrammeDataController { CurrentProgramme = programme };
+        var directory = Directory.CreateTempSubdirectory().FullName;
+        new ProgrammeExporter(programme, controller, new NoModels()).Export(directory);
+        foreach (var name in new[] { "tasks", "searchsets", "manualsets" })
+            Assert.True(File.Exists(Path.Combine(directory, name + ".tsv")));
+
+        // Edit the file as a user would: rename task 0, delete task 1, create task 7 under task 0,
+        // and update a task that does not exist.
+        var path = Path.Combine(directory, "tasks.tsv");
+        var rows = File.ReadAllLines(path).Select(line => line.Split('\t')).ToList();
+        int Column(string name) => Array.IndexOf(rows[0], name);
+        Assert.Equal(3, rows.Count);
+        rows[1][Column("ActionName")] = "Update";
+        rows[1][Column("Name")] = "Groundworks";
+        rows[2][Column("ActionName")] = "Delete";
+        var created = (string[])rows[1].Clone();
+        created[Column("ActionName")] = "Create";
+        created[Column("TaskId")] = "7";
+        created[Column("ParentTaskId")] = "0";
+        var missing = (string[])rows[1].Clone();
+        missing[Column("TaskId")] = "99";
+        File.WriteAllLines(path, rows.Append(created).Append(missing).Select(row => string.Join('\t', row)));
+
+        var importer = new ProgrammeExporter(programme, controller, new NoModels());
+        Assert.True(importer.Import(directory));
+        Assert.True(importer.HasErrors);
+        Assert.Equal(new[] { ProgrammeExport.Task.Action.Update.MissingTaskError(99) }, importer.TaskContext.Errors);
+
+        File.WriteAllLines(path, File.ReadAllLines(path).SkipLast(1));
+        Assert.True(importer.Import(directory));
+        Assert.False(importer.HasErrors);
+        importer.Apply();
+
+        var edit = Assert.IsType<ProgrammeTaskEditData>(controller.Applied[0]);
+        Assert.Equal((0, "Groundworks"), (edit.UniqueId, edit.TaskName));
+        Assert.Equal(1, Assert.IsType<ProgrammeTaskRemoveData>(controller.Applied[1]).UniqueId);
+        var create = Assert.IsType<ProgrammeTaskCreateData>(controller.Applied[2]);
+        Assert.Equal((7, 0), (create.UniqueId, create.ParentTaskId));
+        Assert.Equal(3, controller.Applied.Count);
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using ProgrammeExport;
+using TELSANIA.Resources;
+using VALVIDEX.Controller;
+
+/// <summary>
+/// Test helpers: a Mon-Fri 08:00-16:00 calendar and a linked programme built on it.
+/// </summary>
+static class ProgrammeFixtures
+{
+    public static readonly DateTime Monday = new DateTime(2026, 1, 5);
+
+    public static ProgrammeCalendar Calendar()
+    {
+        var days = new Day[7];
+        for (int i = 0; i < 7; i++)
+        {
+            var dayOfWeek = (DayOfWeek)i;
+            var weekend = dayOfWeek == DayOfWeek.Saturday || dayOfWeek == DayOfWeek.Sunday;
+            days[i] = new Day(dayOfWeek, weekend ? TypeOfDay.NonWorking : TypeOfDay.Working,
+                weekend ? new DateTime[0, 2] : new DateTime[,] { { Monday.AddHours(8), Monday.AddHours(16) } });
+        }
+        return new ProgrammeCalendar { Name = "Standard", UniqueId = 1, Days = days, MinutesPerDay = 480 };
+    }
+
+    /// <summary>
+    /// Two weeks from Monday in two phases (tasks 0 and 1), linked.
+    /// </summary>
+    public static Programme Programme()
+    {
+        var programme = new Programme("P", null, Monday, Monday.AddDays(11), Calendar(), 2);
+        programme.LinkProgrammeItems();
+        return programme;
+    }
+}
+
+/// <summary>
+/// Test helper: records the task changes an import applies; the rest is not used by the export.
+/// </summary>
+class RecordingProgrammeDataController : IProgrammeDataController
+{
+    public Programme CurrentProgramme { get; set; }
+    public readonly List<object> Applied = new List<object>();
+
+    public int CreateTask(ProgrammeTaskCreateData data, Action<IEvent> onSuccess, Action onFailure) { Applied.Add(data); return data.UniqueId; }
+    public void EditTask(ProgrammeTaskEditData editData) => Applied.Add(editData);
+    public void RemoveTask(ProgrammeTaskRemoveData removeData) => Applied.Add(removeData);
+    public void TaskAssignManualBimLinks(int programmeTaskUniqueId, TaskManualBimLinks links) => Applied.Add(links);
+    public void TaskAssignSearchSetBimLinks(int programmeTaskUniqueId, TaskSearchSetBimLinks links) => Applied.Add(links);
+
+    public IEnumerator CreateProgramme(Programme programme, Action<string> onEmpty) => throw new NotSupportedException();
+    public void CreateProgramme(ProgrammeFile file) => throw new NotSupportedException();
+    public IEnumerator RefreshProgramme(ProgrammeFile file, Action<string> onEmpty) => throw new NotSupportedException();
+    public void SetExcludedResources(HashSet<int> excludedResources) => throw new NotSupportedException();
+    public void SetExcludedTasks(HashSet<int> excludedTasks) => throw new NotSupportedException();
+    public void RemoveProgramme() => throw new NotSupportedException();
+    public void RenameTask(ProgrammeTaskRenameData renameData) => throw new NotSupportedException();
+    public void TaskAssignResources(ProgrammeTask task, List<ResourceTaskAssignment> assignments) => throw new NotSupportedException();
+    public bool TaskAppendResource(ProgrammeTask task, ProgrammeResource resource, out string assignmentGuid, string workZoneGuid = null) => throw new NotSupportedException();
+    public void TaskResourceAssignKeyFrames(ResourceTaskAssignment assignment, List<int> instanceIndices, List<KeyFrameSet.ChangeTracking> changeTrackings) => throw new NotSupportedException();
+    public void TaskResourceAssignInstanceKeyFrames(ResourceTaskAssignment assignment, int instanceIndex, KeyFrameSet.ChangeTracking changeTracking) => throw new NotSupportedException();
+    public bool CreateResource(ProgrammeResourceCreateData programmeResourceCreateData) => throw new NotSupportedException();
+    public void UpdateResource(ProgrammeResourceUpdateData data) => throw new NotSupportedException();
+    public void RemoveResource(ProgrammeResourceCreateData createdResource) => throw new NotSupportedException();
+    public void TaskResourceRemoveInstanceKeyFrames(ResourceTaskAssignment assignment, int instanceIndex) => throw new NotSupportedException();
+}
+
+/// <summary>
+/// Test helper: no models are loaded.
+/// </summary>
+class NoModels : IExportReferences
+{
+    public bool ModelExists(string modelName, out IProjectObjectCommon projectObject) { projectObject = null; return false; }
+    public bool ModelHasLinkedInstances(IProjectObjectCommon projectObject, out HashSet<int> linkedInstances) { linkedInstances = null; return false; }
+}
