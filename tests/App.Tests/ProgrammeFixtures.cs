@@ -26,11 +26,12 @@ static class ProgrammeFixtures
     }
 
     /// <summary>
-    /// Two weeks from Monday in two phases (tasks 0 and 1), linked.
+    /// Two weeks from Monday in two phases (tasks 0 and 1), linked with the given budget rows.
     /// </summary>
-    public static Programme Programme()
+    public static Programme Programme(List<ProgrammeDatabase.CostCentre> costCentres = null, List<ProgrammeDatabase.PermanentResource> permanentResources = null)
     {
         var programme = new Programme("P", null, Monday, Monday.AddDays(11), Calendar(), 2);
+        programme.SetProgrammeDatabaseData(null, null, null, costCentres, null, permanentResources);
         programme.LinkProgrammeItems();
         return programme;
     }
@@ -74,4 +75,40 @@ class NoModels : IExportReferences
 {
     public bool ModelExists(string modelName, out IProjectObjectCommon projectObject) { projectObject = null; return false; }
     public bool ModelHasLinkedInstances(IProjectObjectCommon projectObject, out HashSet<int> linkedInstances) { linkedInstances = null; return false; }
+}
+
+/// <summary>
+/// Test helper: a loaded model whose instances map to entities through instanceEntityIds (instance
+/// i belongs to entity instanceEntityIds[i]), using the project's own ModelLinkerCommon mapping.
+/// </summary>
+class TestModel : IProjectObjectCommon, IModelLinkerCommon
+{
+    readonly List<int> InstanceEntityIds;
+    public ProjectObjectData Data { get; } = new ProjectObjectData();
+    public IBimPropertiesHandlerCommon BimPropertiesHandler { get; }
+    public IModelLinkerCommon ModelLinker => this;
+
+    public TestModel(string modelName, IBimPropertiesHandlerCommon properties, params int[] instanceEntityIds)
+    {
+        Data.ModelFileName.Full = modelName;
+        BimPropertiesHandler = properties;
+        InstanceEntityIds = new List<int>(instanceEntityIds);
+    }
+
+    public int InstanceCount => InstanceEntityIds.Count;
+    public int EntityCount => throw new NotSupportedException();
+    public int InstanceIdToEntityId(int instanceId) => InstanceEntityIds[instanceId];
+    public void InstanceIdsToEntityIds(IReadOnlyCollection<int> instanceIds, HashSet<int> entityIds) => ModelLinkerCommon.InstanceIdsToEntityIds(InstanceEntityIds, instanceIds, entityIds);
+    public bool TryConvertEntityIdToInstanceIds(int entityId, ICollection<int> instanceIds) => ModelLinkerCommon.TryConvertEntityIdToInstanceIds(InstanceEntityIds, entityId, instanceIds);
+    public void EntityIdsToInstanceIds(ICollection<int> entityIds, ICollection<int> instanceIds) => ModelLinkerCommon.EntityIdsToInstanceIds(InstanceEntityIds, entityIds, instanceIds);
+    public List<int> GetSaveInstanceIds(IReadOnlyCollection<int> runtimeCollection) => new List<int>(runtimeCollection);
+    public List<int> GetRuntimeInstanceIds(IReadOnlyCollection<int> saveCollection) => new List<int>(saveCollection);
+    public void IfcGuidsToInstanceIDs(HashSet<string> ifcGuidSet, ICollection<int> instanceIds) => throw new NotSupportedException();
+    public void Hide(int priority) => throw new NotSupportedException();
+    public void UnHide(int priority) => throw new NotSupportedException();
+    public void Dither(int priority) => throw new NotSupportedException();
+    public void UnDither(int priority) => throw new NotSupportedException();
+    public void SetInstancesDithered(int priority, IReadOnlyList<int> instances, bool dithered) => throw new NotSupportedException();
+    public void SetInstancesShown(int priority, IReadOnlyList<int> instances, bool shown) => throw new NotSupportedException();
+    public IReadOnlyList<int> GetOnInstances() => throw new NotSupportedException();
 }

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ProgrammeDatabase;
+using VALVIDEX.Controller;
+using Xunit;
+
+public class ProgrammeModelTests
+{
+    static readonly DateTime Monday = ProgrammeFixtures.Monday;
+
+    [Fact]
+    public void CalendarsCountWorkingTimeAndBudgetRowsCostIt()
+    {
+        var costCentre = new CostCentre { taskId = 0, calculationType = CostCentre.CalculationType.Lump, rate = 50, rateUnit = "Hour", allocType = AllocType.Cost, allocValue = 1000 };
+        var permanent = new PermanentResource { taskId = 0, rateType = PermanentResource.RateType.Time, rate = 20, rateUnit = "day", allocNum = 2, allocValue = 500 };
+        var programme = ProgrammeFixtures.Programme(new List<CostCentre> { costCentre }, new List<PermanentResource> { permanent });
+
+        // Two phases share the ten working days; the weekend opens the second one.
+        var task = programme.TaskMap[0];
+        Assert.Equal(Monday.AddDays(4), ((DateTime)task.FinishDateTime).Date);
+        Assert.Equal(Monday.AddDays(5), ((DateTime)programme.TaskMap[1].StartDateTime).Date);
+        Assert.True(task.TryGetTotalWorkSecondsForPeriod(out var seconds));
+        Assert.Equal(5 * 8 * 3600, seconds);
+
+        Assert.Equal(1500, task.GetBudgetedCosts());
+        Assert.Equal(40 * 50, ((IBudget)costCentre).GetDurationCost(seconds));
+        Assert.Equal(5 * 2 * 20, ((IBudget)permanent).GetDurationCost(seconds), 3);
+
+        // A non-working exception on Wednesday takes that day out.
+        programme.DefaultCalendar.Exceptions.Add(new CalendarException(false, Monday.AddDays(2), Monday.AddDays(3), null));
+        Assert.Equal(4 * 8 * 3600, programme.DefaultCalendar.GetTotalWorkSecondsForPeriod(Monday, Monday.AddDays(6)));
+        Assert.Equal(WorkingDayType.Exception, programme.DefaultCalendar.GetDayWorkDurationForDay(Monday.AddDays(2), Monday, Monday.AddDays(7)).WorkingDayType);
+    }
+
+    [Fact]
+    public void TaskBimLinksResolveToTheModelsInstanceIds()
+    {
+        // Entities 0 and 2 are walls, 1 a slab, 3 a part of wall 0; instances 0..4 belong to
+        // entities 0, 0, 1, 2, 3.
+        var properties = new Bim360PropertiesHandlerCommon(new Bim360PropertiesCommon(
+            new object[] { "Wall", "Slab" },
+            new[] { new Bim360Attribute("Identity", "Type", "", true, new[] { 0, 1, 2 }, new[] { 0, 1, 0 }) },
+            null,
+            new Bim360HierarchyNode(-1, "root", new[] { new Bim360HierarchyNode(0, "W1", new[] { new Bim360HierarchyNode(3, "part", null) }) })));
+        var model = new TestModel("V02_Tower.ifc", properties, 0, 0, 1, 2, 3);
+
+        var walls = new PropertySearchSet { allOfThese = new[] { new PropertySearchClause("Identity.Type", "equals", "WALL") } };
+        var instanceIds = new List<int>();
+        model.ModelLinker.EntityIdsToInstanceIds(walls.GetMatchingEntityIds(model.BimPropertiesHandler), instanceIds);
+        var searchLinks = new TaskSearchSetBimLinks("V01_Tower.ifc", TaskIfcBehaviourType.Search, model.ModelLinker.GetSaveInstanceIds(instanceIds), walls);
+        Assert.Equal(new[] { 0, 1, 3, 4 }, searchLinks.GetLinkedInstances(model).OrderBy(id => id));
+        Assert.True(model.Data.ModelFileName.MatchesName(searchLinks.ManagedModelName));
+
+        var manualLinks = new TaskManualBimLinks("Tower.ifc", TaskIfcBehaviourType.LinkOnly, new[] { 2 });
+        Assert.Equal(new[] { 2 }, manualLinks.GetLinkedInstances(model));
+    }
+}
