@@ -29,6 +29,8 @@ public static class CollectionExtensions
 	public static bool IsNullOrEmpty<TKey, TValue>(this Dictionary<TKey, TValue> collection) => collection == null || collection.Count < 1;
 	public static bool IsNullOrEmpty<T>(this HashSet<T> collection) => collection == null || collection.Count < 1;
 	public static bool IsNullOrEmpty<T>(this IReadOnlyCollection<T> collection) => collection == null || collection.Count < 1;
+	public static bool IsNullOrEmpty<TCollection, TItem>(this IEventfulCollection<TCollection, TItem> collection)
+		where TCollection : ICollection<TItem>, new() => collection == null || collection.Count < 1;
 
 	/// <summary>
 	/// A whitespace-only string is not empty here.

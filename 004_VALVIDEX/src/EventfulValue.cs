@@ -13,6 +13,7 @@ public class EventfulValue<T> : IEventfulValue<T>
 	public event Action OnValueChanged;
 	public event Action<T> OnValueChangedTo;
 	public event Action<T, T> OnValueChangedFromTo;
+	private event Action<T> OnValueChangedFrom;
 
 	public EventfulValue()
 	{
@@ -81,9 +82,28 @@ public class EventfulValue<T> : IEventfulValue<T>
 		OnValueChangedTo += onValueChangedTo;
 	}
 
+	public void InvokeAndRegisterOnValueChangedFromTo(Action<T> onFrom, Action<T> onTo)
+	{
+		onTo(Value);
+		OnValueChangedFrom += onFrom;
+		OnValueChangedTo += onTo;
+	}
+
+	public void InvokeAndUnregisterOnValueChangedFromTo(Action<T> onFrom, Action<T> onTo)
+	{
+		OnValueChangedFrom -= onFrom;
+		OnValueChangedTo -= onTo;
+		onFrom(Value);
+	}
+
+	public void BindTo(Action<T> onValueChangedTo) => InvokeAndRegisterOnValueChangedTo(onValueChangedTo);
+
+	public void UnBindTo(Action<T> onValueChangedTo) => OnValueChangedTo -= onValueChangedTo;
+
 	private void Invoke(T from, T to)
 	{
 		OnValueChanged?.Invoke();
+		OnValueChangedFrom?.Invoke(from);
 		OnValueChangedTo?.Invoke(to);
 		OnValueChangedFromTo?.Invoke(from, to);
 	}

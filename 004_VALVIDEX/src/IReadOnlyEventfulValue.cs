@@ -18,4 +18,17 @@ public interface IReadOnlyEventfulValue<T>
 
 	void InvokeAndRegisterOnValueChanged(Action onValueChanged);
 	void InvokeAndRegisterOnValueChangedTo(Action<T> onValueChangedTo);
+
+	/// <summary>
+	/// onTo runs now with the current value; on each change onFrom gets the old value, then onTo
+	/// the new one. Unregistering runs onFrom with the current value.
+	/// </summary>
+	void InvokeAndRegisterOnValueChangedFromTo(Action<T> onFrom, Action<T> onTo);
+	void InvokeAndUnregisterOnValueChangedFromTo(Action<T> onFrom, Action<T> onTo);
+
+	/// <summary>
+	/// Same as InvokeAndRegisterOnValueChangedTo; UnBindTo stops the calls.
+	/// </summary>
+	void BindTo(Action<T> onValueChangedTo);
+	void UnBindTo(Action<T> onValueChangedTo);
 }

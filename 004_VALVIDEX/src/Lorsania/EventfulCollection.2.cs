@@ -18,6 +18,20 @@ namespace Lorsania
         }
 
         /// <summary>
+        /// Adds the items, raising item-added for each new one and collection-modified once.
+        /// </summary>
+        public bool AddRange(IEnumerable<TItem> items)
+        {
+            if (!AddMultipleInternal(items))
+            {
+                return false;
+            }
+
+            InvokeCollectionModified();
+            return true;
+        }
+
+        /// <summary>
         /// Removes every matching item, raising item-removed for each. Collection-modified is left to
         /// the caller.
         /// </summary>
