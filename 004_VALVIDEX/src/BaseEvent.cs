@@ -42,7 +42,8 @@ public class BaseEvent : IEvent
 
 	/// <summary>
 	/// An object id that is already set is kept. Otherwise the third key segment is taken:
-	/// "p1/object/abc/transform" gives "abc".
+	/// "p1/object/abc/transform" gives "abc", and an unset project id and object type come from
+	/// the first two ("p1", "object").
 	/// </summary>
 	public bool TrySetTypeAndIdsFromKey()
 	{
@@ -50,8 +51,10 @@ public class BaseEvent : IEvent
 			return true;
 
 		var splitKey = this.SpliterateKey();
-		if (!splitKey.MoveNext() || !splitKey.MoveNext() || !splitKey.TryGetNext(out _objectId))
+		if (!splitKey.TryGetNext(out var projectId) || !splitKey.TryGetNext(out var objectType) || !splitKey.TryGetNext(out _objectId))
 			return false;
+		ProjectId ??= projectId;
+		ObjectType ??= objectType;
 
 		return !_objectId.IsNullOrEmpty();
 	}
