@@ -58,7 +58,7 @@ namespace UnityEngine
         internal void MoveToScene(Scene s)
         {
             if (m_Transform.parent != null) m_Transform.SetParent(null, true);
-            m_Scene = s;
+            SceneManager.MoveGameObjectToScene(this, s);
         }
 
         internal void ReplaceTransform(Transform t)
