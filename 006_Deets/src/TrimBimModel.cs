@@ -192,7 +192,7 @@ public class TrimBimModel : MonoBehaviour
 
         // Tree building runs off the main thread; the coroutine polls each frame so the scene
         // keeps rendering.
-        var simpleThreadPool = new SimpleThreadPool();
+        var simpleThreadPool = new SimpleThreadPool(0, 1);
         simpleThreadPool.Execute(TreeCreationWorker, result);
 		while (!simpleThreadPool.IsCompleted())
         {

@@ -73,6 +73,16 @@ namespace Brimeto.Technology.TrimBim
         /// <summary>
         /// Billboard with texture
         /// </summary>
-        TexturedBillboard = 13
+        TexturedBillboard = 13,
+
+        // The spellings the readers and the merger use.
+        FacetedBrep = FacetedBRep, FACETEDBREP = FacetedBRep,
+        FacetedBrepWithTexture = FacetedBRepWithTexture, FACETEDBREPWITHTEXTURE = FacetedBRepWithTexture,
+        FACETEDBREPWITHNORMALS = FacetedBRepWithNormals,
+        GC = GraphicsContainer,
+        TRIANGLEMESH = TriangleMesh,
+        TriangleMeshWithTexture = TexturedTriangleMesh, TEXTUREDTRIANGLEMESH = TexturedTriangleMesh, SolidSurface = TexturedTriangleMesh,
+        SweptDiskSolidContainer = SweptDiskSolid, SWEPTDISKSOLIDS = SweptDiskSolid,
+        SD = AlignmentCurve
     }
 }

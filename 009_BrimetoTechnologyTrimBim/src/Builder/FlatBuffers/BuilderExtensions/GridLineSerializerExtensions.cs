@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Tekla.Common.Geometry;
 using Brimeto.Technology.TrimBim.Fbs;
 

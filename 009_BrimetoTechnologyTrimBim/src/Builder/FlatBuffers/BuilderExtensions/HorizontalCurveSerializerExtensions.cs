@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 using Brimeto.Technology.TrimBim.Fbs;
 
 namespace Brimeto.Technology.TrimBim.Builder.FlatBuffers.BuilderExtensions

@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 using Tekla.Common.Geometry;
 using Brimeto.Technology.TrimBim.Fbs;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Tekla.Common.Geometry;
 using Tekla.Common.Geometry.Topology;
 using Brimeto.Technology.TrimBim.Fbs;

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace Brimeto.Technology.TrimBim.Builder.FlatBuffers.BuilderExtensions
 {

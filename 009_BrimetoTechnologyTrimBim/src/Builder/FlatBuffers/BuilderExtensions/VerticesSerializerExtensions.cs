@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace Brimeto.Technology.TrimBim.Builder.FlatBuffers.BuilderExtensions
 {

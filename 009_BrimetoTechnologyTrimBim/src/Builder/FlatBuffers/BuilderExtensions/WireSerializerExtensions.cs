@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 using System.Collections.Generic;
 
 namespace Brimeto.Technology.TrimBim.Builder.FlatBuffers.BuilderExtensions
