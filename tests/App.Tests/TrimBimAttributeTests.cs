@@ -37,7 +37,7 @@ namespace App.Tests
             Assert.Contains("Pset_Common.Slope", storage.FindFullyQualifiedAttributeNames());
             Assert.Equal(new uint[] { 1 }, attributes.FindByValue(lengthQualifierFunc: l => l < 1000));
             Assert.Equal(new uint[] { 0, 1 }, attributes.FindByValue(stringQualifierFunc: s => s == "Concrete").OrderBy(e => e));
-            Assert.Equal(new uint[] { 0, 1 }, attributes.FindByValue(angleQualifierFunc: a => a > Angle.FromDegrees(29)).OrderBy(e => e));
+            Assert.Equal(new uint[] { 0, 1 }, attributes.FindByValue(angleQualifierFunc: a => a.Degrees > 29).OrderBy(e => e));
             Assert.Empty(attributes.FindByValue(intQualifierFunc: i => i > 7));
             Assert.Equal(new uint[] { 0, 1 }, storage.FindLengthMeasures("Pset_Common.Length").Single().Item2);
 
