@@ -58,6 +58,7 @@ namespace UnityEngine
         public static Vector3 acceleration => Vector3.zero;
         public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
         public static Touch GetTouch(int index) => s_Touches[index];
+        public static string[] GetJoystickNames() => new string[0];
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);

@@ -50,6 +50,10 @@ namespace UnityEngine
         public bool Reinitialize(int w, int h) { Init(w, h); return true; }
         public bool Reinitialize(int w, int h, TextureFormat f, bool hasMipMap) { Init(w, h); format = f; return true; }
         public bool Resize(int w, int h) => Reinitialize(w, h);
+        Unity.Collections.NativeArray<byte> m_Raw;
+        /// <summary>Stand-in: raw texel memory of its own (one buffer per texture, kept apart from the pixels).</summary>
+        public Unity.Collections.NativeArray<T> GetRawTextureData<T>() where T : struct { if (!m_Raw.IsCreated) m_Raw = new Unity.Collections.NativeArray<byte>(width * height * BytesPerTexel(format), Unity.Collections.Allocator.Persistent); return m_Raw.Reinterpret<T>(); }
+        static int BytesPerTexel(TextureFormat f) => f switch { TextureFormat.Alpha8 or TextureFormat.R8 => 1, TextureFormat.R16 or TextureFormat.RHalf or TextureFormat.RG16 or TextureFormat.ARGB4444 or TextureFormat.RGBA4444 or TextureFormat.RGB565 => 2, TextureFormat.RGB24 => 3, TextureFormat.RGHalf => 4, TextureFormat.RGFloat or TextureFormat.RGBAHalf => 8, TextureFormat.RGBAFloat => 16, _ => 4 };
         public byte[] GetRawTextureData() { var b = new byte[m_Pixels.Length * 4]; for (int i = 0; i < m_Pixels.Length; i++) { b[i * 4] = m_Pixels[i].r; b[i * 4 + 1] = m_Pixels[i].g; b[i * 4 + 2] = m_Pixels[i].b; b[i * 4 + 3] = m_Pixels[i].a; } return b; }
         public void LoadRawTextureData(byte[] data) { for (int i = 0; i < Math.Min(m_Pixels.Length, data.Length / 4); i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); }
         /// <summary>Stand-in: keeps the encoded bytes; the size is read from a PNG or JPEG header where there is one.</summary>
