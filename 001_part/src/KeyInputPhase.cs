@@ -16,5 +16,17 @@ public enum KeyInputPhase
     /// <summary>
     /// First frame released
     /// </summary>
-    Up
+    Up,
+
+    // Other names the callers use for the same three phases.
+    Start = Down,
+    Started = Down,
+    Pressed = Down,
+    KeyDown = Down,
+    Held = Hold,
+    Release = Up,
+    Released = Up,
+    End = Up,
+    Click = Up,
+    KeyUp = Up,
 }

@@ -42,4 +42,26 @@ public enum KeyInputPriority
     DialogueBox,
     Interactive,
     SafeMode,
+
+    // Names the callers use for their handlers' places above; each equals the member named after
+    // that handler, so the order stays the one above.
+    System = DevConsole,
+    Specific = ClickButtonOnEnter,
+    Navigation = FocusCamera,
+    Default = Camera,
+    FOCUS = ResourceTimelineFocus,
+    Timeline = TaskTimelineFocus,
+    Menu = ApplicationMenuController,
+    GroundSnap = TransformGizmo,
+    ShapeTools = Sectioning,
+    IGui = ObjectPlacement,
+    Normal = ResourceKeyframeDeleteSelection,
+    DetailPanel = Deselection,
+    Highest = MarqueeSelector,
+    Build = ClipboardHotkeyController,
+    Toolbox = UndoRedoHotkeyController,
+    CoordinatePanel = ContextualInput,
+    AnyLow = SnapSettingsHotkeys,
+    Dialog = DialogueBox,
+    Immediate = Interactive,
 }

@@ -34,5 +34,22 @@ public enum PointerPriority
     Tool,
     Sectioning,
     NavCube,
-    ContextualInput
+    ContextualInput,
+
+    // Names the callers use for their handlers' places above; each equals the member named after
+    // that handler, so the order stays the one above.
+    Middle = SceneOverlayCanvas,
+    Default = Camera,
+    GeneralSceneMeshes = Camera,
+    Delayed = CameraTouchControls,
+    Foreground = ProjectLocation,
+    Minor = Selection,
+    Last = SubSelection,
+    ObjectPlacerInGui = ObjectPlacement,
+    ObjectPlaced_Down = ScenePositionPicker,
+    ActionTool = MarqueeSelector,
+    SceneObjectPlacement = Annotations,
+    Draw = Tool,
+    Scene = Sectioning,
+    CoordInput = ContextualInput,
 }

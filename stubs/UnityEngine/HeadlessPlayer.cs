@@ -33,7 +33,8 @@ namespace UnityEngine
         public static float FixedStep { get; set; }
         public static bool IsMainThread => s_MainThread == null || Thread.CurrentThread == s_MainThread;
 
-        /// <summary>Makes the calling thread the engine's main thread and installs its synchronization context.</summary>
+        /// <summary>Makes the calling thread the engine's main thread and installs its synchronization context, so
+        /// async continuations run in the frame loop (a start program calls it; without it frames run on any thread).</summary>
         public static void Init()
         {
             s_MainThread = Thread.CurrentThread;
@@ -75,7 +76,6 @@ namespace UnityEngine
         /// <summary>Runs one frame of the player loop.</summary>
         public static void Frame()
         {
-            if (s_MainThread == null) Init();
             double now = Clock.Elapsed.TotalSeconds;
             float dt = FixedStep > 0f ? FixedStep : (s_LastFrame < 0 ? 0.02f : (float)Math.Min(now - s_LastFrame, Time.maximumDeltaTime));
             s_LastFrame = now;

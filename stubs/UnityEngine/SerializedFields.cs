@@ -96,6 +96,9 @@ namespace UnityEngine
         /// <summary>Stand-in only: placeholders are made this many levels deep at most.</summary>
         internal const int MaxDepth = 3;
 
+        // "<MainInput>k__BackingField" (a [field: SerializeField] property) is named MainInput
+        static string FieldName(string n) => n.StartsWith("<") && n.IndexOf('>') > 0 ? n.Substring(1, n.IndexOf('>') - 1) : n;
+
         static bool PrefabLike(string fieldName)
         {
             var n = fieldName.ToLowerInvariant();
@@ -115,7 +118,7 @@ namespace UnityEngine
                 {
                     if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                     if (f.GetValue(mb) is Object cur && cur != null) continue;
-                    var v = Make(f.FieldType, f.Name, mb);
+                    var v = Make(f.FieldType, FieldName(f.Name), mb);
                     if (v != null) f.SetValue(mb, v);
                 }
             }
