@@ -66,6 +66,8 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static Scene DontDestroyScene => new Scene(s_DontDestroy);
+        /// <summary>Stand-in only: the scene that DontDestroyOnLoad moves objects into.</summary>
+        public static Scene DontDestroyOnLoadScene => new Scene(s_DontDestroy);
         internal static IEnumerable<SceneData> AllScenes() => s_Loaded.Concat(new[] { s_DontDestroy }).ToArray();
 
         /// <summary>Stand-in only: registers the builder that makes the scene of this name (scenes are not written as files).</summary>

@@ -1,0 +1,60 @@
+// The start: plays Unity's part for the app. It runs the app assembly's [RuntimeInitializeOnLoadMethod]
+// methods in Unity's order, loads the first scene (when one is registered under the name given) and runs the
+// frame loop, reading typed commands from standard input between frames (see Commands).
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            HeadlessPlayer.Init();
+            var app = typeof(PointerManager).Assembly;
+            RunInitializers(app, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+                RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
+            string scene = args.FirstOrDefault();
+            if (scene != null) SceneManager.LoadScene(scene);
+            HeadlessPlayer.Frame();
+            RunInitializers(app, RuntimeInitializeLoadType.AfterSceneLoad);
+
+            var lines = new BlockingCollection<string>();
+            var reader = new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true };
+            reader.Start();
+            var commands = new Commands(Console.Out);
+            while (!Application.IsQuitting)
+            {
+                if (lines.TryTake(out var line, 15))
+                {
+                    if (!commands.Run(line)) break;
+                }
+                else if (lines.IsCompleted) break;
+                HeadlessPlayer.Frame();
+            }
+            HeadlessPlayer.Shutdown();
+            return Application.ExitCode;
+        }
+
+        /// <summary>Calls the static [RuntimeInitializeOnLoadMethod] methods of these load types, in the order given.</summary>
+        static void RunInitializers(Assembly assembly, params RuntimeInitializeLoadType[] loadTypes)
+        {
+            var methods = assembly.GetTypes()
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
+                .Where(x => x.a != null && x.m.GetParameters().Length == 0 && !x.m.ContainsGenericParameters)
+                .ToList();
+            foreach (var loadType in loadTypes)
+                foreach (var (m, _) in methods.Where(x => x.a.loadType == loadType))
+                {
+                    try { m.Invoke(null, null); }
+                    catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                }
+        }
+    }
+}
