@@ -31,6 +31,8 @@ namespace UnityEngine
         public static event Action AfterFrame;
         /// <summary>When set above zero, each frame advances the clock by this many seconds instead of real time.</summary>
         public static float FixedStep { get; set; }
+        /// <summary>True once Init made a main thread (work from other threads is then posted to it).</summary>
+        public static bool HasMainThread => s_MainThread != null;
         public static bool IsMainThread => s_MainThread == null || Thread.CurrentThread == s_MainThread;
 
         /// <summary>Makes the calling thread the engine's main thread and installs its synchronization context, so
