@@ -61,6 +61,33 @@ namespace UnityEngine
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_SubMeshes[submesh] = ((int[])indices.Clone(), topology); }
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true) => SetIndices(indices.ToArray(), topology, submesh, calculateBounds);
         public int[] GetIndices(int submesh) => (int[])m_SubMeshes[submesh].indices.Clone();
+        public void GetIndices(List<int> indices, int submesh, bool applyBaseVertex = true) { indices.Clear(); indices.AddRange(m_SubMeshes[submesh].indices); }
+        public int vertexAttributeCount => 1 + (m_Normals.Length > 0 ? 1 : 0) + (m_Tangents.Length > 0 ? 1 : 0) + (m_Colors.Length > 0 ? 1 : 0) + (m_UV.Length > 0 ? 1 : 0) + (m_UV2.Length > 0 ? 1 : 0);
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) => new MeshDataArray(new[] { mesh });
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh[] meshes) => new MeshDataArray(meshes);
+        public static MeshDataArray AcquireReadOnlyMeshData(List<Mesh> meshes) => new MeshDataArray(meshes.ToArray());
+
+        /// <summary>A read-only view of meshes' data (the stand-in copies from the meshes).</summary>
+        public struct MeshDataArray : IDisposable
+        {
+            readonly Mesh[] m_Meshes;
+            internal MeshDataArray(Mesh[] meshes) { m_Meshes = meshes; }
+            public int Length => m_Meshes.Length;
+            public MeshData this[int index] => new MeshData(m_Meshes[index]);
+            public void Dispose() { }
+        }
+        public struct MeshData
+        {
+            readonly Mesh m_Mesh;
+            internal MeshData(Mesh mesh) { m_Mesh = mesh; }
+            public int vertexCount => m_Mesh.vertexCount;
+            public int subMeshCount => m_Mesh.subMeshCount;
+            public Rendering.IndexFormat indexFormat => m_Mesh.indexFormat;
+            public void GetVertices(Unity.Collections.NativeArray<Vector3> outVertices) { var v = m_Mesh.m_Vertices; for (int i = 0; i < v.Length && i < outVertices.Length; i++) outVertices[i] = v[i]; }
+            public void GetNormals(Unity.Collections.NativeArray<Vector3> outNormals) { var v = m_Mesh.m_Normals; for (int i = 0; i < v.Length && i < outNormals.Length; i++) outNormals[i] = v[i]; }
+            public void GetIndices(Unity.Collections.NativeArray<int> outIndices, int submesh, bool applyBaseVertex = true) { var v = m_Mesh.m_SubMeshes[submesh].indices; for (int i = 0; i < v.Length && i < outIndices.Length; i++) outIndices[i] = v[i]; }
+            public void GetIndices(Unity.Collections.NativeArray<ushort> outIndices, int submesh, bool applyBaseVertex = true) { var v = m_Mesh.m_SubMeshes[submesh].indices; for (int i = 0; i < v.Length && i < outIndices.Length; i++) outIndices[i] = (ushort)v[i]; }
+        }
         public MeshTopology GetTopology(int submesh) => m_SubMeshes[submesh].topology;
         public uint GetIndexCount(int submesh) => (uint)m_SubMeshes[submesh].indices.Length;
         public void Clear() => Clear(true);

@@ -13,6 +13,38 @@ namespace UnityEngine
         public static int PropertyToID(string name) { lock (s_Ids) { if (!s_Ids.TryGetValue(name, out var id)) s_Ids[name] = id = s_Ids.Count + 1; return id; } }
         internal static string NameOf(int id) { lock (s_Ids) return s_Ids.FirstOrDefault(kv => kv.Value == id).Key ?? "#" + id; }
         public bool isSupported => true;
+        static readonly HashSet<string> s_Keywords = new HashSet<string>();
+        static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
+        public static void EnableKeyword(string keyword) => s_Keywords.Add(keyword);
+        public static void DisableKeyword(string keyword) => s_Keywords.Remove(keyword);
+        public static bool IsKeywordEnabled(string keyword) => s_Keywords.Contains(keyword);
+        public static void EnableKeyword(in Rendering.GlobalKeyword keyword) => s_Keywords.Add(keyword.name);
+        public static void DisableKeyword(in Rendering.GlobalKeyword keyword) => s_Keywords.Remove(keyword.name);
+        public static bool IsKeywordEnabled(in Rendering.GlobalKeyword keyword) => s_Keywords.Contains(keyword.name);
+        public static void SetKeyword(in Rendering.GlobalKeyword keyword, bool value) { if (value) EnableKeyword(keyword); else DisableKeyword(keyword); }
+        public static void SetGlobalFloat(string name, float value) => s_Globals[name] = value;
+        public static void SetGlobalFloat(int id, float value) => s_Globals[NameOf(id)] = value;
+        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(name, out var v) && v is float f ? f : 0f;
+        public static float GetGlobalFloat(int id) => GetGlobalFloat(NameOf(id));
+        public static void SetGlobalInt(string name, int value) => s_Globals[name] = (float)value;
+        public static void SetGlobalInt(int id, int value) => s_Globals[NameOf(id)] = (float)value;
+        public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
+        public static void SetGlobalColor(string name, Color value) => s_Globals[name] = value;
+        public static void SetGlobalColor(int id, Color value) => s_Globals[NameOf(id)] = value;
+        public static Color GetGlobalColor(string name) => s_Globals.TryGetValue(name, out var v) && v is Color c ? c : default;
+        public static void SetGlobalVector(string name, Vector4 value) => s_Globals[name] = value;
+        public static void SetGlobalVector(int id, Vector4 value) => s_Globals[NameOf(id)] = value;
+        public static Vector4 GetGlobalVector(string name) => s_Globals.TryGetValue(name, out var v) && v is Vector4 c ? c : default;
+        public static void SetGlobalVectorArray(string name, Vector4[] values) => s_Globals[name] = values;
+        public static void SetGlobalVectorArray(int id, Vector4[] values) => s_Globals[NameOf(id)] = values;
+        public static void SetGlobalVectorArray(string name, List<Vector4> values) => s_Globals[name] = values.ToArray();
+        public static void SetGlobalFloatArray(string name, float[] values) => s_Globals[name] = values;
+        public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_Globals[name] = value;
+        public static void SetGlobalMatrix(int id, Matrix4x4 value) => s_Globals[NameOf(id)] = value;
+        public static void SetGlobalTexture(string name, Texture value) => s_Globals[name] = value;
+        public static void SetGlobalTexture(int id, Texture value) => s_Globals[NameOf(id)] = value;
+        public static Texture GetGlobalTexture(string name) => s_Globals.TryGetValue(name, out var v) ? v as Texture : null;
+        public Rendering.LocalKeywordSpace keywordSpace => new Rendering.LocalKeywordSpace();
         public int renderQueue { get; set; } = 2000;
     }
 
@@ -30,6 +62,11 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
         public string[] shaderKeywords { get => Keywords.ToArray(); set { Keywords.Clear(); foreach (var k in value) Keywords.Add(k); } }
+        public Rendering.LocalKeyword[] enabledKeywords { get => Keywords.Select(k => new Rendering.LocalKeyword(shader, k)).ToArray(); set { Keywords.Clear(); foreach (var k in value) Keywords.Add(k.name); } }
+        public void EnableKeyword(in Rendering.LocalKeyword k) => Keywords.Add(k.name);
+        public void DisableKeyword(in Rendering.LocalKeyword k) => Keywords.Remove(k.name);
+        public bool IsKeywordEnabled(in Rendering.LocalKeyword k) => Keywords.Contains(k.name);
+        public void SetKeyword(in Rendering.LocalKeyword k, bool value) { if (value) Keywords.Add(k.name); else Keywords.Remove(k.name); }
         public bool enableInstancing { get; set; }
         public int passCount => 1;
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }

@@ -17,6 +17,7 @@ namespace UnityEngine
         public static float fixedUnscaledTime => unscaledTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeSinceLevelLoad => time;
+        public static double timeSinceLevelLoadAsDouble => time;
         public static int frameCount { get; private set; }
         public static int renderedFrameCount => frameCount;
         public static float realtimeSinceStartup => (float)HeadlessPlayer.Clock.Elapsed.TotalSeconds;
