@@ -1,10 +1,7 @@
 /// <summary>
-/// One line of a notification: a text and a status.
+/// One line of a notification: a text and a status, in the job of its Root.
 /// </summary>
-public interface ISubNotification
+public interface ISubNotification : IBaseNotification
 {
-    string Text { get; set; }
-    NotificationStatus Status { get; set; }
-
-    void Set(string text, NotificationStatus status);
+    IRootNotification Root { get; }
 }

@@ -27,6 +27,15 @@ public class SceneManager : ISceneManager
 		}
 	}
 
+	/// <summary>
+	/// Unity's scene-unloaded event, for callers that name this class.
+	/// </summary>
+	public static event UnityAction<Scene> sceneUnloaded
+	{
+		add => UnityEngine.SceneManagement.SceneManager.sceneUnloaded += value.Invoke;
+		remove => UnityEngine.SceneManagement.SceneManager.sceneUnloaded -= value.Invoke;
+	}
+
 	public string GetCurrentSceneName()
 	{
 		return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;

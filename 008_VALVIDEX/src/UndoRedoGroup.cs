@@ -108,7 +108,7 @@ public class UndoRedoGroup : IUndoRedoGroup
     }
   }
 
-  public void RemoveWhere(Predicate<IUndoRedoEvent> shouldRemove) => Events.RemoveWhere(shouldRemove);
+  public void RemoveWhere(Predicate<IUndoRedoEvent> shouldRemove) => Events.RemoveAll(shouldRemove);
   public void Remove(IUndoRedoEvent undoRedoEvent) => Events.Remove(undoRedoEvent);
   public bool Contains(IUndoRedoEvent undoRedoEvent) => Events.Contains(undoRedoEvent);
 

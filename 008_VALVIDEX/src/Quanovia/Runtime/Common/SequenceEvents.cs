@@ -73,7 +73,7 @@ public abstract class SequenceKeyframeEventData : SequenceEventData, IEventData
     {
         // The key joins project, type, object, path and time, so each keyframe slot is overwritten
         // rather than duplicated.
-        return new[] { projectId, EventType, objectId, EventPath, DateToString(DateTime) }.Join();
+        return IEventExtensions.Join(new[] { projectId, EventType, objectId, EventPath, DateToString(DateTime) });
     }
 }
 

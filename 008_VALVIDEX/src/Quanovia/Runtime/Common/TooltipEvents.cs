@@ -24,7 +24,7 @@ public abstract class TooltipEventData : IEventData
     public string BuildKey(string projectId, string objectId)
     {
         // projectId is not used; objectId fills both the first and third slots.
-        return new[] { objectId, EventType, objectId, EventPath }.Join();
+        return IEventExtensions.Join(new[] { objectId, EventType, objectId, EventPath });
     }
 
     public virtual IEvent BuildEvent(string projectId, string objectId)

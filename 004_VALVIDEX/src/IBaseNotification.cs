@@ -1,0 +1,10 @@
+/// <summary>
+/// What every notification line shows: a text and a status.
+/// </summary>
+public interface IBaseNotification
+{
+    string Text { get; set; }
+    NotificationStatus Status { get; set; }
+
+    void Set(string text, NotificationStatus status);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The cloud library of materials.
+/// </summary>
+public interface IMaterialLibrary : ICloudModelLibrary<MaterialMetaData>
+{
+}
