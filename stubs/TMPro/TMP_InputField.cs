@@ -187,6 +187,7 @@ namespace TMPro
         public virtual void OnSubmit(BaseEventData eventData) { if (!IsActive() || !IsInteractable()) return; if (m_Focused) { m_OnSubmit.Invoke(m_Text); DeactivateInputField(); } else ActivateInputField(); }
         public virtual void OnCancel(BaseEventData eventData) { if (!m_Focused) return; wasCanceled = true; if (m_RestoreOriginalTextOnEscape) text = m_OriginalText; DeactivateInputField(); }
         public virtual void OnUpdateSelected(BaseEventData eventData) { }
+        protected virtual void LateUpdate() { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }

@@ -125,6 +125,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
         public virtual void OnSubmit(BaseEventData eventData) { if (!IsActive() || !IsInteractable()) return; if (m_Focused) { m_OnSubmit.Invoke(m_Text); DeactivateInputField(); } else ActivateInputField(); }
         public virtual void OnUpdateSelected(BaseEventData eventData) { }
+        protected virtual void LateUpdate() { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }

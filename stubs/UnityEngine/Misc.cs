@@ -64,6 +64,8 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
+        public float colorTemperature { get; set; } = 6570f;
+        public bool useColorTemperature { get; set; }
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
@@ -128,6 +130,14 @@ namespace UnityEngine
     }
 
     public static class Display { }
+
+    public static class UISystemProfilerApi
+    {
+        public enum SampleType { Layout, Render }
+        public static void BeginSample(SampleType type) { }
+        public static void EndSample(SampleType type) { }
+        public static void AddMarker(string name, Object obj) { }
+    }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class HideInCallstackAttribute : Attribute { }

@@ -55,9 +55,9 @@ namespace UnityEngine.SceneManagement
         static SceneData s_Active;
         static int s_NextHandle;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
+        public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event Events.UnityAction<Scene> sceneUnloaded;
+        public static event Events.UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager()
         {
