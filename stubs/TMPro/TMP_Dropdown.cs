@@ -10,8 +10,9 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [RequireComponent(typeof(RectTransform))]
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_CaptionText = Placeholders.Part<TextMeshProUGUI>(transform, "Label"); RefreshShownValue(); }
         [Serializable]
         public class OptionData
         {

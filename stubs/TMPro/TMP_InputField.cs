@@ -13,8 +13,9 @@ namespace TMPro
 
     public abstract class TMP_InputValidator : ScriptableObject { public abstract char Validate(ref string text, ref int pos, char ch); }
 
-    public class TMP_InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler, ICanvasElement, ILayoutElement, IScrollHandler
+    public class TMP_InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler, ICanvasElement, ILayoutElement, IScrollHandler, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_TextViewport = Placeholders.Part<RectTransform>(transform, "Text Area"); m_Placeholder = Placeholders.Part<TextMeshProUGUI>(m_TextViewport, "Placeholder"); m_TextComponent = Placeholders.Part<TextMeshProUGUI>(m_TextViewport, "Text"); UpdateLabel(); }
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
         public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }

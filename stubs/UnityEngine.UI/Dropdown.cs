@@ -8,8 +8,9 @@ using UnityEngine.Events;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_CaptionText = Placeholders.Part<Text>(transform, "Label"); RefreshShownValue(); }
         [Serializable]
         public class OptionData
         {

@@ -6,8 +6,9 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement
+    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_Placeholder = Placeholders.Part<Text>(transform, "Placeholder"); m_TextComponent = Placeholders.Part<Text>(transform, "Text"); UpdateLabel(); }
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
         public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }

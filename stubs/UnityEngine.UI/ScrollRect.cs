@@ -7,8 +7,9 @@ using UnityEngine.Events;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutElement, ILayoutGroup
+    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutElement, ILayoutGroup, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_Viewport = Placeholders.Part<RectTransform>(transform, "Viewport"); m_Viewport.anchorMin = Vector2.zero; m_Viewport.anchorMax = Vector2.one; m_Viewport.sizeDelta = Vector2.zero; m_Content = Placeholders.Part<RectTransform>(m_Viewport, "Content"); m_Content.anchorMin = new Vector2(0, 1); m_Content.anchorMax = Vector2.one; m_Content.pivot = new Vector2(0, 1); m_Content.sizeDelta = new Vector2(0, 300); }
         public enum MovementType { Unrestricted, Elastic, Clamped }
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }

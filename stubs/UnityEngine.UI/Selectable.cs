@@ -178,8 +178,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { if (GetComponent<Graphic>() == null) targetGraphic = gameObject.AddComponent<Image>(); Placeholders.Part<Text>(transform, "Text"); }
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }

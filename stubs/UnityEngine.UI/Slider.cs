@@ -6,8 +6,9 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler, ICanvasElement, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_FillRect = Placeholders.Part<Image>(Placeholders.Part<RectTransform>(transform, "Fill Area"), "Fill").rectTransform; m_HandleRect = Placeholders.Part<Image>(Placeholders.Part<RectTransform>(transform, "Handle Slide Area"), "Handle").rectTransform; targetGraphic = m_HandleRect.GetComponent<Graphic>(); }
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
@@ -58,8 +59,9 @@ namespace UnityEngine.UI
         public void SetDirection(Direction direction, bool includeRectLayouts) => m_Direction = direction;
     }
 
-    public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+    public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_HandleRect = Placeholders.Part<Image>(Placeholders.Part<RectTransform>(transform, "Sliding Area"), "Handle").rectTransform; targetGraphic = m_HandleRect.GetComponent<Graphic>(); }
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
 

@@ -7,8 +7,9 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler, ICanvasElement
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler, ICanvasElement, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { targetGraphic = Placeholders.Part<Image>(transform, "Background"); graphic = Placeholders.Part<Image>(targetGraphic.transform, "Checkmark"); Placeholders.Part<Text>(transform, "Label"); PlayEffect(true); }
         public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 

@@ -10,6 +10,9 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+    /// <summary>Stand-in only: a component made as a placeholder makes the parts a prefab would give it (a label, a fill...).</summary>
+    public interface IPlaceholderParts { void MakePlaceholderParts(); }
+
     /// <summary>Marks an assembly of the engine stand-in: its types' fields are engine state, not script fields.</summary>
     [AttributeUsage(AttributeTargets.Assembly)]
     public sealed class StandInAssemblyAttribute : Attribute { }
@@ -129,6 +132,14 @@ namespace UnityEngine
         /// <summary>Stand-in only: the type made for a field of an abstract type (e.g. Graphic gets an Image).</summary>
         public static void MapAbstract(Type declared, Type made) => s_Concrete[declared] = made;
 
+        /// <summary>Stand-in only: a child of <paramref name="parent"/> with a RectTransform and, when given, a component.</summary>
+        public static T Part<T>(Transform parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
+        }
+
         internal static Object Make(Type t, string fieldName, MonoBehaviour owner)
         {
             if (t.IsAbstract && !s_Concrete.TryGetValue(t, out t)) return null;
@@ -145,7 +156,9 @@ namespace UnityEngine
                 if (!prefab) go.transform.SetParent(owner.transform, false);
                 if (t == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(t)) return t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : go.transform;
-                return go.AddComponent(t);
+                var c = go.AddComponent(t);
+                if (c is IPlaceholderParts parts) parts.MakePlaceholderParts();
+                return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(t)) { var so = ScriptableObject.CreateInstance(t); so.name = fieldName; return so; }
             if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
