@@ -2,7 +2,8 @@
 //   click NAME          press and release the pointer on the object NAME (a name or a path A/B/C)
 //   type NAME TEXT      type TEXT into the input field on NAME, then end the edit (a trailing \n submits)
 //   choose NAME INDEX   pick entry INDEX of the dropdown on NAME (a toggle: INDEX 1 on, 0 off; a slider: the value)
-//   key KEY             press and release a key (Unity's names: a, return, escape, left shift, F1, Delete...)
+//   key KEY             press and release a key (Unity's names: a, return, escape, left shift, F1, Delete...);
+//                       ctrl+z holds the first keys while the last goes down
 //   tree                print the active objects with their texts and values
 //   frames N            run N frames
 //   quit                leave
@@ -36,7 +37,7 @@ namespace Player
                     case "quit": case "exit": return false;
                     case "frames": HeadlessPlayer.Frames(int.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "tree": m_Out.Write(Tree()); break;
-                    case "key": Input.TapKey(Input.KeyFromName(rest)); break;
+                    case "key": foreach (var k in rest.Split('+')) Input.TapKey(Input.KeyFromName(k)); break;
                     case "click": EventSystem.Ensure().Click(Find(rest)); break;
                     case "type": { var (name, text) = Split(rest); Type(Find(name), text.Replace("\\n", "\n")); break; }
                     case "choose": { var (name, value) = Split(rest); Choose(Find(name), value); break; }

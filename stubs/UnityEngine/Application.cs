@@ -85,7 +85,7 @@ namespace UnityEngine
         public static int ExitCode { get; private set; }
         internal static void RaiseQuitting() { quitting?.Invoke(); unloading?.Invoke(); }
         /// <summary>Stand-in only: tells the scripts that the window got or lost focus.</summary>
-        public static void SetFocus(bool focus) { isFocused = focus; focusChanged?.Invoke(focus); }
+        public static void SetFocus(bool focus) { isFocused = focus; focusChanged?.Invoke(focus); HeadlessPlayer.Broadcast("OnApplicationFocus", focus); }
         public static bool CanStreamedLevelBeLoaded(string levelName) => true;
         public static bool HasUserAuthorization(UserAuthorization mode) => true;
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { var op = new AsyncOperation(); op.Complete(); return op; }

@@ -154,6 +154,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Sends a message (OnApplicationFocus, OnApplicationPause...) to every running script.</summary>
+        internal static void Broadcast(string message, object value)
+        {
+            foreach (var mb in Running()) if (mb.isActiveAndEnabled) Lifecycle.Invoke(mb, message, value);
+        }
+
         /// <summary>Quits: raises Application's quit events and OnApplicationQuit, then destroys every object.</summary>
         public static void Shutdown()
         {
