@@ -89,6 +89,8 @@ namespace UnityEngine
             public void GetIndices(Unity.Collections.NativeArray<ushort> outIndices, int submesh, bool applyBaseVertex = true) { var v = m_Mesh.m_SubMeshes[submesh].indices; for (int i = 0; i < v.Length && i < outIndices.Length; i++) outIndices[i] = (ushort)v[i]; }
         }
         public MeshTopology GetTopology(int submesh) => m_SubMeshes[submesh].topology;
+        public void SetIndices(List<int> indices, int indicesStart, int indicesLength, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_SubMeshes[submesh] = (indices.Skip(indicesStart).Take(indicesLength).Select(i => i + baseVertex).ToArray(), topology); }
+        public UnityEngine.Rendering.SubMeshDescriptor GetSubMesh(int index) { int start = 0; for (int i = 0; i < index; i++) start += m_SubMeshes[i].indices.Length; return new UnityEngine.Rendering.SubMeshDescriptor(start, m_SubMeshes[index].indices.Length, m_SubMeshes[index].topology); }
         public uint GetIndexCount(int submesh) => (uint)m_SubMeshes[submesh].indices.Length;
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout) { m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0]; m_UV = new Vector2[0]; m_UV2 = new Vector2[0]; m_Colors = new Color[0]; m_SubMeshes = new List<(int[], MeshTopology)> { (new int[0], MeshTopology.Triangles) }; bounds = default; }
@@ -187,6 +189,7 @@ namespace UnityEngine
         public bool HasPropertyBlock() => m_Block.Count > 0;
     }
     public class MeshRenderer : Renderer { public Mesh additionalVertexStreams { get; set; } }
+    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
 
     public sealed class MaterialPropertyBlock
     {

@@ -37,6 +37,8 @@ namespace UnityEngine
         public static Texture2D grayTexture => Filled(Color.gray);
         static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); var p = new Color32[16]; for (int i = 0; i < 16; i++) p[i] = c; t.SetPixels32(p); return t; }
 
+        /// <summary>Stand-in: nothing is rendered headless, so there are no pixels to read and the texture keeps its own.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
         public Color GetPixel(int x, int y) => m_Pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c; }
