@@ -24,6 +24,11 @@ public class EventfulValue<T> : IEventfulValue<T>
 		_value = value;
 	}
 
+	/// <summary>
+	/// Reads the value, so an eventful value can stand where its value is expected.
+	/// </summary>
+	public static implicit operator T(EventfulValue<T> eventfulValue) => eventfulValue.Value;
+
 	public T Value
 	{
 		get => GetValue();

@@ -59,4 +59,6 @@ public class ModelName : IDisposable
         other != null && _full == other._full ? 0 : MatchesName(other) ? 1 : int.MaxValue;
 
     public override string ToString() => _full;
+
+    public static implicit operator string(ModelName name) => name?.ToString();
 }

@@ -88,6 +88,15 @@ public class StringSpliterator : IEnumerator<string>, IEnumerable<string>
 		return true;
 	}
 
+	/// <summary>
+	/// The whole text being split.
+	/// </summary>
+	public string Source => _input;
+
+	public static explicit operator string(StringSpliterator spliterator) => spliterator.Current;
+	public static bool operator ==(StringSpliterator spliterator, string text) => spliterator?.Current == text;
+	public static bool operator !=(StringSpliterator spliterator, string text) => !(spliterator == text);
+
 	object IEnumerator.Current => Current;
 	IEnumerator<string> IEnumerable<string>.GetEnumerator() => this;
 	IEnumerator IEnumerable.GetEnumerator() => this;

@@ -19,6 +19,13 @@ public abstract class OnceOffEvent<T> where T : Delegate
 		return UniqueCalls.Contains(call);
 	}
 
+	/// <summary>
+	/// Returns false when the call is queued already.
+	/// </summary>
+	public bool AddUnique(T call) => UniqueCalls.Add(call);
+
+	public bool Remove(T call) => UniqueCalls.Remove(call);
+
 	public void Clear()
 	{
 		UniqueCalls.Clear();
