@@ -2,6 +2,12 @@ using System;
 
 public static class DateTimePeriodExtensions
 {
+    /// <summary>
+    /// Where the date lies in the period: 0 at its start, 1 at its finish.
+    /// </summary>
+    public static double InverseLerp<T>(this T period, DateTime dateTime) where T : IDateTimePeriod
+        => DateTimePeriod.InverseLerp(period.StartDateTime, period.FinishDateTime, dateTime);
+
     public static TimeSpan GetSpan<T>(this T period) where T : IDateTimePeriod => period.FinishDateTime - period.StartDateTime;
 
     /// <summary>

@@ -59,7 +59,7 @@ public abstract class GlobalInstaller : VBMonoInstaller
         BindNewInstance<VBInstallerEvents>();
 
         // The setting is read once here, so later changes wait for the next install.
-        IEventService.LogEvents = TELSANIA.Common.LocalPrefs.Bool.Get("LogEvents", false);
+        IEventService.LogEvents = LocalPrefs.Bool.Get("LogEvents", false);
 
         BindNewInstance<LoginPrefs>();
         BindNewInstance<UserpilotAPI>();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using Lorsania.Unity;
 using System.Runtime.InteropServices;
 
 [StructLayout(LayoutKind.Sequential)]

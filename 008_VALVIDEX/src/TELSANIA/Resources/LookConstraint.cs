@@ -29,7 +29,7 @@ public abstract class LookConstraint : MonoBehaviour, IResourceConstraint
       var forwardVector = direction.ToVector3();
   
       // Target
-      var result = WorldLookConstraint.TryAdd(gameObject, name, weight, forwardVector);
+      LookConstraint result = WorldLookConstraint.TryAdd(gameObject, name, weight, forwardVector);
       if (result != null)
         return result;
   

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 8: the notifications view lists running and finished jobs with their status.</summary>
+public class NotificationsTests
+{
+    class View : MonoBehaviour, INotificationsView
+    {
+        public IReadOnlyList<IRootNotification> Shown;
+        public bool AllJobsToggle;
+        public OnceOffAction CallWhenEnabled { get; } = new OnceOffAction();
+        public event Action<bool> OnShowAllJobsToggled = delegate { };
+        public void SetContent(IReadOnlyList<IRootNotification> notifications) => Shown = notifications;
+        public void SetAllJobsToggleWithoutNotify(bool isOn) => AllJobsToggle = isOn;
+        public void ToggleAllJobs(bool isOn) => OnShowAllJobsToggled(isOn);
+    }
+
+    [Fact]
+    public void ViewListsActiveJobsWithTheirStepsAndAllJobsOnRequest()
+    {
+        var gameObject = new GameObject("notifications");
+        gameObject.SetActive(false);
+        var view = gameObject.AddComponent<View>();
+        var controller = new NotificationsViewController(view);
+        var delay = Notification.DeactivateDelay;
+        try
+        {
+            var running = Notifications.Create("Loading BIMs", NotificationStatus.Loading);
+            var step = running.AddSubNotification("Downloading");
+            var finished = Notifications.Create("Publish view");
+            finished.Set("Publish view", NotificationStatus.Success);
+            Notification.DeactivateDelay = TimeSpan.Zero;
+            finished.DeactivateAfterTime(clear: false);
+            step.Set("Downloaded", NotificationStatus.Completed);
+
+            // The hidden view is filled when it is shown.
+            view.CallWhenEnabled.InvokeAndClear();
+            Assert.Contains(running, view.Shown);
+            Assert.DoesNotContain(finished, view.Shown);
+            Assert.Equal(NotificationStatus.Completed, Assert.Single(running.SubNotifications).Status);
+            Assert.Same(running, step.Root);
+
+            view.ToggleAllJobs(true);
+            view.CallWhenEnabled.InvokeAndClear();
+            Assert.Contains(finished, view.Shown);
+            Assert.Equal(NotificationStatus.Success, finished.Status);
+
+            // A job deactivated with clear leaves even the list of all jobs.
+            running.DeactivateAfterTime();
+            view.CallWhenEnabled.InvokeAndClear();
+            Assert.DoesNotContain(running, view.Shown);
+        }
+        finally
+        {
+            Notification.DeactivateDelay = delay;
+            controller.Dispose();
+        }
+    }
+}
