@@ -87,7 +87,7 @@ public abstract class CoordinateConverter : IDisposable
 
     // If both already match within float tolerance, the transform is left untouched and its change
     // flag is not set.
-    if (Approximately(to.position, worldPosition) && Approximately(to.rotation, worldRotation))
+    if (Approximately(to.position, worldPosition) && Approximately(to.rotation, (Quaternion)worldRotation))
     {
       return;
     }

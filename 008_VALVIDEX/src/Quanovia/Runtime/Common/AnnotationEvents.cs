@@ -18,7 +18,7 @@ public abstract class AnnotationEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.Annotations;
+    public virtual Feature Feature => global::Features.Annotations;
     
     [JsonIgnore]
     public virtual string EventType => Type;

@@ -16,7 +16,7 @@ public abstract class MeasurementEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.Shapes;
+    public virtual Feature Feature => global::Features.Shapes;
     
     [JsonIgnore]
     public virtual string EventType => Type;
@@ -153,7 +153,7 @@ public class MeasurementRemoveData : MeasurementEventData
 /// </summary>
 public class MeasurementTransformData : BaseTransformData
 {
-    public override Feature Feature => Features.Shapes;
+    public override Feature Feature => global::Features.Shapes;
     /// <summary>
     /// Type and path are taken from MeasurementEventData so this class stays in step with it.
     /// </summary>

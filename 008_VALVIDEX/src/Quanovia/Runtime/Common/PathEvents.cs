@@ -15,7 +15,7 @@ public abstract class PathEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.Shapes;
+    public virtual Feature Feature => global::Features.Shapes;
     
     [JsonIgnore]
     public virtual string EventType => Type;
@@ -128,7 +128,7 @@ public class PathRemoveData : PathEventData
 /// </summary>
 public class PathTransformData : BaseTransformData
 {
-    public override Feature Feature => Features.Shapes;
+    public override Feature Feature => global::Features.Shapes;
     public override string  EventType => PathEventData.Type;
     public override string  EventPath => PathEventData.Paths.Transform;
     

@@ -15,7 +15,7 @@ public abstract class SelectionSetEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.SelectionSets;
+    public virtual Feature Feature => global::Features.SelectionSets;
     
     [JsonIgnore]
     public virtual string EventType => Type;

@@ -15,7 +15,7 @@ public abstract class SequenceEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.Sequences;
+    public virtual Feature Feature => global::Features.Sequences;
     
     [JsonIgnore]
     public virtual string EventType => Type;

@@ -16,7 +16,7 @@ public abstract class TooltipEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.Tooltips;
+    public virtual Feature Feature => global::Features.Tooltips;
     
     [JsonIgnore]
     public virtual string EventType => Type;

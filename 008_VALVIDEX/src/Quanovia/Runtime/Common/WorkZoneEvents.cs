@@ -15,7 +15,7 @@ public abstract class WorkZoneEventData : IEventData
     public abstract string EventPath { get; }
     
     [JsonIgnore]
-    public virtual Feature Feature => Features.Shapes;
+    public virtual Feature Feature => global::Features.Shapes;
     
     [JsonIgnore]
     public virtual string EventType => Type;
