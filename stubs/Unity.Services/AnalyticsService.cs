@@ -1,10 +1,8 @@
-// Stand-in for Unity.Services.Analytics.AnalyticsService: keeps whether data collection is on;
-// nothing is collected or sent.
+// Stand-in for Unity.Services.Analytics.AnalyticsService: nothing is collected or sent.
 namespace Unity.Services.Analytics
 {
     public interface IAnalyticsService
     {
-        bool IsCollecting { get; }
         void StartDataCollection();
     }
 
@@ -14,8 +12,7 @@ namespace Unity.Services.Analytics
 
         sealed class Service : IAnalyticsService
         {
-            public bool IsCollecting { get; private set; }
-            public void StartDataCollection() => IsCollecting = true;
+            public void StartDataCollection() { }
         }
     }
 }
