@@ -32,7 +32,6 @@ namespace Unity.Mathematics
         public static float length(float3 v) => MathF.Sqrt(dot(v, v));
         public static double length(double3 v) => Math.Sqrt(dot(v, v));
         public static float distancesq(float2 a, float2 b) => lengthsq(b - a);
-        public static float distancesq(float3 a, float3 b) => lengthsq(b - a);
 
         public static float3 normalize(float3 v) => v / length(v);
         public static double3 normalize(double3 v) => v / length(v);
@@ -40,10 +39,8 @@ namespace Unity.Mathematics
 
         public static float lerp(float a, float b, float t) => a + t * (b - a);
         public static float3 lerp(float3 a, float3 b, float t) => a + t * (b - a);
-        public static double3 lerp(double3 a, double3 b, double t) => a + t * (b - a);
 
         public static float2 mad(float2 a, float2 b, float2 c) => a * b + c;
-        public static float3 mad(float3 a, float3 b, float3 c) => a * b + c;
 
         public static quaternion mul(quaternion a, quaternion b)
         {
@@ -54,8 +51,6 @@ namespace Unity.Mathematics
                 p.w * q.z + p.x * q.y - p.y * q.x + p.z * q.w,
                 p.w * q.w - p.x * q.x - p.y * q.y - p.z * q.z);
         }
-
-        public static float3 mul(quaternion q, float3 v) => rotate(q, v);
 
         public static float3 rotate(quaternion q, float3 v)
         {
@@ -80,24 +75,12 @@ namespace Unity.Mathematics
         }
 
         public static float4 mul(float4x4 m, float4 v) => m.c0 * v.x + m.c1 * v.y + m.c2 * v.z + m.c3 * v.w;
-        public static float4x4 mul(float4x4 a, float4x4 b) => new float4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3));
         public static double4 mul(double4x4 m, double4 v) => m.c0 * v.x + m.c1 * v.y + m.c2 * v.z + m.c3 * v.w;
         public static double4x4 mul(double4x4 a, double4x4 b) => new double4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3));
 
         /// <summary>The point (p, 1) times the matrix, without the perspective divide.</summary>
         public static float3 transform(float4x4 m, float3 p) => mul(m, new float4(p, 1f)).xyz;
         public static double3 transform(double4x4 m, double3 p) => mul(m, new double4(p, 1d)).xyz;
-
-        public static float4x4 inverse(float4x4 m)
-        {
-            var r = Invert(new double[]
-            {
-                m.c0.x, m.c0.y, m.c0.z, m.c0.w, m.c1.x, m.c1.y, m.c1.z, m.c1.w,
-                m.c2.x, m.c2.y, m.c2.z, m.c2.w, m.c3.x, m.c3.y, m.c3.z, m.c3.w,
-            });
-            float4 C(int i) => new float4((float)r[i], (float)r[i + 1], (float)r[i + 2], (float)r[i + 3]);
-            return new float4x4(C(0), C(4), C(8), C(12));
-        }
 
         public static double4x4 inverse(double4x4 m)
         {
