@@ -89,11 +89,15 @@ namespace UnityEngine
         }
     }
 
-    static class Placeholders
+    /// <summary>Stand-in only: the blank objects given to null object fields when a script wakes.</summary>
+    public static class Placeholders
     {
         [ThreadStatic] static int s_Depth;
         /// <summary>Stand-in only: placeholders are made this many levels deep at most.</summary>
         internal const int MaxDepth = 3;
+
+        // "<MainInput>k__BackingField" (a [field: SerializeField] property) is named MainInput
+        static string FieldName(string n) => n.StartsWith("<") && n.IndexOf('>') > 0 ? n.Substring(1, n.IndexOf('>') - 1) : n;
 
         static bool PrefabLike(string fieldName)
         {
@@ -114,7 +118,7 @@ namespace UnityEngine
                 {
                     if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                     if (f.GetValue(mb) is Object cur && cur != null) continue;
-                    var v = Make(f.FieldType, f.Name, mb);
+                    var v = Make(f.FieldType, FieldName(f.Name), mb);
                     if (v != null) f.SetValue(mb, v);
                 }
             }
