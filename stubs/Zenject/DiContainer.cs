@@ -38,8 +38,6 @@ namespace Zenject
 
         public BindStatement<T> BindInterfacesAndSelfTo<T>() => AddBinding<T>(new[] { typeof(T) }.Concat(typeof(T).GetInterfaces()));
 
-        public BindStatement<T> BindInterfacesTo<T>() => AddBinding<T>(typeof(T).GetInterfaces());
-
         BindStatement<T> AddBinding<T>(IEnumerable<Type> contracts)
         {
             var binding = new Binding { ConcreteType = typeof(T) };
@@ -54,7 +52,7 @@ namespace Zenject
             return new BindStatement<T>(this, binding);
         }
 
-        public void QueueForInject(object instance)
+        internal void QueueForInject(object instance)
         {
             if (instance != null && !(instance is Delegate)) {
                 _queuedForInject.Add(instance);
@@ -62,7 +60,7 @@ namespace Zenject
         }
 
         /// <summary>Injects the queued instances and builds the NonLazy bindings.</summary>
-        public void ResolveRoots()
+        internal void ResolveRoots()
         {
             var queued = _queuedForInject.ToArray();
             _queuedForInject.Clear();
@@ -164,7 +162,7 @@ namespace Zenject
         // ---- building and injecting ----
 
         /// <summary>Constructs a plain C# type through its [Inject] or widest public constructor, then injects it.</summary>
-        public object Instantiate(Type concreteType)
+        internal object Instantiate(Type concreteType)
         {
             if (concreteType.IsAbstract || typeof(Component).IsAssignableFrom(concreteType)) {
                 throw new InvalidOperationException($"Can't construct '{concreteType}': bind it From an instance, method or component");

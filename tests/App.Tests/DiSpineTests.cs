@@ -4,8 +4,11 @@ using Xunit;
 using Zenject;
 
 /// <summary>The program's DI spine from 008: installers, scene events, InstallOnAwake, Injector.</summary>
-public class DiSpineTests
+public class DiSpineTests : IDisposable
 {
+    // A failed test leaves no injector behind for the next one.
+    public void Dispose() => (Injector.Instance as IDisposable)?.Dispose();
+
     public interface IClock { }
     public class Clock : IClock { }
     public interface IView { }
