@@ -109,10 +109,16 @@ namespace UnityEngine.UI
             bool expand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
             float pos = axis == 0 ? padding.left : padding.top;
             float inner = size - (axis == 0 ? padding.horizontal : padding.vertical);
+            // space left over after the preferred sizes goes to the controlled children by their flexible sizes
+            float Flexible(RectTransform k) => control ? Math.Max(LayoutUtility.GetFlexibleSize(k, axis), expand ? 1f : 0f) : 0f;
+            float preferredTotal = kids.Sum(k => (control ? Preferred(k, axis) : k.sizeDelta[axis]) + spacing) - (kids.Count > 0 ? spacing : 0f);
+            float flexibleTotal = kids.Sum(Flexible);
+            float perFlexible = flexibleTotal > 0f ? Math.Max(0f, inner - preferredTotal) / flexibleTotal : 0f;
             foreach (var k in kids)
             {
                 float s = control ? Preferred(k, axis) : k.sizeDelta[axis];
-                if (!along) { if (control && expand) s = inner; SetChildAlongAxis(k, axis, pos, s); continue; }
+                if (!along) { if (control && Flexible(k) > 0f) s = inner; SetChildAlongAxis(k, axis, pos, s); continue; }
+                s += Flexible(k) * perFlexible;
                 SetChildAlongAxis(k, axis, pos, s);
                 pos += s + spacing;
             }
