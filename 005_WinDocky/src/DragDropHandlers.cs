@@ -8,7 +8,11 @@ namespace WinDocky
         CantDrop,
         CanDrop,
         Dropping,
-        Dropped
+        Dropped,
+        Accept,
+        Drop,
+        Cancel,
+        Dragging
     }
 
     /// <summary>

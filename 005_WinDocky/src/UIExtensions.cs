@@ -164,7 +164,7 @@ namespace WinDocky
         /// Keeps a normalized rect within [border, 1 - border] with a size of at least 0.1. For
         /// example, border 0.05 and width 0.95 give width 0.9 at x 0.05.
         /// </summary>
-        public static Rect ClampNormalized(this Rect rect, float border)
+        public static Rect ClampNormalized(this Rect rect, float border = 0f)
         {
             var x = rect.x;
             var y = rect.y;
