@@ -107,7 +107,7 @@ namespace UnityEngine
             var type = mb.GetType();
             if (SerializedFields.IsStandIn(type)) return;
             SerializedFields.Normalize(mb);
-            if (s_Depth >= MaxDepth) return;
+            if (s_Depth >= MaxDepth || !PlaceholderFill.Enabled) return;
             s_Depth++;
             try
             {

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: a switch for the blank placeholders given to unset object fields at wake.
+namespace UnityEngine
+{
+    public static class PlaceholderFill
+    {
+        /// <summary>Stand-in only: while false, unset object fields stay null at wake, as in a scene or prefab that leaves
+        /// them unset (for callers that build their whole scene in code and rely on optional fields being null).</summary>
+        public static bool Enabled { get; set; } = true;
+    }
+}
