@@ -28,6 +28,12 @@ public class WinDockyAutoSaveTests
                 WinDockyScene.Set(autoSave, "ContentManager", root.GetComponent<TabContentManager>());
                 picker = WinDockyScene.Child(root, "Picker").gameObject.AddComponent<LayoutSelectorView>();
                 WinDockyScene.Set(picker, "LayoutSerializer", root.GetComponent<LayoutSerializer>());
+                WinDockyScene.Set(picker, "Dropdown", WinDockyScene.Child(picker.gameObject, "Dropdown").gameObject.AddComponent<TMP_Dropdown>());
+                var dialogue = PrefabAsset.Create("SaveDialogue", typeof(RectTransform)).AddComponent<SaveLayoutDialogue>();
+                WinDockyScene.Set(dialogue, "NameField", WinDockyScene.Child(dialogue.gameObject, "Name").gameObject.AddComponent<TMP_InputField>());
+                WinDockyScene.Set(dialogue, "SaveButton", WinDockyScene.Child(dialogue.gameObject, "Save").gameObject.AddComponent<UnityEngine.UI.Button>());
+                WinDockyScene.Set(dialogue, "CancelButton", WinDockyScene.Child(dialogue.gameObject, "Cancel").gameObject.AddComponent<UnityEngine.UI.Button>());
+                WinDockyScene.Set(picker, "SaveDialoguePrefab", dialogue);
             });
             string current = Path.Combine(CustomLayouts.DirectoryPath, LayoutAutoSave.Name + ".json");
             WindowGroupLayout Saved() => WindowGroupLayout.FromJson(File.ReadAllText(current));

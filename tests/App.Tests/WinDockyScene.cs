@@ -16,9 +16,12 @@ sealed class WinDockyScene : IDisposable
     public readonly LayoutManager Layout;
     public readonly DirectTabContentManager Contents;
     public readonly LayoutSerializer Serializer;
+    readonly bool _placeholders = PlaceholderFill.Enabled;
 
     public WinDockyScene(string[] contentIds, string rootWindowOnlyId = null, Action<GameObject> addBeforeWake = null)
     {
+        // Every reference the scene needs is set below; the optional ones stay null.
+        PlaceholderFill.Enabled = false;
         Root = new GameObject("Canvas", typeof(RectTransform));
         Root.SetActive(false);
         // Setting the mode sizes the canvas to the screen.
@@ -68,6 +71,7 @@ sealed class WinDockyScene : IDisposable
     {
         UnityEngine.Object.DestroyImmediate(Root);
         HeadlessPlayer.FlushDestroy();
+        PlaceholderFill.Enabled = _placeholders;
     }
 
     static void Assert(bool condition) => Xunit.Assert.True(condition);
