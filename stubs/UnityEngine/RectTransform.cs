@@ -22,10 +22,11 @@ namespace UnityEngine
 
         void Changed() { hasChanged = true; foreach (var c in gameObject.Live) if (c is MonoBehaviour mb && mb.m_Awoken) Lifecycle.Invoke(mb, "OnRectTransformDimensionsChange", null); }
 
-        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; Changed(); } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; Changed(); } }
+        // as in Unity, anchors and pivot move the rect: the anchored position is what stays
+        public Vector2 anchorMin { get => m_AnchorMin; set { var a = anchoredPosition; m_AnchorMin = value; anchoredPosition = a; } }
+        public Vector2 anchorMax { get => m_AnchorMax; set { var a = anchoredPosition; m_AnchorMax = value; anchoredPosition = a; } }
         public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; Changed(); } }
-        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; Changed(); } }
+        public Vector2 pivot { get => m_Pivot; set { var a = anchoredPosition; m_Pivot = value; anchoredPosition = a; } }
 
         Vector2 ParentSize => parent is RectTransform p ? p.rect.size : (GetComponent("Canvas") != null ? new Vector2(Screen.width, Screen.height) : Vector2.zero);
 
