@@ -5,7 +5,6 @@ using UnityEngine;
 using WinDocky;
 using Xunit;
 
-[Collection("Unity")]
 public class WinDockyAutoSaveTests
 {
     const string DefaultContent = "32a22be7-0e43-4644-9f26-a4777cc3c986";

@@ -3,7 +3,6 @@ using UnityEngine;
 using WinDocky;
 using Xunit;
 
-[Collection("Unity")]
 public class WinDockyLayoutTests
 {
     [Fact]

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using WinDocky;
 using Xunit;
 
-[Collection("Unity")]
 public class WinDockyPopupTests
 {
     /// <summary>

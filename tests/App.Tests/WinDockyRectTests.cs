@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using WinDocky;
 using Xunit;
 
-[Collection("Unity")]
 public class WinDockyRectTests
 {
     [Fact]
