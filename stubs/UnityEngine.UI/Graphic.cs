@@ -18,6 +18,12 @@ namespace UnityEngine.UI
             Placeholders.MapAbstract(typeof(MaskableGraphic), typeof(Image));
             Placeholders.MapAbstract(typeof(LayoutGroup), typeof(VerticalLayoutGroup));
             Placeholders.MapAbstract(typeof(HorizontalOrVerticalLayoutGroup), typeof(VerticalLayoutGroup));
+            // each frame's canvas update lays out every root canvas
+            Canvas.willRenderCanvases += () =>
+            {
+                foreach (var canvas in Object.FindObjectsOfType<Canvas>())
+                    if (canvas.isRootCanvas) LayoutRebuilder.ForceRebuildLayoutImmediate(canvas.transform as RectTransform);
+            };
         }
     }
 

@@ -94,6 +94,7 @@ namespace UnityEngine
             Context.RunPending();
             RunStarts();
             foreach (var mb in Running()) if (mb.isActiveAndEnabled && mb.m_Started) Lifecycle.Call(mb, "LateUpdate");
+            Canvas.ForceUpdateCanvases();   // the canvases' layout pass, as before Unity renders
             Coroutines.ResumeEndOfFrame();
             FlushDestroy();
             Input.EndFrame();
