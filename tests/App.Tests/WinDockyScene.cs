@@ -63,9 +63,9 @@ sealed class WinDockyScene : IDisposable
     }
 
     /// <summary>
-    /// Runs the UI layout, as the end of a frame would.
+    /// Runs a frame, whose canvas update lays the panels out.
     /// </summary>
-    public void RunLayout() => LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)Root.transform);
+    public void RunLayout() => HeadlessPlayer.Frame();
 
     public void Dispose()
     {
