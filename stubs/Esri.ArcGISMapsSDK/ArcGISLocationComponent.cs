@@ -17,7 +17,6 @@ namespace Esri.ArcGISMapsSDK.Components
         public enum SyncAction
         {
             None,
-            SurfaceAligned,
             SurfaceAlignedYawRespected
         }
 

@@ -28,16 +28,12 @@ namespace Esri.ArcGISMapsSDK.Components
 
     public enum MapExtentShapes
     {
-        Square,
-        Rectangle,
         Circle
     }
 
     public enum ArcGISSurfacePlacementMode
     {
         AbsoluteHeight,
-        RelativeToGround,
-        OnTheGround,
         DrapeRecalculateGeographic
     }
 
