@@ -14,8 +14,8 @@ using Brimeto.Technology.TrimBim.Tools;
 using UnityEngine.Networking;
 using Tekla.Common.Geometry;
 using Tekla.Common.Geometry.Algorithms;
-using glTFast.Export;
 using Vector3 = UnityEngine.Vector3;
+using Quaternion = UnityEngine.Quaternion;
 using RaycastHit = Brimeto.Technology.TrimBim.Unity.RaycastHit;
 
 public class TrimBimViewer : MonoBehaviour

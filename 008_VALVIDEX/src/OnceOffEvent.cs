@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pool = UnityEngine.Pool;
 
 public abstract class OnceOffEvent<T> where T : Delegate
 {
@@ -17,6 +16,19 @@ public abstract class OnceOffEvent<T> where T : Delegate
 	public bool Contains(T call)
 	{
 		return UniqueCalls.Contains(call);
+	}
+
+	/// <summary>
+	/// Queues the call; false when an equal call is already queued.
+	/// </summary>
+	public bool AddUnique(T call)
+	{
+		return UniqueCalls.Add(call);
+	}
+
+	public bool Remove(T call)
+	{
+		return UniqueCalls.Remove(call);
 	}
 
 	public void Clear()

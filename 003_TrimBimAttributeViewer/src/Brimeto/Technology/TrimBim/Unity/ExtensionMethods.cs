@@ -10,6 +10,7 @@ using System.Linq;
 
 namespace Brimeto.Technology.TrimBim.Unity
 {
+    using TriangleMesh = Tekla.Common.Geometry.Shapes.Zkit.TriangleMesh; // not the model's Brimeto.Technology.TrimBim.TriangleMesh
     /// <summary>
     /// Extension methods that turn a FacetedBRep into a TriangleMesh, plus triangle count estimates
     /// used to size buffers.

@@ -4,6 +4,7 @@ using Tekla.Common.Geometry.Shapes.Zkit;
 
 namespace Brimeto.Technology.TrimBim.Unity
 {
+    using TriangleMesh = Tekla.Common.Geometry.Shapes.Zkit.TriangleMesh; // not the model's Brimeto.Technology.TrimBim.TriangleMesh
     /// <summary>
     /// Wraps a TriangleMesh and exposes its lists directly, so changes made through these
     /// properties reach the wrapped mesh.

@@ -2,7 +2,6 @@ using Tekla.Common.Geometry;
 using System.Collections.Generic;
 using System;
 using Brimeto.Technology.TrimBim.Alignment;
-using Brimeto.Technology.TrimBim.Solid;
 using Brimeto.Technology.TrimBim.Tools;
 using System.Collections.Concurrent;
 
