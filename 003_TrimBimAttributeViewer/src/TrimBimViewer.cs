@@ -183,7 +183,7 @@ public class TrimBimViewer : MonoBehaviour
             }
         }
         // Note: Application.platform == RuntimePlatform.OSXEditor is not defined until Unity 2017.3
-        else if (Application.isEditor || Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsPlayer)
+        else if (Application.isEditor || Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.LinuxPlayer)
         {
             bytes = File.ReadAllBytes(fileNames[index]);
         }else if(Application.platform == RuntimePlatform.Android)
