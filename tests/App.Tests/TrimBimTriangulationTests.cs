@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Linq;
+using Brimeto.Technology.TrimBim.Unity;
+using Tekla.Common.Geometry;
+using Tekla.Common.Geometry.Shapes;
+using Xunit;
+
+namespace App.Tests
+{
+    public class TrimBimTriangulationTests
+    {
+        [Fact]
+        public void FacetedBRepWithHole_TriangulatesSmoothAndFast_ToTheFaceLessTheHole()
+        {
+            // A 4 x 4 face in the XY plane (counter-clockwise, so +Z) with a 1 x 1 hole.
+            var brep = new FacetedBRep(new[]
+                {
+                    new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 4, 0), new Vector3(0, 4, 0),
+                    new Vector3(1, 1, 0), new Vector3(2, 1, 0), new Vector3(2, 2, 0), new Vector3(1, 2, 0),
+                },
+                new[] { new[] { 0, 1, 2, 3 } },
+                new Dictionary<int, int[][]> { { 0, new[] { new[] { 4, 7, 6, 5 } } } });
+
+            foreach (var mesh in new[] { brep.CreateTriangleMeshSmooth(null), brep.CreateTriangleMeshFast(null) })
+            {
+                Vector3 At(ushort corner) { var v = mesh.Vertices[mesh.Corners[corner].VertexIndex]; return new Vector3(v.X, v.Y, v.Z); }
+                var normals = mesh.Triangles.Select(t => (At(t.V1) - At(t.V0)).Cross(At(t.V2) - At(t.V0))).ToList();
+
+                Assert.Equal(8, mesh.Triangles.Count);
+                Assert.Equal(15.0, normals.Sum(n => n.Length) / 2, 5);
+                Assert.All(normals, n => Assert.True(n.Z > 0));
+                Assert.All(mesh.Corners, c => Assert.Equal(1f, mesh.Normals[c.NormalIndex].Z, 5));
+            }
+        }
+    }
+}

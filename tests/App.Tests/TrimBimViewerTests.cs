@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Brimeto.Technology.TrimBim;
+using UnityEngine;
+using UnityEngine.XR;
+using Viewer;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// 003's viewer program as its start builds it (ViewerScene) on the sample model, driven by the
+    /// start's typed commands (ViewerCommands).
+    /// </summary>
+    public class TrimBimViewerTests
+    {
+        /// <summary>The viewer scene on the sample .trb, loaded; it keeps the log and the HUD texts seen.</summary>
+        sealed class LoadedViewer : IDisposable
+        {
+            public readonly ViewerScene Scene;
+            readonly List<string> log = new List<string>();
+            public readonly List<string> HudTexts = new List<string>();
+            readonly string file = Path.Combine(Path.GetTempPath(), $"viewer-{Guid.NewGuid():N}.trb");
+
+            public LoadedViewer(Action<TrimBimViewer> settings = null)
+            {
+                File.WriteAllBytes(file, SampleModel.Build());
+                Application.logMessageReceivedThreaded += OnLog;
+                HeadlessPlayer.AfterFrame += OnFrame;
+                Scene = ViewerScene.Build(file);
+                settings?.Invoke(Scene.Viewer);
+                Assert.True(Scene.RunUntilLoaded());
+            }
+
+            void OnLog(string message, string stack, LogType type) { lock (log) log.Add(type + ": " + message); }
+            void OnFrame() { var text = Scene?.Hud.GetComponent<TextMesh>().text; if (text != null && !HudTexts.Contains(text)) HudTexts.Add(text); }
+            public string Log { get { lock (log) return string.Join("\n", log); } }
+            public void ClearLog() { lock (log) log.Clear(); }
+
+            public GameObject ModelRoot => GameObject.Find("modelroot 0");
+
+            /// <summary>The screen point of a point given in the sample's model coordinates (Z up, centred on its box centre 6, 4, 1.35).</summary>
+            public Vector3 ScreenPoint(double x, double y, double z) => Scene.Camera.WorldToScreenPoint(
+                Scene.Viewer.GetModelTransform().TransformPoint(new Vector3((float)(x - 6), (float)(z - 1.35), (float)(y - 4))));
+
+            public static void Run(FormattableString command) => ViewerCommands.Run(command.ToString(CultureInfo.InvariantCulture));
+
+            public void Dispose()
+            {
+                Scene.Dispose();
+                HeadlessPlayer.AfterFrame -= OnFrame;
+                Application.logMessageReceivedThreaded -= OnLog;
+                File.Delete(file);
+            }
+        }
+
+        static int Triangles(GameObject root) => root.GetComponentsInChildren<MeshFilter>()
+            .Select(f => f.sharedMesh).Where(m => m.GetTopology(0) == MeshTopology.Triangles).Sum(m => m.triangles.Length / 3);
+
+        [Fact]
+        public void Load_MakesModelRootOfBatchedAndLineMeshes_WithProgressOnTheHud()
+        {
+            using var v = new LoadedViewer();
+
+            var meshes = v.ModelRoot.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh).ToList();
+            var batches = meshes.Where(m => m.GetTopology(0) == MeshTopology.Triangles).ToList();
+            // Slab, four columns and the wall with its window: six instances in fewer batches.
+            Assert.InRange(batches.Count, 1, 5);
+            Assert.Equal(12 + 4 * 12 + 32, Triangles(v.ModelRoot));
+            Assert.Contains(meshes, m => m.GetTopology(0) == MeshTopology.Lines && m.GetIndices(0).Length == 8);
+            Assert.Contains("0%", v.HudTexts);
+            Assert.Equal("", v.Scene.Hud.GetComponent<TextMesh>().text);
+            Assert.DoesNotContain("Exception", v.Log);
+        }
+
+        [Fact]
+        public void Click_PicksAndHighlightsTheObject_AndLogsItsIdentifierAndPropertySets_EmptySpacePicksNothing()
+        {
+            using var v = new LoadedViewer();
+            Material Highlight() => v.ModelRoot.GetComponentsInChildren<MeshRenderer>().Select(r => r.sharedMaterial).FirstOrDefault(m => m == v.Scene.Viewer.selectedMaterial);
+
+            var wall = v.ScreenPoint(3, 7.8, 1.5);
+            LoadedViewer.Run($"click {wall.x} {wall.y}");
+            Assert.Contains("GUID (IFC): " + new GuidIdentifier(SampleModel.Id(6)).AsIfcString(), v.Log);
+            Assert.Contains("Pset_Wall\n\tName, Wall with window\n\tHeight, 3000 mm", v.Log);
+            Assert.NotNull(Highlight());
+
+            v.ClearLog();
+            LoadedViewer.Run($"click 960 1070");
+            Assert.DoesNotContain("GUID", v.Log);
+            Assert.Null(Highlight());
+        }
+
+        [Fact]
+        public void Mouse_OrbitsAroundTheFocusPoint_PansSideways_AndWheelZoomsIn()
+        {
+            using var v = new LoadedViewer();
+            var root = v.Scene.CameraRoot.transform;
+            var p = v.ScreenPoint(3, 7.8, 1.5);
+            var ray = v.Scene.Camera.ScreenPointToRay(p);
+            Assert.True(v.Scene.Viewer.GetControllerFocusDetails(ray.origin, ray.origin + ray.direction, out var focus));
+            var start = root.position;
+
+            LoadedViewer.Run($"drag 0 {p.x} {p.y} 5 0 3");
+            Assert.True((root.position - start).magnitude > 0.1f);
+            Assert.Equal((start - focus.Item1).magnitude, (root.position - focus.Item1).magnitude, 3);
+
+            start = root.position;
+            var forward = root.forward;
+            LoadedViewer.Run($"drag 2 {p.x} {p.y} 1 1 2");
+            Assert.True((root.position - start).magnitude > 0.1f);
+            Assert.Equal(0f, Vector3.Dot(root.position - start, forward), 3);
+
+            p = v.ScreenPoint(3, 7.8, 1.5);
+            var distance = (root.position - focus.Item1).magnitude;
+            LoadedViewer.Run($"scroll {p.x} {p.y} 3");
+            Assert.True((root.position - focus.Item1).magnitude < distance - 0.1f);
+        }
+
+        [Fact]
+        public void Keys_FlyForward_FasterWithShift_UpWithE_AndTurnWithX()
+        {
+            using var v = new LoadedViewer();
+            var root = v.Scene.CameraRoot.transform;
+            var start = root.position;
+            var forward = v.Scene.Camera.transform.forward;
+
+            // 3 units a second times the model size factor 10 at 30 frames a second: one unit a frame.
+            ViewerCommands.Run("key w 3");
+            Assert.Equal(3f, Vector3.Dot(root.position - start, forward), 3);
+            start = root.position;
+            ViewerCommands.Run("key leftshift+w 3");
+            Assert.Equal(6f, Vector3.Dot(root.position - start, forward), 3);
+            start = root.position;
+            ViewerCommands.Run("key e 2");
+            Assert.Equal(2f, root.position.y - start.y, 3);
+            ViewerCommands.Run("key x 3");
+            Assert.Equal(3f, Vector3.Angle(forward, v.Scene.Camera.transform.forward), 2);
+        }
+
+        [Fact]
+        public void SmallObjects_StreamInNearTheCamera_WithinTheTriangleBudget_AndUndrawnVerticesArePruned()
+        {
+            // Room for a few of the twelve bolts (12 triangles each) beside the 92 of the large objects.
+            using var v = new LoadedViewer(viewer => viewer.MaxTrianglesTotal = 92 + 40);
+            Assert.Equal(92, Triangles(v.ModelRoot));
+
+            ViewerCommands.Run("key w 7");
+            ViewerCommands.Run("frames 60");
+            Assert.Contains("Small objects created", v.Log);
+            // No mesh is made once the budget is reached; the last one made may pass it, but not all bolts come.
+            Assert.InRange(Triangles(v.ModelRoot), 93, 92 + 12 * 12 - 1);
+
+            ViewerCommands.Run("frames 1000");
+            Assert.Contains("Pruned instances: ", v.Log);
+        }
+
+        [Fact]
+        public void F8_WithNoOpenVRDeviceListed_LeavesTheDesktopModeOn()
+        {
+            using var v = new LoadedViewer();
+            var offset = v.Scene.CameraRoot.transform.Find("CameraOffset").position;
+
+            ViewerCommands.Run("key f8");
+            ViewerCommands.Run("frames 3");
+
+            Assert.False(v.Scene.XR.IsVRSupported());
+            Assert.False(v.Scene.XR.IsVRModeEnabled());
+            Assert.False(XRSettings.enabled);
+            Assert.True(v.Scene.Orbit.enabled);
+            Assert.Equal(offset, v.Scene.CameraRoot.transform.Find("CameraOffset").position);
+        }
+    }
+}
