@@ -20,15 +20,17 @@ namespace Viewer
         public MouseOrbit Orbit;
         public KeyboardController Keyboard;
         public XRManager XR;
+        RuntimePlatform platform;
+        float fixedStep;
 
         public static ViewerScene Build(params string[] fileNames)
         {
+            var s = new ViewerScene { platform = Application.platform, fixedStep = HeadlessPlayer.FixedStep };
             // The player reports the platform it runs on.
             if (OperatingSystem.IsLinux()) Application.platform = RuntimePlatform.LinuxPlayer;
             HeadlessPlayer.FixedStep = 1f / 30f;
             RunInitializers(false);
 
-            var s = new ViewerScene();
             s.CameraRoot = new GameObject("CameraRoot");
             s.CameraRoot.SetActive(false);
             var offset = new GameObject("CameraOffset");
@@ -72,7 +74,12 @@ namespace Viewer
         }
 
         /// <summary>Quits: OnApplicationQuit (the viewer releases its models), then every object goes.</summary>
-        public void Dispose() => HeadlessPlayer.Shutdown();
+        public void Dispose()
+        {
+            HeadlessPlayer.Shutdown();
+            Application.platform = platform;
+            HeadlessPlayer.FixedStep = fixedStep;
+        }
 
         /// <summary>Runs frames until every model has its "modelroot N" object and the HUD progress is cleared.</summary>
         public bool RunUntilLoaded(int maxFrames = 20000)
