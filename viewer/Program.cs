@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using UnityEngine;
 
 namespace Viewer
 {
@@ -29,8 +32,15 @@ namespace Viewer
             if (!scene.RunUntilLoaded())
                 Console.WriteLine("The models did not finish loading.");
             Console.WriteLine(ViewerCommands.Help);
-            string line;
-            while ((line = Console.ReadLine()) != null && ViewerCommands.Run(line)) { }
+            // Frames run on while no command is typed, as in the player.
+            var lines = new BlockingCollection<string>();
+            new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+            while (true)
+            {
+                if (lines.TryTake(out var line, 15)) { if (!ViewerCommands.Run(line)) break; }
+                else if (lines.IsCompleted) break;
+                HeadlessPlayer.Frame();
+            }
             return 0;
         }
     }

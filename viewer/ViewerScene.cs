@@ -70,7 +70,11 @@ namespace Viewer
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
                 .Where(x => x.a != null && (x.a.loadType == RuntimeInitializeLoadType.AfterSceneLoad) == afterSceneLoad)
                 .OrderByDescending(x => x.a.loadType);
-            foreach (var (m, _) in methods) m.Invoke(null, null);
+            foreach (var (m, _) in methods)
+            {
+                try { m.Invoke(null, null); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         /// <summary>Quits: OnApplicationQuit (the viewer releases its models), then every object goes.</summary>

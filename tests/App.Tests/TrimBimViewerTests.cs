@@ -31,6 +31,7 @@ namespace App.Tests
                 Application.logMessageReceivedThreaded += OnLog;
                 HeadlessPlayer.AfterFrame += OnFrame;
                 Scene = ViewerScene.Build(file);
+                ClearLog();
                 settings?.Invoke(Scene.Viewer);
                 Assert.True(Scene.RunUntilLoaded());
             }
@@ -149,13 +150,11 @@ namespace App.Tests
             Assert.Equal(92, Triangles(v.ModelRoot));
 
             ViewerCommands.Run("key w 7");
-            ViewerCommands.Run("frames 60");
-            Assert.Contains("Small objects created", v.Log);
+            Assert.True(HeadlessPlayer.RunUntil(() => v.Log.Contains("Small objects created"), 5000, 1));
             // No mesh is made once the budget is reached; the last one made may pass it, but not all bolts come.
             Assert.InRange(Triangles(v.ModelRoot), 93, 92 + 12 * 12 - 1);
 
-            ViewerCommands.Run("frames 1000");
-            Assert.Contains("Pruned instances: ", v.Log);
+            Assert.True(HeadlessPlayer.RunUntil(() => v.Log.Contains("Pruned instances: "), 3000, 0));
         }
 
         [Fact]
