@@ -67,6 +67,7 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static readonly List<Touch> s_Touches = new List<Touch>();
         static Vector3 s_MousePosition;
+        static Vector2 s_MouseDelta;
         static Vector2 s_Scroll;
         static string s_InputString = "";
 
@@ -116,6 +117,8 @@ namespace UnityEngine
                 case "Horizontal": return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
                 case "Vertical": return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
                 case "Mouse ScrollWheel": return s_Scroll.y * 0.1f;
+                case "Mouse X": return s_MouseDelta.x * 0.1f;
+                case "Mouse Y": return s_MouseDelta.y * 0.1f;
                 default: return 0f;
             }
         }
@@ -157,7 +160,7 @@ namespace UnityEngine
         public static void ReleaseKey(KeyCode key) { if (s_Held.Remove(key)) s_Up.Add(key); }
         /// <summary>Stand-in only: the key goes down this frame and up the next.</summary>
         public static void TapKey(KeyCode key) { PressKey(key); s_ReleaseNext.Add(key); }
-        public static void SetMousePosition(Vector3 position) => s_MousePosition = position;
+        public static void SetMousePosition(Vector3 position) { s_MouseDelta += (Vector2)(position - s_MousePosition); s_MousePosition = position; }
         public static void SetScroll(Vector2 delta) => s_Scroll = delta;
         public static void SetAxis(string axis, float value) => s_Axes[axis] = value;
         public static void SetInputString(string s) => s_InputString = s ?? "";
@@ -180,6 +183,7 @@ namespace UnityEngine
             foreach (var k in s_ReleaseNext) ReleaseKey(k);
             s_ReleaseNext.Clear();
             s_Scroll = Vector2.zero;
+            s_MouseDelta = Vector2.zero;
             s_InputString = "";
         }
     }

@@ -22,6 +22,20 @@ namespace UnityEngine
             so.Wake();
             return so;
         }
+        internal override void DestroyNow()
+        {
+            if (m_Destroyed) return;
+            Invoke("OnDisable");
+            Invoke("OnDestroy");
+            m_Destroyed = true;
+        }
+        internal override Object CloneAsset()
+        {
+            var copy = (ScriptableObject)base.CloneAsset();
+            copy.Wake();
+            return copy;
+        }
+
         internal void Wake()
         {
             Invoke("Awake");
