@@ -142,6 +142,7 @@ namespace UnityEngine
 
         internal static Object Make(Type t, string fieldName, MonoBehaviour owner)
         {
+            if (t.IsAbstract && !s_Concrete.ContainsKey(t)) System.Runtime.CompilerServices.RuntimeHelpers.RunModuleConstructor(t.Module.ModuleHandle);
             if (t.IsAbstract && !s_Concrete.TryGetValue(t, out t)) return null;
             if (t == typeof(Object)) return null;
             bool prefab = PrefabLike(fieldName);
