@@ -70,9 +70,9 @@ namespace Player
         {
             bool submit = text.EndsWith("\n");
             text = text.TrimEnd('\n');
-            var tmp = go.GetComponentInChildren<TMP_InputField>();
+            var tmp = go.GetComponentInChildren<TMP_InputField>() ?? go.GetComponentInParent<TMP_InputField>();
             if (tmp != null) { tmp.text = ""; tmp.SimulateTyping(text, submit); return; }
-            var field = go.GetComponentInChildren<InputField>();
+            var field = go.GetComponentInChildren<InputField>() ?? go.GetComponentInParent<InputField>();
             if (field != null) { field.text = ""; field.SimulateTyping(text, submit); return; }
             throw new ArgumentException($"'{go.name}' has no input field");
         }
