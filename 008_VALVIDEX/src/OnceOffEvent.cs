@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pool = UnityEngine.Pool;
 
 public abstract class OnceOffEvent<T> where T : Delegate
 {
@@ -20,11 +19,17 @@ public abstract class OnceOffEvent<T> where T : Delegate
 	}
 
 	/// <summary>
-	/// Returns false when the call is queued already.
+	/// Queues the call; false when an equal call is already queued.
 	/// </summary>
-	public bool AddUnique(T call) => UniqueCalls.Add(call);
+	public bool AddUnique(T call)
+	{
+		return UniqueCalls.Add(call);
+	}
 
-	public bool Remove(T call) => UniqueCalls.Remove(call);
+	public bool Remove(T call)
+	{
+		return UniqueCalls.Remove(call);
+	}
 
 	public void Clear()
 	{
