@@ -9,6 +9,13 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
+    static class ModuleInit
+    {
+        /// <summary>Placeholders for TMP_Text fields are TextMeshProUGUI labels.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => Placeholders.MapAbstract(typeof(TMP_Text), typeof(TextMeshProUGUI));
+    }
+
     public enum TextAlignmentOptions
     {
         TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
