@@ -8,6 +8,11 @@ using System.Threading.Tasks;
 public class TestEventService : IEventService
 {
     public readonly IAuthenticationApi AuthApi;
+
+    public TestEventService(IAuthenticationApi authApi)
+    {
+        AuthApi = authApi;
+    }
     private ulong _receivedEvents;
 
     public event EventReceivedDelegate OnEventReceived;

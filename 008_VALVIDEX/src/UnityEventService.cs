@@ -21,6 +21,21 @@ public class UnityEventService : IEventService, IDisposable
     private string _currentProject;
     
     ISet<object> IEventService.PauseSet { get; set; }
+
+    /// <summary>
+    /// Takes the chosen tenant's id and hub connection, the tooltip tenant's hub connection and the
+    /// main sign-in, as the global installer binds them.
+    /// </summary>
+    public UnityEventService(ICurrentTenantIdProvider tenantId, IMainToken authApi, IOfflineMode offlineMode, IGlobalCoroutineRunner coroutines,
+        ITooltipTenantEventSignalR tooltipSignalR, ICurrentTenantEventSignalR tenantSignalR)
+    {
+        TenantId = tenantId;
+        AuthApi = authApi;
+        OfflineMode = offlineMode;
+        Coroutines = coroutines;
+        TooltipSignalR = tooltipSignalR;
+        TenantSignalR = tenantSignalR;
+    }
     
     private EventsAPI API => LorsaniaCloud.EventsAPI;
 
