@@ -2,7 +2,6 @@ using System;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using HiddenMonk.U3DRTG;
 using Lorsania;
-using Lorsania.Common;
 
 public class ActiveArView : EventfulValue<ArView>, IActiveArView
 {

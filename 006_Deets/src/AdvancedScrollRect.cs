@@ -1,4 +1,3 @@
-using Lorsania.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;

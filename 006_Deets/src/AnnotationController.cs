@@ -585,6 +585,8 @@ public partial class AnnotationController : IDisposable
         }
     }
 
+    public interface IObjectSelection : ITypedSelection<AnnotationPC> { }
+
     public class ObjectSelection : TypedSelection<AnnotationPC>, IObjectSelection
     {
         public ObjectSelection(ISelection selection) : base(selection){ }

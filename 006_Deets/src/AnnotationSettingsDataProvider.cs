@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using LorviMex.Model.Data;
-using LorviMex.Model.Proxy;
 
 public class AnnotationSettingsDataProvider : IInspectorDataProvider, System.IDisposable
 {

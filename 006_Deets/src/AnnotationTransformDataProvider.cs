@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using VALVIDEX.Placement;
-using TrimBim.Double;
-using GalvaBex.Unity;
 
 public class AnnotationTransformDataProvider : TransformablesDataProvider, IInspectorDataProvider
 {

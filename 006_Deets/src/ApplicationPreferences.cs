@@ -1,4 +1,4 @@
-using LocalPrefs;
+using static LocalPrefs;
 using UnityEngine;
 
 /// <summary>

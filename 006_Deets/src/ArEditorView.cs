@@ -1,5 +1,4 @@
 using System;
-using Lorsania.Components;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

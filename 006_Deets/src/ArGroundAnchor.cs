@@ -1,4 +1,3 @@
-using VBForce;
 
 public interface IArGroundAnchor : ISelectable
 {

@@ -1,7 +1,5 @@
-using VALVIDEX.DI;
 using VALVIDEX.Utility;
 using UnityEngine;
-using VBForce;
 using Zenject;
 
 /// <summary>

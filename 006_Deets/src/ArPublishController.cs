@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lorsania;
-using Lorsania.Common;
-using Lorsania.Common.Versioning;
 using Lorsania.Unity;
-using Lorsania.Unity.Core;
-using Lorsania.Unity.InputFields;
 using UnityEngine;
 using UnityEngine.Networking;
 

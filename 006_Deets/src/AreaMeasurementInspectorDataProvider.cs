@@ -1,4 +1,3 @@
-using Assets.Scripts.InspectorView.Features.Measurements;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

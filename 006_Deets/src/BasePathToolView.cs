@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using VALVIDEX.Utility;
-using VALVIDEX.Unity;
 
 /// <summary>
 /// Line view of a path shape: draws the positions with a LineRenderer, places a pooled marker on

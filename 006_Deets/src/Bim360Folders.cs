@@ -1,4 +1,3 @@
-using VALVIDEX.BaseClass.Model;
 using VALVIDEX.Model.Forge.DataManagement;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using VALVIDEX.Model.Forge.DataManagement;
-using GalvaBex.SuperScrollRect;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lorsania.Common;
 using UnityEngine;
 
 /// <summary>

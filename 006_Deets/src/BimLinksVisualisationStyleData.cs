@@ -1,6 +1,5 @@
 using Deets;
 using VALVIDEX;
-using VALVIDEX.Map;
 using UnityEngine;
 using UnityEngine.Events;
 using Zenject;

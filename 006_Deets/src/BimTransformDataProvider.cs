@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using VALVIDEX.Placement;
-using TrimBim.Double;
 
 public class BimTransformDataProvider : TransformablesDataProvider, IInspectorDataProvider
 {

@@ -1,5 +1,4 @@
 using System;
-using Lorsania.Programme;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using VALVIDEX.Controller;
 using TELSANIA.Constants;
-using VB.Features;
 using ProgrammeDatabase;
 
 public class BudgetViewController : DynamicInfoViewController

@@ -1,7 +1,6 @@
 using RuntimeGizmos;
 using System;
 using UnityEngine;
-using RuntimeGizmos.Utils;
 
 // Moves the target with the arrow keys.
 public sealed class BumpInputController : IDisposable, IKeyInputHandler

@@ -1,7 +1,6 @@
 using System;
 using Esri.ArcGISMapsSDK.Components;
 using JetBrains.Annotations;
-using Lorsania.Rendering;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;

@@ -1,5 +1,4 @@
 using System;
-using VALVIDEX.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

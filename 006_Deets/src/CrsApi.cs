@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using LorsaniaCloud;
 using UnityEngine;
 using UnityEngine.Networking;
 using Zenject;

@@ -1,4 +1,3 @@
-using Lorsania.Programme;
 using TMPro;
 using UnityEngine;
 

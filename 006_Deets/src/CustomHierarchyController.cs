@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TrimBim.Unity;
 
 /// <summary>
 /// Lets a user choose an ordered list of properties and rebuilds a parent node's children as nested

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Welmerex;
 
 /// <summary>
 /// Base for one file-source browser. Breadcrumb, API, importables and loading set are static, so

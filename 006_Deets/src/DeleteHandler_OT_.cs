@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Lorsania.Linq;
 using Zenject;
 
 public interface IDeleteHandler<T> where T : ISelectable

@@ -1,4 +1,3 @@
-using Esri.Samples.AttributeFilterReactiveList;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;

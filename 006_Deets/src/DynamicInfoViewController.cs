@@ -1,4 +1,3 @@
-using VB.Features;
 using System;
 using VALVIDEX.Controller;
 

@@ -11,8 +11,6 @@ using Esri.GameEngine.Geometry;
 using Esri.GameEngine.Map;
 using Esri.HPFramework;
 using HiddenMonk.UnityRouteToGround.Runtime;
-using Lorsania.ProjectManagement;
-using LorsaniaBIM.Extensions;
 using UnityEngine;
 
 public class GisLayerController : IArcGisLayerController, IGisLayerController, IDisposable

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Lorsania;
-using Lorsania.InputManager;
-using Lorsania.Programme;
 using VALVIDEX.Utility;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Lorsania.Unity.Core;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Lorsania.Common;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using TbUI;
 using UnityEngine;
 using VALVIDEX.Controller;
 using TMPro;

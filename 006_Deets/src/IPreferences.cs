@@ -1,4 +1,4 @@
-using LocalPrefs;
+using static LocalPrefs;
 
 /// <summary>
 /// Per-user settings kept locally, each exposed as an ILocalPref.

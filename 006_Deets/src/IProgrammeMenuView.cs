@@ -1,7 +1,6 @@
 using System;
 using Deets;
 using VALVIDEX.Controller;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Programme menu buttons and their events.

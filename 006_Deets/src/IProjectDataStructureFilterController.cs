@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Drives the project data structure filter editor.

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Menu bar events for the project.

@@ -1,4 +1,3 @@
-using VB.Common;
 using TELSANIA.Resources;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using VALVIDEX.Controller;
-using VB.Common;
 using TELSANIA.Resources;
 
 /// <summary>

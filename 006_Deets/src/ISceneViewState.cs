@@ -1,6 +1,5 @@
 using Deets;
 using VALVIDEX.Controller;
-using VB.Controllers;
 using TELSANIA.Resources;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using VB.Common;
 using VALVIDEX.Controller;
 using UnityEngine;
 using Deets;

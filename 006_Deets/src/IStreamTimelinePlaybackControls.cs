@@ -1,5 +1,5 @@
 using System;
-using LocalPrefs;
+using static LocalPrefs;
 
 /// <summary>
 /// Playback settings; direction, repeat and speed are stored as local preferences so they persist.

@@ -1,6 +1,5 @@
 using System;
 using Deets;
-using TELSANIA.Resources.ResourceData;
 
 /// <summary>
 /// Slider that drives an animation value, either continuous or in fixed steps.

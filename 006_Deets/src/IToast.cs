@@ -1,5 +1,4 @@
 using System;
-using LorsaniaConfiguration;
 
 /// <summary>
 /// Raised for each toast; IsMuted is kept as a local preference.

@@ -1,4 +1,4 @@
-using LocalPrefs;
+using static LocalPrefs;
 
 /// <summary>
 /// Local preferences: the saved local and default states, and which parts are restored.

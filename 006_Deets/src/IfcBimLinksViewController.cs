@@ -1,4 +1,3 @@
-using VALVIDEX.Gantt;
 using System.Collections.Generic;
 
 /// <summary>

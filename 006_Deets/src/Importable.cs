@@ -1,9 +1,7 @@
 using UnityEngine;
 using Esri.GameEngine.Geometry;
 using VALVIDEX.Model.Forge.DataManagement;
-using VALVIDEX.Widget;
 using VALVIDEX.Utility;
-using VALVIDEX.Layers;
 using Lorsania;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System.IO;
 using VALVIDEX.Model.Forge.DataManagement;
-using VALVIDEX.Widget;
 using VALVIDEX.Utility;
-using VALVIDEX.Layers;
 using Lorsania;
 
 public class ImportableModel : Importable

@@ -1,9 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 using VALVIDEX.Model.Forge.DataManagement;
-using VALVIDEX.Widget;
 using VALVIDEX.Utility;
-using VALVIDEX.Layers;
 using Lorsania;
 
 public class ImportableModelBim : ImportableModel

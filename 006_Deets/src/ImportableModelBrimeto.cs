@@ -1,5 +1,4 @@
 using System.IO;
-using VALVIDEX.Widget;
 using System.Collections.Generic;
 using VALVIDEX.Utility;
 using Lorsania;

@@ -1,6 +1,5 @@
 using VALVIDEX.Utility;
 using Lorsania;
-using Projects;
 
 /// <summary>
 /// An importable associated with Lorsania data.

@@ -1,5 +1,4 @@
 using System;
-using VALVIDEX.Layers;
 using Lorsania;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using VALVIDEX.DevSupport;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lorsania.Common;
 
 /// <summary>
 /// Bridges the live marker list and a caller's copy of it, reporting changes as cloned lists so the

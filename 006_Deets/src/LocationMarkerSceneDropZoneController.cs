@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Esri.ArcGISMapsSDK.Components;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using VALVIDEX.Utility;
-using Lorsania.Unity.Core;
 using Unity.Mathematics;
 using UnityEngine;
 

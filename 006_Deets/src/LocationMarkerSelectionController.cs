@@ -1,5 +1,4 @@
 using System;
-using Lorsania.Unity.Core;
 
 public class LocationMarkerSelectionController : IDisposable {
     public readonly IActiveArView ActiveArView;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using VALVIDEX.Placement;
-using First;
 using Lorsania.Builder;
 
 public class LocationMarkerTransformDataProvider : TransformablesDataProvider, IInspectorDataProvider

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using VALVIDEX;
 using VALVIDEX.Api.Forge.OSS;
-using VALVIDEX.Unity;
 using VALVIDEX.Utility;
 using Newtonsoft.Json;
 using UnityEngine;

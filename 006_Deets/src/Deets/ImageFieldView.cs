@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using TMPro;
 using Lorsania;
-using TrimBim.Standard;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using VALVIDEX.Utility;
 using VALVIDEX.Controller;
 
-using VB.Maps;
 using TELSANIA.Resources;
 
 namespace TELSANIA

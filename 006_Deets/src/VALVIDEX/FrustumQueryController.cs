@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALVIDEX.Core;
 using VALVIDEX.Placement;
 using UnityEngine;
 

@@ -1,10 +1,5 @@
 using System;
-using VALVIDEX.Core;
-using VALVIDEX.Extensions;
-using VALVIDEX.Messaging;
-using VALVIDEX.ProjectObjects.Messages;
 using VALVIDEX.Utility;
-using TrimBimProjectObject.Messages;
 using UnityEngine;
 
 namespace VALVIDEX

@@ -2,8 +2,6 @@ namespace VALVIDEX
 {
 	using System;
 	using System.Collections.Generic;
-	using Event;
-	using Event.Payloads;
 	using UnityEngine;
 
 	/// <summary>

@@ -2,7 +2,6 @@ using Esri.ArcGISMapsSDK.Components;
 using UnityEngine;
 using Zenject;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
-using VALVIDEX.Extensions;
 
 namespace VALVIDEX
 {

@@ -1,8 +1,6 @@
 using System;
-using VALVIDEX.Core;
 using VALVIDEX.Placement;
 using VALVIDEX.Utility;
-using TrimBimUnity.Logging;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

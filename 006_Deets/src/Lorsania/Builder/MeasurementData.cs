@@ -2,7 +2,6 @@ using HiddenMonk.MathsLib;
 using Newtonsoft.Json;
 using System;
 using Tekla.Common.Geometry;
-using Tekla.Common.Geometry.Primitives;
 using Unity.Mathematics;
 using UnityEngine;
 using YawPitchRoll = HiddenMonk.MathsLib.YawPitchRoll;

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using Tekla.Common.Geometry;
-using Tekla.Common.Geometry.Primitives;
 using Unity.Mathematics;
 using UnityEngine;
 using YawPitchRoll = HiddenMonk.MathsLib.YawPitchRoll;

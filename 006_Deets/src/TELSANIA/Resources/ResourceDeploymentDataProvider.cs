@@ -1,7 +1,6 @@
 using Deets;
 using VALVIDEX.Controller;
 using VALVIDEX.Placement;
-using HPLabConfiguration;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using VALVIDEX.Controller;
-using VALVIDEX.Integration;
 
 namespace TELSANIA.Resources
 {

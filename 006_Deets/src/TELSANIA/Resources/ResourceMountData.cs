@@ -1,5 +1,4 @@
 using Deets;
-using VALVIDEX.FocusPanel;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Deets;
-using Deets.PC;
 using TMPro;
 
 namespace TELSANIA.Resources

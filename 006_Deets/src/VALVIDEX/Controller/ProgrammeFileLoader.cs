@@ -7,7 +7,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using System.Web;
-using LorsaniaCloud;
 using UnityEngine.Networking;
 
 namespace VALVIDEX.Controller

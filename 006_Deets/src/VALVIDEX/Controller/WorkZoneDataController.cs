@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Esri.ArcGISMapsSDK.Services.GeoServices;
-using VALVIDEX.Data;
-using VALVIDEX.Exceptions;
-using VALVIDEX.Extensions;
-using VALVIDEX.Models;
-using Tekla.Common.Geometry.Primitives;
 using UnityEngine;
 using VBColor32 = Deets.Color32.Color32;
 

@@ -1,5 +1,3 @@
-using VALVIDEX.Design.Shapes;
-using VALVIDEX.Extensions;
 using UnityEngine;
 
 namespace VALVIDEX.Controller

@@ -1,8 +1,4 @@
-using VALVIDEX.Serialize.Runtime;
-using HPFramework;
 using Newtonsoft.Json;
-using Lorsania.Common.WebRequests;
-using TrimBimUnity;
 using UnityEngine.Networking;
 
 namespace Lorsania.Builder.Web

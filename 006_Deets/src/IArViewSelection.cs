@@ -1,0 +1,6 @@
+/// <summary>
+/// The ArView items in the shared selection.
+/// </summary>
+public interface IArViewSelection : ITypedSelection<ArView>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The IArGroundAnchor items in the shared selection.
+/// </summary>
+public interface IGroundAnchorSelection : ITypedSelection<IArGroundAnchor>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The Importable items in the shared selection.
+/// </summary>
+public interface IImportableSelection : ITypedSelection<Importable>
+{
+}

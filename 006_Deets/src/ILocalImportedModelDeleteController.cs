@@ -1,0 +1,6 @@
+/// <summary>
+/// Deletes the selected Importable items once the user confirms.
+/// </summary>
+public interface ILocalImportedModelDeleteController : IDeleteHandler<Importable>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The ILocationMarker items in the shared selection.
+/// </summary>
+public interface ILocationMarkerSelection : ITypedSelection<ILocationMarker>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The LorsaniaSensGridAlert items in the shared selection.
+/// </summary>
+public interface ILorsaniaSensGridAlertSelection : ITypedSelection<LorsaniaSensGridAlert>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The LorsaniaSensGridProject items in the shared selection.
+/// </summary>
+public interface ILorsaniaSensGridProjectSelection : ITypedSelection<LorsaniaSensGridProject>
+{
+}

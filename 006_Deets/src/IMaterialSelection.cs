@@ -1,0 +1,6 @@
+/// <summary>
+/// The MaterialData items in the shared selection.
+/// </summary>
+public interface IMaterialSelection : ITypedSelection<MaterialData>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Deletes the selected MaterialData items once the user confirms.
+/// </summary>
+public interface IMaterialsDeleteController : IDeleteHandler<MaterialData>
+{
+}

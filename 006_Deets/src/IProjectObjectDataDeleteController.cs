@@ -1,0 +1,6 @@
+/// <summary>
+/// Deletes the selected ProjectObjectData items once the user confirms.
+/// </summary>
+public interface IProjectObjectDataDeleteController : IDeleteHandler<ProjectObjectData>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Deletes the selected ResourceInstance items once the user confirms.
+/// </summary>
+public interface IResourceInstanceDeleteController : IDeleteHandler<ResourceInstance>
+{
+}

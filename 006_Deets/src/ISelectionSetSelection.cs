@@ -1,0 +1,6 @@
+/// <summary>
+/// The SelectionSet items in the shared selection.
+/// </summary>
+public interface ISelectionSetSelection : ITypedSelection<SelectionSet>
+{
+}

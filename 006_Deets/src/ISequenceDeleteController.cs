@@ -1,0 +1,6 @@
+/// <summary>
+/// Deletes the selected Sequence items once the user confirms.
+/// </summary>
+public interface ISequenceDeleteController : IDeleteHandler<Sequence>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Deletes the selected SequenceKeyframe items once the user confirms.
+/// </summary>
+public interface ISequenceKeyframeDeleteController : IDeleteHandler<SequenceKeyframe>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The Sequence items in the shared selection.
+/// </summary>
+public interface ISequenceSelection : ITypedSelection<Sequence>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The IShapeData items in the shared selection.
+/// </summary>
+public interface IShapeSelection : ITypedSelection<IShapeData>
+{
+}

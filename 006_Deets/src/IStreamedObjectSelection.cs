@@ -1,0 +1,6 @@
+/// <summary>
+/// The StreamObject items in the shared selection.
+/// </summary>
+public interface IStreamedObjectSelection : ITypedSelection<StreamObject>
+{
+}

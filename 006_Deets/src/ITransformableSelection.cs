@@ -1,0 +1,6 @@
+/// <summary>
+/// The ITransformableObject items in the shared selection.
+/// </summary>
+public interface ITransformableSelection : ITypedSelection<ITransformableObject>
+{
+}

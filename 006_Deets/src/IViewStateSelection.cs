@@ -1,0 +1,6 @@
+/// <summary>
+/// The ViewState items in the shared selection.
+/// </summary>
+public interface IViewStateSelection : ITypedSelection<ViewState>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The XRModeToggle items in the shared selection.
+/// </summary>
+public interface IXRModeSelection : ITypedSelection<XRModeToggle>
+{
+}
