@@ -1,14 +1,7 @@
 using VALVIDEX.Controller;
-using VALVIDEX.Gantt;
-using VALVIDEX.Task;
 using VALVIDEX.UI;
 using System;
 using System.Collections.Generic;
-using Lorsania.Common;
-using Lorsania.Common.ColourManagement;
-using Lorsania.Details;
-using Lorsania.Programme;
-using Lorsania.RTG;
 
 /// <summary>
 /// Controls the manual links editor. It adds, replaces and deletes a task's manual BIM links

@@ -1,4 +1,3 @@
-using LocalPrefs;
 using UnityEngine;
 
 public class MenuGridListMode : MonoBehaviour

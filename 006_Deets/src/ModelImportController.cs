@@ -1,8 +1,6 @@
 using System.Text;
 using VALVIDEX.Utility;
 using Lorsania;
-using VoxelBusters.RuntimeSerialization.DataExtensions;
-using Welmerex.Bim;
 
 public interface IModelImportController
 {

@@ -1,4 +1,3 @@
-using VALVIDEX.Widget;
 using Lorsania;
 
 public interface IModelImportSettings

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Deets;
-using LorsaniaSensGridInstrument;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using VALVIDEX.Controller;
-using VB.Features;
-using VB.UI;
 
 public class PdsViewController : DynamicInfoViewController
 {

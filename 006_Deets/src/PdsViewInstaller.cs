@@ -1,5 +1,3 @@
-using VB.Features;
-using VB.UI;
 
 public class PdsViewInstaller : VBMonoInstaller
 {

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Lorsania;
-using LorsaniaCloud;
 using UnityEngine;
 using UnityEngine.Events;
 using WinDocky;

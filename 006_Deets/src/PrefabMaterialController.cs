@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TrimBimUnity.Standard;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Deets;
-using Lorsania.Linq;
 using TELSANIA.Resources;
 using Zenject;
 

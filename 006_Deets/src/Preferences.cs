@@ -1,6 +1,4 @@
 using Deets;
-using Deets.LocalPrefs;
-using VALVIDEX.Controller.Maps;
 using FFmpeg.AutoGen;
 using System;
 using UnityEngine;

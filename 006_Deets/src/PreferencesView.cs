@@ -1,5 +1,4 @@
 using Deets;
-using VALVIDEX.Controller.Maps;
 using FFmpeg.AutoGen;
 using System;
 using TMPro;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using VALVIDEX.Controller;
-using Esri.GameEngine.Location;
 using Newtonsoft.Json;
 using UnityEngine;
 using TELSANIA.Resources;

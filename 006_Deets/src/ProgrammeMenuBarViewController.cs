@@ -1,5 +1,4 @@
 using VALVIDEX.Controller;
-using VALVIDEX.Core;
 using System;
 
 /// <summary>

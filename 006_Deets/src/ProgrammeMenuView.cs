@@ -1,4 +1,3 @@
-using VALVIDEX.Core;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

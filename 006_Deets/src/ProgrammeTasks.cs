@@ -1,5 +1,4 @@
 using Deets;
-using Deets.Gantt;
 using VALVIDEX.Controller;
 using System;
 using System.Collections.Generic;

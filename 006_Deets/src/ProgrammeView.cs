@@ -1,4 +1,3 @@
-using HiddenMonk.U3DRTG;
 using System;
 using System.Collections.Generic;
 using System.Linq;

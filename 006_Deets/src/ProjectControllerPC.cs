@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Lorsania.Unity.SceneManagement;
 using UnityEngine;
 using Zenject;
 

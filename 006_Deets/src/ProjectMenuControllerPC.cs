@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Deets;
-using Lorsania.Common;
 using Lorsania.Unity;
 using UnityEngine;
 using Zenject;

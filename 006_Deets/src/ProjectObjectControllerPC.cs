@@ -1,4 +1,3 @@
-using Lorsania.Programme;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

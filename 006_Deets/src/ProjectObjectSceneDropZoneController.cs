@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VALVIDEX.Layers;
 using VALVIDEX.Utility;
 
 public class ProjectObjectSceneDropZoneController : SceneDropZoneController<ImportableModel>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX.Controller;
-using Lorsania.Programme;
 using UnityEngine;
 using UnityEngine.Events;
 

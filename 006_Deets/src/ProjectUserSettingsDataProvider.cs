@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Deets;
-using VALVIDEX.UserPanel;
 
 /// <summary>
 /// Fills the user info panel for selected project users, handling mixed values across a

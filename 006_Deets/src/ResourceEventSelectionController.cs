@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using VALVIDEX.Controller;
-using VALVIDEX.Resources;
 using TELSANIA.Resources;
 using Zenject;
 

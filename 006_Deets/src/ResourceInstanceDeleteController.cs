@@ -2,7 +2,6 @@ using VALVIDEX.Controller;
 using System.Collections.Generic;
 using System.Linq;
 using Deets;
-using Lorsania.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using TELSANIA.Resources;

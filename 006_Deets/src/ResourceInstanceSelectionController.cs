@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX.Controller;
-using VALVIDEX.Resources;
-using VALVIDEX.ResourceServer;
 using UnityEngine;
-using VB.Features;
 using TELSANIA.Resources;
 using Zenject;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Deets;
-using Deets.Analytics;
 using TMPro;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,5 +1,4 @@
 using Deets;
-using VALVIDEX.ErrorHandling;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;

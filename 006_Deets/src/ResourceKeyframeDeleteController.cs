@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using VB.Features;
 
 public class ResourceKeyframeDeleteController : IDisposable, IKeyInputHandler
 {

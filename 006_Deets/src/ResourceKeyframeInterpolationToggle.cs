@@ -1,5 +1,4 @@
 using Deets;
-using Deets.Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 using VALVIDEX.Controller;

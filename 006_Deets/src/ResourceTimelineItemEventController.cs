@@ -1,5 +1,4 @@
 using System;
-using Vanilla;
 using VALVIDEX.Controller;
 using TELSANIA.Resources;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VALVIDEX.Controller;
 using UnityEngine;
-using Vanilla;
 using TELSANIA.Resources;
 
 public partial class ResourceTimelineItems : EventfulDictionary<ProgrammeResource, ResourceTimelineItem>, IResourceTimelineItems

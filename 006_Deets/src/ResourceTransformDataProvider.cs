@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX.Placement;
-using First;
 using Lorsania.Builder;
 
 public class ResourceTransformDataProvider : TransformablesDataProvider, IInspectorDataProvider, IDisposable

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DeetsTB.Stairs;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DeetsTB.Stairs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

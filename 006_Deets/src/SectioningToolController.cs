@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX;
-using VALVIDEX.ACC;
 using VALVIDEX.Controller;
-using VALVIDEX.Extensions;
-using VALVIDEX.Payloads.UI;
 using VALVIDEX.Placement;
 using VALVIDEX.Utility;
 using UnityEngine;

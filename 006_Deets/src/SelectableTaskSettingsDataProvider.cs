@@ -1,7 +1,5 @@
 using Deets;
 using VALVIDEX.Model;
-using VALVIDEX.Programme.Commands.v1;
-using VALVIDEX.Programme.Delete;
 
 /// <summary>
 /// Fills the task panel for a single task and keeps it in step with edits made elsewhere.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BIMSafe.Unity.EventSourcing;
-using VALVIDEX.Editor;
 
 /// <summary>
 /// Sets change only through sent events; the list is updated in the callbacks, not in Create,

@@ -1,5 +1,4 @@
 using System;
-using VALVIDEX.Workbench.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

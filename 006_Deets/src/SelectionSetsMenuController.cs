@@ -1,8 +1,6 @@
 using UnityEngine.SceneManagement;
 using UnityEngine;
-using AcidicGui;
 using VALVIDEX.Utility;
-using VALVIDEX.CameraComponents;
 using Unity.Mathematics;
 using System.Linq;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using SensGrid;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

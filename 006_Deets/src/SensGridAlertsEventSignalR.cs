@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
-using SensGrid;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -3,12 +3,10 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SensGrid;
 using Lorsania;
 using System.Threading.Tasks;
 using UnityEngine;
 using TimeZoneConverter;
-using Telsadex.NextLib;
 
 public class SensGridModels : ISensGridModels, IDisposable
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cinemachine.Utility;
-using Esri.GameEngine.Geometry.Double;
 using Newtonsoft.Json;
 using Unity.Mathematics;
 using UnityEngine;

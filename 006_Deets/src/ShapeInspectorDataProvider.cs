@@ -5,7 +5,6 @@ using UnityEngine.Events;
 
 using System.Collections.Generic;
 using Deets;
-using TrimBim.Double;
 
 public abstract class ShapeInspectorDataProvider<TInspectorData, TShape> : IInspectorDataProvider where TInspectorData : ShapeInspectorData, new() where TShape : IShapeData
 {

@@ -1,4 +1,3 @@
-using VALVIDEX.Core.Helpers;
 using UnityEngine;
 using Zenject;
 

@@ -1,15 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using VALVIDEX.Controller;
-using VALVIDEXShared.State.ActiveTask;
-using VALVIDEXShared.State.Bim.Measurement;
-using VALVIDEXShared.State.Colours;
-using VALVIDEXShared.State.Editor.MeasureContextSelection;
-using VALVIDEXShared.State.Editor.Shape;
-using VALVIDEXShared.State.Editor.Tool;
-using VALVIDEXShared.State.Editor.WorkZone;
-using VALVIDEXShared.State.Programme.Path;
-using VALVIDEXShared.State.ProjectTimeline;
 using UnityEngine;
 
 /// <summary>

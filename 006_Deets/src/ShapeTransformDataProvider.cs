@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using VALVIDEX.Placement;
-using First;
 
 public class ShapeTransformDataProvider : TransformablesDataProvider, IInspectorDataProvider
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX.Placement;
-using Esri.GameEngine.Location;
 using Esri.HPFramework;
-using LorsaniaSensGridInstrument;
 using UnityEngine;
 
 #pragma warning disable CS0067

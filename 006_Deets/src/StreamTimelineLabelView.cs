@@ -1,4 +1,3 @@
-using VALVIDEX.Model.WOODYProgrammer;
 using UnityEngine;
 
 public class StreamTimelineLabelView : InputLabelView

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using VALVIDEX.Controller;
-using LorsaniaSensGridInstrument;
 using UnityEngine;
 
 public class StreamTimelinePlaybackController : IDisposable

@@ -1,5 +1,4 @@
 using System;
-using LocalPrefs;
 
 /// <summary>
 /// Playback settings for the stream timeline; reverse, repeat and speed persist per project in

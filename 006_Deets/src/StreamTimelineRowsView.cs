@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GT;
 using Zenject;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using First;
-using Lorsania.InputManager;
 using UnityEngine;
 
 /// <summary>

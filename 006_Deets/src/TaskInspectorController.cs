@@ -1,6 +1,5 @@
 using VALVIDEX.Controller;
 using System;
-using IFC;
 using VALVIDEX;
 
 /// <summary>

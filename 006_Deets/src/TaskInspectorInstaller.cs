@@ -1,8 +1,5 @@
 using VALVIDEX.Controller;
 using VALVIDEX;
-using IFC;
-using LorsaniaProgramme.API.Common.Scripts.API.Api;
-using LorsaniaProgramme.API.Common.Scripts.Common;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using VALVIDEX.Controller;
-using VB.Features;
 
 public class TaskRelationshipsViewController : DynamicInfoViewController
 {

@@ -1,4 +1,3 @@
-using VB.Features;
 
 public class TaskRelationshipsViewInstaller : VBMonoInstaller
 {

@@ -1,5 +1,4 @@
 using Esri.ArcGISMapsSDK.Components;
-using Lorsania.Programme;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

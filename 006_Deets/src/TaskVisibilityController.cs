@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using VALVIDEX.Controller;
-using TrimBim.Timeline;
 using UnityEngine;
 
 public class TaskVisibilityController : IDisposable {

@@ -1,5 +1,4 @@
 using System;
-using TaskStructureData;
 using TMPro;
 using Lorsania;
 using UnityEngine;

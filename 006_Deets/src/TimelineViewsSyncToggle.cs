@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Vanilla.Attributes;
 
 /// <summary>
 /// Toggle that links this view's time span and task filter to the shared leaders, and mirrors their

@@ -1,5 +1,4 @@
 using System;
-using LocalPrefs;
 
 /// <summary>
 /// The last constructed instance serves as a static entry point, so toasts can be raised without

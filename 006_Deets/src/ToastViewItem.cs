@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Lorsania.Programme;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

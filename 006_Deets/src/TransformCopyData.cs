@@ -1,4 +1,3 @@
-using First;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Deets;
 using VALVIDEX.Placement;
-using First;
 using UnityEngine;
 using UnityEngine.Events;
 

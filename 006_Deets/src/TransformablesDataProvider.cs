@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using GalmeTix.ConstructionManagement;
 using VALVIDEX.Placement;
-using First;
 using UnityEngine;
 
 /// <summary>

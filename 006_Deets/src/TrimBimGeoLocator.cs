@@ -1,5 +1,4 @@
 using VALVIDEX.Utility;
-using Lorsania.Common;
 using UnityEngine;
 
 public class TrimBimGeoLocator : GeoLocator {

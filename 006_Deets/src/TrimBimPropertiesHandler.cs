@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Esri.ArcGISMapsSDK.Components;
-using Lorsania.InputManager;
 using Brimeto.Technology.TrimBim;
 using TrimBimAttributeViewer;
 using UnityEngine;

@@ -10,7 +10,6 @@ using UnityEngine.Events;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Brimeto.Technology.TrimBim;
-using HiddenMonk.U3DRTG;
 
 /// <summary>
 /// Request data for an upload; BucketKey defaults to CurrentBucketKey.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LorsaniaCommon;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

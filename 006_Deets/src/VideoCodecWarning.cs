@@ -1,6 +1,5 @@
 using System;
 using FFmpeg.AutoGen;
-using LocalPrefs;
 
 /// <summary>
 /// Warns once per change to a codec other than H264 or H264 10-bit, unless muted.

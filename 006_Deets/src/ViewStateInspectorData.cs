@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Deets;
-using First;
 using TMPro;
 
 public class ViewStateInspectorData : IInspectorItemData

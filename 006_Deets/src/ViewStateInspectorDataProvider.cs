@@ -1,8 +1,6 @@
 using System;
 using Deets;
 using VALVIDEX;
-using VALVIDEX.Map;
-using LorsaniaProgramme.API.Common.Scripts.API.ViewStateApi;
 using UnityEngine;
 using UnityEngine.Events;
 

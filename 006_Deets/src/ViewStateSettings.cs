@@ -1,4 +1,3 @@
-using LocalPrefs;
 using static ICamera;
 
 /// <summary>

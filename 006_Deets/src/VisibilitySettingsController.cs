@@ -1,5 +1,4 @@
 using System;
-using LorsaniaSettings;
 
 /// <summary>
 /// Exposes setters that apply the view's visibility toggles to the work zone, path and measurement

@@ -1,4 +1,3 @@
-using LocalPrefs;
 
 /// <summary>
 /// Global pref shared by every instance, stored under one fixed key.

@@ -1,5 +1,3 @@
-using GalvaBex.SuperScrollView.Runtime;
-using SensGrid;
 using Lorsania;
 using System;
 using UnityEngine;
