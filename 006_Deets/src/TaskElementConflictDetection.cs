@@ -13,7 +13,7 @@ public class TaskElementConflictDetection : IDisposable
 {
     readonly VALVIDEX.Controller.IProgrammeDataEventController _programmeDataEventController;
     readonly IProjectObjectManager _projectObjectManager;
-    readonly Lorsania.Programme.ILinkedTasks _linkedTasks;
+    readonly ILinkedTasks _linkedTasks;
 
     /// <summary>
     /// Non-null while the warning popup is open, which suppresses further warnings until the user
@@ -24,7 +24,7 @@ public class TaskElementConflictDetection : IDisposable
     public TaskElementConflictDetection(
         VALVIDEX.Controller.IProgrammeDataEventController programmeDataEventController,
         IProjectObjectManager projectObjectManager,
-        Lorsania.Programme.ILinkedTasks linkedTasks)
+        ILinkedTasks linkedTasks)
     {
         _programmeDataEventController = programmeDataEventController;
         _projectObjectManager = projectObjectManager;

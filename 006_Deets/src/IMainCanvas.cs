@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the main canvas.
+/// </summary>
+public interface IMainCanvas
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The camera that draws the scene overlay.
+/// </summary>
+public interface IOverlayCamera : IBaseCamera
+{
+}

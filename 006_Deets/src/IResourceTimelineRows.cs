@@ -1,0 +1,1 @@
+public interface IResourceTimelineRows : ITimelineRows<ResourceTimelineRow, ResourceTimelineBar> { }

@@ -1,0 +1,1 @@
+public interface IStreamTimelineRows : ITimelineRows<StreamTimelineRow, StreamTimelineBar> { }
