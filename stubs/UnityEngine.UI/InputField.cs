@@ -6,8 +6,9 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement
+    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement, IPlaceholderParts
     {
+        public void MakePlaceholderParts() { m_Placeholder = Placeholders.Part<Text>(transform, "Placeholder"); m_TextComponent = Placeholders.Part<Text>(transform, "Text"); UpdateLabel(); }
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
         public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
@@ -125,6 +126,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
         public virtual void OnSubmit(BaseEventData eventData) { if (!IsActive() || !IsInteractable()) return; if (m_Focused) { m_OnSubmit.Invoke(m_Text); DeactivateInputField(); } else ActivateInputField(); }
         public virtual void OnUpdateSelected(BaseEventData eventData) { }
+        protected virtual void LateUpdate() { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
