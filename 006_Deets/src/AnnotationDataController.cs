@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using VALVIDEX.Controller;
 using Lorsania;
 using UnityEngine;
+using Quanovia.Runtime.Common;
 
 /// <summary>
 /// Annotation state changes only through event-sourced callbacks: public methods send an event, and

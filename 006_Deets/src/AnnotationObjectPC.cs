@@ -2,6 +2,7 @@ using System;
 using VALVIDEX.Utility;
 using Lorsania;
 using UnityEngine;
+using Quanovia.Runtime.Features.Annotations;
 
 public interface IAnnotationObject : IComponent, IHasTransform, ISceneSelectable, ISelectable,
     IPointerTool, IHasMesh, IProxy<ITransformableObject>

@@ -1,4 +1,5 @@
 using Deets;
+using Lorsania.Builder;
 
 /// <summary>
 /// Measurement panel for surface areas. The area is a display string and is read-only.

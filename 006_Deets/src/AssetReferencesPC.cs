@@ -1,5 +1,7 @@
 using UnityEngine;
 using WinDocky;
+using Quanovia.Runtime.Features.Annotations;
+using VALVIDEX;
 
 /// <summary>
 /// References to dev-facing prefabs and materials for PC project.

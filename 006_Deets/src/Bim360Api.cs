@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using VALVIDEX.Model.Forge.DataManagement;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
+using Lorsania.Unity;
 
 public interface IBim360Api : IBasicApi
 {

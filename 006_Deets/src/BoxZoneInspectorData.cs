@@ -1,4 +1,5 @@
 using Deets;
+using Lorsania.Builder;
 
 /// <summary>
 /// Work-zone panel. Length and width are display-only, while height is editable.

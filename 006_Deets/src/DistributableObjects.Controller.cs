@@ -9,6 +9,7 @@ using TELSANIA.Resources;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
+using VALVIDEX;
 
 /// <summary>
 /// Handles the generation of the clones based on the tasks

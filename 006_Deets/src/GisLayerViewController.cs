@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Deets;
 using UnityEngine;
+using Zenject;
 
 public class GisLayerViewController : IDisposable, IInitializable, Zenject.IInitializable
 {

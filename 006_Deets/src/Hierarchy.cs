@@ -1,40 +1,6 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Defines the <see cref="IHierarchyNode" />.
-/// </summary>
-public interface IHierarchyNode<T>
-{
-    /// <summary>
-    /// The Collect.
-    /// </summary>
-    /// <param name="nodes">The nodes<see cref="HashSet{T}"/>.</param>
-    public void Collect(HashSet<T> nodes);
-
-    /// <summary>
-    /// Applies the given <see cref="HierarchyNodeOperation"/>.
-    /// </summary>
-    /// <param name="operation">The Operation<see cref="HierarchyNodeOperation"/>.</param>
-    public void ApplyOperation(HierarchyNodeOperation operation);
-}
-
-/// <summary>
-/// Defines the <see cref="IHierarchyParentNode" />.
-/// </summary>
-public interface IHierarchyParentNode<T>
-{
-    /// <summary>
-    /// Gets or sets a value indicating whether AreChildNodesExpanded.
-    /// </summary>
-    bool AreChildNodesExpanded { get; set; }
-
-    /// <summary>
-    /// Gets the Children.
-    /// </summary>
-    List<T> Children { get; }
-}
-
-/// <summary>
 /// Defines the <see cref="Hierarchy" />.
 /// </summary>
 public static class Hierarchy

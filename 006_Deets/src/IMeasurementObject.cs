@@ -1,4 +1,5 @@
 using UnityEngine;
+using VALVIDEX;
 
 public interface IMeasurementObject : IShapeObject<MeasurementData> {
    IMeasurementUIItem[] UIItems { get; }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Lorsania.Builder;
 
 /// <summary>
 /// The project's user list and how to change it.

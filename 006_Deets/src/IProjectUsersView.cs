@@ -1,4 +1,5 @@
 using UnityEngine;
+using Lorsania.Builder;
 
 /// <summary>
 /// View that lists project users.

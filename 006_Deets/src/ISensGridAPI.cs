@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using SensGrid;
 using UnityEngine;
+using VALVIDEX.Model.Forge.DataManagement;
 
 public interface ISensGridAPI
 {

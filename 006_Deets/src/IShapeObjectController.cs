@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using VALVIDEX;
 
 /// <summary>
 /// Scene objects for shapes, looked up by guid.

@@ -1,5 +1,6 @@
 using System;
 using Deets;
+using TELSANIA.Resources;
 
 /// <summary>
 /// Slider that drives an animation value, either continuous or in fixed steps.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using VALVIDEX;
 
 /// <summary>
 /// Work zone shape with a generated polygon mesh.

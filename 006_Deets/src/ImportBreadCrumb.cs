@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using Deets;
 
 public interface IImportBreadCrumb : IActivateComponent
 {

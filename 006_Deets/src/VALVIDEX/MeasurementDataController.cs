@@ -3,6 +3,7 @@ namespace VALVIDEX
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;
+using Quanovia.Runtime.Common;
 
 	/// <summary>
 	/// Keeps the measurement state by replaying event-sourced events; the public methods only send

@@ -7,6 +7,7 @@ using Unity.Mathematics;
 using UnityEngine;
 using YawPitchRoll = HiddenMonk.MathsLib.YawPitchRoll;
 using Quaternion = HiddenMonk.MathsLib.Quaternion;
+using Deets;
 
 namespace Lorsania.Builder
 {

@@ -6,6 +6,7 @@ using Tekla.Common.Geometry;
 using Unity.Mathematics;
 using UnityEngine;
 using YawPitchRoll = HiddenMonk.MathsLib.YawPitchRoll;
+using Deets;
 
 namespace Lorsania.Builder
 {

@@ -1,6 +1,7 @@
 using HiddenMonk.MathsLib;
 using Newtonsoft.Json;
 using UnityEngine;
+using Deets;
 
 namespace Lorsania.Builder
 {

@@ -1,0 +1,6 @@
+/// <summary>
+/// The view of the cylinder work zone tool.
+/// </summary>
+public interface ICylinderToolView : IBasePolygonToolView
+{
+}
