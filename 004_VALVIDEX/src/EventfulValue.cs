@@ -30,6 +30,10 @@ public class EventfulValue<T> : IEventfulValue<T>
 		set => TrySetValue(value);
 	}
 
+	object IReadOnlyEventfulValue.Value => Value;
+	object IEventfulValue.Value { get => Value; set => Value = (T)value; }
+	public Type ValueType => typeof(T);
+
 	public virtual T GetValue() => _value;
 
 	/// <summary>

@@ -1,7 +1,7 @@
 /// <summary>
 /// A value that raises events when it changes.
 /// </summary>
-public interface IEventfulValue<T> : IReadOnlyEventfulValue<T>
+public interface IEventfulValue<T> : IReadOnlyEventfulValue<T>, IEventfulValue
 {
 	new T Value { get; set; }
 

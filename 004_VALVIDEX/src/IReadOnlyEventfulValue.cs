@@ -3,9 +3,9 @@ using System;
 /// <summary>
 /// A value that can be watched but not set through this interface.
 /// </summary>
-public interface IReadOnlyEventfulValue<T>
+public interface IReadOnlyEventfulValue<T> : IReadOnlyEventfulValue
 {
-	T Value { get; }
+	new T Value { get; }
 
 	/// <summary>
 	/// Raised after every change.

@@ -6,6 +6,7 @@ using Esri.GameEngine.View;
 using Esri.HPFramework;
 using Unity.Mathematics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Holds the shared map component, HPRoot and container transform so extension methods can reach

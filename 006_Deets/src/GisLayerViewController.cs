@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Deets;
 using UnityEngine;
-using Zenject;
 
 public class GisLayerViewController : IDisposable, IInitializable, Zenject.IInitializable
 {

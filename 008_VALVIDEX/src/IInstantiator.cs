@@ -14,7 +14,7 @@ public interface IInstantiator
     /// <summary>
     /// Create an instance of a MonoBehaviour type and perform dependency injection for it and its children.
     /// </summary>
-    T Instantiate<T>(T item, Transform parent, bool worldPositionStays) where T : class;
+    T Instantiate<T>(T item, Transform parent, bool worldPositionStays = false) where T : class;
 
     /// <summary>
     /// Destroy the game object associated with the given item and remove it from valid memory.

@@ -17,9 +17,9 @@ namespace Deets
         IPickerFieldView SetFilePicker(Action<string> onValueChanged, params string[] extensions);
         IPickerFieldView SetTaskPicker(List<ProgrammeTask> tasks, bool optional);
         /// <summary>
-        /// Tasks come as (name, guid) pairs; onValueChanged may be omitted and defaults to null.
+        /// Tasks come as (id, name) pairs; onValueChanged may be omitted and defaults to null.
         /// </summary>
-        IPickerFieldView SetTaskPicker(List<(string name, string guid)> tasks, bool optional, Action<string> onValueChanged = null);
+        IPickerFieldView SetTaskPicker(List<(string id, string name)> tasks, bool optional, Action<string> onValueChanged = null);
         /// <summary>
         /// Range bounds are nullable, so either side can be left out.
         /// </summary>

@@ -41,5 +41,8 @@ namespace Deets
                 Toggle.SetInteractable(FieldIsInteractable);
             }
         }
+
+        protected override void OnValueChangedFrom(TabbedToggleFieldData from) { }
+        protected override void OnValueChangedTo(TabbedToggleFieldData to) { }
     }
 }
