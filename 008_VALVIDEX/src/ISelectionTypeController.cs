@@ -7,7 +7,8 @@ public enum SelectionType
     Add,
     AddRange,
     RemoveRange,
-    Toggle
+    Toggle,
+    Remove, Replace, Single, Shift, Unshift, Union, Intersection, Unique, New, Explicit, Define
 }
 
 public interface ISelectionTypeController
