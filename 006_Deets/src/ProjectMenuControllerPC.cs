@@ -133,7 +133,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         ProjectMenuView.ResetTrashToggle();
     }
 
-    void IKeyInputHandler.OnKeyEvent(in KeyInputEvent keyEvent)
+    void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {
         switch (keyEvent.Key)
         {

@@ -5,7 +5,6 @@ using VALVIDEX.Controller;
 using VALVIDEX.Placement;
 using VALVIDEX.Utility;
 using UnityEngine;
-using KeyInputEvent = VALVIDEX.Controller.KeyInputEvent;
 
 /// <summary>
 /// Owns the single sectioning plane instance and drives placement, dragging, cancel and clear,
