@@ -14,16 +14,6 @@ namespace UnityEngine
         public static int keyboardControl { get; set; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
-    public static class Cursor
-    {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => Current = texture;
-        /// <summary>Stand-in only: the last cursor texture set (null: the system cursor).</summary>
-        public static Texture2D Current { get; private set; }
-    }
 
     public sealed class AudioListener : Behaviour
     {
@@ -130,14 +120,6 @@ namespace UnityEngine
     }
 
     public static class Display { }
-
-    public static class UISystemProfilerApi
-    {
-        public enum SampleType { Layout, Render }
-        public static void BeginSample(SampleType type) { }
-        public static void EndSample(SampleType type) { }
-        public static void AddMarker(string name, Object obj) { }
-    }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class HideInCallstackAttribute : Attribute { }
