@@ -22,9 +22,9 @@ public class Sequence : ISelectable {
     /// <summary>
     /// Keys are trimmed to whole seconds, so two keyframes in the same second share one key.
     /// </summary>
-    public KeyFrameList<PositionKeyFrame> Positions = new KeyFrameList<PositionKeyFrame>(DateTimeTrim.Seconds);
-    public KeyFrameList<RotationKeyFrame> Rotations = new KeyFrameList<RotationKeyFrame>(DateTimeTrim.Seconds);
-    public KeyFrameList<ProjectTimeKeyFrame> ProjectTimes = new KeyFrameList<ProjectTimeKeyFrame>(DateTimeTrim.Seconds);
+    public KeyFrameList<PositionKeyFrame> Positions = new KeyFrameList<PositionKeyFrame>(DateTimeTrim.Second);
+    public KeyFrameList<RotationKeyFrame> Rotations = new KeyFrameList<RotationKeyFrame>(DateTimeTrim.Second);
+    public KeyFrameList<ProjectTimeKeyFrame> ProjectTimes = new KeyFrameList<ProjectTimeKeyFrame>(DateTimeTrim.Second);
 
     public bool HasKeyFrames => Positions.Count != 0 || Rotations.Count != 0 || ProjectTimes.Count != 0;
 
