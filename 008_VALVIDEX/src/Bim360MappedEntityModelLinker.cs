@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CollectionExtensions = VALVIDEX.ExtensionMethods.CollectionExtensions;
 
 public class Bim360MappedEntityModelLinker : Bim360ModelLinker
 {

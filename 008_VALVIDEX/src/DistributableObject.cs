@@ -1,3 +1,4 @@
+using VALVIDEX.Utility;
 using System;
 using System.Collections.Generic;
 using Unity.Mathematics;

@@ -1,3 +1,4 @@
+using Quanovia.Runtime.Features.Annotations;
 using UnityEngine;
 
 /// <summary>

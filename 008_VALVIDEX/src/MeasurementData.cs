@@ -1,3 +1,4 @@
+using Quanovia.Runtime.Common;
 /// <summary>
 /// Provides a base class for all <see cref="IShapeData"/> in <see cref="MeasurementData"/>.
 /// Contains a unique List of positions and a overridable property for visualising the measurement.

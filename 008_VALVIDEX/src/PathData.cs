@@ -1,3 +1,4 @@
+using Quanovia.Runtime.Common;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;

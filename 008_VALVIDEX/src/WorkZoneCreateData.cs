@@ -1,3 +1,4 @@
+using Quanovia.Runtime.Common;
 using System.Collections.Generic;
 using UnityEngine;
 

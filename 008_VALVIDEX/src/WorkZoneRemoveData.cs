@@ -1,3 +1,4 @@
+using Quanovia.Runtime.Common;
 /// <summary>
 /// Removal event; Removed holds the flag given to it.
 /// </summary>

@@ -5,8 +5,6 @@ using VALVIDEX.Controller;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;
-using AABB = VB.Physics.AABB;
-using Geometry = VB.Signal.Geometry;
 
 namespace VALVIDEX
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using VALVIDEX.Controller;
 using UnityEngine;
 using TELSANIA;
-using LorsaniaLayers = VALVIDEX.Constants.LorsaniaLayers;
 
 namespace VALVIDEX
 {
