@@ -1,6 +1,5 @@
 using System;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
-using HiddenMonk.U3DRTG;
 using Lorsania;
 
 public class ActiveArView : EventfulValue<ArView>, IActiveArView

@@ -3,7 +3,6 @@ using VALVIDEX.Model.Forge.DataManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Threading.Tasks;
-using HiddenMonk.U3DRTG.Importer.Scripts.StartMenu;
 
 public interface IBim360ViewController : IDataSourceViewController
 {

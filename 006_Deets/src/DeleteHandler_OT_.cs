@@ -127,7 +127,7 @@ public abstract class DeleteHandler<T> : IInternalDeleteHandler, IDeleteHandler<
         {
             var text = ObjectPool.AcquireStringBuilder();
             AddBody(text, filteredItems);
-            dialog.AddMultiLineTextField().Set(ObjectPool.ReleaseToString(text));
+            dialog.AddMultiLineTextField("").Set(ObjectPool.ReleaseToString(text));
         }
 
         dialog.AddButton(DeleteVerb, () =>

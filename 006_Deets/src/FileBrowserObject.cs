@@ -1,4 +1,3 @@
-using SFB;
 
 /// <summary>
 /// Passes every call straight to the static SFB FileBrowser with the same arguments and defaults.

@@ -10,7 +10,6 @@ using Esri.GameEngine.Elevation.Base;
 using Esri.GameEngine.Geometry;
 using Esri.GameEngine.Map;
 using Esri.HPFramework;
-using HiddenMonk.UnityRouteToGround.Runtime;
 using UnityEngine;
 
 public class GisLayerController : IArcGisLayerController, IGisLayerController, IDisposable

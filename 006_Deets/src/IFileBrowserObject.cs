@@ -1,4 +1,3 @@
-using SFB;
 
 /// <summary>
 /// Native file dialog calls behind an interface so they can be swapped out.

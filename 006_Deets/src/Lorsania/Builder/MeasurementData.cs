@@ -1,10 +1,8 @@
-using HiddenMonk.MathsLib;
 using Newtonsoft.Json;
 using System;
 using Tekla.Common.Geometry;
 using Unity.Mathematics;
 using UnityEngine;
-using YawPitchRoll = HiddenMonk.MathsLib.YawPitchRoll;
 using Deets;
 
 namespace Lorsania.Builder

@@ -1,12 +1,9 @@
-using HiddenMonk.MathsLib;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using Tekla.Common.Geometry;
 using Unity.Mathematics;
 using UnityEngine;
-using YawPitchRoll = HiddenMonk.MathsLib.YawPitchRoll;
-using Quaternion = HiddenMonk.MathsLib.Quaternion;
 using Deets;
 
 namespace Lorsania.Builder

@@ -1,4 +1,3 @@
-using HiddenMonk.MathsLib;
 using Newtonsoft.Json;
 using UnityEngine;
 using Deets;
