@@ -134,7 +134,7 @@ public abstract class DeleteHandler<T> : IInternalDeleteHandler, IDeleteHandler<
         {
             OnDelete(filteredItems);
             didDelete.value = true;
-        }, autoHide: false, isCancel: false, interactable: true);
+        }, dontHide: true);
         dialog.AddCancelButton();
     }
 
