@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using VALVIDEX.Model.Forge.DataManagement;
-using GalvaBex.SuperScrollRect;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Threading.Tasks;
-using HiddenMonk.U3DRTG.Importer.Scripts.StartMenu;
 
 public interface IBim360ViewController : IDataSourceViewController
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Lorsania.Linq;
 using Zenject;
 
 public interface IDeleteHandler<T> where T : ISelectable
@@ -128,14 +127,14 @@ public abstract class DeleteHandler<T> : IInternalDeleteHandler, IDeleteHandler<
         {
             var text = ObjectPool.AcquireStringBuilder();
             AddBody(text, filteredItems);
-            dialog.AddMultiLineTextField().Set(ObjectPool.ReleaseToString(text));
+            dialog.AddMultiLineTextField("").Set(ObjectPool.ReleaseToString(text));
         }
 
         dialog.AddButton(DeleteVerb, () =>
         {
             OnDelete(filteredItems);
             didDelete.value = true;
-        }, autoHide: false, isCancel: false, interactable: true);
+        }, dontHide: true);
         dialog.AddCancelButton();
     }
 

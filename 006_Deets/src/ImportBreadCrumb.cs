@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Welmerex;
+using Deets;
 
 public interface IImportBreadCrumb : IActivateComponent
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Deets;
-using Lorsania.Common;
 using Lorsania.Unity;
 using UnityEngine;
 using Zenject;
@@ -134,7 +133,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         ProjectMenuView.ResetTrashToggle();
     }
 
-    void IKeyInputHandler.OnKeyEvent(in KeyInputEvent keyEvent)
+    void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {
         switch (keyEvent.Key)
         {

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using VALVIDEX;
-using VALVIDEX.ACC;
 using VALVIDEX.Controller;
-using VALVIDEX.Extensions;
-using VALVIDEX.Payloads.UI;
 using VALVIDEX.Placement;
 using VALVIDEX.Utility;
 using UnityEngine;
-using KeyInputEvent = VALVIDEX.Controller.KeyInputEvent;
 
 /// <summary>
 /// Owns the single sectioning plane instance and drives placement, dragging, cancel and clear,

@@ -2,9 +2,8 @@ namespace VALVIDEX
 {
 	using System;
 	using System.Collections.Generic;
-	using Event;
-	using Event.Payloads;
 	using UnityEngine;
+using Quanovia.Runtime.Common;
 
 	/// <summary>
 	/// Keeps the measurement state by replaying event-sourced events; the public methods only send
