@@ -1,3 +1,4 @@
+using static LocalPrefs;
 using UnityEngine;
 
 public class MenuGridListMode : MonoBehaviour

@@ -1,11 +1,12 @@
 using Deets;
+using static LocalPrefs;
 using FFmpeg.AutoGen;
 using System;
 using UnityEngine;
-using static Deets.LocalPrefs.Enum<FFmpeg.AutoGen.VideoCodec>;
-using static Deets.LocalPrefs.Float;
-using static Deets.LocalPrefs.Int;
-using static LocalisationUnits;
+using static LocalPrefs.Enum<FFmpeg.AutoGen.VideoCodec>;
+using static LocalPrefs.Float;
+using static LocalPrefs.Int;
+using LocalisationUnits;
 using static UnityEngine.Mathf;
 
 /// <summary>

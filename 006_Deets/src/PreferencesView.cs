@@ -5,12 +5,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using static Deets.ComponentExtensions;
-using static Deets.EnumNames<FFmpeg.AutoGen.VideoCodec>;
-using static Deets.EventfulValueExtensions;
-using static Deets.MixedValueExtensions;
-using static Deets.UnityEventExtensions;
-using static LocalisationUnits;
+using static ComponentExtensions;
+using static EnumNames<FFmpeg.AutoGen.VideoCodec>;
+using static EventfulValueExtensions;
+using static MixedValueExtensions;
+using static UnityEventExtensions;
+using LocalisationUnits;
 
 /// <summary>
 /// Binds each preference to its UI control in Awake; controls write back to the prefs as the user

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TELSANIA.Resources;
-using static Transformers.ITransformer;
+using static ITransformer;
 
 /// <summary>
 /// Holds one object's position along its parent path: a local transform, a parent guid and a
@@ -30,11 +30,11 @@ public class ResourceKeyFrameObjectInfo
 		System.DateTime dateTime,
 		IList<ResourceKeyFrameObjectInfo> targets,
 		out List<int> instanceIndices,
-		out List<ResourceData.KeyFrameSet.ChangeTracking> changeTrackings)
+		out List<KeyFrameSet.ChangeTracking> changeTrackings)
 	{
 		// Both output lists line up with targets, one entry per target in the same order.
 		instanceIndices = new List<int>();
-		changeTrackings = new List<ResourceData.KeyFrameSet.ChangeTracking>();
+		changeTrackings = new List<KeyFrameSet.ChangeTracking>();
 
 		foreach (var target in targets)
 		{

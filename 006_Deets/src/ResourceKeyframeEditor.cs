@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TELSANIA.Resources;
 using static VALVIDEX.Controller.DataExtensions;
 using static VALVIDEX.Controller.UndoExtensions;
-using static Transformers.ITransformer;
+using static ITransformer;
 
 public interface IResourceKeyframeEditor
 {

@@ -1,4 +1,5 @@
 using System;
+using static LocalPrefs;
 
 /// <summary>
 /// Playback settings for the stream timeline; reverse, repeat and speed persist per project in

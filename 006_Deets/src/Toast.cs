@@ -1,4 +1,5 @@
 using System;
+using static LocalPrefs;
 
 /// <summary>
 /// The last constructed instance serves as a static entry point, so toasts can be raised without

@@ -1,5 +1,6 @@
 using System;
 using FFmpeg.AutoGen;
+using static LocalPrefs;
 
 /// <summary>
 /// Warns once per change to a codec other than H264 or H264 10-bit, unless muted.

@@ -1,3 +1,4 @@
+using static LocalPrefs;
 using static ICamera;
 
 /// <summary>

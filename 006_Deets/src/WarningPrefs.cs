@@ -1,3 +1,4 @@
+using static LocalPrefs;
 
 /// <summary>
 /// Global pref shared by every instance, stored under one fixed key.
