@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using GisExtensions = Esri.GameEngine.Extensions.Extensions;
 
 /// <summary>
 /// Draws a rotating cube as a UI graphic; clicking near a corner, edge midpoint or face centre

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Threading.Tasks;
-using Tekla.Common.Geometry;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 
-using ILogger = Lorsania.Common.ILogger;
 
 public class ProjectObjectPC : ProjectObject {
   protected override void InitializeTrimBim() {

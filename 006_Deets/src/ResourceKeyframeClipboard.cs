@@ -2,7 +2,6 @@ using Deets;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using static LocalPrefs;
 
 /// <summary>
 /// Copies keyframes from a selected resource assignment and pastes them into another. The paste

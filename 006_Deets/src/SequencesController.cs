@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Unity.Mathematics;
 using UnityEngine;
-using DoubleExtensions = Esri.ArcGISMapsSDK.Utils.Math.DoubleExtensions;
 
 public class SequencesController
 {

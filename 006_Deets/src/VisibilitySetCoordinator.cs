@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALVIDEX.Controller;
-using ObjectPool = VALVIDEX.Controller.ObjectPool;
 
 /// <summary>
 /// Keeps track and updates the active Visibility Sets <br/>
