@@ -230,6 +230,31 @@ namespace Deets
             }
         }
 
+        protected override void OnValueChangedFrom(SliderData from)
+        {
+            if (from == null)
+                return;
+            from.Min.UnBindTo(SetMin);
+            from.Max.UnBindTo(SetMax);
+            from.Wrap.UnBindTo(SetWrap);
+            from.WholeNumbers.UnBindTo(SetWholeNumbers);
+            from.Value.UnBindTo(SetValue);
+        }
+
+        protected override void OnValueChangedTo(SliderData to)
+        {
+            if (to == null)
+                return;
+            to.Min.BindTo(SetMin);
+            to.Max.BindTo(SetMax);
+            to.Wrap.BindTo(SetWrap);
+            to.WholeNumbers.BindTo(SetWholeNumbers);
+            to.Value.BindTo(SetValue);
+        }
+
+        void SetMin(float min) => Slider.minValue = min;
+        void SetMax(float max) => Slider.maxValue = max;
+
         void SetWrap(SliderWrapMode wrap)
         {
             WrapMode = wrap;
