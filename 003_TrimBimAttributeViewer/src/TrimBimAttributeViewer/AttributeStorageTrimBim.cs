@@ -5,6 +5,7 @@ using Brimeto.Technology.TrimBim;
 
 namespace TrimBimAttributeViewer
 {
+    using HierarchyNode = Brimeto.Technology.TrimBim.HierarchyNode; // 008 declares a HierarchyNode in the global namespace
     public class AttributeStorageTrimBim : IAttributeStorage
     {
         public readonly Dictionary<uint, uint> ProductIdsByEntityIds;
