@@ -20,7 +20,7 @@ namespace Player
             RunInitializers(app, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
             string scene = args.FirstOrDefault();
-            if (scene != null) SceneManager.LoadScene(scene);
+            if (scene != null) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
             HeadlessPlayer.Frame();
             RunInitializers(app, RuntimeInitializeLoadType.AfterSceneLoad);
 
