@@ -74,6 +74,11 @@ namespace UnityEngine
         T Get<T>(string n, T def) => Props.TryGetValue(n, out var v) && v is T t ? t : def;
         public bool HasProperty(string n) => Props.ContainsKey(n) || n == "_Color" || n == "_MainTex";
         public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
+        public bool HasColor(string n) => HasProperty(n) && (n == "_Color" || Props[n] is Color);
+        public bool HasColor(int id) => HasColor(Shader.NameOf(id));
+        public bool HasTexture(string n) => HasProperty(n) && (n == "_MainTex" || Props[n] is Texture || Props[n] == null);
+        public bool HasTexture(int id) => HasTexture(Shader.NameOf(id));
+        public bool doubleSidedGI { get; set; }
         public void SetColor(string n, Color c) => Props[n] = c;
         public void SetColor(int id, Color c) => SetColor(Shader.NameOf(id), c);
         public Color GetColor(string n) => Get(n, n == "_Color" ? Color.white : Color.clear);
