@@ -63,6 +63,20 @@ namespace UnityEngine
         public int[] GetIndices(int submesh) => (int[])m_SubMeshes[submesh].indices.Clone();
         public void GetIndices(List<int> indices, int submesh, bool applyBaseVertex = true) { indices.Clear(); indices.AddRange(m_SubMeshes[submesh].indices); }
         public int vertexAttributeCount => 1 + (m_Normals.Length > 0 ? 1 : 0) + (m_Tangents.Length > 0 ? 1 : 0) + (m_Colors.Length > 0 ? 1 : 0) + (m_UV.Length > 0 ? 1 : 0) + (m_UV2.Length > 0 ? 1 : 0);
+        public void GetColors(List<Color> v) { v.Clear(); v.AddRange(m_Colors); }
+        /// <summary>The attributes the mesh holds, in Unity's order (position first).</summary>
+        public void GetVertexAttributes(List<Rendering.VertexAttributeDescriptor> attributes)
+        {
+            attributes.Clear();
+            attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.Position));
+            if (m_Normals.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.Normal));
+            if (m_Tangents.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.Tangent, dimension: 4));
+            if (m_Colors.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.Color, dimension: 4));
+            if (m_UV.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.TexCoord0, dimension: 2));
+            if (m_UV2.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.TexCoord1, dimension: 2));
+        }
+        public Rendering.VertexAttributeDescriptor GetVertexAttribute(int index) { var list = new List<Rendering.VertexAttributeDescriptor>(); GetVertexAttributes(list); return list[index]; }
+        public bool HasVertexAttribute(Rendering.VertexAttribute attribute) { var list = new List<Rendering.VertexAttributeDescriptor>(); GetVertexAttributes(list); return list.Exists(a => a.attribute == attribute); }
         public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) => new MeshDataArray(new[] { mesh });
         public static MeshDataArray AcquireReadOnlyMeshData(Mesh[] meshes) => new MeshDataArray(meshes);
         public static MeshDataArray AcquireReadOnlyMeshData(List<Mesh> meshes) => new MeshDataArray(meshes.ToArray());
@@ -85,6 +99,9 @@ namespace UnityEngine
             public Rendering.IndexFormat indexFormat => m_Mesh.indexFormat;
             public void GetVertices(Unity.Collections.NativeArray<Vector3> outVertices) { var v = m_Mesh.m_Vertices; for (int i = 0; i < v.Length && i < outVertices.Length; i++) outVertices[i] = v[i]; }
             public void GetNormals(Unity.Collections.NativeArray<Vector3> outNormals) { var v = m_Mesh.m_Normals; for (int i = 0; i < v.Length && i < outNormals.Length; i++) outNormals[i] = v[i]; }
+            public UnityEngine.Rendering.SubMeshDescriptor GetSubMesh(int index) => m_Mesh.GetSubMesh(index);
+            public bool HasVertexAttribute(Rendering.VertexAttribute attribute) => m_Mesh.HasVertexAttribute(attribute);
+            public void GetUVs(int channel, Unity.Collections.NativeArray<Vector2> outUVs) { var v = channel == 0 ? m_Mesh.m_UV : m_Mesh.m_UV2; for (int i = 0; i < v.Length && i < outUVs.Length; i++) outUVs[i] = v[i]; }
             public void GetIndices(Unity.Collections.NativeArray<int> outIndices, int submesh, bool applyBaseVertex = true) { var v = m_Mesh.m_SubMeshes[submesh].indices; for (int i = 0; i < v.Length && i < outIndices.Length; i++) outIndices[i] = v[i]; }
             public void GetIndices(Unity.Collections.NativeArray<ushort> outIndices, int submesh, bool applyBaseVertex = true) { var v = m_Mesh.m_SubMeshes[submesh].indices; for (int i = 0; i < v.Length && i < outIndices.Length; i++) outIndices[i] = (ushort)v[i]; }
         }
