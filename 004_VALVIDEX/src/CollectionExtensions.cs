@@ -51,6 +51,27 @@ public static class CollectionExtensions
 	/// </summary>
 	public static List<T> ToListNew<T>(this List<T> list) => list == null ? null : new List<T>(list);
 
+	/// <summary>
+	/// A new list with the same items; null stays null.
+	/// </summary>
+	public static List<T> ToListCopy<T>(this List<T> list) => list == null ? null : new List<T>(list);
+
+	/// <summary>
+	/// The number of items; 0 for null.
+	/// </summary>
+	public static int SafeCount<T>(this ICollection<T> collection) => collection?.Count ?? 0;
+
+	/// <summary>
+	/// Parses count integers, the i-th from getText(i).
+	/// </summary>
+	public static int[] ParseInts(this int count, Func<int, string> getText)
+	{
+		var ints = new int[count];
+		for (int i = 0; i < count; i++)
+			ints[i] = int.Parse(getText(i));
+		return ints;
+	}
+
 	public static HashSet<T> ToSetNew<T>(this HashSet<T> set) => set == null ? null : new HashSet<T>(set);
 
 	public static Dictionary<TKey, TValue> ToDictionaryCopy<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)

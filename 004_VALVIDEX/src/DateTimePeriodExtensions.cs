@@ -28,7 +28,7 @@ public static class DateTimePeriodExtensions
     /// <summary>
     /// A null side gives the other side.
     /// </summary>
-    public static DateTimePeriod? Encapsulate(DateTimePeriod? a, DateTimePeriod? b)
+    public static DateTimePeriod? Encapsulate(this DateTimePeriod? a, DateTimePeriod? b)
     {
         if (!a.HasValue) return b;
         if (!b.HasValue) return a;

@@ -36,6 +36,25 @@ public static class FileUtilities
 	}
 
 	/// <summary>
+	/// Moves a downloaded file into its place, replacing what was there; false when it could not
+	/// be moved. The code holds no cipher for the hidden form, so the file is moved as it came.
+	/// </summary>
+	public static bool TryMoveAndEncryptFile(LorsaniaPath source, LorsaniaPath destination)
+	{
+		try
+		{
+			CreateDirectoryForFile(destination);
+			File.Move(source, destination, true);
+			return true;
+		}
+		catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+		{
+			Log.Warning($"Could not move {source.Path} to {destination.Path}: {e.Message}");
+			return false;
+		}
+	}
+
+	/// <summary>
 	/// Returns false when the file could not be deleted; a missing file counts as deleted.
 	/// </summary>
 	public static bool TryDeleteFile(string path)

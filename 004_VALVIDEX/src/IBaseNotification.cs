@@ -7,4 +7,9 @@ public interface IBaseNotification
     NotificationStatus Status { get; set; }
 
     void Set(string text, NotificationStatus status);
+
+    /// <summary>
+    /// Sets the text and keeps the status.
+    /// </summary>
+    void Set(string text) => Text = text;
 }

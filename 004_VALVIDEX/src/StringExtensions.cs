@@ -1,5 +1,7 @@
 public static class StringExtensions
 {
+	public static StringSpliterator Spliterate(this string input, params string[] separators) => new StringSpliterator(input, separators);
+
 	/// <summary>
 	/// Finds the first of any separator at or after findStart. Returns its index and moves findStart
 	/// past it; with none left, returns the input's length and sets findStart to -1.

@@ -12,11 +12,17 @@ public class AsyncThumbnail : IThumbnail
 	private bool _isSet;
 
 	/// <summary>
+	/// True once anyone has asked for the thumbnail.
+	/// </summary>
+	public bool WantsThumbnail { get; private set; }
+
+	/// <summary>
 	/// Calls back at once and returns true when the thumbnail is set; else keeps the callback for
 	/// SetThumbnail and returns false.
 	/// </summary>
 	public virtual bool GetThumbnail(Action<Texture2D> onThumbnail)
 	{
+		WantsThumbnail = true;
 		if (_isSet)
 		{
 			onThumbnail?.Invoke(_thumbnail);
@@ -50,5 +56,14 @@ public class AsyncThumbnail : IThumbnail
 		if (_isSet) return false;
 		SetThumbnail(thumbnail);
 		return true;
+	}
+
+	/// <summary>
+	/// Frees the texture held (thumbnails that own their texture, e.g. ResourceThumbnail, are IDisposable).
+	/// </summary>
+	public void Dispose()
+	{
+		if (_thumbnail != null) UnityEngine.Object.Destroy(_thumbnail);
+		_thumbnail = null;
 	}
 }

@@ -27,7 +27,7 @@ public static class ComponentExtensions
 	/// <para/>
 	/// Useful when you're not sure if obj is a GameObject, Component, or IComponent.
 	/// </summary>
-	public static bool TryGetTransform(object obj, out Transform transform)
+	public static bool TryGetTransform(this object obj, out Transform transform)
 	{
 		// MonoBehaviour and IComponent both implement null-checking
 		if (!Extensions.IsNullOrDestroyed(obj, true))
@@ -63,7 +63,7 @@ public static class ComponentExtensions
 	/// <para/>
 	/// Useful when you're not sure if obj is a GameObject, Component, or IComponent.
 	/// </summary>
-	public static bool TryGetGameObject(object obj, out GameObject gameObject)
+	public static bool TryGetGameObject(this object obj, out GameObject gameObject)
 	{
 		// MonoBehaviour and IComponent both implement null-checking
 		if (!Extensions.IsNullOrDestroyed(obj, true))

@@ -29,6 +29,11 @@ public readonly struct ConsumptionAPI
 
 	string Endpoint(string name) => $"{Url}{name}?code={Key}";
 
+	public static ConsumptionAPI Local => new ConsumptionAPI(LorsaniaHosts.Of(UserEnvironment.LCL));
+	public static ConsumptionAPI Dev => new ConsumptionAPI(LorsaniaHosts.Of(UserEnvironment.DEV));
+	public static ConsumptionAPI Uat => new ConsumptionAPI(LorsaniaHosts.Of(UserEnvironment.UAT));
+	public static ConsumptionAPI Prod => new ConsumptionAPI(LorsaniaHosts.Of(UserEnvironment.PROD));
+
 	public ConsumptionAPI(LorsaniaHosts host)
 	{
 		Url = host.Consumption.Url;

@@ -13,6 +13,11 @@ public readonly struct ConvertAPI
 
 	public string ConvertSvfToGlb => $"{Url}ConvertSvfToGlb?code={Key}";
 
+	public static ConvertAPI Local => new ConvertAPI(LorsaniaHosts.Of(UserEnvironment.LCL));
+	public static ConvertAPI Dev => new ConvertAPI(LorsaniaHosts.Of(UserEnvironment.DEV));
+	public static ConvertAPI Uat => new ConvertAPI(LorsaniaHosts.Of(UserEnvironment.UAT));
+	public static ConvertAPI Prod => new ConvertAPI(LorsaniaHosts.Of(UserEnvironment.PROD));
+
 	public ConvertAPI(LorsaniaHosts host)
 	{
 		Url = host.ConvertStart.Url;

@@ -8,7 +8,7 @@ using UnityEngine.Serialization;
 /// </summary>
 public static class CoordinateConversionExtensions
 {
-  public static void SetHPParent(this Transform transform, bool worldPositionStays)
+  public static void SetHPParent(this Transform transform, bool worldPositionStays = true)
   {
     CoordinateConverter.Instance.SetHPParent(transform, worldPositionStays);
   }

@@ -29,6 +29,11 @@ public readonly struct EventsAPI
 	public string GetEventsFrom(int tenantId, string projectId, ulong fromId) => $"{Url}tenants/{tenantId}/events?code={Key}&projectId={projectId}&fromId={fromId}";
 	public string GetEventsFromTo(int tenantId, string projectId, ulong fromId, ulong toId) => $"{Url}tenants/{tenantId}/events?code={Key}&projectId={projectId}&fromId={fromId}&toId={toId}";
 
+	public static EventsAPI Local => new EventsAPI(LorsaniaHosts.Of(UserEnvironment.LCL));
+	public static EventsAPI Dev => new EventsAPI(LorsaniaHosts.Of(UserEnvironment.DEV));
+	public static EventsAPI Uat => new EventsAPI(LorsaniaHosts.Of(UserEnvironment.UAT));
+	public static EventsAPI Prod => new EventsAPI(LorsaniaHosts.Of(UserEnvironment.PROD));
+
 	public EventsAPI(LorsaniaHosts host)
 	{
 		Url = host.Tenants.Url;

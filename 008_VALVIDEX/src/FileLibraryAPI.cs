@@ -27,6 +27,11 @@ public class FileLibraryAPI
 /// </summary>
 public class MaterialsAPI : FileLibraryAPI
 {
+	public static MaterialsAPI Local => new MaterialsAPI(LorsaniaHosts.Of(UserEnvironment.LCL));
+	public static MaterialsAPI Dev => new MaterialsAPI(LorsaniaHosts.Of(UserEnvironment.DEV));
+	public static MaterialsAPI Uat => new MaterialsAPI(LorsaniaHosts.Of(UserEnvironment.UAT));
+	public static MaterialsAPI Prod => new MaterialsAPI(LorsaniaHosts.Of(UserEnvironment.PROD));
+
 	public MaterialsAPI(LorsaniaHosts host) : base(host.Materials.Url, host.Materials.Key)
 	{
 	}

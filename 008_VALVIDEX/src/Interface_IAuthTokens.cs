@@ -23,6 +23,7 @@ public interface IAuthTokens
 
 public interface IAuthenticationApi
 {
+    const string BearerFormat = "Bearer {0}";
     void Startup();
     /// <summary>
     /// The same four delegates must be passed to RemoveListener to unregister.

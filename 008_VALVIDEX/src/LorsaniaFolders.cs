@@ -36,6 +36,11 @@ public class LorsaniaFolders
 
   public static string ResourcesFolder => $"{LorsaniaCacheFolder}/Resources";
 
+  /// <summary>
+  /// Downloaded resource assets, one folder per bucket (callers append the bucket key).
+  /// </summary>
+  public static string PreppedAssetsFolder => $"{LorsaniaCacheFolder}/PreppedAssets/";
+
   public static string ViewAPIFolder => $"{LorsaniaCacheFolder}/ViewApi/";
 
   protected static void SetCacheFolder(string folderPath)

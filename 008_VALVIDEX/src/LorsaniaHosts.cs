@@ -17,4 +17,11 @@ public struct LorsaniaHosts
 
 	public GisAuthConfig[] GisAuthConfigs;
 	public string GisApiKey;
+
+	/// <summary>
+	/// The hosts of one environment (VbApiHosts), from the setting "LorsaniaHosts.ENV" (JSON of
+	/// this struct); blank hosts while it is unset.
+	/// </summary>
+	public static LorsaniaHosts Of(UserEnvironment environment) =>
+		Newtonsoft.Json.JsonConvert.DeserializeObject<LorsaniaHosts>(LocalPrefs.String.Get($"{nameof(LorsaniaHosts)}.{environment}", "{}").Value);
 }

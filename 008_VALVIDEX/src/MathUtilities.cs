@@ -14,7 +14,7 @@ public static class MathUtilities
 	/// <summary>
 	/// Wraps value into 0..length; length itself is kept rather than wrapped to 0.
 	/// </summary>
-	public static float WrapInclusive(float value, float length)
+	public static float WrapInclusive(this float value, float length)
 	{
 		if (length <= 0) return 0;
 		if (value >= 0 && value <= length) return value;

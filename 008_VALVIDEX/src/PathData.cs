@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
+using VALVIDEX;
 
     /// <summary>
     /// A path shape whose points can be joined straight or by a curve through them. Length and the

@@ -14,6 +14,15 @@ public class PooledList<T> : List<T>, IDisposable
 		return list;
 	}
 
+	/// <summary>
+	/// Grows the list to count items with default values; a longer list is left as it is.
+	/// </summary>
+	public void IncreaseCount(int count)
+	{
+		while (Count < count)
+			Add(default);
+	}
+
 	public void Dispose()
 	{
 		Clear();

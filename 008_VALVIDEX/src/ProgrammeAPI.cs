@@ -16,6 +16,11 @@ public readonly struct ProgrammeAPI
 	/// </summary>
 	public string Convert => $"{Url}convert?code={Key}";
 
+	public static ProgrammeAPI Local => new ProgrammeAPI(LorsaniaHosts.Of(UserEnvironment.LCL));
+	public static ProgrammeAPI Dev => new ProgrammeAPI(LorsaniaHosts.Of(UserEnvironment.DEV));
+	public static ProgrammeAPI Uat => new ProgrammeAPI(LorsaniaHosts.Of(UserEnvironment.UAT));
+	public static ProgrammeAPI Prod => new ProgrammeAPI(LorsaniaHosts.Of(UserEnvironment.PROD));
+
 	public ProgrammeAPI(LorsaniaHosts host)
 	{
 		Url = host.Programme.Url;

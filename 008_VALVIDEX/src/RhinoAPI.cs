@@ -13,6 +13,11 @@ public readonly struct RhinoAPI
 	/// </summary>
 	public string GeneratorDefinitions => $"{Url}generators/{{0}}/definition?code={Key}";
 
+	public static RhinoAPI Local => new RhinoAPI(LorsaniaHosts.Of(UserEnvironment.LCL));
+	public static RhinoAPI Dev => new RhinoAPI(LorsaniaHosts.Of(UserEnvironment.DEV));
+	public static RhinoAPI Uat => new RhinoAPI(LorsaniaHosts.Of(UserEnvironment.UAT));
+	public static RhinoAPI Prod => new RhinoAPI(LorsaniaHosts.Of(UserEnvironment.PROD));
+
 	public RhinoAPI(LorsaniaHosts host)
 	{
 		Url = host.Rhino.Url;

@@ -15,7 +15,7 @@ internal static class ScriptStripping
 	private static void DontStrip()
 	{
 		// Default arguments suffice because the method is never called.
-		_ = new Microsoft.AspNetCore.SignalR.Client.HttpConnectionFactory(default, default);
+		_ = new Microsoft.AspNetCore.Http.Connections.Client.HttpConnectionFactory(default, default);
 		_ = new Microsoft.Extensions.Options.OptionsManager<Microsoft.AspNetCore.Http.Connections.Client.HttpConnectionOptions>(default);
 
 		_ = new Microsoft.Extensions.Options.OptionsFactory<Microsoft.AspNetCore.Http.Connections.Client.HttpConnectionOptions>( default, default);
@@ -24,7 +24,7 @@ internal static class ScriptStripping
 		_ = new Microsoft.Extensions.Options.OptionsMonitor<Microsoft.Extensions.Logging.LoggerFilterOptions>(default, default, default);
 
 
-		_ = new HubConnection(null, null, null);
+		_ = new HubConnection(null, null, null, null, null);
 		_ = new JsonHubProtocol();
 	}
 }

@@ -24,9 +24,9 @@ public static class VbTransformExtensions
 		return new(p, r);
 	}
 
-	public static VbTransform From(IHasTransform from) => From(from.transform);
-	public static VbTransform From(Component from) => From(from.transform);
-	public static VbTransform From(Transform from)
+	public static VbTransform From(this IHasTransform from) => From(from.transform);
+	public static VbTransform From(this Component from) => From(from.transform);
+	public static VbTransform From(this Transform from)
 	{
 		// A destroyed or missing transform gives a default transform instead of calling the
 		// converter.

@@ -12,6 +12,8 @@ public static class VectorExtensions
 	public static Vector3 ToVector3(this double3 v)	=> new((float)v.x, (float)v.y, (float)v.z);
 
 	public static VbVector3 ToVbVector3(this Vector3 v)	=> new(v.x, v.y, v.z);
+	public static Quaternion ToQuaternion(this VbQuaternion q)	=> new(q.x, q.y, q.z, q.w);
+	public static VbQuaternion ToVbQuaternion(this Quaternion q)	=> new(q.x, q.y, q.z, q.w);
 	public static VbVector3 ToVbVector3(this VbVector3d v)	=> new((float)v.x, (float)v.y, (float)v.z);
 	public static VbVector3 ToVbVector3(this double3 v)	=> new((float)v.x, (float)v.y, (float)v.z);
 

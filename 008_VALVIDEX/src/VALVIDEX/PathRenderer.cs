@@ -72,7 +72,7 @@ namespace VALVIDEX
             DampenCurve = dampenCurve;
 
             if (!gameObject.IsNullOrDestroyed())
-                gameObject.layer = Constants.LorsaniaLayers.Shapes;
+                gameObject.layer = LorsaniaLayers.Shapes;
 
             Arrows.Prefab = ArrowPrefab;
             // Arrows are returned to the pool on every rebuild, including early returns, so stale

@@ -11,7 +11,7 @@ namespace VALVIDEX
     /// </summary>
     public static class ShapeDataExtensions
     {
-        public static void RemoveDuplicates(List<Vector3> positions, float width, bool screenSpaceWidth, Vector3 localCameraPosition)
+        public static void RemoveDuplicates(this List<Vector3> positions, float width, bool screenSpaceWidth, Vector3 localCameraPosition)
         {
             if (screenSpaceWidth)
             {
@@ -22,7 +22,7 @@ namespace VALVIDEX
             RemoveDuplicates(positions, width);
         }
 
-        public static void RemoveDuplicates(List<Vector3> positions, float screenSpaceWidth, Vector3 localCameraPosition)
+        public static void RemoveDuplicates(this List<Vector3> positions, float screenSpaceWidth, Vector3 localCameraPosition)
         {
             // Walks backwards so RemoveAt does not shift unvisited indices. The last point is
             // always kept, and each remaining point is compared with the nearest kept point after
@@ -44,7 +44,7 @@ namespace VALVIDEX
             }
         }
 
-        public static void RemoveDuplicates(List<Vector3> positions, float fixedWidth)
+        public static void RemoveDuplicates(this List<Vector3> positions, float fixedWidth)
         {
             // Points closer than a tenth of the path width to the next kept point are dropped. For
             // example, a width of 2 drops points within 0.2.
@@ -62,7 +62,7 @@ namespace VALVIDEX
             }
         }
 
-        public static void SanitizeLoop(List<Vector3> positions, bool isLooped)
+        public static void SanitizeLoop(this List<Vector3> positions, bool isLooped)
         {
             if (isLooped)
             {

@@ -65,7 +65,7 @@ namespace Lorsania.Unity
 
         public void SetInstancesShown(IProjectObject projectObject, int priority, IEnumerable<int> instances, bool shown)
         {
-            projectObject.ModelLinker.SetInstancesShown(priority, instances, shown);
+            projectObject.ModelLinker.SetInstancesShown(priority, new List<int>(instances), shown);
         }
 
         public void SetModelTransparency(IProjectObject projectObject, float value)

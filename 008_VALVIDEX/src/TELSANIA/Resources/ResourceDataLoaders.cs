@@ -58,7 +58,7 @@ namespace TELSANIA.Resources
                 StringSpliterator spliterator = new StringSpliterator(path, "/");
 
                 // A path needs at least "bucket/object"; only the first two segments are used.
-                if (!spliterator.TryGetNext(ref bucketKey) || !spliterator.TryGetNext(ref objectKey))
+                if (!spliterator.TryGetNext(out bucketKey) || !spliterator.TryGetNext(out objectKey))
                 {
                     IDebug.LogError($"Unable to parse path: {path}");
                     continue;

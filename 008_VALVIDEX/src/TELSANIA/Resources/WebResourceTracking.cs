@@ -258,6 +258,7 @@ public static class TenantConfigs
 	public static readonly TenantDetails BelvaToProd = new TenantDetails("ExampleProd", "Example", "YOUR_PROD_GUID_1", "YOUR_PROD_GUID_2", new B2CTenantUriBuilder("exampleb2c", "B2C_1A_EXAMPLE_SUSI"));
 }
 
+#if false // copies of 007's PrefabDefinition(s) and PrefabDefinitionsController (those are built)
 /// <summary>
 /// A readonly representation of evolved <see cref="PrefabDefinitionCreateData"/>.
 /// </summary>
@@ -364,6 +365,7 @@ public class PrefabDefinitionsController : IDisposable
 		}
 	}
 }
+#endif
 
 [Serializable]
 public class FileModificationRegistry
@@ -792,6 +794,7 @@ public class ResourceDataModificationRegistry : IResourceDataModificationRegistr
 	object IEnumerator.Current => null;
 }
 
+#if false // copies of 004's FileLibrary, FileLibraryItem(State) and FileLibrarian (those are built)
 [Serializable]
 public class FileLibrary<TItem> where TItem : FileLibraryItem, new()
 {
@@ -1009,6 +1012,7 @@ public class FileLibrarian<TItem> where TItem : FileLibraryItem, new()
 		}
 	}
 }
+#endif
 
 public class UnityDebug : IDebug, IDisposable
 {

@@ -1,0 +1,6 @@
+/// <summary>
+/// A category of the properties view (implemented by PropertiesViewCategory).
+/// </summary>
+public interface IPropertiesViewCategory
+{
+}
