@@ -5,8 +5,8 @@ using System;
 /// </summary>
 public static class Unhandled
 {
-	public static string GetUnhandledMessage(object value) =>
+	public static string GetUnhandledMessage(this object value) =>
 		$"Unhandled {(value == null ? "null" : value.GetType().Name)} value: {value ?? "null"}";
 
-	public static Exception GetUnhandledException(object value) => new NotSupportedException(GetUnhandledMessage(value));
+	public static Exception GetUnhandledException(this object value) => new NotSupportedException(GetUnhandledMessage(value));
 }

@@ -77,9 +77,9 @@ public class ARMenuController : SelectableMenuController
 			return;
 
 		var allFilter = ToggleFilter.CreateAllFilter();
-		var draftFilter = ToggleFilter.Create<ArView>("Draft", (item) => item.status == ArViewStatus.Created);
+		var draftFilter = ToggleFilter.Create<ArView>("Draft", (item) => item.status == ArViewStatus.Draft);
 		// Any status other than Created counts as published.
-		var publishedFilter = ToggleFilter.Create<ArView>("Published", (item) => item.status != ArViewStatus.Created);
+		var publishedFilter = ToggleFilter.Create<ArView>("Published", (item) => item.status != ArViewStatus.Draft);
 
 		Model.Toggles.SetContents(allFilter, draftFilter, publishedFilter);
 	}
@@ -118,10 +118,10 @@ public class ARMenuController : SelectableMenuController
 	{
 		// Removed and deprecated views are always hidden. Legacy views are shown only to admins,
 		// and only when published.
-		if (arView.removed || arView.deprecated || (arView.isLegacy && (!AdminMode.Value || arView.status != ArViewStatus.Published)))
+		if (arView.removed || arView.deprecated || (arView.isLegacy && (!AdminMode.Value || arView.status != ArViewStatus.PublishSuccess)))
 			return;
 
-		var item = new SelectableMenuItemData(arView.SelectableName, arView.status == ArViewStatus.Created ? "Draft" : null, selectable: arView, isSelected: IsSelected(arView));
+		var item = new SelectableMenuItemData(arView.SelectableName, arView.status == ArViewStatus.Draft ? "Draft" : null, selectable: arView, isSelected: IsSelected(arView));
 		item.OnClick += OnDataClick;
 		item.OnDoubleClick += OnDataDoubleClick;
 		// Editing on double-click needs at least Basic level for the ARViews feature. This handler

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Quanovia.Runtime.Features.Annotations;
 using VALVIDEX.Controller;
 using VALVIDEX.Placement;
 using VALVIDEX.Utility;

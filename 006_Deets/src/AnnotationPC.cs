@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lorsania;
+using Quanovia.Runtime.Common;
 using UnityEngine;
 
 public class AnnotationPC : AnnotationData, ISelectable, IHasMesh, ITransformableObject, IHasTransform

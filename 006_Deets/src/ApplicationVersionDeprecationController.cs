@@ -56,7 +56,7 @@ public class ApplicationVersionDeprecationController : IDisposable
 		{
 			ui.AddButton(info.OpenDownloadSite,
 				() => UnityEngine.Application.OpenURL(info.LatestVersion.URL),
-				nonUserClickClose: true);
+				dontHide: true);
 		}
 
 		// always provide the option to exit the application somewhat gracefully

@@ -546,7 +546,7 @@ public class ArEditorController : IDisposable
     view.guid = DataController.Create(view);
     DataController.Update(view.guid, view);
     DataController.SetTimeInfo(view.guid, view.timeInfo);
-    DataController.SetStatus(view.guid, ArViewStatus.Published);
+    DataController.SetStatus(view.guid, ArViewStatus.PublishSuccess);
     PublishController.StartPublish(publishSettings, view);
     // CloseView runs only after StartPublish has been given the view, because destroying the view
     // disposes this controller and clears ActiveArView.

@@ -58,9 +58,9 @@ public partial class ArPublishController : IDisposable, IArPublishController {
         ArViewStatus status = data.status;
 
         switch (status) {
-            case ArViewStatus.Done:
-            case ArViewStatus.Error:
-                // Done and Error both end tracking, so the same view can be published again.
+            case ArViewStatus.PublishSuccess:
+            case ArViewStatus.PublishFailure:
+                // Success and failure both end tracking, so the same view can be published again.
                 notification.DeactivateAfterTime(false);
                 notification.AddSubNotification("ArPublish Succeeded", NotificationStatus.Success, true);
                 Notifications.Remove(data.guid);

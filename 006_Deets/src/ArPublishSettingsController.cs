@@ -134,7 +134,7 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
 
         if (hasVisibilitySets)
         {
-            _forceConversionToggle = dialog.AddToggleField(ForceConversionDisplay).Set(false);
+            _forceConversionToggle = dialog.AddToggleField(ForceConversionDisplay).Set(false, null);
             dialog.AddToolTip(_forceConversionToggle, ForceConversionDisplay, ForceConversionDescription);
         }
         else
@@ -151,7 +151,7 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
         }
         else
         {
-            _deleteSourceViewToggle = dialog.AddToggleField(DeleteSourceViewDisplay).Set(false);
+            _deleteSourceViewToggle = dialog.AddToggleField(DeleteSourceViewDisplay).Set(false, null);
             dialog.AddToolTip(_deleteSourceViewToggle, DeleteSourceViewDisplay, DeleteSourceViewDescription);
         }
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Deets;
 using Lorsania;
-using static Lorsania.EnumNames<ArViewStatus>;
-using static Lorsania.EnumNames<ProjectFilterMode>;
 
 /// <summary>
 /// Fills the AR view settings panel for a single selected AR view and wires its rename, edit and

@@ -398,7 +398,7 @@ public class ArViewTimeDataGatherer : IArViewTimeDataGatherer
         {
             if (PathDataController.AllPaths.TryGetValue(parentGuid, out var pathData))
             {
-                paths.Add(pathData.PathToAr(groundPosition));
+                paths.Add(ARPathDataConverter.PathToAr(pathData, groundPosition));
             }
         }
 

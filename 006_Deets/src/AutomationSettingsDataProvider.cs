@@ -4,7 +4,6 @@ using Automation;
 using Deets;
 using TMPro;
 using UnityEngine;
-using static AutomationExtensions;
 
 /// <summary>
 /// Edits an automation's name, shape and parameters and can block selection changes while edits are
@@ -290,7 +289,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
         }
 
         // Generating from the prompt is offered only when the required details are present.
-        if (generate) _userInputView.AddButton(_generateAction.Name, _generateAction.Action.Invoke, isBackButton: true);
+        if (generate) _userInputView.AddButton(_generateAction.Name, _generateAction.Action.Invoke);
 
         _userInputView.AddButton("Discard", () =>
         {

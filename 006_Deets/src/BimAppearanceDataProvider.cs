@@ -153,7 +153,7 @@ public class BimAppearanceDataProvider : IInspectorDataProvider, IDisposable
             {
                 SetTerrainCutting(targetObject, true);
             }
-        }, isBackButton: true);
+        });
 
         // Cancel rebinds so the checkbox shows the unchanged state again.
         userInputView.AddCancelButton("Cancel", () => CutTerrainDataProvider.Rebind());

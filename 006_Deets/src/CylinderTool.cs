@@ -78,7 +78,7 @@ public class CylinderTool : PolygonTool
                 References.ContextualInput.TryClear();
 
                 // 当前为中心圆模式
-                if (CurrentCircleMode == CircleMode.Center)
+                if (CurrentCircleMode == CircleMode.CenterToEdge)
                 {
                     // Re-center pivot
                     RecenterPivotPoint();

@@ -23,7 +23,7 @@ public class CylinderToolFaceSelectionView : ShapeToolFaceSelectionView
 
         switch (CylinderZoneData.CurrentCircleMode)
         {
-            case CircleMode.Center:
+            case CircleMode.CenterToEdge:
             default:
                 // Center mode moves one side and keeps the diameter's midpoint as the new centre,
                 // so the shape's location is moved to it.
@@ -38,7 +38,7 @@ public class CylinderToolFaceSelectionView : ShapeToolFaceSelectionView
                 break;
             // Silhouette mode moves the two opposite sides in opposite directions around the same
             // centre.
-            case CircleMode.Silhouette:
+            case CircleMode.EdgeToEdge:
                 pointA += movement.Value;
                 pointB -= movement.Value;
                 break;

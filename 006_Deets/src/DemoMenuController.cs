@@ -57,7 +57,7 @@ public class DemoMenuController : SelectableMenuController
 		// Assumes every item's selectable is a DemoSelectable; otherwise the cast gives null.
 		var availableFilter = new ToggleFilter("Available", item => (item.Selectable as DemoSelectable).IsAvailable);
 
-		Model.Toggles.SetContents(allFilter, availableFilter);
+		Model.Toggles.SetContents(new[] { allFilter, availableFilter });
 	}
 
 	private void InitializeDropdowns()

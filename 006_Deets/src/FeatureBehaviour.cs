@@ -33,7 +33,7 @@ public class FeatureBehaviour : MonoBehaviour
 		feature.Enforce(base.gameObject, HideOnReadonly);
 		// The toggle is switched off before the object is destroyed at the end of the frame, so
 		// the option does not stay on while hidden.
-		if (Toggle != null && (feature.Level == FeatureLevel.Hidden || (HideOnReadonly && feature.Level == FeatureLevel.Readonly)))
+		if (Toggle != null && (feature.Level == FeatureLevel.Hide || (HideOnReadonly && feature.Level == FeatureLevel.Read)))
 		{
 			Toggle.isOn = false;
 		}

@@ -9,7 +9,7 @@ public static class FeatureEnforcer
 	/// </summary>
 	public static void Enforce(this Feature feature, ref NamedAction namedAction)
 	{
-		if (feature.Level < FeatureLevel.Editable)
+		if (feature.Level < FeatureLevel.Full)
 		{
 			namedAction = namedAction.WithAction(null);
 		}
@@ -18,7 +18,7 @@ public static class FeatureEnforcer
 	public static void Enforce(this Feature feature, GameObject gameObject, bool hideOnReadonly = false)
 	{
 		// Hidden always destroys the object. Readonly destroys it only when hideOnReadonly is set.
-		if (feature.Level == FeatureLevel.Hidden || (hideOnReadonly && feature.Level == FeatureLevel.Readonly))
+		if (feature.Level == FeatureLevel.Hide || (hideOnReadonly && feature.Level == FeatureLevel.Read))
 		{
 			Object.Destroy(gameObject);
 		}
@@ -29,7 +29,7 @@ public static class FeatureEnforcer
 	/// </summary>
 	public static void Enforce(this Feature feature, ref Deets.EventfulField eventfulField)
 	{
-		if (feature.Level < FeatureLevel.Editable)
+		if (feature.Level < FeatureLevel.Full)
 		{
 			eventfulField = new Deets.EventfulField(eventfulField.Name, eventfulField.Value, readOnly: true, eventfulField.OnClick, eventfulField.ViewTypeHint);
 		}
@@ -42,7 +42,7 @@ public static class FeatureEnforcer
 
 	public static void Enforce(this FeatureLevel feature, Selectable selectable)
 	{
-		if (feature < FeatureLevel.Editable)
+		if (feature < FeatureLevel.Full)
 		{
 			// TBToggleBinary is checked first so that its own SetInteractable is used.
 			if (selectable is TBToggleBinary toggleBinary)
@@ -58,7 +58,7 @@ public static class FeatureEnforcer
 
 	public static void Enforce(this Feature feature, Deets.FieldView fieldView)
 	{
-		if (feature.Level < FeatureLevel.Editable)
+		if (feature.Level < FeatureLevel.Full)
 		{
 			fieldView.FieldIsInteractable = false;
 		}
@@ -69,7 +69,7 @@ public static class FeatureEnforcer
 	/// </summary>
 	public static Deets.ReadonlyFieldOverrides Enforce(this Feature feature, Deets.IItemData itemData)
 	{
-		if (feature.Level < FeatureLevel.Editable)
+		if (feature.Level < FeatureLevel.Full)
 		{
 			return new Deets.ReadonlyFieldOverrides(itemData);
 		}
@@ -79,7 +79,7 @@ public static class FeatureEnforcer
 	public static IInspectorDataProvider Enforce(this IInspectorDataProvider provider)
 	{
 		// Hidden providers return null. Readonly and Editable providers pass through.
-		if (provider.Feature.Level < FeatureLevel.Readonly)
+		if (provider.Feature.Level < FeatureLevel.Read)
 		{
 			return null;
 		}
@@ -88,7 +88,7 @@ public static class FeatureEnforcer
 
 	public static ITransformableObject Enforce(this ITransformableObject transformable)
 	{
-		if (transformable.Feature.Level < FeatureLevel.Editable)
+		if (transformable.Feature.Level < FeatureLevel.Full)
 		{
 			return null;
 		}

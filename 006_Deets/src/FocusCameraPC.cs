@@ -24,7 +24,7 @@ public class FocusCameraPC : FocusCamera
 
         // Convert Universe Rotation to the rotation we can use for our frusta calculations, which is a world rotation with the object's
         // position at the origin.
-        var boundsCameraRotation = universeRotation.ToWorldRotation(view);
+        var boundsCameraRotation = universeRotation.ToWorldRotation();
 
         return boundsCameraRotation;
     }

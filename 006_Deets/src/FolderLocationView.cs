@@ -34,29 +34,29 @@ public class FolderLocationView : MonoBehaviour
         // shown value starts from the stored preference.
         ScreenshotFolder.SetFolderPicker(
             LorsaniaFoldersBuilder.ScreenshotFolder.SetValue,
-            allowCreateFolderInitial: DefaultAllowCreate,
-            allowChooseExistingInitial: DefaultAllowExisting);
+            checkForReadWritePermissions: DefaultAllowCreate,
+            canOpenFolder: DefaultAllowExisting);
         ScreenshotFolder.Value = LorsaniaFoldersBuilder.ScreenshotFolder.Value;
         
         VideoFolder.Label.Text = "Video Exports";
         VideoFolder.SetFolderPicker(
             LorsaniaFoldersBuilder.VideoFolder.SetValue,
-            allowCreateFolderInitial: DefaultAllowCreate,
-            allowChooseExistingInitial: DefaultAllowExisting);
+            checkForReadWritePermissions: DefaultAllowCreate,
+            canOpenFolder: DefaultAllowExisting);
         VideoFolder.Value = LorsaniaFoldersBuilder.VideoFolder.Value;
 
         ProgrammeFolder.Label.Text = "Programme Exports";
         ProgrammeFolder.SetFolderPicker(
             LorsaniaFoldersBuilder.ProgrammeExportFolder.SetValue,
-            allowCreateFolderInitial: DefaultAllowCreate,
-            allowChooseExistingInitial: DefaultAllowExisting);
+            checkForReadWritePermissions: DefaultAllowCreate,
+            canOpenFolder: DefaultAllowExisting);
         ProgrammeFolder.Value = LorsaniaFoldersBuilder.ProgrammeExportFolder.Value;
 
         LorsaniaCacheFolder.Label.Text = "Lorsania Cache";
         LorsaniaCacheFolder.SetFolderPicker(
             LorsaniaFoldersBuilder.CacheFolder.SetValue,
-            allowCreateFolderInitial: DefaultAllowCreate,
-            allowChooseExistingInitial: DefaultAllowExisting);
+            checkForReadWritePermissions: DefaultAllowCreate,
+            canOpenFolder: DefaultAllowExisting);
          LorsaniaCacheFolder.Value = LorsaniaFoldersBuilder.CacheFolder.Value;
     }
 }

@@ -306,9 +306,9 @@ public class GisLayerController : IArcGisLayerController, IGisLayerController, I
             // Maps each named base map's layer type to the basemap type used to load its URL.
             var type = baseMapData.BaseMapLayerType switch
             {
-                BaseMapLayerType.WebTiled => BasemapTypes.Basemap,
-                BaseMapLayerType.VectorTiled => BasemapTypes.ImageLayer,
-                BaseMapLayerType.WorldTerrain => BasemapTypes.VectorTileLayer,
+                BaseMapLayerType.ArcGISBaseMapLayer => BasemapTypes.Basemap,
+                BaseMapLayerType.ArcGISImageLayer => BasemapTypes.ImageLayer,
+                BaseMapLayerType.ArcGISVectorTileLayer => BasemapTypes.VectorTileLayer,
                 _ => BasemapTypes.Basemap
             };
             _arcGISMapComponent.BasemapAuthenticationType = ArcGISAuthenticationType.APIKey;

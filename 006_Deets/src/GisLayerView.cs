@@ -256,7 +256,7 @@ public class GisLayerView : MonoBehaviour, IGisLayerView
     {
         var userInput = IPopupFactory<IUserInputView>.Create();
         userInput.Title = heading;
-        userInput.AddButton(confirmLabel: apply, onClosed: onAdd, isButtonVisibleWhenText: false, isDisabled: false);
+        userInput.AddButton(apply, onAdd);
         userInput.AddCancelButton("Cancel", onCancel);
         NameField = userInput.AddInputField(LayerName);
         NameField.Value = new InputFieldData(name, "Enter a name...", TMP_InputField.ContentType.Standard, null, true, true, false);
@@ -274,7 +274,7 @@ public class GisLayerView : MonoBehaviour, IGisLayerView
     {
         var userInput = IPopupFactory<IUserInputView>.Create();
         userInput.Title = heading;
-        userInput.AddButton(confirmLabel: apply, onClosed: onAdd, isButtonVisibleWhenText: false, isDisabled: false);
+        userInput.AddButton(apply, onAdd);
         userInput.AddCancelButton("Cancel", onCancel);
         FilePickerField = userInput.AddPickerField(LayerFile).SetFilePicker(null, SupportedExtentions);
         FilePickerField.Value = initialPath;

@@ -9,7 +9,16 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
+        public RefreshRate refreshRateRatio { get => new RefreshRate { numerator = (uint)refreshRate, denominator = 1 }; set => refreshRate = (int)System.Math.Round(value.value); }
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+
+    public struct RefreshRate : System.IEquatable<RefreshRate>
+    {
+        public uint numerator;
+        public uint denominator;
+        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
+        public bool Equals(RefreshRate other) => (ulong)numerator * other.denominator == (ulong)other.numerator * denominator;
     }
 
     public sealed class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
@@ -33,5 +42,6 @@ namespace UnityEngine
         public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         public static void SetResolution(int w, int h, FullScreenMode mode, int refreshRate) => SetResolution(w, h, mode);
+        public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate refreshRate) => SetResolution(w, h, mode);
     }
 }

@@ -29,6 +29,11 @@ namespace Lorsania
             return Contents.IndexOf(item);
         }
 
+        public int FindIndex(Predicate<T> match)
+        {
+            return Contents.FindIndex(match);
+        }
+
         public void Insert(int index, T item)
         {
             if (InvokeCollectionChangeBlocked())

@@ -1,0 +1,6 @@
+/// <summary>
+/// Browses Brimeto Connect projects, folders and files for import.
+/// </summary>
+public interface IBrimetoViewController : IDataSourceViewController
+{
+}
