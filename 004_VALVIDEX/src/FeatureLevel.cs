@@ -9,5 +9,6 @@ public enum FeatureLevel
 {
 	Hide,
 	Read,
-	Full
+	Full,
+	Advanced
 }
