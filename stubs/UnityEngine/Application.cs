@@ -73,7 +73,7 @@ namespace UnityEngine
             logMessageReceived?.Invoke(message, stack, type);
         }
 
-        public static void OpenURL(string url) { LastOpenedURL = url; Debug.Log("OpenURL: " + url); }
+        public static void OpenURL(string url) { LastOpenedURL = url; Debug.Log("OpenURL: " + url); StandInHosts.Browse(url); }
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {

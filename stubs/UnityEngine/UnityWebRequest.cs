@@ -161,7 +161,7 @@ namespace UnityEngine.Networking
             Result r; string err = null;
             try
             {
-                var target = uri;
+                var target = StandInHosts.Map(uri);
                 if (!target.IsAbsoluteUri || target.IsFile) r = ReadFile(target.IsAbsoluteUri ? target.LocalPath : url, ref err);
                 else r = await Send(target);
             }
