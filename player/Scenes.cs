@@ -1,0 +1,101 @@
+// The start's scenes, built in code as their scene files and prefabs would hold them (no art): the project context
+// (GlobalInstallerPC with its serialized assets) and, per scene name of IScenes, a builder that makes a GameObject with
+// SceneContext and the scene's installer, and the views that the installers bind from the hierarchy. Each scene is
+// built inactive with its SceneContext object first, then woken. The tests build scenes through the same builders.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Zenject;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        /// <summary>The project context as its prefab holds it: GlobalInstallerPC with the PC asset references, the
+        /// inbuilt models and the project scene installer source (the Pro edition's).</summary>
+        public static ProjectContext BuildProjectContext()
+        {
+            var go = new GameObject(nameof(ProjectContext));
+            go.SetActive(false);
+            var context = go.AddComponent<ProjectContext>();
+            var installer = go.AddComponent<GlobalInstallerPC>();
+            Set(installer, "_assetReferences", Asset<AssetReferencesPC>());
+            Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
+            Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
+            go.SetActive(true);
+            return context;
+        }
+
+        /// <summary>Registers a builder for each scene of the PC edition.</summary>
+        public static void Register()
+        {
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.LoginMenu, _ => LoginMenu());
+        }
+
+        /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>
+        public static SceneContext LoginMenu()
+        {
+            var (context, canvas) = Scene<LoginMenuSceneInstallerPC>();
+            View<LoginView>(canvas, "LoginView");
+            View<UserInputViewFactory>(canvas, "Popups");
+            return Wake(context, canvas);
+        }
+
+        static (SceneContext, GameObject) Scene<TInstaller>() where TInstaller : MonoInstaller
+        {
+            var root = new GameObject(nameof(SceneContext));
+            root.SetActive(false);
+            var context = root.AddComponent<SceneContext>();
+            root.AddComponent<TInstaller>();
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.SetActive(false);
+            canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            canvas.AddComponent<CanvasScaler>();
+            return (context, canvas);
+        }
+
+        static T View<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        static SceneContext Wake(SceneContext context, params GameObject[] roots)
+        {
+            context.gameObject.SetActive(true);
+            foreach (var root in roots) root.SetActive(true);
+            return context;
+        }
+
+        /// <summary>An asset as its file would hold it: each unset object field refers to a blank asset of its type
+        /// (a prefab for a component or GameObject, an instance for a scriptable object or a material, texture...).</summary>
+        static T Asset<T>() where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            asset.name = typeof(T).Name;
+            for (var t = typeof(T); t != typeof(ScriptableObject); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract || f.GetValue(asset) is Object o && o != null) continue;
+                    var name = f.Name.TrimStart('<').Split('>')[0];
+                    Object value = f.FieldType == typeof(GameObject) ? PrefabAsset.Create(name)
+                        : typeof(Component).IsAssignableFrom(f.FieldType) ? PrefabAsset.Create(name, typeof(RectTransform)).AddComponent(f.FieldType)
+                        : typeof(ScriptableObject).IsAssignableFrom(f.FieldType) ? ScriptableObject.CreateInstance(f.FieldType)
+                        : f.FieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? (Object)Activator.CreateInstance(f.FieldType, true) : null;
+                    if (value != null) { value.name = name; f.SetValue(asset, value); }
+                }
+            return asset;
+        }
+
+        /// <summary>Sets a serialized field, as the scene file does.</summary>
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+                if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is { } f) { f.SetValue(target, value); return; }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}
