@@ -8,6 +8,12 @@ public static class DateTimePeriodExtensions
     public static double InverseLerp<T>(this T period, DateTime dateTime) where T : IDateTimePeriod
         => DateTimePeriod.InverseLerp(period.StartDateTime, period.FinishDateTime, dateTime);
 
+    /// <summary>
+    /// The date at t through the period: its start at 0, its finish at 1.
+    /// </summary>
+    public static DateTime Lerp<T>(this T period, double t) where T : IDateTimePeriod
+        => DateTimePeriod.Lerp(period.StartDateTime, period.FinishDateTime, t);
+
     public static TimeSpan GetSpan<T>(this T period) where T : IDateTimePeriod => period.FinishDateTime - period.StartDateTime;
 
     /// <summary>

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// A pointer tool that is placed on a surface.
 /// </summary>
-public interface ISectioningTool : IPointerTool
+public interface ISectioningTool : IPointerTool, ISelectable
 {
     Collider[] Colliders { get; }
     bool IsPlaced { get; }

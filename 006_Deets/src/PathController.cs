@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using VALVIDEX.Controller;
 using UnityEngine;
+using VALVIDEX;
 
 
 /// <summary>

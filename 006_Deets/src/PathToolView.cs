@@ -1,5 +1,6 @@
 using UnityEngine;
 using WinDocky;
+using VALVIDEX;
 
 public interface IPathToolView : IShapeToolView
 {

@@ -1,6 +1,7 @@
 using VALVIDEX.Controller;
 using VALVIDEX.Utility;
 using WinDocky;
+using Lorsania.Builder;
 
 
 /// <summary>

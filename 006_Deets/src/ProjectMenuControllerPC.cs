@@ -5,6 +5,7 @@ using Deets;
 using Lorsania.Unity;
 using UnityEngine;
 using Zenject;
+using Lorsania.Builder;
 
 public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using VALVIDEX;
 
 /// <summary>
 /// Marquee mode for whole project objects and shapes. An object is picked if any visible part

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Zenject;
+using Lorsania.Builder;
 
 /// <summary>
 /// Removes users from the project, skipping users the current user may not delete.

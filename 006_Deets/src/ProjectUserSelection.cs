@@ -1,3 +1,4 @@
+using Lorsania.Builder;
 /// <summary>
 /// A selection view limited to ProjectUserViewItem items.
 /// </summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Deets;
+using Lorsania.Builder;
 
 /// <summary>
 /// Fills the user info panel for selected project users, handling mixed values across a

@@ -1,3 +1,4 @@
+using Lorsania.Builder;
 /// <summary>
 /// Lists project members with their permission level as the subtitle.
 /// </summary>

@@ -2,8 +2,6 @@ using Deets;
 using System;
 using System.Collections.Generic;
 using TELSANIA.Resources;
-using static VALVIDEX.Controller.DataExtensions;
-using static VALVIDEX.Controller.UndoExtensions;
 using static ITransformer;
 
 public interface IResourceKeyframeEditor

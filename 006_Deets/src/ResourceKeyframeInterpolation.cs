@@ -1,6 +1,5 @@
 using System;
 using Deets;
-using static VALVIDEX.Controller.ProgrammeUIController;
 
 /// <summary>
 /// Holds state shared by the toggle view and its controller; the view sets the intent and the

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using VALVIDEX;
 
 /// <summary>
 /// Marquee mode that becomes active while any resource instance is selected and turns off when the

@@ -117,6 +117,23 @@ public partial class ResourceTimelineItems : EventfulDictionary<ProgrammeResourc
             KeyframeSelection.OnCollectionModified += RefreshAllLabels;
         }
 
+        public void Dispose()
+        {
+            AllTasks.OnCollectionModified -= RefreshItems;
+            TimeSpanView.ViewBounds.OnValueChanged -= RefreshAllBars;
+
+            ProgrammeDataEventController.OnProgrammeTaskEdited -= OnTaskEdited;
+            ProgrammeDataEventController.OnProgrammeTaskRenamed -= OnTaskEdited;
+            ProgrammeDataEventController.OnTaskAssignedResources -= OnTaskAssignedResources;
+            ProgrammeDataEventController.OnTaskResourceAssignedKeyFrames -= OnTaskResourceAssignedKeyFrames;
+            ProgrammeDataEventController.OnResourceUpdated -= OnResourceUpdated;
+
+            ThemeController.OnSheetChanged -= SetAllNonCurrentColour;
+
+            InstanceSelection.OnCollectionModified -= RefreshAllLabels;
+            KeyframeSelection.OnCollectionModified -= RefreshAllLabels;
+        }
+
         #endregion
 
         ////////////////////////////////////////////////////////////////

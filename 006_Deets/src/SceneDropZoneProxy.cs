@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using WinDocky;
 using Zenject;
+using VALVIDEX;
 
 /// <summary>
 /// Wraps <see cref="ISceneDropZone"/> so it can be hooked onto a <see cref="TabContent"/>, passing on events from the

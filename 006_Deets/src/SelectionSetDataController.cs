@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Quanovia.Runtime.Common;
 
 /// <summary>
 /// Sets change only through sent events; the list is updated in the callbacks, not in Create,

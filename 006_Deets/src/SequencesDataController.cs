@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Quanovia.Runtime.Common;
 
 /// <summary>
 /// Holds the local sequence state. Public methods only send events; the state changes when the

@@ -205,6 +205,13 @@ public class SequencesView : MonoBehaviour, ISequencesView {
         SetTimelineDuration(StartTime);
     }
 
+    public void FrameDuration () {
+        // Zooms the scrollbar so the track runs from the start to the current duration; an empty
+        // sequence shows the whole track.
+        var end = SequenceDateRange.InverseLerp(_currentTrackDuration);
+        Scrollbar.SetTargetBounds(new Range<double>(0, end > 0 ? end : 1));
+    }
+
     public void UpdateTimelineDuration (DateTime duration) {
         // Only grows the duration; shrinking needs ResetTimelineDuration.
         if (_currentTrackDuration < duration)

@@ -5,6 +5,7 @@ using UnityEngine.Events;
 
 using System.Collections.Generic;
 using Deets;
+using Lorsania.Builder;
 
 public abstract class ShapeInspectorDataProvider<TInspectorData, TShape> : IInspectorDataProvider where TInspectorData : ShapeInspectorData, new() where TShape : IShapeData
 {

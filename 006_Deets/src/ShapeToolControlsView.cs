@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Zenject;
+using Deets;
 
 public class ShapeToolControlsView : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RuntimeGizmos;
 using UnityEngine;
-using static VALVIDEX.Placement.MeshQuery;
 using Object = UnityEngine.Object;
 
 /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Zenject;
+using VALVIDEX;
 
 /// <summary>
 /// Marquee mode that picks individual mapped parts inside the currently sub-selected project
