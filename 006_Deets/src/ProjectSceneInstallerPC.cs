@@ -1,3 +1,5 @@
+using Lorsania.Unity;
+
 /// <summary>
 /// Zenject installer for the PC project scene. Base scene bindings go in first, then the
 /// edition-specific source, then the shared project services. Feature groups are split into the

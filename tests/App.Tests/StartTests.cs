@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using Player;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The start's jobs through the scenes as the start builds them, against the backend stand-in: start-up, config and
+/// region, sign-in (refused by the licence check: the stand-in's tokens carry no licence) and the version check.
+/// One project context and one backend serve every test, as one run of the program does.
+/// </summary>
+public class StartTests
+{
+    const string Email = "someone@example.com";
+    static BackendServer s_Backend;
+
+    /// <summary>Starts the backend (two regions; this version listed as blocked), points the program at it, builds
+    /// the project context and registers the scenes; then loads the login menu afresh.</summary>
+    static LoginView LoadLoginMenu()
+    {
+        if (s_Backend == null)
+        {
+            HeadlessPlayer.Init();
+            s_Backend = BackendServer.Start("--SignInEmail=" + Email);
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => s_Backend.Dispose();
+            s_Backend.Use();
+            Put("config/regions.json", "[" + Region("local", "Local") + "," + Region("second", "Second") + "]");
+            Put("config/versions.json", "{\"DeprecatedVersions\":[{\"Version\":\"" + Application.version + "\",\"IsBlocked\":true}]}");
+            LocalPrefs.String.Get("Regions.RegionName").Value = "";
+            ScenesPC.InitScenes();
+            Scenes.BuildProjectContext();
+            Scenes.Register();
+        }
+        foreach (var popup in Object.FindObjectsOfType<UserInputView>(true)) Object.DestroyImmediate(popup.gameObject);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
+        HeadlessPlayer.Frame();
+        var view = Object.FindObjectOfType<LoginView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => view.RegionDropdown.options.Count == 2, 500, 10));
+        return view;
+    }
+
+    static string Region(string name, string display) =>
+        $"{{\"Name\":\"{name}\",\"DisplayName\":\"{display}\",\"TenantDetails\":{{\"Name\":\"{name}\",\"DisplayName\":\"{display}\",\"TenantId\":\"{name}\",\"ClientId\":\"client\",\"TenantName\":\"{name}\",\"PolicyName\":\"signin\"}}}}";
+
+    static void Put(string path, string json)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.PutAsync(s_Backend.Url + "/" + path, new System.Net.Http.StringContent(json)).Result.EnsureSuccessStatusCode();
+    }
+
+    static UserInputView Popup(string title) => Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title == title);
+
+    [Fact]
+    public void StartUpInstallsTheProjectContextAndTheLoginMenuShowsItsView()
+    {
+        var view = LoadLoginMenu();
+
+        // The kernel is added once every NonLazy service of the context has been built.
+        Assert.NotNull(Zenject.ProjectContext.Instance.GetComponent<Zenject.MonoKernel>());
+        Assert.True(view.isActiveAndEnabled);
+        Assert.True(view.SigninButton.gameObject.activeInHierarchy);
+        Assert.False(view.ContinueButton.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void ChoosingARegionSetsTheTenantEnvironmentAndKeepsItForTheNextStart()
+    {
+        var view = LoadLoginMenu();
+        Assert.Equal("Local", view.RegionDropdown.options[view.RegionDropdown.value].text);
+
+        view.RegionDropdown.value = 1;
+
+        Assert.Equal("second", Tenants.Current.Name);
+        Assert.Equal("second", LocalPrefs.String.Get("Regions.RegionName").Value);
+        view.RegionDropdown.value = 0;
+    }
+
+    [Fact]
+    public void SignInWithATokenWithoutLicenceIsRefusedAndShowsInvalidLicense()
+    {
+        var view = LoadLoginMenu();
+
+        view.SigninButton.onClick.Invoke();
+
+        Assert.True(HeadlessPlayer.RunUntil(() => Popup("Invalid License: " + Email) != null, 1000, 10));
+        Assert.False(Injector.Resolve<IMainToken>().IsAuthenticated());
+        Assert.False(view.ContinueButton.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void ATokenWithoutAnEmailFailsBeforeTheLicenceCheck()
+    {
+        var view = LoadLoginMenu();
+        var mainToken = Injector.Resolve<IMainToken>();
+        bool received = false;
+        Action onReceived = () => received = true;
+        using var other = BackendServer.Start("--SignInEmail=nobody");
+        StandInHosts.Set("b2clogin.com", other.Url);
+        mainToken.OnTokenReceived += onReceived;
+        try
+        {
+            view.SigninButton.onClick.Invoke();
+            Assert.True(HeadlessPlayer.RunUntil(() => received, 1000, 10));
+            HeadlessPlayer.Frames(5);
+        }
+        finally { StandInHosts.Set("b2clogin.com", s_Backend.Url); mainToken.OnTokenReceived -= onReceived; }
+
+        Assert.False(mainToken.IsAuthenticated());
+        Assert.Null(Popup("Invalid License: nobody"));
+        Assert.Equal("", view.UserText.text);
+    }
+
+    [Fact]
+    public void TheLoginMenuShowsTheDeprecationNoticeForAListedVersion()
+    {
+        LoadLoginMenu();
+
+        Assert.True(HeadlessPlayer.RunUntil(() => Popup($"Lorsania Builder v{Application.version} has been deprecated") != null, 500, 10));
+    }
+}
