@@ -52,10 +52,10 @@ public static class Hierarchy
         {
             parent.AreChildNodesExpanded = shouldBeExpanded;
 
-            // Without RecurseChildren, the children get the zero operation, so only this level
-            // changes. For example, Expand alone opens one level, and Expand | RecurseChildren
+            // Without Recursively, the children get the zero operation, so only this level
+            // changes. For example, Expand alone opens one level, and Expand | Recursively
             // opens the whole subtree.
-            if ((operation & HierarchyNodeOperation.RecurseChildren) == 0)
+            if ((operation & HierarchyNodeOperation.Recursively) == 0)
             {
                 operation = default(HierarchyNodeOperation);
             }

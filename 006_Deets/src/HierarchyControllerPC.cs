@@ -1,6 +1,7 @@
 using Esri.HPFramework;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Lorsania;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,5 @@
 using System;
+using Lorsania.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

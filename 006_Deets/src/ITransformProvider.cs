@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static TELSANIA.Unity.TBVector;
 
 /// <summary>
 /// Reads and writes the transform of the current selection.

@@ -83,7 +83,7 @@ public class IfcBimLinksViewController : BimLinksViewController
 
             if (SubSelection.TryGet(projectObject, out var subSelectable))
             {
-                subSelectable.SelectedIds.ApplySelection(Lorsania.Common.SelectionType.Replace, linkedInstances);               
+                subSelectable.SelectedIds.ApplySelection(SelectionType.Replace, linkedInstances);               
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Collections.Generic;
 using VALVIDEX.Model.Forge.DataManagement;
 using VALVIDEX.Utility;
@@ -51,7 +52,7 @@ public class ImportableModelBim : ImportableModel
         return new ProjectObjectData(Path.GetFileName(CurrentVersion.GetName()))
         {
             // ModelObjectName takes the last segment of the object id after the final '/'.
-            ModelUrn = CurrentVersion.GetId().Base64Encode(),
+            ModelUrn = UrlEncoding.Base64Encode(CurrentVersion.GetId()),
             ModelObjectName = CurrentVersion.GetObjectId().Split('/').Last(),
             ModelBucketKey = CurrentVersion.GetBucketKey(),
             HasAssetData = false,

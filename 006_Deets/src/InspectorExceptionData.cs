@@ -18,10 +18,10 @@ public class InspectorExceptionData : IInspectorItemData
 
     public IEnumerator<EventfulField> GetFields()
     {
-        yield return EventfulField.Create(label: "See Log for details", value: new NamedAction("Open Log Folder",
+        yield return EventfulField.Create(name: "See Log for details", value: new NamedAction("Open Log Folder",
                                                                                                OpenLogFolderButton.OpenLogFolder));
 
-        yield return EventfulField.Create(label: "Bug Report Form", value: new NamedAction("Open in Browser",
+        yield return EventfulField.Create(name: "Bug Report Form", value: new NamedAction("Open in Browser",
                                                                                            BugReportButton.OpenBugReportForm));
 
     }

@@ -38,7 +38,7 @@ public class LocationMarkerMenuController : SelectableMenuController, IDisposabl
 
 		var labelsAction = new NamedAction(Settings.LabelsAreVisible.Value ? "Hide Labels" : "Show Labels", ToggleMarkersVisibility);
 
-		Model.Actions.SetContents(labelsAction, newMarkerAction);
+		Model.Actions.SetContents(new[] { labelsAction, newMarkerAction });
 	}
 
 	private void AddNewMarker()

@@ -153,7 +153,7 @@ public class ManualBimLinksViewController : BimLinksViewController
             if (subSelectable.SelectedIds.Count == 0)
             {
                 var selectionIds = _task.ManualBimLinks.GetLinkedInstances(_projectObject);
-                subSelectable.SelectedIds.ApplySelection(Lorsania.Common.SelectionType.Replace, selectionIds);
+                subSelectable.SelectedIds.ApplySelection(SelectionType.Replace, selectionIds);
             }
         }
 
@@ -183,7 +183,7 @@ public class ManualBimLinksViewController : BimLinksViewController
             Selection.SetContents(projectObject);
             if (SubSelection.TryGet(projectObject, out var subSelectable))
             {
-                subSelectable.SelectedIds.ApplySelection(Lorsania.Common.SelectionType.Replace, _task.ManualBimLinks.GetLinkedInstances(projectObject));
+                subSelectable.SelectedIds.ApplySelection(SelectionType.Replace, _task.ManualBimLinks.GetLinkedInstances(projectObject));
             }
         }
     }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static VALVIDEX.UI.Deets;
+using Deets;
 
 public class MenuActions : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using VALVIDEX.Utility;
+using Lorsania.Unity;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;

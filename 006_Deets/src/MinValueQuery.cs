@@ -1,4 +1,5 @@
 using System;
+using Lorsania.Unity;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;

@@ -27,7 +27,7 @@ public class ObjectStorageService : IObjectStorageService
         var subNotification = notification.AddSubNotification("Creating bucket", NotificationStatus.Default, onlyRemoveAfterParentCompletes: true);
         // Buckets are created with a persistent policy in the consumption API region, which
         // matches the region used in keys.
-        new CreateBucket(bucketKey, BucketPolicy.Persistent, LorsaniaCloud.ConsumptionAPI.BucketRegion).MakeRequest((CreateBucket.Result result) =>
+        new CreateBucket(bucketKey, BucketPolicy.persistent, LorsaniaCloud.ConsumptionAPI.BucketRegion).MakeRequest((CreateBucket.Result result) =>
         {
             subNotification.Set("Created bucket", NotificationStatus.Success);
             onComplete();

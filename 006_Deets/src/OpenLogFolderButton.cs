@@ -15,7 +15,7 @@ public sealed class OpenLogFolderButton : ButtonWrapper
         var file = FileLogHandler.CurrentLogFile;
         if (!File.Exists(file))
         {
-            Debug.LogError($"Log file doesn't exist: {file}");
+            UnityEngine.Debug.LogError($"Log file doesn't exist: {file}");
             return;
         }
 

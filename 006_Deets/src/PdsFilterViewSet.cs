@@ -3,17 +3,6 @@ using VALVIDEX;
 using UnityEngine;
 using UnityEngine.UI;
 
-public interface IPDSFilterViewSet : IComponent
-{
-    public event Action OnRemove;
-    public event Action OnAddFilter;
-
-    public IPDSFilterViewSetItem AddFilter(PdsFilter filter, IPdsFilterValuesSorted pdsFilterValues);
-    public void RemoveFilter(IPDSFilterViewSetItem filter);
-
-    public IPDSFilterViewSetItem FilterTemplate { get; }
-}
-
 /// <summary>
 /// One group of filter rows, with its own remove button and add button.
 /// </summary>

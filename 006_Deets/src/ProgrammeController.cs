@@ -6,37 +6,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using TELSANIA.Resources;
 
-public interface IProgrammeController
-{
-    event Action<Programme> OnProgrammeCreated;
-
-    event Action<Programme, bool> OnProgrammeRemoved;
-
-    event Action<DateTime, DateTime> OnProgrammeDateChanged;
-
-    event Action<List<ProgrammeTask>> OnTasksChanged;
-
-    event Action<List<ProgrammeResource>> OnResourcesChanged;
-
-    event Action<List<ProgrammeCalendar>> OnCalendarsChanged;
-
-    event Action<ProgrammeTask> OnActivityCreated;
-
-    event Action<ProgrammeTask> OnActivityRemoved;
-
-    void CreateProgramme();
-
-    void LoadProgramme();
-
-    void RefreshProgramme();
-
-    void RemoveProgramme();
-
-    void ExportProgramme();
-
-    void ImportProgramme();
-}
-
 /// <summary>
 /// Bridges the data layer's programme events to the UI and keeps the included task and resource
 /// lists in step with the current programme.

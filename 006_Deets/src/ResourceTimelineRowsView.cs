@@ -2,11 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public interface IResourceTimelineRowsView
-{
-    event Action<ResourceTimelineRowView> OnRowUpdated;
-}
-
 public class ResourceTimelineRowsView : MonoBehaviour, IResourceTimelineRowsView
 {
     [InjectAttribute] public IResourceTimelineRows ResourceTimelineRows;

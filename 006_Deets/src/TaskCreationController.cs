@@ -1,11 +1,6 @@
 using System;
 using VALVIDEX.Controller;
 
-public interface ITaskCreationController
-{
-    void CreateTask(DateTime startDate, DateTime finishDate);
-}
-
 public class TaskCreationController : ITaskCreationController, IDisposable
 {
     // Controllers:

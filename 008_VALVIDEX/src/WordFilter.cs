@@ -47,6 +47,12 @@ public readonly struct WordFilter : IEquatable<WordFilter>
 		return false;
 	}
 
+	/// <summary>
+	/// Passes when the filter is off or any of the item's search tags passes; an item without tags
+	/// passes only an inactive filter.
+	/// </summary>
+	public bool AllowsSearchTags(IHasTags item) => !IsActive || (item?.SearchTags != null && Allows(item.SearchTags));
+
 	public bool Equals(WordFilter other) => string.Equals(Filter ?? string.Empty, other.Filter ?? string.Empty);
 	public override bool Equals(object obj) => obj is WordFilter other && Equals(other);
 	public override int GetHashCode() => (Filter ?? string.Empty).GetHashCode();
