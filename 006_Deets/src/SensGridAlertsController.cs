@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SensGrid;
 
 /// <summary>
 /// Auxiliary class for Alarm data of a Sensor

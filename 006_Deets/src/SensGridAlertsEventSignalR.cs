@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.SignalR.Client;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
+using SensGrid;
 
 /// <inheritdoc cref="ISensGridAlertsEventSignalR"/>
 public class SensGridAlertsEventSignalR : ISensGridAlertsEventSignalR

@@ -7,6 +7,7 @@ using Lorsania;
 using System.Threading.Tasks;
 using UnityEngine;
 using TimeZoneConverter;
+using SensGrid;
 
 public class SensGridModels : ISensGridModels, IDisposable
 {
