@@ -1,6 +1,6 @@
 // The start: plays Unity's part for the app. It runs the app assembly's [RuntimeInitializeOnLoadMethod]
-// methods in Unity's order, loads the first scene (when one is registered under the name given) and runs the
-// frame loop, reading typed commands from standard input between frames (see Commands).
+// methods in Unity's order, starts the backend stand-in (BackendServer) and points the program at it, loads
+// the first scene (when one is registered under the name given) and runs the frame loop, reading typed commands from standard input between frames (see Commands).
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -16,6 +16,9 @@ namespace Player
         public static int Main(string[] args)
         {
             HeadlessPlayer.Init();
+            using var backend = BackendServer.Start();
+            backend.Use();
+            Console.WriteLine("Backend stand-in: " + backend.Url);
             var app = typeof(PointerManager).Assembly;
             RunInitializers(app, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
