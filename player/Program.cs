@@ -1,6 +1,7 @@
 // The start: plays Unity's part for the app. It runs the app assembly's [RuntimeInitializeOnLoadMethod]
 // methods in Unity's order, starts the backend stand-in (BackendServer) and points the program at it, loads
-// the first scene (when one is registered under the name given) and runs the frame loop, reading typed commands from standard input between frames (see Commands).
+// the first scene (when one is registered under the name given) and runs the frame loop, reading typed
+// commands from standard input between frames (see Commands).
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
