@@ -10,6 +10,9 @@ namespace RuntimeGizmos
         IReadOnlyCollection<Transform> Targets { get; }
         bool HasSelection { get; }
         TransformType TransformType { get; }
+        /// <summary>Step a drag snaps to: metres for moves, degrees for rotations.</summary>
+        float movementSnap { get; set; }
+        float rotationSnap { get; set; }
 
         event Action<List<Transform>> OnSelectedTransforming;
         event Action<List<Transform>> OnSelectedTransformChanged;

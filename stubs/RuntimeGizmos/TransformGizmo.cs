@@ -19,6 +19,8 @@ namespace RuntimeGizmos
         public IReadOnlyCollection<Transform> Targets => _targets;
         public bool HasSelection => _targets.Count > 0;
         public TransformType TransformType => _locked ? _lockedType : _type;
+        public float movementSnap { get; set; } = 1f;
+        public float rotationSnap { get; set; } = 15f;
 
         public event Action<List<Transform>> OnSelectedTransforming;
         public event Action<List<Transform>> OnSelectedTransformChanged;

@@ -62,7 +62,7 @@ namespace UnityEngine.Video
     public enum VideoSource { VideoClip, Url }
     public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
     public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
-    public sealed class VideoClip : Object { public double length { get; set; } public double frameRate { get; set; } = 30; public ulong frameCount => (ulong)(length * frameRate); }
+    public sealed class VideoClip : Object { public uint width { get; set; } public uint height { get; set; } public double length { get; set; } public double frameRate { get; set; } = 30; public ulong frameCount => (ulong)(length * frameRate); }
 
     public sealed class VideoPlayer : Behaviour
     {
@@ -97,6 +97,9 @@ namespace UnityEngine.Video
         public ulong frameCount => (ulong)(length * frameRate);
         public double length => clip != null ? clip.length : AssumedLength;
         public Texture texture => targetTexture;
+        /// <summary>Pixel size of the source: the clip's, else the target texture's (there is no decoder here).</summary>
+        public uint width => clip != null ? clip.width : targetTexture != null ? (uint)targetTexture.width : 0;
+        public uint height => clip != null ? clip.height : targetTexture != null ? (uint)targetTexture.height : 0;
         public void Prepare()
         {
             if (isPrepared) return;
