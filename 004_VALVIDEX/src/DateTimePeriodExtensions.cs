@@ -38,7 +38,7 @@ public static class DateTimePeriodExtensions
     /// <summary>
     /// Orders by start, then by finish.
     /// </summary>
-    public static int CompareDates<T>(T a, T b) where T : IDateTimePeriod
+    public static int CompareDates<T>(this T a, T b) where T : IDateTimePeriod
     {
         var result = a.StartDateTime.CompareTo(b.StartDateTime);
         return result != 0 ? result : a.FinishDateTime.CompareTo(b.FinishDateTime);

@@ -19,4 +19,8 @@ public enum ElevationColors
    GridX,
    GridY,
    GridZ,
+   AccentColour,
+   BadColour,
+   GoodColour,
+   None,
 }

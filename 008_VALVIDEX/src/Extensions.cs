@@ -1094,7 +1094,7 @@ public static class Extensions
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static string EscapePath(string path)
+    public static string EscapePath(this string path)
     {
         // "C:\a" becomes "C:\\a". Null passes through.
         return path?.Replace(@"\", @"\\");

@@ -226,4 +226,28 @@ public static class MixedValueExtensions
 			eventful.Value = value;
 		}
 	}
+
+	/// <summary>
+	/// A mixed-value twin of the source, kept in step both ways; empty or mixed values written to
+	/// the twin leave the source unchanged.
+	/// </summary>
+	public static EventfulValue<MixedValue<T>> CreateMixed<T>(this IEventfulValue<T> source)
+	{
+		var mixed = new EventfulValue<MixedValue<T>>(source.Value);
+		source.OnValueChangedTo += value => mixed.Value = value;
+		mixed.OnValueChangedTo += value => TrySetValue(source, value);
+		return mixed;
+	}
+
+	/// <summary>
+	/// A single-value twin of the mixed source, kept in step both ways; it keeps its last value
+	/// while the source is empty or mixed.
+	/// </summary>
+	public static EventfulValue<T> CreateUnMixed<T>(this IEventfulValue<MixedValue<T>> source)
+	{
+		var single = new EventfulValue<T>(source.Value.ValueOrDefault());
+		source.OnValueChangedTo += value => TrySetValue(single, value);
+		single.OnValueChangedTo += value => source.Value = value;
+		return single;
+	}
 }

@@ -15,4 +15,9 @@ public static class VBColor32Extensions
     /// A null VBColor32 becomes default, which is transparent black.
     /// </summary>
     public static Color32 ToColor32(this VBColor32 color) => color is null ? default : new Color32(color.r, color.g, color.b, color.a);
+
+    /// <summary>
+    /// The colour itself, or the fallback when an event carried none.
+    /// </summary>
+    public static VBColor32 Safe(this VBColor32 color, VBColor32 fallback) => color ?? fallback;
 }

@@ -105,7 +105,7 @@ namespace Automation {
             
             popup.AddButton("Submit", () => {
                 SubmitDefinition(nameField, shapeField, filePickerField, cutTerrainField, parametersField, MainToken.GetUserId());
-            }, closeOnClick: false, acceptEnterPress: true);
+            }, dontHide: true, canAccept: true);
 
             popup.AddCancelButton("Cancel");
         }
@@ -119,7 +119,7 @@ namespace Automation {
             
             popup.AddButton("Submit", () => {
                 SubmitDefinition(nameField, shapeField, filePickerField, cutTerrainField, parametersField, definition.Owner);
-            }, closeOnClick: false, acceptEnterPress: true);
+            }, dontHide: true, canAccept: true);
             
             popup.AddButton("Delete", () => {
                 var removeRequest = new RemoveDefinitionRequest() {name = definition.Name};
@@ -129,7 +129,7 @@ namespace Automation {
                 WebRequester.Post(notification, removeRequest, API.RemoveTool, a => {
                     AutomationDefinitions.Refresh(true);
                 });
-            }, isDestructive: true, closeOnClick: false, acceptEnterPress: true);
+            }, dontHide: true, canAccept: true);
             
             popup.AddCancelButton("Cancel");
 

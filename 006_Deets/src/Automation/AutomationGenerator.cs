@@ -88,7 +88,7 @@ namespace Automation
 			
 			// The bucket must exist before the request, since the service writes its output file
 			// into it.
-			OSS.CreateBucket(request.BucketKey, notification, callback: () =>
+			OSS.CreateBucket(request.BucketKey, notification, onComplete: () =>
 			{
 				WebRequester.Post(notification, request, API.Generate, webRequest =>
 				{
@@ -160,7 +160,7 @@ namespace Automation
 			IRootNotification notification = Notifications.Create($"Automation [{_jobIndex++}] {instanceName}");
 			GenerationDetails details = new(request, definition, instanceName, parameters, shape, notification);
 			
-			OSS.CreateBucket(request.BucketKey, notification, callback: () =>
+			OSS.CreateBucket(request.BucketKey, notification, onComplete: () =>
 			{
 				WebRequester.Post(notification, request, API.Generate, webRequest =>
 				{

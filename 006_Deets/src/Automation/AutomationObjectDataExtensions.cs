@@ -27,10 +27,10 @@ namespace Automation
 
             switch (shape)
             {
-                case AutomationShape.Path:
+                case AutomationShape.Line:
                     shapeData = new PathData() { Width = 0 };
                     break;
-                case AutomationShape.Rectangle:
+                case AutomationShape.Box:
                     shapeData = objectData != null ?
                         new BoxZoneData()
                         {
@@ -40,7 +40,7 @@ namespace Automation
                         }
                         : new BoxZoneData();
                     break;
-                case AutomationShape.Zone:
+                case AutomationShape.Polygon:
                     shapeData = objectData != null ?
                         new PolygonZoneData { Height = objectData.ParseFloatParameter("Depth") }
                         : new PolygonZoneData();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Condition = Lorsania.Common.Condition;
 using TMPro;
 
 namespace Deets

@@ -33,7 +33,7 @@ namespace Deets
 
 		public EventfulValue<float> ElementHeight { get; set; } = new(DefaultItemHeight);
 
-		public ObjectSelectorFieldViewData(string pickerTitle, ISelectable currentSelected, Func<IEnumerable<ISelectable>> selectables, Action<ISelectable> onSelected, NamedAction detailAction, Texture2D thumbnail)
+		public ObjectSelectorFieldViewData(string pickerTitle = null, ISelectable currentSelected = null, Func<IEnumerable<ISelectable>> selectables = null, Action<ISelectable> onSelected = null, NamedAction detailAction = null, Texture2D thumbnail = null)
 		{
 			PickerTitle.Value = pickerTitle;
             CurrentSelected = currentSelected;

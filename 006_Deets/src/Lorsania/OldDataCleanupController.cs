@@ -100,7 +100,7 @@ namespace Lorsania
                     CoroutineRunner.StartCoroutine(DoCleanup(dialog, acceptButton));
                     acceptButton = null;
                 }
-            }, tintable: true, isAccept: true);
+            }, canAccept: true);
             // Without the toggle, cancelling records nothing and the prompt returns on the next
             // start.
             dialog.AddCancelButton("Ignore and keep files", () =>

@@ -17,9 +17,9 @@ namespace VALVIDEX
 		public readonly ICoroutineRunner CoroutineRunner;
 		public readonly IProjectTimeline ProjectTimeline;
 		public readonly IGisLayerController GisLayerController;
-		public readonly Selection.IShapeSelection Selection;
+		public readonly IShapeSelection Selection;
 		public readonly Zenject.IInstantiator Instantiator;
-		public readonly Programme.Communication.ICurrentTasks CurrentTasks;
+		public readonly ICurrentTasks CurrentTasks;
 		private readonly RectTransform CanvasTransform;
 
 		public readonly System.Collections.Generic.Dictionary<string, IMeasurementObject> GuidToMeasurement
@@ -32,9 +32,9 @@ namespace VALVIDEX
 			ICoroutineRunner                 coroutineRunner,
 			IProjectTimeline                 projectTimeline,
 			IGisLayerController              gisLayerController,
-			Selection.IShapeSelection        selection,
+			IShapeSelection        selection,
 			Zenject.IInstantiator            instantiator,
-			Programme.Communication.ICurrentTasks currentTasks)
+			ICurrentTasks currentTasks)
 		{
 			AssetReferences = assetReferences;
 			MeasurementReferences = measurementReferences;

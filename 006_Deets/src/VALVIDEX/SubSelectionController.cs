@@ -85,7 +85,7 @@ namespace VALVIDEX
                 }
             }
 
-            Logger.IfEnabled?.LogFormat( projectObject.Data.ModelFileName, $"{entityId}, {instanceIds.DeepToString( includeCollectionBrackets: false, maxItemsPerCollection: 100 )}" );
+            Logger.IfEnabled?.LogFormat( projectObject.Data.ModelFileName, $"{entityId}, {instanceIds.DeepToString( ", ", limit: 100 )}" );
             // The pooled list goes back to the pool on every path after the raycast checks,
             // whether or not the conversion succeeded.
             ObjectPool.Release( instanceIds );

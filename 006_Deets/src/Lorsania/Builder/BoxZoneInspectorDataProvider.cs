@@ -5,6 +5,8 @@ using Tekla.Common.Geometry;
 using Unity.Mathematics;
 using UnityEngine;
 
+using LocalisationUnits;
+
 namespace Lorsania.Builder
 {
     /// <summary>

@@ -5,6 +5,8 @@ using Unity.Mathematics;
 using UnityEngine;
 using Deets;
 
+using LocalisationUnits;
+
 namespace Lorsania.Builder
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Unity.Mathematics;
 using UnityEngine;
 using Deets;
 
+using LocalisationUnits;
+
 namespace Lorsania.Builder
 {
     /// <summary>
@@ -138,11 +140,7 @@ namespace Lorsania.Builder
         public readonly EventfulValue<string> Length = new();
 
         [DisplayName("Width")]
-        public readonly EventfulValue<InputFieldData> WidthInput = new(new()
-        {
-            placeholder = "Enter Width...",
-            adjustOnValueChange = true
-        });
+        public readonly EventfulValue<InputFieldData> WidthInput = new(new(placeholder: "Enter Width..."));
 
         [HideField]
         public readonly EventfulValue<MixedValue<float>> Width = new(PathData.DefaultWidth.Value);

@@ -162,7 +162,7 @@ namespace Lorsania.Builder
 					// A count of 1 keeps the resource in the instantiable list on later queries.
 					Logger.IfEnabled?.LogFormat(resource, $"Increasing mobilization count to 1 (from {programmeResource.Allocation.Count})");
 					ProgrammeResourceUpdateData updateData = new ProgrammeResourceUpdateData();
-					resource.CopyTo(updateData);
+					updateData.CopyFrom(resource.ResourceData, resource.ProgrammeResource);
 					updateData.Allocation.Count = 1;
 					ProgrammeDataController.UpdateResource(updateData);
 				}

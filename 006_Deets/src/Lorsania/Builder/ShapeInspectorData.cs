@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Deets;
 
+using LocalisationUnits;
+
 namespace Lorsania.Builder
 {
     /// <summary>
@@ -41,12 +43,7 @@ namespace Lorsania.Builder
         /// </summary>
         public static EventfulValue<InputFieldData> CreateEventfulInputFieldData(string name, string text = null)
         {
-            return new(new()
-            {
-                text = text,
-                placeholder = $"Enter {name}...",
-                adjustOnValueChange = true
-            });
+            return new(new(text, $"Enter {name}..."));
         }
 
         public static void BindDistanceInput(EventfulValue<MixedValue<float>> value, EventfulValue<InputFieldData> input)

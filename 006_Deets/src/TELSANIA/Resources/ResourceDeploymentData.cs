@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using TELSANIA.Constants;
 using static TELSANIA.Constants.StringFormatUtilities;
-using static LorsaNia.Programme.ProgrammeResource;
+using static TELSANIA.Resources.ProgrammeResource;
 using UnityEngine;
 using Deets;
 

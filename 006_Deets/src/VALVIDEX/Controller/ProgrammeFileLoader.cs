@@ -125,7 +125,7 @@ namespace VALVIDEX.Controller
                 var fileName = HttpUtility.UrlEncode(Path.GetFileName(filePath));
                 // The file name is URL-encoded because it goes into the query string; names with
                 // spaces or "&" would otherwise break the query.
-                var apiCall = $"{ProgrammeAPI.Convert}&fileName={fileName}&bucketKey={ProgrammeAPI.BucketKey}";
+                var apiCall = $"{LorsaniaCloud.ProgrammeAPI.Convert}&fileName={fileName}&bucketKey={LorsaniaCloud.ProgrammeAPI.BucketKey}";
                 using var www = new UnityWebRequest(apiCall, "PUT", new DownloadHandlerBuffer(),
                     new UploadHandlerFile(compressedPath));
                 MainToken.Authenticate(www);

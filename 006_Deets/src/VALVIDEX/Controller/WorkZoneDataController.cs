@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using VBColor32 = Deets.Color32.Color32;
 using Quanovia.Runtime.Common;
 
 namespace VALVIDEX.Controller
