@@ -6,6 +6,7 @@ using Lorsania.Builder;
 
 using System.Collections.Generic;
 using Deets;
+using Lorsania.Builder;
 
 public abstract class ShapeInspectorDataProvider<TInspectorData, TShape> : IInspectorDataProvider where TInspectorData : ShapeInspectorData, new() where TShape : IShapeData
 {
