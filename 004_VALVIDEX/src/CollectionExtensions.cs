@@ -49,7 +49,7 @@ public static class CollectionExtensions
 	/// <summary>
 	/// A new list with the same items; null stays null.
 	/// </summary>
-	public static List<T> ToListNew<T>(this List<T> list) => list == null ? null : new List<T>(list);
+	public static List<T> ToListNew<T>(this IEnumerable<T> list) => list == null ? null : new List<T>(list);
 
 	public static HashSet<T> ToSetNew<T>(this HashSet<T> set) => set == null ? null : new HashSet<T>(set);
 

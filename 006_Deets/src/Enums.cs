@@ -58,7 +58,8 @@ public enum ProgrammeState
 public enum TaskTimelineMode
 {
     Cake = 0,
-    Gantt = 1
+    Gantt = 1,
+    Dot = 2
 }
 public enum TimelineFilterMode
 {

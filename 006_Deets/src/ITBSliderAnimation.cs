@@ -16,7 +16,7 @@ public interface ITBSliderAnimation
     /// <summary>
     /// Stepped mode snaps the slider to the steps given instead of a min to max range.
     /// </summary>
-    void SetItemStepped(ResourceAnimationSteps steps, float value, Action<float> onSliderChanged);
+    void SetItemStepped(ResourceData.ResourceAnimationSteps steps, float value, Action<float> onSliderChanged);
     /// <summary>
     /// isNormalized means value is a fraction of the range rather than an actual value.
     /// </summary>

@@ -19,4 +19,10 @@ public partial class TaskFilterSettingsViewController
         TaskFilterSettingsView.OnPDSFilterButtonClicked      -= OnPDSFilterButtonClicked;
         PDSFilterController. OnPDSViewClosed                 -= TaskFilterSettingsView.UpdatePDSFilterToggleDisplayState;
     }
+
+    /// <summary>
+    /// Opens the filter editor on the task filter's set; applying it replaces that set.
+    /// </summary>
+    private void OnPDSFilterButtonClicked() =>
+        PDSFilterController.EditFilter(TaskFilter.PdsFilterSetList.Value, set => TaskFilter.PdsFilterSetList.Value = set, null);
 }

@@ -75,8 +75,8 @@ public class TaskTimelineItemEventController : IDisposable
         if (task.ChildTasks.Count > 0)
             userInputView.AddMultiLineTextField("Child Tasks:").Set(task.ChildTasks.Select(child => child.Name).ToArray());
 
-        userInputView.AddButton("Edit", callback: EditTask);
-        userInputView.AddCancelButton("Cancel", callback: Cancel);
+        userInputView.AddButton("Edit", EditTask);
+        userInputView.AddCancelButton("Cancel", Cancel);
 
         void EditTask()
         {

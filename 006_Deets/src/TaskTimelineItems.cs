@@ -87,6 +87,37 @@ public partial class TaskTimelineItems : EventfulDictionary<ProgrammeTask, TaskT
             this.ThemeController.OnSheetChanged += SetAllNonCurrentColour;
         }
 
+        public void Dispose()
+        {
+            this.TaskTimelineItems._resetItem = null;
+            this.TaskTimelineItems._getOrCreate = null;
+            this.TaskTimelineItems._getItem = null;
+            this.AllTasks.OnCollectionModified -= RefreshItems;
+            this.TimeSpanView.ViewBounds.OnValueChanged -= RecalculateBarBoundsAndNotify;
+            this.ProgrammeDataEventController.OnProgrammeTaskEdited -= OnTaskEdited;
+            this.ProgrammeDataEventController.OnProgrammeTaskRenamed -= OnTaskEdited;
+            this.ProgrammeDataEventController.OnTaskResourceAssignedKeyFrames -= OnTaskAssignedKeyframes;
+            this.ThemeController.OnSheetChanged -= SetAllNonCurrentColour;
+        }
+
+        /// <summary>
+        /// Refreshes the task's label and bar, its children's parent colours and bar bounds.
+        /// </summary>
+        private void OnTaskEdited(ProgrammeTask task)
+        {
+            if (!this.Items.TryGetValue(task, out TaskTimelineItem item))
+            {
+                RefreshItems();
+                return;
+            }
+            item.Label.LabelName = task.Name;
+            item.Label.Color = task.Colour();
+            item.Bar.CurrentColor = task.Colour();
+            SetParentColoursRecursive(task, item);
+            CalculateBarBounds(task, true);
+            this.TaskTimelineItems.InvokeCollectionModified();
+        }
+
         private void RefreshItems()
         {
             DelayCall.AddUnique(RefreshItemsDelayed);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using VALVIDEX.Programme.UI;
 
 /// <summary>
 /// One row label showing hierarchy colour quads, child count, expand chevron and, for VB created

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Lorsania.Builder;
 
 public class TenantAddUserInput : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using JetBrains.Annotations;
 using System;
 using UnityEngine;
+using VALVIDEX;
 
 /// <summary>
 /// Owns the single active shape tool and the edit-mode gizmo layer that goes with it, and sends the

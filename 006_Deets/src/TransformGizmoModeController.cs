@@ -8,4 +8,13 @@ public partial class TransformGizmoModeController : IDisposable
 	/// </summary>
 	public readonly ITransformGizmoMode TransformGizmoMode;
 	public readonly RuntimeGizmos.ITransformGizmo TransformGizmo;
+
+	public TransformGizmoModeController(ITransformGizmoMode transformGizmoMode, RuntimeGizmos.ITransformGizmo transformGizmo)
+	{
+		TransformGizmoMode = transformGizmoMode;
+		TransformGizmo = transformGizmo;
+		TransformGizmoMode.Type.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetTransformType);
+	}
+
+	public void Dispose() => TransformGizmoMode.Type.OnValueChangedTo -= TransformGizmo.SetTransformType;
 }

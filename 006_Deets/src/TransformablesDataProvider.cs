@@ -91,7 +91,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
     /// Lazily yields one pose per live object; destroyed objects are skipped, so the count can be
     /// lower than the set size.
     /// </summary>
-    public System.Collections.Generic.IEnumerable<(VbVector3d pos, VbVector3d rot)> GetPositionAndRotation(CoordinateSpaces space)
+    public System.Collections.Generic.IEnumerable<(VbVector3d, VbVector3d)> GetPositionAndRotation(CoordinateSpaces space)
     {
         foreach (var transformableObject in _transformables)
         {

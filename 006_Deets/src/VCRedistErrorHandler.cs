@@ -79,7 +79,7 @@ public class VCRedistErrorHandler : ILogHandler, IDisposable
                 popup.AddButton("Get Visual C++ Redistributable and close Lorsania Builder", () => {
                     Application.OpenURL(InstallURL);
                     Application.Quit();
-                }, shouldCloseOnClick: false);
+                }, dontHide: true);
             }
         }
 

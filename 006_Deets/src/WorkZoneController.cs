@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using VALVIDEX;
 
 public class WorkZoneController : IWorkZoneController
 {

@@ -1,6 +1,7 @@
 using Deets;
 using UnityEngine;
 using VALVIDEX.Controller;
+using Lorsania.Builder;
 
 /// <summary>
 /// Lists every box, cylinder and polygon work zone, rebuilt in full whenever the active task or any

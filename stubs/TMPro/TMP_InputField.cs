@@ -175,6 +175,7 @@ namespace TMPro
             m_SelectAnchor = m_Caret;
             m_OnEndEdit.Invoke(m_Text);
         }
+        protected void SendOnEndEdit() => m_OnEndEdit.Invoke(m_Text);
         public void MoveTextEnd(bool shift) { m_Caret = m_Text.Length; if (!shift) m_SelectAnchor = m_Caret; }
         public void MoveTextStart(bool shift) { m_Caret = 0; if (!shift) m_SelectAnchor = 0; }
         public void MoveToEndOfLine(bool shift, bool ctrl) => MoveTextEnd(shift);
