@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using SensGrid;
 using UnityEngine;
-using VALVIDEX.Model.Forge.DataManagement;
 
 public interface ISensGridAPI
 {

@@ -2,7 +2,6 @@ using SensGrid;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using VALVIDEX.Model.Forge.DataManagement;
 
 /// <summary>
 /// Holds one project's data pulled from the monitoring service and the twin instruments built from
