@@ -135,6 +135,29 @@ public static class CollectionExtensions
 		return new HashSet<T>(a).SetEquals(b);
 	}
 
+	public static bool IsNullOrEmptyR<T>(this IReadOnlyCollection<T> collection) => collection == null || collection.Count < 1;
+
+	public static bool ContainsWhere<T>(this IEnumerable<T> items, Predicate<T> match)
+	{
+		foreach (var item in items)
+			if (match(item)) return true;
+		return false;
+	}
+
+	/// <summary>
+	/// The first item in enumeration order; false (and default) when there is none.
+	/// </summary>
+	public static bool TryGetFirst<T>(this IEnumerable<T> items, out T first)
+	{
+		foreach (var item in items)
+		{
+			first = item;
+			return true;
+		}
+		first = default;
+		return false;
+	}
+
 	public static bool IsNullOrEmptyT<T>(this IEnumerable<T> enumerable)
 	{
 		if (enumerable == null) return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 public static class DateTimePeriodExtensions
 {
@@ -13,6 +14,23 @@ public static class DateTimePeriodExtensions
     /// </summary>
     public static DateTime Lerp<T>(this T period, double t) where T : IDateTimePeriod
         => DateTimePeriod.Lerp(period.StartDateTime, period.FinishDateTime, t);
+
+    /// <summary>
+    /// Inserts the item after every item that starts at or before it, so the list stays ordered by
+    /// start date.
+    /// </summary>
+    public static void InsertByStartDate<T>(this List<T> list, T item) where T : IDateTimePeriod
+        => list.Insert(IndexAfterStart(list, item), item);
+
+    public static void InsertByStartDate<T>(this Lorsania.IEventfulList<T> list, T item) where T : IDateTimePeriod
+        => list.Insert(IndexAfterStart(list, item), item);
+
+    private static int IndexAfterStart<T>(IReadOnlyList<T> list, T item) where T : IDateTimePeriod
+    {
+        var index = list.Count;
+        while (index > 0 && list[index - 1].StartDateTime > item.StartDateTime) index--;
+        return index;
+    }
 
     public static TimeSpan GetSpan<T>(this T period) where T : IDateTimePeriod => period.FinishDateTime - period.StartDateTime;
 

@@ -139,6 +139,8 @@ public enum TimelinePlaybackSpeed
 {
     [DisplayName("S")]
     Second,
+    /// <summary>The slowest step: one stream second per real second.</summary>
+    Realtime = Second,
     [DisplayName("MI")]
     Minute,
     [DisplayName("H")]

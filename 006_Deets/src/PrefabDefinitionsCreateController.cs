@@ -51,7 +51,7 @@ public class PrefabDefinitionsCreateController : IPrefabDefinitionsCreateControl
 		EventSourcing.SendEvent(definition.Guid, data, onSuccess, onFailure);
 
 		// A set, so a resource shared by several instances is removed only once.
-		var resourcesToRemove = ObjectPool.AcquireSet<ProgrammeResourceCreateData>();
+		var resourcesToRemove = ObjectPool.AcquireSet<ProgrammeResource>();
 		var resourceTaskAssignment = ProgrammeDataController.CurrentProgramme?.ResourceTaskAssignments;
 		foreach (var instance in instances)
 		{

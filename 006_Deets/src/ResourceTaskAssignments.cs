@@ -45,7 +45,7 @@ public class ResourceTaskAssignments : IResourceTaskAssignments
 			TaskRemoveResource(assignment);
 		}
 		
-		ProgrammeDataController.RemoveResource(resource);
+		ProgrammeDataController.RemoveResource(resource as ProgrammeResourceCreateData);
 	}
 	
 	/// <summary>

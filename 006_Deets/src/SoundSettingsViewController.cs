@@ -16,8 +16,8 @@ public class SoundSettingsViewController : IDisposable
         ApplicationPreferences = applicationPreferences;
         ApplicationSettings = applicationSettingsViewController;
 
-        ApplicationSettings.OnMasterVolumeSet += ApplicationPreferences.MasterVolume.SetValue;
-        ApplicationSettings.OnMasterMuteToggled += ApplicationPreferences.MasterMuted.SetValue;
+        ApplicationSettings.OnMasterVolumeSet += ApplicationPreferences.MasterVolume.ForceSetValue;
+        ApplicationSettings.OnMasterMuteToggled += ApplicationPreferences.MasterMuted.ForceSetValue;
 
         // Runs after the subscriptions, so if setting the defaults raises the events they only
         // write back the same values.
@@ -26,7 +26,7 @@ public class SoundSettingsViewController : IDisposable
 
     public void Dispose()
     {
-        ApplicationSettings.OnMasterVolumeSet -= ApplicationPreferences.MasterVolume.SetValue;
-        ApplicationSettings.OnMasterMuteToggled -= ApplicationPreferences.MasterMuted.SetValue;
+        ApplicationSettings.OnMasterVolumeSet -= ApplicationPreferences.MasterVolume.ForceSetValue;
+        ApplicationSettings.OnMasterMuteToggled -= ApplicationPreferences.MasterMuted.ForceSetValue;
     }
 }
