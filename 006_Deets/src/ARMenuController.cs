@@ -81,7 +81,7 @@ public class ARMenuController : SelectableMenuController
 		// Any status other than Created counts as published.
 		var publishedFilter = ToggleFilter.Create<ArView>("Published", (item) => item.status != ArViewStatus.Draft);
 
-		Model.Toggles.SetContents(allFilter, draftFilter, publishedFilter);
+		Model.Toggles.SetContents(new[] { allFilter, draftFilter, publishedFilter });
 	}
 
 	private void InitializeSorters()
@@ -92,7 +92,7 @@ public class ARMenuController : SelectableMenuController
 		var byName = MenuComparer.CreateNameComparer();
 		var byDateCreated = MenuComparer.Create<ArView>("Date Created", (a, b) => a.createTimestamp.CompareTo(b.createTimestamp));
 
-		Model.Sorters.SetContents(byName, byDateCreated);
+		Model.Sorters.SetContents(new[] { byName, byDateCreated });
 	}
 
 	private void RefreshItems()

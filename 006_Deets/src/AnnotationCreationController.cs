@@ -33,7 +33,7 @@ public class AnnotationCreationController : IAnnotationCreationController, IDisp
 
     public void Create(int taskId, VbPosition position)
     {
-        _createdGuid = AnnotationDataController.Create(taskId, position);
+        _createdGuid = AnnotationDataController.Create(taskId, position, null, null);
     }
 
     private void OnAnnotationAdded(KeyValuePair<string, AnnotationPC> newAnnotationPair)

@@ -71,7 +71,7 @@ public class AnnotationPC : AnnotationData, ISelectable, IHasMesh, ITransformabl
         var annotationDataController = Injector.Resolve<IAnnotationDataController>();
         // Captured now because the callback may run later, after the current group has changed.
         var undoRedoGroup = IUndoRedoGroup.Current; // Use the current group at the start of the transform.
-        annotationDataController.Transform(guid, anchorPos: anchorPos, boardOffset: boardOffset, (result) =>
+        annotationDataController.Transform(guid, anchorPos: anchorPos, panelOffset: boardOffset, (result) =>
         {
             var typedEvent = new TypedEvent<AnnotationTransformData>(result);
             var undoRedo = Injector.Resolve<IUndoRedoEventSourcedController>();

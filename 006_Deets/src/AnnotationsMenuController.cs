@@ -61,11 +61,11 @@ public class AnnotationsMenuController : SelectableMenuController
 		if (Model.Sorters.Count > 0)
 			return;
 
-		var byHue = new MenuComparer("Colour", compareColours: CompareByHue);
+		var byHue = new MenuComparer("Colour", CompareByHue);
 		var byName = MenuComparer.CreateNameComparer();
 		var byDate = MenuComparer.Create<AnnotationPC>("Updated", (a, b) => (a.updatedDate.CompareTo(b.updatedDate)));
 
-		Model.Sorters.SetContents(byHue, byName, byDate);
+		Model.Sorters.SetContents(new[] { byHue, byName, byDate });
 	}
 
 	private void InitializeToggles()
@@ -76,7 +76,7 @@ public class AnnotationsMenuController : SelectableMenuController
 		var allFilter = ToggleFilter.CreateAllFilter();
 		var inTaskFilter = ToggleFilter.Create<AnnotationPC>("In Task", (item) => IsAnnotationInTask(item, ActiveTask.Value));
 
-		Model.Toggles.SetContents(allFilter, inTaskFilter);
+		Model.Toggles.SetContents(new[] { allFilter, inTaskFilter });
 	}
 
 	/// <summary>

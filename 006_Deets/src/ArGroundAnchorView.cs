@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using VALVIDEX.Utility;
 using UnityEngine;
 using Zenject;

@@ -157,7 +157,7 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
 
         if (hasVisibilitySets)
         {
-            dialog.AddButton(PublishLabel, Publish, preferred: true);
+            dialog.AddButton(PublishLabel, Publish);
         }
 
         dialog.AddCancelButton(CancelLabel, ClearCallback);

@@ -105,7 +105,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
         var shapeData = instance.CreateShapeData(shape);
         settings.Shape.Value = _shapeFieldData = shape switch
         {
-            AutomationShape.Path => new ShapeFieldData<PathTool<IPathToolView>, PathData>(shapeData, false),
+            AutomationShape.Line => new ShapeFieldData<PathTool<IPathToolView>, PathData>(shapeData, false),
             AutomationShape.Box => new ShapeFieldData<BoxTool, BoxZoneData>(shapeData, false),
             AutomationShape.Polygon => new ShapeFieldData<PolygonTool, PolygonZoneData>(shapeData, false),
             _ => null,

@@ -68,7 +68,7 @@ public class DemoMenuController : SelectableMenuController
 		var groupFilter = new DropdownFilter("Group", item => (item.Selectable as DemoSelectable).GroupName);
 		var subGroupFilter = new DropdownFilter("SubGroup", item => (item.Selectable as DemoSelectable).SubGroupName);
 
-		Model.Dropdowns.SetContents(groupFilter, subGroupFilter);
+		Model.Dropdowns.SetContents(new[] { groupFilter, subGroupFilter });
 	}
 
 	private void InitializeSorters()

@@ -31,7 +31,7 @@ public static class FeatureEnforcer
 	{
 		if (feature.Level < FeatureLevel.Full)
 		{
-			eventfulField = new Deets.EventfulField(eventfulField.Name, eventfulField.Value, readOnly: true, eventfulField.OnClick, eventfulField.ViewTypeHint);
+			eventfulField = new Deets.EventfulField(eventfulField.Name, eventfulField.Value, isReadOnly: true, eventfulField.OnClick, eventfulField.ViewTypeHint);
 		}
 	}
 

@@ -33,28 +33,28 @@ public class FolderLocationView : MonoBehaviour
         // The setter callback is registered before the initial value is assigned; the picker's
         // shown value starts from the stored preference.
         ScreenshotFolder.SetFolderPicker(
-            LorsaniaFoldersBuilder.ScreenshotFolder.SetValue,
+            value => LorsaniaFoldersBuilder.ScreenshotFolder.SetValue(value),
             checkForReadWritePermissions: DefaultAllowCreate,
             canOpenFolder: DefaultAllowExisting);
         ScreenshotFolder.Value = LorsaniaFoldersBuilder.ScreenshotFolder.Value;
         
         VideoFolder.Label.Text = "Video Exports";
         VideoFolder.SetFolderPicker(
-            LorsaniaFoldersBuilder.VideoFolder.SetValue,
+            value => LorsaniaFoldersBuilder.VideoFolder.SetValue(value),
             checkForReadWritePermissions: DefaultAllowCreate,
             canOpenFolder: DefaultAllowExisting);
         VideoFolder.Value = LorsaniaFoldersBuilder.VideoFolder.Value;
 
         ProgrammeFolder.Label.Text = "Programme Exports";
         ProgrammeFolder.SetFolderPicker(
-            LorsaniaFoldersBuilder.ProgrammeExportFolder.SetValue,
+            value => LorsaniaFoldersBuilder.ProgrammeExportFolder.SetValue(value),
             checkForReadWritePermissions: DefaultAllowCreate,
             canOpenFolder: DefaultAllowExisting);
         ProgrammeFolder.Value = LorsaniaFoldersBuilder.ProgrammeExportFolder.Value;
 
         LorsaniaCacheFolder.Label.Text = "Lorsania Cache";
         LorsaniaCacheFolder.SetFolderPicker(
-            LorsaniaFoldersBuilder.CacheFolder.SetValue,
+            value => LorsaniaFoldersBuilder.CacheFolder.SetValue(value),
             checkForReadWritePermissions: DefaultAllowCreate,
             canOpenFolder: DefaultAllowExisting);
          LorsaniaCacheFolder.Value = LorsaniaFoldersBuilder.CacheFolder.Value;
