@@ -134,6 +134,8 @@ namespace UnityEngine.UI
         public virtual void SetLayoutVertical() { }
         protected void SetDirty() { }
         protected void SetDirtyCaching() { }
+        /// <summary>Stand-in: the bounds are worked out each time they are read, so there is nothing to refresh.</summary>
+        protected void UpdateBounds() { }
         protected virtual void LateUpdate() { }
     }
 }
