@@ -35,7 +35,7 @@ public class CRSApi : ICRSApi
         Action<ReverseGeolocationResult> onRegionsFound,
         Action<string> onError = null)
     {
-        var getRegionUrl = ConsumptionAPI.MapTilerGetRegion;
+        var getRegionUrl = LorsaniaCloud.ConsumptionAPI.MapTilerGetRegion;
         var jsonPayload = JsonConvert.SerializeObject(new GetRegionRequest
         {
             latitude = latitude,
@@ -102,7 +102,7 @@ public class CRSApi : ICRSApi
         Action<CoordinateSearchResult, bool> onComplete,
         Action<string> onError = null)
     {
-        var getCRSInRegionURL = ConsumptionAPI.MapTilerGetCRSInRegion;
+        var getCRSInRegionURL = LorsaniaCloud.ConsumptionAPI.MapTilerGetCRSInRegion;
         var jsonPayload = JsonConvert.SerializeObject(new GetCRSInRegionRequest
         {
             region = region,
@@ -155,7 +155,7 @@ public class CRSApi : ICRSApi
         Action<TransformResult> onTransformResult,
         Action<string> onError = null)
     {
-        var getOffsetURL = ConsumptionAPI.MapTilerGetOffset;
+        var getOffsetURL = LorsaniaCloud.ConsumptionAPI.MapTilerGetOffset;
         var jsonPayload = JsonConvert.SerializeObject(new GetOffsetRequest
         {
             latitude = lat,

@@ -34,6 +34,23 @@ namespace Lorsania
             return Contents.FindIndex(match);
         }
 
+        /// <summary>
+        /// Moves an item to another index. The item stays in the list, so only the
+        /// collection-modified event is raised.
+        /// </summary>
+        public void MoveFromTo(int fromIndex, int toIndex)
+        {
+            if (InvokeCollectionChangeBlocked())
+            {
+                return;
+            }
+
+            var item = Contents[fromIndex];
+            Contents.RemoveAt(fromIndex);
+            Contents.Insert(toIndex, item);
+            InvokeCollectionModified();
+        }
+
         public void Insert(int index, T item)
         {
             if (InvokeCollectionChangeBlocked())
