@@ -72,6 +72,19 @@ public static class CollectionExtensions
 		return set;
 	}
 
+	public static HashSet<T> ToSet<T>(this IEnumerable<T> items) => new HashSet<T>(items);
+
+	/// <summary>
+	/// Adds the item when add is true, otherwise removes it.
+	/// </summary>
+	public static void AddOrRemove<T>(this ICollection<T> collection, bool add, T item)
+	{
+		if (add)
+			collection.Add(item);
+		else
+			collection.Remove(item);
+	}
+
 	public static TOut[] ConvertAllToArray<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> convert)
 		=> items.ConvertAllToList(convert).ToArray();
 

@@ -22,7 +22,7 @@ public static class DateTimeTrimExtensions {
         }
     }
 
-    public static DateTime TrimDateDay(DateTime dateTime) {
+    public static DateTime TrimDateDay(this DateTime dateTime) {
 
             // Counting days from the 1st avoids building an invalid day when rounding up past the
             // month's end. For example, 31 Jan 13:00 becomes 1 Feb 00:00, and 5 Jan 10:00 becomes

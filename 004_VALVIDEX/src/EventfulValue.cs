@@ -56,7 +56,7 @@ public class EventfulValue<T> : IEventfulValue<T>
 		return true;
 	}
 
-	public bool SetValue(T value) => TrySetValue(value);
+	public void SetValue(T value) => TrySetValue(value);
 
 	/// <summary>
 	/// Sets and raises the events even when the value is unchanged.

@@ -7,4 +7,9 @@ public interface IBaseNotification
     NotificationStatus Status { get; set; }
 
     void Set(string text, NotificationStatus status);
+
+    /// <summary>
+    /// Changes the text and keeps the status.
+    /// </summary>
+    void Set(string text) => Set(text, Status);
 }

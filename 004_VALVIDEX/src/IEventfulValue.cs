@@ -11,7 +11,7 @@ public interface IEventfulValue<T> : IReadOnlyEventfulValue<T>, IEventfulValue
 	event RefFunc<T> OnValueChanging;
 
 	bool TrySetValue(T value);
-	bool SetValue(T value);
+	void SetValue(T value);
 	void ForceSetValue(T value);
 	void SetValueWithoutNotify(T value);
 	void InvokeOnValueChanged();

@@ -17,11 +17,12 @@ public interface IModelLinkerCommon
     List<int> GetRuntimeInstanceIds(IReadOnlyCollection<int> saveCollection);
     void IfcGuidsToInstanceIDs(HashSet<string> ifcGuidSet, ICollection<int> instanceIds);
 
-    void Hide(int priority);
-    void UnHide(int priority);
+    void Hide(int priority = 0);
+    void UnHide(int priority = 0);
     void Dither(int priority);
     void UnDither(int priority);
     void SetInstancesDithered(int priority, IReadOnlyList<int> instances, bool dithered);
-    void SetInstancesShown(int priority, IReadOnlyList<int> instances, bool shown);
+    void SetInstancesShown(int priority, IReadOnlyList<int> instances, bool shown = true);
+    void SetInstancesShown(IReadOnlyList<int> instances) => SetInstancesShown(0, instances);
     IReadOnlyList<int> GetOnInstances();
 }

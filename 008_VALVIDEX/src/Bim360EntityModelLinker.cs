@@ -51,7 +51,7 @@ public class Bim360EntityModelLinker : Bim360ModelLinker
         ModelLinkerCommon.InstanceIdsToEntityIds(
             instanceEntityIds: InstanceEntityIds,
             instanceIds,
-            entityIdSet: entityIds);
+            entityIds: entityIds);
     }
 
     public override bool TryConvertEntityIdToInstanceIds(int entityId, ICollection<int> instanceIds)

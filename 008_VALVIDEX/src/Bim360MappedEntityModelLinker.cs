@@ -36,7 +36,7 @@ public class Bim360MappedEntityModelLinker : Bim360ModelLinker
         ModelLinkerCommon.InstanceIdsToEntityIds(
             instanceEntityIds: ModelMapping.NewInstanceEntityIds,
             instanceIds,
-            entityIdSet: entityIds);
+            entityIds: entityIds);
     }
 
     public override bool TryConvertEntityIdToInstanceIds(int entityId, ICollection<int> instanceIds)

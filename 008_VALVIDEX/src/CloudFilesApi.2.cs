@@ -107,7 +107,7 @@ public class CloudFilesApi : ICloudFilesApi
 		// example "a/b" becomes "a%2Fb".
 		var objectPath = $"{Uri.EscapeDataString(bucketKey)}/{Uri.EscapeDataString(objectKey)}";
 
-		var url = CloudFilesAPI.BlobReadTokenUrl(tenantId, projectGuid, objectPath);
+		var url = LorsaniaCloud.CloudFilesAPI.BlobReadTokenUrl(tenantId, projectGuid, objectPath);
 
 		var request = UnityWebRequest.Get(url);
 		MainToken.Authenticate(request);
@@ -142,7 +142,7 @@ public class CloudFilesApi : ICloudFilesApi
 		var projectGuid = Injector.TryResolve<IProjectGuidProvider>()?.Value;
 		var objectPath = $"{Uri.EscapeDataString(bucketKey)}/{Uri.EscapeDataString(objectKey)}";
 
-		var url = CloudFilesAPI.BlobWriteTokenUrl(tenantId, projectGuid, objectPath);
+		var url = LorsaniaCloud.CloudFilesAPI.BlobWriteTokenUrl(tenantId, projectGuid, objectPath);
 
 		var request = UnityWebRequest.Get(url);
 		MainToken.Authenticate(request);

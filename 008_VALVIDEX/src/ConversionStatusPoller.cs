@@ -89,7 +89,7 @@ public class ConversionStatusPoller
             yield break;
         }
         
-        Logger.IfEnabled?.LogFormat(Name, status.runtimeStatus);
+        Logger.IfEnabled?.LogFormat(Name, status.runtimeStatus.ToString());
         // The running start time is recorded only when the status changes to Running. Time spent
         // queued does not count toward the timeout, and repeated Running polls do not reset it.
         if (status.runtimeStatus != _lastProgressDescription)

@@ -201,8 +201,7 @@ public class DistributableObject : MonoBehaviour, IDistributableObject
 
         var keyFrameSet = Resource.KeyFrames;
         KeyFrameSet.InterpolatedKeyFrame interpolated = default;
-        var hasKeyFrame = keyFrameSet != null && keyFrameSet.TryGetInterpolatedKeyFrame(dateTime, out interpolated,
-            interpolateAnimationKeys: true);
+        var hasKeyFrame = keyFrameSet != null && keyFrameSet.TryGetInterpolatedKeyFrame(dateTime, out interpolated);
         if (!hasKeyFrame)
             interpolated.keyFrame = _defaultKeyFrame;
 
@@ -218,7 +217,7 @@ public class DistributableObject : MonoBehaviour, IDistributableObject
             // Only people blend between the keys before and after the date; other objects snap to
             // one set of clip values.
             if (hasKeyFrame && Resource.Assignment.Resource.IsPeople && interpolated.HasInterpolationKeys)
-                AnimationController.SetAnimationState(interpolated.beforeKeys, interpolated.afterKeys, interpolated.t);
+                AnimationController.SetAnimationState(interpolated.beforeKeys, interpolated.afterKeys, (float)interpolated.t);
             else
                 AnimationController.SetAnimationState(
                     hasKeyFrame && interpolated.keyFrame.AnimationKeys != null

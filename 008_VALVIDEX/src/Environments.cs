@@ -1,3 +1,5 @@
+using Lorsania;
+
 /// <summary>
 /// The environment of this session: the saved choice, kept to PROD unless the Environments
 /// feature is enabled.

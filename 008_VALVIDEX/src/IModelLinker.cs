@@ -21,6 +21,12 @@ public interface IModelLinker : IModelLinkerCommon
 
     void ApplyImmediately();
 
+    bool IsInstanceVisible(int instanceID);
+
+    void Setup();
+
+    void Destroy();
+
     /// <summary>
     /// Instances that are on are the ones in the visibility mask set.
     /// </summary>

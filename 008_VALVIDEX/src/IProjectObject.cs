@@ -46,4 +46,16 @@ public interface IProjectObject : IProjectObjectCommon, ITransformableObject, IH
     void RenderPassForInstances(CommandBuffer commandBuffer, int passId, IReadOnlyList<int> instances);
 
     bool TryGetHierarchyNode(int nodeId, out HierarchyNode node);
+
+    void EndTransforming(VbTransform newTransform);
+
+    void SetDithered(int priority, bool isDithered);
+
+    void Removed();
+
+    void GeoLocate(VbVector3d gridOffset, bool isLocalEvent);
+
+    void ReGeoLocate(VbVector3d gridOffset, bool eventSourceTransform);
+
+    void ApplyGeoData(GeoLocation geoLocation, bool isLocalEvent);
 }

@@ -97,6 +97,6 @@ public abstract class ProjectTimeline : IProjectTimeline
 
     private void ClampCurrentDateTime(ref DateTime current)
     {
-        current = ProjectDateRange.Value.Clamp(current);
+        current = DateTimePeriod.Clamp(ProjectDateRange.Value.StartDateTime, ProjectDateRange.Value.FinishDateTime, current);
     }
 }

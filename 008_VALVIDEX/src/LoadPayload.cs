@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 /// <summary>
@@ -12,7 +13,7 @@ public class LoadPayload
     public readonly ApiProgressAction OnProgress;
     public readonly CancellationToken Cancellation;
 
-    public LoadPayload(ProjectObjectData projectObjectData, IRootNotification notification, LoadCompleteDelegate onComplete, ApiProgressAction onProgress, CancellationToken cancellation)
+    public LoadPayload(ProjectObjectData projectObjectData, IRootNotification notification, LoadCompleteDelegate onComplete = null, ApiProgressAction onProgress = null, CancellationToken cancellation = default)
     {
         ProjectObjectData = projectObjectData;
         Notification = notification;
@@ -29,9 +30,33 @@ public class LoadPayload
         Notification.DeactivateAfterTime(false);
     }
 
-    public void Complete(IProjectObject projectObject, bool success)
+    public void Complete(IProjectObject projectObject = null, bool success = false)
     {
         OnComplete?.Invoke(projectObject, ProjectObjectData, success);
+    }
+
+    /// <summary>
+    /// True once the load is cancelled: runs cleanup, completes as failed and lets the notification
+    /// fade; the caller then stops.
+    /// </summary>
+    public bool CheckAndHandleCancellation(Action cleanup = null)
+    {
+        if (!Cancellation.IsCancellationRequested) return false;
+        cleanup?.Invoke();
+        Complete();
+        Expire();
+        return true;
+    }
+
+    /// <summary>
+    /// As above, handing the half-loaded object to OnComplete so it is removed.
+    /// </summary>
+    public bool CheckAndHandleCancellation<T>(T projectObject) where T : IProjectObject
+    {
+        if (!Cancellation.IsCancellationRequested) return false;
+        Complete(projectObject);
+        Expire();
+        return true;
     }
 
     public void Progress(ulong received, ulong expected)

@@ -58,7 +58,60 @@ public static class UnityEventExtensions
 
 	}
 
-	
+
+	/// <summary>
+	/// The value sets the control without raising its event; the control's changes set the value.
+	/// UnBind passes the same methods so the delegates compare equal and are removed.
+	/// </summary>
+	public static void Bind(this Toggle toggle, IEventfulValue<bool> eventful)
+	{
+		eventful.BindTo(toggle.SetIsOnWithoutNotify);
+		toggle.onValueChanged.AddListener(eventful.SetValue);
+	}
+	public static void UnBind(this Toggle toggle, IEventfulValue<bool> eventful)
+	{
+		eventful.UnBindTo(toggle.SetIsOnWithoutNotify);
+		toggle.onValueChanged.RemoveListener(eventful.SetValue);
+	}
+
+	/// <summary>
+	/// A mixed value shows the toggle off; a click sets a single value.
+	/// </summary>
+	public static void Bind(this Toggle toggle, IEventfulValue<MixedValue<bool>> eventful)
+	{
+		eventful.BindTo(toggle.SetIsOnWithoutNotify);
+		toggle.onValueChanged.AddListener(eventful.SetSingleValue);
+	}
+	public static void UnBind(this Toggle toggle, IEventfulValue<MixedValue<bool>> eventful)
+	{
+		eventful.UnBindTo(toggle.SetIsOnWithoutNotify);
+		toggle.onValueChanged.RemoveListener(eventful.SetSingleValue);
+	}
+	static void SetIsOnWithoutNotify(this Toggle toggle, MixedValue<bool> value)
+	{
+		toggle.SetIsOnWithoutNotify(value.ValueOrDefault());
+	}
+
+	public static void Bind(this TMP_Dropdown dropdown, IEventfulValue<int> eventful)
+	{
+		eventful.BindTo(dropdown.SetValue);
+		dropdown.onValueChanged.AddListener(eventful.SetValue);
+	}
+	public static void UnBind(this TMP_Dropdown dropdown, IEventfulValue<int> eventful)
+	{
+		eventful.UnBindTo(dropdown.SetValue);
+		dropdown.onValueChanged.RemoveListener(eventful.SetValue);
+	}
+
+	/// <summary>
+	/// With useOnEndEdit the value is set once editing ends, otherwise on every change.
+	/// </summary>
+	public static void Bind(this TMP_InputField input, IEventfulValue<string> eventful, bool useOnEndEdit)
+	{
+		eventful.BindTo(input.SetTextWithoutNotify);
+		(useOnEndEdit ? input.onEndEdit : input.onValueChanged).AddListener(eventful.SetValue);
+	}
+
 	public static void Bind(this ThreeStateButton button, IEventfulValue<ThreePhaseState> eventful)
 	{
 		button.State.Bind(eventful);

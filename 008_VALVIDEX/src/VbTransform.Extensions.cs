@@ -11,7 +11,7 @@ public static class VbTransformExtensions
 		var d3 = transform.Position.ToUniversePosition();
 		unityRotation = transform.Rotation.ToWorldRotation(d3);
 	}
-	public static VbTransform From(Vector3 unityPosition) => new(unityPosition.ToVbPosition(), VbRotation.Default);
+	public static VbTransform From(this Vector3 unityPosition) => new(unityPosition.ToVbPosition(), VbRotation.Default);
 	/// <summary>
 	/// The universe position is computed once and shared by the position and rotation conversions
 	/// so both use the same point.
@@ -24,9 +24,9 @@ public static class VbTransformExtensions
 		return new(p, r);
 	}
 
-	public static VbTransform From(IHasTransform from) => From(from.transform);
-	public static VbTransform From(Component from) => From(from.transform);
-	public static VbTransform From(Transform from)
+	public static VbTransform From(this IHasTransform from) => From(from.transform);
+	public static VbTransform From(this Component from) => From(from.transform);
+	public static VbTransform From(this Transform from)
 	{
 		// A destroyed or missing transform gives a default transform instead of calling the
 		// converter.

@@ -35,6 +35,7 @@ namespace UnityEngine
         public float time { get; set; }
         public float normalizedTime { get; set; }
         public float speed { get; set; } = 1f;
+        public float normalizedSpeed { get; set; }
         public float length { get; set; }
         public float weight { get; set; } = 1f;
         public bool enabled { get; set; }

@@ -4,6 +4,6 @@ namespace UnityEngine
 {
     public static class ImageConversion
     {
-        public static bool LoadImage(Texture2D tex, byte[] data) => tex.LoadEncoded(data);
+        public static bool LoadImage(this Texture2D tex, byte[] data) => tex.LoadEncoded(data);
     }
 }
