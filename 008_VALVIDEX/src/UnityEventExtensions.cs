@@ -109,7 +109,10 @@ public static class UnityEventExtensions
 	public static void Bind(this TMP_InputField input, IEventfulValue<string> eventful, bool useOnEndEdit)
 	{
 		eventful.BindTo(input.SetTextWithoutNotify);
-		(useOnEndEdit ? input.onEndEdit : input.onValueChanged).AddListener(eventful.SetValue);
+		if (useOnEndEdit)
+			input.onEndEdit.AddListener(eventful.SetValue);
+		else
+			input.onValueChanged.AddListener(eventful.SetValue);
 	}
 
 	public static void Bind(this ThreeStateButton button, IEventfulValue<ThreePhaseState> eventful)
