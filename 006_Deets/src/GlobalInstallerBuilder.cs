@@ -1,5 +1,6 @@
 using Zenject;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
+using Lorsania.Builder;
 using UnityEngine;
 
 /// <summary>
