@@ -57,7 +57,7 @@ public class DemoMenuController : SelectableMenuController
 		// Assumes every item's selectable is a DemoSelectable; otherwise the cast gives null.
 		var availableFilter = new ToggleFilter("Available", item => (item.Selectable as DemoSelectable).IsAvailable);
 
-		Model.Toggles.SetContents(allFilter, availableFilter);
+		Model.Toggles.SetContents(new[] { allFilter, availableFilter });
 	}
 
 	private void InitializeDropdowns()
@@ -68,7 +68,7 @@ public class DemoMenuController : SelectableMenuController
 		var groupFilter = new DropdownFilter("Group", item => (item.Selectable as DemoSelectable).GroupName);
 		var subGroupFilter = new DropdownFilter("SubGroup", item => (item.Selectable as DemoSelectable).SubGroupName);
 
-		Model.Dropdowns.SetContents(groupFilter, subGroupFilter);
+		Model.Dropdowns.SetContents(new[] { groupFilter, subGroupFilter });
 	}
 
 	private void InitializeSorters()
