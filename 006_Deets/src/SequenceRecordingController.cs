@@ -132,7 +132,7 @@ public class SequenceRecordingController : IDisposable, ISequenceRecordingContro
          antiAliasing: RenderingPipelineUtils.GetRenderPipelineAntiAliasing(),
          quality: Preferences.VideoQuality.Value,
          frameRate: Preferences.VideoFrameRate.Value,
-         maximumAwaitDelaySeconds: Preferences.VideoMaxFrameDelayMilliseconds.Value,
+         maximumAwaitDelaySeconds: Preferences.VideoMaxFrameDelayMilliseconds.Value / 1000f,
          completeMethod: ArcGISStatus.IsDrawStatusComplete,
          path: outputPath,
          imageSequence: Preferences.VideoImageSequence.Value);
