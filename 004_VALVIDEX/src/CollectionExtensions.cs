@@ -53,6 +53,32 @@ public static class CollectionExtensions
 
 	public static HashSet<T> ToSetNew<T>(this HashSet<T> set) => set == null ? null : new HashSet<T>(set);
 
+	/// <summary>
+	/// True when the collection holds exactly one item, which is given out.
+	/// </summary>
+	public static bool TryGetOnlyOne<T>(this IEnumerable<T> items, out T item)
+	{
+		item = default;
+		if (items == null) return false;
+		using var e = items.GetEnumerator();
+		if (!e.MoveNext()) return false;
+		item = e.Current;
+		if (!e.MoveNext()) return true;
+		item = default;
+		return false;
+	}
+
+	/// <summary>
+	/// True when the list holds exactly one item and it is a T.
+	/// </summary>
+	public static bool TryGetOnlyOneOfType<T>(this IReadOnlyList<object> items, out T item)
+	{
+		item = default;
+		if (items == null || items.Count != 1 || items[0] is not T only) return false;
+		item = only;
+		return true;
+	}
+
 	public static Dictionary<TKey, TValue> ToDictionaryCopy<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)
 		=> dictionary == null ? null : new Dictionary<TKey, TValue>(dictionary);
 

@@ -47,7 +47,7 @@ public class TaskCreationController : ITaskCreationController, IDisposable
         TaskUtils.EnsureMinimumDuration(startDate, ref finishDate);
 
         ProgrammeTaskCreateData data = new ProgrammeTaskCreateData(null, null, "New Task", startDate, finishDate);
-        _createdTaskID = ProgrammeDataController.CreateTask(data);
+        _createdTaskID = ProgrammeDataController.CreateTask(data, null, null);
     }
 
     private void CreateSubTask(ProgrammeTask task, DateTime startDate, DateTime finishDate)
@@ -65,7 +65,7 @@ public class TaskCreationController : ITaskCreationController, IDisposable
         TaskUtils.EnsureMinimumDuration(startDate, ref finishDate);
 
         ProgrammeTaskCreateData data = new ProgrammeTaskCreateData(task, null, "Sub Task " + task.Name, startDate, finishDate);
-        _createdTaskID = ProgrammeDataController.CreateTask(data);
+        _createdTaskID = ProgrammeDataController.CreateTask(data, null, null);
     }
 
     /// <summary>

@@ -175,7 +175,7 @@ public class TaskFilter : ITaskFilter
         }
 
         private void OnProgrammePdsFieldsChanged(Programme programme) 
-            => TaskFilter.CanPdsFilter.Value = !programme.PdsFilterValues.IsNullOrEmpty();
+            => TaskFilter.CanPdsFilter.Value = programme.PdsFilterValues?.Count > 0;
 
         /// <summary>
         /// Removing a programme clears the filter set too, so no stale set filters the next
@@ -208,7 +208,7 @@ public class TaskFilter : ITaskFilter
             FilteredTasks          = filteredTasks;
             IgnoreParentVisibility = ignoreParentVisibility;
 
-            Injector.Resolve(out ProgrammeDataEventController);
+            ProgrammeDataEventController = Injector.Resolve<IProgrammeDataEventController>();
 
             TaskFilter.OnFilterSettingsChanged += GatherAllFilteredTasks;
             AllTasks.OnCollectionModified      += GatherAllFilteredTasks;
@@ -240,7 +240,7 @@ public class TaskFilter : ITaskFilter
             var tasks                  = ObjectPool.AcquireList<ProgrammeTask>(0);
             // Only when leaf tasks are hidden in the Gantt list are ancestors listed without
             // filtering them.
-            bool ignoreParentVisibility = IgnoreParentVisibility && TaskFilter.LeafTaskVisibility.Value == ThreePhaseState.Hide;
+            bool ignoreParentVisibility = IgnoreParentVisibility && TaskFilter.LeafTaskVisibility.Value == ThreePhaseState.Negative;
 
             foreach(ProgrammeTask task in AllTasks)
             {
@@ -281,13 +281,13 @@ public class TaskFilter : ITaskFilter
         {
             // A resource change can only alter the result when a resource filter is active, so
             // otherwise the rebuild is skipped.
-            if(TaskFilter.ResourceTaskVisibility.Value != ThreePhaseState.Disregard || TaskFilter.ResourceSearchFilter.Value.IsActive)
+            if(TaskFilter.ResourceTaskVisibility.Value != ThreePhaseState.Off || TaskFilter.ResourceSearchFilter.Value.IsActive)
                 GatherAllFilteredTasks();
         }
 
         private void OnTaskAssignedLinks(ProgrammeTask task)
         {
-            if(TaskFilter.BimLinkTaskVisibility.Value != ThreePhaseState.Disregard)
+            if(TaskFilter.BimLinkTaskVisibility.Value != ThreePhaseState.Off)
                 GatherAllFilteredTasks();
         }
     }

@@ -399,7 +399,7 @@ public partial class TaskTimelineItems : EventfulDictionary<ProgrammeTask, TaskT
             {
                 if (assignment.HasKeyframes())
                 {
-                    keyframeBounds = DateTimePeriodExtensions.Encapsulate(keyframeBounds, assignment.GetKeyframeBounds());
+                    keyframeBounds = DateTimePeriodExtensions.Encapsulate(keyframeBounds, ObjectDistribution.GetKeyframeBounds(assignment));
                 }
             }
             return keyframeBounds;

@@ -67,6 +67,6 @@ public class TaskTimelineLabelsView : MonoBehaviour
         var labelItem = item as TaskTimelineLabelView;
         var labelData = TaskTimelineRows.AllRows[index];
         // Leaf mode is on only when LeafTaskVisibility is exactly True.
-        labelItem.SetItem(labelData.Label, TaskTimeline.Mode.Value, TaskTimelineSettings.IsEditingTasks.Value, TaskFilter.LeafTaskVisibility.Value == ThreePhaseState.True);
+        labelItem.SetItem(labelData.Label, TaskTimeline.Mode.Value, TaskTimelineSettings.IsEditingTasks.Value, TaskFilter.LeafTaskVisibility.Value == ThreePhaseState.Positive);
     }
 }

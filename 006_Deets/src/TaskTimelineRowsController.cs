@@ -217,12 +217,12 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
     }
 
     /// <summary>
-    /// The tree layout is used only when LeafTaskVisibility is None. Any other state lists tasks
+    /// The tree layout is used only when LeafTaskVisibility is Off. Any other state lists tasks
     /// sorted by date from their filtered roots.
     /// </summary>
     private void SetGanttRows()
     {
-        if (TaskFilter.LeafTaskVisibility.Value == ThreePhaseState.None)
+        if (TaskFilter.LeafTaskVisibility.Value == ThreePhaseState.Off)
         {
             SetGanttRowsHierarchical();
             return;

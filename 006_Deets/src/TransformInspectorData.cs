@@ -165,7 +165,7 @@ public class TransformInspectorData : IInspectorItemData, IDisposable
 
         switch (space)
         {
-            case CoordinateSpaces.WorldLatLongDms:
+            case CoordinateSpaces.Coordinates:
                 x = "Latitude";
                 y = "Longitude";
                 z = "Altitude";
@@ -201,7 +201,7 @@ public class TransformInspectorData : IInspectorItemData, IDisposable
 
         switch (space)
         {
-            case CoordinateSpaces.WorldLatLongDms:
+            case CoordinateSpaces.Coordinates:
                 x = "Pitch";
                 y = "Heading";
                 z = "Roll";

@@ -16,7 +16,7 @@ public static class TransformUtils
         rotation = default;
         // Lat/long rounds latitude and longitude to 6 places and altitude to 3; grid rounds all
         // three axes to 3.
-        var positionDigits = coordinateType == CoordinateSpaces.WorldLatLongDms ? DigitsCoordinatesVec : DigitsMillimetersVec;
+        var positionDigits = coordinateType == CoordinateSpaces.Coordinates ? DigitsCoordinatesVec : DigitsMillimetersVec;
 
         foreach (var transformable in transformables)
         {

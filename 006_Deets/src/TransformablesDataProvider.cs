@@ -100,7 +100,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
                 continue;
             }
             
-            transformableObject.transform.GetPositionAndRotation(space, out var pos, out var rot);
+            TransformManipulation.GetPositionAndRotation(transformableObject.transform, space, out var pos, out var rot);
             yield return (pos, rot);
         }
     }
@@ -119,7 +119,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
             }
             
             transformableObject.BeginTransforming();
-            transformableObject.transform.SetPosition(pos.Space, pos.Value);
+            TransformManipulation.SetPosition(transformableObject.transform, pos.Space, pos.Value);
             transformableObject.EndTransforming();
         }
     }
@@ -134,7 +134,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
             }
             
             transformableObject.BeginTransforming();
-            transformableObject.transform.SetRotation(rot.Space, rot.Value);
+            TransformManipulation.SetRotation(transformableObject.transform, rot.Space, rot.Value);
             transformableObject.EndTransforming();
         }
     }
@@ -149,7 +149,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
             }
             
             transformableObject.BeginTransforming();
-            transformableObject.transform.SetPositionAndRotation(pos.Space, pos.Value, rot.Space, rot.Value);
+            TransformManipulation.SetPositionAndRotation(transformableObject.transform, pos.Space, pos.Value, rot.Space, rot.Value);
             transformableObject.EndTransforming();
         }
     }

@@ -15,9 +15,9 @@ public class TrimBimPropertiesHandler : IBimPropertiesHandler, IBimPropertiesHan
     private readonly AttributeStorageTrimBim _attributeStorage;
     private readonly IPropertySets _propertySets;
     private readonly IProductInformation _productInformation;
-    private readonly IReadOnlyList<HierarchyNode> _hierarchyNodes;
-    private readonly IReadOnlyList<PropertySetDefinition> _propertySetDefinitions;
-    private readonly IReadOnlyList<PropertySetBinding> _propertySetBindings;
+    private readonly IReadOnlyList<Brimeto.Technology.TrimBim.HierarchyNode> _hierarchyNodes;
+    private readonly IList<PropertySetDefinition> _propertySetDefinitions;
+    private readonly IList<PropertySetBinding> _propertySetBindings;
 
     private readonly int[] _allEntityIds;
     private readonly List<TrimBimQualifiedProperty> _qualifiedProperties;
@@ -454,27 +454,27 @@ public class TrimBimPropertiesHandler : IBimPropertiesHandler, IBimPropertiesHan
         var type = singlePropertyDefinition.Type;
         switch (type)
         {
-            case PropertyType.Length:
+            case PropertyType.LengthMeasure:
                 return _propertySets.LengthMeasures[value].ToString();
-            case PropertyType.Area:
+            case PropertyType.AreaMeasure:
                 return _propertySets.AreaMeasures[value].ToString();
-            case PropertyType.Volume:
+            case PropertyType.VolumeMeasure:
                 return _propertySets.VolumeMeasures[value].ToString();
-            case PropertyType.Mass:
+            case PropertyType.MassMeasure:
                 return _propertySets.MassMeasures[value].ToString();
-            case PropertyType.Angle:
+            case PropertyType.AngleValue:
                 return _propertySets.AngleMeasures[value].ToString();
-            case PropertyType.String:
+            case PropertyType.StringValue:
                 return _propertySets.StringValues[value];
-            case PropertyType.Integer:
+            case PropertyType.IntValue:
                 return value.ToString();
-            case PropertyType.Double:
+            case PropertyType.DoubleValue:
                 return _propertySets.DoubleValues[value].ToString();
-            case PropertyType.DateTime:
+            case PropertyType.DateTimeValue:
                 return _propertySets.DateTimeValues[value].ToString();
-            case PropertyType.NotExist:
+            case PropertyType.Unknown:
                 return null;
-            case PropertyType.Boolean:
+            case PropertyType.BooleanValue:
                 // Boolean is stored as 1,0
                 return (value != 0).ToString();
             default:

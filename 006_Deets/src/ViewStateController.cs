@@ -149,22 +149,22 @@ public partial class ViewStateController : IViewStateController, IDisposable
         var createDate = DateTime.Now.ToString();
         VbTransform sectionToolTransform = SectionToolController.GetSectionToolTransform;
 
-        GetCamera().CreateScreenshot(ThumbnailWidth, ThumbnailHeight, delegate (byte[] data)
+        GetCamera().CreateScreenshot(ThumbnailWidth, ThumbnailHeight, delegate (VbTransform _, RenderTexture texture)
         {
-            ViewState viewState = new ViewState(name, createDate, null, taskRef, timeReference,
-                GetCamera().GetCameraTransform(), orthographicSize, isOrthographic, isOrbitMode, orbitTarget, sectionToolTransform)
-            {
-                BimVisibility = visibilityData,
-                ScreenshotData = data
-            };
+            var createData = new ViewStateCreateData(name, taskRef, timeReference,
+                GetCamera().GetCameraTransform(), orthographicSize, isOrthographic, isOrbitMode, orbitTarget, createDate, sectionToolTransform);
             // Runs inside the screenshot callback, so the view state only exists once the capture
             // completes.
-            DataController.AddNewViewState(viewState, false);
+            var guid = DataController.CreateNewViewState(createData, visibilityData);
 
             // Make sure you do onCreated before OnViewStateScreenshotData gets called to load in the new viewState
             onCreated?.Invoke();
+            ScreenshotController.CreateNewViewStateScreenshot(guid, texture, DataController.CreateNewViewStateScreenshot);
         });
     }
+
+    private void OnViewStateScreenshotData(ViewState viewState, ViewStateScreenshotData data) =>
+        ScreenshotController.LoadViewStateScreenshot(viewState.Guid, data, (guid, texture) => Screenshots[guid] = texture);
 
     private void OnViewStateDeleteData(ViewState viewState)
     {

@@ -85,17 +85,17 @@ public class ViewStateInspectorDataProvider : IInspectorDataProvider
     {
         var toggles = new System.Collections.Generic.List<EventfulField>()
         {
-            new EventfulField("Camera Position", Settings.CameraPosition, action: () => Controller.SetCameraPosition(viewState)),
-            new EventfulField("Visibility Set", Settings.VisbilitySet, action: () => Controller.SetVisibility(viewState)),
-            new EventfulField("Selected Task", Settings.Task, action: () => Controller.SetTask(viewState)),
-            new EventfulField("Timeline Date", Settings.Date, action: () => Controller.SetDateTime(viewState))
+            new EventfulField("Camera Position", Settings.CameraPosition, onClick: () => Controller.SetCameraPosition(viewState)),
+            new EventfulField("Visibility Set", Settings.VisbilitySet, onClick: () => Controller.SetVisibility(viewState)),
+            new EventfulField("Selected Task", Settings.Task, onClick: () => Controller.SetTask(viewState)),
+            new EventfulField("Timeline Date", Settings.Date, onClick: () => Controller.SetDateTime(viewState))
         };
         
         // The Section Tool toggle is offered only when the view saved a section tool, so restoring
         // one that is absent is never offered.
         if (viewState.HasSectionTool)
         {
-            toggles.Add(new EventfulField("Section Tool", Settings.SectionTool, action: () => Controller.SetSectionTool(viewState)));
+            toggles.Add(new EventfulField("Section Tool", Settings.SectionTool, onClick: () => Controller.SetSectionTool(viewState)));
         }
 
         inspectorData.Toggles = toggles.ToArray();

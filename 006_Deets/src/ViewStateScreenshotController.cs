@@ -141,14 +141,14 @@ public class ViewStateScreenshotController : IViewStateScreenshotController
 
         bool finished = false;
         CloudFiles.DownloadFile("vb_camerasnap", fileName, filePath,
-            onSuccess: () =>
+            () =>
             {
                 finished = true;
 
                 var data = FileUtilities.ReadAllBytes((LorsaniaPath)filePath);
                 onLoadComplete(data);
             },
-            onError: (error) =>
+            (error) =>
             {
                 finished = true;
                 Log.Error($"Screenshot download failed {error.ResponseCode}:{error.Error}");
@@ -159,7 +159,7 @@ public class ViewStateScreenshotController : IViewStateScreenshotController
                     onLoadComplete(null);
                 }
             },
-            onEmptyResponse: (empty) =>
+            (empty) =>
             {
                 finished = true;
                 Log.Error("Screenshot download failed - Empty Response " + empty.Identity);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Deets;
 
 public class VisibilitySetSettingsDataProvider : IInspectorDataProvider, System.IDisposable
 {

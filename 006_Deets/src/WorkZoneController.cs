@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using VALVIDEX;
+using VALVIDEX.Controller;
 
 public class WorkZoneController : IWorkZoneController
 {

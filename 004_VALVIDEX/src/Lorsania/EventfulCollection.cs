@@ -238,6 +238,8 @@ namespace Lorsania
             return true;
         }
 
+        public bool SetContents(params TItem[] items) => SetContents((IEnumerable<TItem>)items);
+
         public virtual bool SetContents(IEnumerable<TItem> items, bool inOrder = false)
         {
             if (InvokeCollectionChangeBlocked())
