@@ -97,6 +97,9 @@ namespace UnityEngine.Video
         public ulong frameCount => (ulong)(length * frameRate);
         public double length => clip != null ? clip.length : AssumedLength;
         public Texture texture => targetTexture;
+        /// <summary>Stand-in: the source's pixel size, as the decoder would report it once prepared.</summary>
+        public uint width { get; set; }
+        public uint height { get; set; }
         public void Prepare()
         {
             if (isPrepared) return;
