@@ -122,7 +122,7 @@ public class FieldDataProvider<TSource, TValue> : IFieldDataProvider<TSource>
     public MixedValue<TValue> MixedValue => _mixedValue;
     public EventfulValue<MixedValue<TValue>> BoundValue { get; private set; }
 
-    public FieldDataProvider(Func<TSource, TValue> getValue, Action<TSource, TValue> setValue)
+    public FieldDataProvider(Func<TSource, TValue> getValue, Action<TSource, TValue> setValue = null)
     {
         GetValue = getValue;
         SetValue = setValue;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using TELSANIA.Constants;
+using LocalisationUnits;
 
 namespace Automation
 {

@@ -1,4 +1,5 @@
 using System;
+using LocalisationUnits;
 
 namespace Automation
 {

@@ -4,6 +4,7 @@ namespace VALVIDEX
 	using System.Collections.Generic;
 	using System.Linq;
 	using UnityEngine;
+	using LocalisationUnits;
 
 	/// <summary>
 	/// Builds and maintains the scene objects and screen labels for every measurement held by the

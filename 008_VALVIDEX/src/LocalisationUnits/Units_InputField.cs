@@ -18,7 +18,7 @@ namespace LocalisationUnits
 		public readonly UnityEvent<double> onSubmit = new UnityEvent<double>();
 
 		private double _metres;
-		private IEventfulValue<double> _bound;
+		private IEventfulValue<MixedValue<double>> _bound;
 
 		public double metres
 		{
@@ -61,23 +61,28 @@ namespace LocalisationUnits
 		/// <summary>
 		/// Shows the value and writes edits back to it, on every change or only when editing ends.
 		/// </summary>
-		public void Bind(IEventfulValue<double> value, bool useOnEndEdit)
+		public void Bind(IEventfulValue<MixedValue<double>> value, bool useOnEndEdit)
 		{
 			UnBind(_bound);
 			_bound = value;
-			value.InvokeAndRegisterOnValueChangedTo(SetMetresWithoutNotify);
+			value.InvokeAndRegisterOnValueChangedTo(SetMixedWithoutNotify);
 			(useOnEndEdit ? onEndEdit : onValueChanged).AddListener(SetBound);
 		}
 
-		public void UnBind(IEventfulValue<double> value)
+		public void UnBind(IEventfulValue<MixedValue<double>> value)
 		{
 			if (value == null || value != _bound) return;
-			value.OnValueChangedTo -= SetMetresWithoutNotify;
+			value.OnValueChangedTo -= SetMixedWithoutNotify;
 			onEndEdit.RemoveListener(SetBound);
 			onValueChanged.RemoveListener(SetBound);
 			_bound = null;
 		}
 
-		private void SetBound(double value) => _bound?.SetValue(value);
+		private void SetBound(double value) => _bound?.SetSingleValue(value);
+
+		/// <summary>
+		/// A mixed or empty value shows as an empty field.
+		/// </summary>
+		private void SetMixedWithoutNotify(MixedValue<double> value) => SetMetresWithoutNotify(value.TryGetValue(out var metres) ? metres : double.NaN);
 	}
 }

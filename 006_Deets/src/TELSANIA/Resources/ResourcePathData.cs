@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Deets;
 using TMPro;
+using LocalisationUnits;
 
 namespace TELSANIA.Resources
 {

@@ -2,6 +2,7 @@ using System;
 using Deets;
 using UnityEngine;
 using UnityEngine.UI;
+using LocalisationUnits;
 
 namespace TELSANIA.Resources
 {
