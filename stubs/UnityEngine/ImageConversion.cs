@@ -9,6 +9,7 @@ namespace UnityEngine
     public static class ImageConversion
     {
         public static bool LoadImage(this Texture2D tex, byte[] data) => tex.LoadEncoded(data);
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadEncoded(data);
 
         public static byte[] EncodeToPNG(this Texture2D tex)
         {
