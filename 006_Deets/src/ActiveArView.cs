@@ -26,7 +26,7 @@ public class ActiveArView : EventfulValue<ArView>, IActiveArView
         OriginalArView = Value.Clone();
         // The date range comes from the editor's own start and end values, so the snapshot holds
         // the range being edited.
-        OriginalArView.SetDateRange(new DateTimePeriod(StartDate.Value, EndDate.Value));
+        ArViewTimeInfo.SetDateRange(OriginalArView, new DateTimePeriod(StartDate.Value, EndDate.Value));
     }
 
     public void CreateNewView()
