@@ -49,7 +49,7 @@ public static class CollectionExtensions
 	/// <summary>
 	/// A new list with the same items; null stays null.
 	/// </summary>
-	public static List<T> ToListNew<T>(this List<T> list) => list == null ? null : new List<T>(list);
+	public static List<T> ToListNew<T>(this IEnumerable<T> list) => list == null ? null : new List<T>(list);
 
 	/// <summary>
 	/// A new list with the same items; null stays null.
@@ -74,6 +74,32 @@ public static class CollectionExtensions
 
 	public static HashSet<T> ToSetNew<T>(this HashSet<T> set) => set == null ? null : new HashSet<T>(set);
 
+	/// <summary>
+	/// True when the collection holds exactly one item, which is given out.
+	/// </summary>
+	public static bool TryGetOnlyOne<T>(this IEnumerable<T> items, out T item)
+	{
+		item = default;
+		if (items == null) return false;
+		using var e = items.GetEnumerator();
+		if (!e.MoveNext()) return false;
+		item = e.Current;
+		if (!e.MoveNext()) return true;
+		item = default;
+		return false;
+	}
+
+	/// <summary>
+	/// True when the list holds exactly one item and it is a T.
+	/// </summary>
+	public static bool TryGetOnlyOneOfType<T>(this IReadOnlyList<object> items, out T item)
+	{
+		item = default;
+		if (items == null || items.Count != 1 || items[0] is not T only) return false;
+		item = only;
+		return true;
+	}
+
 	public static Dictionary<TKey, TValue> ToDictionaryCopy<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)
 		=> dictionary == null ? null : new Dictionary<TKey, TValue>(dictionary);
 
@@ -91,6 +117,19 @@ public static class CollectionExtensions
 		foreach (var item in items)
 			set.Add(convert(item));
 		return set;
+	}
+
+	public static HashSet<T> ToSet<T>(this IEnumerable<T> items) => new HashSet<T>(items);
+
+	/// <summary>
+	/// Adds the item when add is true, otherwise removes it.
+	/// </summary>
+	public static void AddOrRemove<T>(this ICollection<T> collection, bool add, T item)
+	{
+		if (add)
+			collection.Add(item);
+		else
+			collection.Remove(item);
 	}
 
 	public static TOut[] ConvertAllToArray<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> convert)
@@ -154,6 +193,29 @@ public static class CollectionExtensions
 	{
 		if (a.IsNullOrEmptyT() || b.IsNullOrEmptyT()) return a.IsNullOrEmptyT() && b.IsNullOrEmptyT();
 		return new HashSet<T>(a).SetEquals(b);
+	}
+
+	public static bool IsNullOrEmptyR<T>(this IReadOnlyCollection<T> collection) => collection == null || collection.Count < 1;
+
+	public static bool ContainsWhere<T>(this IEnumerable<T> items, Predicate<T> match)
+	{
+		foreach (var item in items)
+			if (match(item)) return true;
+		return false;
+	}
+
+	/// <summary>
+	/// The first item in enumeration order; false (and default) when there is none.
+	/// </summary>
+	public static bool TryGetFirst<T>(this IEnumerable<T> items, out T first)
+	{
+		foreach (var item in items)
+		{
+			first = item;
+			return true;
+		}
+		first = default;
+		return false;
 	}
 
 	public static bool IsNullOrEmptyT<T>(this IEnumerable<T> enumerable)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 public static class DateTimePeriodExtensions
 {
@@ -7,6 +8,29 @@ public static class DateTimePeriodExtensions
     /// </summary>
     public static double InverseLerp<T>(this T period, DateTime dateTime) where T : IDateTimePeriod
         => DateTimePeriod.InverseLerp(period.StartDateTime, period.FinishDateTime, dateTime);
+
+    /// <summary>
+    /// The date at t through the period: its start at 0, its finish at 1.
+    /// </summary>
+    public static DateTime Lerp<T>(this T period, double t) where T : IDateTimePeriod
+        => DateTimePeriod.Lerp(period.StartDateTime, period.FinishDateTime, t);
+
+    /// <summary>
+    /// Inserts the item after every item that starts at or before it, so the list stays ordered by
+    /// start date.
+    /// </summary>
+    public static void InsertByStartDate<T>(this List<T> list, T item) where T : IDateTimePeriod
+        => list.Insert(IndexAfterStart(list, item), item);
+
+    public static void InsertByStartDate<T>(this Lorsania.IEventfulList<T> list, T item) where T : IDateTimePeriod
+        => list.Insert(IndexAfterStart(list, item), item);
+
+    private static int IndexAfterStart<T>(IReadOnlyList<T> list, T item) where T : IDateTimePeriod
+    {
+        var index = list.Count;
+        while (index > 0 && list[index - 1].StartDateTime > item.StartDateTime) index--;
+        return index;
+    }
 
     public static TimeSpan GetSpan<T>(this T period) where T : IDateTimePeriod => period.FinishDateTime - period.StartDateTime;
 
@@ -38,7 +62,7 @@ public static class DateTimePeriodExtensions
     /// <summary>
     /// Orders by start, then by finish.
     /// </summary>
-    public static int CompareDates<T>(T a, T b) where T : IDateTimePeriod
+    public static int CompareDates<T>(this T a, T b) where T : IDateTimePeriod
     {
         var result = a.StartDateTime.CompareTo(b.StartDateTime);
         return result != 0 ? result : a.FinishDateTime.CompareTo(b.FinishDateTime);

@@ -9,7 +9,7 @@ public interface IBaseNotification
     void Set(string text, NotificationStatus status);
 
     /// <summary>
-    /// Sets the text and keeps the status.
+    /// Changes the text and keeps the status.
     /// </summary>
-    void Set(string text) => Text = text;
+    void Set(string text) => Set(text, Status);
 }

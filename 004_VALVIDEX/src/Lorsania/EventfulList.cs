@@ -29,6 +29,28 @@ namespace Lorsania
             return Contents.IndexOf(item);
         }
 
+        public int FindIndex(Predicate<T> match)
+        {
+            return Contents.FindIndex(match);
+        }
+
+        /// <summary>
+        /// Moves an item to another index. The item stays in the list, so only the
+        /// collection-modified event is raised.
+        /// </summary>
+        public void MoveFromTo(int fromIndex, int toIndex)
+        {
+            if (InvokeCollectionChangeBlocked())
+            {
+                return;
+            }
+
+            var item = Contents[fromIndex];
+            Contents.RemoveAt(fromIndex);
+            Contents.Insert(toIndex, item);
+            InvokeCollectionModified();
+        }
+
         public void Insert(int index, T item)
         {
             if (InvokeCollectionChangeBlocked())

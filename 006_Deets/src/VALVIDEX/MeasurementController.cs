@@ -4,6 +4,7 @@ namespace VALVIDEX
 	using System.Collections.Generic;
 	using System.Linq;
 	using UnityEngine;
+	using LocalisationUnits;
 
 	/// <summary>
 	/// Builds and maintains the scene objects and screen labels for every measurement held by the
@@ -17,9 +18,9 @@ namespace VALVIDEX
 		public readonly ICoroutineRunner CoroutineRunner;
 		public readonly IProjectTimeline ProjectTimeline;
 		public readonly IGisLayerController GisLayerController;
-		public readonly Selection.IShapeSelection Selection;
+		public readonly IShapeSelection Selection;
 		public readonly Zenject.IInstantiator Instantiator;
-		public readonly Programme.Communication.ICurrentTasks CurrentTasks;
+		public readonly ICurrentTasks CurrentTasks;
 		private readonly RectTransform CanvasTransform;
 
 		public readonly System.Collections.Generic.Dictionary<string, IMeasurementObject> GuidToMeasurement
@@ -32,9 +33,9 @@ namespace VALVIDEX
 			ICoroutineRunner                 coroutineRunner,
 			IProjectTimeline                 projectTimeline,
 			IGisLayerController              gisLayerController,
-			Selection.IShapeSelection        selection,
+			IShapeSelection        selection,
 			Zenject.IInstantiator            instantiator,
-			Programme.Communication.ICurrentTasks currentTasks)
+			ICurrentTasks currentTasks)
 		{
 			AssetReferences = assetReferences;
 			MeasurementReferences = measurementReferences;
