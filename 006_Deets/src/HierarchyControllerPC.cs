@@ -396,16 +396,14 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
 
         if (enableCutting)
         {
-            var content = IUserInputView.Create();
+            var content = IPopupFactory<IUserInputView>.Create();
             content.Title = "Enable Terrain Cutting?";
 
             content.AddLabel("Terrain cutting can impact performance");
             content.AddLabel(node.name);
 
             content.AddButton("Enable",
-                () => projectObject.References.SetTerrainCutting(projectObject, enableCutting),
-                isCloseEvent: false,
-                canInteractable: false);
+                () => projectObject.References.SetTerrainCutting(projectObject, enableCutting));
 
             content.AddCancelButton("Cancel");
             // Refresh the rows on close so the toggle shows the real state after a cancel.
@@ -432,13 +430,11 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
             return;
         }
 
-        var content = IUserInputView.Create();
+        var content = IPopupFactory<IUserInputView>.Create();
         content.Title = $"Remove {node.name}?";
 
         content.AddButton("Remove",
-            () => ProjectObjectController.RemoveProjectObjectData(data, Injector.TryResolve<IUndoRedoEventSourcedController>()),
-            isCloseEvent: false,
-            canInteractable: false);
+            () => ProjectObjectController.RemoveProjectObjectData(data, Injector.TryResolve<IUndoRedoEventSourcedController>()));
 
         content.AddCancelButton("Cancel");
     }
@@ -458,7 +454,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
             return;
         }
 
-        var content = IUserInputView.Create();
+        var content = IPopupFactory<IUserInputView>.Create();
         content.Title = $"Reload {node.name}?";
 
         content.AddButton("Reload",
@@ -467,9 +463,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
                 // Deselect before reloading so the old object does not stay in the selection.
                 Selection.Remove(node.ProjectObjectOrData);
                 ProjectObjectController.ReloadProjectObjectData(data);
-            },
-            isCloseEvent: false,
-            canInteractable: false);
+            });
 
         content.AddCancelButton("Cancel");
     }

@@ -70,7 +70,7 @@ public class LocationMarkerMenuController : SelectableMenuController, IDisposabl
 
 	private void AddItem(ILocationMarker locationMarker)
 	{
-		var item = new SelectableMenuItemData(locationMarker.Name, selectable: locationMarker, isSelected: IsSelected(locationMarker));
+		var item = new SelectableMenuItemData(locationMarker.Name, null, selectable: locationMarker, isSelected: IsSelected(locationMarker));
 		item.OnClick += OnDataClick;
 		item.OnDoubleClick += OnDataDoubleClick;
 		Items.Add(item);
