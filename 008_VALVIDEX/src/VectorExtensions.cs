@@ -25,7 +25,6 @@ public static class VectorExtensions
 	public static double3 ToDouble3(this VbVector3 v)	=> new(v.x, v.y, v.z);
 	public static double3 ToDouble3(this VbVector3d v)	=> new(v.x, v.y, v.z);
 
-	public static VbQuaternion ToVbQuaternion(this Quaternion q)	=> new(q.x, q.y, q.z, q.w);
 	public static VbQuaternion ToVbQuaternion(this float4 q)	=> new(q.x, q.y, q.z, q.w);
 
 	/// <summary>
