@@ -2,7 +2,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using Lorsania.Builder;
 
 using System.Collections.Generic;
 using Deets;
