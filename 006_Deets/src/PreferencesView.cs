@@ -148,7 +148,7 @@ public class PreferencesView : MonoBehaviour
     /// </summary>
     private static void InputStringToFloatEventLocalised(InputFieldView inputField, string stringValue, IEventfulValue<float> pref)
     {
-        if (Parsing.TryParseLocalised(stringValue, out var d))
+        if (Parsing.TryParseLocalised(stringValue, out float d))
         {
             pref.Value = d;
         }
