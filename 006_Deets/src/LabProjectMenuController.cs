@@ -109,7 +109,7 @@ public class LabProjectMenuController : SelectableMenuController
         {
             OnDataDoubleClick(data);
             // With the feature disabled, a double-click only selects.
-            if (Features.LiveAsBuilt.Level > FeatureLevel.Disabled)
+            if (Features.LiveAsBuilt.Level > FeatureLevel.Hide)
             {
                 // A double-click toggles the project: an active one goes to the delete request, an
                 // inactive one is made active.

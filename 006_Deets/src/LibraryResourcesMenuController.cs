@@ -125,7 +125,7 @@ public class LibraryResourcesMenuController : SelectableMenuController
             // is gated.
             OnDataDoubleClick(item);
 
-            if (Features.LibraryResources.Level < FeatureLevel.Write)
+            if (Features.LibraryResources.Level < FeatureLevel.Full)
             {
                 return;
             }

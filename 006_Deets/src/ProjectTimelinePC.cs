@@ -13,7 +13,7 @@ public class ProjectTimelinePC : ProjectTimeline
     {
         // With the task timeline feature off, visibility is locked to false; otherwise it is a
         // per-project preference keyed by the project data guid, defaulting to true.
-        return Features.TaskTimeline.Level == FeatureLevel.None
+        return Features.TaskTimeline.Level == FeatureLevel.Hide
             ? EventfulValue<bool>.LockedValue(false)
             : LocalPrefs.Bool.Get($"ProjectTimeline.ControlsVisibility.{projectController.ProjectDataGuid}", true);
     }

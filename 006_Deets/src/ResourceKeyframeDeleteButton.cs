@@ -46,7 +46,7 @@ public class ResourceKeyframeDeleteButton : MonoBehaviour
 	private void OnSelectionChanged()
 	{
 		Button.IsInteractable =
-			Feature.Level > FeatureLevel.Limited &&
+			Feature.Level > FeatureLevel.Read &&
 			ResourceKeyframeSelection.Type == ResourceKeyframeItemType.Keyframe &&
 			ResourceKeyframeSelection.Count > 0;
 	}

@@ -200,7 +200,7 @@ public class ResourceKeyframeView : MaskableGraphic, IResourceKeyframeView, IPoi
 
     private void OnKeyframeDrag(PointerEventData pointer, bool release = false)
     {
-        if (Feature.Level < FeatureLevel.EditKeyframes)
+        if (Feature.Level < FeatureLevel.Full)
         {
             return;
         }

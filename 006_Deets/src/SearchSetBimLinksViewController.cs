@@ -162,7 +162,7 @@ public class SearchSetBimLinksViewController : BimLinksViewController
 	{
 		var currentlyVisualisedProject = SubSelection.OneTarget?.BimPropertiesHandler.HasValidBimProperties() ?? false;
 		View.SearchSetLinksEditor.CanAdd =
-			Features.BIM.Level == FeatureLevel.Complete &&
+			Features.BIM.Level == FeatureLevel.Full &&
 			currentlyVisualisedProject &&
 			(_task?.SearchSetBimLinks != null || (Selection?.Count > 0));
 		// Leaving the edited model out of the selection closes the editor, asking first if there

@@ -190,7 +190,7 @@ public class WorkZonesMenuController : SelectableMenuController
 
 			// Entering shape editing is skipped when the inspector is closed or the shapes feature
 			// is below editing level, leaving only the plain selection.
-			if (!SelectionInspectorController.IsOpen() || Features.Shapes.Level < FeatureLevel.Editing)
+			if (!SelectionInspectorController.IsOpen() || Features.Shapes.Level < FeatureLevel.Full)
 				return;
 
 			switch (item.Selectable)

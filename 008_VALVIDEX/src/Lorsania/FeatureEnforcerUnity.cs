@@ -7,8 +7,8 @@ namespace Lorsania
     /// </summary>
     public static void Enforce(this Feature feature, ref UserEnvironment userEnvironment)
     {
-      // Any level below External forces PROD; External and above keep the caller's value.
-      if (feature.Level < FeatureLevel.External)
+      // Any level below Full forces PROD; Full and above keep the caller's value.
+      if (feature.Level < FeatureLevel.Full)
       {
         userEnvironment = UserEnvironment.PROD;
       }
