@@ -49,9 +49,35 @@ public static class CollectionExtensions
 	/// <summary>
 	/// A new list with the same items; null stays null.
 	/// </summary>
-	public static List<T> ToListNew<T>(this List<T> list) => list == null ? null : new List<T>(list);
+	public static List<T> ToListNew<T>(this IEnumerable<T> list) => list == null ? null : new List<T>(list);
 
 	public static HashSet<T> ToSetNew<T>(this HashSet<T> set) => set == null ? null : new HashSet<T>(set);
+
+	/// <summary>
+	/// True when the collection holds exactly one item, which is given out.
+	/// </summary>
+	public static bool TryGetOnlyOne<T>(this IEnumerable<T> items, out T item)
+	{
+		item = default;
+		if (items == null) return false;
+		using var e = items.GetEnumerator();
+		if (!e.MoveNext()) return false;
+		item = e.Current;
+		if (!e.MoveNext()) return true;
+		item = default;
+		return false;
+	}
+
+	/// <summary>
+	/// True when the list holds exactly one item and it is a T.
+	/// </summary>
+	public static bool TryGetOnlyOneOfType<T>(this IReadOnlyList<object> items, out T item)
+	{
+		item = default;
+		if (items == null || items.Count != 1 || items[0] is not T only) return false;
+		item = only;
+		return true;
+	}
 
 	public static Dictionary<TKey, TValue> ToDictionaryCopy<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)
 		=> dictionary == null ? null : new Dictionary<TKey, TValue>(dictionary);
@@ -146,6 +172,29 @@ public static class CollectionExtensions
 	{
 		if (a.IsNullOrEmptyT() || b.IsNullOrEmptyT()) return a.IsNullOrEmptyT() && b.IsNullOrEmptyT();
 		return new HashSet<T>(a).SetEquals(b);
+	}
+
+	public static bool IsNullOrEmptyR<T>(this IReadOnlyCollection<T> collection) => collection == null || collection.Count < 1;
+
+	public static bool ContainsWhere<T>(this IEnumerable<T> items, Predicate<T> match)
+	{
+		foreach (var item in items)
+			if (match(item)) return true;
+		return false;
+	}
+
+	/// <summary>
+	/// The first item in enumeration order; false (and default) when there is none.
+	/// </summary>
+	public static bool TryGetFirst<T>(this IEnumerable<T> items, out T first)
+	{
+		foreach (var item in items)
+		{
+			first = item;
+			return true;
+		}
+		first = default;
+		return false;
 	}
 
 	public static bool IsNullOrEmptyT<T>(this IEnumerable<T> enumerable)

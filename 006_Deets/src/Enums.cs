@@ -58,7 +58,8 @@ public enum ProgrammeState
 public enum TaskTimelineMode
 {
     Cake = 0,
-    Gantt = 1
+    Gantt = 1,
+    Dot = 2
 }
 public enum TimelineFilterMode
 {
@@ -139,6 +140,8 @@ public enum TimelinePlaybackSpeed
 {
     [DisplayName("S")]
     Second,
+    /// <summary>The slowest step: one stream second per real second.</summary>
+    Realtime = Second,
     [DisplayName("MI")]
     Minute,
     [DisplayName("H")]

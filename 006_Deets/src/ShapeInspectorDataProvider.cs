@@ -2,9 +2,11 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using Lorsania.Builder;
 
 using System.Collections.Generic;
 using Deets;
+using Lorsania.Builder;
 
 public abstract class ShapeInspectorDataProvider<TInspectorData, TShape> : IInspectorDataProvider where TInspectorData : ShapeInspectorData, new() where TShape : IShapeData
 {

@@ -91,7 +91,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
     /// Lazily yields one pose per live object; destroyed objects are skipped, so the count can be
     /// lower than the set size.
     /// </summary>
-    public System.Collections.Generic.IEnumerable<(VbVector3d pos, VbVector3d rot)> GetPositionAndRotation(CoordinateSpaces space)
+    public System.Collections.Generic.IEnumerable<(VbVector3d, VbVector3d)> GetPositionAndRotation(CoordinateSpaces space)
     {
         foreach (var transformableObject in _transformables)
         {
@@ -100,7 +100,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
                 continue;
             }
             
-            transformableObject.transform.GetPositionAndRotation(space, out var pos, out var rot);
+            TransformManipulation.GetPositionAndRotation(transformableObject.transform, space, out var pos, out var rot);
             yield return (pos, rot);
         }
     }
@@ -119,7 +119,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
             }
             
             transformableObject.BeginTransforming();
-            transformableObject.transform.SetPosition(pos.Space, pos.Value);
+            TransformManipulation.SetPosition(transformableObject.transform, pos.Space, pos.Value);
             transformableObject.EndTransforming();
         }
     }
@@ -134,7 +134,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
             }
             
             transformableObject.BeginTransforming();
-            transformableObject.transform.SetRotation(rot.Space, rot.Value);
+            TransformManipulation.SetRotation(transformableObject.transform, rot.Space, rot.Value);
             transformableObject.EndTransforming();
         }
     }
@@ -149,7 +149,7 @@ public abstract class TransformablesDataProvider : ITransformProvider, IInspecto
             }
             
             transformableObject.BeginTransforming();
-            transformableObject.transform.SetPositionAndRotation(pos.Space, pos.Value, rot.Space, rot.Value);
+            TransformManipulation.SetPositionAndRotation(transformableObject.transform, pos.Space, pos.Value, rot.Space, rot.Value);
             transformableObject.EndTransforming();
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using VALVIDEX;
+using VALVIDEX.Controller;
 
 public class WorkZoneController : IWorkZoneController
 {
