@@ -7,7 +7,7 @@ namespace Lorsania
     /// </summary>
     public static void Enforce(this Feature feature, ref UserEnvironment userEnvironment)
     {
-      // Any level below Full forces PROD; Full keeps the caller's value.
+      // Any level below Full forces PROD; Full and above keep the caller's value.
       if (feature.Level < FeatureLevel.Full)
       {
         userEnvironment = UserEnvironment.PROD;
