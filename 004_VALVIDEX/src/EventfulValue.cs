@@ -91,6 +91,15 @@ public class EventfulValue<T> : IEventfulValue<T>
 		OnValueChangedTo += onValueChangedTo;
 	}
 
+	/// <summary>
+	/// Runs onValueChanging on the current value (keeping what it makes of it) and on every later one.
+	/// </summary>
+	public void InvokeAndRegisterOnValueChanging(RefFunc<T> onValueChanging)
+	{
+		OnValueChanging += onValueChanging;
+		TrySetValue(Value);
+	}
+
 	public void InvokeAndRegisterOnValueChangedFromTo(Action<T> onFrom, Action<T> onTo)
 	{
 		onTo(Value);

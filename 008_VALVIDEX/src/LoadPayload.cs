@@ -30,20 +30,6 @@ public class LoadPayload
         Notification.DeactivateAfterTime(false);
     }
 
-    /// <summary>
-    /// True when the load was cancelled: the notification then says so, the request completes as
-    /// failed and expires, and the caller stops.
-    /// </summary>
-    public bool CheckAndHandleCancellation(IProjectObject projectObject = null)
-    {
-        if (!Cancellation.IsCancellationRequested)
-            return false;
-        Notification.Set("Cancelled", NotificationStatus.Warning);
-        Complete(projectObject, false);
-        Expire();
-        return true;
-    }
-
     public void Complete(IProjectObject projectObject = null, bool success = false)
     {
         OnComplete?.Invoke(projectObject, ProjectObjectData, success);

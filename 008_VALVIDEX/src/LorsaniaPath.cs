@@ -22,6 +22,10 @@ public readonly struct LorsaniaPath
 	/// </summary>
 	public static string LorsaniaExtension(string extension) => extension;
 
+	public bool Exists => System.IO.File.Exists(Path);
+
+	public System.IO.FileInfo FileInfo => new System.IO.FileInfo(Path);
+
 	public static explicit operator LorsaniaPath(string path) => new LorsaniaPath(path);
 
 	public static implicit operator string(LorsaniaPath path) => path.Path;

@@ -73,7 +73,7 @@ public class WebRequester : IWebRequester
             }
 
             // Called for success and failure alike, so the notification always goes away.
-            notification?.DeactivateAfterTime(fast:false);
+            notification?.DeactivateAfterTime(clear:false);
 
             onComplete?.Invoke(request);
         }

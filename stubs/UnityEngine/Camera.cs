@@ -162,6 +162,7 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
         public RenderTexture(int width, int height, int depth, Experimental.Rendering.GraphicsFormat format) : this(width, height, depth) { graphicsFormat = format; }
+        public RenderTexture(int width, int height, Experimental.Rendering.GraphicsFormat colorFormat, Experimental.Rendering.GraphicsFormat depthStencilFormat, int mipCount) : this(width, height, 0) { graphicsFormat = colorFormat; }
         public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, desc.depthBufferBits) { format = desc.colorFormat; }
         internal RenderTexture() : this(256, 256, 24) { }
         public int depth { get; set; }

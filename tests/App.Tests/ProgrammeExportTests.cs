@@ -50,4 +50,21 @@ public class ProgrammeExportTests
         Assert.Equal((7, 0), (create.UniqueId, create.ParentTaskId));
         Assert.Equal(3, controller.Applied.Count);
     }
+
+    [Fact]
+    public void ExportReferencesHandBackTheTaskLinkedInstancesOfAModel()
+    {
+        var model = new TestModel("V01_Tower.ifc", null, 0, 1, 2);
+        var visibility = new TaskVisibility();
+        visibility.ModelLinkedInstances[model] = new System.Collections.Generic.HashSet<int> { 1, 2 };
+        var references = new ProgrammeExportReferences(new ProjectObjectManager(null), visibility);
+
+        Assert.False(references.ModelExists("V01_Tower.ifc", out var found));
+        Assert.Null(found);
+        // The export works on its own copy of the linked set.
+        var instances = new BimLinkContext(references).GetOrCreateModelInstances(model);
+        Assert.Equal(new[] { 1, 2 }, instances.OrderBy(i => i));
+        Assert.NotSame(visibility.ModelLinkedInstances[model], instances);
+        Assert.Empty(new BimLinkContext(references).GetOrCreateModelInstances(new TestModel("Other.ifc", null)));
+    }
 }

@@ -75,7 +75,7 @@ namespace Quanovia.Runtime.Features.Annotations
             UpdatePosition();
         }
 
-        public Feature Feature => Quanovia.Runtime.Common.Features.Annotations;
+        public Feature Feature => global::Features.Annotations;
 
         protected virtual void OnEnable()
         {
