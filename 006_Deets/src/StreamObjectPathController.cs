@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using VALVIDEX.Placement;
 using Esri.HPFramework;
 using UnityEngine;
+using static LorsaniaSensGridInstrument;
 using VALVIDEX;
 
 #pragma warning disable CS0067

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VALVIDEX.Controller;
 using UnityEngine;
+using static LorsaniaSensGridInstrument;
 
 public class StreamTimelinePlaybackController : IDisposable
 {

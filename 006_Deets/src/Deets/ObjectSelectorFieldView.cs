@@ -33,7 +33,7 @@ namespace Deets
 
 		public EventfulValue<float> ElementHeight { get; set; } = new(DefaultItemHeight);
 
-		public ObjectSelectorFieldViewData(string pickerTitle = null, ISelectable currentSelected = null, Func<IEnumerable<ISelectable>> selectables = null, Action<ISelectable> onSelected = null, NamedAction detailAction = null, Texture2D thumbnail = null)
+		public ObjectSelectorFieldViewData(string pickerTitle = null, ISelectable currentSelected = null, Func<IEnumerable<ISelectable>> selectables = null, Action<ISelectable> onSelected = null, NamedAction detailAction = default, Texture2D thumbnail = null)
 		{
 			PickerTitle.Value = pickerTitle;
             CurrentSelected = currentSelected;
