@@ -29,7 +29,7 @@ public static class CollectionExtensions
 	public static bool IsNullOrEmpty<TKey, TValue>(this Dictionary<TKey, TValue> collection) => collection == null || collection.Count < 1;
 	public static bool IsNullOrEmpty<T>(this HashSet<T> collection) => collection == null || collection.Count < 1;
 	public static bool IsNullOrEmpty<T>(this IReadOnlyCollection<T> collection) => collection == null || collection.Count < 1;
-	public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items == null || !System.Linq.Enumerable.Any(items);
+	public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items.IsNullOrEmptyT();
 	public static bool IsNullOrEmpty<TCollection, TItem>(this IEventfulCollection<TCollection, TItem> collection)
 		where TCollection : ICollection<TItem>, new() => collection == null || collection.Count < 1;
 
@@ -54,7 +54,7 @@ public static class CollectionExtensions
 	/// <summary>
 	/// A new list with the same items; null stays null.
 	/// </summary>
-	public static List<T> ToListCopy<T>(this List<T> list) => list == null ? null : new List<T>(list);
+	public static List<T> ToListCopy<T>(this List<T> list) => list.ToListNew();
 
 	/// <summary>
 	/// The number of items; 0 for null.
@@ -195,7 +195,7 @@ public static class CollectionExtensions
 		return new HashSet<T>(a).SetEquals(b);
 	}
 
-	public static bool IsNullOrEmptyR<T>(this IReadOnlyCollection<T> collection) => collection == null || collection.Count < 1;
+	public static bool IsNullOrEmptyR<T>(this IReadOnlyCollection<T> collection) => collection.IsNullOrEmpty();
 
 	public static bool ContainsWhere<T>(this IEnumerable<T> items, Predicate<T> match)
 	{
