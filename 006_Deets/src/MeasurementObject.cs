@@ -1,3 +1,4 @@
+using VALVIDEX;
 using UnityEngine;
 
 

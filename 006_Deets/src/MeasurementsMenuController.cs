@@ -1,3 +1,4 @@
+using Lorsania.Builder;
 using VALVIDEX.Controller;
 using VALVIDEX.Utility;
 using WinDocky;

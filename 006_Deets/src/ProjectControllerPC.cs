@@ -157,7 +157,7 @@ public class ProjectControllerPC : ProjectController, IProjectControllerPC
 			popup.AddLabel(e.GetType().Name);
 			if (!string.IsNullOrEmpty(e.Message))
 				popup.AddLabel(e.Message);
-			popup.AddButton("OK");
+			popup.AddButton("OK", () => { });
 		}
 	}
 
