@@ -17,6 +17,10 @@ public readonly struct TenantDetails
 		PolicyName = policyName;
 	}
 
+	// Internal, so the JSON reader keeps using the public constructor.
+	internal TenantDetails(string name, string displayName, string tenantId, string clientId, B2CTenantUriBuilder uriBuilder)
+		: this(name, displayName, tenantId, clientId, uriBuilder.TenantName, uriBuilder.PolicyName) { }
+
 	public override bool Equals(object obj) => obj is TenantDetails details && Name == details.Name && DisplayName == details.DisplayName && TenantId == details.TenantId && ClientId == details.ClientId && TenantName == details.TenantName && PolicyName == details.PolicyName;
 	public override int GetHashCode() => System.HashCode.Combine(Name, DisplayName, TenantId, ClientId, TenantName, PolicyName);
 	public string BuildAuthorizeUri() => "https://" + TenantName + ".b2clogin.com/"+TenantName+".onmicrosoft.com/" + PolicyName + "/oauth2/v2.0/authorize";
