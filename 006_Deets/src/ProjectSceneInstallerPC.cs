@@ -1,4 +1,11 @@
 using Lorsania.Unity;
+using Lorsania.Builder;
+using Quanovia.Runtime.Features.Annotations;
+using TELSANIA;
+using TELSANIA.Library;
+using TELSANIA.Resources;
+using VALVIDEX;
+using VALVIDEX.Controller;
 
 /// <summary>
 /// Zenject installer for the PC project scene. Base scene bindings go in first, then the

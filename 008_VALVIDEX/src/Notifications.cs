@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// The notifications of the running session, newest last.
+/// The notifications of the running session, newest last. Jobs post through the static members;
+/// the scene binds an instance that serves them as INotifications and releases them at teardown.
 /// </summary>
-public static class Notifications
+public class Notifications : INotifications, IDisposable
 {
     private static readonly List<IRootNotification> Roots = new List<IRootNotification>();
 
@@ -31,4 +32,17 @@ public static class Notifications
     }
 
     public static void InvokeOnNotificationChanged(IBaseNotification notification) => OnNotificationChanged?.Invoke(notification);
+
+    IReadOnlyList<IRootNotification> INotifications.All => All;
+
+    event Action<IBaseNotification> INotifications.OnNotificationChanged
+    {
+        add => OnNotificationChanged += value;
+        remove => OnNotificationChanged -= value;
+    }
+
+    /// <summary>
+    /// Drops the listed jobs when the scene that bound this instance closes.
+    /// </summary>
+    public void Dispose() => Roots.Clear();
 }

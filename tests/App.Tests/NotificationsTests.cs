@@ -58,4 +58,26 @@ public class NotificationsTests
             controller.Dispose();
         }
     }
+
+    class Icon : INotificationIconView { public bool IsLoading { get; set; } }
+
+    [Fact]
+    public void TheIconShowsLoadingWhileAnActiveJobOrOneOfItsStepsLoads()
+    {
+        // The scene's instance releases the jobs listed so far.
+        new Notifications().Dispose();
+        var icon = new Icon();
+        using var controller = new NotificationIconController(icon);
+
+        var job = Notifications.Create("Loading BIMs");
+        Assert.False(icon.IsLoading);
+        var step = job.AddSubNotification("Downloading", NotificationStatus.Loading);
+        Assert.True(icon.IsLoading);
+        step.Set("Downloaded", NotificationStatus.Completed);
+        Assert.False(icon.IsLoading);
+        job.Set("Loading BIMs", NotificationStatus.Loading);
+        Assert.True(icon.IsLoading);
+        job.IsActive = false;
+        Assert.False(icon.IsLoading);
+    }
 }
