@@ -5,7 +5,9 @@ using System.Linq;
 using VALVIDEX.Controller;
 using UnityEngine;
 
-public class TaskVisibilityController : IDisposable {
+public class TaskVisibilityController : ITaskVisibilityController {
+
+	public event Action AfterUpdateLists = delegate { };
 
 	private class TaskLinkClaim {
 		public readonly string Key;
@@ -545,6 +547,7 @@ public class TaskVisibilityController : IDisposable {
 		}
 		
 		ApplyModelVisibility();
+		AfterUpdateLists();
 	}
 
 	private static void CollectTaskBimInstances (
