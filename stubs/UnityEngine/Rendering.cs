@@ -135,6 +135,7 @@ namespace UnityEngine.Rendering
         public int indexStart; public int indexCount; public MeshTopology topology;
         public SubMeshDescriptor(int indexStart, int indexCount, MeshTopology topology = MeshTopology.Triangles) { this.indexStart = indexStart; this.indexCount = indexCount; this.topology = topology; }
     }
+    public enum ShaderPropertyType { Color, Vector, Float, Int }
     public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer, BeforeLighting, AfterLighting, BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox, BeforeForwardAlpha, AfterForwardAlpha, BeforeImageEffects, AfterImageEffects, AfterEverything }
     /// <summary>A recorded list of rendering commands; nothing is rendered here, the list only keeps its name.</summary>
     public class CommandBuffer : System.IDisposable
