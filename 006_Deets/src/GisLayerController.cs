@@ -533,7 +533,7 @@ public class GisLayerController : IArcGisLayerController, IGisLayerController, I
             {
                 _arcGisLayers.Add(layer, new ArcGISLayerInstanceData()
                 {
-                    Type = layer.LayerType,
+                    Type = Enum.TryParse(layer.LayerType.ToString(), out LayerTypes type) ? type : LayerTypes.ArcGISGenericLayer,
                     Name = layer.Name,
                     Source = source,
                     Opacity = layer.Opacity,

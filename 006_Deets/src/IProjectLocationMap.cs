@@ -13,7 +13,7 @@ public interface IProjectLocationMap
     /// Gives the location in degrees of latitude and longitude.
     /// </summary>
     void GetProjectLocation(out double latitude, out double longitude);
-    void SetProjectLocation(double latitude, double longitude, bool moveCamera);
+    void SetProjectLocation(double latitude, double longitude, bool moveCamera = true);
     /// <summary>
     /// Sets the location from a ray hit. Returns false if the ray does not hit the map.
     /// </summary>

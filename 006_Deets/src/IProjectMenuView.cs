@@ -61,7 +61,7 @@ public interface IProjectMenuView
     /// <summary>
     /// moveCamera also moves the map camera to the new point.
     /// </summary>
-    void SetLocation(double latitude, double longitude, bool moveCamera);
+    void SetLocation(double latitude, double longitude, bool moveCamera = true);
     void SetBlocker(bool isOn);
     /// <summary>
     /// Fills the base map dropdown. The callback receives the name of the chosen option.

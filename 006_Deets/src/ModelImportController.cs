@@ -153,8 +153,8 @@ public class ModelImportController : IModelImportController
         _userInputView = IPopupFactory<IUserInputView>.Create();
         _userInputView.Title = "Models already exist";
         _userInputView.AddMultiLineTextField(description);
-        _userInputView.AddButton("Place New", onPlace, dismissOnInvoke: false, resetOnInvoke: false, disabled: true);
-        _userInputView.AddButton("Replace Existing", onReplace, dismissOnInvoke: false, resetOnInvoke: false, disabled: true);
+        _userInputView.AddButton("Place New", onPlace);
+        _userInputView.AddButton("Replace Existing", onReplace);
         _userInputView.AddCancelButton("Cancel", () =>
         {
             ObjectPool.Release(importableModels);

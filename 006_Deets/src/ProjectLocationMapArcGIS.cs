@@ -138,12 +138,12 @@ public class ProjectLocationMapArcGIS : MonoBehaviour, IProjectLocationMapPC
 
 	public void SetBaseMap(string url, BaseLayerData layerData)
 	{
-		// The layer-type mapping is not one-to-one; unknown types fall back to Basemap.
+		// Unknown types fall back to Basemap.
 		BasemapTypes basemapType = layerData.BaseMapLayerType switch
 		{
-			BaseMapLayerType.WorldImagery => BasemapTypes.Basemap,
-			BaseMapLayerType.VectorTiledLayer => BasemapTypes.ImageLayer,
-			BaseMapLayerType.OSM => BasemapTypes.VectorTileLayer,
+			BaseMapLayerType.ArcGISBaseMapLayer => BasemapTypes.Basemap,
+			BaseMapLayerType.ArcGISImageLayer => BasemapTypes.ImageLayer,
+			BaseMapLayerType.ArcGISVectorTileLayer => BasemapTypes.VectorTileLayer,
 			_ => BasemapTypes.Basemap
 		};
 

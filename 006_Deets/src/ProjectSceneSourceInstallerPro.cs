@@ -1,3 +1,5 @@
+using VALVIDEX;
+
 public class ProjectSceneSourceInstallerPro : ProjectSceneInstallerSource
 {
 	/// <summary>

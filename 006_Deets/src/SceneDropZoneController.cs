@@ -113,7 +113,7 @@ public abstract class SceneDropZoneController<T> : IDisposable
     {
         // A null Feature makes the comparison false, so with no Feature set the level check never
         // blocks a drop.
-        if (Feature?.Level < Contexts.ContextLevel.Create)
+        if (Feature?.Level < FeatureLevel.Full)
         {
             return false;
         }

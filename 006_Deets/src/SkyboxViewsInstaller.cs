@@ -1,3 +1,5 @@
+using VALVIDEX;
+
 /// <summary>
 /// Registers the sky view found on the installer's object and a new controller for the injection
 /// container.

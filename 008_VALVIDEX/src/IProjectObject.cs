@@ -51,6 +51,8 @@ public interface IProjectObject : IProjectObjectCommon, ITransformableObject, IH
 
     void SetDithered(int priority, bool isDithered);
 
+    void Remove(bool withUndo);
+
     void Removed();
 
     void GeoLocate(VbVector3d gridOffset, bool isLocalEvent);

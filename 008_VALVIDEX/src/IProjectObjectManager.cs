@@ -11,6 +11,11 @@ public interface IProjectObjectManager
     IReadOnlyList<IProjectObject> ProjectObjects { get; }
     IReadOnlyList<IProjectObject> BimInstances { get; }
 
+    /// <summary>
+    /// Raises the created event for the objects already known, so listeners load them.
+    /// </summary>
+    void Initialize();
+
     void Add(IProjectObject projectObject);
 
     /// <summary>

@@ -8,7 +8,7 @@ using Zenject;
 /// Central hub between project object data and the loaded scene objects: starts downloads, tracks
 /// completion and raises lifecycle events for other systems to hook into.
 /// </summary>
-public class ProjectObjectController : IProjectObjectController
+public class ProjectObjectController : IProjectObjectController, IInitializable, IDisposable
 {
     public readonly ICoroutineRunner CoroutineHost;
     public readonly IProjectObjectDataController DataController;

@@ -28,6 +28,18 @@ public class ProjectObjectManager : IProjectObjectManager
         ProjectObjectDataController = projectObjectDataController;
     }
 
+    /// <summary>
+    /// Raises the created event again for each object the data controller already holds (it
+    /// replays the project's events when it is built), so listeners that subscribed since load them.
+    /// </summary>
+    public void Initialize()
+    {
+        foreach (var data in new List<ProjectObjectData>(ProjectObjectDataController.ProjectObjects.Values))
+        {
+            ProjectObjectDataController.AddProjectObject(data);
+        }
+    }
+
     public void Add(IProjectObject projectObject)
     {
         ProjectObjects.Add(projectObject);

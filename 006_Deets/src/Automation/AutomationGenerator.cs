@@ -226,7 +226,7 @@ namespace Automation
 				// The wait comes before the first check, so status is never requested straight
 				// after the job is created.
 				yield return new WaitForSeconds(StatusPollingInterval);
-				string statusUrl = string.Format(API.Status, id.UrlEncode());
+				string statusUrl = string.Format(API.Status, UnityWebRequest.EscapeURL(id));
 				using (UnityWebRequest statusRequest = UnityWebRequest.Get(statusUrl))
 				{
 					MainToken.Authenticate(statusRequest);
@@ -281,11 +281,11 @@ namespace Automation
 		{
 			details.Notification.DeactivateAfterTime(); 
 			
-			// Only Convert is handled; other output types are logged but the object is still
+			// Only Ifc is handled; other output types are logged but the object is still
 			// created.
 			switch (details.Definition.OutputType)
 			{
-				case AutomationOutputType.Convert:
+				case AutomationOutputType.Ifc:
 					break;
 				default:
 					UtilityLogger.LogUnhandled(details.Definition.OutputType);
@@ -368,7 +368,7 @@ namespace Automation
 			}
 
 			AutomationOutputType outputType = details.Definition.OutputType;
-			if (outputType != AutomationOutputType.Convert)
+			if (outputType != AutomationOutputType.Ifc)
 			{
 				details.Notification.AddSubNotification(
 					$"Model OutputType {outputType} not supported, aborting.", NotificationStatus.Failed);

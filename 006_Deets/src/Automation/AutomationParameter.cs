@@ -115,7 +115,7 @@ namespace Automation
         {
             LocalisationUnits.Options unitSystem = LocalisationPrefs.Units.Value;
             bool imperial = unitSystem is LocalisationUnits.Options.Imperial or
-                LocalisationUnits.Options.ImperialMillimetres;
+                LocalisationUnits.Options.Freedom;
             
             if (IsMetres(type, units) && imperial)
             {

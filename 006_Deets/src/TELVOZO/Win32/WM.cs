@@ -5,5 +5,6 @@ namespace TELVOZO.Win32
     /// </summary>
     public enum WM : uint
     {
+        DROPFILES = 0x0233
     }
 }

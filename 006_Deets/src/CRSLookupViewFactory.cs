@@ -1,0 +1,6 @@
+/// <summary>
+/// Popup factory binding ICRSLookup to CRSLookupView.
+/// </summary>
+public class CRSLookupViewFactory : PopupFactory<ICRSLookup, CRSLookupView>
+{
+}
