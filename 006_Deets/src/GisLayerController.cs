@@ -533,6 +533,7 @@ public class GisLayerController : IArcGisLayerController, IGisLayerController, I
             {
                 _arcGisLayers.Add(layer, new ArcGISLayerInstanceData()
                 {
+                    // A kind the map names alike maps by name; the others (imagery, 3D tiles) load as generic layers.
                     Type = Enum.TryParse(layer.LayerType.ToString(), out LayerTypes type) ? type : LayerTypes.ArcGISGenericLayer,
                     Name = layer.Name,
                     Source = source,
