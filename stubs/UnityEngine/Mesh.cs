@@ -75,6 +75,7 @@ namespace UnityEngine
             if (m_UV.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.TexCoord0, dimension: 2));
             if (m_UV2.Length > 0) attributes.Add(new Rendering.VertexAttributeDescriptor(Rendering.VertexAttribute.TexCoord1, dimension: 2));
         }
+        public Rendering.VertexAttributeDescriptor[] GetVertexAttributes() { var list = new List<Rendering.VertexAttributeDescriptor>(); GetVertexAttributes(list); return list.ToArray(); }
         public Rendering.VertexAttributeDescriptor GetVertexAttribute(int index) { var list = new List<Rendering.VertexAttributeDescriptor>(); GetVertexAttributes(list); return list[index]; }
         public bool HasVertexAttribute(Rendering.VertexAttribute attribute) { var list = new List<Rendering.VertexAttributeDescriptor>(); GetVertexAttributes(list); return list.Exists(a => a.attribute == attribute); }
         public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) => new MeshDataArray(new[] { mesh });
