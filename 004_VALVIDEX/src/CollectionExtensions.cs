@@ -72,6 +72,8 @@ public static class CollectionExtensions
 		return ints;
 	}
 
+	public static int RemoveWhere<T>(this List<T> list, Predicate<T> match) => list.RemoveAll(match);
+
 	public static HashSet<T> ToSetNew<T>(this HashSet<T> set) => set == null ? null : new HashSet<T>(set);
 
 	/// <summary>

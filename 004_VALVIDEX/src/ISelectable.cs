@@ -5,4 +5,8 @@ public interface ISelectable
 {
 	string SelectableName { get; }
 	string SelectableType { get; }
+	/// <summary>
+	/// Pickers list lower values first; 0 unless the item sets its own.
+	/// </summary>
+	int SortOverride => 0;
 }

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
 using Deets;
 using Lorsania;
 
@@ -86,4 +89,10 @@ public class ArViewSettingsDataProvider : IInspectorDataProvider
     }
 
     void RenameView(ArView view, string text) => DataController.Rename(view.guid, text);
+
+    /// <summary>
+    /// The value's [Description], or null when it has none.
+    /// </summary>
+    static string GetEnumDescription(Enum value)
+        => value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>()?.Description;
 }

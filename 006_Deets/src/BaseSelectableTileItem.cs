@@ -47,12 +47,12 @@ public class BaseSelectableTileItem : MonoBehaviour, IBaseSelectableTileItem
     {
         SetName(label);
         SetIcon(icon);
-        PanelButton.SetListener(() => onClicked());
+        PanelButton.onClick.SetListener(() => onClicked());
 
         DeleteButton.gameObject.SetActive(onDelete != null);
         if (onDelete != null)
         {
-            DeleteButton.SetListener(() => onDelete());
+            DeleteButton.onClick.SetListener(() => onDelete());
         }
 
         EditButton.gameObject.SetActive(onRename != null);
@@ -67,7 +67,7 @@ public class BaseSelectableTileItem : MonoBehaviour, IBaseSelectableTileItem
                 InputLabel.DisableInput();
             });
             // Makes the label editable and focuses it for typing.
-            EditButton.SetListener(() =>
+            EditButton.onClick.SetListener(() =>
             {
                 InputLabel.readOnly = false;
                 InputLabel.EnableAndSelectInput();

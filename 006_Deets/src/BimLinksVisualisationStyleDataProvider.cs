@@ -334,7 +334,7 @@ public class BimLinksVisualisationStyleDataProvider : IInspectorDataProvider, ID
         styleData.Dither.Value.Value.OnValueChanged += UpdatePayload;
 
         styleData.ColourEffectToggle.Value.Value.OnValueChanged -= UpdatePayload;
-        styleData.ColourEffectToggle.Value.Value.SetValue(_editingData.ColorMode == BimLinkVisualisationColorMode.PerBim);
+        styleData.ColourEffectToggle.Value.Value.SetValue(_editingData.ColorMode == BimLinkVisualisationColorMode.Tint);
         styleData.ColourEffectToggle.Value.Value.OnValueChanged += UpdatePayload;
 
         // Edit is available only while not editing; Cancel and Apply are available only while
@@ -381,7 +381,7 @@ public class BimLinksVisualisationStyleDataProvider : IInspectorDataProvider, ID
     {
         _editingData.Style = (BimLinkVisualisationStyle)DropdownData.SelectedIndex.Value;
         _editingData.Dither = _newData.Dither.Value.Value.Value.Value;
-        _editingData.ColorMode = _newData.ColourEffectToggle.Value.Value.Value.Value ? BimLinkVisualisationColorMode.PerBim : BimLinkVisualisationColorMode.PerTask;
+        _editingData.ColorMode = _newData.ColourEffectToggle.Value.Value.Value.Value ? BimLinkVisualisationColorMode.Tint : BimLinkVisualisationColorMode.Solid;
 
         if (_newData is NoneStyleData noneData)
         {
@@ -425,7 +425,7 @@ public class BimLinksVisualisationStyleDataProvider : IInspectorDataProvider, ID
         {
             // Percent of the task span reached at the given time, clamped to 0..100; e.g. halfway
             // between start and finish gives 50, and times before the start give 0.
-            var normalised = Mathf.Clamp(DateTimePeriod.InverseLerp(_currentProviderTask.StartDateTime, _currentProviderTask.FinishDateTime, dateTime) * 100, 0, 100);
+            var normalised = Mathf.Clamp((float)DateTimePeriod.InverseLerp(_currentProviderTask.StartDateTime, _currentProviderTask.FinishDateTime, dateTime) * 100, 0, 100);
             animatedData.Preview.Value.Value.SetValue(normalised);
         }
     }

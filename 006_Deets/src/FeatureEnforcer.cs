@@ -47,11 +47,11 @@ public static class FeatureEnforcer
 			// TBToggleBinary is checked first so that its own SetInteractable is used.
 			if (selectable is TBToggleBinary toggleBinary)
 			{
-				toggleBinary.SetInteractable(interactive: false);
+				toggleBinary.SetInteractable(interactable: false);
 			}
 			else
 			{
-				selectable.SetInteractable(interactive: false);
+				selectable.SetInteractable(interactable: false);
 			}
 		}
 	}

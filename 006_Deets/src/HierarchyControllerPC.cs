@@ -39,6 +39,79 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
 
     #endregion
 
+    public HierarchyControllerPC(
+        IProjectObjectController projectObjectController,
+        IHierarchyViewItemEvents hierarchyViewItemEvents,
+        ISceneHierarchyPC sceneHierarchyPC,
+        IModifierKeys modifierKeys,
+        ICoroutineRunner coroutineRunner,
+        IProjectObjectManager projectObjectManager,
+        IProjectController projectController,
+        IHierarchyPreferences preferences,
+        ISelection selection,
+        IProjectObjectSelection objectSelection,
+        IProjectObjectDataSelection dataSelection,
+        ISubSelection subSelection,
+        ISelectionTypeController selectionTypeController,
+        ITerrainCutting terrainCutting,
+        ICustomHierarchyController customHierarchyController,
+        IModelVisibilityController modelVisibilityController
+    ) : base(projectObjectController, hierarchyViewItemEvents, sceneHierarchyPC, modifierKeys)
+    {
+        CoroutineRunner = coroutineRunner;
+        ProjectObjectManager = projectObjectManager;
+        ProjectController = projectController;
+        Preferences = preferences;
+        SceneHierarchyPC = sceneHierarchyPC;
+        Selection = selection;
+        ObjectSelection = objectSelection;
+        DataSelection = dataSelection;
+        SubSelection = subSelection;
+        SelectionTypeController = selectionTypeController;
+        TerrainCutting = terrainCutting;
+        CustomHierarchyController = customHierarchyController;
+        ModelVisibilityController = modelVisibilityController;
+
+        // Every subscription here is matched in Dispose; the drag and drop events are static.
+        HierarchyViewItemEvents.OnSelectionClicked += OnSelectedClicked;
+        HierarchyViewItemEvents.OnVisbilityClicked += OnVisibilityToggled;
+        HierarchyViewItemEvents.OnDeleteClicked += OnNodeDeleteClicked;
+        HierarchyViewItemEvents.OnReloadClicked += OnNodeReloadClicked;
+        HierarchyViewItemEvents.OnTerrainCuttingClicked += OnTerrainCuttingClicked;
+        HierarchyViewItemEvents.OnCustomHierarchyClicked += OnCustomHierarchyClicked;
+        HierarchyViewItemEvents.OnOpacityClicked += OnOpactityClicked;
+        ProjectObjectController.OnProjectObjectLoadingFailed += OnProjectObjectLoadingFailed;
+        ProjectObjectController.OnProjectObjectLoadingRemoved += OnProjectObjectLoadingRemoved;
+        ProjectObjectController.OnProjectObjectRemoved += OnProjectObjectRemoved;
+        ModelLinker.OnVisibilityChanged += OnVisibilityChanged;
+        SubSelection.OnSubSelectionChanged.OnDelayedEvent += OnSubSelectionChanged;
+        SceneHierarchyPC.OnCollapseAllPressed = OnCollapseAllPressed;
+        SceneHierarchyPC.OnShow = OnShow;
+        SceneHierarchyPC.Opacity.OnValueChangedTo += OnOpacityChanged;
+        ItemDropZoneHandler<HierarchyViewItemPC>.OnItemDropped += OnItemDropped;
+        ReorderDragHandler<HierarchyViewItemPC>.OnDragStart += OnItemDrag;
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        HierarchyViewItemEvents.OnSelectionClicked -= OnSelectedClicked;
+        HierarchyViewItemEvents.OnVisbilityClicked -= OnVisibilityToggled;
+        HierarchyViewItemEvents.OnDeleteClicked -= OnNodeDeleteClicked;
+        HierarchyViewItemEvents.OnReloadClicked -= OnNodeReloadClicked;
+        HierarchyViewItemEvents.OnTerrainCuttingClicked -= OnTerrainCuttingClicked;
+        HierarchyViewItemEvents.OnCustomHierarchyClicked -= OnCustomHierarchyClicked;
+        HierarchyViewItemEvents.OnOpacityClicked -= OnOpactityClicked;
+        ProjectObjectController.OnProjectObjectLoadingFailed -= OnProjectObjectLoadingFailed;
+        ProjectObjectController.OnProjectObjectLoadingRemoved -= OnProjectObjectLoadingRemoved;
+        ProjectObjectController.OnProjectObjectRemoved -= OnProjectObjectRemoved;
+        ModelLinker.OnVisibilityChanged -= OnVisibilityChanged;
+        SubSelection.OnSubSelectionChanged.OnDelayedEvent -= OnSubSelectionChanged;
+        SceneHierarchyPC.Opacity.OnValueChangedTo -= OnOpacityChanged;
+        ItemDropZoneHandler<HierarchyViewItemPC>.OnItemDropped -= OnItemDropped;
+        ReorderDragHandler<HierarchyViewItemPC>.OnDragStart -= OnItemDrag;
+    }
+
     #region Selection Handling
 
     /// <summary>
@@ -480,7 +553,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
             if (node.areChildNodesExpanded)
             {
                 // Collapse first, because its children are about to be discarded by Reset.
-                SceneHierarchy.OperateOnItem.Invoke(node, HierarchyNodeOperation.Contract | HierarchyNodeOperation.Recurse);
+                SceneHierarchy.OperateOnItem.Invoke(node, HierarchyNodeOperation.Collapse | HierarchyNodeOperation.Recursively);
             }
 
             // We should reset the nodes children and collapse them as we can't update from here
@@ -516,7 +589,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
         if (Extensions.IsNullOrDestroyed(OpacitySliderView, true))
         {
             // Create the opacity slider if its not already present
-            OpacitySliderView = IOpacitySliderView.Create();
+            OpacitySliderView = IPopupFactory<IOpacitySliderView>.Create();
             OpacitySliderView.PopupContent.OnClose += PopupContent_OnClose;
         }
 
@@ -711,11 +784,11 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
     /// </summary>
     private void OnCollapseAllPressed()
     {
-        HierarchyNodeOperation hierarchyNodeOperation = HierarchyNodeOperation.Contract;
+        HierarchyNodeOperation hierarchyNodeOperation = HierarchyNodeOperation.Collapse;
         // Alt also collapses all descendants, not just the roots.
         if (ModifierKeys.Alt)
         {
-            hierarchyNodeOperation |= HierarchyNodeOperation.Recurse;
+            hierarchyNodeOperation |= HierarchyNodeOperation.Recursively;
         }
 
         foreach (HierarchyParentNode rootNode in OrderedRoots)

@@ -24,6 +24,24 @@ public class InspectorViewPanel : MonoBehaviour
         Content.anchoredPosition = Vector2.zero;
     }
 
+    /// <summary>
+    /// Shows the panel under name; the dropdown follows isExpanded and writes its changes to it.
+    /// </summary>
+    public void Show(string name, LocalPrefs.Bool isExpanded)
+    {
+        _isExpanded?.UnBindTo(SetExpanded);
+        _isExpanded = isExpanded;
+        Header.text = name;
+        _isExpanded.BindTo(SetExpanded);
+        ToggleDropdown.onValueChanged.SetListener(_isExpanded.SetValue);
+        gameObject.SetActive(true);
+    }
+
+    public void Hide()
+    {
+        gameObject.SetActive(false);
+    }
+
     void SetExpanded(bool isExpanded)
     {
         ToggleDropdown.isOn = isExpanded;

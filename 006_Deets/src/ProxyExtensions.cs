@@ -53,4 +53,14 @@ public static class ProxyExtensions
 		}
 		return all.Count > 0;
 	}
+
+	/// <summary>
+	/// The proxies of the items that have one; true when at least one converts.
+	/// </summary>
+	public static bool TryConvertAny<T>(this IReadOnlyList<object> items, out List<T> any)
+	{
+		any = new List<T>(items.Count);
+		items.GatherProxies(any);
+		return any.Count > 0;
+	}
 }

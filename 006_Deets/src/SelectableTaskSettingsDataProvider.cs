@@ -59,7 +59,7 @@ public class SelectableTaskSettingsDataProvider : IInspectorDataProvider
 	private void PopulateView(SelectableTaskSettingsData data)
 	{
 		// Only tasks created in this tool can be deleted or renamed; others get a null action.
-		var deleteAction = _currentTask.IsCreatedByLorsaniaBuilder ? () => DeleteTask(_currentTask) : null;
+		var deleteAction = _currentTask.IsCreatedByLorsaniaBuilder ? () => DeleteTask(_currentTask) : (UnityEngine.Events.UnityAction)null;
 		_deleteAction = _deleteAction.WithAction(deleteAction);
 		FeatureEnforcer.Enforce(Feature, ref _deleteAction);
 		

@@ -1,4 +1,6 @@
 using Zenject;
+using Lorsania.Builder;
+using TELSANIA.Resources;
 
 /// <summary>
 /// Binds every inspector data provider and supporting controller for the selection panel.

@@ -6,6 +6,7 @@ using UnityEngine.Events;
 using System.Collections.Generic;
 using Deets;
 using Lorsania.Builder;
+using VALVIDEX;
 
 public abstract class ShapeInspectorDataProvider<TInspectorData, TShape> : IInspectorDataProvider where TInspectorData : ShapeInspectorData, new() where TShape : IShapeData
 {

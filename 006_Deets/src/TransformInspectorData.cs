@@ -182,9 +182,9 @@ public class TransformInspectorData : IInspectorItemData, IDisposable
         // Five decimal places are used only in lat/long; Grid gets the unit-based formatting.
         var decimalDegrees = NamedNumber.OptionalUnitsDecimalPlaces(space == CoordinateSpaces.Grid,5);
         valuesVec.SetValues(
-            new NamedNumber(x, position.x, (a) => ApplyPosition(space, a, _y, _z), decimals: decimalDegrees),
-            new NamedNumber(y, position.y, (a) => ApplyPosition(space, _x, a, _z), decimals: decimalDegrees),
-            new NamedNumber(z, position.z, (a) => ApplyPosition(space, _x, _y, a), decimals: decimalDegrees)
+            new NamedNumber(x, position.x, (a) => ApplyPosition(space, a, _y, _z), unitsDecimalPlaces: decimalDegrees),
+            new NamedNumber(y, position.y, (a) => ApplyPosition(space, _x, a, _z), unitsDecimalPlaces: decimalDegrees),
+            new NamedNumber(z, position.z, (a) => ApplyPosition(space, _x, _y, a), unitsDecimalPlaces: decimalDegrees)
         );
         // Rotation fields use the default decimals, unlike position.
         valuesVec.GridVisualOverride.Value = space == CoordinateSpaces.Grid;

@@ -21,4 +21,6 @@ public static class EventfulValueExtensions
 		other.UnBindTo(value.SetValue);
 		value.OnValueChangedTo -= other.SetValue;
 	}
+
+	public static void Toggle(this IEventfulValue<bool> value) => value.Value = !value.Value;
 }

@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 /// A loaded model in the scene that can be selected, transformed and rendered per instance through
 /// command buffers.
 /// </summary>
-public interface IProjectObject : IProjectObjectCommon, ITransformableObject, IHasTransform, IHasMesh, ISceneSelectable, IComponent, IProxy<Automation.AutomationObjectData>
+public interface IProjectObject : IProjectObjectCommon, ITransformableObject, IHasTransform, IHasMesh, ISceneSelectable, IHasBimProperties, IComponent, IProxy<Automation.AutomationObjectData>
 {
     IBimPropertiesHandler BimPropertiesHandler { get; }
     IModelLinker ModelLinker { get; }

@@ -115,6 +115,58 @@ public static class UnityEventExtensions
 			input.onValueChanged.AddListener(eventful.SetValue);
 	}
 
+	/// <summary>
+	/// UnBind takes the same setText and removes it from both input events.
+	/// </summary>
+	public static void Bind(this TMP_InputField input, UnityAction<string> setText, IEventfulValue<MixedValue<string>> text, bool useOnEndEdit)
+	{
+		text.BindTo(input.SetTextWithoutNotify);
+		if (useOnEndEdit)
+			input.onEndEdit.AddListener(setText);
+		else
+			input.onValueChanged.AddListener(setText);
+	}
+	public static void UnBind(this TMP_InputField input, UnityAction<string> setText, IEventfulValue<MixedValue<string>> text)
+	{
+		text.UnBindTo(input.SetTextWithoutNotify);
+		input.onEndEdit.RemoveListener(setText);
+		input.onValueChanged.RemoveListener(setText);
+	}
+	static void SetTextWithoutNotify(this TMP_InputField input, MixedValue<string> text)
+	{
+		input.SetTextWithoutNotify(text.ToString());
+	}
+
+	public static void Bind(this TMP_InputField input, IEventfulValue<WordFilter> filter)
+	{
+		filter.BindTo(input.SetTextWithoutNotify);
+		input.onValueChanged.AddListener(filter.SetFilter);
+	}
+	public static void UnBind(this TMP_InputField input, IEventfulValue<WordFilter> filter)
+	{
+		filter.UnBindTo(input.SetTextWithoutNotify);
+		input.onValueChanged.RemoveListener(filter.SetFilter);
+	}
+	static void SetTextWithoutNotify(this TMP_InputField input, WordFilter filter)
+	{
+		input.SetTextWithoutNotify(filter.Filter);
+	}
+	static void SetFilter(this IEventfulValue<WordFilter> filter, string text)
+	{
+		filter.Value = text;
+	}
+
+	public static void Bind(this Slider slider, IEventfulValue<float> eventful)
+	{
+		eventful.BindTo(slider.SetValueWithoutNotify);
+		slider.onValueChanged.AddListener(eventful.SetValue);
+	}
+	public static void UnBind(this Slider slider, IEventfulValue<float> eventful)
+	{
+		eventful.UnBindTo(slider.SetValueWithoutNotify);
+		slider.onValueChanged.RemoveListener(eventful.SetValue);
+	}
+
 	public static void Bind(this ThreeStateButton button, IEventfulValue<ThreePhaseState> eventful)
 	{
 		button.State.Bind(eventful);

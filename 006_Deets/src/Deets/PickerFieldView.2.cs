@@ -215,7 +215,7 @@ namespace Deets
                         // The id is stored as the value while the name is shown; the display text
                         // must be written after Value, which would otherwise show the id.
                         Value = result.id;
-                        ValueText.text = result.name;
+                        ValueText.text = result.title;
                     });
             });
             Eventful.OnValueChangedTo += onValueChanged;

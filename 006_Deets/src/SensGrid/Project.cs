@@ -10,6 +10,9 @@ namespace SensGrid
         public string TenantName { get; set; }
         public long PrjId { get; set; }
         public string Name { get; set; }
+        public string Country { get; set; }
+        public string Region { get; set; }
+        public string Timezone { get; set; }
         public string TimeZoneName { get; set; }
     }
 }

@@ -74,7 +74,7 @@ namespace Lorsania.Builder
 			}
 		}
 
-		public static int GetOptionIndex(UserAccessPermissions permissions)
+		public static int GetOptionIndex(this UserAccessPermissions permissions)
 		{
 			return permissions == UserAccessPermissions.Read ? 1 : 0;
 		}
@@ -88,7 +88,7 @@ namespace Lorsania.Builder
 		/// Any index but 1 maps to ReadAndWrite, so the index 2 Creator entry never turns back into
 		/// Admin.
 		/// </summary>
-		public static UserAccessPermissions GetUserAccessPermissions(int optionIndex)
+		public static UserAccessPermissions GetUserAccessPermissions(this int optionIndex)
 		{
 			return optionIndex == 1 ? UserAccessPermissions.Read : UserAccessPermissions.ReadAndWrite;
 		}
