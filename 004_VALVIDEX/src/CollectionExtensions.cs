@@ -171,6 +171,25 @@ public static class CollectionExtensions
 	}
 
 	/// <summary>
+	/// Removes every item from index count on, leaving the first count items.
+	/// </summary>
+	public static void RemoveAfter<T>(this List<T> list, int count)
+	{
+		if (count < list.Count) list.RemoveRange(count, list.Count - count);
+	}
+
+	/// <summary>
+	/// Returns the item at index, adding a new one at the end when the list is not that long.
+	/// </summary>
+	public static T GetOrAddNew<T>(this List<T> list, int index) where T : new()
+	{
+		if (index < list.Count) return list[index];
+		var item = new T();
+		list.Add(item);
+		return item;
+	}
+
+	/// <summary>
 	/// Inserts the item where it keeps a list sorted by comparer in order.
 	/// </summary>
 	public static void AddSorted<T>(this List<T> list, T item, IComparer<T> comparer)

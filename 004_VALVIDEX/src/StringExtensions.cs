@@ -29,4 +29,17 @@ public static class StringExtensions
 		findStart = bestIndex + bestLength;
 		return bestIndex;
 	}
+
+	/// <summary>
+	/// Returns name when no existing name uses it, else name with the next free number after
+	/// lastIndex ("Sequence 2"), keeping that number in lastIndex.
+	/// </summary>
+	public static string MakeUniqueName(this string name, System.Collections.Generic.IEnumerable<string> existingNames, ref int lastIndex)
+	{
+		var names = new System.Collections.Generic.HashSet<string>(existingNames);
+		var unique = name;
+		while (names.Contains(unique))
+			unique = $"{name} {++lastIndex}";
+		return unique;
+	}
 }

@@ -124,10 +124,10 @@ public class ARMenuController : SelectableMenuController
 		var item = new SelectableMenuItemData(arView.SelectableName, arView.status == ArViewStatus.Draft ? "Draft" : null, selectable: arView, isSelected: IsSelected(arView));
 		item.OnClick += OnDataClick;
 		item.OnDoubleClick += OnDataDoubleClick;
-		// Editing on double-click needs at least Basic level for the ARViews feature. This handler
+		// Editing on double-click needs at least Full level for the ARViews feature. This handler
 		// runs alongside the normal double-click handler.
 		item.OnDoubleClick += selectableItem => {
-			if (Features.ARViews.Level < Level.Basic)
+			if (Features.ARViews.Level < FeatureLevel.Full)
 				return;
 			
 			AREditorTab.Open();

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Quanovia.Runtime.Features.Annotations;
+using Quanovia.Runtime.Common;
 using VALVIDEX.Controller;
 using VALVIDEX.Placement;
 using VALVIDEX.Utility;

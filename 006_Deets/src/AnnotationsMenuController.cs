@@ -111,7 +111,7 @@ public class AnnotationsMenuController : SelectableMenuController
 
 	private void AddItem(AnnotationPC annotation)
 	{
-		var item = new SelectableMenuItemData(annotation.title, selectable: annotation, isSelected: IsSelected(annotation));
+		var item = new SelectableMenuItemData(annotation.title, null, selectable: annotation, isSelected: IsSelected(annotation));
 		item.Colour.Value = annotation.color.ToColor();
 		item.OnClick += OnDataClick;
 		item.OnDoubleClick += OnDataDoubleClick;

@@ -203,9 +203,9 @@ public class ArEditorView : DeferCallsUntilEnabledBehaviour, IArEditorView
 
     private void SetIndicator()
     {
-        LowHardwareIndicator.SetActive(ActiveArView.CurrentFilterMode.Value == ProjectFilterMode.Low);
-        MedHardwareIndicator.SetActive(ActiveArView.CurrentFilterMode.Value == ProjectFilterMode.Medium);
-        HighHardwareIndicator.SetActive(ActiveArView.CurrentFilterMode.Value == ProjectFilterMode.High);
+        LowHardwareIndicator.SetActive(ActiveArView.CurrentFilterMode.Value == ProjectFilterMode.LowPerformance);
+        MedHardwareIndicator.SetActive(ActiveArView.CurrentFilterMode.Value == ProjectFilterMode.MedPerformance);
+        HighHardwareIndicator.SetActive(ActiveArView.CurrentFilterMode.Value == ProjectFilterMode.HighPerformance);
 
         // The size label is hidden while the filter-mode size is zero; the text shows the value to
         // two decimals, for example 12.5 becomes "12.50 MB".

@@ -9,8 +9,7 @@ public class DistanceMeasurementTool : PathTool<IPathToolView>
     // Draw and edit mode controls
     protected override void OnEnterDrawMode()
     {
-        // Drawing keeps only the first two positions (indices 0 and 1); any extra positions are
-        // removed.
+        // Drawing keeps only the first position (index 0); the end point is drawn again.
         Shape?.Positions.RemoveAfter(1);
         base.OnEnterDrawMode();
     }

@@ -11,5 +11,14 @@ public interface IProjectObjectTaskLinks
     /// it is used outside this call.
     /// </summary>
     bool TryGetEnumerator(IProjectObject projectObject, out Dictionary<VALVIDEX.Controller.ProgrammeTask, List<BimLinksSet>>.Enumerator enumerator);
+    /// <summary>
+    /// Returns false when the object has no links of type T; else enumerates each task with each of its links of type T.
+    /// </summary>
+    bool TryGetEnumerator<T>(IProjectObject projectObject, out IEnumerator<(VALVIDEX.Controller.ProgrammeTask task, T links)> enumerator) where T : TaskBimLinks;
+    bool HasAny<T>(IProjectObject projectObject) where T : TaskBimLinks;
+    /// <summary>
+    /// Counts the object's links of type T over all its tasks.
+    /// </summary>
+    bool HasAny<T>(IProjectObject projectObject, out int count) where T : TaskBimLinks;
     void Clear();
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Extends a standard Sectioning/Placing tool 
 /// by adding scale and translation updates
 /// </summary>
-public interface ISectioningPlane : ISectioningTool
+public interface ISectioningPlane : ISectioningTool, IComponent
 {
     /// <summary>
     /// Scales the plane for the given camera.

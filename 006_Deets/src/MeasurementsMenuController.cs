@@ -1,4 +1,5 @@
 using Lorsania.Builder;
+using VALVIDEX;
 using VALVIDEX.Controller;
 using VALVIDEX.Utility;
 using WinDocky;
@@ -80,7 +81,7 @@ public class MeasurementsMenuController : SelectableMenuController
         {
             createDistanceAction,
             createAreaAction
-        }, raiseEvent: false);
+        }, false);
     }
 
 
@@ -97,7 +98,7 @@ public class MeasurementsMenuController : SelectableMenuController
         {
             allToggle,
             taskToggle
-        }, raiseEvent: false);
+        }, false);
     }
 
     void InitializeDropdowns()
@@ -129,7 +130,7 @@ public class MeasurementsMenuController : SelectableMenuController
 
         var nameSorter = MenuComparer.CreateNameComparer();
 
-        Model.Sorters.SetContents(new MenuComparer[] { nameSorter }, raiseEvent: false);
+        Model.Sorters.SetContents(new MenuComparer[] { nameSorter }, false);
     }
 
     void RefreshItems()
@@ -141,7 +142,7 @@ public class MeasurementsMenuController : SelectableMenuController
             AddItem(kvp.Value);
         }
 
-        Model.Items.SetContents(Items, raiseEvent: false);
+        Model.Items.SetContents(Items, false);
     }
     void AddItem(MeasurementData selectable)
     {
@@ -170,7 +171,7 @@ public class MeasurementsMenuController : SelectableMenuController
             OnDataDoubleClick(item);
 
             // Also interact as per the general interaction if needed.
-            if (!SelectionInspectorController.IsOpen() || Features.Shapes.Level < FeatureLevels.Interactive)
+            if (!SelectionInspectorController.IsOpen() || Features.Shapes.Level < FeatureLevel.Full)
             {
                 return;
             }

@@ -1,3 +1,4 @@
+using VALVIDEX;
 using VALVIDEX.Controller;
 using VALVIDEX.Utility;
 using WinDocky;
@@ -65,7 +66,7 @@ public class PathsMenuController : SelectableMenuController
         {
 
             createPathAction
-        }, raiseEvent: false);
+        }, false);
     }
 
     void CreatePath()
@@ -88,7 +89,7 @@ public class PathsMenuController : SelectableMenuController
         {
             allToggle,
             taskToggle
-        }, raiseEvent: false);
+        }, false);
     }
 
 
@@ -99,7 +100,7 @@ public class PathsMenuController : SelectableMenuController
 
         var nameSorter = MenuComparer.CreateNameComparer();
 
-        Model.Sorters.SetContents(new MenuComparer[] { nameSorter }, raiseEvent: false);
+        Model.Sorters.SetContents(new MenuComparer[] { nameSorter }, false);
     }
 
 
@@ -112,7 +113,7 @@ public class PathsMenuController : SelectableMenuController
             AddItem(kvp.Value);
         }
 
-        Model.Items.SetContents(Items, raiseEvent: false);
+        Model.Items.SetContents(Items, false);
     }
     void AddItem(PathData selectable)
     {
@@ -128,7 +129,7 @@ public class PathsMenuController : SelectableMenuController
             OnDataDoubleClick(item);
 
             // Also interact as per the general interaction if needed.
-            if (!SelectionInspectorController.IsOpen() || Features.Shapes.Level < FeatureLevels.Interactive)
+            if (!SelectionInspectorController.IsOpen() || Features.Shapes.Level < FeatureLevel.Full)
             {
                 return;
             }

@@ -14,6 +14,7 @@ public static class ProceduralPolygonGenerator
 		Single = 0,
 		SplitConvex = 1,
 		Faces = 2,
+		None = 3,
 	}
 
 
@@ -168,6 +169,8 @@ public static class ProceduralPolygonGenerator
 				break;
 			case ColliderType.Faces:
 				GenerateFaceColliders(component, meshBuilder, isRightSide, bottomIndexCount);
+				break;
+			case ColliderType.None:
 				break;
 		}
 	}

@@ -34,6 +34,29 @@ public class ProjectObjectTaskLinks : IProjectObjectTaskLinks {
     return false;
   }
 
+  public bool TryGetEnumerator<T>(IProjectObject projectObject, out IEnumerator<(ProgrammeTask task, T links)> enumerator) where T : TaskBimLinks {
+    enumerator = HasAny<T>(projectObject) ? LinksOfType<T>(ObjectToLinks[projectObject]).GetEnumerator() : null;
+    return enumerator != null;
+  }
+
+  public bool HasAny<T>(IProjectObject projectObject) where T : TaskBimLinks => HasAny<T>(projectObject, out _);
+
+  public bool HasAny<T>(IProjectObject projectObject, out int count) where T : TaskBimLinks {
+    count = 0;
+    if (ObjectToLinks.TryGetValue(projectObject, out var taskToLinks)) {
+      foreach (var _ in LinksOfType<T>(taskToLinks)) count++;
+    }
+    return count > 0;
+  }
+
+  static IEnumerable<(ProgrammeTask task, T links)> LinksOfType<T>(Dictionary<ProgrammeTask, List<BimLinksSet>> taskToLinks) where T : TaskBimLinks {
+    foreach (var pair in taskToLinks) {
+      foreach (var set in pair.Value) {
+        if (set.Links is T links) yield return (pair.Key, links);
+      }
+    }
+  }
+
   public void Clear() => ObjectToLinks.Clear();
 }
 

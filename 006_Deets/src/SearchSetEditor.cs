@@ -44,7 +44,7 @@ public class SearchSetEditor : MonoBehaviour, ISearchSetEditor
     OrToggle.SetIsOnWithoutNotify(false);
 
     // Both toggles report through one handler, and Or being on decides the mode. If neither is on,
-    // the mode is AllOfThese.
+    // the mode is And.
     AndToggle.onValueChanged.AddListener((isOn) => AndOrOrToggled());
     OrToggle.onValueChanged.AddListener((isOn) => AndOrOrToggled());
   }
@@ -52,7 +52,7 @@ public class SearchSetEditor : MonoBehaviour, ISearchSetEditor
   private void AndOrOrToggled()
   {
     // This assumes the two toggles are exclusive, since only OrToggle is checked.
-    OnOperationChanged(OrToggle.isOn ? AnyOfTheseMode.AnyOfThese : AnyOfTheseMode.AllOfThese);
+    OnOperationChanged(OrToggle.isOn ? AnyOfTheseMode.Or : AnyOfTheseMode.And);
   }
 
   /// <summary>
@@ -63,10 +63,10 @@ public class SearchSetEditor : MonoBehaviour, ISearchSetEditor
   {
     switch (operation)
     {
-      case AnyOfTheseMode.AllOfThese:
+      case AnyOfTheseMode.And:
         AndToggle.isOn = true;
         break;
-      case AnyOfTheseMode.AnyOfThese:
+      case AnyOfTheseMode.Or:
         OrToggle.isOn = true;
         break;
       default:

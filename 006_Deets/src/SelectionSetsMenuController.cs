@@ -76,7 +76,7 @@ public class SelectionSetsMenuController : SelectableMenuController
         // Licensing may alter or disable the action before it is shown.
         FeatureEnforcer.Enforce(Features.SelectionSets, ref createNamedAction);
 
-        Model.Actions.SetContents(new NamedAction[] { createNamedAction }, raiseEvent: false);
+        Model.Actions.SetContents(new NamedAction[] { createNamedAction }, false);
     }
 
 
@@ -96,7 +96,7 @@ public class SelectionSetsMenuController : SelectableMenuController
 
         var nameSorter = MenuComparer.CreateNameComparer();
 
-        Model.Sorters.SetContents(new MenuComparer[] { nameSorter }, raiseEvent: false);
+        Model.Sorters.SetContents(new MenuComparer[] { nameSorter }, false);
     }
 
 
@@ -110,7 +110,7 @@ public class SelectionSetsMenuController : SelectableMenuController
             AddItem(set);
         }
 
-        Model.Items.SetContents(Items, raiseEvent: false);
+        Model.Items.SetContents(Items, false);
     }
     void AddItem(SelectionSet selectable)
     {

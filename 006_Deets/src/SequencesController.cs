@@ -218,7 +218,7 @@ public class SequencesController
 
                 if (start <= dateTime && dateTime < end)
                 {
-                    var t = dateTime.InverseLerp(start, end);
+                    var t = DateTimeExtensions.InverseLerp(start, end, dateTime);
                     var newProjectTime =
                         Interpolators.ProjectTimeInterpolator.InterpolateFrames(projectTimeA, projectTimeB, t);
                     ProjectTimeline.CurrentDateTime.Value = newProjectTime.ProjectTime;
@@ -270,7 +270,7 @@ public class SequencesController
                     // the spline to handle the open end of the first or last segment.
                     if (sequenceIndex < positions.Count - 2) last = positions[sequenceIndex + 2];
 
-                    var t = dateTime.InverseLerp(start, end);
+                    var t = DateTimeExtensions.InverseLerp(start, end, dateTime);
                     // Position follows a cubic Hermite spline through universe coordinates, which
                     // gives a smooth path through the keys. Rotation is interpolated pairwise with
                     // the same t.
@@ -768,7 +768,7 @@ public class SequencesController
             dateTime = EditingSequence.Positions.Trim.TrimDate(dateTime);
 
             // Get transform
-            var transform = VbTransform.From(MainCamera.Camera);
+            var transform = VbTransformExtensions.From(MainCamera.Camera);
 
             // Add keyframe
             DataController.Transform(EditingSequence.guid, dateTime, transform);

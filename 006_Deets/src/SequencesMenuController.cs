@@ -59,7 +59,7 @@ public class SequencesMenuController : SelectableMenuController
         {
 
             createNamedAction
-        }, raiseEvent: false);
+        }, false);
     }
 
 
@@ -76,7 +76,7 @@ public class SequencesMenuController : SelectableMenuController
         {
             nameSorter,
             creationDateSorter
-        }, raiseEvent: false);
+        }, false);
     }
 
     void InitializeDropdowns()
@@ -90,7 +90,7 @@ public class SequencesMenuController : SelectableMenuController
         Model.Dropdowns.SetContents(new DropdownFilter[]
         {
             creatorFilter
-        }, raiseEvent: false);
+        }, false);
     }
 
 
@@ -113,7 +113,7 @@ public class SequencesMenuController : SelectableMenuController
             AddItem(sequence);
         }
 
-        Model.Items.SetContents(Items, raiseEvent: false);
+        Model.Items.SetContents(Items, false);
     }
     void AddItem(Sequence sequence)
     {

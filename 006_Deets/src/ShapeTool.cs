@@ -70,7 +70,7 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 			// ensure that we are inside the task period
 			projectTimeline.ClampCurrentDateTime(activeTaskValue);
 
-			shape.Color   = Unity.Colour(activeTaskValue).ToVBColor32();
+			shape.Color   = VALVIDEX.Controller.Unity.Colour(activeTaskValue).ToVBColor32();
 			shape.TaskIds = new HashSet<int>
 			{
 				activeTaskValue.UniqueId
@@ -78,7 +78,7 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 		}
 		else
 		{
-			shape.Color   = Unity.GetColour(shape.GetHashCode()).ToVBColor32();
+			shape.Color   = VALVIDEX.Controller.Unity.GetColour(shape.GetHashCode()).ToVBColor32();
 			shape.TaskIds = new HashSet<int>();
 		}
 
@@ -114,7 +114,7 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 		EventfulShape.Value = null;
 		if (!View.IsNullOrDestroyed())
 		{
-			View.SetShape(null);
+			View.SetShape(null, null);
 		}
 	}
 
@@ -358,10 +358,10 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 		var mousePosition = Input.mousePosition;
 		var ray           = References.SceneRaycaster.ScreenPointToRay(mousePosition);
 
-		// While drawing, the view's own points are raycast so the cursor can land on existing
-		// vertices, for example to close the outline.
-		var targetType  = IsDrawingNextPoint ? ShapeToolRaycastHit.Layer.Points : ShapeToolRaycastHit.Layer.None;
-		var target      = View.Raycast(ray, targetType);
+		// While drawing, the temporary last point is left out of the view's raycast, so the cursor
+		// can land on the placed vertices, for example to close the outline, but not on itself.
+		var ignoreLastPoints = IsDrawingNextPoint ? 1 : 0;
+		var target      = View.Raycast(ray, ignoreLastPoints);
 		if (target.type == ShapeToolRaycastHit.TargetType.None)
 		{
 			var hit = References.SceneRaycaster.RayCast(ray);

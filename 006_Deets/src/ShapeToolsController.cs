@@ -223,7 +223,7 @@ public class ShapeToolsController : IShapeToolsController, IDisposable
                     // is created at a date that falls within that task.
                     ProjectTimeline.ClampCurrentDateTime(activeTask);
                     // The zone colour comes from the active task, so zones match their task.
-                    VBColor32 taskTint = Unity.Colour(activeTask).ToVBColor32();
+                    VBColor32 taskTint = VALVIDEX.Controller.Unity.Colour(activeTask).ToVBColor32();
                     // The name is numbered from the current count: with 2 box zones it becomes
                     // "Box Zone 3". Deleting zones can make names repeat.
                     WorkZoneDataController.CreateBox($"Box Zone {WorkZoneDataController.BoxZones.Count + 1}", taskTint, new() { activeTask.UniqueId }, boxZoneData);
@@ -257,7 +257,7 @@ public class ShapeToolsController : IShapeToolsController, IDisposable
                 {
                     ProgrammeTask activeTask = ActiveTask.Value;
                     ProjectTimeline.ClampCurrentDateTime(activeTask);
-                    VBColor32 taskTint = Unity.Colour(activeTask).ToVBColor32();
+                    VBColor32 taskTint = VALVIDEX.Controller.Unity.Colour(activeTask).ToVBColor32();
                     WorkZoneDataController.CreateCylinder($"Cylinder Zone {WorkZoneDataController.CylinderZones.Count + 1}", taskTint, new() { activeTask.UniqueId }, cylinderZoneData);
                 }
             },
@@ -289,7 +289,7 @@ public class ShapeToolsController : IShapeToolsController, IDisposable
                 {
                     ProgrammeTask activeTask = ActiveTask.Value;
                     ProjectTimeline.ClampCurrentDateTime(activeTask);
-                    VBColor32 taskTint = Unity.Colour(activeTask).ToVBColor32();
+                    VBColor32 taskTint = VALVIDEX.Controller.Unity.Colour(activeTask).ToVBColor32();
                     WorkZoneDataController.CreatePolygon($"Polygon Zone {WorkZoneDataController.PolygonZones.Count + 1}", taskTint, new() { activeTask.UniqueId }, polygonZoneData);
                 }
             },
@@ -321,7 +321,7 @@ public class ShapeToolsController : IShapeToolsController, IDisposable
                 {
                     ProgrammeTask activeTask = ActiveTask.Value;
                     ProjectTimeline.ClampCurrentDateTime(activeTask);
-                    (resultPathData as ShapeData).Color = Unity.Colour(activeTask).ToVBColor32();
+                    (resultPathData as ShapeData).Color = VALVIDEX.Controller.Unity.Colour(activeTask).ToVBColor32();
                     (resultPathData as ShapeData).TaskIds = new() { activeTask.UniqueId };
                     PathDataController.Create(resultPathData);
                 }
@@ -352,7 +352,7 @@ public class ShapeToolsController : IShapeToolsController, IDisposable
                 Continue(default);
                 ProgrammeTask activeTask = ActiveTask.Value;
                 ProjectTimeline.ClampCurrentDateTime(activeTask);
-                VBColor32 taskTint = Unity.Colour(activeTask).ToVBColor32();
+                VBColor32 taskTint = VALVIDEX.Controller.Unity.Colour(activeTask).ToVBColor32();
                 // The number counts all measurements, distances and areas together: with 2
                 // distances and 1 area the new one is "Distance 4".
                 MeasurementDataController.CreateDistance($"Distance {MeasurementDataController.AllMeasurements.Count + 1}", taskTint, new() { activeTask.UniqueId }, result);
@@ -383,7 +383,7 @@ public class ShapeToolsController : IShapeToolsController, IDisposable
                 Continue(default);
                 ProgrammeTask activeTask = ActiveTask.Value;
                 ProjectTimeline.ClampCurrentDateTime(activeTask);
-                VBColor32 taskTint = Unity.Colour(activeTask).ToVBColor32();
+                VBColor32 taskTint = VALVIDEX.Controller.Unity.Colour(activeTask).ToVBColor32();
                 // Same shared count as distances: with 3 measurements of any kind this becomes
                 // "Surface Area 4".
                 MeasurementDataController.CreateSurfaceArea($"Surface Area {MeasurementDataController.AllMeasurements.Count + 1}", taskTint, new() { activeTask.UniqueId }, result);

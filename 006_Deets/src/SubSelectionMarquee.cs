@@ -109,7 +109,7 @@ public sealed class SubSelectionMarquee : MarqueeSelector.Mode, ISubSelectionMar
         // targeted.
         if (_selectionType == SelectionType.Replace)
         {
-            SubSelection.Targets.SetContents(selectableObjects, Silent: false);
+            SubSelection.Targets.SetContents(selectableObjects, false);
         }
 
         // Both sets come from the pool and must go back on every path. Nothing here returns early.

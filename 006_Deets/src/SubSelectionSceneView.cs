@@ -28,7 +28,7 @@ public class SubSelectionSceneView : IDisposable
 		// if needed enable sub object rendering
 		if (subSelection.Target.Data.IsCombinedModel())
 		{
-			subSelection.Target.SubObjectRenderFlags.SetFlag(instanceIds, SubObjectRenderState.RendererEnabled, true);
+			subSelection.Target.SubObjectRenderFlags.SetFlag(instanceIds, SubObjectRenderFlags.Visible, true);
 		}
 
 		// update dither visualisation
@@ -45,7 +45,7 @@ public class SubSelectionSceneView : IDisposable
 		}
 		else
 		{
-			modelLinker.SetInstancesDithered(3000, instanceIds);
+			modelLinker.SetInstancesDithered(3000, instanceIds, true);
 		}
 	}
 

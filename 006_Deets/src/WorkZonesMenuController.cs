@@ -1,5 +1,6 @@
 using Deets;
 using UnityEngine;
+using VALVIDEX;
 using VALVIDEX.Controller;
 using Lorsania.Builder;
 

@@ -99,9 +99,9 @@ public class StreamObjectMenuController : SelectableMenuController
         item.OnDoubleClick += _ =>
         {
             OnDataDoubleClick(_);
-            // Above viewer level, a double-click requests deletion of an active object or
+            // Above read level, a double-click requests deletion of an active object or
             // activates an inactive one.
-            if (Features.LiveAsBuilt.Level > Level.Viewer)
+            if (Features.LiveAsBuilt.Level > FeatureLevel.Read)
             {
                 if (StreamData.Active)
                 {

@@ -5,5 +5,10 @@ public enum Operations {
   Equals,
   NotEquals,
   Contains,
-  DoesNotContain
+  DoesNotContain,
+  /// <summary>
+  /// Test only whether the property is present, so the clause takes no value from the value list.
+  /// </summary>
+  IS_DEFINED,
+  IS_UNDEFINED
 }

@@ -23,6 +23,8 @@ public interface IModelLinker : IModelLinkerCommon
 
     bool IsInstanceVisible(int instanceID);
 
+    void GatherEntityInstances(int instanceId, HashSet<int> instanceIds);
+
     void Setup();
 
     void Destroy();

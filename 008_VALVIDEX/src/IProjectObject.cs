@@ -58,4 +58,6 @@ public interface IProjectObject : IProjectObjectCommon, ITransformableObject, IH
     void ReGeoLocate(VbVector3d gridOffset, bool eventSourceTransform);
 
     void ApplyGeoData(GeoLocation geoLocation, bool isLocalEvent);
+
+    bool GetImportedGeoData(out GeoLocatorData geoLocatorData);
 }

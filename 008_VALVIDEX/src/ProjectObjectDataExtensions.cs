@@ -24,4 +24,9 @@ public static class ProjectObjectDataExtensions
     public static bool IsCombinedModel(this ProjectObjectData data) => data.IsTrimBim();
 
     public static bool HasMapping(this ProjectObjectData data) => data.ModelMapping != null;
+
+    /// <summary>
+    /// A design (BIM) model is a project model that is neither a resource nor an asset.
+    /// </summary>
+    public static bool IsDesignModel(this ProjectObjectData data) => !data.IsNonProjectObject;
 }

@@ -8,5 +8,9 @@ namespace SensGrid
         public long PrjInsTypeId { get; set; }
         public long? InstruTypeIconId { get; set; }
         public long? InstruTypeModelId { get; set; }
+        /// <summary>
+        /// The name the project shows for the type.
+        /// </summary>
+        public string TypeNameAlias { get; set; }
     }
 }

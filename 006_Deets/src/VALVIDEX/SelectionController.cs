@@ -178,7 +178,7 @@ namespace VALVIDEX
 
             inputView.Title = "Reload BIM Selection?";
             inputView
-                .AddMultiLineTextField()
+                .AddMultiLineTextField( "BIM(s) to reload" )
                 .Set( string.Join( '\n', this.ProjectObjectDataSelection.Select( x => x.ModelFileName ) ) );
 
             inputView.AddButton( "Reload", () =>
@@ -202,7 +202,7 @@ namespace VALVIDEX
         private void OnSelectProjectObject ( IProjectObject projectObject )
         {
             projectObject.OnDestroyed += this.OnProjectObjectDestroyed;
-            projectObject.SubObjectRenderFlags.AddFlag( ( byte )ProjectObjectFlag.Selected );
+            projectObject.SubObjectRenderFlags.AddFlag( SubObjectRenderFlags.Selected );
         }
 
         private void OnProjectObjectDestroyed ( IProjectObject projectObject )
@@ -219,7 +219,7 @@ namespace VALVIDEX
             }
 
             projectObject.OnDestroyed -= this.OnProjectObjectDestroyed;
-            projectObject.SubObjectRenderFlags.RemoveFlag( ( byte )ProjectObjectFlag.Selected );
+            projectObject.SubObjectRenderFlags.RemoveFlag( SubObjectRenderFlags.Selected );
         }
 
         /// <summary>

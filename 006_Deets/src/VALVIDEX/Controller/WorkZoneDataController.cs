@@ -122,7 +122,7 @@ namespace VALVIDEX.Controller
                 task.Name + " Work Zone",
                 color,
                 new HashSet<int> { task.UniqueId },
-                position.From(rotation),
+                VbTransformExtensions.From(position, rotation),
                 GetBottomCorners(size),
                 size.z,
                 size.x,

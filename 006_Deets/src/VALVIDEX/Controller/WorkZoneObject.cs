@@ -63,7 +63,7 @@ namespace VALVIDEX.Controller
                 base.Data = value;
                 ProceduralModel.SetTransform(value.VbTransform);
                 // Only polygons get convex colliders; box and cylinder zones get none.
-                ProceduralPolygonGenerator.ColliderType colliderType = value is PolygonZoneData ? ProceduralPolygonGenerator.ColliderType.Convex : ProceduralPolygonGenerator.ColliderType.None;
+                ProceduralPolygonGenerator.ColliderType colliderType = value is PolygonZoneData ? ProceduralPolygonGenerator.ColliderType.SplitConvex : ProceduralPolygonGenerator.ColliderType.None;
                 ProceduralPolygonGenerator.Generate(ProceduralModel, value, colliderType);
 
                 Color = value.Color.ToColor();

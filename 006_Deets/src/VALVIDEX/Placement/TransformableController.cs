@@ -219,7 +219,7 @@ namespace VALVIDEX.Placement
                     // The ray starts 100 units above the bottom point, so no surface higher than
                     // that can be found.
                     Ray ray = new Ray(bottomPoint + Vector3.up * 100, Vector3.down);
-                    VBRaycastHit terrainHit = SceneRaycaster.RayCast(ray, ignoreLayers: -5, ignore);
+                    VBRaycastHit terrainHit = SceneRaycaster.RayCast(ray, layerMask: -5, ignore);
                     if (!terrainHit.IsValid)
                         return;
             

@@ -15,7 +15,7 @@ namespace VALVIDEX.Utility {
         /// Combines the world-space bounds of all non-null renderers. Returns false and leaves
         /// bounds at default when the list is null, empty or holds only nulls.
         /// </summary>
-        public static bool TryGetBounds(IReadOnlyList<Renderer> renderers, out Bounds bounds) {
+        public static bool TryGetBounds(this IReadOnlyList<Renderer> renderers, out Bounds bounds) {
             bounds = default;
             
             if (renderers.IsNullOrEmpty()) {
