@@ -119,7 +119,7 @@ public class MeasurementsMenuController : SelectableMenuController
             }
         });
 
-        // Unlike the other setters this call does not pass raiseEvent: false.
+        // Unlike the other setters this call passes no second argument.
         Model.Dropdowns.SetContents(typeFilter);
     }
 
