@@ -169,6 +169,7 @@ namespace UnityEngine.Rendering
     }
     [Flags] public enum MeshUpdateFlags { Default = 0, DontValidateIndices = 1, DontResetBoneBounds = 2, DontNotifyMeshUsers = 4, DontRecalculateBounds = 8 }
 
+    public enum ShaderKeywordType { None, UserDefined }
     public struct LocalKeywordSpace { public LocalKeyword FindKeyword(string name) => new LocalKeyword(null, name); }
     public readonly struct GlobalKeyword
     {
@@ -181,6 +182,8 @@ namespace UnityEngine.Rendering
     {
         public readonly string name;
         public LocalKeyword(Shader shader, string name) { this.name = name; }
+        // Keywords in the stand-in all come from the project's own names.
+        public ShaderKeywordType type => ShaderKeywordType.UserDefined;
         public bool isValid => name != null;
         public bool Equals(LocalKeyword o) => name == o.name;
         public override bool Equals(object o) => o is LocalKeyword k && Equals(k);

@@ -13,6 +13,13 @@ namespace UnityEngine
         public static int PropertyToID(string name) { lock (s_Ids) { if (!s_Ids.TryGetValue(name, out var id)) s_Ids[name] = id = s_Ids.Count + 1; return id; } }
         internal static string NameOf(int id) { lock (s_Ids) return s_Ids.FirstOrDefault(kv => kv.Value == id).Key ?? "#" + id; }
         public bool isSupported => true;
+        // The stand-in has no shader source: a shader's properties are those its materials have been given, in the order first set.
+        readonly List<string> m_PropertyNames = new List<string>();
+        readonly List<Rendering.ShaderPropertyType> m_PropertyTypes = new List<Rendering.ShaderPropertyType>();
+        internal void DeclareProperty(string name, Rendering.ShaderPropertyType type) { if (!m_PropertyNames.Contains(name)) { m_PropertyNames.Add(name); m_PropertyTypes.Add(type); } }
+        public int GetPropertyCount() => m_PropertyNames.Count;
+        public string GetPropertyName(int index) => m_PropertyNames[index];
+        public Rendering.ShaderPropertyType GetPropertyType(int index) => m_PropertyTypes[index];
         static readonly HashSet<string> s_Keywords = new HashSet<string>();
         static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
         public static void EnableKeyword(string keyword) => s_Keywords.Add(keyword);
@@ -79,22 +86,22 @@ namespace UnityEngine
         public bool HasTexture(string n) => HasProperty(n) && (n == "_MainTex" || Props[n] is Texture || Props[n] == null);
         public bool HasTexture(int id) => HasTexture(Shader.NameOf(id));
         public bool doubleSidedGI { get; set; }
-        public void SetColor(string n, Color c) => Props[n] = c;
+        public void SetColor(string n, Color c) { Props[n] = c; shader?.DeclareProperty(n, Rendering.ShaderPropertyType.Color); }
         public void SetColor(int id, Color c) => SetColor(Shader.NameOf(id), c);
         public Color GetColor(string n) => Get(n, n == "_Color" ? Color.white : Color.clear);
         public Color GetColor(int id) => GetColor(Shader.NameOf(id));
-        public void SetFloat(string n, float v) => Props[n] = v;
+        public void SetFloat(string n, float v) { Props[n] = v; shader?.DeclareProperty(n, Rendering.ShaderPropertyType.Float); }
         public void SetFloat(int id, float v) => SetFloat(Shader.NameOf(id), v);
         public float GetFloat(string n) => Get(n, 0f);
         public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
-        public void SetInt(string n, int v) => Props[n] = (float)v;
+        public void SetInt(string n, int v) { Props[n] = (float)v; shader?.DeclareProperty(n, Rendering.ShaderPropertyType.Int); }
         public void SetInt(int id, int v) => SetInt(Shader.NameOf(id), v);
         public int GetInt(string n) => (int)Get(n, 0f);
         public int GetInt(int id) => GetInt(Shader.NameOf(id));
         public void SetInteger(string n, int v) => SetInt(n, v);
         public void SetInteger(int id, int v) => SetInt(id, v);
         public int GetInteger(string n) => GetInt(n);
-        public void SetVector(string n, Vector4 v) => Props[n] = v;
+        public void SetVector(string n, Vector4 v) { Props[n] = v; shader?.DeclareProperty(n, Rendering.ShaderPropertyType.Vector); }
         public void SetVector(int id, Vector4 v) => SetVector(Shader.NameOf(id), v);
         public Vector4 GetVector(string n) => Get(n, Vector4.zero);
         public Vector4 GetVector(int id) => GetVector(Shader.NameOf(id));
@@ -135,6 +142,7 @@ namespace UnityEngine.Rendering
         public int indexStart; public int indexCount; public MeshTopology topology;
         public SubMeshDescriptor(int indexStart, int indexCount, MeshTopology topology = MeshTopology.Triangles) { this.indexStart = indexStart; this.indexCount = indexCount; this.topology = topology; }
     }
+    public enum ShaderPropertyType { Color, Vector, Float, Int }
     public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer, BeforeLighting, AfterLighting, BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox, BeforeForwardAlpha, AfterForwardAlpha, BeforeImageEffects, AfterImageEffects, AfterEverything }
     /// <summary>A recorded list of rendering commands; nothing is rendered here, the list only keeps its name.</summary>
     public class CommandBuffer : System.IDisposable
