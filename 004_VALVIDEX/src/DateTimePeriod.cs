@@ -99,6 +99,11 @@ public readonly struct DateTimePeriod : IDateTimePeriod {
     }
 
     /// <summary>
+    /// Clamp a datetime value into this period.
+    /// </summary>
+    public DateTime Clamp(DateTime value) => Clamp(StartDateTime, FinishDateTime, value);
+
+    /// <summary>
     /// Returns a new datetime period giving only the new times that overlap this time period and the passed in time period
     /// </summary>
     /// <param name="bounds">The period to clamp this instance by</param>

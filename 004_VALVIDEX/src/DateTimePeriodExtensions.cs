@@ -46,6 +46,12 @@ public static class DateTimePeriodExtensions
     public static bool DoDatesContain<T>(this T period, DateTime dateTime, bool includeFinish = true) where T : IDateTimePeriod
         => dateTime >= period.StartDateTime && (includeFinish ? dateTime <= period.FinishDateTime : dateTime < period.FinishDateTime);
 
+    /// <summary>
+    /// For a date outside the period, the time between it and the nearer end of the period.
+    /// </summary>
+    public static TimeSpan ShortestTimeSpanToExcludedTime<T>(this T period, DateTime dateTime) where T : IDateTimePeriod
+        => dateTime < period.StartDateTime ? period.StartDateTime - dateTime : dateTime - period.FinishDateTime;
+
     public static bool DoDatesOverlap<T, U>(this T a, U b) where T : IDateTimePeriod where U : IDateTimePeriod
         => a.StartDateTime < b.FinishDateTime && b.StartDateTime < a.FinishDateTime;
 

@@ -29,6 +29,16 @@ public class EventfulValue<T> : IEventfulValue<T>
 	/// </summary>
 	public static implicit operator T(EventfulValue<T> eventfulValue) => eventfulValue.Value;
 
+	/// <summary>
+	/// A value held at the given one: every value set is turned back to it.
+	/// </summary>
+	public static EventfulValue<T> LockedValue(T value)
+	{
+		var locked = new EventfulValue<T>(value);
+		locked.OnValueChanging += (ref T incoming) => incoming = value;
+		return locked;
+	}
+
 	public T Value
 	{
 		get => GetValue();

@@ -337,7 +337,7 @@ public partial class DistributableObjects
                 {
                     AddScatter(ref pathsToScatter, pathObject, scatter);
                 }
-                else if (layout.LayoutType == ProgrammeResource.ResourceLayoutType.Single)
+                else if (layout.LayoutType == ProgrammeResource.ResourceLayoutType.Point)
                 {
                     this.ScatterAtPoint(scatter);
                 }
@@ -424,7 +424,7 @@ public partial class DistributableObjects
             {
                 this.ScatterAlongPath(pathObject, scatter);
             }
-            else if (layout.LayoutType == ProgrammeResource.ResourceLayoutType.Single)
+            else if (layout.LayoutType == ProgrammeResource.ResourceLayoutType.Point)
             {
                 this.ScatterAtPoint(scatter);
             }
@@ -485,9 +485,9 @@ public partial class DistributableObjects
 
         private IShapeObject GetShape(ProgrammeResource.ResourceLayoutType layout, string workZoneGUID)
         {
-            // Returns null for the Single layout, for a missing or unknown zone, and for shapes
+            // Returns null for the Point layout, for a missing or unknown zone, and for shapes
             // that cannot scatter. The callers then fall back to placement around a point.
-            if (layout == ProgrammeResource.ResourceLayoutType.Single 
+            if (layout == ProgrammeResource.ResourceLayoutType.Point 
                 || string.IsNullOrEmpty(workZoneGUID)
                 || !this.ShapeObjectController.TryGetShape(workZoneGUID, out IShapeObject shape)
                 || !shape.SupportsScatter) return null;

@@ -191,7 +191,7 @@ public class PrefabCreateController : IDisposable, IPrefabCreateViewEventReceive
         }
         else
         {
-            name = name.ExtensionlessVersionlessModelName();   
+            using (var modelName = ModelName.Acquire(name)) name = modelName.ExtensionlessVersionless;
         }
         // Appends the first 8 hex characters of a new GUID, e.g. "Tower" becomes "Tower-3f9a1c2b",
         // so default names rarely collide with existing objects.
@@ -354,7 +354,7 @@ public class PrefabCreateController : IDisposable, IPrefabCreateViewEventReceive
 
         var conversionSettings = new SvfConversionRequest()
         {
-            bucketPrefix = ConvertAPI.BucketPrefix,
+            bucketPrefix = LorsaniaCloud.ConvertAPI.BucketPrefix,
             urn = payload.ProjectObjectData.ModelUrn,
             entityIds = data.EntityIds,
         };
@@ -419,15 +419,15 @@ public class PrefabCreateController : IDisposable, IPrefabCreateViewEventReceive
             ModelFileName = displayName,
         };
 
-        ProjectObjectDataController.Create(projectObjectData);
+        ProjectObjectDataController.Create(projectObjectData, null, null);
     }
 
     private void CreatePrefabResource(ProjectObjectData data, Vector3 localPivotPosition, Quaternion localPivotRotation, VbVector3 scale, string displayName, Texture2D thumbnail)
     {
         var definition = PrefabDefinitionsController.Create(data.Transform, scale, data.PivotMode, localPivotPosition.ToVbVector3(), localPivotRotation.ToVbQuaternion(),
             Path.ChangeExtension(data.ModelFileName, ".glb"), data.ModelUrn, data.ModelBucketKey, data.ModelObjectName, data.HasAssetData, data.IsTerrainCutting,
-            s3Url: null, s3Etag: null, displayName, data.GUID,
-            data.EntityIds);
+            dataSourceName: null, resourceTaskAssignmentGuid: null, displayName, data.GUID,
+            data.EntityIds, null, null);
         Logger.IfEnabled?.LogFormat(data.ModelObjectName, "Saving Thumbnail");
         Thumbnails.SaveTexture(definition.GUID, thumbnail);
     }

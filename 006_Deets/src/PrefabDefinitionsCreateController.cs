@@ -4,6 +4,7 @@ using VALVIDEX;
 using VALVIDEX.Api;
 using VALVIDEX.Controller;
 using VALVIDEX.Placement;
+using TELSANIA.Resources;
 
 public class PrefabDefinitionsCreateController : IPrefabDefinitionsCreateController
 {

@@ -57,7 +57,7 @@ public class PrefabResourceDeleteController : DeleteHandler<ResourceData>, IReso
         {
             OnDelete(resources);
             didDelete.value = true;
-        }, autoHide: false, isCancel: false, interactable: true);
+        }, dontHide: true);
         dialog.AddCancelButton();
     }
 

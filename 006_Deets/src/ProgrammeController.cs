@@ -161,7 +161,7 @@ public class ProgrammeController : IProgrammeController, IDisposable
 
         popup.Title = "Remove Programme?";
 
-        popup.AddButton("Remove", ProgrammeDataController.RemoveProgramme, restoreCallback: true);
+        popup.AddButton("Remove", ProgrammeDataController.RemoveProgramme, canAccept: true);
         popup.AddCancelButton("Cancel");
     }
 

@@ -161,7 +161,7 @@ public class ProgrammeExportController : IProgrammeExportController
             _userInputView = IPopupFactory<IUserInputView>.Create();
             _userInputView.Title = "Export Failed";
             _userInputView.AddLabel("Ensure the files aren't opened by another application during export.");
-            _userInputView.AddButton("Retry", () => ExportProgramme(directory), restoreCallback: true);
+            _userInputView.AddButton("Retry", () => ExportProgramme(directory), canAccept: true);
             // Opens the directory through a file URL in the system shell.
             _userInputView.AddButton("Open Folder", () => Application.OpenURL($"file:///{directory}"), true, true, true);
             _userInputView.AddCancelButton("Cancel");
@@ -172,7 +172,7 @@ public class ProgrammeExportController : IProgrammeExportController
         _userInputView = IPopupFactory<IUserInputView>.Create();
         _userInputView.Title = "Export Succeeded";
         _userInputView.AddLabel("The files were exported successfully.");
-        _userInputView.AddButton("Import", () => ImportProgramme(directory), restoreCallback: true);
+        _userInputView.AddButton("Import", () => ImportProgramme(directory), canAccept: true);
         _userInputView.AddButton("Open Folder", () => Application.OpenURL($"file:///{directory}"), true, true, true);
         _userInputView.AddCancelButton("Close");
     }
@@ -214,7 +214,7 @@ public class ProgrammeExportController : IProgrammeExportController
 
         // Import is only clickable when no selected context has errors and at least one has
         // changes.
-        _userInputView.AddButton("Import", exporter.Apply, restoreCallback: true).IsInteractable =
+        _userInputView.AddButton("Import", exporter.Apply, canAccept: true).IsInteractable =
             !exporter.HasErrors && exporter.HasChanges;
 
         _userInputView.AddButton("Open Folder", () => Application.OpenURL($"file:///{directory}"), true, true, true);

@@ -77,7 +77,7 @@ public class ProgrammeResourceDeleteController : DeleteHandler<ProgrammeResource
             ResourceKeyframeEditor.KeyframeModificationCount.Value = 0;
             ProgrammeResourceSelection.Base.Clear();
             didDelete.value = true;
-        }, autoHide: false, isCancel: false, interactable: true);
+        }, dontHide: true);
         dialog.AddCancelButton();
     }
 

@@ -55,8 +55,8 @@ public class ProgrammeStateBlockerView : MonoBehaviour
     {
         // The blocker covers the view in every state except Loaded; None shows the create/load
         // message and Loading shows the loader.
-        RootObject.SetActive(state != Deets.ProgrammeState.Loaded);
-        MessageGroup.SetActive(state == Deets.ProgrammeState.None);
-        LoaderGroup.SetActive(state == Deets.ProgrammeState.Loading);
+        RootObject.SetActive(state != ProgrammeState.Loaded);
+        MessageGroup.SetActive(state == ProgrammeState.None);
+        LoaderGroup.SetActive(state == ProgrammeState.Loading);
     }
 }

@@ -119,7 +119,7 @@ public class ProgrammeViewController : IDisposable
         var operation = parentNode.AreChildNodesExpanded ? HierarchyNodeOperation.Collapse : HierarchyNodeOperation.Expand;
         if (ModifierKeys.Alt)
         {
-            operation |= HierarchyNodeOperation.Recursive;
+            operation |= HierarchyNodeOperation.Recursively;
         }
 
         ProgrammeView.OperateOnNode(_fileRoot, parentNode, operation);

@@ -297,7 +297,7 @@ public class ProjectResourcesMenuController : SelectableMenuController
     {
         // Tags are skipped until the cache is up to date, since a partial cache could miss the
         // archived flag.
-        if (ResourceCache.CurrentState != ResourceCache.State.UpToDate)
+        if (ResourceCache.CurrentState != TELSANIA.Resources.ResourceCache.State.UpToDate)
         {
             return;
         }

@@ -41,6 +41,15 @@ public static class ProxyExtensions
 	}
 
 	/// <summary>
+	/// True only when there is exactly one item and it converts.
+	/// </summary>
+	public static bool TryGetOneProxy<T>(this IReadOnlyList<object> items, out T proxy)
+	{
+		proxy = default;
+		return items.Count == 1 && items[0].TryGetProxy(out proxy);
+	}
+
+	/// <summary>
 	/// True only when there is at least one item and every item converts; the list is never null.
 	/// </summary>
 	public static bool TryConvertAll<T>(this IReadOnlyList<object> items, out List<T> all)

@@ -92,7 +92,7 @@ public class ResourceInstanceDeleteController : DeleteHandler<ResourceInstance>,
             _resourceKeyframeEditor.KeyframeModificationCount.Value = 0;
             _programmeResourceSelection.Base.Clear();
             didDelete.value = true;
-        }, autoHide: false, isCancel: false, interactable: true);
+        }, dontHide: true);
         dialog.AddCancelButton();
     }
 

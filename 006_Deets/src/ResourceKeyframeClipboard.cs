@@ -157,7 +157,7 @@ public class ResourceKeyframeClipboard : IResourceKeyframeClipboard
 		_dialog.AddButton("Paste",
 			() =>
 				ApplyPaste(pastingIntoAssignment),
-				primary: true);
+				canAccept: true);
 
 		_dialog.AddCancelButton("Cancel");
 	}

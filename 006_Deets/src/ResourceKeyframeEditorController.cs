@@ -284,8 +284,8 @@ public class ResourceKeyframeEditorController : IDisposable
     }
 
     /// <summary>
-    /// Starts at Day and raises to any larger Trim found; with no keyframe sets at all it falls
-    /// back to Month.
+    /// Starts at Day and raises to any larger Trim found; with no keyframe sets at all it stays
+    /// at Day.
     /// </summary>
     static DateTimeTrim GetSmallestTrim(List<ResourceKeyFrameObjectInfo> objects)
     {
@@ -305,7 +305,7 @@ public class ResourceKeyframeEditorController : IDisposable
                 min = keyframes.Trim;
         }
 
-        return hadKeyframe ? min : DateTimeTrim.Month;
+        return hadKeyframe ? min : DateTimeTrim.Day;
     }
 
 

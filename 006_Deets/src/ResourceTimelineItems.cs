@@ -491,6 +491,11 @@ public partial class ResourceTimelineItems : EventfulDictionary<ProgrammeResourc
             }
         }
 
+        private void OnTaskEdited(ProgrammeTask task)
+        {
+            RefreshItems();
+        }
+
         private void OnTaskAssignedResources(ProgrammeTask task, HashSet<ResourceTaskAssignment> assignments)
         {
             RefreshItems();

@@ -58,8 +58,8 @@ public class ResourceTimelineRowView : RecyclingListViewItem, IPointerEnterHandl
 
     public void UpdatePreviewDiamond(double previewPosition)
     {
-        // Below assignment level the marker is left in whatever state it already had.
-        if (Feature.Level < ResourceTimelineFeature.AssignmentLevel)
+        // Below Full level the marker is left in whatever state it already had.
+        if (Feature.Level < FeatureLevel.Full)
             return;
 
         // The marker shows only in animation mode and over a bar that is not a mob bar.

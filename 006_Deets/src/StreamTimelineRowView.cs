@@ -133,7 +133,7 @@ public class StreamTimelineRowView : RecyclingListViewItem,
         
         // The event list is swapped only when the filtered contents differ, so an unchanged set
         // keeps its subscription.
-        if (!CollectionExtensions.ContentsAreEqual(Events, filteredEvents))
+        if (!CollectionExtensions.ContentsAreEqual(Events?.ToArray(), filteredEvents.ToArray()))
         {
             if (Events is not null)
                 Events.OnCollectionModified -= UpdateKeyframes;

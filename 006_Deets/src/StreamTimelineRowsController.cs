@@ -80,7 +80,7 @@ public class StreamTimelineRowsController : IDisposable
 
         // If SetContents reports no change, the modified event is raised anyway so listeners see
         // refreshed bar data.
-        if (!StreamTimelineRows.AllRows.SetContents(sortedRows, reorderOnly: true))
+        if (!StreamTimelineRows.AllRows.SetContents(sortedRows, inOrder: true))
         {
             StreamTimelineRows.AllRows.InvokeCollectionModified();
         }

@@ -83,7 +83,7 @@ public class TimelineBarMaskableGraphic : MaskableGraphic
     /// <summary>
     /// Clears the previous bars. Nothing is redrawn until EndAddBars marks the mesh dirty.
     /// </summary>
-    public void BeginAddBars(bool isEditing, float pixelTolerance)
+    public void BeginAddBars(bool isEditing = false, float pixelTolerance = 0)
     {
         _isEditing = isEditing;
         _pixelTolerance = pixelTolerance;

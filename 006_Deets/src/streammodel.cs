@@ -74,7 +74,7 @@ public class StreamModel : MonoBehaviour, ISceneSelectable, IHasMesh
     {
         // Re-parents under the high-precision hierarchy without moving the object, then attaches
         // the geographic location components.
-        transform.SetHPParent(recalculatePosition: false);
+        transform.SetHPParent(worldPositionStays: false);
         _hpTransform = gameObject.GetOrAddComponent<HPTransform>();
         _location = gameObject.GetOrAddComponent<ArcGISLocationComponent>();
         _location.SurfacePlacementMode = ArcGISSurfacePlacementMode.DrapeRecalculateGeographic;

@@ -57,7 +57,9 @@ public class StreamModels : IStreamModels
             {
                 return;
             }
-            UnityEngine.Object.Destroy(StreamModels.Models.RemoveAtGet(index).gameObject);
+            var model = StreamModels.Models[index];
+            StreamModels.Models.RemoveAt(index);
+            UnityEngine.Object.Destroy(model.gameObject);
         }
 
         private void CreateItemModel(StreamObject streamObject)

@@ -1119,7 +1119,7 @@ public static class Extensions
     /// </summary>
     /// <param name="file"></param>
     /// <returns></returns>
-    public static string ValidateFile(string file)
+    public static string ValidateFile(this string file)
     {
         // Each invalid character becomes "_". "a::b" becomes "a__b", and which characters count
         // depends on the platform.
@@ -1133,7 +1133,7 @@ public static class Extensions
     /// <param name="directory"></param>
     /// <param name="createDirectory"></param>
     /// <returns></returns>
-    public static string ValidateDirectory(string directory, bool createDirectory = true)
+    public static string ValidateDirectory(this string directory, bool createDirectory = true)
     {
         // Invalid path characters exclude separators, so the folder structure is kept.
         // CreateDirectory does nothing if the folder exists.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class InputFieldUtility
+public static class InputFieldUtility
 {
   /// <summary>
   /// Rejects null, empty, and strings made only of '-' and '.' characters, such as "-" or "-.",
@@ -25,7 +25,7 @@ public class InputFieldUtility
   /// <summary>
   /// Unparseable input fails, so an empty field never passes even with a negative threshold.
   /// </summary>
-  public static bool IsGreaterThanOrEqualToFloat(string input, float threshold)
+  public static bool IsGreaterThanOrEqualToFloat(this string input, float threshold)
   {
     return float.TryParse(input, out var result)
       && result >= threshold;
@@ -40,7 +40,7 @@ public class InputFieldUtility
   /// <summary>
   /// Decimal text such as "2.5" fails int.TryParse and is rejected.
   /// </summary>
-  public static bool IsGreaterThanOrEqualToInt(string input, int threshold)
+  public static bool IsGreaterThanOrEqualToInt(this string input, int threshold)
   {
     return int.TryParse(input, out var result)
       && result >= threshold;

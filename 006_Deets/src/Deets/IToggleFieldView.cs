@@ -10,6 +10,6 @@ namespace Deets
         /// Within a Unity ToggleGroup, at most one toggle can be on at a time.
         /// </summary>
         ToggleGroup Group { get; set; }
-        IToggleFieldView Set(bool isOn, Action<bool> onValueChanged);
+        IToggleFieldView Set(bool isOn, Action<bool> onValueChanged = null);
     }
 }

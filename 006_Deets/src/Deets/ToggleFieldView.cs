@@ -109,7 +109,7 @@ namespace Deets
         /// Each call adds another handler and none is ever removed, so calling Set again on the
         /// same view stacks callbacks.
         /// </summary>
-        public IToggleFieldView Set(bool isOn, Action<bool> onValueChanged)
+        public IToggleFieldView Set(bool isOn, Action<bool> onValueChanged = null)
         {
             Value = isOn;
             if (onValueChanged != null)

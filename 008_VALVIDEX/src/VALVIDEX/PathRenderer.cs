@@ -66,7 +66,7 @@ namespace VALVIDEX
                 enabled = false;
         }
 
-        public void OnPathChanged(PathData? path, bool dampenCurve)
+        public void OnPathChanged(PathData? path, bool dampenCurve = false)
         {
             Path = path;
             DampenCurve = dampenCurve;

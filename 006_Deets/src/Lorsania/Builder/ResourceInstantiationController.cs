@@ -174,7 +174,7 @@ namespace Lorsania.Builder
 				Logger.IfEnabled?.LogFormat(resource, $"Assigning to task: {task}");
 
 				// Add to programme task
-				ProgrammeDataController.TaskAppendResource(task, programmeResource, out assignmentGUID, workZoneGUID: workZoneGUID);
+				ProgrammeDataController.TaskAppendResource(task, programmeResource, out assignmentGUID, workZoneGuid: workZoneGUID);
 				return;
 			}
 

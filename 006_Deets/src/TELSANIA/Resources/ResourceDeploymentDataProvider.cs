@@ -165,7 +165,7 @@ namespace TELSANIA.Resources
                     startDate = TaskStartDate;
                     finishDate = TaskFinishDate;
                     break;
-                case ProgrammeResource.ResourceDateMode.Project:
+                case ProgrammeResource.ResourceDateMode.Programme:
                     isCustom = false;
                     startDate = ProgrammeStartDate;
                     finishDate = ProgrammeFinishDate;
@@ -250,14 +250,14 @@ namespace TELSANIA.Resources
         }
 
         /// <summary>
-        /// Padding and amount can be edited only for the custom layout type.
+        /// Padding and amount can be edited only for the gridded layout type.
         /// </summary>
         public void SetLayout(ProgrammeResource.ResourceLayoutType value)
         {
             _data.LayoutType.SelectedIndex.OnValueChangedTo -= OnLayoutTypeChangedTo;
             _data.LayoutType.SelectedIndex.Value = (int)value;
             _data.LayoutType.SelectedIndex.OnValueChangedTo += OnLayoutTypeChangedTo;
-            var isCustom = value == ProgrammeResource.ResourceLayoutType.Custom;
+            var isCustom = value == ProgrammeResource.ResourceLayoutType.Gridded;
             _data.SidePadding.DataIsInteractable.Value = isCustom;
             _data.ForwardPadding.DataIsInteractable.Value = isCustom;
             _data.Amount.DataIsInteractable.Value = isCustom;
@@ -320,7 +320,7 @@ namespace TELSANIA.Resources
             {
                 Assignments.RemoveResource(_resource);
                 Selection.Clear();
-            }, colors: false, raycast: false, cleanUp: true);
+            });
             // Cancelling refreshes the view, restoring the fields the user had edited.
             inputView.AddCancelButton("Cancel", UpdateView);
         }
@@ -432,10 +432,10 @@ namespace TELSANIA.Resources
             var index = _data.WorkZone.Value.SelectedIndex.Value;
             var currentZone = index >= 0 ? CurrentTaskShapes[index] : null;
             var isPath = currentZone is PathData;
-            // A stored along-path layout whose zone is not a path becomes custom. Note the test
+            // A stored traverse layout whose zone is not a path becomes gridded. Note the test
             // reads the old layout type, not the dropdown value.
-            layout.LayoutType = (layout.LayoutType == ProgrammeResource.ResourceLayoutType.AlongPath) & !isPath
-                ? (ProgrammeResource.ResourceLayoutType.Custom)
+            layout.LayoutType = (layout.LayoutType == ProgrammeResource.ResourceLayoutType.Traverse) & !isPath
+                ? (ProgrammeResource.ResourceLayoutType.Gridded)
                 : (ProgrammeResource.ResourceLayoutType)_data.LayoutType.SelectedIndex.Value;
 
             if (_data.SidePadding.Text.Value.TryGetValue(out var padXStr) &&

@@ -201,7 +201,7 @@ namespace TELSANIA.Resources
                 ObjectPool.Release(values);
                 ResourceKeyframeEditor.KeyframeModificationCount.Value++;
             };
-            DropdownData = new DropdownFieldData(currentIndex, stateNames, label: "Custom");
+            DropdownData = new DropdownFieldData(currentIndex, stateNames, placeholder: "Custom");
             DropdownData.SelectedIndex.OnValueChangedTo += DropdownAction;
             keyframeData.State = DropdownData;
         }

@@ -181,9 +181,9 @@ namespace TELSANIA.Resources
             double z = value.z;
             int decimals = 5;
             // Without a valid mount the fields read 0 whatever the stored offset is.
-            Position.Value.SetValues(new NamedNumber("X", _hasValidMount ? value.x : 0f, newX => ApplyPosition(newX, y, z), decimalPlaces: decimals),
-                new NamedNumber("Y", _hasValidMount ? value.y : 0f, newY => ApplyPosition(x, newY, z), decimalPlaces: decimals),
-                new NamedNumber("Z", _hasValidMount ? value.z : 0f, newZ => ApplyPosition(x, y, newZ), decimalPlaces: decimals));
+            Position.Value.SetValues(new NamedNumber("X", _hasValidMount ? value.x : 0f, newX => ApplyPosition(newX, y, z), unitsDecimalPlaces: decimals),
+                new NamedNumber("Y", _hasValidMount ? value.y : 0f, newY => ApplyPosition(x, newY, z), unitsDecimalPlaces: decimals),
+                new NamedNumber("Z", _hasValidMount ? value.z : 0f, newZ => ApplyPosition(x, y, newZ), unitsDecimalPlaces: decimals));
             Position.InvokeOnValueChanged();
         }
     
@@ -276,11 +276,9 @@ namespace TELSANIA.Resources
             // on the next rebuild.
             LocalisationUnits.Options option = LocalisationPrefs.Units.Value;
 
-            if (option == LocalisationUnits.Options.square_meters ||
-                option == LocalisationUnits.Options.square_feet ||
-                option == LocalisationUnits.Options.acres)
+            if (option != LocalisationUnits.Options.Metric)
             {
-                // These unit options switch only the distance label to feet; the value is
+                // Units other than metric switch only the distance label to feet; the value is
                 // converted by the provider.
                 return GetFieldsImperial();
             }

@@ -3,6 +3,7 @@ using Deets;
 using UnityEngine;
 using UnityEngine.UI;
 using LocalisationUnits;
+using VALVIDEX;
 
 namespace TELSANIA.Resources
 {

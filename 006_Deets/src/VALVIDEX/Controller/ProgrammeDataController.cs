@@ -237,7 +237,7 @@ namespace VALVIDEX.Controller
             assignmentGuid = Guid.NewGuid().ToString();
 
             // The instance count is taken from resource.Allocation.Count at the time of the call.
-            assignmentData.Assignments.Add(new ProgrammeTaskAssignResourcesData.Assignment(resource.UniqueId, assignmentGuid, resource.Allocation.Count, ResourceGrowthType.None, workZoneGuid));
+            assignmentData.Assignments.Add(new ProgrammeTaskAssignResourcesData.Assignment(resource.UniqueId, assignmentGuid, resource.Allocation.Count, ResourceGrowthType.Constant, workZoneGuid));
 
             SendEventWithUndo(assignmentData, originalAssignmentData);
 
@@ -503,12 +503,12 @@ namespace VALVIDEX.Controller
                 else
                 {
                     //= Calculate a scale-factor of the existing timeperiod between child tasks
-                    double startOffset = parentOldStartDate.InverseLerp(parentOldFinishDate, oldStartDate);
-                    startDate = newStartDate.Lerp(newEndDate, startOffset);
+                    double startOffset = DateTimePeriod.InverseLerp(parentOldStartDate, parentOldFinishDate, oldStartDate);
+                    startDate = DateTimePeriod.Lerp(newStartDate, newEndDate, startOffset);
                     DateTimeTrimExtensions.TrimDate(DateTimeTrim.Second, ref startDate);
 
-                    double endOffset = parentOldStartDate.InverseLerp(parentOldFinishDate, oldFinishDate);
-                    finishDate = newStartDate.Lerp(newEndDate, endOffset);
+                    double endOffset = DateTimePeriod.InverseLerp(parentOldStartDate, parentOldFinishDate, oldFinishDate);
+                    finishDate = DateTimePeriod.Lerp(newStartDate, newEndDate, endOffset);
                     DateTimeTrimExtensions.TrimDate(DateTimeTrim.Second, ref finishDate);
                 }
 

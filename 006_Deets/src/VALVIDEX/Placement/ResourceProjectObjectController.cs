@@ -184,7 +184,7 @@ namespace VALVIDEX.Placement
             {
                 var undoData = new ProjectObjectTransformData(oldTransform);
                 UndoRedo.RegisterEvent(result, undoData, undoRedoGroup);
-            });
+            }, null);
 
             return true;
         }
