@@ -56,7 +56,7 @@ public static class MaterialExportImport
 
 			// Only the first renderer's shared material is used; a file with no renderer counts as
 			// a failed import.
-			var renderer = gltfObject.GetComponentInChildren<Renderer>();
+			var renderer = gltfObject.GetComponentInChildren<Renderer>(true);
 			if (renderer == null)
 			{
 				UnityEngine.Object.DestroyImmediate(gltfObject);
