@@ -53,6 +53,8 @@ public class ProjectSceneViewsTests
 
         labels.RemoveLabel(marker);
         Assert.False(labels.enabled);
+        UnityEngine.Object.DestroyImmediate(view.gameObject);
+        UnityEngine.Object.DestroyImmediate(labels.gameObject);
     }
 
     [Fact]
@@ -91,9 +93,9 @@ public class ProjectSceneViewsTests
         int quits = 0;
         Func<bool> veto = () => { quits++; return false; };
         Application.wantsToQuit += veto;
+        var views = new GameObject("menu");
         try
         {
-            var views = new GameObject("menu");
             views.SetActive(false);
             var errorView = views.AddComponent<ConnectionErrorView>();
             var exitView = views.AddComponent<ProjectMenuExitView>();
@@ -116,6 +118,7 @@ public class ProjectSceneViewsTests
         {
             Application.wantsToQuit -= veto;
             ContainerInjector.RemoveContainer(container);
+            UnityEngine.Object.DestroyImmediate(views);
         }
     }
 }
