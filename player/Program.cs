@@ -1,6 +1,6 @@
 // The start: plays Unity's part for the app. It runs the app assembly's [RuntimeInitializeOnLoadMethod]
-// methods in Unity's order, starts the backend stand-in (BackendServer) and points the program at it, loads
-// the first scene (when one is registered under the name given) and runs the frame loop, reading typed
+// methods in Unity's order, starts the backend stand-in (BackendServer) and points the program at it, builds
+// the project context and registers the scenes (Scenes), loads the login menu (or the scene named) and runs the frame loop, reading typed
 // commands from standard input between frames (see Commands).
 using System;
 using System.Collections.Concurrent;
@@ -23,8 +23,9 @@ namespace Player
             var app = typeof(PointerManager).Assembly;
             RunInitializers(app, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
-            string scene = args.FirstOrDefault();
-            if (scene != null) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+            Scenes.BuildProjectContext();
+            Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(args.FirstOrDefault() ?? IScenes.LoginMenu);
             HeadlessPlayer.Frame();
             RunInitializers(app, RuntimeInitializeLoadType.AfterSceneLoad);
 

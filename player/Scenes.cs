@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Player
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>The project context as its prefab holds it: GlobalInstallerPC with the PC asset references, the
         /// inbuilt models and the project scene installer source (the Pro edition's).</summary>
