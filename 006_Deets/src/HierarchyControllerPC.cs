@@ -440,8 +440,8 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
     /// </summary>
     protected override HashSet<HierarchyParentNode> GetFilteredRoots()
     {
-        // A new set each call, so callers may change it. Being a HashSet, it does not carry root
-        // order; callers that need order must not rely on it.
+        // A new set each call, so callers may change it. Filled from OrderedRoots and only removed
+        // from, it enumerates in root order, which ApplyFilters shows.
         var items = new HashSet<HierarchyParentNode>();
         if (OrderedRoots.Count > 0)
         {

@@ -254,7 +254,7 @@ public abstract class HierarchyController : IDisposable
 
     protected void ApplyFilters()
     {
-        SceneHierarchy.Items.SetContents(GetFilteredRoots());
+        SceneHierarchy.Items.SetContents(GetFilteredRoots(), true);
     }
 
     protected virtual HashSet<HierarchyParentNode> GetFilteredRoots()
