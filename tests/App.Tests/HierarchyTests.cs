@@ -181,6 +181,9 @@ public class HierarchyTests
             scene.Load(tower);
             scene.Load(hut);
             Assert.Equal(new[] { "Site hut.fbx", "Tower.trb", "Crane.fbx" }, Names(scene.View));
+            var order = scene.Get<IHierarchyPreferences>().HierarchyOrder;
+            order.Value.Remove(projectGuid);
+            order.ForceSetValue(order.Value);
         }
         UnityEngine.Object.DestroyImmediate(trimBim.gameObject);
     }
