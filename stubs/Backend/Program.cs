@@ -1,7 +1,7 @@
 // Stand-in for the app's backend (config, tenants, events with their SignalR hub, cloud files, object
 // storage, conversions, automations) and for the outside services the program calls (sign-in, Forge
 // and BIM 360, SensGrid, CRS look-up, the map key service, analytics). It binds 127.0.0.1 on the port
-// given as first argument (0 or none: any free port) and prints "Now listening on: URL". It keeps what
+// given as last number argument (0 or none: any free port) and prints "Now listening on: URL". It keeps what
 // it is sent (Store.cs; --DataDir=folder keeps it on disk) and answers from that. Conversions,
 // automations, CRS, SensGrid, Forge and analytics are plain stand-ins: they accept the call and answer
 // with what was stored for that route (a PUT to the same path stores an answer) or an empty but
@@ -29,7 +29,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
-var port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 0;
+var port = args.Select(a => int.TryParse(a, out var n) ? n : 0).LastOrDefault(n => n != 0);
 var builder = WebApplication.CreateBuilder(args.Where(a => !int.TryParse(a, out _)).ToArray());
 builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
