@@ -30,6 +30,7 @@ public class LiveEventsTests : IDisposable
     // One redirect listener for the run, as a program has one (it keeps its port; no code comes to it here).
     static readonly OAuthServerHttpListener s_Listener = new OAuthServerHttpListener();
 
+    sealed record Destroyer(GameObject Go) : IDisposable { public void Dispose() => Object.DestroyImmediate(Go); }
     class NoAnalytics : IUserpilotAPI { public void Identify(string accessToken) { } public void Track(string accessToken, string eventName, Dictionary<string, object> metadata) { } }
 
     /// <summary>The test's token endpoint: a refresh gets an unsigned token with the email and a licence.</summary>
@@ -79,6 +80,7 @@ public class LiveEventsTests : IDisposable
         public Instance(LiveEventsTests test, LicensedTokens tokens)
         {
             Runner = new GameObject("Program").AddComponent<CoroutineRunner>();
+            test.m_Disposables.Add(new Destroyer(Runner.gameObject));
             var regions = new Regions();
             regions.RegionName.Value = "";
             var offline = new OfflineMode();
@@ -119,7 +121,6 @@ public class LiveEventsTests : IDisposable
     {
         HeadlessPlayer.Init();
         IEventService.LogEvents = LocalPrefs.Bool.Get("LogEvents", false);
-        Features.Application.Level = FeatureLevel.Full;
         m_Backend = BackendServer.Start("--DataDir=" + m_Data);
         m_Backend.Use();
     }
@@ -128,7 +129,8 @@ public class LiveEventsTests : IDisposable
     {
         m_Backend.Dispose();
         foreach (var d in m_Disposables) d.Dispose();
-        foreach (var runner in Object.FindObjectsOfType<CoroutineRunner>(true)) Object.DestroyImmediate(runner.gameObject);
+        LocalPrefs.String.Get("aadTokenStore").DeleteStoredValue();
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId").DeleteStoredValue();
         if (Directory.Exists(m_Data)) Directory.Delete(m_Data, true);
     }
 
