@@ -157,7 +157,28 @@ public class LiveEventsTests : IDisposable
 
         Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
         Assert.Equal("North", a.ViewStates.ViewStates[guid].Name);
-        Assert.True(b.ViewStates.ViewStates.ContainsKey(guid));
+        Assert.True(HeadlessPlayer.RunUntil(() => b.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
+    }
+
+    [Fact]
+    public void APullEventBringsAnEventTheHubDidNotPush()
+    {
+        var (a, b) = TwoPrograms();
+        using var saucy = new Lorsania.SaucyDataController(a.EventSourcing.CurrentApi);
+        var api = b.EventSourcing.CurrentApi;
+        var guid = Guid.NewGuid().ToString();
+        Assert.True(api.TryPrepareEvent(guid, new ViewStateCreateData { Name = "Quiet" }, out var quiet));
+        quiet.MuteSignalR = true;
+        ulong id = 0;
+        api.SendEvent(quiet, e => id = e.Id, null);
+        Assert.True(HeadlessPlayer.RunUntil(() => id != 0, 500, 10));
+        HeadlessPlayer.Frames(20);
+        Assert.False(a.ViewStates.ViewStates.ContainsKey(guid));
+
+        api.SendEvent(guid, new PullEventData(id), null, null);
+
+        Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
+        Assert.Equal("Quiet", a.ViewStates.ViewStates[guid].Name);
     }
 
     /// <summary>The project scene's popup factory with its prefab: a UserInputView whose field list holds a multi-line text field.</summary>
