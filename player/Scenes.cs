@@ -14,7 +14,8 @@ namespace Player
     public static partial class Scenes
     {
         /// <summary>The project context as its prefab holds it: GlobalInstallerPC with the PC asset references, the
-        /// inbuilt models and the project scene installer source (the Pro edition's).</summary>
+        /// inbuilt models and the project scene installer source (the Pro edition's); the project loading screen, which
+        /// outlives the scenes it is shown between.</summary>
         public static ProjectContext BuildProjectContext()
         {
             var go = new GameObject(nameof(ProjectContext));
@@ -24,6 +25,7 @@ namespace Player
             Set(installer, "_assetReferences", Asset<AssetReferencesPC>());
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
+            View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
             go.SetActive(true);
             return context;
         }
@@ -32,6 +34,7 @@ namespace Player
         public static void Register()
         {
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.LoginMenu, _ => LoginMenu());
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectMenu, _ => ProjectMenu());
         }
 
         /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>
@@ -39,7 +42,9 @@ namespace Player
         {
             var (context, canvas) = Scene<LoginMenuSceneInstallerPC>();
             View<LoginView>(canvas, "LoginView");
-            View<UserInputViewFactory>(canvas, "Popups");
+            var popups = View<UserInputViewFactory>(canvas, "Popups");
+            SetProperty(popups, "Prefab", UserInputViewPrefab());
+            SetProperty(popups, "ContentRoot", popups.transform);
             return Wake(context, canvas);
         }
 
@@ -65,6 +70,7 @@ namespace Player
 
         static SceneContext Wake(SceneContext context, params GameObject[] roots)
         {
+            foreach (var root in roots) Placeholders.FillHierarchy(root);
             context.gameObject.SetActive(true);
             foreach (var root in roots) root.SetActive(true);
             return context;
@@ -76,9 +82,17 @@ namespace Player
         {
             var asset = ScriptableObject.CreateInstance<T>();
             asset.name = typeof(T).Name;
-            for (var t = typeof(T); t != typeof(ScriptableObject); t = t.BaseType)
+            FillAsset(asset);
+            return asset;
+        }
+
+        /// <summary>Gives each unset object field a blank asset, here and in the app's plain objects it holds (a theme's sheets).</summary>
+        static void FillAsset(object asset)
+        {
+            for (var t = asset.GetType(); t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    if (f.FieldType.Assembly == typeof(GlobalInstallerPC).Assembly && f.FieldType.IsClass && !typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(asset) is { } held) FillAsset(held);
                     if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract || f.GetValue(asset) is Object o && o != null) continue;
                     var name = f.Name.TrimStart('<').Split('>')[0];
                     Object value = f.FieldType == typeof(GameObject) ? PrefabAsset.Create(name)
@@ -87,7 +101,6 @@ namespace Player
                         : f.FieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? (Object)Activator.CreateInstance(f.FieldType, true) : null;
                     if (value != null) { value.name = name; f.SetValue(asset, value); }
                 }
-            return asset;
         }
 
         /// <summary>Sets a serialized field, as the scene file does.</summary>

@@ -29,7 +29,10 @@ public class CRSLookupController : ICRSLookupController
     private ICRSLookup _lookup;
     private readonly List<CRSItemData> _regionItems = new List<CRSItemData>();
 
-    public CRSLookupController(ICRSApi crsApi, ICoroutineRunner coroutines)
+    /// <summary>
+    /// The project menu binds no coroutine runner of its own, so the look-up runs on the global one.
+    /// </summary>
+    public CRSLookupController(ICRSApi crsApi, IGlobalCoroutineRunner coroutines)
     {
         CRSApi = crsApi;
         Coroutines = coroutines;

@@ -76,7 +76,58 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
 
     KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Menu;
 
-    KeyCode[] IKeyInputHandler.KeysHandled { get; }
+    KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.LeftShift, KeyCode.RightShift, KeyCode.LeftControl, KeyCode.RightControl };
+
+    public ProjectMenuControllerPC(ITenantSettings tenantSettings, IMainToken mainToken, IAdminMode adminMode, IEventSourcingApiResolver eventSourcingApiResolver,
+        IProjectUsersView projectUsersView, IProjectControllerPC projectController, IProjectDataController projectDataController, IProjectMenuView projectMenuView,
+        IProjectMenuLoadingPanel loadingPanel, IProjectLoadingScreenView projectLoadingScreenView, IProjectLocationMapController locationMapController,
+        IProjectLocationMapPC locationMap, IProjectUsersUtilities projectUsersUtilities, ICurrentProjectUserPermissions currentProjectUserPermissions,
+        INamedResources namedResources, IAddProjectUserField addUserField, IFolderLocationPopup folderLocationPopup, IKeyInputManager keyInputManager,
+        ISafeMode safeMode, ICRSLookupController crsLookupController)
+    {
+        (TenantSettings, MainToken, AdminMode, EventSourcingApiResolver, ProjectUsersView, ProjectController, ProjectDataController, ProjectMenuView) =
+            (tenantSettings, mainToken, adminMode, eventSourcingApiResolver, projectUsersView, projectController, projectDataController, projectMenuView);
+        (LoadingPanel, ProjectLoadingScreenView, LocationMapController, LocationMap, ProjectUsersUtilities, CurrentProjectUserPermissions, NamedResources) =
+            (loadingPanel, projectLoadingScreenView, locationMapController, locationMap, projectUsersUtilities, currentProjectUserPermissions, namedResources);
+        (AddUserField, FolderLocationPopup, KeyInputManager, SafeMode, CRSLookupController) = (addUserField, folderLocationPopup, keyInputManager, safeMode, crsLookupController);
+        CurrentUserEmail = MainToken.GetUserId();
+        ListedProjectData = new List<ProjectData>();
+        _pendingToDeleteProjectData = new List<ProjectData>();
+
+        TenantSettings.CurrentTenant.OnValueChanged += HandleTenantChanged;
+        ProjectMenuView.OnAcceptButtonClicked += OnCreateProject;
+        ProjectMenuView.OnRenameButtonClicked += OnRenameProject;
+        ProjectMenuView.OnCloneButtonClicked += OnCloneProject;
+        ProjectMenuView.OnAddressChanged += OnAddressChanged;
+        ProjectMenuView.OnLocationChanged += OnLocationChanged;
+        ProjectMenuView.OnLogoClicked += OnVALVIDEXLogoClicked;
+        ProjectMenuView.OnCreateProjectPanelStateChanged += OnCreateProjectPanelStateChanged;
+        ProjectMenuView.OnTextFilterSet += OnTextFilter;
+        ProjectMenuView.OnDeletedFiltedToggled += OnDeletedFilterToggled;
+        ProjectMenuView.OnAZFilterToggled += OnAZFilterToggled;
+        ProjectMenuView.OnLastAccessedFilterToggled += OnLastAccessedFilterToggled;
+        ProjectMenuView.OnLoadProject += OnLoadProjectClicked;
+        ProjectMenuView.OnDeleteProject += OnRemoveProject;
+        ProjectMenuView.OnCRSLookupClicked += HandleCRSLookupClicked;
+        ProjectMenuView.OnLookupCRSCodeChanged += HandleLookupCRSCodeChanged;
+        ProjectMenuView.OnClearCRS += HandleOffsetManuallyChanged;
+        ProjectMenuView.GetCRSCode += GetCRSCode;
+        ProjectMenuView.OnSelectAllArchivedClicked += HandleSelectAllArchivedClicked;
+        ProjectMenuView.OnDeselectAllArchivedClicked += HandleDeselectAllArchivedClicked;
+        ProjectMenuView.OnRestoreAllArchivedClicked += HandleRestoreArchivedClicked;
+        ProjectMenuView.OnDeleteAllArchivedClicked += HandleDeleteArchivedClicked;
+        ProjectDataController.OnProjectCreated += RefreshProjects;
+        ProjectDataController.OnProjectUpdated += RefreshProjects;
+        ProjectDataController.OnProjectRemoved += RefreshProjects;
+        ProjectDataController.OnProjectUsers += RefreshProjects;
+        ProjectController.OnTenantsLoaded += OnTenantsLoaded;
+        ProjectController.OnConnecting += OnConnecting;
+        ProjectController.OnConnected += OnConnected;
+        ProjectController.OnCloneFailed += ClearClonedProject;
+        ProjectUsersUtilities.OnUsersAdded += AddProjectUsers;
+        SetProjectViewDropdown();
+        KeyInputManager.AddHandler(this);
+    }
 
     /// <summary>
     /// Every handler subscribed to these views and controllers is removed here, along with the key

@@ -2,11 +2,12 @@ using UnityEngine;
 
 /// <summary>
 /// Follows the hovered tooltip and shows it in the user input panel once the pointer has rested
-/// on it for ShowDelay seconds; leaving or clicking the element hides it again.
+/// on it for ShowDelay seconds; leaving or clicking the element hides it again. The panel is bound
+/// in the project scene only; the project menu binds this view without one.
 /// </summary>
 public class TooltipSystemView : MonoBehaviour, ITooltipSystemView
 {
-	[Inject]
+	[InjectOptional]
 	public readonly ITooltipUserInputPanel Panel;
 
 	public float ShowDelay = 0.5f;
@@ -30,7 +31,7 @@ public class TooltipSystemView : MonoBehaviour, ITooltipSystemView
 		if (!_shown && Time.unscaledTime - _trackedSince >= ShowDelay && !string.IsNullOrEmpty(hoverTooltip.Text))
 		{
 			_shown = true;
-			Panel.Show(hoverTooltip, mousePos);
+			Panel?.Show(hoverTooltip, mousePos);
 		}
 	}
 
@@ -43,8 +44,8 @@ public class TooltipSystemView : MonoBehaviour, ITooltipSystemView
 			return;
 
 		_tracked = null;
-		if (_shown && !Panel.Editing)
-			Panel.Hide();
+		if (_shown && Panel?.Editing != true)
+			Panel?.Hide();
 		_shown = false;
 	}
 
@@ -52,7 +53,7 @@ public class TooltipSystemView : MonoBehaviour, ITooltipSystemView
 	{
 		_tracked = null;
 		_shown = false;
-		Panel.Hide();
+		Panel?.Hide();
 	}
 
 	/// <summary>
@@ -61,6 +62,6 @@ public class TooltipSystemView : MonoBehaviour, ITooltipSystemView
 	public void RefreshTooltipPanel()
 	{
 		if (_shown && _tracked != null)
-			Panel.Show(_tracked, _mousePos);
+			Panel?.Show(_tracked, _mousePos);
 	}
 }

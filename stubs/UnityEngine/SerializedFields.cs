@@ -108,6 +108,13 @@ namespace UnityEngine
             return n.Contains("prefab") || n.Contains("template");
         }
 
+        /// <summary>Stand-in only: fills the unset fields of every script in the hierarchy now, as a scene file holds them
+        /// before any of its scripts wakes (so a script that wakes first, e.g. the scene context, finds the others set).</summary>
+        public static void FillHierarchy(GameObject root)
+        {
+            foreach (var mb in root.GetComponentsInChildren<MonoBehaviour>(true)) Fill(mb);
+        }
+
         internal static void Fill(MonoBehaviour mb)
         {
             var type = mb.GetType();
@@ -119,8 +126,12 @@ namespace UnityEngine
             {
                 foreach (var f in SerializedFields.Of(type))
                 {
+                    // A plain serialized object the script holds (e.g. an error message's text and box) gets its parts too.
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType.IsClass && f.FieldType != typeof(string) && !typeof(IEnumerable).IsAssignableFrom(f.FieldType) && f.GetValue(mb) is { } held)
+                        foreach (var g in SerializedFields.Of(held.GetType()))
+                            if (typeof(Object).IsAssignableFrom(g.FieldType) && !(g.GetValue(held) is Object o && o != null) && Make(g.FieldType, FieldName(f.Name) + FieldName(g.Name), mb) is { } part) g.SetValue(held, part);
                     if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                    if (f.GetValue(mb) is Object cur && cur != null) continue;
+                    if (f.GetValue(mb) is Object cur && cur != null || PlaceholderFill.IsLeftUnset(f, FieldName(f.Name))) continue;
                     var v = Make(f.FieldType, FieldName(f.Name), mb);
                     if (v != null) f.SetValue(mb, v);
                 }
@@ -158,7 +169,8 @@ namespace UnityEngine
                 if (t == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(t)) return t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : go.transform;
                 var c = go.AddComponent(t);
-                if (c is IPlaceholderParts parts) parts.MakePlaceholderParts();
+                // The components it requires (e.g. a list's scroll rect) get their parts too.
+                foreach (var parts in go.GetComponents<Component>().OfType<IPlaceholderParts>()) parts.MakePlaceholderParts();
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(t)) { var so = ScriptableObject.CreateInstance(t); so.name = fieldName; return so; }

@@ -148,11 +148,10 @@ namespace Zenject
                 throw new InvalidOperationException($"Circular dependency while building '{binding.ConcreteType}'");
             }
             try {
-                var instance = binding.Factory != null ? binding.Factory(this) : Instantiate(binding.ConcreteType);
-                if (binding.Single) {
-                    binding.Instance = instance;
-                    binding.HasInstance = true;
-                }
+                // A single is kept as soon as it is constructed, so its [Inject] members may depend on it in a circle.
+                void Keep(object instance) { if (binding.Single) { binding.Instance = instance; binding.HasInstance = true; } }
+                var instance = binding.Factory != null ? binding.Factory(this) : Instantiate(binding.ConcreteType, Keep);
+                Keep(instance);
                 return instance;
             } finally {
                 _building.Remove(binding);
@@ -161,8 +160,8 @@ namespace Zenject
 
         // ---- building and injecting ----
 
-        /// <summary>Constructs a plain C# type through its [Inject] or widest public constructor, then injects it.</summary>
-        internal object Instantiate(Type concreteType)
+        /// <summary>Constructs a plain C# type through its [Inject] or widest public constructor (else its only one), then injects it.</summary>
+        internal object Instantiate(Type concreteType, Action<object> constructed = null)
         {
             if (concreteType.IsAbstract || typeof(Component).IsAssignableFrom(concreteType)) {
                 throw new InvalidOperationException($"Can't construct '{concreteType}': bind it From an instance, method or component");
@@ -170,9 +169,11 @@ namespace Zenject
             var constructors = concreteType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             var constructor = constructors.FirstOrDefault(c => c.IsDefined(typeof(InjectAttributeBase), true))
                 ?? constructors.Where(c => c.IsPublic).OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
+                ?? (constructors.Length == 1 ? constructors[0] : null)
                 ?? throw new InvalidOperationException($"'{concreteType}' has no public constructor");
             var arguments = constructor.GetParameters().Select(ResolveParameter).ToArray();
             var instance = constructor.Invoke(arguments);
+            constructed?.Invoke(instance);
             Inject(instance);
             return instance;
         }
@@ -259,8 +260,13 @@ namespace Zenject
         internal object InstantiatePrefabForComponent(Type type, UnityEngine.Object prefab)
         {
             var prefabObject = prefab as GameObject ?? ((Component)prefab).gameObject;
+            // As Zenject does: the copy is made inactive and injected before its scripts wake.
+            var active = prefabObject.activeSelf;
+            prefabObject.SetActive(false);
             var clone = UnityEngine.Object.Instantiate(prefabObject, DefaultParent);
+            prefabObject.SetActive(active);
             InjectGameObject(clone);
+            clone.SetActive(active);
             return clone.GetComponentInChildren(type, true)
                 ?? throw new InvalidOperationException($"The new prefab '{prefab.name}' has no component of type '{type}'");
         }

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Claims;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Player;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 10 job 5, the project menu: behind the licence check (the test's own licensed token, handed in by the test's
+/// sign-in host as the program receives tokens), the login menu's Continue loads the project menu as the start builds
+/// it; every binding of its scene context resolves, every view it binds wakes, and the chosen tenant's projects come
+/// from the backend stand-in.
+/// </summary>
+public class ProjectMenuSceneTests
+{
+    const string Email = "planner@example.com";
+
+    /// <summary>An unsigned token with the user's email and a licence, as the licence service would issue it.</summary>
+    static readonly string s_Token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new[]
+        { new Claim("email", Email), new Claim("iddLicenses", "TBB"), new Claim("iddPolicies", "{\"Application\":\"Full\"}") }));
+
+    /// <summary>The test's sign-in host: its authorize page sends the browser back with a code, its token endpoint
+    /// answers every grant with the test's token.</summary>
+    static HttpListener SignInHost()
+    {
+        var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var url = $"http://localhost:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        StandInHosts.Set("b2clogin.com", url);
+        Task.Run(() =>
+        {
+            while (listener.IsListening)
+            {
+                var context = listener.GetContext();
+                if (context.Request.Url.AbsolutePath.EndsWith("/authorize"))
+                    context.Response.Redirect(context.Request.QueryString["redirect_uri"] + "?code=test");
+                else
+                {
+                    var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { token_type = "Bearer", expires_in = 3600, access_token = s_Token, id_token = s_Token, refresh_token = "refresh" }));
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(body);
+                }
+                context.Response.Close();
+            }
+        });
+        return listener;
+    }
+
+    static JToken Post(BackendServer backend, string path, object body)
+    {
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", s_Token);
+        var response = client.PostAsync(backend.Url + "/" + path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
+        return JToken.Parse(response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void BehindTheLicenceCheckTheProjectMenuBuildsAndListsTheTenantsProjectsFromTheBackend()
+    {
+        HeadlessPlayer.Init();
+        // The backend outlives the test, as the program's hub connection does (its drop would be reported later).
+        var backend = BackendServer.Start();
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => backend.Dispose();
+        backend.Use();
+        using var signIn = SignInHost();
+        // Another user's program made the tenant and a project in it.
+        var tenantId = (int)Post(backend, "api/tenants", new { TenantName = "Harbour Works" })["tenantId"];
+        var guid = Guid.NewGuid().ToString();
+        Post(backend, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "Quay Wall", createUserId = Email }.BuildEvent(guid, guid) });
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
+        var errors = new List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message); };
+        Application.logMessageReceived += log;
+        bool hostsSet = false;
+        Action onHostsSet = () => hostsSet = true;
+        LorsaniaCloud.OnHostsSet += onHostsSet;
+        try
+        {
+            // The start's [RuntimeInitializeOnLoadMethod] methods that the scenes rest on: the scene names and the delayed calls.
+            ScenesPC.InitScenes();
+            if (Object.FindObjectOfType<DelayCall>() == null) typeof(DelayCall).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Scenes.BuildProjectContext();
+            Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
+            HeadlessPlayer.Frame();
+            var login = Object.FindObjectOfType<LoginView>();
+            Assert.True(HeadlessPlayer.RunUntil(() => login.RegionDropdown.options.Count > 0, 500, 10));
+            login.SigninButton.onClick.Invoke();
+            Assert.True(HeadlessPlayer.RunUntil(() => hostsSet && Injector.Resolve<IMainToken>().IsAuthenticated(), 1000, 10));
+            login.ContinueButton.onClick.Invoke();
+
+            // No tenant chosen yet: the menu asks for one.
+            UserInputView popup = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title == "No active tenant")) != null, 1000, 10));
+            popup.Fields.OfType<Deets.IDropdownFieldView>().Single().Value = 0;
+            popup.AcceptButton.Click();
+            var menu = Object.FindObjectOfType<ProjectMenuView>();
+            Assert.True(HeadlessPlayer.RunUntil(() => menu.ProjectItemsList.RowCount == 1, 1000, 10));
+
+            var context = Object.FindObjectsOfType<Zenject.SceneContext>().Single();
+            var bindings = (IEnumerable<object>)typeof(Zenject.DiContainer).GetField("_ordered", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context.Container);
+            foreach (var binding in bindings)
+            {
+                var resolved = context.Container.Resolve((Type)binding.GetType().GetField("ConcreteType").GetValue(binding));
+                if (resolved is MonoBehaviour view)
+                    Assert.True((bool)typeof(MonoBehaviour).GetField("m_Awoken", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view), view.name);
+            }
+            Assert.Equal("Harbour Works", Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName);
+            Assert.Equal(new[] { "Quay Wall" }, Injector.Resolve<ProjectMenuControllerPC>().ListedProjectData.Select(p => p.name));
+            Assert.Equal(Email, menu.UserLabel.text);
+            Assert.Empty(errors);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+            LorsaniaCloud.OnHostsSet -= onHostsSet;
+            // The run's scenes and project context go, and the calls they left pending run out, so later tests start clean.
+            HeadlessPlayer.Frames(2);
+            foreach (var root in Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount)
+                .SelectMany(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()).Append(Zenject.ProjectContext.Instance.gameObject).ToList())
+                Object.DestroyImmediate(root);
+            HeadlessPlayer.Frames(2);
+        }
+    }
+}
