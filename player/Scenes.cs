@@ -14,16 +14,21 @@ namespace Player
     public static partial class Scenes
     {
         /// <summary>The project context as its prefab holds it: GlobalInstallerPC with the PC asset references, the
-        /// inbuilt models and the project scene installer source (the Pro edition's).</summary>
+        /// inbuilt models and the project scene installer source (the Pro edition's); the project loading screen, which
+        /// outlives the scenes it is shown between.</summary>
         public static ProjectContext BuildProjectContext()
         {
             var go = new GameObject(nameof(ProjectContext));
             go.SetActive(false);
             var context = go.AddComponent<ProjectContext>();
             var installer = go.AddComponent<GlobalInstallerPC>();
-            Set(installer, "_assetReferences", Asset<AssetReferencesPC>());
+            var assets = Asset<AssetReferencesPC>();
+            // The annotation item prefab is the PC edition's annotation object.
+            Set(assets, "<AnnotationItemPrefab>k__BackingField", PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>());
+            Set(installer, "_assetReferences", assets);
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
+            View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
             go.SetActive(true);
             return context;
         }
@@ -32,6 +37,7 @@ namespace Player
         public static void Register()
         {
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.LoginMenu, _ => LoginMenu());
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectScene, _ => ProjectScene());
         }
 
         /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>

@@ -67,7 +67,7 @@ public class FocusCamera : MonoBehaviour, IKeyInputHandler, IFocusCamera
     }
 
     KeyInputPriority IKeyInputHandler.KeyPriority { get { return KeyInputPriority.Navigation; } }
-    KeyCode[] IKeyInputHandler.KeysHandled { get; }
+    KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.F };
     void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {
         if (keyEvent.Key != KeyCode.F || keyEvent.Phase != KeyInputPhase.Started)

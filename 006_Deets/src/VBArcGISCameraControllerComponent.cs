@@ -88,7 +88,7 @@ public class VBArcGISCameraControllerComponent : ArcGISCameraControllerComponent
 
     KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Default;
 
-    KeyCode[] IKeyInputHandler.KeysHandled { get; }
+    KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D, KeyCode.Q, KeyCode.E };
 
     void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {

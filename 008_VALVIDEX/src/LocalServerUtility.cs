@@ -28,13 +28,13 @@ public class OAuthServerHttpListener : IOAuthServerBase
 
 	public OAuthServerHttpListener()
 	{
-		Listener = new() { AuthenticationSchemes = System.Net.AuthenticationSchemes.Anonymous };
 		for (var i = 0; i < Ports.Length; i++)
 		{
 			Port = Ports[i];
 			RedirectUri = $"http://localhost:{Port}";
 
-			Listener.Prefixes.Clear();
+			// A listener that failed to start is closed, so each port gets a new one.
+			Listener = new() { AuthenticationSchemes = System.Net.AuthenticationSchemes.Anonymous };
 			Listener.Prefixes.Add(RedirectUri + "/");
 			try { Listener.Start(); }
 			catch

@@ -20,7 +20,7 @@ public class UnityEventService : IEventService, IDisposable
     private readonly IEventSignalR TenantSignalR;
     private string _currentProject;
     
-    ISet<object> IEventService.PauseSet { get; set; }
+    ISet<object> IEventService.PauseSet { get; set; } = new HashSet<object>();
 
     /// <summary>
     /// Takes the chosen tenant's id and hub connection, the tooltip tenant's hub connection and the

@@ -51,7 +51,12 @@ namespace UnityEngine
             string msg = args == null || args.Length == 0 ? format : string.Format(format, args);
             Debug.Write(logType, msg, logType == LogType.Log ? "" : new StackTrace(3, false).ToString());
         }
-        public void LogException(Exception exception, Object context) => Debug.Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+        public void LogException(Exception exception, Object context)
+        {
+            // A reflected call's exception is shown as what its call threw.
+            while (exception is System.Reflection.TargetInvocationException { InnerException: { } inner }) exception = inner;
+            Debug.Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+        }
     }
 
     public static class Debug

@@ -58,7 +58,7 @@ namespace UnityEngine
 
         internal static int Order(MonoBehaviour mb) => mb.m_Order ??= mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 
-        static void Wake(MonoBehaviour mb)
+        static void Wake(MonoBehaviour mb, bool enable = true)
         {
             if (mb.m_Destroyed || !mb.gameObject.Runs) return;
             if (!mb.m_Awoken)
@@ -68,6 +68,7 @@ namespace UnityEngine
                 Placeholders.Fill(mb);
                 Call(mb, "Awake");
             }
+            if (!enable) return;
             if (mb.enabled && !mb.m_EnabledCalled && !mb.m_Destroyed && mb.gameObject.Runs)
             {
                 mb.m_EnabledCalled = true;
@@ -98,9 +99,11 @@ namespace UnityEngine
         {
             if (active)
             {
-                foreach (var g in go.SelfAndDescendants(false).ToList())
-                    foreach (var mb in g.ComponentsList.OfType<MonoBehaviour>().ToArray())
-                        if (g.Runs) Wake(mb);
+                // The scripts activated together wake in their execution order (stable: hierarchy order within one):
+                // every Awake, then every OnEnable.
+                var scripts = go.SelfAndDescendants(false).SelectMany(g => g.ComponentsList.OfType<MonoBehaviour>()).OrderBy(Order).ToList();
+                foreach (var mb in scripts) Wake(mb, false);
+                foreach (var mb in scripts) Wake(mb);
             }
             else
             {

@@ -60,7 +60,7 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
         public static float GetFloat(string key) => Get(key, 0f);
         public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
+        public static string GetString(string key, string defaultValue) => Get(key, defaultValue ?? ""); // the engine never hands back null
         public static string GetString(string key) => Get(key, "");
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (s_Lock) { Values.Remove(key); Save(); } }

@@ -23,7 +23,7 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        List<Vector3> m_Positions = new List<Vector3>();
+        List<Vector3> m_Positions = new List<Vector3> { Vector3.zero, new Vector3(0, 0, 1) }; // a new line has two points, as in Unity
         public int positionCount { get => m_Positions.Count; set { while (m_Positions.Count < value) m_Positions.Add(Vector3.zero); if (m_Positions.Count > value) m_Positions.RemoveRange(value, m_Positions.Count - value); } }
         public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }

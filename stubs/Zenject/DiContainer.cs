@@ -148,11 +148,10 @@ namespace Zenject
                 throw new InvalidOperationException($"Circular dependency while building '{binding.ConcreteType}'");
             }
             try {
-                var instance = binding.Factory != null ? binding.Factory(this) : Instantiate(binding.ConcreteType);
-                if (binding.Single) {
-                    binding.Instance = instance;
-                    binding.HasInstance = true;
-                }
+                // A single is kept as soon as it is constructed, so its [Inject] members may depend on it in a circle.
+                void Keep(object instance) { if (binding.Single) { binding.Instance = instance; binding.HasInstance = true; } }
+                var instance = binding.Factory != null ? binding.Factory(this) : Instantiate(binding.ConcreteType, Keep);
+                Keep(instance);
                 return instance;
             } finally {
                 _building.Remove(binding);
@@ -161,18 +160,21 @@ namespace Zenject
 
         // ---- building and injecting ----
 
-        /// <summary>Constructs a plain C# type through its [Inject] or widest public constructor, then injects it.</summary>
-        internal object Instantiate(Type concreteType)
+        /// <summary>Constructs a plain C# type through its [Inject] constructor, else its one public constructor, else the one with
+        /// the fewest parameters (as Zenject picks), then injects it.</summary>
+        internal object Instantiate(Type concreteType, Action<object> constructed = null)
         {
             if (concreteType.IsAbstract || typeof(Component).IsAssignableFrom(concreteType)) {
                 throw new InvalidOperationException($"Can't construct '{concreteType}': bind it From an instance, method or component");
             }
             var constructors = concreteType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             var constructor = constructors.FirstOrDefault(c => c.IsDefined(typeof(InjectAttributeBase), true))
-                ?? constructors.Where(c => c.IsPublic).OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
+                ?? (constructors.Count(c => c.IsPublic) == 1 ? constructors.Single(c => c.IsPublic) : null)
+                ?? constructors.OrderBy(c => c.GetParameters().Length).FirstOrDefault()
                 ?? throw new InvalidOperationException($"'{concreteType}' has no public constructor");
             var arguments = constructor.GetParameters().Select(ResolveParameter).ToArray();
             var instance = constructor.Invoke(arguments);
+            constructed?.Invoke(instance);
             Inject(instance);
             return instance;
         }

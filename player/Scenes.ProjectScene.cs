@@ -1,0 +1,86 @@
+// The project scene's builder: the SceneContext with ProjectSceneInstallerPC and ProjectSceneInstallerAll, the XR and
+// interactive modes' installers on their objects, the cameras, the scene's world objects and, on a canvas, the views
+// that the installers bind from the hierarchy.
+using UnityEngine;
+using Zenject;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>The project scene of the PC edition.</summary>
+        public static SceneContext ProjectScene()
+        {
+            var (context, canvas) = Scene<ProjectSceneInstallerPC>();
+            context.gameObject.AddComponent<ProjectSceneInstallerAll>();
+            // The XR and interactive modes' installers sit on their objects and bind into the scene's container.
+            var xr = View<XRPlayer>(context.gameObject, "XRPlayer");
+            var interactive = View<InteractiveCar>(context.gameObject, "Interactive");
+            interactive.gameObject.AddComponent<InteractiveCharacter>();
+            context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
+            // The map and its camera: the main camera is the map's ArcGIS camera.
+            var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");
+            map.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
+            var camera = View<Camera>(map.gameObject, "Main Camera");
+            camera.tag = "MainCamera";
+            camera.gameObject.AddComponent<Esri.HPFramework.HPTransform>();
+            camera.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISCameraComponent>();
+            camera.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISLocationComponent>();
+            camera.gameObject.AddComponent<VBArcGISCameraComponent>();
+            camera.gameObject.AddComponent<VBArcGISCameraControllerComponent>();
+            Set(camera.gameObject.AddComponent<MainCamera>(), "<Camera>k__BackingField", camera);
+            camera.gameObject.AddComponent<OrbitCamera>();
+            camera.gameObject.AddComponent<FocusCamera>();
+            var overlay = View<Camera>(context.gameObject, "Overlay Camera");
+            Set(overlay.gameObject.AddComponent<OverlayCamera>(), "<Camera>k__BackingField", overlay);
+
+            var world = new GameObject("World");
+            world.SetActive(false);
+            View<Sun>(world, "Sun");
+            View<PPVolume>(world, "PostProcessing");
+            View<ApplicationEvents>(world, "ApplicationEvents");
+            View<NamedResources>(world, "NamedResources");
+            View<ArGroundAnchorView>(world, "ArGroundAnchor");
+            View<RuntimeGizmos.TransformGizmo>(world, "TransformGizmo");
+            View<AreaMeasurementToolView>(world, "AreaMeasurementTool");
+            View<BoxToolView>(world, "BoxTool");
+            View<CylinderToolView>(world, "CylinderTool");
+            View<PathToolView>(world, "PathTool");
+            View<PolygonToolView>(world, "PolygonTool");
+
+            canvas.AddComponent<MainCanvas>();
+            View<WinDocky.PopupManager>(canvas, "PopupManager");
+            View<SceneOverlayCanvas>(canvas, "SceneOverlay");
+            View<MeasurementReferences>(canvas, "MeasurementReferences");
+            View<ContextualInput>(canvas, "ContextualInput");
+            View<SceneDropZone>(canvas, "SceneDropZone");
+            View<ExportTimelineView>(canvas, "ExportTimeline");
+            TogglePopup<FolderLocationPopup>(canvas, "FolderLocationPopup");
+            TogglePopup<PreferencesPopup>(canvas, "PreferencesPopup");
+            View<NotificationIconView>(canvas, "NotificationIcon");
+            View<BimLinkVisualisationViewItem>(canvas, "BimLinkVisualisation");
+            View<TooltipSystemView>(canvas, "TooltipSystem");
+            View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
+            View<UserInputViewFactory>(canvas, "Popups");
+            // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
+            // are, while the context installs.
+            foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }
+            PlaceholderFill.Fill(context.gameObject);
+            return Wake(context);
+        }
+
+        /// <summary>A popup opened by a toggle: the wrapper's toggle popup, its toggle and its content's prefab.</summary>
+        static T TogglePopup<T>(GameObject parent, string name) where T : Component
+        {
+            var wrapper = View<T>(parent, name);
+            var popup = View<WinDocky.TogglePopupContent>(wrapper.gameObject, "Toggle");
+            Set(popup, "<Toggle>k__BackingField", popup.gameObject.AddComponent<UnityEngine.UI.Toggle>());
+            var content = PrefabAsset.Create(name + "Content", typeof(RectTransform)).AddComponent<WinDocky.PopupContent>();
+            Set(content, "<ID>k__BackingField", name);
+            Set(content, "<Transform>k__BackingField", content.transform);
+            Set(popup, "<Prefab>k__BackingField", content);
+            Set(wrapper, "<Target>k__BackingField", popup);
+            return wrapper;
+        }
+    }
+}

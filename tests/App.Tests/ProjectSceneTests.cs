@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Claims;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Player;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 10 job 5, the project scene: behind the licence check (the test's own licensed token, handed in by the test's
+/// sign-in host as the program receives tokens), with the tenant connected and a project chosen as ProjectControllerPC
+/// loads it, the project scene builds as the start builds it: every binding of its scene context resolves and every
+/// view it binds wakes.
+/// </summary>
+public class ProjectSceneTests
+{
+    const string Email = "site.lead@example.com";
+
+    /// <summary>An unsigned token with the user's email and a licence, as the licence service would issue it.</summary>
+    static readonly string s_Token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new[]
+        { new Claim("email", Email), new Claim("iddLicenses", "TBB"), new Claim("iddPolicies", "{\"Application\":\"Full\"}") }));
+
+    /// <summary>The test's sign-in host: its authorize page sends the browser back with a code, its token endpoint
+    /// answers every grant with the test's token.</summary>
+    static HttpListener SignInHost()
+    {
+        var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var url = $"http://localhost:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        StandInHosts.Set("b2clogin.com", url);
+        Task.Run(() =>
+        {
+            while (listener.IsListening)
+            {
+                var context = listener.GetContext();
+                if (context.Request.Url.AbsolutePath.EndsWith("/authorize"))
+                    context.Response.Redirect(context.Request.QueryString["redirect_uri"] + "?code=test");
+                else
+                {
+                    var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { token_type = "Bearer", expires_in = 3600, access_token = s_Token, id_token = s_Token, refresh_token = "refresh" }));
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(body);
+                }
+                context.Response.Close();
+            }
+        });
+        return listener;
+    }
+
+    static JToken Post(BackendServer backend, string path, object body)
+    {
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", s_Token);
+        var response = client.PostAsync(backend.Url + "/" + path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
+        return JToken.Parse(response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void BehindTheLicenceCheckAChosenProjectsSceneBuildsWithEveryBindingResolvedAndEveryViewWoken()
+    {
+        HeadlessPlayer.Init();
+        using var backend = BackendServer.Start();
+        backend.Use();
+        using var signIn = SignInHost();
+        var tenantId = (int)Post(backend, "api/tenants", new { TenantName = "Ring Road" })["tenantId"];
+        var guid = Guid.NewGuid().ToString();
+        Post(backend, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "North Bridge", createUserId = Email }.BuildEvent(guid, guid) });
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = tenantId;
+        var errors = new List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + "\n" + stack); };
+        Application.logMessageReceived += log;
+        try
+        {
+            ScenesPC.InitScenes();
+            Scenes.BuildProjectContext();
+            // The project menu's own builder (tested in ProjectMenuSceneTests) replaces this blank one where the start registers it.
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectMenu, _ => { });
+            Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
+            HeadlessPlayer.Frame();
+            var login = Object.FindObjectOfType<LoginView>();
+            Assert.True(HeadlessPlayer.RunUntil(() => login.RegionDropdown.options.Count > 0, 500, 10));
+            login.SigninButton.onClick.Invoke();
+            Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IMainToken>().IsAuthenticated(), 1000, 10));
+            var projects = Injector.Resolve<ProjectControllerPC>();
+            bool connected = false;
+            projects.OnConnected += () => connected = true;
+            login.ContinueButton.onClick.Invoke();
+            Assert.True(HeadlessPlayer.RunUntil(() => connected && projects.ProjectDataController.ProjectDatas.Count == 1, 1000, 10));
+
+            errors.Clear();
+            projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single());
+
+            Zenject.SceneContext context = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 1000, 10));
+            HeadlessPlayer.Frames(5);
+            Assert.True(context.HasResolved);
+            Assert.Equal("North Bridge", projects.ProjectData.name);
+            var bindings = (IEnumerable<object>)typeof(Zenject.DiContainer).GetField("_ordered", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context.Container);
+            foreach (var binding in bindings.ToArray())
+            {
+                var resolved = context.Container.Resolve((Type)binding.GetType().GetField("ConcreteType").GetValue(binding));
+                if (resolved is MonoBehaviour view)
+                    Assert.True((bool)typeof(MonoBehaviour).GetField("m_Awoken", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view), view.name);
+            }
+            Assert.Empty(errors);
+        }
+        finally { Application.logMessageReceived -= log; }
+    }
+}
