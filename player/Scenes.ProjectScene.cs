@@ -38,6 +38,7 @@ namespace Player
             world.SetActive(false);
             View<Sun>(world, "Sun");
             View<PPVolume>(world, "PostProcessing");
+            View<VALVIDEX.Utility.SmallFeaturesCullerSettings>(world, "SmallFeaturesCuller");
             View<ApplicationEvents>(world, "ApplicationEvents");
             View<NamedResources>(world, "NamedResources");
             View<ArGroundAnchorView>(world, "ArGroundAnchor");

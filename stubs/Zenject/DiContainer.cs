@@ -67,7 +67,8 @@ namespace Zenject
             foreach (var instance in queued) {
                 Inject(instance);
             }
-            foreach (var binding in _ordered.Where(b => b.NonLazy).ToArray()) {
+            // As Zenject does: by contract type, in the order each type was first bound, then by binding.
+            foreach (var binding in _bindings.Values.SelectMany(list => list).Where(b => b.NonLazy).Distinct().ToArray()) {
                 Produce(binding);
             }
         }

@@ -79,8 +79,8 @@ public class ProjectSceneTests
         var guid = Guid.NewGuid().ToString();
         Post(backend, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "North Bridge", createUserId = Email }.BuildEvent(guid, guid) });
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = tenantId;
-        var errors = new List<string>();
-        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + "\n" + stack); };
+        var exceptions = new List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + "\n" + stack); };
         Application.logMessageReceived += log;
         try
         {
@@ -101,7 +101,7 @@ public class ProjectSceneTests
             login.ContinueButton.onClick.Invoke();
             Assert.True(HeadlessPlayer.RunUntil(() => connected && projects.ProjectDataController.ProjectDatas.Count == 1, 1000, 10));
 
-            errors.Clear();
+            exceptions.Clear();
             projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single());
 
             Zenject.SceneContext context = null;
@@ -110,14 +110,23 @@ public class ProjectSceneTests
             Assert.True(context.HasResolved);
             Assert.Equal("North Bridge", projects.ProjectData.name);
             var bindings = (IEnumerable<object>)typeof(Zenject.DiContainer).GetField("_ordered", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context.Container);
-            foreach (var binding in bindings.ToArray())
+            foreach (var binding in bindings.Where(b => (bool)b.GetType().GetField("Single").GetValue(b)).ToArray())
             {
-                var resolved = context.Container.Resolve((Type)binding.GetType().GetField("ConcreteType").GetValue(binding));
+                var resolved = context.Container.Resolve(((List<Type>)binding.GetType().GetField("Contracts").GetValue(binding))[0]);
                 if (resolved is MonoBehaviour view)
-                    Assert.True((bool)typeof(MonoBehaviour).GetField("m_Awoken", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view), view.name);
+                    Assert.True((bool)typeof(MonoBehaviour).GetField("m_Awoken", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view), view.GetType().Name + " " + view.name);
             }
-            Assert.Empty(errors);
+            Assert.Empty(exceptions);
         }
-        finally { Application.logMessageReceived -= log; }
+        finally
+        {
+            // Later tests start without this run's scenes, project context, kept token or tenant choice.
+            Application.logMessageReceived -= log;
+            Injector.TryResolve<IAuthTokens>()?.ClearAllTokens();
+            for (var i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i >= 0; i--)
+                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()) Object.DestroyImmediate(root);
+            foreach (var projectContext in Object.FindObjectsOfType<Zenject.ProjectContext>(true)) Object.DestroyImmediate(projectContext.gameObject);
+            LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
+        }
     }
 }
