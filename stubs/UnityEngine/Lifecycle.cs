@@ -58,7 +58,7 @@ namespace UnityEngine
 
         internal static int Order(MonoBehaviour mb) => mb.m_Order ??= mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 
-        static void Wake(MonoBehaviour mb, bool enable = true)
+        static void Wake(MonoBehaviour mb)
         {
             if (mb.m_Destroyed || !mb.gameObject.Runs) return;
             if (!mb.m_Awoken)
@@ -68,7 +68,6 @@ namespace UnityEngine
                 Placeholders.Fill(mb);
                 Call(mb, "Awake");
             }
-            if (!enable) return;
             if (mb.enabled && !mb.m_EnabledCalled && !mb.m_Destroyed && mb.gameObject.Runs)
             {
                 mb.m_EnabledCalled = true;
@@ -99,11 +98,9 @@ namespace UnityEngine
         {
             if (active)
             {
-                // The scripts activated together wake in their execution order (stable: hierarchy order within one):
-                // every Awake, then every OnEnable.
-                var scripts = go.SelfAndDescendants(false).SelectMany(g => g.ComponentsList.OfType<MonoBehaviour>()).OrderBy(Order).ToList();
-                foreach (var mb in scripts) Wake(mb, false);
-                foreach (var mb in scripts) Wake(mb);
+                foreach (var g in go.SelfAndDescendants(false).ToList())
+                    foreach (var mb in g.ComponentsList.OfType<MonoBehaviour>().ToArray())
+                        if (g.Runs) Wake(mb);
             }
             else
             {
