@@ -11,11 +11,12 @@ public class EventSourcingApiController : IEventSourcingApiController, IEventSou
     public readonly IViewService ViewService;
     public readonly IEventCallbacks Callbacks;
     /// <summary>
-    /// Injected once this controller is built: the guid comes from the project controller, which
+    /// Looked up when the API is first built: the guid comes from the project controller, which
     /// takes this controller in its constructor.
     /// </summary>
-    [Zenject.Inject]
-    public readonly IProjectGuidProvider ProjectGuid;
+    public IProjectGuidProvider ProjectGuid => _projectGuid ??= (IProjectGuidProvider)Container.Resolve(typeof(IProjectGuidProvider));
+    [Zenject.Inject] readonly Zenject.DiContainer Container;
+    IProjectGuidProvider _projectGuid;
     public readonly IEventService EventService;
     public readonly IAuthenticationApi MainToken;
 
