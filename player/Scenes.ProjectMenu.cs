@@ -59,13 +59,19 @@ namespace Player
             View<ConnectionErrorView>(canvas, "ConnectionError");
             View<ProjectMenuExitView>(canvas, "ProjectMenuExit");
 
+            PopupFactories(canvas);
+            return Wake(context, camera, map, canvas);
+        }
+
+        /// <summary>The popup factories of the menu and project scenes: user input and the CRS look-up, with their prefabs.</summary>
+        static void PopupFactories(GameObject canvas)
+        {
             var popups = View<UserInputViewFactory>(canvas, "Popups");
             SetProperty(popups, "Prefab", UserInputViewPrefab());
             SetProperty(popups, "ContentRoot", popups.transform);
             var lookup = popups.gameObject.AddComponent<CRSLookupViewFactory>();
             SetProperty(lookup, "Prefab", CRSLookupViewPrefab());
             SetProperty(lookup, "ContentRoot", popups.transform);
-            return Wake(context, camera, map, canvas);
         }
 
         /// <summary>The user input popup: its window content and the field templates its forms are made of.</summary>

@@ -22,7 +22,10 @@ namespace Player
             go.SetActive(false);
             var context = go.AddComponent<ProjectContext>();
             var installer = go.AddComponent<GlobalInstallerPC>();
-            Set(installer, "_assetReferences", Asset<AssetReferencesPC>());
+            var assets = Asset<AssetReferencesPC>();
+            // The annotation item prefab is the PC edition's annotation object.
+            Set(assets, "<AnnotationItemPrefab>k__BackingField", PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>());
+            Set(installer, "_assetReferences", assets);
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
             View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
@@ -35,6 +38,7 @@ namespace Player
         {
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.LoginMenu, _ => LoginMenu());
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectMenu, _ => ProjectMenu());
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectScene, _ => ProjectScene());
         }
 
         /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>

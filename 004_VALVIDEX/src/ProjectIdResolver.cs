@@ -4,10 +4,11 @@
 /// </summary>
 public class ProjectControllerGuid : IProjectGuidProvider
 {
-	public readonly IProjectController ProjectController;
-	public string Value => ProjectController.ProjectDataGuid;
+	// Lazy: the project controller's own services (the event-sourcing API) need this provider first.
+	public readonly Zenject.LazyInject<IProjectController> ProjectController;
+	public string Value => ProjectController.Value.ProjectDataGuid;
 
-	public ProjectControllerGuid(IProjectController projectController)
+	public ProjectControllerGuid(Zenject.LazyInject<IProjectController> projectController)
 	{
 		ProjectController = projectController;
 	}

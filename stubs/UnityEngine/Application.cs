@@ -70,7 +70,8 @@ namespace UnityEngine
         internal static void RaiseLog(string message, string stack, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(message, stack, type);
-            logMessageReceived?.Invoke(message, stack, type);
+            // As in Unity, only messages logged on the main thread reach logMessageReceived.
+            if (HeadlessPlayer.IsMainThread) logMessageReceived?.Invoke(message, stack, type);
         }
 
         public static void OpenURL(string url) { LastOpenedURL = url; Debug.Log("OpenURL: " + url); StandInHosts.Browse(url); }

@@ -67,7 +67,8 @@ namespace Zenject
             foreach (var instance in queued) {
                 Inject(instance);
             }
-            foreach (var binding in _ordered.Where(b => b.NonLazy).ToArray()) {
+            // As Zenject does: by contract type, in the order each type was first bound, then by binding.
+            foreach (var binding in _bindings.Values.SelectMany(list => list).Where(b => b.NonLazy).Distinct().ToArray()) {
                 Produce(binding);
             }
         }
@@ -82,6 +83,9 @@ namespace Zenject
         {
             if (type == typeof(DiContainer) || type == typeof(IInstantiator)) {
                 return this;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(LazyInject<>)) {
+                return Activator.CreateInstance(type, this);
             }
             var elementType = CollectionElementType(type);
             if (elementType != null) {
@@ -160,7 +164,8 @@ namespace Zenject
 
         // ---- building and injecting ----
 
-        /// <summary>Constructs a plain C# type through its [Inject] or widest public constructor (else its only one), then injects it.</summary>
+        /// <summary>Constructs a plain C# type through its [Inject] constructor, else its one public constructor, else the one with
+        /// the fewest parameters (as Zenject picks), then injects it.</summary>
         internal object Instantiate(Type concreteType, Action<object> constructed = null)
         {
             if (concreteType.IsAbstract || typeof(Component).IsAssignableFrom(concreteType)) {
@@ -168,9 +173,9 @@ namespace Zenject
             }
             var constructors = concreteType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             var constructor = constructors.FirstOrDefault(c => c.IsDefined(typeof(InjectAttributeBase), true))
-                ?? constructors.Where(c => c.IsPublic).OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
-                ?? (constructors.Length == 1 ? constructors[0] : null)
-                ?? throw new InvalidOperationException($"'{concreteType}' has no public constructor");
+                ?? (constructors.Count(c => c.IsPublic) == 1 ? constructors.Single(c => c.IsPublic) : null)
+                ?? constructors.OrderBy(c => c.GetParameters().Length).FirstOrDefault()
+                ?? throw new InvalidOperationException($"'{concreteType}' has no constructor");
             var arguments = constructor.GetParameters().Select(ResolveParameter).ToArray();
             var instance = constructor.Invoke(arguments);
             constructed?.Invoke(instance);

@@ -31,6 +31,7 @@ public class LiveEventsTests : IDisposable
     static readonly OAuthServerHttpListener s_Listener = new OAuthServerHttpListener();
 
     sealed record Destroyer(GameObject Go) : IDisposable { public void Dispose() => Object.DestroyImmediate(Go); }
+    sealed record Closer(Action Close) : IDisposable { public void Dispose() => Close(); }
     class NoAnalytics : IUserpilotAPI { public void Identify(string accessToken) { } public void Track(string accessToken, string eventName, Dictionary<string, object> metadata) { } }
 
     /// <summary>The test's token endpoint: a refresh gets an unsigned token with the email and a licence.</summary>
@@ -94,9 +95,14 @@ public class LiveEventsTests : IDisposable
             StandInHosts.Set("b2clogin.com", test.m_Backend.Url);
 
             Tenant = new TenantSettings(offline, new LorsaniaTenantsAPI(Token));
-            Events = new UnityEventService(Tenant, Token, offline, Runner,
-                new TooltipTenantEventSignalR(new TooltipTenantIdProvider(), Token), new CurrentTenantEventSignalR(Tenant, Token));
-            EventSourcing = new EventSourcingApiController(Events, new UnityViewService(Tenant, Token), new EventCallbacks(), new ProjectStringGuid(Project), offline, Token);
+            var tooltipHub = new TooltipTenantEventSignalR(new TooltipTenantIdProvider(), Token);
+            var tenantHub = new CurrentTenantEventSignalR(Tenant, Token);
+            Events = new UnityEventService(Tenant, Token, offline, Runner, tooltipHub, tenantHub);
+            // The hubs close before the test's server stops, so no dropped connection logs into later tests.
+            test.m_Disposables.Add(new Closer(() => { var closed = System.Threading.Tasks.Task.WhenAll(tooltipHub.Reset(), tenantHub.Reset()); HeadlessPlayer.RunUntil(() => closed.IsCompleted, 200, 10); }));
+            EventSourcing = new EventSourcingApiController(Events, new UnityViewService(Tenant, Token), new EventCallbacks(), offline, Token);
+            // Injected into the field, as the container does.
+            typeof(EventSourcingApiController).GetField(nameof(EventSourcingApiController.ProjectGuid)).SetValue(EventSourcing, new ProjectStringGuid(Project));
             ViewStates = new ViewStateDataController(EventSourcing.CurrentApi);
         }
 
@@ -127,8 +133,8 @@ public class LiveEventsTests : IDisposable
 
     public void Dispose()
     {
-        m_Backend.Dispose();
         foreach (var d in m_Disposables) d.Dispose();
+        m_Backend.Dispose();
         LocalPrefs.String.Get("aadTokenStore").DeleteStoredValue();
         LocalPrefs.Int.Get("TenantSettings.LastTenantId").DeleteStoredValue();
         if (Directory.Exists(m_Data)) Directory.Delete(m_Data, true);

@@ -83,7 +83,7 @@ public class ProjectMenuSceneTests
         Post(backend, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "Quay Wall", createUserId = Email }.BuildEvent(guid, guid) });
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
         var errors = new List<string>();
-        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message); };
+        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + "\n" + stack); };
         Application.logMessageReceived += log;
         bool hostsSet = false;
         Action onHostsSet = () => hostsSet = true;

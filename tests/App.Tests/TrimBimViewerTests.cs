@@ -28,7 +28,7 @@ namespace App.Tests
             public LoadedViewer(Action<TrimBimViewer> settings = null)
             {
                 File.WriteAllBytes(file, SampleModel.Build());
-                Application.logMessageReceivedThreaded += OnLog;
+                Application.logMessageReceived += OnLog;
                 HeadlessPlayer.AfterFrame += OnFrame;
                 Scene = ViewerScene.Build(file);
                 ClearLog();
@@ -53,7 +53,7 @@ namespace App.Tests
             {
                 Scene.Dispose();
                 HeadlessPlayer.AfterFrame -= OnFrame;
-                Application.logMessageReceivedThreaded -= OnLog;
+                Application.logMessageReceived -= OnLog;
                 File.Delete(file);
             }
         }
