@@ -10,19 +10,12 @@ public class EventSourcingApiController : IEventSourcingApiController, IEventSou
     public readonly IOfflineMode OfflineMode;
     public readonly IViewService ViewService;
     public readonly IEventCallbacks Callbacks;
-    /// <summary>
-    /// Injected once this controller is built: the guid comes from the project controller, which
-    /// takes this controller in its constructor.
-    /// </summary>
-    [Zenject.Inject]
     public readonly IProjectGuidProvider ProjectGuid;
-    public readonly IEventService EventService;
     public readonly IAuthenticationApi MainToken;
 
     private IEventSourcingApi _testApi;
-    private IEventSourcingApi _currentApi;
 
-    public IEventSourcingApi CurrentApi => _currentApi ??= new EventSourcingApi(EventService, ViewService, Callbacks, Debug.LogException, ProjectGuid);
+    public IEventSourcingApi CurrentApi { get; }
 
     /// <summary>
     /// Testing runs offline, on events that never leave the app.
@@ -36,14 +29,15 @@ public class EventSourcingApiController : IEventSourcingApiController, IEventSou
         ? _testApi ??= new EventSourcingApi(new TestEventService(MainToken), ViewService, Callbacks, Debug.LogException, ProjectGuid)
         : CurrentApi;
 
-    public EventSourcingApiController(IEventService eventService, IViewService viewService, IEventCallbacks callbacks,
+    public EventSourcingApiController(IEventService eventService, IViewService viewService, IEventCallbacks callbacks, IProjectGuidProvider projectGuid,
         IOfflineMode offlineMode, IMainToken mainToken)
     {
         OfflineMode = offlineMode;
-        EventService = eventService;
         ViewService = viewService;
         Callbacks = callbacks;
+        ProjectGuid = projectGuid;
         MainToken = mainToken;
+        CurrentApi = new EventSourcingApi(eventService, viewService, callbacks, Debug.LogException, projectGuid);
     }
 
     public Task AutoStartup() => CurrentOrTestAPI.Startup();
