@@ -25,48 +25,7 @@ public class ProjectMenuSceneTests
 {
     const string Email = "planner@example.com";
 
-    /// <summary>An unsigned token with the user's email and a licence, as the licence service would issue it.</summary>
-    static readonly string s_Token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new[]
-        { new Claim("email", Email), new Claim("iddLicenses", "TBB"), new Claim("iddPolicies", "{\"Application\":\"Full\"}") }));
-
-    /// <summary>The test's sign-in host: its authorize page sends the browser back with a code, its token endpoint
-    /// answers every grant with the test's token.</summary>
-    static HttpListener SignInHost()
-    {
-        var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        var url = $"http://localhost:{((IPEndPoint)port.LocalEndpoint).Port}/";
-        port.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        StandInHosts.Set("b2clogin.com", url);
-        Task.Run(() =>
-        {
-            while (listener.IsListening)
-            {
-                var context = listener.GetContext();
-                if (context.Request.Url.AbsolutePath.EndsWith("/authorize"))
-                    context.Response.Redirect(context.Request.QueryString["redirect_uri"] + "?code=test");
-                else
-                {
-                    var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { token_type = "Bearer", expires_in = 3600, access_token = s_Token, id_token = s_Token, refresh_token = "refresh" }));
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(body);
-                }
-                context.Response.Close();
-            }
-        });
-        return listener;
-    }
-
-    static JToken Post(BackendServer backend, string path, object body)
-    {
-        using var client = new HttpClient();
-        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", s_Token);
-        var response = client.PostAsync(backend.Url + "/" + path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
-        return JToken.Parse(response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
-    }
+    static readonly string s_Token = LicensedSignIn.Token(Email);
 
     [Fact]
     public void BehindTheLicenceCheckTheProjectMenuBuildsAndListsTheTenantsProjectsFromTheBackend()
@@ -76,11 +35,11 @@ public class ProjectMenuSceneTests
         var backend = BackendServer.Start();
         AppDomain.CurrentDomain.ProcessExit += (_, _) => backend.Dispose();
         backend.Use();
-        using var signIn = SignInHost();
+        using var signIn = LicensedSignIn.Host(s_Token);
         // Another user's program made the tenant and a project in it.
-        var tenantId = (int)Post(backend, "api/tenants", new { TenantName = "Harbour Works" })["tenantId"];
+        var tenantId = (int)LicensedSignIn.Post(backend, s_Token, "api/tenants", new { TenantName = "Harbour Works" })["tenantId"];
         var guid = Guid.NewGuid().ToString();
-        Post(backend, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "Quay Wall", createUserId = Email }.BuildEvent(guid, guid) });
+        LicensedSignIn.Post(backend, s_Token, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "Quay Wall", createUserId = Email }.BuildEvent(guid, guid) });
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
         var errors = new List<string>();
         Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + "\n" + stack); };
