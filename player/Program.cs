@@ -17,7 +17,8 @@ namespace Player
         public static int Main(string[] args)
         {
             HeadlessPlayer.Init();
-            using var backend = BackendServer.Start();
+            // Settings (--Name=value) go to the backend stand-in, such as the email its sign-in page answers with.
+            using var backend = BackendServer.Start(args.Where(a => a.StartsWith("--")).ToArray());
             backend.Use();
             Console.WriteLine("Backend stand-in: " + backend.Url);
             var app = typeof(PointerManager).Assembly;
@@ -25,7 +26,7 @@ namespace Player
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
             Scenes.BuildProjectContext();
             Scenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene(args.FirstOrDefault() ?? IScenes.LoginMenu);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(args.FirstOrDefault(a => !a.StartsWith("--")) ?? IScenes.LoginMenu);
             HeadlessPlayer.Frame();
             RunInitializers(app, RuntimeInitializeLoadType.AfterSceneLoad);
 

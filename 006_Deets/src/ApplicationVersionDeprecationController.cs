@@ -1,12 +1,18 @@
 using System;
 
-public class ApplicationVersionDeprecationController : IDisposable
+public class ApplicationVersionDeprecationController : Zenject.IInitializable, IDisposable
 {
 	public readonly IApplicationVersioning Versioning;
 
 	public ApplicationVersionDeprecationController(IApplicationVersioning versioning)
 	{
 		Versioning = versioning;
+	}
+
+	// Registered at Initialize (the scene kernel's Start), when the scene's popup factory is enabled: info kept from
+	// an earlier load of the scene is shown at once.
+	public void Initialize()
+	{
 		Versioning.InvokeAndRegisterOnValueChangedTo(OnInfoChanged);
 	}
 

@@ -6,16 +6,20 @@ public class UndoRedoHotkeyController : IDisposable, IKeyInputHandler
   public readonly IUndoRedo UndoRedo;
   public readonly IKeyInputManager KeyInputManager;
 
+  public UndoRedoHotkeyController(IUndoRedo undoRedo, IKeyInputManager keyInputManager)
+  {
+    UndoRedo = undoRedo;
+    KeyInputManager = keyInputManager;
+    KeyInputManager.AddHandler(this);
+  }
+
   public void Dispose()
   {
     KeyInputManager.RemoveHandler(this);
   }
 
   KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Toolbox;
-  /// <summary>
-  /// Never set here, so it stays null.
-  /// </summary>
-  KeyCode[] IKeyInputHandler.KeysHandled { get; }
+  KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.Z, KeyCode.Y };
   void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
   {
     // Acts only on the key-down of Ctrl shortcuts: Ctrl+Z undoes and Ctrl+Y redoes.

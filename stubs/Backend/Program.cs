@@ -307,9 +307,10 @@ app.MapPost("/consumption/TwoLeggedApi", async (HttpRequest r) =>
     }
 });
 
-// ---- Material and resource libraries (GET serves a file; PUT stores one).
+// ---- Material and resource libraries (GET serves a file; PUT stores one). A library given no manifest is empty.
 app.MapGet("/{lib:regex(^(materials|resources)$)}/vb_get_file", (string lib, string filePath) =>
-    store.Get($"library/{lib}/{Esc(filePath)}") is { } data ? Results.Bytes(data, "application/octet-stream") : Results.NotFound());
+    store.Get($"library/{lib}/{Esc(filePath)}") is { } data ? Results.Bytes(data, "application/octet-stream")
+    : filePath == "manifest.json" ? Results.Text("{\"files\":[]}", "application/json") : Results.NotFound());
 app.MapPut("/{lib:regex(^(materials|resources)$)}/vb_get_file", async (string lib, string filePath, HttpRequest r) =>
 {
     store.Put($"library/{lib}/{Esc(filePath)}", await Body(r));

@@ -81,18 +81,14 @@ public class ProjectMenuSceneTests
             Assert.Equal("Harbour Works", Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName);
             Assert.Equal(new[] { "Quay Wall" }, Injector.Resolve<ProjectMenuControllerPC>().ListedProjectData.Select(p => p.name));
             Assert.Equal(Email, menu.UserLabel.text);
-            Assert.Empty(errors);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
         finally
         {
             Application.logMessageReceived -= log;
             LorsaniaCloud.OnHostsSet -= onHostsSet;
-            // The run's scenes and project context go, and the calls they left pending run out, so later tests start clean.
             HeadlessPlayer.Frames(2);
-            foreach (var root in Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount)
-                .SelectMany(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()).Append(Zenject.ProjectContext.Instance.gameObject).ToList())
-                Object.DestroyImmediate(root);
-            HeadlessPlayer.Frames(2);
+            ProgramTeardown.Close();
         }
     }
 }

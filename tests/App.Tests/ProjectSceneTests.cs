@@ -81,13 +81,8 @@ public class ProjectSceneTests
         }
         finally
         {
-            // Later tests start without this run's scenes, project context, kept token or tenant choice.
             Application.logMessageReceived -= log;
-            Injector.TryResolve<IAuthTokens>()?.ClearAllTokens();
-            for (var i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i >= 0; i--)
-                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()) Object.DestroyImmediate(root);
-            foreach (var projectContext in Object.FindObjectsOfType<Zenject.ProjectContext>(true)) Object.DestroyImmediate(projectContext.gameObject);
-            LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
+            ProgramTeardown.Close();
         }
     }
 }

@@ -8,37 +8,38 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// The start's jobs through the scenes as the start builds them, against the backend stand-in: start-up, config and
 /// region, sign-in (refused by the licence check: the stand-in's tokens carry no licence) and the version check.
-/// One project context and one backend serve every test, as one run of the program does.
+/// One backend serves every test; each test starts the program afresh (project context, scenes) and leaves none of it.
 /// </summary>
-public class StartTests
+public class StartTests : IDisposable
 {
     const string Email = "someone@example.com";
     static BackendServer s_Backend;
 
-    /// <summary>Starts the backend (two regions; this version listed as blocked), points the program at it, builds
-    /// the project context and registers the scenes; then loads the login menu afresh.</summary>
+    /// <summary>Starts the backend once (two regions; this version listed as blocked) and points the program at it;
+    /// then builds the project context, registers the scenes and loads the login menu, as the start does.</summary>
     static LoginView LoadLoginMenu()
     {
+        HeadlessPlayer.Init();
         if (s_Backend == null)
         {
-            HeadlessPlayer.Init();
             s_Backend = BackendServer.Start("--SignInEmail=" + Email);
             AppDomain.CurrentDomain.ProcessExit += (_, _) => s_Backend.Dispose();
-            s_Backend.Use();
             Put("config/regions.json", "[" + Region("local", "Local") + "," + Region("second", "Second") + "]");
             Put("config/versions.json", "{\"DeprecatedVersions\":[{\"Version\":\"" + Application.version + "\",\"IsBlocked\":true}]}");
             LocalPrefs.String.Get("Regions.RegionName").Value = "";
-            ScenesPC.InitScenes();
-            Scenes.BuildProjectContext();
-            Scenes.Register();
         }
-        foreach (var popup in Object.FindObjectsOfType<UserInputView>(true)) Object.DestroyImmediate(popup.gameObject);
+        s_Backend.Use();
+        ScenesPC.InitScenes();
+        Scenes.BuildProjectContext();
+        Scenes.Register();
         UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
         HeadlessPlayer.Frame();
         var view = Object.FindObjectOfType<LoginView>();
         Assert.True(HeadlessPlayer.RunUntil(() => view.RegionDropdown.options.Count == 2, 500, 10));
         return view;
     }
+
+    public void Dispose() => ProgramTeardown.Close();
 
     static string Region(string name, string display) =>
         $"{{\"Name\":\"{name}\",\"DisplayName\":\"{display}\",\"TenantDetails\":{{\"Name\":\"{name}\",\"DisplayName\":\"{display}\",\"TenantId\":\"{name}\",\"ClientId\":\"client\",\"TenantName\":\"{name}\",\"PolicyName\":\"signin\"}}}}";
@@ -70,9 +71,11 @@ public class StartTests
         Assert.Equal("Local", view.RegionDropdown.options[view.RegionDropdown.value].text);
 
         view.RegionDropdown.value = 1;
-
         Assert.Equal("second", Tenants.Current.Name);
-        Assert.Equal("second", LocalPrefs.String.Get("Regions.RegionName").Value);
+
+        Dispose();
+        view = LoadLoginMenu();
+        Assert.Equal("Second", view.RegionDropdown.options[view.RegionDropdown.value].text);
         view.RegionDropdown.value = 0;
     }
 
