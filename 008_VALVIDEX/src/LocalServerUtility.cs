@@ -42,7 +42,7 @@ public class OAuthServerHttpListener : IOAuthServerBase
 				Debug.LogWarning($"Failed to start {Name} on port {Port}");
 				continue;
 			}
-			ListenerThread = new(Listen);
+			ListenerThread = new(Listen) { IsBackground = true };
 			ListenerThread.Start();
 			Debug.Log($"Started {Name} on port {Port}");
 			return;
@@ -53,8 +53,8 @@ public class OAuthServerHttpListener : IOAuthServerBase
 
 	public void Dispose()
 	{
-		ListenerThread?.Abort();
-		ListenerThread?.Join();
+		// .NET has no Thread.Abort: stopping the listener ends the pending wait and the listening loop (a background
+		// thread, so a wait begun as it stops does not hold the process).
 		Listener?.Stop();
 		Debug.Log($"{nameof(OAuthServerHttpListener)} Server Stopped");
 	}
@@ -71,12 +71,15 @@ public class OAuthServerHttpListener : IOAuthServerBase
 
 	void Listen()
 	{
-		while (true) Listener.BeginGetContext(OnRequestReceived, Listener).AsyncWaitHandle.WaitOne(); //While the thread is alive, listen for requests
+		try { while (Listener.IsListening) Listener.BeginGetContext(OnRequestReceived, Listener).AsyncWaitHandle.WaitOne(); } //While the listener is started, listen for requests
+		catch (InvalidOperationException) { } //the listener stopped as the loop went round
 	}
 
 	void OnRequestReceived(IAsyncResult asyncResult)
 	{
-		var context = Listener.EndGetContext(asyncResult); //Get the context of the listener's thread
+		System.Net.HttpListenerContext context;
+		try { context = Listener.EndGetContext(asyncResult); } //Get the context of the listener's thread
+		catch (ObjectDisposedException) { return; } //the listener stopped
 		var request = context.Request;  //Get the request for when the browser tries to ping the listener
 		var method = request.HttpMethod;
 		var path = request.Url.LocalPath;

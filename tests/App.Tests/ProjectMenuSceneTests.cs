@@ -1,16 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Reflection;
-using System.Security.Claims;
-using System.Text;
-using System.Threading.Tasks;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Player;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -21,46 +12,24 @@ using Object = UnityEngine.Object;
 /// it; every binding of its scene context resolves, every view it binds wakes, and the chosen tenant's projects come
 /// from the backend stand-in.
 /// </summary>
-public class ProjectMenuSceneTests
+public class ProjectMenuSceneTests : IDisposable
 {
     const string Email = "planner@example.com";
 
-    static readonly string s_Token = LicensedSignIn.Token(Email);
+    public void Dispose() => ProgramRun.Close();
 
     [Fact]
     public void BehindTheLicenceCheckTheProjectMenuBuildsAndListsTheTenantsProjectsFromTheBackend()
     {
-        HeadlessPlayer.Init();
-        // The backend outlives the test, as the program's hub connection does (its drop would be reported later).
-        var backend = BackendServer.Start();
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => backend.Dispose();
-        backend.Use();
-        using var signIn = LicensedSignIn.Host(s_Token);
         // Another user's program made the tenant and a project in it.
-        var tenantId = (int)LicensedSignIn.Post(backend, s_Token, "api/tenants", new { TenantName = "Harbour Works" })["tenantId"];
-        var guid = Guid.NewGuid().ToString();
-        LicensedSignIn.Post(backend, s_Token, $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "Quay Wall", createUserId = Email }.BuildEvent(guid, guid) });
-        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
+        var tenantId = ProgramRun.CreateTenant(Email, "Harbour Works");
+        ProgramRun.CreateProject(Email, tenantId, "Quay Wall");
         var errors = new List<string>();
         Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + "\n" + stack); };
         Application.logMessageReceived += log;
-        bool hostsSet = false;
-        Action onHostsSet = () => hostsSet = true;
-        LorsaniaCloud.OnHostsSet += onHostsSet;
         try
         {
-            // The start's [RuntimeInitializeOnLoadMethod] methods that the scenes rest on: the scene names and the delayed calls.
-            ScenesPC.InitScenes();
-            if (Object.FindObjectOfType<DelayCall>() == null) typeof(DelayCall).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            Scenes.BuildProjectContext();
-            Scenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
-            HeadlessPlayer.Frame();
-            var login = Object.FindObjectOfType<LoginView>();
-            Assert.True(HeadlessPlayer.RunUntil(() => login.RegionDropdown.options.Count > 0, 500, 10));
-            login.SigninButton.onClick.Invoke();
-            Assert.True(HeadlessPlayer.RunUntil(() => hostsSet && Injector.Resolve<IMainToken>().IsAuthenticated(), 1000, 10));
-            login.ContinueButton.onClick.Invoke();
+            ProgramRun.SignIn(Email).ContinueButton.onClick.Invoke();
 
             // No tenant chosen yet: the menu asks for one.
             UserInputView popup = null;
@@ -86,9 +55,7 @@ public class ProjectMenuSceneTests
         finally
         {
             Application.logMessageReceived -= log;
-            LorsaniaCloud.OnHostsSet -= onHostsSet;
             HeadlessPlayer.Frames(2);
-            ProgramTeardown.Close();
         }
     }
 }

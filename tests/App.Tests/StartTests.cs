@@ -39,7 +39,7 @@ public class StartTests : IDisposable
         return view;
     }
 
-    public void Dispose() => ProgramTeardown.Close();
+    public void Dispose() => ProgramRun.Close();
 
     static string Region(string name, string display) =>
         $"{{\"Name\":\"{name}\",\"DisplayName\":\"{display}\",\"TenantDetails\":{{\"Name\":\"{name}\",\"DisplayName\":\"{display}\",\"TenantId\":\"{name}\",\"ClientId\":\"client\",\"TenantName\":\"{name}\",\"PolicyName\":\"signin\"}}}}";

@@ -1,0 +1,112 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using Player;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// One test's run of the program as the start builds it, behind the licence check: the scene tests share one backend
+/// stand-in (each test's user sees only its own tenants), sign in with the test's licensed token through the login
+/// menu, and go on through the program's own scenes. Close ends the run, so the next test starts the program afresh as
+/// a new process would: its scenes and project context go, with the statics that outlive them in one process.
+/// </summary>
+static class ProgramRun
+{
+    static BackendServer s_Backend;
+    static HttpListener s_SignIn;
+
+    /// <summary>The shared backend; it lives until the process exits, as the programs' hub connections do.</summary>
+    public static BackendServer Backend
+    {
+        get
+        {
+            if (s_Backend == null)
+            {
+                s_Backend = BackendServer.Start();
+                AppDomain.CurrentDomain.ProcessExit += (_, _) => s_Backend.Dispose();
+            }
+            return s_Backend;
+        }
+    }
+
+    /// <summary>Another user's program made a tenant with the user in it.</summary>
+    public static int CreateTenant(string email, string name) =>
+        (int)LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), "api/tenants", new { TenantName = name })["tenantId"];
+
+    /// <summary>Another user's program made a project in the tenant; its guid.</summary>
+    public static string CreateProject(string email, int tenantId, string name)
+    {
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events",
+            new[] { new ProjectCreateData { guid = guid, name = name, createUserId = email }.BuildEvent(guid, guid) });
+        return guid;
+    }
+
+    /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
+    public static LoginView SignIn(string email)
+    {
+        HeadlessPlayer.Init();
+        Backend.Use();
+        s_SignIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
+        bool hostsSet = false;
+        Action onHostsSet = () => hostsSet = true;
+        LorsaniaCloud.OnHostsSet += onHostsSet;
+        ScenesPC.InitScenes();
+        if (Object.FindObjectOfType<DelayCall>() == null) typeof(DelayCall).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        Scenes.BuildProjectContext();
+        Scenes.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
+        HeadlessPlayer.Frame();
+        var login = Object.FindObjectOfType<LoginView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => login.RegionDropdown.options.Count > 0, 500, 10));
+        login.SigninButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => hostsSet && Injector.Resolve<IMainToken>().IsAuthenticated(), 1000, 10));
+        LorsaniaCloud.OnHostsSet -= onHostsSet;
+        return login;
+    }
+
+    /// <summary>Signs in and continues to the project menu with the tenant chosen at an earlier start; returns once its
+    /// projects are listed.</summary>
+    public static ProjectMenuView OpenProjectMenu(string email, int tenantId)
+    {
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = tenantId;
+        SignIn(email).ContinueButton.onClick.Invoke();
+        ProjectMenuView menu = null;
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        bool connected = false;
+        projects.OnConnected += () => connected = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => (menu = Object.FindObjectOfType<ProjectMenuView>()) != null && connected, 1000, 10));
+        HeadlessPlayer.Frames(5);
+        return menu;
+    }
+
+    /// <summary>Opens the named project from the project menu; returns once its project scene has loaded.</summary>
+    public static Zenject.SceneContext OpenProject(string email, int tenantId, string projectName)
+    {
+        OpenProjectMenu(email, tenantId);
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectDataController.ProjectDatas.Any(p => p.name == projectName), 1000, 10));
+        projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single(p => p.name == projectName));
+        Zenject.SceneContext context = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 1000, 10));
+        HeadlessPlayer.Frames(5);
+        return context;
+    }
+
+    public static void Close()
+    {
+        Injector.TryResolve<IAuthTokens>()?.ClearAllTokens();
+        for (var i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i >= 0; i--)
+            foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()) Object.DestroyImmediate(root);
+        foreach (var projectContext in Object.FindObjectsOfType<Zenject.ProjectContext>(true)) Object.DestroyImmediate(projectContext.gameObject);
+        // A refused token's user identification waits for hosts that the next start sets.
+        typeof(LorsaniaCloud).GetField(nameof(LorsaniaCloud.OnHostsSet), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, (Action)(() => { }));
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
+        s_SignIn?.Close();
+        s_SignIn = null;
+        HeadlessPlayer.Frames(2);
+    }
+}
