@@ -49,6 +49,17 @@ namespace Player
             var popups = View<UserInputViewFactory>(canvas, "Popups");
             SetProperty(popups, "Prefab", UserInputViewPrefab());
             SetProperty(popups, "ContentRoot", popups.transform);
+            // The canvas scales with the UI scale preference; the application settings panel has its own context.
+            canvas.AddComponent<ConstantPixelScaler>();
+            var settings = View<ApplicationSettingsView>(canvas, "ApplicationSettings");
+            settings.gameObject.AddComponent<GameObjectContext>();
+            settings.gameObject.AddComponent<ApplicationSettingsViewInstaller>();
+            // The volume slider runs over the stored volume's range, 0 to 100.
+            var volume = View<Slider>(settings.gameObject, "MasterVolumeSlider");
+            volume.maxValue = 100;
+            SetProperty(settings, "MasterVolumeSlider", volume);
+            View<UiScaleDropdown>(settings.gameObject, "UiScaleDropdown");
+            View<ThemeToggle>(settings.gameObject, "ThemeToggle");
             return Wake(context, canvas);
         }
 

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 11 job 8, the application settings on the login menu: window mode, resolution, quality, volume, UI scale and
+/// theme chosen there apply at once and are kept for the next start; Clear Data clears the chosen caches and reloads.
+/// </summary>
+public class ApplicationSettingsTests : IDisposable
+{
+    const string Email = "i11d.settings@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    [Fact]
+    public void SettingsChosenOnTheLoginMenuApplyAndAreKeptForTheNextStart()
+    {
+        var errors = new List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Exception or LogType.Error) errors.Add(message + "\n" + stack); };
+        Application.logMessageReceived += log;
+        try
+        {
+            ProgramRun.SignIn(Email);
+            var settings = Object.FindObjectOfType<ApplicationSettingsView>();
+            settings.WindowedFullScreenToggle.isOn = true;
+            settings.HighGraphicsToggle.isOn = true;
+            var resolution = settings.ResolutionDropdown.options.FindIndex(o => o.text == "1280 x 720 @ 60Hz");
+            settings.ResolutionDropdown.value = resolution;
+            settings.MasterVolumeSlider.value = 40;
+            settings.MasterVolumeMuteToggle.isOn = true;
+            Object.FindObjectOfType<UiScaleDropdown>().Dropdown.value = Array.IndexOf(UiScaleDropdown.Labels, "150%");
+            Object.FindObjectOfType<ThemeToggle>().Toggle.isOn = false;
+            HeadlessPlayer.Frames(2);
+            Assert.Equal((1280, 720, FullScreenMode.FullScreenWindow), (Screen.width, Screen.height, Screen.fullScreenMode));
+            Assert.Equal((int)GraphicsMode.High, QualitySettings.GetQualityLevel());
+            Assert.Equal(1.5f, Object.FindObjectOfType<CanvasScaler>().scaleFactor);
+            Assert.Same(Injector.Resolve<IAssetReferencesPC>().LightTheme.Colours, Injector.Resolve<IThemeController>().CurrentColourSheet);
+
+            // Clear Data: the custom layouts chosen, Accept clears their folder and reloads the login menu.
+            System.IO.Directory.CreateDirectory(LorsaniaFolders.LayoutsFolder);
+            var login = Object.FindObjectOfType<LoginView>();
+            settings.ClearDataButton.onClick.Invoke();
+            var popup = Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Clear Data");
+            ((Deets.ToggleFieldView)popup.Fields.OfType<Deets.IToggleFieldView>().ElementAt(5)).Toggle.isOn = true;
+            Assert.Equal("Accept + Reload", popup.AcceptButton.Text);
+            popup.AcceptButton.Click();
+            Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<LoginView>() is { } reloaded && reloaded != login, 1000, 10));
+            Assert.False(System.IO.Directory.Exists(LorsaniaFolders.LayoutsFolder));
+
+            ProgramRun.Close();
+            ProgramRun.SignIn(Email);
+            settings = Object.FindObjectOfType<ApplicationSettingsView>();
+            Assert.Equal(new[] { false, true, false }, new Toggle[] { settings.FullScreenToggle, settings.WindowedFullScreenToggle, settings.WindowedToggle }.Select(t => t.isOn));
+            Assert.Equal(new[] { false, false, true, false }, new[] { settings.LowGraphicsToggle, settings.MedGraphicsToggle, settings.HighGraphicsToggle, settings.UltraGraphicsToggle }.Select(t => t.isOn));
+            Assert.Equal("1280 x 720 @ 60Hz", settings.ResolutionDropdown.options[settings.ResolutionDropdown.value].text);
+            Assert.Equal((40f, true, false), (settings.MasterVolumeSlider.value, settings.MasterVolumeMuteToggle.isOn, settings.MasterVolumeSlider.interactable));
+            Assert.Equal("150%", UiScaleDropdown.Labels[Object.FindObjectOfType<UiScaleDropdown>().Dropdown.value]);
+            Assert.Equal(1.5f, Object.FindObjectOfType<CanvasScaler>().scaleFactor);
+            Assert.False(Object.FindObjectOfType<ThemeToggle>().Toggle.isOn);
+            Assert.Same(Injector.Resolve<IAssetReferencesPC>().LightTheme.Colours, Injector.Resolve<IThemeController>().CurrentColourSheet);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+            var prefs = Injector.TryResolve<IApplicationPreferences>();
+            if (prefs != null) { prefs.MasterVolume.Value = 100; prefs.MasterMuted.Value = false; prefs.GUIScaling.Value = 1; prefs.DarkTheme.Value = true; }
+            Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
+            QualitySettings.SetQualityLevel(0);
+        }
+    }
+}
