@@ -39,6 +39,7 @@ namespace Player
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.LoginMenu, _ => LoginMenu());
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectMenu, _ => ProjectMenu());
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectScene, _ => ProjectScene());
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(Testing, _ => TestingScene());
         }
 
         /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>

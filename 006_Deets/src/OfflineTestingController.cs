@@ -57,7 +57,6 @@ public class OfflineTestingController : MonoBehaviour
 
     private void Start()
     {
-        MainToken.AddListener(Authenticated, UserIdentified, Refreshing, Refreshed);
         _loginButton.onClick.AddListener(Login);
 
         // Locked until UserIdentified runs Startup, so no project call happens before sign-in.
@@ -70,6 +69,8 @@ public class OfflineTestingController : MonoBehaviour
 
         // Starts with no selection, which hides the clone and load buttons.
         ResetProject();
+        // Last, as a user already identified is replayed at once: Startup unlocks the panel set up above.
+        MainToken.AddListener(Authenticated, UserIdentified, Refreshing, Refreshed);
     }
 
     private void OnDestroy()

@@ -73,4 +73,36 @@ public class ApplicationSettingsTests : IDisposable
             QualitySettings.SetQualityLevel(0);
         }
     }
+
+    /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
+    /// it; the testing panel.</summary>
+    static OfflineTestingController OpenTestingPanel(string email)
+    {
+        ProgramRun.SignIn(email).OfflineButton.onClick.Invoke();
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !projects.IsLoadingScene, 1000, 10));
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Testing, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        HeadlessPlayer.Frames(5);
+        return Object.FindObjectOfType<OfflineTestingController>();
+    }
+
+    static T Field<T>(object target, string name) => (T)typeof(OfflineTestingController).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+    /// <summary>Issue 11 job 11: offline, the testing panel unlocks for the signed-in user and lists the project it
+    /// creates, which opens in the project scene.</summary>
+    [Fact]
+    public void TheOfflineTestingPanelCreatesAProjectThatItListsAndOpens()
+    {
+        var panel = OpenTestingPanel("i11d.testing@example.com");
+        var dropdown = Field<TMPro.TMP_Dropdown>(panel, "_dropdown");
+        Assert.True(Field<CanvasGroup>(panel, "_canvasGroup").interactable);
+        Assert.Equal("i11d.testing@example.com", Field<TMPro.TextMeshProUGUI>(panel, "_userText").text);
+        Field<TMPro.TMP_InputField>(panel, "_projectNameInput").text = "i11d Offline";
+        Field<Button>(panel, "_createButton").onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => dropdown.options.Any(o => o.text == "i11d Offline"), 1000, 10));
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "i11d Offline" && !projects.IsLoadingScene, 1000, 10));
+        Assert.Contains(Object.FindObjectsOfType<Zenject.SceneContext>(), c => c.gameObject.scene.name == IScenes.ProjectScene);
+        HeadlessPlayer.Frames(5);
+    }
 }
