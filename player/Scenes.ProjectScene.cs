@@ -63,6 +63,12 @@ namespace Player
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
             PopupFactories(canvas);
+            // The project menu bar with its installer (the bar and the update-project controller), and the update-project popup.
+            var menuBar = View<ProjectMenuBarView>(canvas, "ProjectMenuBar");
+            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { menuBar.gameObject.AddComponent<ProjectMenuBarViewInstaller>() };
+            var updateProject = View<UpdateProjectViewFactory>(canvas, "UpdateProjectPopup");
+            SetProperty(updateProject, "Prefab", Popup<UpdateProjectView>("UpdateProjectView"));
+            SetProperty(updateProject, "ContentRoot", updateProject.transform);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

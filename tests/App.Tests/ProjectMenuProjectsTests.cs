@@ -18,11 +18,14 @@ public class ProjectMenuProjectsTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>The rows' names as the user reads them, scrolling down the list.</summary>
-    static string[] Rows(ProjectMenuView menu) => Enumerable.Range(0, menu.ProjectItemsList.RowCount).Select(i =>
+    static string[] Rows(ProjectMenuView menu) => Enumerable.Range(0, menu.ProjectItemsList.RowCount).Select(i => Row(menu, i).MainLabel.text).ToArray();
+
+    /// <summary>The list scrolled to the row; its item.</summary>
+    static ProjectMenuProjectItem Row(ProjectMenuView menu, int row)
     {
-        menu.ProjectItemsList.ScrollToRow(i);
-        return ((ProjectMenuProjectItem)menu.ProjectItemsList.GetRowItem(i)).MainLabel.text;
-    }).ToArray();
+        menu.ProjectItemsList.ScrollToRow(row);
+        return (ProjectMenuProjectItem)menu.ProjectItemsList.GetRowItem(row);
+    }
 
     static void Archive(string email, int tenantId, string guid) =>
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events",
@@ -96,5 +99,70 @@ public class ProjectMenuProjectsTests : IDisposable
         var data = Events(email, tenantId).Single(e => e.Key.EndsWith("/project/" + e.Data["guid"] + "/new")).Data;
         Assert.Equal(("Runway 2", -36.85, 174.76, "EPSG:2193", 5920000.25),
             ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"]));
+    }
+
+    [Fact]
+    public void TheSelectedProjectIsRenamedClonedArchivedAndRestored()
+    {
+        const string email = "i11a.edit@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Depot");
+        var guid = ProgramRun.CreateProject(email, tenantId, "Yard");
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+        menu.AZFilterToggle.isOn = true;
+        HeadlessPlayer.Frames(2);
+
+        menu.RenameProjectInputField.SimulateTyping("Yard East");
+        menu.RenameProjectButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard East" }), 1000, 10));
+
+        menu.CloneProjectNameInputField.SimulateTyping("Yard West");
+        menu.CloneProjectButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard East", "Yard West" }), 1000, 10));
+
+        // The clone is selected once it arrives; the original is chosen again and archived.
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, 1).MainToggle.isOn, 1000, 10));
+        Row(menu, 0).MainToggle.isOn = true;
+        menu.DeleteProjectButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Project").AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard West" }), 1000, 10));
+
+        menu.TrashedProjectsFilterToggle.isOn = true;
+        Assert.Equal(new[] { "Yard East" }, Rows(menu));
+        Row(menu, 0).SelectedToggle.isOn = true;
+        menu.RestoreAllArchivedButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Restore Archived Projects?").AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).Length == 0, 1000, 10));
+        menu.TrashedProjectsFilterToggle.isOn = false;
+        Assert.Equal(new[] { "Yard East", "Yard West" }, Rows(menu));
+        Assert.Equal(new[] { true, false }, Events(email, tenantId).Where(e => e.Key == $"{guid}/project/{guid}/setprojectremoved").Select(e => (bool)e.Data["IsRemoved"]));
+    }
+
+    [Fact]
+    public void TheOpenProjectsSettingsAreUpdatedThroughUpdateProjectView()
+    {
+        const string email = "i11a.update@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Marina");
+        var guid = ProgramRun.CreateProject(email, tenantId, "Pontoon");
+        ProgramRun.OpenProject(email, tenantId, "Pontoon");
+        Put("consumption/MapTilerGetOffset", new { results = new[] { new { x = 400100.5, y = 800200.5, z = 3.0 } } });
+
+        Object.FindObjectOfType<ProjectMenuBarView>().OnUpdateProjectButton.onClick.Invoke();
+        UpdateProjectView view = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (view = Object.FindObjectOfType<UpdateProjectView>())?.ProjectNameInput.text == "Pontoon", 1000, 10));
+        view.ProjectNameInput.SimulateTyping("Pontoon North");
+        view.LatitudeInput.text = "51.5";
+        view.LongitudeInput.text = "-0.12";
+        view.CRSInputField.SimulateTyping("EPSG:27700");
+        Assert.True(HeadlessPlayer.RunUntil(() => view.GridOffsetXInput.text == "400100.5", 1000, 10));
+        view.BasemapInput.SimulateTyping("https://tiles.example/basemap");
+        view.ElevationInput.SimulateTyping("https://tiles.example/elevation");
+        view.AcceptButton.onClick.Invoke();
+
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData.name == "Pontoon North", 1000, 10));
+        var data = Events(email, tenantId).Last(e => e.Key == $"{guid}/project/{guid}/update").Data;
+        Assert.Equal(("Pontoon North", 51.5, -0.12, "EPSG:27700", 800200.5, "https://tiles.example/elevation", true),
+            ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"],
+             (string)data["customGisData"]["Elevation"], (bool)data["useCustomGisData"]));
     }
 }
