@@ -90,6 +90,8 @@ public class ProjectMenuProjectsTests : IDisposable
         menu.ProjectNameInputField.SimulateTyping("Runway 2");
         menu.LatitudeInputField.text = "-36.85";
         menu.LongitudeInputField.text = "174.76";
+        Object.FindObjectOfType<ProjectLocationMapArcGIS>().GetProjectLocation(out double latitude, out double longitude);
+        Assert.Equal((-36.85, 174.76), (latitude, longitude));
         menu.CRSInputField.SimulateTyping("epsg:2193");
         Assert.True(HeadlessPlayer.RunUntil(() => menu.GridOffSetXInputField.text == "1757000.5", 1000, 10));
         menu.CreateProjectButton.onClick.Invoke();
@@ -135,6 +137,17 @@ public class ProjectMenuProjectsTests : IDisposable
         menu.TrashedProjectsFilterToggle.isOn = false;
         Assert.Equal(new[] { "Yard East", "Yard West" }, Rows(menu));
         Assert.Equal(new[] { true, false }, Events(email, tenantId).Where(e => e.Key == $"{guid}/project/{guid}/setprojectremoved").Select(e => (bool)e.Data["IsRemoved"]));
+
+        // The clone is archived and then deleted for good: its events leave the backend.
+        Row(menu, 1).MainToggle.isOn = true;
+        menu.DeleteProjectButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Project").AcceptButton.Click();
+        menu.TrashedProjectsFilterToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard West" }), 1000, 10));
+        menu.SelectAllArchivedButton.onClick.Invoke();
+        menu.DeleteAllArchivedButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Archived Projects?").AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).Length == 0 && Events(email, tenantId).All(e => e.Key.StartsWith(guid)), 1000, 10));
     }
 
     [Fact]
