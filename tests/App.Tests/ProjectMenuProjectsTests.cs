@@ -92,7 +92,14 @@ public class ProjectMenuProjectsTests : IDisposable
         menu.LongitudeInputField.text = "174.76";
         Object.FindObjectOfType<ProjectLocationMapArcGIS>().GetProjectLocation(out double latitude, out double longitude);
         Assert.Equal((-36.85, 174.76), (latitude, longitude));
-        menu.CRSInputField.SimulateTyping("epsg:2193");
+        // The CRS look-up lists the systems of the location's country; the one picked gives the grid offset.
+        Put("consumption/MapTilerGetRegion", new { features = new[] { new { text = "New Zealand" } } });
+        Put("consumption/MapTilerGetCRSInRegion", new { results = new[] { new { id = new { authority = "EPSG", code = 2193 }, name = "NZGD2000 / NZTM 2000" } }, total = 1 });
+        menu.CRSButton.onClick.Invoke();
+        Deets.LabelledButton item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = Object.FindObjectsOfType<CRSLookupView>().SingleOrDefault()?.ItemsRoot.GetComponentInChildren<Deets.LabelledButton>()) != null, 1000, 10));
+        Assert.Equal("EPSG:2193 NZGD2000 / NZTM 2000", item.Text);
+        item.Click();
         Assert.True(HeadlessPlayer.RunUntil(() => menu.GridOffSetXInputField.text == "1757000.5", 1000, 10));
         menu.CreateProjectButton.onClick.Invoke();
 
