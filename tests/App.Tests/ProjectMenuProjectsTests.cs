@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 11 jobs 1-3, the projects of the project menu: behind the licence check, the chosen tenant's projects are
+/// listed, filtered and sorted by ProjectMenuControllerPC through ProjectMenuView; a project is created from the menu's
+/// create panel; projects are cloned, renamed, updated, archived and restored.
+/// </summary>
+public class ProjectMenuProjectsTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The rows' names as the user reads them, scrolling down the list.</summary>
+    static string[] Rows(ProjectMenuView menu) => Enumerable.Range(0, menu.ProjectItemsList.RowCount).Select(i => Row(menu, i).MainLabel.text).ToArray();
+
+    /// <summary>The list scrolled to the row; its item.</summary>
+    static ProjectMenuProjectItem Row(ProjectMenuView menu, int row)
+    {
+        menu.ProjectItemsList.ScrollToRow(row);
+        return (ProjectMenuProjectItem)menu.ProjectItemsList.GetRowItem(row);
+    }
+
+    static void Archive(string email, int tenantId, string guid) =>
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events",
+            new[] { new ProjectRemovedData { GUID = guid, IsRemoved = true }.BuildEvent(guid, guid) });
+
+    static void Put(string path, object answer)
+    {
+        using var client = new HttpClient();
+        client.PutAsync(ProgramRun.Backend.Url + "/" + path, new StringContent(JsonConvert.SerializeObject(answer))).Result.EnsureSuccessStatusCode();
+    }
+
+    /// <summary>The tenant's events stored on the backend: each one's key and data.</summary>
+    static (string Key, JObject Data)[] Events(string email, int tenantId)
+    {
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(email));
+        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events").Result).Cast<JObject>()
+            .Select(e => ((string)e.GetValue("key", StringComparison.OrdinalIgnoreCase), JObject.Parse((string)e.GetValue("dataJson", StringComparison.OrdinalIgnoreCase)))).ToArray();
+    }
+
+    [Fact]
+    public void TheTenantsProjectsAreListedFilteredByTextSortedAndArchivedOnesShowApart()
+    {
+        const string email = "i11a.list@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Harbour");
+        ProgramRun.CreateProject(email, tenantId, "Quay Wall");
+        ProgramRun.CreateProject(email, tenantId, "Apron Slab");
+        ProgramRun.CreateProject(email, tenantId, "Berth Piles");
+        Archive(email, tenantId, ProgramRun.CreateProject(email, tenantId, "Old Jetty"));
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+
+        menu.AZFilterToggle.isOn = true;
+        HeadlessPlayer.Frames(2);
+        Assert.Equal(new[] { "Apron Slab", "Berth Piles", "Quay Wall" }, Rows(menu));
+
+        menu.SearchProjectInputField.text = "PILE";
+        HeadlessPlayer.Frames(2);
+        Assert.Equal(new[] { "Berth Piles" }, Rows(menu));
+
+        menu.SearchProjectInputField.text = "";
+        menu.TrashedProjectsFilterToggle.isOn = true;
+        HeadlessPlayer.Frames(2);
+        Assert.Equal(new[] { "Old Jetty" }, Rows(menu));
+        Assert.True(menu.ArchiveOptionsContentRoot.activeSelf);
+    }
+
+    [Fact]
+    public void AProjectIsCreatedWithItsTypedLocationLookedUpCrsAndGridOffsetAndAnEmptyNameIsRefused()
+    {
+        const string email = "i11a.create@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Airfield");
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+        Put("consumption/MapTilerGetOffset", new { results = new[] { new { x = 1757000.5, y = 5920000.25, z = 12.0 } } });
+
+        // The create panel shows the map's project location.
+        menu.CreateContentToggle.isOn = true;
+        Assert.Equal("-25.3471011", menu.LatitudeInputField.text);
+        menu.CreateProjectButton.onClick.Invoke();
+        Assert.True(menu.ProjectNameErrorImage.activeSelf);
+        Assert.False(menu.CreateProjectButton.interactable);
+
+        menu.ProjectNameInputField.SimulateTyping("Runway 2");
+        menu.LatitudeInputField.text = "-36.85";
+        menu.LongitudeInputField.text = "174.76";
+        Object.FindObjectOfType<ProjectLocationMapArcGIS>().GetProjectLocation(out double latitude, out double longitude);
+        Assert.Equal((-36.85, 174.76), (latitude, longitude));
+        // The CRS look-up lists the systems of the location's country; the one picked gives the grid offset.
+        Put("consumption/MapTilerGetRegion", new { features = new[] { new { text = "New Zealand" } } });
+        Put("consumption/MapTilerGetCRSInRegion", new { results = new[] { new { id = new { authority = "EPSG", code = 2193 }, name = "NZGD2000 / NZTM 2000" } }, total = 1 });
+        menu.CRSButton.onClick.Invoke();
+        Deets.LabelledButton item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = Object.FindObjectsOfType<CRSLookupView>().SingleOrDefault()?.ItemsRoot.GetComponentInChildren<Deets.LabelledButton>()) != null, 1000, 10));
+        Assert.Equal("EPSG:2193 NZGD2000 / NZTM 2000", item.Text);
+        item.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.GridOffSetXInputField.text == "1757000.5", 1000, 10));
+        menu.CreateProjectButton.onClick.Invoke();
+
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "Runway 2" && !projects.IsLoadingScene, 1000, 10));
+        var data = Events(email, tenantId).Single(e => e.Key.EndsWith("/project/" + e.Data["guid"] + "/new")).Data;
+        Assert.Equal(("Runway 2", -36.85, 174.76, "EPSG:2193", 5920000.25),
+            ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"]));
+    }
+
+    [Fact]
+    public void TheSelectedProjectIsRenamedClonedArchivedAndRestored()
+    {
+        const string email = "i11a.edit@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Depot");
+        var guid = ProgramRun.CreateProject(email, tenantId, "Yard");
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+        menu.AZFilterToggle.isOn = true;
+        HeadlessPlayer.Frames(2);
+
+        menu.RenameProjectInputField.SimulateTyping("Yard East");
+        menu.RenameProjectButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard East" }), 1000, 10));
+
+        menu.CloneProjectNameInputField.SimulateTyping("Yard West");
+        menu.CloneProjectButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard East", "Yard West" }), 1000, 10));
+
+        // The clone is selected once it arrives; the original is chosen again and archived.
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, 1).MainToggle.isOn, 1000, 10));
+        Row(menu, 0).MainToggle.isOn = true;
+        menu.DeleteProjectButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Project").AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard West" }), 1000, 10));
+
+        menu.TrashedProjectsFilterToggle.isOn = true;
+        Assert.Equal(new[] { "Yard East" }, Rows(menu));
+        Row(menu, 0).SelectedToggle.isOn = true;
+        menu.RestoreAllArchivedButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Restore Archived Projects?").AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).Length == 0, 1000, 10));
+        menu.TrashedProjectsFilterToggle.isOn = false;
+        Assert.Equal(new[] { "Yard East", "Yard West" }, Rows(menu));
+        Assert.Equal(new[] { true, false }, Events(email, tenantId).Where(e => e.Key == $"{guid}/project/{guid}/setprojectremoved").Select(e => (bool)e.Data["IsRemoved"]));
+
+        // The clone is archived and then deleted for good: its events leave the backend.
+        Row(menu, 1).MainToggle.isOn = true;
+        menu.DeleteProjectButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Project").AcceptButton.Click();
+        menu.TrashedProjectsFilterToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard West" }), 1000, 10));
+        menu.SelectAllArchivedButton.onClick.Invoke();
+        menu.DeleteAllArchivedButton.onClick.Invoke();
+        Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Archived Projects?").AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).Length == 0 && Events(email, tenantId).All(e => e.Key.StartsWith(guid)), 1000, 10));
+    }
+
+    [Fact]
+    public void TheOpenProjectsSettingsAreUpdatedThroughUpdateProjectView()
+    {
+        const string email = "i11a.update@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Marina");
+        var guid = ProgramRun.CreateProject(email, tenantId, "Pontoon");
+        ProgramRun.OpenProject(email, tenantId, "Pontoon");
+        Put("consumption/MapTilerGetOffset", new { results = new[] { new { x = 400100.5, y = 800200.5, z = 3.0 } } });
+
+        Object.FindObjectOfType<ProjectMenuBarView>().OnUpdateProjectButton.onClick.Invoke();
+        UpdateProjectView view = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (view = Object.FindObjectOfType<UpdateProjectView>())?.ProjectNameInput.text == "Pontoon", 1000, 10));
+        view.ProjectNameInput.SimulateTyping("Pontoon North");
+        view.LatitudeInput.text = "51.5";
+        view.LongitudeInput.text = "-0.12";
+        view.CRSInputField.SimulateTyping("EPSG:27700");
+        Assert.True(HeadlessPlayer.RunUntil(() => view.GridOffsetXInput.text == "400100.5", 1000, 10));
+        view.BasemapInput.SimulateTyping("https://tiles.example/basemap");
+        view.ElevationInput.SimulateTyping("https://tiles.example/elevation");
+        view.AcceptButton.onClick.Invoke();
+
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData.name == "Pontoon North", 1000, 10));
+        var data = Events(email, tenantId).Last(e => e.Key == $"{guid}/project/{guid}/update").Data;
+        Assert.Equal(("Pontoon North", 51.5, -0.12, "EPSG:27700", 800200.5, "https://tiles.example/elevation", true),
+            ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"],
+             (string)data["customGisData"]["Elevation"], (bool)data["useCustomGisData"]));
+    }
+}
