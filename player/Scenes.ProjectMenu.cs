@@ -58,6 +58,13 @@ namespace Player
             View<TenantDropdown>(canvas, "TenantDropdown");
             View<ConnectionErrorView>(canvas, "ConnectionError");
             View<ProjectMenuExitView>(canvas, "ProjectMenuExit");
+            // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
+            var tenantUsers = View<TenantUsersView>(canvas, "TenantUsersView");
+            SetProperty(tenantUsers, "ListView", List<TenantUserViewItem>(tenantUsers.transform, "ListView"));
+            var tenantAdd = View<TogglePopupContent>(canvas, "TenantAddPopup");
+            SetProperty(tenantAdd, "Toggle", tenantAdd.gameObject.AddComponent<Toggle>());
+            SetProperty(tenantAdd, "Prefab", Popup<TenantAddView>("TenantAdd").gameObject.AddComponent<InstallOnAwake>().GetComponent<PopupContent>());
+            SetProperty(tenantAdd, "Parent", canvas.transform);
 
             PopupFactories(canvas);
             return Wake(context, camera, map, canvas);

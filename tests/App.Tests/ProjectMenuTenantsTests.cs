@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using Lorsania.Builder;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 11 jobs 4 and 5 through the project menu as the start builds it: a project's users (add with a permission
+/// level, change it, remove), and the tenants (TenantAlerter's popups, choosing or creating a tenant, the tenant's users).
+/// </summary>
+public class ProjectMenuTenantsTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    [Fact]
+    public void ProjectUsersAreAddedWithAPermissionChangedAndRemovedThroughTheMenu()
+    {
+        const string email = "i11b.users@example.com", other = "i11b.other@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11b Harbour");
+        var guid = ProgramRun.CreateProject(email, tenantId, "i11b Quay");
+        ProgramRun.OpenProjectMenu(email, tenantId);
+        var row = Object.FindObjectsOfType<ProjectMenuProjectItem>().Single(r => r.MainLabel.text == "i11b Quay");
+        row.MainToggle.isOn = true;
+
+        var users = Object.FindObjectOfType<ProjectUsersView>();
+        var field = Object.FindObjectOfType<AddProjectUserField>();
+        Assert.True(HeadlessPlayer.RunUntil(() => users.ListView.RowCount == 1 && field.AddUserButton.interactable, 1000, 10));
+        field.AddUserInput.text = other;
+        field.PermissionDropdown.value = 1;
+        field.AddUserButton.onClick.Invoke();
+        ProjectUsersViewItem otherRow = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (otherRow = Object.FindObjectsOfType<ProjectUsersViewItem>().SingleOrDefault(r => r.Label.text == other)) != null, 1000, 10));
+        Assert.Equal("Viewer", otherRow.PermissionsDropdown.options[otherRow.PermissionsDropdown.value].text);
+        Assert.Equal("Read", UserOf(tenantId, guid, other));
+        Assert.Contains(Injector.Resolve<ITenantSettings>().TenantUsers, u => u.userName == other);
+
+        otherRow.PermissionsDropdown.value = 0;
+        Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, other) == "ReadAndWrite", 1000, 10));
+
+        otherRow.DeleteButton.onClick.Invoke();
+        UserInputView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Popup($"Remove User: {other}?")) != null, 1000, 10));
+        Click(popup, "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => users.ListView.RowCount == 1, 1000, 10));
+        Assert.Null(UserOf(tenantId, guid, other));
+    }
+
+    [Fact]
+    public void TenantAlerterAsksForATenantReportsANameInUseAndServerErrorsAndTheUserCreatesAndChoosesTenants()
+    {
+        const string email = "i11b.tenants@example.com";
+        ProgramRun.CreateTenant("i11b.someone@example.com", "i11b Taken");
+        ProgramRun.SignIn(email).ContinueButton.onClick.Invoke();
+        var tenants = Injector.Resolve<ITenantSettings>();
+
+        // No tenant yet: the popup asks for a new one; a name in use is refused and asked for again.
+        CreateInPopup("No active tenant", "i11b Taken");
+        Connected(() => CreateInPopup("Failed to create tenant 'i11b Taken'", "i11b Docks"));
+        Assert.Equal("i11b Docks", tenants.CurrentTenant.Value.tenantName);
+
+        // The add-tenant popup: a blank name is refused by the server, a new name becomes the current tenant.
+        var toggle = Object.FindObjectsOfType<WinDocky.TogglePopupContent>().Single(t => t.name == "TenantAddPopup");
+        TenantAddView add = null;
+        foreach (var name in new[] { " ", "i11b Pier" })
+        {
+            toggle.Toggle.isOn = true;
+            Assert.True(HeadlessPlayer.RunUntil(() => (add = Object.FindObjectOfType<TenantAddView>()) != null, 1000, 10));
+            add.TenantNameInput.text = name;
+            if (name == " ") add.AddTenantButton.onClick.Invoke();
+            else Connected(add.AddTenantButton.onClick.Invoke);
+            Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<TenantAddView>() == null, 1000, 10));
+        }
+        Assert.NotNull(Popup("Server Error"));
+        Assert.Equal("i11b Pier", tenants.CurrentTenant.Value.tenantName);
+
+        // Choosing a tenant in the dropdown makes it current.
+        var dropdown = Object.FindObjectOfType<TenantDropdown>().Dropdown;
+        Assert.True(HeadlessPlayer.RunUntil(() => dropdown.options.Count == 2 && dropdown.options[dropdown.value].text == "i11b Pier", 1000, 10));
+        Connected(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "i11b Docks"));
+        Assert.Equal("i11b Docks", tenants.CurrentTenant.Value.tenantName);
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(email));
+        Assert.Equal(new[] { "i11b Docks", "i11b Pier" }, JArray.Parse(client.GetStringAsync(ProgramRun.Backend.Url + "/api/tenants").Result).Select(t => (string)t["tenantName"]).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void TheTenantsUsersAreListedAndAUserIsRemoved()
+    {
+        const string email = "i11b.owner@example.com", other = "i11b.member@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11b Wharf");
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/users", new { TenantUsers = new[] { other } });
+        ProgramRun.OpenProjectMenu(email, tenantId);
+
+        TenantUserViewItem[] rows = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (rows = Object.FindObjectOfType<TenantUsersView>().GetComponentsInChildren<TenantUserViewItem>()).Length == 2, 1000, 10));
+        Assert.Equal(new[] { (email, false), (other, true) }, rows.Select(r => (r.Label.text, r.DeleteButton.gameObject.activeSelf)).OrderBy(r => r.Item1 == other));
+        rows.Single(r => r.Label.text == other).DeleteButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Popup($"Remove User: {other}?") != null, 1000, 10));
+        Click(Popup($"Remove User: {other}?"), "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITenantSettings>().TenantUsers.Count == 1, 1000, 10));
+        using var client = new HttpClient();
+        Assert.Equal(new[] { email }, JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/users").Result).Select(a => (string)a["userName"]));
+    }
+
+    static UserInputView Popup(string title) => Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title == title);
+
+    static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
+
+    /// <summary>Does what changes the tenant and waits until the program has connected to it.</summary>
+    static void Connected(Action change)
+    {
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        bool connected = false;
+        Action onConnected = () => connected = true;
+        projects.OnConnected += onConnected;
+        change();
+        Assert.True(HeadlessPlayer.RunUntil(() => connected, 1000, 10));
+        projects.OnConnected -= onConnected;
+    }
+
+    /// <summary>Types the tenant name into the titled popup and clicks its Create Tenant.</summary>
+    static void CreateInPopup(string title, string tenantName)
+    {
+        UserInputView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Popup(title)) != null, 1000, 10));
+        popup.Fields.OfType<Deets.IInputFieldView>().Single().Text = tenantName;
+        Click(popup, "Create Tenant");
+    }
+
+    /// <summary>The user's permissions in the project's latest users event on the backend; null when not listed.</summary>
+    static string UserOf(int tenantId, string guid, string email)
+    {
+        using var client = new HttpClient();
+        var events = JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={guid}").Result);
+        var users = events.Select(e => JObject.Parse((string)e["DataJson"])).Last(d => d["userEmails"] != null);
+        var index = users["userEmails"].Select(e => (string)e).ToList().IndexOf(email);
+        return index < 0 ? null : ((UserAccessPermissions)(int)users["accessPermissions"][index]).ToString();
+    }
+}
