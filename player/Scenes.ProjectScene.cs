@@ -62,6 +62,17 @@ namespace Player
             View<BimLinkVisualisationViewItem>(canvas, "BimLinkVisualisation");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
+            // The project users window: its menu, installed on its own object as the window prefab is, and the add-user field.
+            var usersMenu = View<InstallOnAwake>(canvas, "ProjectUsersMenu");
+            usersMenu.Installers = new MonoInstaller[] { usersMenu.gameObject.AddComponent<ProjectUsersMenuInstaller>() };
+            var usersList = usersMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            // Its list's rows are copies of the menu item, which the menu sizes as its template.
+            SetProperty(usersList, "RecyclingListView", List<RecyclingListViewItem>(usersMenu.transform, "ListView"));
+            usersList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(usersList, "TemplateItem", usersList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            View<Lorsania.Builder.AddProjectUserField>(usersMenu.gameObject, "AddProjectUserField");
+            // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(usersMenu.gameObject);
             PopupFactories(canvas);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.

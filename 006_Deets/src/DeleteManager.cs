@@ -21,6 +21,8 @@ public class DeleteManager : IDeleteManager, IKeyInputHandler, IDisposable
     private IUserInputView _userInputView;
     private readonly List<IInternalDeleteHandler> _handlers = new();
 
+    private DeleteManager() => KeyInputManager.Instance.AddHandler(this);
+
     public bool CanDelete(IInternalDeleteHandler handler)
     {
         if (handler == null)
@@ -72,7 +74,7 @@ public class DeleteManager : IDeleteManager, IKeyInputHandler, IDisposable
     }
 
     KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Default;
-    KeyCode[] IKeyInputHandler.KeysHandled { get; }
+    KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.Delete };
 
     public void OnKeyEvent(KeyInputEvent keyEvent)
     {

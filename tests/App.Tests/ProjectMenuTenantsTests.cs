@@ -49,6 +49,36 @@ public class ProjectMenuTenantsTests : IDisposable
     }
 
     [Fact]
+    public void InTheProjectSceneProjectUsersAreAddedAndRemovedThroughTheUsersWindow()
+    {
+        const string email = "i11b.scene@example.com", other = "i11b.guest@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11b Canal");
+        var guid = ProgramRun.CreateProject(email, tenantId, "i11b Lock");
+        ProgramRun.OpenProject(email, tenantId, "i11b Lock");
+
+        var menu = Object.FindObjectOfType<SelectableMenuDeets>();
+        var field = Object.FindObjectOfType<AddProjectUserField>();
+        field.AddUserInput.text = other;
+        field.PermissionDropdown.value = 1;
+        field.AddUserButton.onClick.Invoke();
+        SelectableMenuItemData item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = menu.Model.Items.SingleOrDefault(i => i.Name == other)) != null, 1000, 10));
+        Assert.Equal("Read", UserOf(tenantId, guid, other));
+
+        // Selected in the window, the user is removed with the Delete key (read each frame as the start does) and the dialog's Remove.
+        if (Object.FindObjectOfType<KeyInputManagerView>() == null) typeof(KeyInputManagerView).GetMethod("Create", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+        item.Click();
+        Input.PressKey(KeyCode.Delete);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.OtherButtons.Prepend(p.AcceptButton).Any(b => b?.Text == "Remove"))) != null, 1000, 10));
+        Click(dialog, "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => !menu.Model.Items.Any(i => i.Name == other), 1000, 10));
+        Assert.Null(UserOf(tenantId, guid, other));
+    }
+
+    [Fact]
     public void TenantAlerterAsksForATenantReportsANameInUseAndServerErrorsAndTheUserCreatesAndChoosesTenants()
     {
         const string email = "i11b.tenants@example.com";
