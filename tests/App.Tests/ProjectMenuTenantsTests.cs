@@ -8,8 +8,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11 jobs 4 and 5 through the project menu as the start builds it: a project's users (add with a permission
-/// level, change it, remove), and the tenants (TenantAlerter's popups, choosing or creating a tenant, the tenant's users).
+/// Issue 11 jobs 4 and 5 through the scenes as the start builds them: a project's users (add with a permission level,
+/// change it, remove; in the project menu and in the project scene's users window), and the tenants (TenantAlerter's popups, choosing or creating a tenant, the tenant's users).
 /// </summary>
 public class ProjectMenuTenantsTests : IDisposable
 {
@@ -71,9 +71,8 @@ public class ProjectMenuTenantsTests : IDisposable
         Input.PressKey(KeyCode.Delete);
         HeadlessPlayer.Frame();
         Input.ReleaseKey(KeyCode.Delete);
-        UserInputView dialog = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.OtherButtons.Prepend(p.AcceptButton).Any(b => b?.Text == "Remove"))) != null, 1000, 10));
-        Click(dialog, "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => Popup($"Remove {other}?") != null, 1000, 10));
+        Click(Popup($"Remove {other}?"), "Remove");
         Assert.True(HeadlessPlayer.RunUntil(() => !menu.Model.Items.Any(i => i.Name == other), 1000, 10));
         Assert.Null(UserOf(tenantId, guid, other));
     }
