@@ -13,9 +13,12 @@ public class UndoRedoButtons : MonoBehaviour
   [field: SerializeField]
   public Button RedoButton { get; private set; }
 
-  /// <summary>
-  /// Nothing shown hooks these to UndoButton or RedoButton.
-  /// </summary>
+  private void Awake()
+  {
+    UndoButton.onClick.AddListener(Undo);
+    RedoButton.onClick.AddListener(Redo);
+  }
+
   private void Undo() => UndoRedo.Undo();
   private void Redo() => UndoRedo.Redo();
 }

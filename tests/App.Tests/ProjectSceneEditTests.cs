@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Quanovia.Runtime.Common;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 jobs 4, 5 and 9 in the project scene as the start builds it: undo and redo of scene edits through the
+/// hotkeys and the buttons, the hierarchy panel, location markers.
+/// </summary>
+public class ProjectSceneEditTests : IDisposable
+{
+    const string Email = "i14a.edit@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Ctrl+key as the user presses it: the start's key input view (made before the first scene loads, as
+    /// the start's initializers make it) reads the keys each frame.</summary>
+    static void PressWithControl(KeyCode key)
+    {
+        if (Object.FindObjectOfType<KeyInputManagerView>() == null)
+            typeof(KeyInputManagerView).GetMethod("Create", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+        Input.PressKey(KeyCode.LeftControl);
+        Input.PressKey(key);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(key);
+        Input.ReleaseKey(KeyCode.LeftControl);
+        HeadlessPlayer.Frame();
+    }
+
+    static string[] SentLabels(int tenantId, string projectGuid)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
+        var events = JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result);
+        return events.Select(e => (string)e["DataJson"]).Where(d => d != null && d.Contains("label")).Select(d => (string)JObject.Parse(d)["label"]).ToArray();
+    }
+
+    [Fact]
+    public void CtrlZCtrlYAndTheUndoRedoButtonsStepASceneEditBackAndForthAndSendEachStep()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "i14a Undo");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "i14a Wharf");
+        var setGuid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events",
+            new[] { ((IEventData)new SelectionSetCreateData(new Dictionary<string, List<int>>(), "Piles", 0)).BuildEvent(projectGuid, setGuid) });
+        var context = ProgramRun.OpenProject(Email, tenantId, "i14a Wharf");
+        var sets = Injector.Resolve<ISelectionSetDataController>().SelectionSets;
+        Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
+        var set = sets[0];
+        var buttons = Object.FindObjectOfType<UndoRedoButtons>();
+
+        Injector.Resolve<ISelectionSetController>().RenameSet(set, "Piles east");
+        Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
+        PressWithControl(KeyCode.Z);
+        Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles", 1000, 10));
+        buttons.RedoButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
+        buttons.UndoButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles", 1000, 10));
+        PressWithControl(KeyCode.Y);
+        Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
+
+        Assert.Equal(new[] { "Piles", "Piles east", "Piles", "Piles east", "Piles", "Piles east" }, SentLabels(tenantId, projectGuid));
+    }
+}
