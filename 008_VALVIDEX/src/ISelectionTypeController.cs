@@ -8,7 +8,9 @@ public enum SelectionType
     AddRange,
     RemoveRange,
     Toggle,
-    Remove, Replace, Single, Shift, Unshift, Union, Intersection, Unique, New, Explicit, Define
+    Remove, Replace, Single, Shift, Unshift, Union, Intersection, Unique, Explicit, Define,
+    // The new contents replace the old, as Set.
+    New = Set,
 }
 
 public interface ISelectionTypeController

@@ -66,4 +66,42 @@ public class ProjectSceneEditTests : IDisposable
 
         Assert.Equal(new[] { "Piles", "Piles east", "Piles", "Piles east", "Piles", "Piles east" }, SentLabels(tenantId, projectGuid));
     }
+
+    [Fact]
+    public void AnOpenedViewsMarkerShowsInTheSceneIsRenamedAndSelectedAndIsDeletedThroughItsDialogAndBackWithCtrlZ()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "i14a Markers");
+        ProgramRun.CreateProject(Email, tenantId, "i14a Quay");
+        ProgramRun.OpenProject(Email, tenantId, "i14a Quay");
+        // The XR view's editor hands the scene the view's markers and keeps the copy it saves.
+        List<LocationMarker> saved = null;
+        var coordinator = Injector.Resolve<ILocationMarkerCoordinator>();
+        coordinator.SetAndTrack(new List<LocationMarker> { new("Gate", new VbTransform(new VbPosition(1, 2, 3), VbRotation.Default)) }, markers => saved = markers);
+        var marker = Injector.Resolve<ILocationMarkers>().AllMarkers.Single();
+        var view = Object.FindObjectsOfType<LocationMarkerView>().Single(v => v.Marker == marker);
+        var place = view.transform.position;
+        Assert.Equal("Gate", view.LabelText.text);
+
+        coordinator.RenameMarkers(new List<LocationMarker> { (LocationMarker)marker }, "North gate");
+        Assert.Equal("North gate", view.LabelText.text);
+        Assert.True(HeadlessPlayer.RunUntil(() => saved?.Single().Name == "North gate", 1000, 10));
+        var selection = Injector.Resolve<ILocationMarkerSelection>();
+        selection.ApplySelection(SelectionType.Set, marker);
+        Assert.True(Injector.Resolve<ISelection>().Contains(marker));
+
+        Injector.Resolve<ILocationMarkerDeleteController>().RequestDelete(marker);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.Empty(Injector.Resolve<ILocationMarkers>().AllMarkers);
+        Assert.Null(view.Marker);
+        Assert.False(selection.Contains(marker));
+        Assert.True(HeadlessPlayer.RunUntil(() => saved == null, 1000, 10));
+
+        PressWithControl(KeyCode.Z);
+        Assert.Same(marker, Injector.Resolve<ILocationMarkers>().AllMarkers.Single());
+        view = Object.FindObjectsOfType<LocationMarkerView>().Single(v => v.Marker == marker);
+        Assert.Equal(("North gate", place), (view.LabelText.text, view.transform.position));
+        Assert.True(HeadlessPlayer.RunUntil(() => saved?.Single().Name == "North gate", 1000, 10));
+    }
 }
