@@ -31,13 +31,17 @@ public class ProjectSceneEditTests : IDisposable
         HeadlessPlayer.Frame();
     }
 
-    static string[] SentLabels(int tenantId, string projectGuid)
+    static JArray Sent(int tenantId, string projectGuid)
     {
         using var client = new System.Net.Http.HttpClient();
         client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
-        var events = JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result);
-        return events.Select(e => (string)e["DataJson"]).Where(d => d != null && d.Contains("label")).Select(d => (string)JObject.Parse(d)["label"]).ToArray();
+        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result);
     }
+
+    static string[] SentLabels(int tenantId, string projectGuid) =>
+        Sent(tenantId, projectGuid).Select(e => (string)e["DataJson"]).Where(d => d != null && d.Contains("label")).Select(d => (string)JObject.Parse(d)["label"]).ToArray();
+
+    static string[] SentKeys(int tenantId, string projectGuid) => Sent(tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
 
     [Fact]
     public void CtrlZCtrlYAndTheUndoRedoButtonsStepASceneEditBackAndForthAndSendEachStep()
@@ -103,5 +107,39 @@ public class ProjectSceneEditTests : IDisposable
         view = Object.FindObjectsOfType<LocationMarkerView>().Single(v => v.Marker == marker);
         Assert.Equal(("North gate", place), (view.LabelText.text, view.transform.position));
         Assert.True(HeadlessPlayer.RunUntil(() => saved?.Single().Name == "North gate", 1000, 10));
+    }
+
+    static string[] Rows() => Object.FindObjectsOfType<HierarchyViewItemPC>().Where(r => r.gameObject.activeInHierarchy && r.Node != null)
+        .OrderBy(r => r.CurrentRow).Select(r => r.Name.text).ToArray();
+
+    [Fact]
+    public void TheHierarchyPanelListsTheProjectsModelsFiltersThemBySearchAndDeletesAFailedOneThroughItsDialog()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "i14a Hierarchy");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "i14a Pier");
+        // Another user's program placed two models whose files never reached storage.
+        var guids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
+        foreach (var (file, guid) in new[] { "Tower.trb", "Crane.trb" }.Zip(guids))
+        {
+            LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
+                { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        }
+        ProgramRun.OpenProject(Email, tenantId, "i14a Pier");
+        var panel = Object.FindObjectOfType<HierarchyViewPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Tower.trb", "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
+
+        panel.SearchInput.text = "crane";
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
+        panel.SearchInput.text = "";
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().Length == 2, 1000, 10));
+
+        var tower = Object.FindObjectsOfType<HierarchyViewItemPC>().Single(r => r.gameObject.activeInHierarchy && r.Name.text == "Tower.trb");
+        Assert.True(HeadlessPlayer.RunUntil(() => tower.FailedImage.activeSelf && tower.DeleteButton.gameObject.activeSelf, 1000, 10));
+        tower.DeleteButton.onClick.Invoke();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.AcceptButton != null)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
+        Assert.Equal(new[] { $"{projectGuid}/object/{guids[0]}/remove" }, SentKeys(tenantId, projectGuid).Where(k => k.EndsWith("/remove")));
     }
 }
