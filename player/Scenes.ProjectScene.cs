@@ -65,12 +65,7 @@ namespace Player
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
-            var hierarchyScroll = View<UnityEngine.UI.ScrollRect>(hierarchy.gameObject, "List");
-            hierarchyScroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
-            hierarchyScroll.content.SetParent(hierarchyScroll.transform, false);
-            var hierarchyList = hierarchyScroll.gameObject.AddComponent<RecyclingListView>();
-            hierarchyList.ChildPrefab = PrefabAsset.Create("HierarchyItem", typeof(RectTransform)).AddComponent<HierarchyViewItemPC>();
-            Set(hierarchy, "<ListView>k__BackingField", hierarchyList);
+            Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
             PopupFactories(canvas);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
