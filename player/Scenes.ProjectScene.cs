@@ -66,6 +66,9 @@ namespace Player
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
+            var grouping = View<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups");
+            SetProperty(grouping, "Prefab", Popup<CustomHierarchyView>("CustomHierarchyView"));
+            SetProperty(grouping, "ContentRoot", grouping.transform);
             PopupFactories(canvas);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.

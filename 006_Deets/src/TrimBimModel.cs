@@ -230,6 +230,7 @@ public class TrimBimModel : MonoBehaviour
 		}
 
 		if (LineDrawer.CanRender()) {
+			LineDrawer.BeginLinesToUnityObjects(null, defaultMaterial, transparentMaterial);
 			progress = 0;
 
 			while (LineDrawer.ContinueLinesToUnityObjects(LineObjects, ref progress))

@@ -112,34 +112,55 @@ public class ProjectSceneEditTests : IDisposable
     static string[] Rows() => Object.FindObjectsOfType<HierarchyViewItemPC>().Where(r => r.gameObject.activeInHierarchy && r.Node != null)
         .OrderBy(r => r.CurrentRow).Select(r => r.Name.text).ToArray();
 
+    static string Tree(HierarchyParentNode root) =>
+        string.Join(",", root.Children.Select(c => c.name + "[" + string.Join(",", ((c as HierarchyParentNode)?.Children ?? new()).Select(n => n.name)) + "]"));
+
     [Fact]
-    public void TheHierarchyPanelListsTheProjectsModelsFiltersThemBySearchAndDeletesAFailedOneThroughItsDialog()
+    public void TheHierarchyPanelListsTheModelsFiltersThemGroupsAModelByAPropertyAndDeletesAFailedOneThroughItsDialog()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "i14a Hierarchy");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "i14a Pier");
-        // Another user's program placed two models whose files never reached storage.
+        // Another user's program placed two models; only the tower's file reached storage.
+        using (var client = new System.Net.Http.HttpClient())
+        {
+            var upload = (string)JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/writetoken?blobPath=models/Tower.trb").Result)["UploadUrl"];
+            client.PutAsync(upload, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build())).Result.EnsureSuccessStatusCode();
+        }
         var guids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
         foreach (var (file, guid) in new[] { "Tower.trb", "Crane.trb" }.Zip(guids))
-        {
             LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
                 { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
-        }
         ProgramRun.OpenProject(Email, tenantId, "i14a Pier");
         var panel = Object.FindObjectOfType<HierarchyViewPC>();
-        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Tower.trb", "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Tower.trb (3)", "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
 
         panel.SearchInput.text = "crane";
         Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
         panel.SearchInput.text = "";
         Assert.True(HeadlessPlayer.RunUntil(() => Rows().Length == 2, 1000, 10));
 
-        var tower = Object.FindObjectsOfType<HierarchyViewItemPC>().Single(r => r.gameObject.activeInHierarchy && r.Name.text == "Tower.trb");
-        Assert.True(HeadlessPlayer.RunUntil(() => tower.FailedImage.activeSelf && tower.DeleteButton.gameObject.activeSelf, 1000, 10));
-        tower.DeleteButton.onClick.Invoke();
+        // The tower's grouping popup: grouped by the slab's and wall's area, the rest under the null group.
+        var rows = Object.FindObjectsOfType<HierarchyViewItemPC>().Where(r => r.gameObject.activeInHierarchy).ToArray();
+        var tower = rows.Single(r => r.Name.text == "Tower.trb (3)");
+        var root = (HierarchyParentNode)tower.Node;
+        var byModel = Tree(root);
+        tower.CustomHierarchyToggle.isOn = !tower.CustomHierarchyToggle.isOn;
+        CustomHierarchyView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CustomHierarchyView>()) != null, 1000, 10));
+        Assert.Equal("Tower.trb", popup.Label.text);
+        popup.Dropdown.DropdownChanged(popup.Dropdown.AllValues.ToList().IndexOf("Pset_Common.Area"));
+        Assert.True(HeadlessPlayer.RunUntil(() => Tree(root) == "1.5[Wall 1,No Name],Null Pset_Common.Area[No Name,No Name]", 1000, 10), Tree(root));
+        Assert.Equal("Pset_Common.Area", popup.GroupByButtons.Single().Header.text);
+        popup.GroupByButtons.Single().DeleteButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Tree(root) == byModel, 1000, 10), Tree(root));
+
+        var crane = rows.Single(r => r.Name.text == "Crane.trb");
+        Assert.True(HeadlessPlayer.RunUntil(() => crane.FailedImage.activeSelf && crane.DeleteButton.gameObject.activeSelf, 1000, 10));
+        crane.DeleteButton.onClick.Invoke();
         UserInputView dialog = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.AcceptButton != null)) != null, 1000, 10));
         dialog.AcceptButton.Click();
-        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Crane.trb" }), 1000, 10), string.Join(",", Rows()));
-        Assert.Equal(new[] { $"{projectGuid}/object/{guids[0]}/remove" }, SentKeys(tenantId, projectGuid).Where(k => k.EndsWith("/remove")));
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Tower.trb (3)" }), 1000, 10), string.Join(",", Rows()));
+        Assert.Equal(new[] { $"{projectGuid}/object/{guids[1]}/remove" }, SentKeys(tenantId, projectGuid).Where(k => k.EndsWith("/remove")));
     }
 }
