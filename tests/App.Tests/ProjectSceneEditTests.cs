@@ -51,7 +51,7 @@ public class ProjectSceneEditTests : IDisposable
         var setGuid = Guid.NewGuid().ToString();
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events",
             new[] { ((IEventData)new SelectionSetCreateData(new Dictionary<string, List<int>>(), "Piles", 0)).BuildEvent(projectGuid, setGuid) });
-        var context = ProgramRun.OpenProject(Email, tenantId, "i14a Wharf");
+        ProgramRun.OpenProject(Email, tenantId, "i14a Wharf");
         var sets = Injector.Resolve<ISelectionSetDataController>().SelectionSets;
         Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
         var set = sets[0];
