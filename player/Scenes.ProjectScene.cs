@@ -73,6 +73,13 @@ namespace Player
             View<Lorsania.Builder.AddProjectUserField>(usersMenu.gameObject, "AddProjectUserField");
             // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(usersMenu.gameObject);
+            View<UndoRedoButtons>(canvas, "UndoRedoButtons");
+            // The hierarchy panel: its list's rows are hierarchy items.
+            var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
+            Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
+            var grouping = View<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups");
+            SetProperty(grouping, "Prefab", Popup<CustomHierarchyView>("CustomHierarchyView"));
+            SetProperty(grouping, "ContentRoot", grouping.transform);
             PopupFactories(canvas);
             // The project menu bar with its installer (the bar and the update-project controller), and the update-project popup.
             var menuBar = View<ProjectMenuBarView>(canvas, "ProjectMenuBar");
