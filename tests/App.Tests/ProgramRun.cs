@@ -54,8 +54,11 @@ static class ProgramRun
         bool hostsSet = false;
         Action onHostsSet = () => hostsSet = true;
         LorsaniaCloud.OnHostsSet += onHostsSet;
+        // The start's [RuntimeInitializeOnLoadMethod] methods that the scenes rest on: the scene names, the delayed
+        // calls and the key input read each frame (the last two outlive the scenes, as in one process).
         ScenesPC.InitScenes();
         if (Object.FindObjectOfType<DelayCall>() == null) typeof(DelayCall).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        if (Object.FindObjectOfType<KeyInputManagerView>() == null) typeof(KeyInputManagerView).GetMethod("Create", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         Scenes.BuildProjectContext();
         Scenes.Register();
         UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);

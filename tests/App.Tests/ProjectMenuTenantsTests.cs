@@ -66,7 +66,6 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Equal("Read", UserOf(tenantId, guid, other));
 
         // Selected in the window, the user is removed with the Delete key (read each frame as the start does) and the dialog's Remove.
-        if (Object.FindObjectOfType<KeyInputManagerView>() == null) typeof(KeyInputManagerView).GetMethod("Create", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
         item.Click();
         Input.PressKey(KeyCode.Delete);
         HeadlessPlayer.Frame();

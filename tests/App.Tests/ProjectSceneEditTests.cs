@@ -17,12 +17,9 @@ public class ProjectSceneEditTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>Ctrl+key as the user presses it: the start's key input view (made before the first scene loads, as
-    /// the start's initializers make it) reads the keys each frame.</summary>
+    /// <summary>Ctrl+key as the user presses it: the start's key input view reads the keys each frame.</summary>
     static void PressWithControl(KeyCode key)
     {
-        if (Object.FindObjectOfType<KeyInputManagerView>() == null)
-            typeof(KeyInputManagerView).GetMethod("Create", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
         Input.PressKey(KeyCode.LeftControl);
         Input.PressKey(key);
         HeadlessPlayer.Frame();
