@@ -62,6 +62,7 @@ namespace Player
             View<BimLinkVisualisationViewItem>(canvas, "BimLinkVisualisation");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
+            View<ExitProjectView>(canvas, "ExitProject");
             PopupFactories(canvas);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.

@@ -62,14 +62,15 @@ namespace Zenject
         /// <summary>Injects the queued instances and builds the NonLazy bindings.</summary>
         internal void ResolveRoots()
         {
+            // As Zenject does: by contract type, in the order each type was first bound, then by binding; then the queued
+            // instances that no root has taken (Produce injects a queued instance when it is first handed out).
+            foreach (var binding in _bindings.Values.SelectMany(list => list).Where(b => b.NonLazy).Distinct().ToArray()) {
+                Produce(binding);
+            }
             var queued = _queuedForInject.ToArray();
             _queuedForInject.Clear();
             foreach (var instance in queued) {
                 Inject(instance);
-            }
-            // As Zenject does: by contract type, in the order each type was first bound, then by binding.
-            foreach (var binding in _bindings.Values.SelectMany(list => list).Where(b => b.NonLazy).Distinct().ToArray()) {
-                Produce(binding);
             }
         }
 
@@ -146,7 +147,7 @@ namespace Zenject
         object Produce(Binding binding)
         {
             if (binding.HasInstance) {
-                return binding.Instance;
+                return InjectIfQueued(binding.Instance);
             }
             if (!_building.Add(binding)) {
                 throw new InvalidOperationException($"Circular dependency while building '{binding.ConcreteType}'");
@@ -156,10 +157,18 @@ namespace Zenject
                 void Keep(object instance) { if (binding.Single) { binding.Instance = instance; binding.HasInstance = true; } }
                 var instance = binding.Factory != null ? binding.Factory(this) : Instantiate(binding.ConcreteType, Keep);
                 Keep(instance);
-                return instance;
+                return InjectIfQueued(instance);
             } finally {
                 _building.Remove(binding);
             }
+        }
+
+        object InjectIfQueued(object instance)
+        {
+            if (instance != null && _queuedForInject.Remove(instance)) {
+                Inject(instance);
+            }
+            return instance;
         }
 
         // ---- building and injecting ----

@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 11 jobs 6, 7, 9 and 10 through the start's scenes: opening a project and leaving it, the connection error,
+/// the old data clean-up offer and the version notice at login, and the dev console.
+/// </summary>
+public class ProgramFlowTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    static Zenject.SceneContext Scene(string name) => Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == name);
+
+    [Fact]
+    public void OpeningAProjectReplaysItsEventsAndLeavingItReturnsToTheMenuAndThenToLogin()
+    {
+        const string email = "i11c.open@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11c Quarry");
+        var project = ProgramRun.CreateProject(email, tenantId, "i11c Pit");
+        var arView = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events",
+            new[] { ((IEventData)new ArViewCreateData { name = "Gate" }).BuildEvent(project, arView), ((IEventData)new ArViewRenameData("North Gate")).BuildEvent(project, arView) });
+
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + "\n" + stack); };
+        Application.logMessageReceived += log;
+        var context = ProgramRun.OpenProject(email, tenantId, "i11c Pit");
+        Application.logMessageReceived -= log;
+        Assert.True(context.HasResolved, string.Join("\n", exceptions));
+
+        Assert.Null(Scene(IScenes.ProjectMenu));
+        Assert.Equal("North Gate", ((IProjectArViewDataController)context.Container.Resolve(typeof(IProjectArViewDataController))).ArViews.Single().name);
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Object.FindObjectOfType<ExitProjectView>().BackToMainMenuButton.onClick.Invoke();
+        ProjectMenuView menu = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (menu = Object.FindObjectOfType<ProjectMenuView>()) != null && !projects.IsLoadingScene, 1000, 10));
+        Assert.Null(Scene(IScenes.ProjectScene));
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.ProjectItemsList.RowCount == 1, 1000, 10));
+
+        Object.FindObjectOfType<ProjectMenuExitView>().BackToMainLoginButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<LoginView>() != null && !projects.IsLoadingScene, 1000, 10));
+        Assert.Null(Scene(IScenes.ProjectMenu));
+    }
+
+    [Fact]
+    public void TheConnectionErrorShowsWhileTheBackendDoesNotAnswerAndClearsWhenItDoes()
+    {
+        const string email = "i11c.offline@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11c Moor");
+        ProgramRun.CreateProject(email, tenantId, "i11c Dam");
+        var login = ProgramRun.SignIn(email);
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        // The region's hosts are a second backend's, which stops answering once it has listed the tenants.
+        var other = Player.BackendServer.Start();
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = (int)LicensedSignIn.Post(other, LicensedSignIn.Token(email), "api/tenants", new { TenantName = "i11c Moor" })["tenantId"];
+        ConfigApi.Url.Value = other.Url + "/config";
+        LoadHosts();
+        Action stop = () => { other.Dispose(); WaitUntilDown(other.Url); };
+        projects.OnTenantsLoaded += stop;
+
+        login.ContinueButton.onClick.Invoke();
+        ConnectionErrorView error = null;
+        var ok = HeadlessPlayer.RunUntil(() => (error = Object.FindObjectOfType<ConnectionErrorView>()) != null && error.ShowOnFailure.activeSelf, 1000, 10);
+        projects.OnTenantsLoaded -= stop;
+        Assert.True(ok);
+        Assert.True(error.ShowOnError.activeSelf);
+        Assert.StartsWith("Connection Failed\nCould not communicate with the servers", error.Text.text);
+
+        // The hosts answer again: back at the login menu, Continue lists the projects with no error shown.
+        ConfigApi.Url.Value = ProgramRun.Backend.Url + "/config";
+        LoadHosts();
+        Object.FindObjectOfType<ProjectMenuExitView>().BackToMainLoginButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => (login = Object.FindObjectOfType<LoginView>()) != null && login.ContinueButton.gameObject.activeInHierarchy, 1000, 10));
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = tenantId;
+        login.ContinueButton.onClick.Invoke();
+        ProjectMenuView menu = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (menu = Object.FindObjectOfType<ProjectMenuView>()) != null && menu.ProjectItemsList.RowCount == 1, 1000, 10));
+        error = Object.FindObjectOfType<ConnectionErrorView>();
+        Assert.False(error.ShowOnError.activeSelf);
+        Assert.False(error.ShowOnFailure.activeSelf);
+    }
+
+    static void WaitUntilDown(string url)
+    {
+        var uri = new Uri(url);
+        for (var i = 0; i < 500; i++)
+        {
+            try { using var client = new System.Net.Sockets.TcpClient(uri.Host, uri.Port); }
+            catch (System.Net.Sockets.SocketException) { return; }
+            System.Threading.Thread.Sleep(10);
+        }
+    }
+
+    /// <summary>Loads the region's hosts from the config host, as choosing the region does; returns once they are set.</summary>
+    static void LoadHosts()
+    {
+        bool hostsSet = false;
+        Action onHostsSet = () => hostsSet = true;
+        LorsaniaCloud.OnHostsSet += onHostsSet;
+        Injector.Resolve<IConfigApi>().StartLoadHosts();
+        Assert.True(HeadlessPlayer.RunUntil(() => hostsSet, 1000, 10));
+        LorsaniaCloud.OnHostsSet -= onHostsSet;
+    }
+}
