@@ -29,6 +29,8 @@ namespace Player
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
             View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
+            // The dev console's rows are log items.
+            SetProperty(assets.DevConsoleView, "ListView", List<DevConsoleLogItem>(assets.DevConsoleView.transform, "ListView"));
             go.SetActive(true);
             return context;
         }
@@ -46,6 +48,7 @@ namespace Player
         {
             var (context, canvas) = Scene<LoginMenuSceneInstallerPC>();
             View<LoginView>(canvas, "LoginView");
+            View<ApplicationLatestVersionView>(canvas, "ApplicationLatestVersion");
             var popups = View<UserInputViewFactory>(canvas, "Popups");
             SetProperty(popups, "Prefab", UserInputViewPrefab());
             SetProperty(popups, "ContentRoot", popups.transform);

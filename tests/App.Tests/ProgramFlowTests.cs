@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -81,6 +82,90 @@ public class ProgramFlowTests : IDisposable
         error = Object.FindObjectOfType<ConnectionErrorView>();
         Assert.False(error.ShowOnError.activeSelf);
         Assert.False(error.ShowOnFailure.activeSelf);
+    }
+
+    [Fact]
+    public void AtLoginOldDataIsOfferedForCleanUpAndANewerVersionIsNoticed()
+    {
+        // Files from before the current app data version; the last clean-up was for an older one.
+        var old = Path.Combine(LorsaniaFolders.LorsaniaCacheFolder, "Derivatives");
+        Directory.CreateDirectory(old);
+        File.WriteAllText(Path.Combine(old, "model.svf"), "12345");
+        Lorsania.OldDataCleanupController.LastCleanupVersion.Value = "2.5.0";
+        PutConfig("versions.json", "{\"LatestVersion\":{\"Version\":\"99.0\",\"URL\":\"https://example.com/i11c/download\"}}");
+        try
+        {
+            ProgramRun.SignIn("i11c.login@example.com");
+
+            UserInputView popup = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title == "Cleanup Old Cached Files")) != null, 1000, 10));
+            popup.AcceptButton.Click();
+            Assert.True(HeadlessPlayer.RunUntil(() => !Directory.Exists(old), 1000, 10));
+            Assert.Equal(Lorsania.OldDataCleanupController.CurrentAppDataVersion, Lorsania.OldDataCleanupController.LastCleanupVersion.Value);
+
+            var notice = Object.FindObjectOfType<ApplicationLatestVersionView>(true);
+            Assert.True(notice.gameObject.activeSelf);
+            Assert.Equal("Lorsania Builder v99.0 is now available", notice.Text.text);
+            notice.Button.onClick.Invoke();
+            Assert.Equal("https://example.com/i11c/download", Application.LastOpenedURL);
+        }
+        finally { PutConfig("versions.json", "{}"); }
+    }
+
+    [Fact]
+    public void TheDevConsoleTogglesOnItsKeyShowsTheLogFromItsFileAndLiveAndSearchesIt()
+    {
+        // The log file handler and the key input driver, as the start's load-time initializers make them.
+        if (FileLogHandler.CurrentLogFile == null) Initialize(typeof(FileLogHandler), "InitializeCallbacks");
+        Initialize(typeof(KeyInputManagerView), "Create");
+        ProgramRun.SignIn("i11c.console@example.com");
+        Debug.Log("i11cBeforeTheConsole");
+        var view = (DevConsoleView)Injector.Resolve<IDevConsoleView>();
+        var toLog = Injector.Resolve<LogToNotification>();
+        Assert.False(view.IsVisible);
+        try
+        {
+            PressConsoleKey();
+            Assert.True(view.IsVisible);
+            // The file's entries, newest first, under the console's own first live message.
+            Assert.Equal("LogToNotification Enabled", view.Items[0].Message);
+            Assert.EndsWith(" : Log : i11cBeforeTheConsole", view.Items[1].Message);
+            Debug.Log("i11c after opening\nsecond line");
+            Assert.Equal(new[] { "i11c after opening", "second line" }, view.Items.Take(2).Select(i => i.Message));
+
+            view.InputField.text = "i11cbeforetheconsole";
+            Assert.Single(view.Items.OfType<DevConsoleRootData>());
+            Assert.EndsWith("i11cBeforeTheConsole", view.Items[0].Message);
+
+            PressConsoleKey();
+            Assert.False(view.IsVisible);
+        }
+        finally
+        {
+            toLog.IsEnabled = false;
+            Object.DestroyImmediate(Object.FindObjectOfType<KeyInputManagerView>().gameObject);
+        }
+    }
+
+    static void Initialize(Type type, string method) =>
+        type.GetMethod(method, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+
+    static void PressConsoleKey()
+    {
+        Input.PressKey(KeyCode.LeftControl);
+        Input.PressKey(KeyCode.LeftShift);
+        Input.PressKey(KeyCode.BackQuote);
+        HeadlessPlayer.Frames(2);
+        Input.ReleaseKey(KeyCode.BackQuote);
+        Input.ReleaseKey(KeyCode.LeftShift);
+        Input.ReleaseKey(KeyCode.LeftControl);
+        HeadlessPlayer.Frames(2);
+    }
+
+    static void PutConfig(string file, string json)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.PutAsync(ProgramRun.Backend.Url + "/config/" + file, new System.Net.Http.StringContent(json)).Result.EnsureSuccessStatusCode();
     }
 
     static void WaitUntilDown(string url)
