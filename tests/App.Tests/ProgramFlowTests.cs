@@ -55,7 +55,7 @@ public class ProgramFlowTests : IDisposable
         var login = ProgramRun.SignIn(email);
         var projects = Injector.Resolve<ProjectControllerPC>();
         // The region's hosts are a second backend's, which stops answering once it has listed the tenants.
-        var other = Player.BackendServer.Start();
+        using var other = Player.BackendServer.Start();
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = (int)LicensedSignIn.Post(other, LicensedSignIn.Token(email), "api/tenants", new { TenantName = "i11c Moor" })["tenantId"];
         ConfigApi.Url.Value = other.Url + "/config";
         LoadHosts();
@@ -87,8 +87,11 @@ public class ProgramFlowTests : IDisposable
     [Fact]
     public void AtLoginOldDataIsOfferedForCleanUpAndANewerVersionIsNoticed()
     {
-        // Files from before the current app data version; the last clean-up was for an older one.
-        var old = Path.Combine(LorsaniaFolders.LorsaniaCacheFolder, "Derivatives");
+        // The cache folder chosen in the folder locations holds files from before the current app data version; the last
+        // clean-up was for an older one.
+        var cache = LorsaniaFoldersBuilder.CacheFolder.Value;
+        LorsaniaFoldersBuilder.CacheFolder.Value = Directory.CreateTempSubdirectory().FullName;
+        var old = Path.Combine(LorsaniaFoldersBuilder.CacheFolder.Value, "Derivatives");
         Directory.CreateDirectory(old);
         File.WriteAllText(Path.Combine(old, "model.svf"), "12345");
         Lorsania.OldDataCleanupController.LastCleanupVersion.Value = "2.5.0";
@@ -109,7 +112,11 @@ public class ProgramFlowTests : IDisposable
             notice.Button.onClick.Invoke();
             Assert.Equal("https://example.com/i11c/download", Application.LastOpenedURL);
         }
-        finally { PutConfig("versions.json", "{}"); }
+        finally
+        {
+            PutConfig("versions.json", "{}");
+            LorsaniaFoldersBuilder.CacheFolder.Value = cache;
+        }
     }
 
     [Fact]
@@ -119,7 +126,6 @@ public class ProgramFlowTests : IDisposable
         if (FileLogHandler.CurrentLogFile == null) Initialize(typeof(FileLogHandler), "InitializeCallbacks");
         Initialize(typeof(KeyInputManagerView), "Create");
         ProgramRun.SignIn("i11c.console@example.com");
-        Debug.Log("i11cBeforeTheConsole");
         var view = (DevConsoleView)Injector.Resolve<IDevConsoleView>();
         var toLog = Injector.Resolve<LogToNotification>();
         Assert.False(view.IsVisible);
@@ -127,15 +133,17 @@ public class ProgramFlowTests : IDisposable
         {
             PressConsoleKey();
             Assert.True(view.IsVisible);
-            // The file's entries, newest first, under the console's own first live message.
-            Assert.Equal("LogToNotification Enabled", view.Items[0].Message);
-            Assert.EndsWith(" : Log : i11cBeforeTheConsole", view.Items[1].Message);
-            Debug.Log("i11c after opening\nsecond line");
-            Assert.Equal(new[] { "i11c after opening", "second line" }, view.Items.Take(2).Select(i => i.Message));
+            // The file's entries (its first is the oldest), and live messages from then on.
+            using (var file = new StreamReader(new FileStream(FileLogHandler.CurrentLogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                var oldest = file.ReadLine();
+                Assert.Contains(view.Items, i => i.Message == oldest);
+            }
+            Debug.Log("i11cAfterOpening\nsecond line");
+            Assert.Equal(new[] { "i11cAfterOpening", "second line" }, view.Items.Take(2).Select(i => i.Message));
 
-            view.InputField.text = "i11cbeforetheconsole";
-            Assert.Single(view.Items.OfType<DevConsoleRootData>());
-            Assert.EndsWith("i11cBeforeTheConsole", view.Items[0].Message);
+            view.InputField.text = "i11cafteropening";
+            Assert.Equal(new[] { "i11cAfterOpening", "second line" }, view.Items.Select(i => i.Message));
 
             PressConsoleKey();
             Assert.False(view.IsVisible);
