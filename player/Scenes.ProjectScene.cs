@@ -80,6 +80,7 @@ namespace Player
             var grouping = View<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups");
             SetProperty(grouping, "Prefab", Popup<CustomHierarchyView>("CustomHierarchyView"));
             SetProperty(grouping, "ContentRoot", grouping.transform);
+            View<ExitProjectView>(canvas, "ExitProject");
             PopupFactories(canvas);
             // The project menu bar with its installer (the bar and the update-project controller), and the update-project popup.
             var menuBar = View<ProjectMenuBarView>(canvas, "ProjectMenuBar");
