@@ -122,9 +122,8 @@ public class ProgramFlowTests : IDisposable
     [Fact]
     public void TheDevConsoleTogglesOnItsKeyShowsTheLogFromItsFileAndLiveAndSearchesIt()
     {
-        // The log file handler and the key input driver, as the start's load-time initializers make them.
+        // The log file handler, as the start's load-time initializers make it (ProgramRun makes the key input driver).
         if (FileLogHandler.CurrentLogFile == null) Initialize(typeof(FileLogHandler), "InitializeCallbacks");
-        Initialize(typeof(KeyInputManagerView), "Create");
         ProgramRun.SignIn("i11c.console@example.com");
         var view = (DevConsoleView)Injector.Resolve<IDevConsoleView>();
         var toLog = Injector.Resolve<LogToNotification>();
@@ -151,7 +150,6 @@ public class ProgramFlowTests : IDisposable
         finally
         {
             toLog.IsEnabled = false;
-            Object.DestroyImmediate(Object.FindObjectOfType<KeyInputManagerView>().gameObject);
         }
     }
 
