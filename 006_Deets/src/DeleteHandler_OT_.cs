@@ -134,6 +134,7 @@ public abstract class DeleteHandler<T> : IInternalDeleteHandler, IDeleteHandler<
         {
             OnDelete(filteredItems);
             didDelete.value = true;
+            dialog.Hide();
         }, dontHide: true);
         dialog.AddCancelButton();
     }

@@ -511,6 +511,7 @@ public class ProjectSceneInstallerPC : VBSceneInstaller
 	{
 		// Install per-project objects
 		BindNewInstance<SelectionSetController>();
+		BindNewInstance<SelectionSetContextActions>();
 		BindNewInstance<SelectionSetsDeleteController>();
 		BindNewInstance<SelectionSetSelection>();
 		BindNewInstance<SelectionSetSelectionController>();
