@@ -7,6 +7,14 @@ public class DeselectionController : IDisposable, IKeyInputHandler
     public readonly ISelection Selection;
     public readonly IKeyInputManager KeyInputManager;
 
+    public DeselectionController(ISelection selection, IKeyInputManager keyInputManager)
+    {
+        Selection = selection;
+        KeyInputManager = keyInputManager;
+        // Undone in Dispose.
+        KeyInputManager.AddHandler(this);
+    }
+
     public void Dispose()
     {
         KeyInputManager.RemoveHandler(this);
@@ -14,7 +22,7 @@ public class DeselectionController : IDisposable, IKeyInputHandler
 
     KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.DetailPanel;
 
-    KeyCode[] IKeyInputHandler.KeysHandled { get; }
+    KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.D };
 
     void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {

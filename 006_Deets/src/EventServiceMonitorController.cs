@@ -36,7 +36,7 @@ public class EventServiceMonitorController : IEventServiceMonitorController, IDi
     {
         while (true)
         {
-            var svc = EventSourcing.CurrentApi.EventService;
+            var svc = EventSourcing.CurrentOrTestAPI.EventService;
             // A null service means not yet connected, which does not count as a drop.
             if (svc != null && !svc.IsConnected)
             {

@@ -9,6 +9,14 @@ public class SnapSettingsHotkeys : IDisposable, IKeyInputHandler
     public readonly ISnapSettings SnapSettings;
     public readonly IKeyInputManager KeyInputManager;
 
+    public SnapSettingsHotkeys(ISnapSettings snapSettings, IKeyInputManager keyInputManager)
+    {
+        SnapSettings = snapSettings;
+        KeyInputManager = keyInputManager;
+        // Undone in Dispose.
+        KeyInputManager.AddHandler(this);
+    }
+
     public void Dispose()
     {
         KeyInputManager.RemoveHandler(this);

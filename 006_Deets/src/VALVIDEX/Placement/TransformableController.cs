@@ -154,6 +154,22 @@ namespace VALVIDEX.Placement
             public readonly ISceneRaycaster SceneRaycaster;
             public readonly TransformableController TransformableController;
 
+            public GroundSnapController(IKeyInputManager keyInput, IMainCamera mainCamera, IModifierKeys modifierKeys, ITransformableSelection selection,
+                ITerrainRaycaster terrainRaycaster, ISceneRaycaster sceneRaycaster, TransformableController transformableController)
+            {
+                KeyInput = keyInput;
+                MainCamera = mainCamera;
+                ModifierKeys = modifierKeys;
+                Selection = selection;
+                TerrainRaycaster = terrainRaycaster;
+                SceneRaycaster = sceneRaycaster;
+                TransformableController = transformableController;
+
+                // Both are undone in Dispose.
+                KeyInput.AddHandler(this);
+                TransformableController.OnSelectedTranslated += OnClaimedTranslatedInternal;
+            }
+
             public void Dispose()
             {
                 KeyInput.RemoveHandler(this);
