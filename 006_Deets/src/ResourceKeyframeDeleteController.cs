@@ -5,9 +5,17 @@ public class ResourceKeyframeDeleteController : IDisposable, IKeyInputHandler
 {
 	public readonly IResourceKeyframeEditor ResourceKeyframeEditor;
 	public readonly IKeyInputManager KeyInputManager;
+
+	public ResourceKeyframeDeleteController(IResourceKeyframeEditor resourceKeyframeEditor, IKeyInputManager keyInputManager)
+	{
+		ResourceKeyframeEditor = resourceKeyframeEditor;
+		KeyInputManager = keyInputManager;
+		// Undone in Dispose.
+		KeyInputManager.AddHandler(this);
+	}
 	
 	KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Normal;
-	KeyCode[] IKeyInputHandler.KeysHandled { get; }
+	KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.Delete };
 
 	public void Dispose()
 	{

@@ -54,6 +54,21 @@ namespace Automation {
 
         private RhinoAPI API => LorsaniaCloud.RhinoAPI;
 
+        public AutomationDefinitionsController(IMainToken mainToken, IAutomationDefinitions automationDefinitions, IWebRequester webRequester,
+            IAutomationDefinitionDownloader automationDefinitionDownloader, IAutomationGenerator generator) {
+            MainToken = mainToken;
+            AutomationDefinitions = automationDefinitions;
+            WebRequester = webRequester;
+            AutomationDefinitionDownloader = automationDefinitionDownloader;
+            Generator = generator;
+            Items = new List<AutomationDefinition>();
+
+            // Both are undone in Dispose.
+            DefinitionHandler = new AsyncDataHandler<AutomationDefinition>(StartLoadingDefinitions, Items.Add, FinishLoadingDefinitions);
+            AutomationDefinitions.AddHandler(DefinitionHandler);
+            Generator.OnGenerationComplete += ForceRefreshDefinitions;
+        }
+
         /// <summary>
         /// Detaches the handler and the generation-complete listener so that a disposed controller
         /// no longer reacts to list refreshes or finished generations.
