@@ -14,10 +14,20 @@ public sealed class BumpInputController : IDisposable, IKeyInputHandler
     public readonly ICoroutineRunner Coroutines;
     public readonly ITransformGizmo TransformGizmo;
 
+    public BumpInputController(IPreferences preferences, IKeyInputManager keyInputManager, ICoroutineRunner coroutines, ITransformGizmo transformGizmo)
+    {
+        Preferences = preferences;
+        KeyInputManager = keyInputManager;
+        Coroutines = coroutines;
+        TransformGizmo = transformGizmo;
+        KeyInputManager.AddHandler(this);
+        Coroutines.AddUpdateAction(Update);
+    }
+
     public void Dispose()
     {
         KeyInputManager.RemoveHandler(this);
-        Coroutines.AddUpdateAction(Update);
+        Coroutines.RemoveUpdateAction(Update);
     }
 
     KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Dialog;
