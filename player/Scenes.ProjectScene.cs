@@ -87,6 +87,12 @@ namespace Player
             var updateProject = View<UpdateProjectViewFactory>(canvas, "UpdateProjectPopup");
             SetProperty(updateProject, "Prefab", Popup<UpdateProjectView>("UpdateProjectView"));
             SetProperty(updateProject, "ContentRoot", updateProject.transform);
+            // The programme menu with its installer (the menu and its controller), and the create-programme popup.
+            var programmeMenu = View<ProgrammeMenuView>(canvas, "ProgrammeMenu");
+            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>() };
+            var createProgramme = View<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup");
+            SetProperty(createProgramme, "Prefab", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            SetProperty(createProgramme, "ContentRoot", createProgramme.transform);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using VALVIDEX.Controller;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 12 job 1 in the project scene as the start builds it: a programme created, loaded, refreshed and removed
+/// through the programme menu; its events reach the backend.
+/// </summary>
+public class ProgrammeSceneTests : IDisposable
+{
+    const string Email = "j12a.programme@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static string[] SentPaths(int tenantId, string projectGuid)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
+        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result)
+            .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
+    }
+
+    /// <summary>A schedule file the user picks, and the programme that the conversion service made of it, kept under
+    /// the file's id in the project's files (the conversion stand-in converts nothing).</summary>
+    static string ScheduleFile(int tenantId, string projectGuid, string name, string content, int phases)
+    {
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+        System.IO.File.WriteAllText(path, content);
+        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
+        var programme = new Programme(name, null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), phases) { Created = false };
+        using var client = new System.Net.Http.HttpClient();
+        var url = (string)JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/writetoken?blobPath={file.BucketKey}/{file.ObjectKey}").Result)["UploadUrl"];
+        client.PutAsync(url, new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme))).Result.EnsureSuccessStatusCode();
+        return path;
+    }
+
+    [Fact]
+    public void AProgrammeIsCreatedThroughItsPopupAndRemovedThroughItsDialog()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "j12a Programmes");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j12a Dock");
+        ProgramRun.OpenProject(Email, tenantId, "j12a Dock");
+        var menu = Object.FindObjectOfType<ProgrammeMenuView>();
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Assert.True(menu.CreateProgrammeButton.gameObject.activeSelf);
+
+        menu.CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        Assert.Equal("j12a Dock", popup.ProgrammeNameInput.text);
+        popup.TasksInput.text = "3";
+        popup.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        Assert.True(menu.RemoveProgrammeButton.gameObject.activeSelf);
+        Assert.False(menu.CreateProgrammeButton.gameObject.activeSelf);
+
+        menu.RemoveProgrammeButton.onClick.Invoke();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title == "Remove Programme?")) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 0 && menu.CreateProgrammeButton.gameObject.activeSelf, 1000, 10));
+        Assert.Equal(new[] { "new", "remove" }, SentPaths(tenantId, projectGuid));
+    }
+
+    [Fact]
+    public void AProgrammeLoadedFromAScheduleFileIsRefreshedFromItsNewVersionAndASecondProgramSeesTheRefreshedOne()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "j12a Schedules");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j12a Mole");
+        ProgramRun.OpenProject(Email, tenantId, "j12a Mole");
+        var menu = Object.FindObjectOfType<ProgrammeMenuView>();
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, first issue", 2));
+        menu.LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, second issue", 4));
+        menu.RefreshProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
+        Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
+
+        ProgramRun.Close();
+        ProgramRun.OpenProject(Email, tenantId, "j12a Mole");
+        programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
+    }
+}
