@@ -90,6 +90,10 @@ namespace Player
             // The programme menu with its installer (the menu and its controller), and the create-programme popup.
             var programmeMenu = View<ProgrammeMenuView>(canvas, "ProgrammeMenu");
             context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>() };
+            // The programme tree with its installer: its list's rows are programme items.
+            var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
+            Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
+            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>() };
             var createProgramme = View<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup");
             SetProperty(createProgramme, "Prefab", Popup<CreateProgrammeView>("CreateProgrammeView"));
             SetProperty(createProgramme, "ContentRoot", createProgramme.transform);

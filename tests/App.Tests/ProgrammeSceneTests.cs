@@ -7,8 +7,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 job 1 in the project scene as the start builds it: a programme created, loaded, refreshed and removed
-/// through the programme menu; its events reach the backend.
+/// Issue 12 jobs 1 and 4 in the project scene as the start builds it: a programme created, loaded, refreshed and removed
+/// through the programme menu, its events reaching the backend; the programme tree's rows and task selection.
 /// </summary>
 public class ProgrammeSceneTests : IDisposable
 {
@@ -88,5 +88,36 @@ public class ProgrammeSceneTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "j12a Mole");
         programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
+    }
+
+    static ProgrammeViewItem Row(int index) => Object.FindObjectsOfType<ProgrammeViewItem>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.Node != null && r.CurrentRow == index);
+
+    [Fact]
+    public void TheProgrammeTreeShowsARowPerTaskAndAClickOnARowMakesItsTaskActive()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "j12a Tree");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j12a Jetty");
+        ProgramRun.OpenProject(Email, tenantId, "j12a Jetty");
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Tree.mpp", "j12a tree", 3));
+        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        // The tree's rows: the programme's sections and, once the user opens the task section, a row per task.
+        var tree = Object.FindObjectOfType<ProgrammeView>();
+        var names = programmes.IncludedTasks.Select(t => t.Name).ToArray();
+        var section = tree.Items.FindIndex(i => i.Name == "Tasks");
+        tree.ListView.ScrollToRow(section);
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(section)?.NameInput.text == "Tasks", 1000, 10));
+        Row(section).ExpansionToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => names.All(n => tree.Items.Any(i => i.Name == n)), 1000, 10), string.Join(",", tree.Items.Select(i => i.Name)));
+
+        // Once the tree has redrawn, the user scrolls to the second task's row and clicks it.
+        HeadlessPlayer.Frames(2);
+        var task = programmes.IncludedTasks[1];
+        var row = tree.Items.FindIndex(i => i.Name == task.Name);
+        tree.ListView.ScrollToRow(row);
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(row)?.NameInput.text == task.Name, 1000, 10));
+        Row(row).SelectionButton.onClick.Invoke();
+        Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
     }
 }
