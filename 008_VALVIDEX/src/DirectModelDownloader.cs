@@ -253,6 +253,8 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             onEmpty: (empty) => apiEmptyResponse = empty,
             onProgress: onProgress);
 
+        // The mapping and properties files are fetched only where the model has them, as the cache check above expects.
+        if (payload.ProjectObjectData.ShouldHaveMapping)
         this.DownloadFile(
             payload: payload,
             index: 1,
@@ -267,6 +269,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             onEmpty: (empty) => apiEmptyResponse = empty,
             onProgress: onProgress);
 
+        if (payload.ProjectObjectData.ShouldHaveProperties)
         this.DownloadFile(
             payload: payload,
             index: 2,
