@@ -18,6 +18,8 @@ namespace Player
         /// outlives the scenes it is shown between.</summary>
         public static ProjectContext BuildProjectContext()
         {
+            // The project's graphics settings hold its render pipeline, the universal one.
+            UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline ??= ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
             var go = new GameObject(nameof(ProjectContext));
             go.SetActive(false);
             var context = go.AddComponent<ProjectContext>();

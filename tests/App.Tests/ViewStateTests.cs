@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 15 job 3 in the project scene as the start builds it: view states made, chosen, updated, renamed and deleted
+/// through the view state controller as the view states window calls it and through the view state's inspector, their
+/// screenshots uploaded to the cloud files stand-in and cached as PNG.
+/// </summary>
+public class ViewStateTests : IDisposable
+{
+    const string Email = "j15a.views@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static ViewState Item(string name) => Injector.Resolve<IViewStateDataController>().ViewStates.Values.SingleOrDefault(v => v.Name == name);
+
+    static UserInputView Popup(string title) => Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title == title);
+
+    static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
+
+    static string[] SentKeys(int tenantId, string projectGuid)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
+        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result).Select(e => (string)e["Key"]).ToArray();
+    }
+
+    static System.Net.HttpStatusCode CloudFile(int tenantId, string projectGuid, string guid)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        return client.GetAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/readtoken?blobPath={ViewState.BucketKey}/{ViewState.FileName(guid)}").Result.StatusCode;
+    }
+
+    /// <summary>The inspector's view state panel as the selection inspector fills it for the one chosen view state.</summary>
+    static ViewStateInspectorData Inspect(Zenject.SceneContext scene, ViewState viewState)
+    {
+        var data = new InspectorData(new List<object> { viewState });
+        var inspector = new Zenject.DiContainer(scene.Container);
+        inspector.BindInterfacesAndSelfTo<ViewStateInspectorDataProvider>().AsSingle();
+        ((ViewStateInspectorDataProvider)inspector.Resolve(typeof(ViewStateInspectorDataProvider))).ProvideData(data);
+        return data.GetOrCreate<ViewStateInspectorData>().Value;
+    }
+
+    [Fact]
+    public void AViewStateIsMadeChosenToPutTheCameraBackRenamedUpdatedAndDeletedWithItsScreenshotUploadedAndCached()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "j15a Views");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j15a Dock");
+        var scene = ProgramRun.OpenProject(Email, tenantId, "j15a Dock");
+        Assert.True(scene.HasResolved);
+        // The camera is placed once the map has put its root at the project's origin.
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        var camera = Object.FindObjectOfType<MainCamera>().transform;
+        camera.position = new Vector3(10, 20, 30);
+
+        // What the view states window's "Create New View State" does.
+        Injector.Resolve<IViewStateController>().CreateNewViewState("View State 1");
+        var states = Injector.Resolve<IViewStateDataController>().ViewStates;
+        var screenshots = Injector.Resolve<IViewStateController>().Screenshots;
+        Assert.True(HeadlessPlayer.RunUntil(() => Item("View State 1") != null && screenshots.Count == 1, 1000, 10));
+        var viewState = states.Values.Single();
+        var cached = LorsaniaFolders.CameraSnapsFolder + ViewState.FileName(viewState.Guid);
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(cached).Take(4));
+        Assert.Equal(System.Net.HttpStatusCode.OK, CloudFile(tenantId, projectGuid, viewState.Guid));
+
+        // Chosen (as a double click in the window does), the view state puts the camera back.
+        camera.position = Vector3.zero;
+        Injector.Resolve<IViewStateController>().SetViewState(Item("View State 1"));
+        Assert.True(HeadlessPlayer.RunUntil(() => camera.position == new Vector3(10, 20, 30), 1000, 10), camera.position.ToString());
+
+        Inspect(scene, viewState).Name.Value.Text.Value = "Gate";
+        Assert.True(HeadlessPlayer.RunUntil(() => Item("Gate") != null, 1000, 10));
+
+        // Update: the view state is made again from the camera where it is now, under its name, and the old one goes.
+        camera.position = new Vector3(5, 6, 7);
+        Inspect(scene, viewState).Actions.Single(a => a.Name == "Update").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Popup("Update Gate?") != null, 1000, 10));
+        Click(Popup("Update Gate?"), "Update");
+        Assert.True(HeadlessPlayer.RunUntil(() => states.Count == 1 && states.Values.Single() != viewState && screenshots.Count == 1, 1000, 10));
+        var updated = states.Values.Single();
+        Assert.Equal("Gate", updated.Name);
+        Assert.True(Vector3.Distance(new Vector3(5, 6, 7), updated.CameraTransform.Position.ToWorldPosition()) < 0.01f);
+        Assert.False(File.Exists(cached));
+
+        Inspect(scene, updated).Actions.Single(a => a.Name == "Delete").Action.Invoke();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => states.Count == 0 && screenshots.Count == 0, 1000, 10));
+        Assert.Equal(new[] { "new", "screenshot", "rename", "new", "remove", "screenshot", "remove" },
+            SentKeys(tenantId, projectGuid).Where(k => k.Contains("/viewstate/")).Select(k => k.Split('/')[3]));
+    }
+}
