@@ -73,12 +73,19 @@ namespace Player
         /// <summary>The popup factories of the menu and project scenes: user input and the CRS look-up, with their prefabs.</summary>
         static void PopupFactories(GameObject canvas)
         {
-            var popups = View<UserInputViewFactory>(canvas, "Popups");
-            SetProperty(popups, "Prefab", UserInputViewPrefab());
-            SetProperty(popups, "ContentRoot", popups.transform);
+            var popups = PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
             var lookup = popups.gameObject.AddComponent<CRSLookupViewFactory>();
             SetProperty(lookup, "Prefab", CRSLookupViewPrefab());
             SetProperty(lookup, "ContentRoot", popups.transform);
+        }
+
+        /// <summary>A popup factory on its own object under the canvas: the copies of its prefab open there.</summary>
+        static TFactory PopupFactory<TFactory>(GameObject canvas, string name, Component prefab) where TFactory : Component
+        {
+            var factory = View<TFactory>(canvas, name);
+            SetProperty(factory, "Prefab", prefab);
+            SetProperty(factory, "ContentRoot", factory.transform);
+            return factory;
         }
 
         /// <summary>The user input popup: its window content and the field templates its forms are made of.</summary>

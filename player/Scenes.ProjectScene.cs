@@ -77,32 +77,30 @@ namespace Player
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
-            var grouping = View<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups");
-            SetProperty(grouping, "Prefab", Popup<CustomHierarchyView>("CustomHierarchyView"));
-            SetProperty(grouping, "ContentRoot", grouping.transform);
+            PopupFactory<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups", Popup<CustomHierarchyView>("CustomHierarchyView"));
             View<ExitProjectView>(canvas, "ExitProject");
             PopupFactories(canvas);
             // The project menu bar with its installer (the bar and the update-project controller), and the update-project popup.
             var menuBar = View<ProjectMenuBarView>(canvas, "ProjectMenuBar");
-            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { menuBar.gameObject.AddComponent<ProjectMenuBarViewInstaller>() };
-            var updateProject = View<UpdateProjectViewFactory>(canvas, "UpdateProjectPopup");
-            SetProperty(updateProject, "Prefab", Popup<UpdateProjectView>("UpdateProjectView"));
-            SetProperty(updateProject, "ContentRoot", updateProject.transform);
+            AddInstaller(context, menuBar.gameObject.AddComponent<ProjectMenuBarViewInstaller>());
+            PopupFactory<UpdateProjectViewFactory>(canvas, "UpdateProjectPopup", Popup<UpdateProjectView>("UpdateProjectView"));
             // The programme menu with its installer (the menu and its controller), and the create-programme popup.
             var programmeMenu = View<ProgrammeMenuView>(canvas, "ProgrammeMenu");
-            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>() };
+            AddInstaller(context, programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>());
             // The programme tree with its installer: its list's rows are programme items.
             var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
-            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>() };
-            var createProgramme = View<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup");
-            SetProperty(createProgramme, "Prefab", Popup<CreateProgrammeView>("CreateProgrammeView"));
-            SetProperty(createProgramme, "ContentRoot", createProgramme.transform);
+            AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
+            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }
             return Wake(context, context.gameObject);
         }
+
+        /// <summary>A sub-installer on one of the scene's objects, run by the scene's context after those it has.</summary>
+        static void AddInstaller(SceneContext context, MonoInstaller installer) =>
+            context.Installers = new System.Collections.Generic.List<MonoInstaller>(context.Installers) { installer };
 
         /// <summary>A popup opened by a toggle: the wrapper's toggle popup, its toggle and its content's prefab.</summary>
         static T TogglePopup<T>(GameObject parent, string name) where T : Component

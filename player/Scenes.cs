@@ -52,9 +52,7 @@ namespace Player
             var (context, canvas) = Scene<LoginMenuSceneInstallerPC>();
             View<LoginView>(canvas, "LoginView");
             View<ApplicationLatestVersionView>(canvas, "ApplicationLatestVersion");
-            var popups = View<UserInputViewFactory>(canvas, "Popups");
-            SetProperty(popups, "Prefab", UserInputViewPrefab());
-            SetProperty(popups, "ContentRoot", popups.transform);
+            PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
             // The canvas scales with the UI scale preference; the application settings panel has its own context.
             canvas.AddComponent<ConstantPixelScaler>();
             var settings = View<ApplicationSettingsView>(canvas, "ApplicationSettings");
