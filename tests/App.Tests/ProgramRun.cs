@@ -45,6 +45,28 @@ static class ProgramRun
         return guid;
     }
 
+    /// <summary>Another user's program stored a file in the project's files, through the signed upload URL.</summary>
+    public static void PutFile(int tenantId, string projectGuid, string blobPath, System.Net.Http.HttpContent content)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        var upload = (string)Newtonsoft.Json.Linq.JObject.Parse(client.GetStringAsync($"{Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/writetoken?blobPath={blobPath}").Result)["UploadUrl"];
+        client.PutAsync(upload, content).Result.EnsureSuccessStatusCode();
+    }
+
+    /// <summary>The events stored on the backend for the tenant, or for one project of it, as the user reads them.</summary>
+    public static Newtonsoft.Json.Linq.JArray Events(string email, int tenantId, string projectGuid = null)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(email));
+        return Newtonsoft.Json.Linq.JArray.Parse(client.GetStringAsync($"{Backend.Url}/api/tenants/{tenantId}/events" + (projectGuid == null ? "" : "?projectId=" + projectGuid)).Result);
+    }
+
+    /// <summary>The newest open popup with this title.</summary>
+    public static UserInputView Popup(string title) => Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title == title);
+
+    /// <summary>Clicks the popup's button with this text.</summary>
+    public static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
+
     /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
     public static LoginView SignIn(string email)
     {

@@ -18,9 +18,7 @@ public class ProgrammeSceneTests : IDisposable
 
     static string[] SentPaths(int tenantId, string projectGuid)
     {
-        using var client = new System.Net.Http.HttpClient();
-        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
-        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result)
+        return ProgramRun.Events(Email, tenantId, projectGuid)
             .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
     }
 
@@ -33,9 +31,7 @@ public class ProgrammeSceneTests : IDisposable
         System.IO.File.WriteAllText(path, content);
         var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
         var programme = new Programme(name, null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), phases) { Created = false };
-        using var client = new System.Net.Http.HttpClient();
-        var url = (string)JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/writetoken?blobPath={file.BucketKey}/{file.ObjectKey}").Result)["UploadUrl"];
-        client.PutAsync(url, new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme))).Result.EnsureSuccessStatusCode();
+        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
         return path;
     }
 

@@ -40,9 +40,7 @@ public class ProjectMenuProjectsTests : IDisposable
     /// <summary>The tenant's events stored on the backend: each one's key and data.</summary>
     static (string Key, JObject Data)[] Events(string email, int tenantId)
     {
-        using var client = new HttpClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(email));
-        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events").Result).Cast<JObject>()
+        return ProgramRun.Events(email, tenantId).Cast<JObject>()
             .Select(e => ((string)e.GetValue("key", StringComparison.OrdinalIgnoreCase), JObject.Parse((string)e.GetValue("dataJson", StringComparison.OrdinalIgnoreCase)))).ToArray();
     }
 

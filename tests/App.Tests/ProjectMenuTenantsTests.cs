@@ -5,6 +5,7 @@ using Lorsania.Builder;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -132,10 +133,6 @@ public class ProjectMenuTenantsTests : IDisposable
         using var client = new HttpClient();
         Assert.Equal(new[] { email }, JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/users").Result).Select(a => (string)a["userName"]));
     }
-
-    static UserInputView Popup(string title) => Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title == title);
-
-    static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
 
     /// <summary>Does what changes the tenant and waits until the program has connected to it.</summary>
     static void Connected(Action change)

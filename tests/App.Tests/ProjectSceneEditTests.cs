@@ -28,12 +28,7 @@ public class ProjectSceneEditTests : IDisposable
         HeadlessPlayer.Frame();
     }
 
-    static JArray Sent(int tenantId, string projectGuid)
-    {
-        using var client = new System.Net.Http.HttpClient();
-        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
-        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result);
-    }
+    static JArray Sent(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid);
 
     static string[] SentLabels(int tenantId, string projectGuid) =>
         Sent(tenantId, projectGuid).Select(e => (string)e["DataJson"]).Where(d => d != null && d.Contains("label")).Select(d => (string)JObject.Parse(d)["label"]).ToArray();
@@ -118,11 +113,7 @@ public class ProjectSceneEditTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "i14a Hierarchy");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "i14a Pier");
         // Another user's program placed two models; only the tower's file reached storage.
-        using (var client = new System.Net.Http.HttpClient())
-        {
-            var upload = (string)JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/writetoken?blobPath=models/Tower.trb").Result)["UploadUrl"];
-            client.PutAsync(upload, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build())).Result.EnsureSuccessStatusCode();
-        }
+        ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
         var guids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
         foreach (var (file, guid) in new[] { "Tower.trb", "Crane.trb" }.Zip(guids))
             LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData

@@ -17,21 +17,12 @@ public class SceneSetsTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    static JArray Sent(int tenantId, string projectGuid)
-    {
-        using var client = new System.Net.Http.HttpClient();
-        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
-        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result);
-    }
+    static JArray Sent(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid);
 
     /// <summary>Another user's program stored the model's file and placed it in the project; the placed object's guid.</summary>
     static string PlaceModel(int tenantId, string projectGuid, string file)
     {
-        using (var client = new System.Net.Http.HttpClient())
-        {
-            var upload = (string)JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/writetoken?blobPath=models/{file}").Result)["UploadUrl"];
-            client.PutAsync(upload, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build())).Result.EnsureSuccessStatusCode();
-        }
+        ProgramRun.PutFile(tenantId, projectGuid, "models/" + file, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
         var guid = Guid.NewGuid().ToString();
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
             { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });

@@ -5,6 +5,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -20,16 +21,7 @@ public class ViewStateTests : IDisposable
 
     static ViewState Item(string name) => Injector.Resolve<IViewStateDataController>().ViewStates.Values.SingleOrDefault(v => v.Name == name);
 
-    static UserInputView Popup(string title) => Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title == title);
-
-    static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
-
-    static string[] SentKeys(int tenantId, string projectGuid)
-    {
-        using var client = new System.Net.Http.HttpClient();
-        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", LicensedSignIn.Token(Email));
-        return JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={projectGuid}").Result).Select(e => (string)e["Key"]).ToArray();
-    }
+    static string[] SentKeys(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
 
     static System.Net.HttpStatusCode CloudFile(int tenantId, string projectGuid, string guid)
     {
