@@ -11,7 +11,10 @@ public static class FileUtilities
 
 	public static FileInfo FileInfo(string path) => new FileInfo(path);
 
-	public static string ReadAllText(string path) => File.ReadAllText(path);
+	/// <summary>
+	/// Null for a missing file, which its callers read as empty.
+	/// </summary>
+	public static string ReadAllText(string path) => File.Exists(path) ? File.ReadAllText(path) : null;
 
 	public static void WriteAllText(string path, string text) => File.WriteAllText(path, text);
 

@@ -89,7 +89,7 @@ public class ApplicationSettingsTests : IDisposable
     static T Field<T>(object target, string name) => (T)typeof(OfflineTestingController).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     /// <summary>Issue 11 job 11: offline, the testing panel unlocks for the signed-in user and lists the project it
-    /// creates, which opens in the project scene.</summary>
+    /// creates, which opens in the project scene; leaving it returns to the menu.</summary>
     [Fact]
     public void TheOfflineTestingPanelCreatesAProjectThatItListsAndOpens()
     {
@@ -104,5 +104,9 @@ public class ApplicationSettingsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "i11d Offline" && !projects.IsLoadingScene, 1000, 10));
         Assert.Contains(Object.FindObjectsOfType<Zenject.SceneContext>(), c => c.gameObject.scene.name == IScenes.ProjectScene);
         HeadlessPlayer.Frames(5);
+
+        // Offline, leaving the project returns to the menu, with no tenant list cached from an earlier start.
+        Object.FindObjectOfType<ExitProjectView>().BackToMainMenuButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !projects.IsLoadingScene, 1000, 10));
     }
 }
