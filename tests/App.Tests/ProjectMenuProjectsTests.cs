@@ -148,7 +148,9 @@ public class ProjectMenuProjectsTests : IDisposable
         menu.DeleteProjectButton.onClick.Invoke();
         Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Project").AcceptButton.Click();
         menu.TrashedProjectsFilterToggle.isOn = true;
-        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard West" }), 1000, 10));
+        // Once the backend holds the archive, so that its echo does not rebuild the rows after "select all".
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard West" }) && Events(email, tenantId).Any(e => !e.Key.StartsWith(guid) && e.Key.EndsWith("/setprojectremoved")), 1000, 10));
+        HeadlessPlayer.Frames(5);
         menu.SelectAllArchivedButton.onClick.Invoke();
         menu.DeleteAllArchivedButton.onClick.Invoke();
         Object.FindObjectsOfType<UserInputView>().Single(p => p.Title == "Delete Archived Projects?").AcceptButton.Click();
