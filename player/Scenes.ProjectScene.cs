@@ -92,6 +92,20 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The active task's budget, PDS fields and BIM links panels, each installed on its own object as its window prefab
+            // is; their rows are copies of a multi-value row whose values are input labels. The PDS filter popup.
+            // A row's parent row is set when it is added under one (the three link groups are rows without one).
+            PlaceholderFill.LeaveUnset(typeof(TBNodeItem), "Parent");
+            var taskInfoRow = Prefab<TBNodeItemMultiValue>("TaskInfoRow");
+            SetProperty(taskInfoRow, "LabelTemplate", Prefab<TBInputLabel>("TaskInfoValue").gameObject);
+            foreach (var (panelName, panelInstaller) in new[] { ("BudgetView", typeof(BudgetViewInstaller)), ("PdsView", typeof(PdsViewInstaller)), ("BimLinksView", typeof(BimLinksViewInstaller)) })
+            {
+                var panel = View<InstallOnAwake>(canvas, panelName);
+                panel.Installers = new MonoInstaller[] { (MonoInstaller)panel.gameObject.AddComponent(panelInstaller) };
+                SetProperty(panelInstaller == typeof(BimLinksViewInstaller) ? (Component)panel.gameObject.AddComponent<BimLinksView>() : panel.gameObject.AddComponent<DynamicInfoView>(), "TemplateItem", taskInfoRow);
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
+            }
+            PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -21,21 +21,21 @@ public class ProjectTimelineWarning : IDisposable
         WarningPrefs = warningPrefs;
         SceneViewState = sceneViewState;
 
-        ProjectTimeline.ProjectDateRange.OnValueChanged += ProjectDateRange_OnValueChanged;
+        ProjectTimeline.ProjectDateRange.OnValueChanging += ProjectDateRange_OnValueChanged;
         ProjectTimeline.CurrentDateTime.OnValueChanged += CurrentDateTime_OnValueChanged;
     }
 
     public void Dispose()
     {
-        ProjectTimeline.ProjectDateRange.OnValueChanged -= ProjectDateRange_OnValueChanged;
+        ProjectTimeline.ProjectDateRange.OnValueChanging -= ProjectDateRange_OnValueChanged;
         ProjectTimeline.CurrentDateTime.OnValueChanged -= CurrentDateTime_OnValueChanged;
     }
 
-    private void ProjectDateRange_OnValueChanged()
+    private void ProjectDateRange_OnValueChanged(ref DateTimePeriod range)
     {
-        // A new date range moves the current time once as a side effect; that first change is
-        // ignored.
-        _firstChange = true;
+        // A new date range moves the current time to its start once as a side effect (the timeline's own handler does it,
+        // before others hear of the range); that first change is ignored.
+        _firstChange = !range.Equals(ProjectTimeline.ProjectDateRange.Value) && range.StartDateTime != ProjectTimeline.CurrentDateTime.Value;
     }
 
     private void CurrentDateTime_OnValueChanged()

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ProgrammeDatabase;
+using TELSANIA.Constants;
+using UnityEngine;
+using VALVIDEX.Controller;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 12 jobs 9, 10 and 12 in the project scene as the start builds it: the active task's budget and PDS panels, the PDS
+/// filter popup, the 4D scene mode and the warning that time moves while it is off.
+/// </summary>
+public class TimelineJobsTests : IDisposable
+{
+    const string Email = "k12b.timeline@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Two phases from Monday, as the conversion service made them of a schedule file.</summary>
+    static Programme Plan() => new Programme("Plan", null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), 2) { Created = false };
+
+    /// <summary>Opens the project and loads the programme from a schedule file the user picks; the loaded programme's controller.</summary>
+    static ProgrammeController Load(int tenantId, string projectGuid, string project, Programme programme)
+    {
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Plan.mpp");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+        System.IO.File.WriteAllText(path, "k12b plan " + Guid.NewGuid());
+        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
+        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        UnityFileBrowser.FileBrowser.QueueAnswer(path);
+        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == programme.Tasks.Count, 1000, 10));
+        return programmes;
+    }
+
+    static ProgrammeTask Task(ProgrammeController programmes, int uniqueId) => programmes.IncludedTasks.Single(t => t.UniqueId == uniqueId);
+
+    static T Panel<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(p => p.name == name);
+
+    /// <summary>The values a row of a task panel shows.</summary>
+    static string[] Values(TBNodeItem row) => row.GetComponentsInChildren<TBInputLabel>(true).Where(l => l.name.StartsWith("TaskInfoValue")).Select(l => l.text).ToArray();
+
+    [Fact]
+    public void TheBudgetPanelListsTheActiveTasksCostsFromTheProgrammeDatabase()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Budget");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12b Quay");
+        var plan = Plan();
+        var costed = plan.Tasks[1].UniqueId;
+        plan.SetProgrammeDatabaseData(null, null, null, new List<CostCentre> { new() { costCentreName = "Crane hire", taskId = costed, rate = 12.5f, rateUnit = "hour", allocValue = 400 } }, null, null);
+        var programmes = Load(tenantId, projectGuid, "k12b Quay", plan);
+        var budget = Panel<DynamicInfoView>("BudgetView");
+
+        Injector.Resolve<IActiveTask>().Value = Task(programmes, costed);
+        Assert.Equal(new[] { "Crane hire", "Cost Centre", $"{12.5.ToCurrencyString()} per hour", 400.0.ToCurrencyString() }, Values(budget.Items.Single()));
+        Injector.Resolve<IActiveTask>().Value = Task(programmes, plan.Tasks[0].UniqueId);
+        Assert.Empty(budget.Items);
+    }
+
+    [Fact]
+    public void ThePdsPanelShowsTheActiveTasksFieldsAndTheFilterPopupAppliesAFilterThatKeepsTheMatchingTasks()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Structure");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12b Wharf");
+        var plan = Plan();
+        int north = plan.Tasks[0].UniqueId, south = plan.Tasks[1].UniqueId;
+        plan.SetProgrammeDatabaseData(null, null, new List<TaskPdsField>
+        {
+            new() { TaskId = north, Name = "Zone", Value = "North" }, new() { TaskId = north, Name = "Trade", Value = "Steel" },
+            new() { TaskId = south, Name = "Zone", Value = "South" }, new() { TaskId = south, Name = "Trade", Value = "Steel" },
+        }, null, null, null);
+        var programmes = Load(tenantId, projectGuid, "k12b Wharf", plan);
+
+        Injector.Resolve<IActiveTask>().Value = Task(programmes, south);
+        Assert.Equal(new[] { "Zone South", "Trade Steel" }, Panel<DynamicInfoView>("PdsView").Items.Select(r => string.Join(" ", Values(r))));
+
+        // The task filter's PDS toggle opens the popup on the filter, with one blank row; the user picks Zone = South.
+        PdsFilterSetList applied = null;
+        Injector.Resolve<IProjectDataStructureFilterController>().EditFilter(null, set => applied = set, null);
+        PDSFilterView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<PDSFilterView>()) != null, 1000, 10));
+        var row = ((PDSFilterViewSet)popup.FilterSets.Single()).ContentRoot.GetComponentsInChildren<PDSFilterViewSetItem>().Single();
+        row.NameDropdown.DropdownChanged(row.NameDropdown.AllValues.ToList().IndexOf("Zone"));
+        row.ValueDropDown.DropdownChanged(row.ValueDropDown.AllValues.ToList().IndexOf("South"));
+        popup.ApplyButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => popup == null, 1000, 10));
+        Assert.Equal(new[] { south }, programmes.IncludedTasks.Where(applied.Filter).Select(t => t.UniqueId));
+    }
+
+    [Fact]
+    public void MovingTheTimeOutside4DModeWarnsAndTurningOnTheControlFromTheWarningEnters4DMode()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Modes");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12b Berth");
+        Load(tenantId, projectGuid, "k12b Berth", Plan());
+        var state = Injector.Resolve<ISceneViewState>();
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        state.AllModeActive.Value = true;
+        Assert.False(state.FourDeeModeActive.Value);
+        Assert.False(timeline.ControlsVisibility.Value);
+        HeadlessPlayer.Frames(2);
+        Assert.Null(ProgramRun.Popup("4D Bim Linked is Disabled"));
+
+        timeline.CurrentDateTime.Value = ProgrammeFixtures.Monday.AddDays(3);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("4D Bim Linked is Disabled") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("4D Bim Linked is Disabled"), "Turn on control");
+        Assert.True(state.FourDeeModeActive.Value);
+        Assert.False(state.AllModeActive.Value);
+        Assert.True(timeline.ControlsVisibilityToggle.Value);
+    }
+}
