@@ -106,6 +106,8 @@ namespace Player
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
             }
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
+            // The toggle that keeps the task and stream timelines in step.
+            View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -9,8 +9,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 9, 10 and 12 in the project scene as the start builds it: the active task's budget and PDS panels, the PDS
-/// filter popup, the 4D scene mode and the warning that time moves while it is off.
+/// Issue 12 jobs 8, 9, 10 and 12 in the project scene as the start builds it: the task and stream timelines kept in step
+/// and the task histogram, the active task's budget and PDS panels, the PDS filter popup, the 4D scene mode and the
+/// warning that time moves while it is off.
 /// </summary>
 public class TimelineJobsTests : IDisposable
 {
@@ -89,6 +90,31 @@ public class TimelineJobsTests : IDisposable
         popup.ApplyButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => popup == null, 1000, 10));
         Assert.Equal(new[] { south }, programmes.IncludedTasks.Where(applied.Filter).Select(t => t.UniqueId));
+    }
+
+    [Fact]
+    public void SyncedTimelinesShareTheUnionOfTheirRangesAndOneTimeTillTheSyncIsOffAndTheHistogramHasABarPerDay()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Sync");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12b Lock");
+        Load(tenantId, projectGuid, "k12b Lock", Plan());
+        var project = Injector.Resolve<IProjectTimeline>();
+        var stream = Injector.Resolve<IStreamTimeline>();
+        Assert.True(HeadlessPlayer.RunUntil(() => project.ProjectDateRange.Value.StartDateTime == ProgrammeFixtures.Monday, 1000, 10));
+        DateTimePeriod projectRange = project.ProjectDateRange.Value, streamRange = stream.StreamDateRange.Value;
+        var bars = Injector.Resolve<IHistogram>().NormalisedList;
+        Assert.Equal((projectRange.FinishDateTime.Date - projectRange.StartDateTime.Date).Days + 1, bars.Count);
+        Assert.Equal(1f, bars.Max());
+
+        var sync = Object.FindObjectOfType<TimelineSyncToggle>().Toggle;
+        sync.isOn = true;
+        Assert.Equal(projectRange.Encapsulate(streamRange), project.ProjectDateRange.Value);
+        Assert.Equal(projectRange.Encapsulate(streamRange), stream.StreamDateRange.Value);
+        project.CurrentDateTime.Value = ProgrammeFixtures.Monday.AddDays(4);
+        Assert.Equal(ProgrammeFixtures.Monday.AddDays(4), stream.CurrentDateTime.Value);
+        sync.isOn = false;
+        Assert.Equal(projectRange, project.ProjectDateRange.Value);
+        Assert.Equal(streamRange, stream.StreamDateRange.Value);
     }
 
     [Fact]
