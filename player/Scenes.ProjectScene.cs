@@ -92,6 +92,18 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The library and project resources windows: each a selectable menu installed on its own object, as the users window.
+            foreach (var resourcesMenu in new[] { View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), View<InstallOnAwake>(canvas, "ProjectResourcesMenu") })
+            {
+                resourcesMenu.Installers = new MonoInstaller[] { resourcesMenu.name == "LibraryResourcesMenu" ? resourcesMenu.gameObject.AddComponent<LibraryResourcesMenuInstaller>() : resourcesMenu.gameObject.AddComponent<ProjectResourcesMenuInstaller>() };
+                var resourcesList = resourcesMenu.gameObject.AddComponent<SelectableMenuDeets>();
+                SetProperty(resourcesList, "RecyclingListView", List<RecyclingListViewItem>(resourcesMenu.transform, "ListView"));
+                resourcesList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+                SetProperty(resourcesList, "TemplateItem", resourcesList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(resourcesMenu.gameObject);
+                // Its filter dropdowns are copies of the template, which shows the filter's name as its placeholder.
+                foreach (var filters in resourcesMenu.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
+            }
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

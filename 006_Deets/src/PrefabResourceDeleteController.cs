@@ -57,6 +57,7 @@ public class PrefabResourceDeleteController : DeleteHandler<ResourceData>, IReso
         {
             OnDelete(resources);
             didDelete.value = true;
+            dialog.Hide();
         }, dontHide: true);
         dialog.AddCancelButton();
     }

@@ -77,6 +77,7 @@ public class ProgrammeResourceDeleteController : DeleteHandler<ProgrammeResource
             ResourceKeyframeEditor.KeyframeModificationCount.Value = 0;
             ProgrammeResourceSelection.Base.Clear();
             didDelete.value = true;
+            dialog.Hide();
         }, dontHide: true);
         dialog.AddCancelButton();
     }

@@ -92,6 +92,7 @@ public class ResourceInstanceDeleteController : DeleteHandler<ResourceInstance>,
             _resourceKeyframeEditor.KeyframeModificationCount.Value = 0;
             _programmeResourceSelection.Base.Clear();
             didDelete.value = true;
+            dialog.Hide();
         }, dontHide: true);
         dialog.AddCancelButton();
     }

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using TELSANIA.Resources;
+using VALVIDEX.Controller;
+using WinDocky;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 13 jobs 8, 10, 6, 7 and 9 in the project scene as the start builds it: resources from the library into the
+/// project and the scene, automations, prefabs, materials and distributable objects.
+/// </summary>
+public class ResourceJobsTests : IDisposable
+{
+    const string Email = "k13b.resources@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The programme events sent for the project, as "resource/new", "task/assign"...</summary>
+    static string[] Sent(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
+        .Select(e => ((string)e["Key"]).Split('/')).Where(k => k.Length > 3 && k[1] == "programme").Select(k => k[^3] + "/" + k[^1]).ToArray();
+
+    /// <summary>The resource library's crane with its thumbnail, as the library's maintainers publish it.</summary>
+    static void PublishLibrary()
+    {
+        using var client = new System.Net.Http.HttpClient();
+        void Put(string path, System.Net.Http.HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
+        Put("plant/k13b-crane/crane.png", new System.Net.Http.ByteArrayContent(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")));
+        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k13b-crane"",""Name"":""k13b Crane"",""Guid"":""k13b-crane"",""ModelFileName"":""crane.glb"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
+    }
+
+    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+
+    static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
+    {
+        SelectableMenuItemData item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = menu.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10), string.Join(",", menu.Model.Items.Select(i => i.Name)));
+        return item;
+    }
+
+    /// <summary>Opens a new project and creates its programme of one task through the programme menu; the task.</summary>
+    static (int, string, ProgrammeTask) OpenWithProgramme(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = "1";
+        popup.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        return (tenantId, projectGuid, programmes.IncludedTasks[0]);
+    }
+
+    [Fact]
+    public void ALibraryResourceDoubleClickedJoinsTheProjectIsDroppedIntoTheSceneAndRemoved()
+    {
+        PublishLibrary();
+        var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Resources", "k13b Yard");
+
+        Row(Menu("LibraryResourcesMenu"), "k13b Crane").DoubleClick();
+        var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
+        Assert.Contains("resource/new", Sent(tenantId, projectGuid));
+
+        // The user makes the task active and drags the project resource onto the ground in front of the camera (a project
+        // with no location leaves the map's camera at no position: it is put at the map's origin).
+        Injector.Resolve<IActiveTask>().Value = task;
+        Camera.main.transform.position = Vector3.zero;
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1000, 1);
+        ground.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 50;
+        ground.transform.rotation = Camera.main.transform.rotation;
+        var state = DragDropState.Drop;
+        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        Assert.Equal(DragDropState.Dropped, state);
+        var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
+        Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
+        Assert.Contains("task/assign", Sent(tenantId, projectGuid));
+
+        // Selected in the scene, the instance is removed from the project through the context menu's dialog.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == "Remove Resource"), 1000, 10), string.Join(",", actions.Select(a => a.Name)));
+        actions.First(a => a.Name == "Remove Resource").Action();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Remove k13b Crane")) != null, 1000, 10));
+        var toggles = dialog.GetComponentsInChildren<Deets.ToggleFieldView>();
+        foreach (var toggle in toggles) toggle.Set(toggle == toggles.Last());
+        ProgramRun.Click(dialog, "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && Sent(tenantId, projectGuid).Contains("resource/remove"), 1000, 10), "the dialog closes");
+        Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any(), 1000, 10));
+    }
+}
