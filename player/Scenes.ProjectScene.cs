@@ -92,10 +92,11 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
-            // The library and project resources windows: each a selectable menu installed on its own object, as the users window.
-            foreach (var resourcesMenu in new[] { View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), View<InstallOnAwake>(canvas, "ProjectResourcesMenu") })
+            // The library and project resources and the automations windows: each a selectable menu installed on its own object, as the users window.
+            foreach (var (resourcesMenu, installer) in new (InstallOnAwake, System.Type)[] { (View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), typeof(LibraryResourcesMenuInstaller)),
+                (View<InstallOnAwake>(canvas, "ProjectResourcesMenu"), typeof(ProjectResourcesMenuInstaller)), (View<InstallOnAwake>(canvas, "AutomationsMenu"), typeof(AutomationsMenuInstaller)) })
             {
-                resourcesMenu.Installers = new MonoInstaller[] { resourcesMenu.name == "LibraryResourcesMenu" ? resourcesMenu.gameObject.AddComponent<LibraryResourcesMenuInstaller>() : resourcesMenu.gameObject.AddComponent<ProjectResourcesMenuInstaller>() };
+                resourcesMenu.Installers = new MonoInstaller[] { (MonoInstaller)resourcesMenu.gameObject.AddComponent(installer) };
                 var resourcesList = resourcesMenu.gameObject.AddComponent<SelectableMenuDeets>();
                 SetProperty(resourcesList, "RecyclingListView", List<RecyclingListViewItem>(resourcesMenu.transform, "ListView"));
                 resourcesList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();

@@ -94,4 +94,44 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && Sent(tenantId, projectGuid).Contains("resource/remove"), 1000, 10), "the dialog closes");
         Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any(), 1000, 10));
     }
+
+    static string TempFile(string name, string text)
+    {
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+        if (text != null) System.IO.File.WriteAllText(path, text);
+        return path;
+    }
+
+    [Fact]
+    public void AnAutomationDefinitionIsCreatedThroughItsMenuPublishedDownloadedAndDeletedThroughItsEditForm()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13b Automations");
+        ProgramRun.CreateProject(Email, tenantId, "k13b Wall");
+        ProgramRun.OpenProject(Email, tenantId, "k13b Wall");
+        var menu = Menu("AutomationsMenu");
+        menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
+        var popup = ProgramRun.Popup("New Automation Definition");
+        popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13b_Retaining Wall";
+        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("wall.ghx", "<k13b definition/>"));
+        popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
+        ProgramRun.Click(popup, "Submit");
+        var row = Row(menu, "k13b Retaining Wall");
+        Assert.Equal("Draft: Successful", row.Details.Value);
+
+        // The selected definition's context actions (bound by the selection inspector's installer, which is not built yet)
+        // publish, download and edit it through the definitions controller; its edit form deletes it.
+        var definitions = Injector.Resolve<Automation.IAutomationDefinitionsController>();
+        var definition = definitions.Items.Single(d => d.Name == "k13b_Retaining Wall");
+        definitions.SetDefinitionVisible(definition, true);
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, "k13b Retaining Wall").Details.Value == null, 1000, 10));
+        var saved = TempFile("saved.ghx", null);
+        UnityFileBrowser.FileBrowser.QueueAnswer(saved);
+        definitions.DownloadDefinition(definition);
+        Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(saved), 1000, 10));
+        Assert.Equal("<k13b definition/>", System.IO.File.ReadAllText(saved));
+        definitions.EditDefinition(definition);
+        ProgramRun.Click(ProgramRun.Popup("Edit Automation Definition k13b_Retaining Wall"), "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => !menu.Model.Items.Any(i => i.Name == "k13b Retaining Wall"), 1000, 10));
+    }
 }
