@@ -134,4 +134,28 @@ public class ResourceJobsTests : IDisposable
         ProgramRun.Click(ProgramRun.Popup("Edit Automation Definition k13b_Retaining Wall"), "Delete");
         Assert.True(HeadlessPlayer.RunUntil(() => !menu.Model.Items.Any(i => i.Name == "k13b Retaining Wall"), 1000, 10));
     }
+
+    [Fact]
+    public void APrefabDefinitionMadeByAnotherProgramIsListedInTheLibraryAndDeletedWithTheDeleteKey()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13b Prefabs");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13b Precast");
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new PrefabDefinitionCreateData(guid,
+            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new VbVector3(1, 1, 1), PivotMode.Default, new VbVector3(0, 0, 0), new VbQuaternion(0, 0, 0, 1),
+            "Tower.svf", null, "models", "Tower.svf", false, false, "Bim360.Bucket", null, "k13b Stair Core", null, new List<int> { 1, 2 })).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "k13b Precast");
+
+        var library = Menu("LibraryResourcesMenu");
+        Row(library, "k13b Stair Core").Click();
+        Input.PressKey(KeyCode.Delete);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title.Contains("k13b Stair Core"))) != null, 1000, 10));
+        Assert.Contains(dialog.GetComponentsInChildren<Deets.MultiLineTextFieldView>(), f => f.Value == "Number of instances: 0");
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && !library.Model.Items.Any(i => i.Name == "k13b Stair Core"), 1000, 10), "the dialog closes");
+        Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => ((string)e["Key"]).EndsWith($"{guid}/remove"));
+    }
 }
