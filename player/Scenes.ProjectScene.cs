@@ -92,9 +92,10 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
-            // The library and project resources and the automations windows: each a selectable menu installed on its own object, as the users window.
+            // The library and project resources, automations and materials windows: each a selectable menu installed on its own object, as the users window.
             foreach (var (resourcesMenu, installer) in new (InstallOnAwake, System.Type)[] { (View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), typeof(LibraryResourcesMenuInstaller)),
-                (View<InstallOnAwake>(canvas, "ProjectResourcesMenu"), typeof(ProjectResourcesMenuInstaller)), (View<InstallOnAwake>(canvas, "AutomationsMenu"), typeof(AutomationsMenuInstaller)) })
+                (View<InstallOnAwake>(canvas, "ProjectResourcesMenu"), typeof(ProjectResourcesMenuInstaller)), (View<InstallOnAwake>(canvas, "AutomationsMenu"), typeof(AutomationsMenuInstaller)),
+                (View<InstallOnAwake>(canvas, "MaterialsMenu"), typeof(MaterialsMenuInstaller)) })
             {
                 resourcesMenu.Installers = new MonoInstaller[] { (MonoInstaller)resourcesMenu.gameObject.AddComponent(installer) };
                 var resourcesList = resourcesMenu.gameObject.AddComponent<SelectableMenuDeets>();

@@ -31,6 +31,14 @@ public class ResourceJobsTests : IDisposable
         Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k13b-crane"",""Name"":""k13b Crane"",""Guid"":""k13b-crane"",""ModelFileName"":""crane.glb"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
     }
 
+    /// <summary>The Delete key as the user presses it: the start's key input view reads the keys each frame.</summary>
+    static void PressDelete()
+    {
+        Input.PressKey(KeyCode.Delete);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Delete);
+    }
+
     static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
@@ -148,14 +156,35 @@ public class ResourceJobsTests : IDisposable
 
         var library = Menu("LibraryResourcesMenu");
         Row(library, "k13b Stair Core").Click();
-        Input.PressKey(KeyCode.Delete);
-        HeadlessPlayer.Frame();
-        Input.ReleaseKey(KeyCode.Delete);
+        PressDelete();
         UserInputView dialog = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title.Contains("k13b Stair Core"))) != null, 1000, 10));
         Assert.Contains(dialog.GetComponentsInChildren<Deets.MultiLineTextFieldView>(), f => f.Value == "Number of instances: 0");
         dialog.AcceptButton.Click();
         Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && !library.Model.Items.Any(i => i.Name == "k13b Stair Core"), 1000, 10), "the dialog closes");
         Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => ((string)e["Key"]).EndsWith($"{guid}/remove"));
+    }
+
+    [Fact]
+    public void AMaterialCopyMadeByAnotherProgramIsListedBesideItsLibraryMaterialAndDeletedWithTheDeleteKey()
+    {
+        using (var client = new System.Net.Http.HttpClient())
+            client.PutAsync($"{ProgramRun.Backend.Url}/materials/vb_get_file?filePath=manifest.json", new System.Net.Http.StringContent(
+                @"{""files"":[{""path"":""k13b-brick.gltf"",""date"":""2026-01-01T00:00:00Z"",""name"":""k13b Brick"",""guid"":""k13b-brick""}]}")).Result.EnsureSuccessStatusCode();
+        var tenantId = ProgramRun.CreateTenant(Email, "k13b Materials");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13b Facade");
+        var copy = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new MaterialCreateData
+            { InstanceGuid = copy, SourceGuid = "k13b-brick", Name = "k13b Red Brick", Color = new VBColor32(200, 0, 0, 255) }).BuildEvent(projectGuid, copy) });
+        ProgramRun.OpenProject(Email, tenantId, "k13b Facade");
+        var menu = Menu("MaterialsMenu");
+        Row(menu, "k13b Brick");
+        Row(menu, "k13b Red Brick").Click();
+        PressDelete();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title.Contains("k13b Red Brick"))) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && !menu.Model.Items.Any(i => i.Name == "k13b Red Brick"), 1000, 10));
+        Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => ((string)e["Key"]).Contains(copy) && !((string)e["Key"]).EndsWith("/new"));
     }
 }
