@@ -22,13 +22,16 @@ public class ResourceJobsTests : IDisposable
     static string[] Sent(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
         .Select(e => ((string)e["Key"]).Split('/')).Where(k => k.Length > 3 && k[1] == "programme").Select(k => k[^3] + "/" + k[^1]).ToArray();
 
-    /// <summary>The resource library's crane with its thumbnail, as the library's maintainers publish it.</summary>
+    /// <summary>The resource library's crane with its model and thumbnail, as the library's maintainers publish it.</summary>
     static void PublishLibrary()
     {
         using var client = new System.Net.Http.HttpClient();
         void Put(string path, System.Net.Http.HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
+        Put("plant/k13b-crane/crane.gltf", new System.Net.Http.StringContent(@"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
+""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
+""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}"));
         Put("plant/k13b-crane/crane.png", new System.Net.Http.ByteArrayContent(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")));
-        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k13b-crane"",""Name"":""k13b Crane"",""Guid"":""k13b-crane"",""ModelFileName"":""crane.glb"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
+        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k13b-crane"",""Name"":""k13b Crane"",""Guid"":""k13b-crane"",""ModelFileName"":""crane.gltf"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
     }
 
     /// <summary>The Delete key as the user presses it: the start's key input view reads the keys each frame.</summary>
@@ -65,7 +68,7 @@ public class ResourceJobsTests : IDisposable
     }
 
     [Fact]
-    public void ALibraryResourceDoubleClickedJoinsTheProjectIsDroppedIntoTheSceneAndRemoved()
+    public void ALibraryResourceDoubleClickedJoinsTheProjectIsDroppedAndScatteredInTheSceneAndRemoved()
     {
         PublishLibrary();
         var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Resources", "k13b Yard");
@@ -88,6 +91,11 @@ public class ResourceJobsTests : IDisposable
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
         Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
         Assert.Contains("task/assign", Sent(tenantId, projectGuid));
+        // Its model loaded, the task's instance is scattered where it was dropped.
+        var scattered = Injector.Resolve<IDistributableObjects>();
+        List<IDistributableObject> clones = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => scattered.TryGetClones(assignment, out clones) && clones.Count == 1, 1000, 10));
+        Assert.True(Vector3.Distance(((Component)clones[0]).transform.position, ground.transform.position) < 1, ((Component)clones[0]).transform.position.ToString());
 
         // Selected in the scene, the instance is removed from the project through the context menu's dialog.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
@@ -100,7 +108,7 @@ public class ResourceJobsTests : IDisposable
         foreach (var toggle in toggles) toggle.Set(toggle == toggles.Last());
         ProgramRun.Click(dialog, "Remove");
         Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && Sent(tenantId, projectGuid).Contains("resource/remove"), 1000, 10), "the dialog closes");
-        Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any(), 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any() && scattered.AllObjects.Count == 0, 1000, 10));
     }
 
     static string TempFile(string name, string text)
