@@ -195,4 +195,34 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && !menu.Model.Items.Any(i => i.Name == "k13b Red Brick"), 1000, 10));
         Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => ((string)e["Key"]).Contains(copy) && !((string)e["Key"]).EndsWith("/new"));
     }
+
+    static NamedAction ContextAction(string name)
+    {
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == name), 1000, 10), string.Join(",", actions.Select(a => a.Name)));
+        return actions.First(a => a.Name == name);
+    }
+
+    [Fact]
+    public void ALibraryResourceIsMobilizedToTheTaskAndToTheProjectAndThenAssignedThroughTheContextMenu()
+    {
+        PublishLibrary();
+        var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Mobilize", "k13b Quay");
+        Injector.Resolve<IActiveTask>().Value = task;
+        var library = Menu("LibraryResourcesMenu");
+        Row(library, "k13b Crane").Click();
+        ContextAction("Mobilize Resource to Task").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 1, 1000, 10));
+        Row(library, "k13b Crane").Click();
+        ContextAction("Mobilize Resource to Project").Action();
+        var project = Menu("ProjectResourcesMenu");
+        Assert.True(HeadlessPlayer.RunUntil(() => project.Model.Items.Count == 2, 1000, 10));
+        Assert.Equal(new[] { "resource/new", "task/assign", "resource/new" }, Sent(tenantId, projectGuid).Where(k => k != "programme/new"));
+
+        // The resource not in the task yet is selected in the project's window and assigned to it.
+        project.Model.Items.Single(i => i.Selectable is ProgrammeResource).Click();
+        ContextAction("Assign to Task").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 2, 1000, 10));
+        Assert.Equal(2, Sent(tenantId, projectGuid).Count(k => k == "task/assign"));
+    }
 }
