@@ -93,18 +93,18 @@ namespace Player
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
             // The library and project resources, automations and materials windows: each a selectable menu installed on its own object, as the users window.
-            foreach (var (resourcesMenu, installer) in new (InstallOnAwake, System.Type)[] { (View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), typeof(LibraryResourcesMenuInstaller)),
+            foreach (var (window, installer) in new (InstallOnAwake, System.Type)[] { (View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), typeof(LibraryResourcesMenuInstaller)),
                 (View<InstallOnAwake>(canvas, "ProjectResourcesMenu"), typeof(ProjectResourcesMenuInstaller)), (View<InstallOnAwake>(canvas, "AutomationsMenu"), typeof(AutomationsMenuInstaller)),
                 (View<InstallOnAwake>(canvas, "MaterialsMenu"), typeof(MaterialsMenuInstaller)) })
             {
-                resourcesMenu.Installers = new MonoInstaller[] { (MonoInstaller)resourcesMenu.gameObject.AddComponent(installer) };
-                var resourcesList = resourcesMenu.gameObject.AddComponent<SelectableMenuDeets>();
-                SetProperty(resourcesList, "RecyclingListView", List<RecyclingListViewItem>(resourcesMenu.transform, "ListView"));
-                resourcesList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-                SetProperty(resourcesList, "TemplateItem", resourcesList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(resourcesMenu.gameObject);
+                window.Installers = new MonoInstaller[] { (MonoInstaller)window.gameObject.AddComponent(installer) };
+                var windowList = window.gameObject.AddComponent<SelectableMenuDeets>();
+                SetProperty(windowList, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
+                windowList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+                SetProperty(windowList, "TemplateItem", windowList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
                 // Its filter dropdowns are copies of the template, which shows the filter's name as its placeholder.
-                foreach (var filters in resourcesMenu.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
+                foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
             }
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
