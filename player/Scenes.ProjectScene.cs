@@ -108,6 +108,20 @@ namespace Player
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
+            // The library and project resources, automations and materials windows: each a selectable menu installed on its own object, as the users window.
+            foreach (var (window, installer) in new (InstallOnAwake, System.Type)[] { (View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), typeof(LibraryResourcesMenuInstaller)),
+                (View<InstallOnAwake>(canvas, "ProjectResourcesMenu"), typeof(ProjectResourcesMenuInstaller)), (View<InstallOnAwake>(canvas, "AutomationsMenu"), typeof(AutomationsMenuInstaller)),
+                (View<InstallOnAwake>(canvas, "MaterialsMenu"), typeof(MaterialsMenuInstaller)) })
+            {
+                window.Installers = new MonoInstaller[] { (MonoInstaller)window.gameObject.AddComponent(installer) };
+                var windowList = window.gameObject.AddComponent<SelectableMenuDeets>();
+                SetProperty(windowList, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
+                windowList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+                SetProperty(windowList, "TemplateItem", windowList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+                // Its filter dropdowns are copies of the template, which shows the filter's name as its placeholder.
+                foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
+            }
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using TELSANIA.Resources;
+using VALVIDEX.Controller;
+using WinDocky;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 13 jobs 8, 10, 6, 7 and 9 in the project scene as the start builds it: resources from the library into the
+/// project and the scene, automations, prefabs, materials and distributable objects.
+/// </summary>
+public class ResourceJobsTests : IDisposable
+{
+    const string Email = "k13b.resources@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The programme events sent for the project, as "resource/new", "task/assign"...</summary>
+    static string[] Sent(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
+        .Select(e => ((string)e["Key"]).Split('/')).Where(k => k.Length > 3 && k[1] == "programme").Select(k => k[^3] + "/" + k[^1]).ToArray();
+
+    /// <summary>The resource library's crane with its model and thumbnail, as the library's maintainers publish it.</summary>
+    static void PublishLibrary()
+    {
+        using var client = new System.Net.Http.HttpClient();
+        void Put(string path, System.Net.Http.HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
+        Put("plant/k13b-crane/crane.gltf", new System.Net.Http.StringContent(@"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
+""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
+""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}"));
+        Put("plant/k13b-crane/crane.png", new System.Net.Http.ByteArrayContent(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")));
+        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k13b-crane"",""Name"":""k13b Crane"",""Guid"":""k13b-crane"",""ModelFileName"":""crane.gltf"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
+    }
+
+    /// <summary>The Delete key as the user presses it: the start's key input view reads the keys each frame.</summary>
+    static void PressDelete()
+    {
+        Input.PressKey(KeyCode.Delete);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Delete);
+    }
+
+    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+
+    static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
+    {
+        SelectableMenuItemData item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = menu.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10), string.Join(",", menu.Model.Items.Select(i => i.Name)));
+        return item;
+    }
+
+    /// <summary>Opens a new project and creates its programme of one task through the programme menu; the task.</summary>
+    static (int, string, ProgrammeTask) OpenWithProgramme(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = "1";
+        popup.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        return (tenantId, projectGuid, programmes.IncludedTasks[0]);
+    }
+
+    [Fact]
+    public void ALibraryResourceDoubleClickedJoinsTheProjectIsDroppedAndScatteredInTheSceneAndRemoved()
+    {
+        PublishLibrary();
+        var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Resources", "k13b Yard");
+
+        Row(Menu("LibraryResourcesMenu"), "k13b Crane").DoubleClick();
+        var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
+        Assert.Contains("resource/new", Sent(tenantId, projectGuid));
+
+        // The user makes the task active and drags the project resource onto the ground in front of the camera (a project
+        // with no location leaves the map's camera at no position: it is put at the map's origin).
+        Injector.Resolve<IActiveTask>().Value = task;
+        Camera.main.transform.position = Vector3.zero;
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1000, 1);
+        ground.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 50;
+        ground.transform.rotation = Camera.main.transform.rotation;
+        var state = DragDropState.Drop;
+        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        Assert.Equal(DragDropState.Dropped, state);
+        var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
+        Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
+        Assert.Contains("task/assign", Sent(tenantId, projectGuid));
+        // Its model loaded, the task's instance is scattered where it was dropped.
+        var scattered = Injector.Resolve<IDistributableObjects>();
+        List<IDistributableObject> clones = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => scattered.TryGetClones(assignment, out clones) && clones.Count == 1, 1000, 10));
+        Assert.True(Vector3.Distance(((Component)clones[0]).transform.position, ground.transform.position) < 1, ((Component)clones[0]).transform.position.ToString());
+
+        // Selected in the scene, the instance is removed from the project through the context menu's dialog.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == "Remove Resource"), 1000, 10), string.Join(",", actions.Select(a => a.Name)));
+        actions.First(a => a.Name == "Remove Resource").Action();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Remove k13b Crane")) != null, 1000, 10));
+        var toggles = dialog.GetComponentsInChildren<Deets.ToggleFieldView>();
+        foreach (var toggle in toggles) toggle.Set(toggle == toggles.Last());
+        ProgramRun.Click(dialog, "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && Sent(tenantId, projectGuid).Contains("resource/remove"), 1000, 10), "the dialog closes");
+        Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any() && scattered.AllObjects.Count == 0, 1000, 10));
+    }
+
+    static string TempFile(string name, string text)
+    {
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+        if (text != null) System.IO.File.WriteAllText(path, text);
+        return path;
+    }
+
+    [Fact]
+    public void AnAutomationDefinitionIsCreatedThroughItsMenuPublishedDownloadedAndDeletedThroughItsEditForm()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13b Automations");
+        ProgramRun.CreateProject(Email, tenantId, "k13b Wall");
+        ProgramRun.OpenProject(Email, tenantId, "k13b Wall");
+        var menu = Menu("AutomationsMenu");
+        menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
+        var popup = ProgramRun.Popup("New Automation Definition");
+        popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13b_Retaining Wall";
+        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("wall.ghx", "<k13b definition/>"));
+        popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
+        ProgramRun.Click(popup, "Submit");
+        var row = Row(menu, "k13b Retaining Wall");
+        Assert.Equal("Draft: Successful", row.Details.Value);
+
+        // The selected definition's context actions (bound by the selection inspector's installer, which is not built yet)
+        // publish, download and edit it through the definitions controller; its edit form deletes it.
+        var definitions = Injector.Resolve<Automation.IAutomationDefinitionsController>();
+        var definition = definitions.Items.Single(d => d.Name == "k13b_Retaining Wall");
+        definitions.SetDefinitionVisible(definition, true);
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, "k13b Retaining Wall").Details.Value == null, 1000, 10));
+        var saved = TempFile("saved.ghx", null);
+        UnityFileBrowser.FileBrowser.QueueAnswer(saved);
+        definitions.DownloadDefinition(definition);
+        Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(saved), 1000, 10));
+        Assert.Equal("<k13b definition/>", System.IO.File.ReadAllText(saved));
+        definitions.EditDefinition(definition);
+        ProgramRun.Click(ProgramRun.Popup("Edit Automation Definition k13b_Retaining Wall"), "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => !menu.Model.Items.Any(i => i.Name == "k13b Retaining Wall"), 1000, 10));
+    }
+
+    [Fact]
+    public void APrefabDefinitionMadeByAnotherProgramIsListedInTheLibraryAndDeletedWithTheDeleteKey()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13b Prefabs");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13b Precast");
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new PrefabDefinitionCreateData(guid,
+            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new VbVector3(1, 1, 1), PivotMode.Default, new VbVector3(0, 0, 0), new VbQuaternion(0, 0, 0, 1),
+            "Tower.svf", null, "models", "Tower.svf", false, false, "Bim360.Bucket", null, "k13b Stair Core", null, new List<int> { 1, 2 })).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "k13b Precast");
+
+        var library = Menu("LibraryResourcesMenu");
+        Row(library, "k13b Stair Core").Click();
+        PressDelete();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title.Contains("k13b Stair Core"))) != null, 1000, 10));
+        Assert.Contains(dialog.GetComponentsInChildren<Deets.MultiLineTextFieldView>(), f => f.Value == "Number of instances: 0");
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && !library.Model.Items.Any(i => i.Name == "k13b Stair Core"), 1000, 10), "the dialog closes");
+        Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => ((string)e["Key"]).EndsWith($"{guid}/remove"));
+    }
+
+    [Fact]
+    public void AMaterialCopyMadeByAnotherProgramIsListedBesideItsLibraryMaterialAndDeletedWithTheDeleteKey()
+    {
+        using (var client = new System.Net.Http.HttpClient())
+            client.PutAsync($"{ProgramRun.Backend.Url}/materials/vb_get_file?filePath=manifest.json", new System.Net.Http.StringContent(
+                @"{""files"":[{""path"":""k13b-brick.gltf"",""date"":""2026-01-01T00:00:00Z"",""name"":""k13b Brick"",""guid"":""k13b-brick""}]}")).Result.EnsureSuccessStatusCode();
+        var tenantId = ProgramRun.CreateTenant(Email, "k13b Materials");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13b Facade");
+        var copy = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new MaterialCreateData
+            { InstanceGuid = copy, SourceGuid = "k13b-brick", Name = "k13b Red Brick", Color = new VBColor32(200, 0, 0, 255) }).BuildEvent(projectGuid, copy) });
+        ProgramRun.OpenProject(Email, tenantId, "k13b Facade");
+        var menu = Menu("MaterialsMenu");
+        Row(menu, "k13b Brick");
+        Row(menu, "k13b Red Brick").Click();
+        PressDelete();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().LastOrDefault(p => p.Title.Contains("k13b Red Brick"))) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => dialog == null && !menu.Model.Items.Any(i => i.Name == "k13b Red Brick"), 1000, 10));
+        Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => ((string)e["Key"]).Contains(copy) && !((string)e["Key"]).EndsWith("/new"));
+    }
+
+    static NamedAction ContextAction(string name)
+    {
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == name), 1000, 10), string.Join(",", actions.Select(a => a.Name)));
+        return actions.First(a => a.Name == name);
+    }
+
+    [Fact]
+    public void ALibraryResourceIsMobilizedToTheTaskAndToTheProjectAndThenAssignedThroughTheContextMenu()
+    {
+        PublishLibrary();
+        var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Mobilize", "k13b Quay");
+        Injector.Resolve<IActiveTask>().Value = task;
+        var library = Menu("LibraryResourcesMenu");
+        Row(library, "k13b Crane").Click();
+        ContextAction("Mobilize Resource to Task").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 1, 1000, 10));
+        Row(library, "k13b Crane").Click();
+        ContextAction("Mobilize Resource to Project").Action();
+        var project = Menu("ProjectResourcesMenu");
+        Assert.True(HeadlessPlayer.RunUntil(() => project.Model.Items.Count == 2, 1000, 10));
+        Assert.Equal(new[] { "resource/new", "task/assign", "resource/new" }, Sent(tenantId, projectGuid).Where(k => k != "programme/new"));
+
+        // The resource not in the task yet is selected in the project's window and assigned to it.
+        project.Model.Items.Single(i => i.Selectable is ProgrammeResource).Click();
+        ContextAction("Assign to Task").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 2, 1000, 10));
+        Assert.Equal(2, Sent(tenantId, projectGuid).Count(k => k == "task/assign"));
+    }
+}
