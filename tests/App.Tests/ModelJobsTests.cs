@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 13 jobs 1, 4, 5 and 11 in the project scene as the start builds it: TrimBim models downloaded through the
+/// upload service, loaded, hit, shown and geolocated; the local import menu; model downloads through the project object
+/// loader; project files and the streaming panels.
+/// </summary>
+public class ModelJobsTests : IDisposable
+{
+    const string Email = "k13a.models@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static void PlaceModel(int tenantId, string projectGuid, string guid, ProjectObjectCreateData data)
+    {
+        data.GUID = guid;
+        data.Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default);
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)data).BuildEvent(projectGuid, guid) });
+    }
+
+    static ProjectObjectPC Loaded(string guid) => Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == guid && o.BimPropertiesHandler != null);
+
+    static bool Shows(string text) => Notifications.All.Any(n => n.Text == text || n.SubNotifications.Any(s => s.Text == text));
+
+    /// <summary>The user signed in to Brimeto at an earlier start: the program kept the token it was given.</summary>
+    static void SignedInToBrimeto()
+    {
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var code = client.GetAsync($"{ProgramRun.Backend.Url}/brimeto/oauth/authorize?login_hint={Email}&redirect_uri=http://localhost/brimetoconnect").Result.Headers.Location.Query.Split("code=")[1];
+        var token = client.PostAsync($"{ProgramRun.Backend.Url}/consumption/BrimetoToken", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = Uri.UnescapeDataString(code) })).Result;
+        LocalPrefs.String store = "brimetoTokenStore";
+        store.Value = token.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+    }
+
+    [Fact]
+    public void ABrimetoModelIsCopiedByTheUploadServiceDownloadedLoadedHitShownAndGeolocated()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13a Brimeto");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Dock");
+        SignedInToBrimeto();
+        var guid = Guid.NewGuid().ToString();
+        PlaceModel(tenantId, projectGuid, guid, new ProjectObjectCreateData { ModelFileName = "Tower.trb", ModelUrn = "urn:brimeto:tower", DataSourceName = "Brimeto.Connect", PivotMode = PivotMode.Bim360 });
+        ProgramRun.OpenProject(Email, tenantId, "k13a Dock");
+
+        // The model is not in the cloud store yet: the downloader asks the upload service to copy it there, which it does.
+        Assert.True(HeadlessPlayer.RunUntil(() => Shows("Copying file from Brimeto Connect to LorsaniaCloud"), 2000, 10));
+        ProgramRun.PutFile(tenantId, projectGuid, "vb_brimeto/Tower.trb", new ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        ProjectObjectPC tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (tower = Loaded(guid)) != null, 2000, 10));
+
+        // The user clicks on the wall (the model's face with a hole) from above.
+        var wall = tower.GetComponentsInChildren<MeshCollider>().First(c => c.sharedMesh.vertexCount == 8);
+        var (v, t) = (wall.sharedMesh.vertices, wall.sharedMesh.triangles);
+        var onWall = wall.transform.TransformPoint((v[t[0]] + v[t[1]] + v[t[2]]) / 3);
+        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(onWall + Vector3.up * 50, Vector3.down));
+        Assert.Same(tower, hit.Selectable);
+        // Its properties, as the properties panel lists them: the wall's identity and property set.
+        var properties = tower.GetCategorisedProperties(hit.InstanceId);
+        Assert.Equal(new[] { "Identity", "Pset_Common" }, properties.Select(c => c.Name));
+        Assert.Equal("Concrete", properties[1].Attributes.Single(p => p.Name == "Material").Value);
+
+        // Geolocated from the context actions of the selection: the model moves to where its file places it.
+        Injector.Resolve<IProjectObjectSelection>().ApplySelection(SelectionType.Set, tower);
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ISelectionContextActions>().Any(a => a.Name == "Geolocate BIM Selection"), 100, 10));
+        Injector.Resolve<ISelectionContextActions>().Single(a => a.Name == "Geolocate BIM Selection").Action.Invoke();
+        ProgramRun.Click(ProgramRun.Popup("Geolocate BIM Selection?"), "Geolocate");
+        var offset = tower.GetComponent<TrimBimModel>().OffsetVector;
+        Assert.True(Vector3.Distance(new Vector3((float)-offset.X, (float)-offset.Z, (float)-offset.Y), tower.transform.position) < 1e-3, tower.transform.position.ToString());
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{guid}/transform"), 100, 10));
+    }
+}
