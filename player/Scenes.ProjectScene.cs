@@ -92,6 +92,14 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The local import window: its menu, installed on its own object as the window prefab is, its rows as the users menu's.
+            var importMenu = View<InstallOnAwake>(canvas, "LocalImportMenu");
+            importMenu.Installers = new MonoInstaller[] { importMenu.gameObject.AddComponent<LocalImportMenuInstaller>() };
+            var importList = importMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(importList, "RecyclingListView", List<RecyclingListViewItem>(importMenu.transform, "ListView"));
+            importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(importList, "TemplateItem", importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(importMenu.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -75,4 +75,51 @@ public class ModelJobsTests : IDisposable
         Assert.True(Vector3.Distance(new Vector3((float)-offset.X, (float)-offset.Z, (float)-offset.Y), tower.transform.position) < 1e-3, tower.transform.position.ToString());
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{guid}/transform"), 100, 10));
     }
+
+    /// <summary>Another user's program uploaded a file to the project's files (and archived it).</summary>
+    static string UploadedFile(int tenantId, string projectGuid, string fileName, bool archived = false)
+    {
+        var data = new ProjectFileUploadData(fileName, ProjectFileUploader.BucketKey, fileName, "k13a.other@example.com", DateTime.UtcNow, 3, Guid.NewGuid());
+        var events = new List<IEvent> { ((IEventData)data).BuildEvent(projectGuid, data.Guid) };
+        if (archived) events.Add(((IEventData)new ProjectFileArchiveData(data.Guid, true)).BuildEvent(projectGuid, data.Guid));
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", events);
+        return data.Guid;
+    }
+
+    static SelectableMenuDeets ImportMenu() => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LocalImportMenu");
+
+    static string Rows(SelectableMenuDeets menu) =>
+        string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name).OrderBy(n => n));
+
+    /// <summary>Clicks the menu's tab with this index (Current, Archived).</summary>
+    static void Tab(SelectableMenuDeets menu, int index) =>
+        menu.ToggleFilters.ToggleFilter.GetComponentsInChildren<TBToggle>().Where(t => t != menu.ToggleFilters.ToggleFilter.TemplateToggle).ElementAt(index).isOn = true;
+
+    [Fact]
+    public void TheLocalImportMenuListsCurrentAndArchivedFilesAndUploadsAChosenFileToTheProjectFiles()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13a Import");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Jetty");
+        UploadedFile(tenantId, projectGuid, "Quay.ifc");
+        UploadedFile(tenantId, projectGuid, "Old quay.ifc", archived: true);
+        ProgramRun.OpenProject(Email, tenantId, "k13a Jetty");
+        var menu = ImportMenu();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Quay.ifc", 1000, 10), Rows(menu));
+        Tab(menu, 1);
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Old quay.ifc", 1000, 10), Rows(menu));
+        Tab(menu, 0);
+
+        // Import BIM: the user chooses a file on this machine; it goes to the project's files and joins the list.
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "k13a-" + Guid.NewGuid().ToString("N"), "Bridge.ifc");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+        System.IO.File.WriteAllText(path, "ISO-10303-21;");
+        UnityFileBrowser.FileBrowser.QueueAnswer(path);
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Import BIM").Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Bridge.ifc,Quay.ifc", 1000, 10), Rows(menu));
+        var sent = JObject.Parse((string)ProgramRun.Events(Email, tenantId, projectGuid).Last(e => ((string)e["Key"]).Contains("/project-file/"))["DataJson"]);
+        Assert.Equal(("Bridge.ifc", Email), ((string)sent["FileName"], (string)sent["UploadedBy"]));
+        using var client = new HttpClient();
+        var read = JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/readtoken?blobPath={sent["BucketKey"]}/{sent["ObjectKey"]}").Result);
+        Assert.Equal("ISO-10303-21;", client.GetStringAsync((string)read["DownloadUrl"]).Result);
+    }
 }
