@@ -122,4 +122,36 @@ public class ModelJobsTests : IDisposable
         var read = JObject.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/files/tenants/{tenantId}/projects/{projectGuid}/readtoken?blobPath={sent["BucketKey"]}/{sent["ObjectKey"]}").Result);
         Assert.Equal("ISO-10303-21;", client.GetStringAsync((string)read["DownloadUrl"]).Result);
     }
+
+    static SelectableMenuItemData Row(SelectableMenuDeets menu, string name) => menu.Model.Items.Single(i => i.Name == name);
+
+    static void ContextAction(string name)
+    {
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ISelectionContextActions>().Any(a => a.Name == name), 100, 10), name);
+        Injector.Resolve<ISelectionContextActions>().Single(a => a.Name == name).Action.Invoke();
+    }
+
+    [Fact]
+    public void AProjectFileIsArchivedThroughItsContextActionAndDialogAndRestored()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13a Files");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Slip");
+        var quay = UploadedFile(tenantId, projectGuid, "Quay.ifc");
+        ProgramRun.OpenProject(Email, tenantId, "k13a Slip");
+        var menu = ImportMenu();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Quay.ifc", 1000, 10), Rows(menu));
+
+        Row(menu, "Quay.ifc").Click();
+        ContextAction("Archive");
+        ProgramRun.Click(ProgramRun.Popup("Archive Quay.ifc?"), "Archive");
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "", 1000, 10), Rows(menu));
+        Tab(menu, 1);
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Quay.ifc", 1000, 10), Rows(menu));
+
+        Row(menu, "Quay.ifc").Click();
+        ContextAction("Restore");
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "", 1000, 10), Rows(menu));
+        Assert.Equal(new[] { true, false }, ProgramRun.Events(Email, tenantId, projectGuid).Where(e => (string)e["Key"] == $"{projectGuid}/project-file/{quay}/archive")
+            .Select(e => (bool)JObject.Parse((string)e["DataJson"])["IsArchived"]));
+    }
 }
