@@ -318,15 +318,20 @@ app.MapPut("/{lib:regex(^(materials|resources)$)}/vb_get_file", async (string li
 });
 
 // ---- Model conversion (SVF to GLB): the stand-in converts nothing, so the job it stores reports
-// Failed; its status URL answers the stored job, and a PUT there stores another.
+// Failed, unless an output was stored for the model's urn (a PUT with ?urn=): then the job is
+// answered Pending and its stored status is Completed with that output. Its status URL answers the
+// stored job, and a PUT there stores another.
 app.MapPost("/convert/ConvertSvfToGlb", async (HttpRequest r) =>
 {
     var id = Guid.NewGuid().ToString("N");
-    Keep("ConvertSvfToGlb", await Body(r));
-    var status = new { instanceId = id, runtimeStatus = "Failed", output = (object)null, httpManagement = new { statusQueryGetUri = $"{Base(r)}/convert/status/{id}" } };
-    store.Write("jobs/convert/" + id, status);
-    return Results.Json(status);
+    var body = await Body(r);
+    Keep("ConvertSvfToGlb", body);
+    var output = store.Node("answers/convert/" + Esc(JsonNode.Parse(body)?["urn"]?.ToString()));
+    object Status(string runtimeStatus) => new { instanceId = id, runtimeStatus, output, httpManagement = new { statusQueryGetUri = $"{Base(r)}/convert/status/{id}" } };
+    store.Write("jobs/convert/" + id, Status(output == null ? "Failed" : "Completed"));
+    return Results.Json(Status(output == null ? "Failed" : "Pending"));
 });
+app.MapPut("/convert/ConvertSvfToGlb", async (string urn, HttpRequest r) => { store.Put("answers/convert/" + Esc(urn), await Body(r)); return Results.Ok(); });
 app.MapGet("/convert/status/{id}", (string id) => store.Get("jobs/convert/" + id) is { } v ? Raw(v) : Results.NotFound());
 app.MapPut("/convert/status/{id}", async (string id, HttpRequest r) => { store.Put("jobs/convert/" + id, await Body(r)); return Results.Ok(); });
 
@@ -348,13 +353,14 @@ app.MapPut("/programme/convert", async (string fileName, string bucketKey, HttpR
     return Results.Json(new { BucketKey = bucketKey, UniqueId = uniqueId });
 });
 
-// ---- BIM 360 to SVF: a manifest with no derivatives (nothing is translated).
+// ---- BIM 360 to SVF: the Forge stand-in's manifest stored for the urn, else one with no derivatives (nothing is translated).
 app.MapPut("/consumption/ConvertBim360ToSvf", async (HttpRequest r) =>
 {
     var body = await JsonBody(r);
     Keep("ConvertBim360ToSvf", Encoding.UTF8.GetBytes(body?.ToJsonString() ?? ""));
     var urn = body?["urn"]?.ToString();
     if (string.IsNullOrEmpty(urn)) urn = Tokens.B64(Encoding.UTF8.GetBytes($"urn:adsk.objects:os.object:{body?["bucketKey"]}/{body?["objectKey"]}"));
+    if (store.Get($"answers/forge/modelderivative/v2/designdata/{urn}/manifest") is { } manifest) return Raw(manifest);
     return Results.Json(new { type = "manifest", urn, status = "failed", progress = "complete", derivatives = Array.Empty<object>() });
 });
 

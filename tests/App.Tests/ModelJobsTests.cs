@@ -154,4 +154,46 @@ public class ModelJobsTests : IDisposable
         Assert.Equal(new[] { true, false }, ProgramRun.Events(Email, tenantId, projectGuid).Where(e => (string)e["Key"] == $"{projectGuid}/project-file/{quay}/archive")
             .Select(e => (bool)JObject.Parse((string)e["DataJson"])["IsArchived"]));
     }
+
+    /// <summary>A glTF file with one triangle, its buffer inline.</summary>
+    static byte[] Triangle()
+    {
+        var buffer = new[] { 0f, 0, 0, 1, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).Concat(new ushort[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes)).ToArray();
+        return System.Text.Encoding.UTF8.GetBytes(new JObject
+        {
+            ["asset"] = new JObject { ["version"] = "2.0" }, ["scene"] = 0, ["scenes"] = JArray.Parse("[{\"nodes\":[0]}]"), ["nodes"] = JArray.Parse("[{\"mesh\":0}]"),
+            ["meshes"] = JArray.Parse("[{\"primitives\":[{\"attributes\":{\"POSITION\":0},\"indices\":1}]}]"),
+            ["buffers"] = new JArray(new JObject { ["uri"] = "data:application/octet-stream;base64," + Convert.ToBase64String(buffer), ["byteLength"] = buffer.Length }),
+            ["bufferViews"] = JArray.Parse("[{\"buffer\":0,\"byteLength\":36},{\"buffer\":0,\"byteOffset\":36,\"byteLength\":6}]"),
+            ["accessors"] = JArray.Parse("[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]},{\"bufferView\":1,\"componentType\":5123,\"count\":3,\"type\":\"SCALAR\"}]"),
+        }.ToString());
+    }
+
+    static void Put(string path, string json)
+    {
+        using var client = new HttpClient();
+        client.PutAsync(ProgramRun.Backend.Url + path, new StringContent(json)).Result.EnsureSuccessStatusCode();
+    }
+
+    [Fact]
+    public void ABim360ModelIsTranslatedConvertedWhileThePollerWaitsDownloadedAndLoaded()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13a Convert");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Berth");
+        // Forge translated the model; the conversion service turns it into a glb in the project's files.
+        var name = $"Crane {Guid.NewGuid():N}";
+        Put($"/forge/modelderivative/v2/designdata/urn-acc-{name}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
+        Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb" }.ToString());
+        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new ByteArrayContent(Triangle()));
+        var guid = Guid.NewGuid().ToString();
+        PlaceModel(tenantId, projectGuid, guid, new ProjectObjectCreateData { ModelFileName = name + ".ifc", ModelUrn = $"urn-acc-{name}" });
+        ProgramRun.OpenProject(Email, tenantId, "k13a Berth");
+
+        ProjectObjectPC crane = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (crane = Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == guid)) != null, 2000, 10));
+        var job = Notifications.All.Last(n => n.SubNotifications.Any(s => s.Text == "ACC Conversion Complete"));
+        Assert.True(HeadlessPlayer.RunUntil(() => job.SubNotifications.Any(s => s.Text == "Loaded Model"), 1000, 10), string.Join(",", job.SubNotifications.Select(s => s.Text)));
+        Assert.Contains("Converted Model", job.SubNotifications.Select(s => s.Text));
+        Assert.Equal(3, crane.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+    }
 }
