@@ -100,6 +100,17 @@ namespace Player
             importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
             SetProperty(importList, "TemplateItem", importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(importMenu.gameObject);
+            // The BIM 360 import window likewise, with its import icons and its bread crumb.
+            var bimMenu = View<InstallOnAwake>(canvas, "BimImportMenu");
+            var bimInstaller = bimMenu.gameObject.AddComponent<BimImportMenuInstaller>();
+            SetProperty(bimInstaller, "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
+            bimMenu.gameObject.AddComponent<ImportBreadCrumb>();
+            bimMenu.Installers = new MonoInstaller[] { bimInstaller };
+            var bimList = bimMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(bimList, "RecyclingListView", List<RecyclingListViewItem>(bimMenu.transform, "ListView"));
+            bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(bimList, "TemplateItem", bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(bimMenu.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -29,13 +29,13 @@ public class ModelJobsTests : IDisposable
 
     static bool Shows(string text) => Notifications.All.Any(n => n.Text == text || n.SubNotifications.Any(s => s.Text == text));
 
-    /// <summary>The user signed in to Brimeto at an earlier start: the program kept the token it was given.</summary>
-    static void SignedInToBrimeto()
+    /// <summary>The user signed in to an outside service (Brimeto, BIM 360) at an earlier start: the program kept the token it was given.</summary>
+    static void SignedInEarlier(string authorize, string tokenRoute, string prefsKey)
     {
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-        var code = client.GetAsync($"{ProgramRun.Backend.Url}/brimeto/oauth/authorize?login_hint={Email}&redirect_uri=http://localhost/brimetoconnect").Result.Headers.Location.Query.Split("code=")[1];
-        var token = client.PostAsync($"{ProgramRun.Backend.Url}/consumption/BrimetoToken", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = Uri.UnescapeDataString(code) })).Result;
-        LocalPrefs.String store = "brimetoTokenStore";
+        var code = client.GetAsync($"{ProgramRun.Backend.Url}{authorize}?login_hint={Email}&redirect_uri=http://localhost/signedin").Result.Headers.Location.Query.Split("code=")[1];
+        var token = client.PostAsync($"{ProgramRun.Backend.Url}{tokenRoute}", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = Uri.UnescapeDataString(code) })).Result;
+        LocalPrefs.String store = prefsKey;
         store.Value = token.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
     }
 
@@ -44,7 +44,7 @@ public class ModelJobsTests : IDisposable
     {
         var tenantId = ProgramRun.CreateTenant(Email, "k13a Brimeto");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Dock");
-        SignedInToBrimeto();
+        SignedInEarlier("/brimeto/oauth/authorize", "/consumption/BrimetoToken", "brimetoTokenStore");
         var guid = Guid.NewGuid().ToString();
         PlaceModel(tenantId, projectGuid, guid, new ProjectObjectCreateData { ModelFileName = "Tower.trb", ModelUrn = "urn:brimeto:tower", DataSourceName = "Brimeto.Connect", PivotMode = PivotMode.Bim360 });
         ProgramRun.OpenProject(Email, tenantId, "k13a Dock");
@@ -195,5 +195,59 @@ public class ModelJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => job.SubNotifications.Any(s => s.Text == "Loaded Model"), 1000, 10), string.Join(",", job.SubNotifications.Select(s => s.Text)));
         Assert.Contains("Converted Model", job.SubNotifications.Select(s => s.Text));
         Assert.Equal(3, crane.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+    }
+
+    static JObject Forge(string type, string id, string name, JObject relationships = null) => new JObject
+    {
+        ["type"] = type, ["id"] = id, ["attributes"] = new JObject { ["name"] = name, ["displayName"] = name, ["versionNumber"] = 2, ["extension"] = new JObject { ["type"] = type + ":autodesk.bim360" } },
+        ["relationships"] = relationships,
+    };
+
+    static JObject Version(string id, string name) => Forge("versions", id, name, new JObject
+    {
+        ["derivatives"] = new JObject { ["data"] = new JObject { ["id"] = "urn-" + id } },
+        ["thumbnails"] = new JObject { ["meta"] = new JObject { ["link"] = new JObject { ["href"] = null } } },
+        ["storage"] = new JObject { ["data"] = new JObject { ["id"] = $"urn:adsk.objects:os.object:wip.dm/{id}.rvt" } },
+    });
+
+    static void Listed(string path, params JObject[] items) => Put("/forge/" + path, new JObject { ["data"] = new JArray(items) }.ToString());
+
+    [Fact]
+    public void TheBim360BrowserListsHubsProjectsFoldersAndVersionsAndImportsTheChosenOnesInOneUndoStep()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13a Bim360");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Mole");
+        SignedInEarlier("/forge/authentication/v2/authorize", "/consumption/Bim360Token", "threeLeggedTokenStoreV2");
+        Listed("project/v1/hubs", Forge("hubs", "b.k13a", "k13a Hub"));
+        Listed("project/v1/hubs/b.k13a/projects", Forge("projects", "b.mole", "Mole works"));
+        Listed("project/v1/hubs/b.k13a/projects/b.mole/topFolders", Forge("folders", "f.plans", "Plans"));
+        Listed("data/v1/projects/b.mole/folders/f.plans/contents", Forge("items", "i.pier", "Pier.rvt"), Forge("items", "i.deck", "Deck.rvt"));
+        Listed("data/v1/projects/b.mole/items/i.pier/versions", Version("v.pier", "Pier.rvt"));
+        Listed("data/v1/projects/b.mole/items/i.deck/versions", Version("v.deck", "Deck.rvt"));
+        ProgramRun.OpenProject(Email, tenantId, "k13a Mole");
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BimImportMenu");
+
+        foreach (var (folder, next) in new[] { ("k13a Hub", "Mole works"), ("Mole works", "Plans"), ("Plans", "Deck.rvt,Pier.rvt") })
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == folder, 1000, 10), Rows(menu));
+            Row(menu, folder).Click();
+            Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == next, 1000, 10), Rows(menu));
+        }
+        // Both files chosen (the second with Ctrl held) and dropped into the scene: the drop zone hands them to the import.
+        Row(menu, "Deck.rvt").Click();
+        Input.PressKey(KeyCode.LeftControl);
+        HeadlessPlayer.Frame();
+        Row(menu, "Pier.rvt").Click();
+        Input.ReleaseKey(KeyCode.LeftControl);
+        HeadlessPlayer.Frame();
+        Injector.Resolve<IModelImportController>().ImportSelectedModels(new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).EndsWith("/new") && ((string)e["Key"]).Contains("/object/")) == 2, 1000, 10));
+        Assert.Equal(new[] { "V02_Deck.rvt Bim360.Project", "V02_Pier.rvt Bim360.Project" }, ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/object/"))
+            .Select(e => JObject.Parse((string)e["DataJson"])).Select(d => $"{d["ModelFileName"]} {d["DataSourceName"]}").OrderBy(n => n));
+
+        // One undo step takes both back.
+        HeadlessPlayer.Frames(5);
+        Object.FindObjectOfType<UndoRedoButtons>().UndoButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).EndsWith("/remove")) == 2, 1000, 10));
     }
 }
