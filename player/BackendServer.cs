@@ -29,12 +29,13 @@ namespace Player
             return new BackendServer(process, line.Substring("Now listening on: ".Length).Trim());
         }
 
-        /// <summary>Points the program at this server: the config files, the tenant's sign-in host and the Forge API.</summary>
+        /// <summary>Points the program at this server: the config files, the tenant's sign-in host, the Forge API and Brimeto Connect.</summary>
         public void Use()
         {
             ConfigApi.Url.Value = Url + "/config";
             StandInHosts.Set("b2clogin.com", Url);
             StandInHosts.Set("developer.api.autodesk.com", Url + "/forge");
+            StandInHosts.Set("brimeto.com", Url + "/brimeto");
         }
 
         public void Dispose()

@@ -111,6 +111,17 @@ namespace Player
             bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
             SetProperty(bimList, "TemplateItem", bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(bimMenu.gameObject);
+            // The Brimeto import window likewise.
+            var brimetoMenu = View<InstallOnAwake>(canvas, "BrimetoImportMenu");
+            var brimetoInstaller = brimetoMenu.gameObject.AddComponent<BrimetoImportMenuInstaller>();
+            SetProperty(brimetoInstaller, "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
+            brimetoMenu.gameObject.AddComponent<ImportBreadCrumb>();
+            brimetoMenu.Installers = new MonoInstaller[] { brimetoInstaller };
+            var brimetoList = brimetoMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(brimetoList, "RecyclingListView", List<RecyclingListViewItem>(brimetoMenu.transform, "ListView"));
+            brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(brimetoList, "TemplateItem", brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(brimetoMenu.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

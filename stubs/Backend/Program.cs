@@ -439,6 +439,10 @@ app.MapPost("/forge/modelderivative/v2/designdata/job", async (HttpRequest r) =>
 });
 app.MapPut("/forge/{**rest}", async (string rest, HttpRequest r) => { store.Put("answers/forge/" + rest, await Body(r)); return Results.Ok(); });
 
+// ---- Brimeto Connect: stored listings (projects, folder items, file status), [] when none; a PUT stores one.
+app.MapGet("/brimeto/api/{**rest}", (string rest) => Answer("brimeto/" + rest, "[]"));
+app.MapPut("/brimeto/api/{**rest}", async (string rest, HttpRequest r) => { store.Put("answers/brimeto/" + rest, await Body(r)); return Results.Ok(); });
+
 // ---- SensGrid: stored listings ([] or {"data":[]} when none); a posted alert is kept and pushed as
 // "Alert Received" to the project's alert hub.
 app.MapGet("/sensgrid/lab/api/{**rest}", (string rest) => Answer("sensgrid/" + rest.ToLowerInvariant(), rest.StartsWith("dx/", StringComparison.OrdinalIgnoreCase) ? "{\"data\":[]}" : "[]"));

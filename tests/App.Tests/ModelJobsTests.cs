@@ -250,4 +250,28 @@ public class ModelJobsTests : IDisposable
         Object.FindObjectOfType<UndoRedoButtons>().UndoButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).EndsWith("/remove")) == 2, 1000, 10));
     }
+
+    [Fact]
+    public void TheBrimetoBrowserListsProjectsAndFolderItemsAndImportsAModelThatLoads()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k13a Brimeto browser");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Groyne");
+        SignedInEarlier("/brimeto/oauth/authorize", "/consumption/BrimetoToken", "brimetoTokenStore");
+        Put("/brimeto/api/projects", "[{\"id\":\"p.groyne\",\"name\":\"Groyne works\",\"rootId\":\"root.groyne\"}]");
+        Put("/brimeto/api/folders/root.groyne/items", "[{\"id\":\"f.plans\",\"name\":\"Plans\",\"type\":\"FOLDER\"},{\"id\":\"file.tower\",\"name\":\"Tower.trb\",\"type\":\"FILE\",\"versionId\":\"v1\"}]");
+        ProgramRun.PutFile(tenantId, projectGuid, "vb_brimeto/Tower.trb", new ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        ProgramRun.OpenProject(Email, tenantId, "k13a Groyne");
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BrimetoImportMenu");
+
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Groyne works", 1000, 10), Rows(menu));
+        Row(menu, "Groyne works").Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Plans,Tower.trb", 1000, 10), Rows(menu));
+        Row(menu, "Tower.trb").Click();
+        HeadlessPlayer.Frame();
+        Injector.Resolve<IModelImportController>().ImportSelectedModels(new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default));
+        JObject sent = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (sent = ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/object/")).Select(e => JObject.Parse((string)e["DataJson"])).FirstOrDefault()) != null, 1000, 10));
+        Assert.Equal(("Tower.trb", "file.tower", "Brimeto.Connect"), ((string)sent["ModelFileName"], (string)sent["ModelUrn"], (string)sent["DataSourceName"]));
+        Assert.True(HeadlessPlayer.RunUntil(() => Loaded((string)sent["GUID"]) != null, 1000, 10));
+    }
 }
