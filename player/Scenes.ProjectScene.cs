@@ -122,6 +122,36 @@ namespace Player
                 // Its filter dropdowns are copies of the template, which shows the filter's name as its placeholder.
                 foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
             }
+            // The local import window: its menu, installed on its own object as the window prefab is, its rows as the users menu's.
+            var importMenu = View<InstallOnAwake>(canvas, "LocalImportMenu");
+            importMenu.Installers = new MonoInstaller[] { importMenu.gameObject.AddComponent<LocalImportMenuInstaller>() };
+            var importList = importMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(importList, "RecyclingListView", List<RecyclingListViewItem>(importMenu.transform, "ListView"));
+            importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(importList, "TemplateItem", importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(importMenu.gameObject);
+            // The BIM 360 import window likewise, with its import icons and its bread crumb.
+            var bimMenu = View<InstallOnAwake>(canvas, "BimImportMenu");
+            var bimInstaller = bimMenu.gameObject.AddComponent<BimImportMenuInstaller>();
+            SetProperty(bimInstaller, "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
+            bimMenu.gameObject.AddComponent<ImportBreadCrumb>();
+            bimMenu.Installers = new MonoInstaller[] { bimInstaller };
+            var bimList = bimMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(bimList, "RecyclingListView", List<RecyclingListViewItem>(bimMenu.transform, "ListView"));
+            bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(bimList, "TemplateItem", bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(bimMenu.gameObject);
+            // The Brimeto import window likewise.
+            var brimetoMenu = View<InstallOnAwake>(canvas, "BrimetoImportMenu");
+            var brimetoInstaller = brimetoMenu.gameObject.AddComponent<BrimetoImportMenuInstaller>();
+            SetProperty(brimetoInstaller, "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
+            brimetoMenu.gameObject.AddComponent<ImportBreadCrumb>();
+            brimetoMenu.Installers = new MonoInstaller[] { brimetoInstaller };
+            var brimetoList = brimetoMenu.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(brimetoList, "RecyclingListView", List<RecyclingListViewItem>(brimetoMenu.transform, "ListView"));
+            brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(brimetoList, "TemplateItem", brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(brimetoMenu.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }
