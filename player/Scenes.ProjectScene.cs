@@ -92,6 +92,18 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The view states and sequences windows: each a selectable menu installed on its own object, as the window prefab is.
+            void Window<TInstaller>(string name) where TInstaller : MonoInstaller
+            {
+                var window = View<InstallOnAwake>(canvas, name);
+                window.Installers = new MonoInstaller[] { window.gameObject.AddComponent<TInstaller>() };
+                var list = window.gameObject.AddComponent<SelectableMenuDeets>();
+                SetProperty(list, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
+                list.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+                SetProperty(list, "TemplateItem", list.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+            }
+            Window<ViewStatesMenuInstaller>("ViewStatesMenu");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

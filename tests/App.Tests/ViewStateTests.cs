@@ -88,4 +88,40 @@ public class ViewStateTests : IDisposable
         Assert.Equal(new[] { "new", "screenshot", "rename", "new", "remove", "screenshot", "remove" },
             SentKeys(tenantId, projectGuid).Where(k => k.Contains("/viewstate/")).Select(k => k.Split('/')[3]));
     }
+
+    /// <summary>The project scene's selectable menu window installed with this installer.</summary>
+    internal static SelectableMenuDeets Window<TInstaller>() where TInstaller : Zenject.MonoInstaller =>
+        Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.GetComponent<TInstaller>() != null);
+
+    [Fact]
+    public void TheViewStatesWindowMakesAndChoosesAViewStateWhoseScreenshotIsFetchedFromTheCloudAtTheNextStart()
+    {
+        const string email = "k15a.views@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "k15a Views");
+        ProgramRun.CreateProject(email, tenantId, "k15a Quay");
+        ProgramRun.OpenProject(email, tenantId, "k15a Quay");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        var camera = Object.FindObjectOfType<MainCamera>().transform;
+        camera.position = new Vector3(1, 2, 3);
+        var window = Window<ViewStatesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New View State").Action.Invoke();
+        SelectableMenuItemData item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = window.Model.Items.SingleOrDefault(i => i.Name == "View State 1")) != null
+            && Injector.Resolve<IViewStateController>().Screenshots.Count == 1, 1000, 10));
+
+        // A double click on the window's row puts the camera back.
+        camera.position = Vector3.zero;
+        window.Model.Items.Single().DoubleClick();
+        Assert.True(HeadlessPlayer.RunUntil(() => camera.position == new Vector3(1, 2, 3), 1000, 10), camera.position.ToString());
+
+        // With no cached copy, the next start fetches the screenshot from the cloud files and caches it as PNG.
+        var guid = ((ViewState)item.Selectable).Guid;
+        var cached = LorsaniaFolders.CameraSnapsFolder + ViewState.FileName(guid);
+        File.Delete(cached);
+        ProgramRun.Close();
+        ProgramRun.OpenProject(email, tenantId, "k15a Quay");
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IViewStateController>().Screenshots.ContainsKey(guid) && File.Exists(cached), 1000, 10));
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(cached).Take(4));
+        Assert.Equal("View State 1", Window<ViewStatesMenuInstaller>().Model.Items.Single().Name);
+    }
 }

@@ -33,9 +33,8 @@ namespace VALVIDEX.Api
 
         public virtual void Dispose()
         {
-            // Disposing any instance clears Instance, even when a newer instance has since
-            // replaced it.
-            Instance = null;
+            // Only the current instance clears Instance; an older one leaves its successor in place.
+            if (Instance == this) Instance = null;
         }
         
         protected Coroutine StartCoroutine(IEnumerator coroutine)
