@@ -102,8 +102,12 @@ namespace Player
                 list.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
                 SetProperty(list, "TemplateItem", list.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+                // The filter dropdowns' template shows its filter's name in its placeholder text.
+                var template = list.DropdownFilters.DropdownTemplate;
+                template.placeholder = View<TMPro.TextMeshProUGUI>(template.gameObject, "Placeholder");
             }
             Window<ViewStatesMenuInstaller>("ViewStatesMenu");
+            Window<SequencesMenuInstaller>("SequencesMenu");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 15 in the project scene as the start builds it: sequences made, renamed, cloned and removed through their
+/// window and inspector, keyframes added, moved and removed in the sequence editor and played back.
+/// </summary>
+public class SequenceJobsTests : IDisposable
+{
+    const string Email = "k15a.sequences@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static string[] SentKeys(int tenantId, string projectGuid, string type) =>
+        ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains($"/{type}/")).Select(k => k.Split('/')[3]).ToArray();
+
+    /// <summary>The inspector's sequence panel as the selection inspector fills it for the one chosen sequence.</summary>
+    static SequenceInspectorData Inspect(Zenject.SceneContext scene, Sequence sequence)
+    {
+        var data = new InspectorData(new List<object> { sequence });
+        var inspector = new Zenject.DiContainer(scene.Container);
+        inspector.BindInterfacesAndSelfTo<SequenceInspectorDataProvider>().AsSingle();
+        ((SequenceInspectorDataProvider)inspector.Resolve(typeof(SequenceInspectorDataProvider))).ProvideData(data);
+        return data.GetOrCreate<SequenceInspectorData>().Value;
+    }
+
+    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
+    static SequencesView OpenEditor()
+    {
+        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
+        tab.SetActive(false);
+        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
+        var context = tab.AddComponent<InstallOnAwake>();
+        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
+        var view = tab.AddComponent<SequencesView>();
+        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
+        foreach (var bar in new[] { view.CameraBar, view.DateTimeBar }) bar.Content.sizeDelta = new Vector2(900, 20);
+        tab.SetActive(true);
+        HeadlessPlayer.Frame();
+        return view;
+    }
+
+    /// <summary>A screen point at this fraction along the bar's track.</summary>
+    static Vector2 Along(RectTransform content, float fraction)
+    {
+        var corners = new Vector3[4];
+        content.GetWorldCorners(corners);
+        return Vector3.Lerp(corners[0], corners[2], fraction);
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.PressKey(key);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(key);
+        HeadlessPlayer.Frame();
+    }
+
+    [Fact]
+    public void ASequenceIsMadeRenamedClonedGivenKeyframesThatMoveAndGoPlayedBackAndRemoved()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Sequences");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k15a Flight");
+        var scene = ProgramRun.OpenProject(Email, tenantId, "k15a Flight");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => window.Model.Items.Any(i => i.Name == "Sequence"), 1000, 10));
+        var sequence = sequences.Values.Single();
+
+        Inspect(scene, sequence).Name.Value.Text.Value = "Approach";
+        Assert.True(HeadlessPlayer.RunUntil(() => window.Model.Items.Any(i => i.Name == "Approach"), 1000, 10));
+
+        // Opened in the editor (as a double click on its row does, once the tab is open), a click on the camera track
+        // adds a keyframe at the camera's place.
+        var view = OpenEditor();
+        Injector.Resolve<IActiveSequence>().Value = sequence;
+        var camera = Object.FindObjectOfType<MainCamera>().transform;
+        camera.position = new Vector3(1, 2, 3);
+        view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 0) });
+        camera.position = new Vector3(4, 5, 6);
+        view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 3 / 900f) });
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 2 && view.CameraBar.Keyframes.Count == 2, 1000, 10));
+
+        // The second keyframe dragged along the track moves once the dialog's Move is clicked.
+        var second = (SequencesViewTrackBarItem)view.CameraBar.Keyframes[1];
+        second.OnBeginDrag(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 3 / 900f) });
+        second.OnEndDrag(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 2 / 900f) });
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Move 1 Camera Keyframes?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Move 1 Camera Keyframes?"), "Move");
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 2 && (sequence.Positions[1].DateTime - SequencesView.StartTime).TotalSeconds == 2, 1000, 10));
+
+        // Played back, the camera flies from the first keyframe to the last and the play toggle goes off at the end.
+        camera.position = Vector3.zero;
+        view.PlaybackToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => !view.PlaybackToggle.isOn, 1000, 10));
+        Assert.True(Vector3.Distance(new Vector3(4, 5, 6), camera.position) < 0.01f, camera.position.ToString());
+
+        // The first keyframe, chosen on its track, goes with the Delete key and the dialog's Delete.
+        ((SequencesViewTrackBarItem)view.CameraBar.Keyframes[0]).OnPointerClick(new PointerEventData(EventSystem.current));
+        Press(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 1 && view.CameraBar.Keyframes.Count == 1, 1000, 10));
+
+        // Cloned, the copy keeps the keyframe; the original is removed through its dialog and its editor closes.
+        Inspect(scene, sequence).Actions.Single(a => a.Name == "Clone").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 2, 1000, 10));
+        Assert.Equal(1, sequences.Values.Single(s => s != sequence).Positions.Count);
+        Inspect(scene, sequence).Actions.Single(a => a.Name == "Delete").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 1 && view == null, 1000, 10));
+        Assert.Equal(new[] { "Approach (001)" }, window.Model.Items.Select(i => i.Name));
+        Assert.Equal(new[] { "new", "rename", "transform", "transform", "transformremove", "transform", "transformremove", "clone", "remove" },
+            SentKeys(tenantId, projectGuid, "sequence"));
+    }
+}
