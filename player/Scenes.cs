@@ -33,6 +33,13 @@ namespace Player
             View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
             // The dev console's rows are log items.
             SetProperty(assets.DevConsoleView, "ListView", List<DevConsoleLogItem>(assets.DevConsoleView.transform, "ListView"));
+            // The skybox view's prefab holds the view with its installer on its own context, and its items' template.
+            var skybox = assets.SkyboxViewPrefab;
+            Set(skybox, "<ID>k__BackingField", "SkyboxView");
+            Set(skybox, "<Transform>k__BackingField", skybox.transform);
+            skybox.gameObject.AddComponent<InstallOnAwake>().Installers = new MonoInstaller[] { skybox.gameObject.AddComponent<SkyboxViewsInstaller>() };
+            skybox.gameObject.AddComponent<VALVIDEX.SkyboxView>();
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(skybox.gameObject);
             go.SetActive(true);
             return context;
         }

@@ -122,4 +122,51 @@ public class SequenceJobsTests : IDisposable
         Assert.Equal(new[] { "new", "rename", "transform", "transform", "transformremove", "transform", "transformremove", "clone", "remove" },
             SentKeys(tenantId, projectGuid, "sequence"));
     }
+
+    [Fact]
+    public void TheSunStandsWhereThePlaceAndDatePutItTheSkyboxIsChosenInItsViewAndTheVolumeReachesTheListener()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Sky");
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData
+            { guid = guid, name = "k15a Harbour", createUserId = Email, latitude = 60.17, longitude = 24.94 }.BuildEvent(guid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "k15a Harbour");
+        var settings = Injector.Resolve<ISunSettings>();
+        var preferences = Injector.Resolve<IApplicationPreferences>();
+        try
+        {
+            // With auto rotation on (the preferences' "Sun Auto Rotation"), the sun follows the date the timeline goes to, at the
+            // project's place: at local noon of midsummer it stands 90 - 60.17 + 23.44 degrees high, at midnight below.
+            settings.Auto.Value = true;
+            var sun = Object.FindObjectOfType<Sun>();
+            var timeline = Injector.Resolve<IStreamTimeline>();
+            timeline.GoToDateWithOffset(new DateTime(2026, 6, 21, 12, 0, 0));
+            Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(sun.Position.Altitude - 53.3) < 0.5 && Math.Abs(sun.transform.parent.localEulerAngles.x - 53.3) < 0.5, 1000, 10),
+                sun.Position.Altitude.ToString());
+            timeline.GoToDateWithOffset(new DateTime(2026, 6, 21, 0, 0, 0));
+            Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude < 0 && ((SunController)Injector.Resolve<ISunController>()).isNight, 1000, 10), sun.Position.Altitude.ToString());
+
+            // The sky's toggle opens the skybox view, whose "Day" entry sets the scene's skybox.
+            var assets = Injector.Resolve<IAssetReferencesPC>();
+            Assert.Equal(assets.DefaultSkyboxMaterial, RenderSettings.skybox);
+            Object.FindObjectOfType<SkyboxViewToggle>().Toggle.isOn = true;
+            SkyboxViewItem day = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (day = Object.FindObjectsOfType<SkyboxViewItem>().FirstOrDefault(i => i.Label.text == "Day")) != null, 1000, 10));
+            Assert.True(Object.FindObjectsOfType<SkyboxViewItem>().Single(i => i.Label.text == "Default").Toggle.isOn);
+            day.Toggle.isOn = true;
+            Assert.Equal(assets.DaySkyboxMaterial, RenderSettings.skybox);
+
+            // The stored volume and mute reach the audio listener.
+            preferences.MasterVolume.Value = 40;
+            Assert.Equal(0.4f, AudioListener.volume, 3);
+            preferences.MasterMuted.Value = true;
+            Assert.Equal(0f, AudioListener.volume);
+        }
+        finally
+        {
+            settings.Auto.Value = false;
+            preferences.MasterMuted.Value = false;
+            preferences.MasterVolume.Value = 100;
+        }
+    }
 }

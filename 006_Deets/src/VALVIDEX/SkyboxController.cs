@@ -8,7 +8,7 @@ namespace VALVIDEX
     /// <summary>
     /// Holds the active skybox and builds the plain white and black options at run time.
     /// </summary>
-    public class SkyboxController : ISkyboxController
+    public class SkyboxController : ISkyboxController, Zenject.IInitializable, System.IDisposable
     {
         public readonly IAssetReferencesPC AssetReferences;
 
