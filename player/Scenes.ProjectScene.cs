@@ -108,6 +108,7 @@ namespace Player
             }
             Window<ViewStatesMenuInstaller>("ViewStatesMenu");
             Window<SequencesMenuInstaller>("SequencesMenu");
+            Window<ARMenuInstaller>("XRViewsMenu");
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
             Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));

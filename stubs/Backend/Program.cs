@@ -330,6 +330,9 @@ app.MapPost("/convert/ConvertSvfToGlb", async (HttpRequest r) =>
 app.MapGet("/convert/status/{id}", (string id) => store.Get("jobs/convert/" + id) is { } v ? Raw(v) : Results.NotFound());
 app.MapPut("/convert/status/{id}", async (string id, HttpRequest r) => { store.Put("jobs/convert/" + id, await Body(r)); return Results.Ok(); });
 
+// ---- AR publishing: the publish request is kept; the stand-in publishes nothing.
+app.MapPost("/arpublish/publish", async (HttpRequest r) => { Keep("arpublish", await Body(r)); return Results.Ok(); });
+
 // ---- Programme conversion: keeps the (gzip) upload and answers the programme file of that content
 // (same id as the client's ProgrammeFile.WithUniqueIdFromBytes); the stand-in converts nothing, so
 // the converted object is there only if it was stored in the bucket.

@@ -169,4 +169,86 @@ public class SequenceJobsTests : IDisposable
             preferences.MasterVolume.Value = 100;
         }
     }
+
+    /// <summary>The XR view editor's tab content as its prefab holds it: the view with its installer on its own context
+    /// (its tab, made by the docking layout, waits inactive).</summary>
+    static ArEditorView OpenArEditor()
+    {
+        var tab = new GameObject("AREditor", typeof(RectTransform));
+        tab.SetActive(false);
+        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
+        var context = tab.AddComponent<InstallOnAwake>();
+        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<ArEditorInstaller>() };
+        var view = tab.AddComponent<ArEditorView>();
+        var tabContent = new GameObject("TabContent", typeof(RectTransform));
+        tabContent.SetActive(false);
+        tabContent.transform.SetParent(tab.transform, false);
+        WinDockyScene.Set(view, "TabContent", tabContent.AddComponent<WinDocky.TabContent>());
+        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
+        tab.SetActive(true);
+        HeadlessPlayer.Frame();
+        return view;
+    }
+
+    [Fact]
+    public void AnXrViewIsMadeInItsEditorWithADateRangeAndAGroundAnchorSavedItsImageTargetWrittenAndDeleted()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a XR");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k15a Pier");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Pier");
+        // The XR views window lists its rows once the project's models have loaded, which waits for the map's camera
+        // (GisLayerController.CreateCamera stops where the builder's camera already holds its ArcGIS components), so the
+        // views are read from the data controller the window lists.
+        var views = Injector.Resolve<IProjectArViewDataController>();
+        // The window's "Create New XR View" once the editor's tab is open: a new view named after the count.
+        var editor = OpenArEditor();
+        var active = Injector.Resolve<IActiveArView>();
+        active.CreateNewView();
+        Assert.Equal("XR View 1", editor.EditName.text);
+        editor.EditName.text = "k15a Pier View";
+        editor.HasDateRangeToggle.isOn = true;
+        // The date pickers set the range's end and start.
+        active.EndDate.Value = new DateTime(2026, 3, 11);
+        active.StartDate.Value = new DateTime(2026, 3, 1);
+
+        // Select Ground chooses the anchor, a drop places it; the Delete key removes it and the editor shows the error.
+        editor.SelectGroundButton.onClick.Invoke();
+        var anchor = Injector.Resolve<IArGroundAnchor>();
+        Assert.Contains(anchor, Injector.Resolve<IGroundAnchorSelection>());
+        anchor.Position.Value = new Vector3(2, 0, 3).ToVbPosition();
+        Assert.False(editor.ARGroundAnchorErrorPanel.activeSelf);
+        Press(KeyCode.Delete);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Remove Ground Anchor?") != null || Object.FindObjectsOfType<UserInputView>().Any(p => p.Title?.StartsWith("Remove") == true), 1000, 10));
+        Object.FindObjectsOfType<UserInputView>().Last(p => p.Title.StartsWith("Remove")).AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => !anchor.Position.Value.IsValid && editor.ARGroundAnchorErrorPanel.activeSelf, 1000, 10));
+        anchor.Position.Value = new Vector3(2, 0, 3).ToVbPosition();
+
+        editor.SaveButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.Any(v => v.name == "k15a Pier View" && v.status == ArViewStatus.Draft && v.timeInfo?.DateRange.IsValid == true && v.groundPosition?.IsValid() == true), 1000, 10));
+
+        // The image target is saved as PNG where the file dialog points.
+        var target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"k15a-{Guid.NewGuid():N}.png");
+        UnityFileBrowser.FileBrowser.QueueAnswer(target);
+        editor.DownloadImageTargetButton.onClick.Invoke();
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(target).Take(4));
+        System.IO.File.Delete(target);
+
+        // Publishing asks in its confirm dialog; with no models in the view it offers only Cancel.
+        editor.PublishButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Publish k15a Pier View?") != null, 1000, 10));
+        var confirm = ProgramRun.Popup("Publish k15a Pier View?");
+        var buttons = confirm.OtherButtons.Prepend(confirm.AcceptButton).Select(b => b.Text).ToArray();
+        Assert.Contains("Cancel", buttons);
+        Assert.DoesNotContain("Publish", buttons);
+        ProgramRun.Click(confirm, "Cancel");
+        var draft = views.ArViews.Single();
+
+        // Chosen (as a click on its row does), the view is deleted with the Delete key and its dialog.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, draft);
+        Press(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.All(v => v.guid != draft.guid || v.removed), 1000, 10));
+    }
 }
