@@ -112,6 +112,8 @@ namespace Player
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
             Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));
+            // The XR mode's toggle on the toolbar.
+            View<TBToggle>(canvas, "XRModeToggle").gameObject.AddComponent<XRModeToggle>();
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -251,4 +251,48 @@ public class SequenceJobsTests : IDisposable
         dialog.AcceptButton.Click();
         Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.All(v => v.guid != draft.guid || v.removed), 1000, 10));
     }
+
+    /// <summary>A headset's XR loader, as the project's XR settings list it: it finds its device and counts its runs.</summary>
+    class HeadsetLoader : UnityEngine.XR.Management.XRLoader
+    {
+        public int Started, Stopped;
+        public override bool Initialize() => true;
+        public override bool Start() { Started++; return true; }
+        public override bool Stop() { Stopped++; return true; }
+    }
+
+    [Fact]
+    public void TheXrToggleDroppedInTheSceneStartsAnXrSessionWithTheTeleportAreaAndToggledAgainStopsIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Headset");
+        ProgramRun.CreateProject(Email, tenantId, "k15a Deck");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Deck");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        UnityEngine.EventSystems.EventSystem.Ensure();
+        var loaders = UnityEngine.XR.Management.XRGeneralSettings.Instance.Manager.loaders;
+        var headset = ScriptableObject.CreateInstance<HeadsetLoader>();
+        loaders.Add(headset);
+        try
+        {
+            // The toggle picks the XR mode up; dropped into the scene, the session starts there with the player shown.
+            var toggle = Object.FindObjectOfType<XRModeToggle>();
+            var data = Injector.Resolve<IXRModeData>();
+            toggle.GetComponent<TBToggle>().isOn = true;
+            Assert.Contains(toggle, Injector.Resolve<IXRModeSelection>());
+            data.DropXRMode(new VbTransform(new Vector3(1, 0, 2).ToVbPosition(), VbRotation.Default));
+            var player = Object.FindObjectOfType<XRPlayer>(true);
+            Assert.True(HeadlessPlayer.RunUntil(() => headset.Started == 1 && player.gameObject.activeSelf, 1000, 10));
+            Assert.True(data.XRModeActive.Value);
+            Assert.Equal(CameraControlMode.XRMode, Injector.Resolve<ICameraMode>().ControlMode.Value);
+            Assert.NotNull(GisExtensions.ArcGISMapComponent.GetComponent<UnityEngine.XR.Interaction.Toolkit.TeleportationArea>());
+
+            // Toggled again, the session stops and the desktop camera comes back.
+            toggle.GetComponent<TBToggle>().isOn = false;
+            Assert.True(HeadlessPlayer.RunUntil(() => !data.XRModeActive.Value && !player.gameObject.activeSelf, 1000, 10));
+            Assert.True(headset.Stopped > 0);
+            Assert.Null(UnityEngine.XR.Management.XRGeneralSettings.Instance.Manager.activeLoader);
+            Assert.True(Object.FindObjectOfType<MainCamera>().Camera.enabled);
+        }
+        finally { loaders.Remove(headset); }
+    }
 }
