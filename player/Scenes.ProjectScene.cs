@@ -114,6 +114,9 @@ namespace Player
             Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));
             // The XR mode's toggle on the toolbar.
             View<TBToggle>(canvas, "XRModeToggle").gameObject.AddComponent<XRModeToggle>();
+            // The interactive mode's character and car toggles.
+            View<InteractiveCharacterToggle>(canvas, "InteractiveCharacterToggle");
+            View<InteractiveCarToggle>(canvas, "InteractiveCarToggle");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

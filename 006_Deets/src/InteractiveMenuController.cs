@@ -78,6 +78,27 @@ public class InteractiveMenuController : IKeyInputHandler, IDisposable
 	/// </summary>
 	private CameraControlMode _previousMode;
 
+	public InteractiveMenuController(ISelection selection, IInteractiveMenuData data, IInteractiveCharacter character, IInteractiveCar car,
+		IKeyInputManager keyInputManager, ICameraMode cameraMode, ICoroutineRunner coroutineRunner, IPreferences preferences, ICamera.GetCameraDelegate getCamera)
+	{
+		Selection = selection;
+		Data = data;
+		Character = character;
+		Car = car;
+		KeyInputManager = keyInputManager;
+		CameraMode = cameraMode;
+		CoroutineRunner = coroutineRunner;
+		Preferences = preferences;
+		GetCamera = getCamera;
+
+		// Undone in Dispose.
+		Preferences.InvertMouseY.OnValueChangedTo += InvertMouseY;
+		KeyInputManager.AddHandler(this);
+		Data.OnInteractiveClicked += OnInteractiveClicked;
+		Data.OnInteractiveDropped += OnInteractiveDropped;
+		ApplyInvertMouseY();
+	}
+
 	/// <summary>
 	/// Disposes the controller and removes event handlers.
 	/// </summary>
@@ -204,7 +225,7 @@ public class InteractiveMenuController : IKeyInputHandler, IDisposable
 	/// active.
 	/// </summary>
 	KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.Immediate;
-	KeyCode[] IKeyInputHandler.KeysHandled { get; }
+	KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.Escape, KeyCode.R, KeyCode.Tab, KeyCode.C };
 
 	/// <summary>
 	/// Handles taken actions based on provided inputs.

@@ -295,4 +295,46 @@ public class SequenceJobsTests : IDisposable
         }
         finally { loaders.Remove(headset); }
     }
+
+    static void Hold(KeyCode key)
+    {
+        Input.PressKey(key);
+        HeadlessPlayer.Frames(3);
+        Input.ReleaseKey(key);
+        HeadlessPlayer.Frame();
+    }
+
+    [Fact]
+    public void TheCharacterDroppedIntoTheModelIsDrivenWithTheKeysResetWithRAndLeftWithEscape()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Walk");
+        ProgramRun.CreateProject(Email, tenantId, "k15a Yard");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Yard");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        // The docking layout that holds the scene view's tab (the scene builder has none), which a drop focuses.
+        using var docking = new WinDockyScene(new[] { "32a22be7-0e43-4644-9f26-a4777cc3c986" });
+        var cameraMode = Injector.Resolve<ICameraMode>();
+        var before = cameraMode.ControlMode.Value;
+
+        // The character's toggle picks it up; dropped into the model, it stands there locked until a key is pressed.
+        var toggle = Object.FindObjectOfType<InteractiveCharacterToggle>();
+        toggle.Toggle.isOn = true;
+        Assert.Contains(toggle, Injector.Resolve<ISelection>());
+        Injector.Resolve<IInteractiveMenuData>().InteractiveDropped(toggle, new VbTransform(new Vector3(3, 0, 4).ToVbPosition(), VbRotation.Default));
+        var character = Object.FindObjectOfType<InteractiveCharacter>();
+        Assert.True(character.Prefab.activeSelf);
+        Assert.Equal(CameraControlMode.FirstPerson, cameraMode.ControlMode.Value);
+        Assert.False(character.ThirdPersonController.IsMovementEnabled);
+        Hold(KeyCode.W);
+        Assert.True(character.ThirdPersonController.IsMovementEnabled);
+
+        // R puts the walked character back where it was dropped; Escape leaves the mode with the camera mode restored.
+        character.Prefab.transform.localPosition = new Vector3(5, 0, 0);
+        Hold(KeyCode.R);
+        Assert.Equal(Vector3.zero, character.Prefab.transform.localPosition);
+        Hold(KeyCode.Escape);
+        Assert.False(Injector.Resolve<IInteractiveMenuData>().InteractiveModeActive.Value);
+        Assert.False(character.Prefab.activeSelf);
+        Assert.Equal(before, cameraMode.ControlMode.Value);
+    }
 }
