@@ -152,6 +152,31 @@ namespace Player
             brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
             SetProperty(brimetoList, "TemplateItem", brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(brimetoMenu.gameObject);
+            // The view states and sequences windows: each a selectable menu installed on its own object, as the window prefab is.
+            void Window<TInstaller>(string name) where TInstaller : MonoInstaller
+            {
+                var window = View<InstallOnAwake>(canvas, name);
+                window.Installers = new MonoInstaller[] { window.gameObject.AddComponent<TInstaller>() };
+                var list = window.gameObject.AddComponent<SelectableMenuDeets>();
+                SetProperty(list, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
+                list.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+                SetProperty(list, "TemplateItem", list.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+                // The filter dropdowns' template shows its filter's name in its placeholder text.
+                var template = list.DropdownFilters.DropdownTemplate;
+                template.placeholder = View<TMPro.TextMeshProUGUI>(template.gameObject, "Placeholder");
+            }
+            Window<ViewStatesMenuInstaller>("ViewStatesMenu");
+            Window<SequencesMenuInstaller>("SequencesMenu");
+            Window<ARMenuInstaller>("XRViewsMenu");
+            // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
+            var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
+            Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));
+            // The XR mode's toggle on the toolbar.
+            View<TBToggle>(canvas, "XRModeToggle").gameObject.AddComponent<XRModeToggle>();
+            // The interactive mode's character and car toggles.
+            View<InteractiveCharacterToggle>(canvas, "InteractiveCharacterToggle");
+            View<InteractiveCarToggle>(canvas, "InteractiveCarToggle");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 15 in the project scene as the start builds it: sequences made, renamed, cloned and removed through their
+/// window and inspector, keyframes added, moved and removed in the sequence editor and played back.
+/// </summary>
+public class SequenceJobsTests : IDisposable
+{
+    const string Email = "k15a.sequences@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static string[] SentKeys(int tenantId, string projectGuid, string type) =>
+        ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains($"/{type}/")).Select(k => k.Split('/')[3]).ToArray();
+
+    /// <summary>The inspector's sequence panel as the selection inspector fills it for the one chosen sequence.</summary>
+    static SequenceInspectorData Inspect(Zenject.SceneContext scene, Sequence sequence)
+    {
+        var data = new InspectorData(new List<object> { sequence });
+        var inspector = new Zenject.DiContainer(scene.Container);
+        inspector.BindInterfacesAndSelfTo<SequenceInspectorDataProvider>().AsSingle();
+        ((SequenceInspectorDataProvider)inspector.Resolve(typeof(SequenceInspectorDataProvider))).ProvideData(data);
+        return data.GetOrCreate<SequenceInspectorData>().Value;
+    }
+
+    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
+    static SequencesView OpenEditor()
+    {
+        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
+        tab.SetActive(false);
+        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
+        var context = tab.AddComponent<InstallOnAwake>();
+        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
+        var view = tab.AddComponent<SequencesView>();
+        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
+        foreach (var bar in new[] { view.CameraBar, view.DateTimeBar }) bar.Content.sizeDelta = new Vector2(900, 20);
+        tab.SetActive(true);
+        HeadlessPlayer.Frame();
+        return view;
+    }
+
+    /// <summary>A screen point at this fraction along the bar's track.</summary>
+    static Vector2 Along(RectTransform content, float fraction)
+    {
+        var corners = new Vector3[4];
+        content.GetWorldCorners(corners);
+        return Vector3.Lerp(corners[0], corners[2], fraction);
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.PressKey(key);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(key);
+        HeadlessPlayer.Frame();
+    }
+
+    [Fact]
+    public void ASequenceIsMadeRenamedClonedGivenKeyframesThatMoveAndGoPlayedBackAndRemoved()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Sequences");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k15a Flight");
+        var scene = ProgramRun.OpenProject(Email, tenantId, "k15a Flight");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => window.Model.Items.Any(i => i.Name == "Sequence"), 1000, 10));
+        var sequence = sequences.Values.Single();
+
+        Inspect(scene, sequence).Name.Value.Text.Value = "Approach";
+        Assert.True(HeadlessPlayer.RunUntil(() => window.Model.Items.Any(i => i.Name == "Approach"), 1000, 10));
+
+        // Opened in the editor (as a double click on its row does, once the tab is open), a click on the camera track
+        // adds a keyframe at the camera's place.
+        var view = OpenEditor();
+        Injector.Resolve<IActiveSequence>().Value = sequence;
+        var camera = Object.FindObjectOfType<MainCamera>().transform;
+        camera.position = new Vector3(1, 2, 3);
+        view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 0) });
+        camera.position = new Vector3(4, 5, 6);
+        view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 3 / 900f) });
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 2 && view.CameraBar.Keyframes.Count == 2, 1000, 10));
+
+        // The second keyframe dragged along the track moves once the dialog's Move is clicked.
+        var second = (SequencesViewTrackBarItem)view.CameraBar.Keyframes[1];
+        second.OnBeginDrag(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 3 / 900f) });
+        second.OnEndDrag(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 2 / 900f) });
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Move 1 Camera Keyframes?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Move 1 Camera Keyframes?"), "Move");
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 2 && (sequence.Positions[1].DateTime - SequencesView.StartTime).TotalSeconds == 2, 1000, 10));
+
+        // Played back, the camera flies from the first keyframe to the last and the play toggle goes off at the end.
+        camera.position = Vector3.zero;
+        view.PlaybackToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => !view.PlaybackToggle.isOn, 1000, 10));
+        Assert.True(Vector3.Distance(new Vector3(4, 5, 6), camera.position) < 0.01f, camera.position.ToString());
+
+        // The first keyframe, chosen on its track, goes with the Delete key and the dialog's Delete.
+        ((SequencesViewTrackBarItem)view.CameraBar.Keyframes[0]).OnPointerClick(new PointerEventData(EventSystem.current));
+        Press(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 1 && view.CameraBar.Keyframes.Count == 1, 1000, 10));
+
+        // Cloned, the copy keeps the keyframe; the original is removed through its dialog and its editor closes.
+        Inspect(scene, sequence).Actions.Single(a => a.Name == "Clone").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 2, 1000, 10));
+        Assert.Equal(1, sequences.Values.Single(s => s != sequence).Positions.Count);
+        Inspect(scene, sequence).Actions.Single(a => a.Name == "Delete").Action.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 1 && view == null, 1000, 10));
+        Assert.Equal(new[] { "Approach (001)" }, window.Model.Items.Select(i => i.Name));
+        Assert.Equal(new[] { "new", "rename", "transform", "transform", "transformremove", "transform", "transformremove", "clone", "remove" },
+            SentKeys(tenantId, projectGuid, "sequence"));
+    }
+
+    [Fact]
+    public void TheSunStandsWhereThePlaceAndDatePutItTheSkyboxIsChosenInItsViewAndTheVolumeReachesTheListener()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Sky");
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData
+            { guid = guid, name = "k15a Harbour", createUserId = Email, latitude = 60.17, longitude = 24.94 }.BuildEvent(guid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "k15a Harbour");
+        var settings = Injector.Resolve<ISunSettings>();
+        var preferences = Injector.Resolve<IApplicationPreferences>();
+        try
+        {
+            // With auto rotation on (the preferences' "Sun Auto Rotation"), the sun follows the date the timeline goes to, at the
+            // project's place: at local noon of midsummer it stands 90 - 60.17 + 23.44 degrees high, at midnight below.
+            settings.Auto.Value = true;
+            var sun = Object.FindObjectOfType<Sun>();
+            var timeline = Injector.Resolve<IStreamTimeline>();
+            timeline.GoToDateWithOffset(new DateTime(2026, 6, 21, 12, 0, 0));
+            Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(sun.Position.Altitude - 53.3) < 0.5 && Math.Abs(sun.transform.parent.localEulerAngles.x - 53.3) < 0.5, 1000, 10),
+                sun.Position.Altitude.ToString());
+            timeline.GoToDateWithOffset(new DateTime(2026, 6, 21, 0, 0, 0));
+            Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude < 0 && ((SunController)Injector.Resolve<ISunController>()).isNight, 1000, 10), sun.Position.Altitude.ToString());
+
+            // The sky's toggle opens the skybox view, whose "Day" entry sets the scene's skybox.
+            var assets = Injector.Resolve<IAssetReferencesPC>();
+            Assert.Equal(assets.DefaultSkyboxMaterial, RenderSettings.skybox);
+            Object.FindObjectOfType<SkyboxViewToggle>().Toggle.isOn = true;
+            SkyboxViewItem day = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (day = Object.FindObjectsOfType<SkyboxViewItem>().FirstOrDefault(i => i.Label.text == "Day")) != null, 1000, 10));
+            Assert.True(Object.FindObjectsOfType<SkyboxViewItem>().Single(i => i.Label.text == "Default").Toggle.isOn);
+            day.Toggle.isOn = true;
+            Assert.Equal(assets.DaySkyboxMaterial, RenderSettings.skybox);
+
+            // The stored volume and mute reach the audio listener.
+            preferences.MasterVolume.Value = 40;
+            Assert.Equal(0.4f, AudioListener.volume, 3);
+            preferences.MasterMuted.Value = true;
+            Assert.Equal(0f, AudioListener.volume);
+        }
+        finally
+        {
+            settings.Auto.Value = false;
+            preferences.MasterMuted.Value = false;
+            preferences.MasterVolume.Value = 100;
+        }
+    }
+
+    /// <summary>The XR view editor's tab content as its prefab holds it: the view with its installer on its own context
+    /// (its tab, made by the docking layout, waits inactive).</summary>
+    static ArEditorView OpenArEditor()
+    {
+        var tab = new GameObject("AREditor", typeof(RectTransform));
+        tab.SetActive(false);
+        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
+        var context = tab.AddComponent<InstallOnAwake>();
+        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<ArEditorInstaller>() };
+        var view = tab.AddComponent<ArEditorView>();
+        var tabContent = new GameObject("TabContent", typeof(RectTransform));
+        tabContent.SetActive(false);
+        tabContent.transform.SetParent(tab.transform, false);
+        WinDockyScene.Set(view, "TabContent", tabContent.AddComponent<WinDocky.TabContent>());
+        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
+        tab.SetActive(true);
+        HeadlessPlayer.Frame();
+        return view;
+    }
+
+    [Fact]
+    public void AnXrViewIsMadeInItsEditorWithADateRangeAndAGroundAnchorSavedItsImageTargetWrittenAndDeleted()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a XR");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k15a Pier");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Pier");
+        // The XR views window lists its rows once the project's models have loaded, which waits for the map's camera
+        // (GisLayerController.CreateCamera stops where the builder's camera already holds its ArcGIS components), so the
+        // views are read from the data controller the window lists.
+        var views = Injector.Resolve<IProjectArViewDataController>();
+        // The window's "Create New XR View" once the editor's tab is open: a new view named after the count.
+        var editor = OpenArEditor();
+        var active = Injector.Resolve<IActiveArView>();
+        active.CreateNewView();
+        Assert.Equal("XR View 1", editor.EditName.text);
+        editor.EditName.text = "k15a Pier View";
+        editor.HasDateRangeToggle.isOn = true;
+        // The date pickers set the range's end and start.
+        active.EndDate.Value = new DateTime(2026, 3, 11);
+        active.StartDate.Value = new DateTime(2026, 3, 1);
+
+        // Select Ground chooses the anchor, a drop places it; the Delete key removes it and the editor shows the error.
+        editor.SelectGroundButton.onClick.Invoke();
+        var anchor = Injector.Resolve<IArGroundAnchor>();
+        Assert.Contains(anchor, Injector.Resolve<IGroundAnchorSelection>());
+        anchor.Position.Value = new Vector3(2, 0, 3).ToVbPosition();
+        Assert.False(editor.ARGroundAnchorErrorPanel.activeSelf);
+        Press(KeyCode.Delete);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Remove Ground Anchor?") != null || Object.FindObjectsOfType<UserInputView>().Any(p => p.Title?.StartsWith("Remove") == true), 1000, 10));
+        Object.FindObjectsOfType<UserInputView>().Last(p => p.Title.StartsWith("Remove")).AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => !anchor.Position.Value.IsValid && editor.ARGroundAnchorErrorPanel.activeSelf, 1000, 10));
+        anchor.Position.Value = new Vector3(2, 0, 3).ToVbPosition();
+
+        editor.SaveButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.Any(v => v.name == "k15a Pier View" && v.status == ArViewStatus.Draft && v.timeInfo?.DateRange.IsValid == true && v.groundPosition?.IsValid() == true), 1000, 10));
+
+        // The image target is saved as PNG where the file dialog points.
+        var target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"k15a-{Guid.NewGuid():N}.png");
+        UnityFileBrowser.FileBrowser.QueueAnswer(target);
+        editor.DownloadImageTargetButton.onClick.Invoke();
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(target).Take(4));
+        System.IO.File.Delete(target);
+
+        // Publishing asks in its confirm dialog; with no models in the view it offers only Cancel.
+        editor.PublishButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Publish k15a Pier View?") != null, 1000, 10));
+        var confirm = ProgramRun.Popup("Publish k15a Pier View?");
+        var buttons = confirm.OtherButtons.Prepend(confirm.AcceptButton).Select(b => b.Text).ToArray();
+        Assert.Contains("Cancel", buttons);
+        Assert.DoesNotContain("Publish", buttons);
+        ProgramRun.Click(confirm, "Cancel");
+        var draft = views.ArViews.Single();
+
+        // Chosen (as a click on its row does), the view is deleted with the Delete key and its dialog.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, draft);
+        Press(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.All(v => v.guid != draft.guid || v.removed), 1000, 10));
+    }
+
+    /// <summary>A headset's XR loader, as the project's XR settings list it: it finds its device and counts its runs.</summary>
+    class HeadsetLoader : UnityEngine.XR.Management.XRLoader
+    {
+        public int Started, Stopped;
+        public override bool Initialize() => true;
+        public override bool Start() { Started++; return true; }
+        public override bool Stop() { Stopped++; return true; }
+    }
+
+    [Fact]
+    public void TheXrToggleDroppedInTheSceneStartsAnXrSessionWithTheTeleportAreaAndToggledAgainStopsIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Headset");
+        ProgramRun.CreateProject(Email, tenantId, "k15a Deck");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Deck");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        UnityEngine.EventSystems.EventSystem.Ensure();
+        var loaders = UnityEngine.XR.Management.XRGeneralSettings.Instance.Manager.loaders;
+        var headset = ScriptableObject.CreateInstance<HeadsetLoader>();
+        loaders.Add(headset);
+        try
+        {
+            // The toggle picks the XR mode up; dropped into the scene, the session starts there with the player shown.
+            var toggle = Object.FindObjectOfType<XRModeToggle>();
+            var data = Injector.Resolve<IXRModeData>();
+            toggle.GetComponent<TBToggle>().isOn = true;
+            Assert.Contains(toggle, Injector.Resolve<IXRModeSelection>());
+            data.DropXRMode(new VbTransform(new Vector3(1, 0, 2).ToVbPosition(), VbRotation.Default));
+            var player = Object.FindObjectOfType<XRPlayer>(true);
+            Assert.True(HeadlessPlayer.RunUntil(() => headset.Started == 1 && player.gameObject.activeSelf, 1000, 10));
+            Assert.True(data.XRModeActive.Value);
+            Assert.Equal(CameraControlMode.XRMode, Injector.Resolve<ICameraMode>().ControlMode.Value);
+            Assert.NotNull(GisExtensions.ArcGISMapComponent.GetComponent<UnityEngine.XR.Interaction.Toolkit.TeleportationArea>());
+
+            // Toggled again, the session stops and the desktop camera comes back.
+            toggle.GetComponent<TBToggle>().isOn = false;
+            Assert.True(HeadlessPlayer.RunUntil(() => !data.XRModeActive.Value && !player.gameObject.activeSelf, 1000, 10));
+            Assert.True(headset.Stopped > 0);
+            Assert.Null(UnityEngine.XR.Management.XRGeneralSettings.Instance.Manager.activeLoader);
+            Assert.True(Object.FindObjectOfType<MainCamera>().Camera.enabled);
+        }
+        finally { loaders.Remove(headset); }
+    }
+
+    static void Hold(KeyCode key)
+    {
+        Input.PressKey(key);
+        HeadlessPlayer.Frames(3);
+        Input.ReleaseKey(key);
+        HeadlessPlayer.Frame();
+    }
+
+    [Fact]
+    public void TheCharacterDroppedIntoTheModelIsDrivenWithTheKeysResetWithRAndLeftWithEscape()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Walk");
+        ProgramRun.CreateProject(Email, tenantId, "k15a Yard");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Yard");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        // The docking layout that holds the scene view's tab (the scene builder has none), which a drop focuses.
+        using var docking = new WinDockyScene(new[] { "32a22be7-0e43-4644-9f26-a4777cc3c986" });
+        var cameraMode = Injector.Resolve<ICameraMode>();
+        var before = cameraMode.ControlMode.Value;
+
+        // The character's toggle picks it up; dropped into the model, it stands there locked until a key is pressed.
+        var toggle = Object.FindObjectOfType<InteractiveCharacterToggle>();
+        toggle.Toggle.isOn = true;
+        Assert.Contains(toggle, Injector.Resolve<ISelection>());
+        Injector.Resolve<IInteractiveMenuData>().InteractiveDropped(toggle, new VbTransform(new Vector3(3, 0, 4).ToVbPosition(), VbRotation.Default));
+        var character = Object.FindObjectOfType<InteractiveCharacter>();
+        Assert.True(character.Prefab.activeSelf);
+        Assert.Equal(CameraControlMode.FirstPerson, cameraMode.ControlMode.Value);
+        Assert.False(character.ThirdPersonController.IsMovementEnabled);
+        Hold(KeyCode.W);
+        Assert.True(character.ThirdPersonController.IsMovementEnabled);
+
+        // R puts the walked character back where it was dropped; Escape leaves the mode with the camera mode restored.
+        character.Prefab.transform.localPosition = new Vector3(5, 0, 0);
+        Hold(KeyCode.R);
+        Assert.Equal(Vector3.zero, character.Prefab.transform.localPosition);
+        Hold(KeyCode.Escape);
+        Assert.False(Injector.Resolve<IInteractiveMenuData>().InteractiveModeActive.Value);
+        Assert.False(character.Prefab.activeSelf);
+        Assert.Equal(before, cameraMode.ControlMode.Value);
+    }
+}
