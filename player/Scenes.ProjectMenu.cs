@@ -103,6 +103,8 @@ namespace Player
                 Prefab<TextFieldView>("Text"), Prefab<MultiLineTextFieldView>("MultiLineText"), Prefab<InputFieldView>("Input"),
                 Prefab<DropdownFieldView>("Dropdown"), Prefab<ToggleFieldView>("Toggle"), Prefab<ButtonFieldView>("Button"), Prefab<SpaceFieldView>("Space"),
             });
+            // The file and folder picker's template.
+            fields.FieldViews.Add(Prefab<Deets.PickerFieldView>("Picker"));
             SetProperty(view, "FieldPrefabs", fields);
             return view;
         }

@@ -92,6 +92,12 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The map layers panel with its installer (the view and its controller); the scene's named resources hold the
+            // base maps' images, as Reset fills them when the component is added.
+            typeof(NamedResources).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(world.GetComponentInChildren<NamedResources>(true), null);
+            var gisLayers = View<GisLayerView>(canvas, "GisLayers");
+            AddInstaller(context, gisLayers.gameObject.AddComponent<GisLayerViewInstaller>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gisLayers.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

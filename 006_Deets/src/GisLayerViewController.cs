@@ -31,6 +31,29 @@ public class GisLayerViewController : IDisposable, IInitializable, Zenject.IInit
 	/// </summary>
 	public GisLayer IgnoreLayer { get; private set; }
 
+	public GisLayerViewController(IGisDataController dataController, IGisLayerView layerView, ICoroutineRunner coroutineHost)
+	{
+		DataController = dataController;
+		LayerView = layerView;
+		CoroutineHost = coroutineHost;
+		DataController.OnDataCreated += GisDataChanged;
+		DataController.OnLayersChanged += GisLayersChanged;
+		DataController.OnTerrainNormalsChanged += GisNormalsChanged;
+		LayerView.SetSupportedLayerTypes(SupportedLayerNames);
+		LayerView.OnPickLayerUrl += AddLayer;
+		LayerView.OnPickLayerFile += AddLayerFromLocalFile;
+		LayerView.OnWebLayerNameEndEdit += NameChanged;
+		LayerView.OnWebLayerUrlEndEdit += UrlChanged;
+		LayerView.OnOsmBuildingsEnabled += DataController.EnableOsmBuildings;
+		LayerView.OnGoogle3dTilesEnabled += DataController.EnableGoogle3dTiles;
+		LayerView.OnElevationEnabled += DataController.SetElevation;
+		LayerView.OnNormalsEnabled += DataController.SetUseNormals;
+		LayerView.OnBaseImageryChanged += DataController.SetBaseMap;
+		LayerView.OnGlobalImageryOpacityChanged += DataController.SetGlobalImageryOpacity;
+		LayerView.OnBaseImageryOpacityChanged += DataController.SetBaseMapOpacity;
+		LayerView.OnQualityChanged += DataController.SetQuality;
+	}
+
 	public void Initialize()
 	{
 		if (DataController.ProjectGisData is ProjectGisData data)

@@ -16,6 +16,8 @@ public static class IEnumeratorAwaitExtensions
     public static SimpleCoroutineAwaiter<AsyncOperation> GetAwaiter(this AsyncOperation operation)
     {
         var awaiter = new SimpleCoroutineAwaiter<AsyncOperation>();
+        // A null operation (a scene that is not loaded) is yielded as null: it completes on the next frame.
+        if (operation == null) { Run(null, null).OnCompleted(() => awaiter.Complete(null)); return awaiter; }
         operation.completed += op => awaiter.Complete(op);
         return awaiter;
     }
