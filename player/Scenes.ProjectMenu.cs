@@ -104,8 +104,6 @@ namespace Player
                 Prefab<DropdownFieldView>("Dropdown"), Prefab<ToggleFieldView>("Toggle"), Prefab<ButtonFieldView>("Button"), Prefab<SpaceFieldView>("Space"),
             });
             fields.FieldViews.AddRange(new FieldView[] { Prefab<PickerFieldView>("Picker"), Prefab<Automation.AutomationParameterFieldView>("AutomationParameters") });
-            // The file and folder picker's template.
-            fields.FieldViews.Add(Prefab<Deets.PickerFieldView>("Picker"));
             SetProperty(view, "FieldPrefabs", fields);
             return view;
         }

@@ -29,15 +29,11 @@ public class ProjectObjectManager : IProjectObjectManager
     }
 
     /// <summary>
-    /// Raises the created event again for each object the data controller already holds (it
-    /// replays the project's events when it is built), so listeners that subscribed since load them.
+    /// Nothing to start: the objects the data controller holds when it is built are loaded together once the project's
+    /// GIS data is set up (ProjectObjectController.LoadProjectObjects), those created later as they come.
     /// </summary>
     public void Initialize()
     {
-        foreach (var data in new List<ProjectObjectData>(ProjectObjectDataController.ProjectObjects.Values))
-        {
-            ProjectObjectDataController.AddProjectObject(data);
-        }
     }
 
     public void Add(IProjectObject projectObject)

@@ -9,9 +9,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 8, 9, 10 and 12 in the project scene as the start builds it: the task and stream timelines kept in step
-/// and the task histogram, the active task's budget and PDS panels, the PDS filter popup, the 4D scene mode and the
-/// warning that time moves while it is off.
+/// Issue 12 jobs 8 to 12 in the project scene as the start builds it: the task and stream timelines kept in step and the
+/// task histogram, the active task's budget and PDS panels, the PDS filter popup, the task's manual BIM links, the 4D
+/// scene mode and the warning that time moves while it is off.
 /// </summary>
 public class TimelineJobsTests : IDisposable
 {
@@ -90,6 +90,57 @@ public class TimelineJobsTests : IDisposable
         popup.ApplyButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => popup == null, 1000, 10));
         Assert.Equal(new[] { south }, programmes.IncludedTasks.Where(applied.Filter).Select(t => t.UniqueId));
+    }
+
+    /// <summary>Another user's program stored the tower model's file and placed it in the project; the placed object's guid.</summary>
+    static string PlaceTower(int tenantId, string projectGuid)
+    {
+        ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
+            { GUID = guid, ModelFileName = "Tower.trb", BucketKey = "models", ObjectName = "Tower.trb", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        return guid;
+    }
+
+    /// <summary>Opens the project with the tower placed and the programme loaded; returns once every model has loaded.</summary>
+    static (ProgrammeController, IProjectObject) LoadWithTower(int tenantId, string projectGuid, string project, Programme programme)
+    {
+        var towerGuid = PlaceTower(tenantId, projectGuid);
+        var programmes = Load(tenantId, projectGuid, project, programme);
+        IProjectObject tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(towerGuid, out tower) && tower.ModelLinker != null
+            && Injector.Resolve<IProjectObjectController>().AllProjectObjectsLoaded.Value, 1000, 10));
+        return (programmes, tower);
+    }
+
+    [Fact]
+    public void TwoPartsPickedInTheSceneAreSavedAsTheActiveTasksManualLinksAndDeleted()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Links");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12b Pier");
+        var plan = Plan();
+        var (programmes, tower) = LoadWithTower(tenantId, projectGuid, "k12b Pier", plan);
+        var task = Task(programmes, plan.Tasks[1].UniqueId);
+        var editor = Panel<BimLinksView>("BimLinksView").ManualLinksEditor;
+        Injector.Resolve<IActiveTask>().Value = task;
+        Assert.True(editor.CanAdd);
+
+        // The user picks two of the tower's parts in the scene, adds them and saves.
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower).SelectedIds.ApplySelection(SelectionType.Set, new[] { 0, 1 });
+        editor.AddButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => editor.CanAccept, 1000, 10));
+        editor.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Save BIM Links?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Save BIM Links?"), "Save");
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks?.LinkedInstances.Count == 2, 1000, 10));
+        Assert.EndsWith("/assignmanualbimlinks", (string)ProgramRun.Events(Email, tenantId, projectGuid).Last()["Key"]);
+
+        editor.AddButton.onClick.Invoke();
+        editor.DeleteButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Delete BIM Links?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Delete BIM Links?"), "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks == null, 1000, 10));
     }
 
     [Fact]
