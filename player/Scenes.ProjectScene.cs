@@ -74,6 +74,9 @@ namespace Player
             // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(usersMenu.gameObject);
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
+            // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager, and the marquee box (on the canvas, whose rect it measures).
+            View<PointerManagerView>(canvas, "PointerManagerView");
+            SetProperty(canvas.AddComponent<MarqueeSelectorView>(), "MarqueeImages", new[] { View<UnityEngine.UI.Image>(canvas, "MarqueeImage") });
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));

@@ -8,9 +8,9 @@ public enum SelectionType
     AddRange,
     RemoveRange,
     Toggle,
-    Remove, Replace, Single, Shift, Unshift, Union, Intersection, Unique, Explicit, Define,
+    Remove, Shift, Unshift, Union, Intersection, Unique,
     // The new contents replace the old, as Set.
-    New = Set,
+    New = Set, Replace = Set, Single = Set, Explicit = Set, Define = Set,
 }
 
 public interface ISelectionTypeController

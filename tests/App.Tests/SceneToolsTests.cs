@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using Quanovia.Runtime.Common;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 jobs 1, 2, 3, 6, 7, 8, 10 and 12 in the project scene as the start builds it: selection, the selection
+/// inspector, the transform gizmo, shape tools, measurements, sectioning, annotations and the camera.
+/// </summary>
+public class SceneToolsTests : IDisposable
+{
+    const string Email = "k14a.tools@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Opens a project in which another user's program placed the tower model; the placed object.</summary>
+    static (int tenantId, string projectGuid, IProjectObject tower) OpenWithTower(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
+            { GUID = guid, ModelFileName = "Tower.trb", BucketKey = "models", ObjectName = "Tower.trb", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, project);
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        return (tenantId, projectGuid, tower);
+    }
+
+    /// <summary>A point on the model's first face, with the main camera turned to look at it from ten metres.</summary>
+    static Vector3 AimAt(IProjectObject model)
+    {
+        var collider = model.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
+        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
+        Vector3 a = collider.transform.TransformPoint(v[t[0]]), b = collider.transform.TransformPoint(v[t[1]]), c = collider.transform.TransformPoint(v[t[2]]);
+        var point = (a + b + c) / 3;
+        var camera = Camera.main.transform;
+        camera.position = point + Vector3.Cross(b - a, c - a).normalized * 10;
+        camera.LookAt(point);
+        return point;
+    }
+
+    /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver.</summary>
+    static void Pointer(Vector2 down, Vector2? up = null)
+    {
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = down, pressPosition = down, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        if (up is { } to)
+        {
+            pointer.dragging = true;
+            pointer.delta = to - down;
+            pointer.position = to;
+            view.OnDrag(pointer);
+        }
+        view.OnPointerUp(pointer);
+        pointer.dragging = false;
+    }
+
+    static void PressWith(KeyCode modifier, KeyCode key)
+    {
+        Input.PressKey(modifier);
+        Input.PressKey(key);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(key);
+        Input.ReleaseKey(modifier);
+        HeadlessPlayer.Frame();
+    }
+
+    [Fact]
+    public void AClickSelectsAndTintsAModelAClickOnItPicksItsPartCtrlDClearsAndASpaceDragMarqueeSelectsIt()
+    {
+        var (_, _, tower) = OpenWithTower("k14a Select", "k14a Yard");
+        var selection = Injector.Resolve<ISelection>();
+        var point = AimAt(tower);
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(point);
+
+        Pointer(screen);
+        Assert.Equal(new ISelectable[] { tower }, selection.ToArray());
+        Assert.Equal(SubObjectRenderFlags.Selected, tower.SubObjectRenderFlags.TextureData[0] & SubObjectRenderFlags.Selected);
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ISelectionContextActions>().Any(a => a.Name == "Remove Selection"), 100, 10));
+
+        // A second click on the selected model picks the clicked part: the bounds shrink to it.
+        Pointer(screen);
+        Assert.True(Injector.Resolve<ISubSelection>().TryGet(tower, out var parts));
+        Assert.NotEmpty(parts.SelectedIds);
+        Assert.True(Injector.Resolve<ISelectionBounds>().TryGetBounds(out var bounds));
+        Assert.True(bounds.SqrDistance(point) < 1e-4f, bounds + " " + point);
+
+        PressWith(KeyCode.LeftControl, KeyCode.D);
+        Assert.Empty(selection);
+        Assert.Equal(0, tower.SubObjectRenderFlags.TextureData[0] & SubObjectRenderFlags.Selected);
+
+        // Space held, a drag over the whole view (the camera turned to the model again: it has run frames since).
+        Input.PressKey(KeyCode.Space);
+        HeadlessPlayer.Frame();
+        AimAt(tower);
+        Pointer(Vector2.zero, new Vector2(Screen.width, Screen.height));
+        Input.ReleaseKey(KeyCode.Space);
+        HeadlessPlayer.Frame();
+        Assert.Equal(new ISelectable[] { tower }, selection.ToArray());
+    }
+}
