@@ -10,5 +10,6 @@ public enum FeatureLevel
 	Hide,
 	Read,
 	Full,
-	Advanced
+	// The level that moving objects and admin mode ask for: full access.
+	Advanced = Full
 }

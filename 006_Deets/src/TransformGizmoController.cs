@@ -24,7 +24,7 @@ public class TransformGizmoController : ITransformGizmoController
         TransformGizmo = transformGizmo;
         Layers.Add(new Layer(this));
 
-        TransformGizmo.SetTransformType((TransformType)preferences.Type.Value - 1);
+        TransformGizmo.SetTransformType(preferences.Type.Value);
     }
 
     /// <summary>

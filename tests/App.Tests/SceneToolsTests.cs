@@ -105,4 +105,39 @@ public class SceneToolsTests : IDisposable
         HeadlessPlayer.Frame();
         Assert.Equal(new ISelectable[] { tower }, selection.ToArray());
     }
+
+    [Fact]
+    public void AnArrowKeyBumpsTheSelectedModelByThePreferenceAndSendsItsTransformOnlyInMoveMode()
+    {
+        var (tenantId, projectGuid, tower) = OpenWithTower("k14a Bump", "k14a Berth");
+        Pointer(Camera.main.WorldToScreenPoint(AimAt(tower)));
+        var gizmo = Injector.Resolve<RuntimeGizmos.ITransformGizmo>();
+        Assert.True(HeadlessPlayer.RunUntil(() => gizmo.HasSelection, 100, 10));
+        Injector.Resolve<IPreferences>().Bump.Value = 2;
+        var start = tower.transform.position;
+
+        Input.TapKey(KeyCode.RightArrow);
+        HeadlessPlayer.Frames(2);
+        Assert.Equal(start + new Vector3(2, 0, 0), tower.transform.position);
+        // Two metres east, as the model's geographic position.
+        Newtonsoft.Json.Linq.JToken sent = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (sent = ProgramRun.Events(Email, tenantId, projectGuid).LastOrDefault(e => (string)e["Key"] == $"{projectGuid}/object/{tower.Data.GUID}/transform")) != null, 1000, 10));
+        Assert.Equal(2 / 111319.49, (double)Newtonsoft.Json.Linq.JObject.Parse((string)sent["DataJson"])["Transform"]["Position"]["Longitude"], 1e-7);
+
+        // In rotate mode the arrow keys are left to others.
+        Injector.Resolve<ITransformGizmoMode>().Type.Value = RuntimeGizmos.TransformType.Rotate;
+        Input.TapKey(KeyCode.UpArrow);
+        HeadlessPlayer.Frames(2);
+        Assert.Equal(start + new Vector3(2, 0, 0), tower.transform.position);
+        Injector.Resolve<ITransformGizmoMode>().Type.Value = RuntimeGizmos.TransformType.Move;
+        Injector.Resolve<IPreferences>().Bump.Value = 0.5f;
+
+        // Ctrl+1 turns snapping off and on.
+        var snap = Injector.Resolve<ISnapSettings>().Enabled;
+        var was = snap.Value;
+        PressWith(KeyCode.LeftControl, KeyCode.Alpha1);
+        Assert.Equal(!was, snap.Value);
+        PressWith(KeyCode.LeftControl, KeyCode.Alpha1);
+        Assert.Equal(was, snap.Value);
+    }
 }
