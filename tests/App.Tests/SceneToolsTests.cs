@@ -140,4 +140,26 @@ public class SceneToolsTests : IDisposable
         PressWith(KeyCode.LeftControl, KeyCode.Alpha1);
         Assert.Equal(was, snap.Value);
     }
+
+    [Fact]
+    public void AScreenshotOfTheSceneIsWrittenAsAPngNamedAfterTheProjectIntoTheScreenshotFolder()
+    {
+        OpenWithTower("k14a Shot", "k14a Mole");
+        var folder = System.IO.Directory.CreateTempSubdirectory("k14a").FullName;
+        var saved = LorsaniaFoldersBuilder.ScreenshotFolder.Value;
+        LorsaniaFoldersBuilder.ScreenshotFolder.Value = folder;
+        try
+        {
+            Injector.Resolve<ICameraScreenshotController>().CaptureScreenshot();
+            string[] files = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (files = System.IO.Directory.GetFiles(folder)).Length == 1, 100, 10));
+            Assert.StartsWith("k14a Mole_", System.IO.Path.GetFileName(files[0]));
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(files[0]).Take(4));
+        }
+        finally
+        {
+            LorsaniaFoldersBuilder.ScreenshotFolder.Value = saved;
+            System.IO.Directory.Delete(folder, true);
+        }
+    }
 }
