@@ -162,4 +162,18 @@ public class SceneToolsTests : IDisposable
             System.IO.Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public void OrbitModeShowsTheSceneOrthographicAndNormalModeInPerspective()
+    {
+        OpenWithTower("k14a Camera", "k14a Jetty");
+        var mode = Injector.Resolve<ICameraMode>();
+        mode.ControlMode.Value = CameraControlMode.Orbit;
+        mode.IsOrthographic.Value = true;
+        Assert.True(Camera.main.orthographic);
+        Assert.True(Camera.main.GetComponent<OrbitCamera>().enabled);
+        mode.ControlMode.Value = CameraControlMode.Normal;
+        Assert.False(Camera.main.orthographic);
+        Assert.False(Camera.main.GetComponent<OrbitCamera>().enabled);
+    }
 }
