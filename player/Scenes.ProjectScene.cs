@@ -18,16 +18,12 @@ namespace Player
             var interactive = View<InteractiveCar>(context.gameObject, "Interactive");
             interactive.gameObject.AddComponent<InteractiveCharacter>();
             context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
-            // The map and its camera: the main camera is the map's ArcGIS camera.
+            // The map and its camera: the main camera is the map's ArcGIS camera (the GIS layer controller adds its ArcGIS components).
             var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");
             map.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
             var camera = View<Camera>(map.gameObject, "Main Camera");
             camera.tag = "MainCamera";
             camera.gameObject.AddComponent<Esri.HPFramework.HPTransform>();
-            camera.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISCameraComponent>();
-            camera.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISLocationComponent>();
-            camera.gameObject.AddComponent<VBArcGISCameraComponent>();
-            camera.gameObject.AddComponent<VBArcGISCameraControllerComponent>();
             Set(camera.gameObject.AddComponent<MainCamera>(), "<Camera>k__BackingField", camera);
             camera.gameObject.AddComponent<OrbitCamera>();
             camera.gameObject.AddComponent<FocusCamera>();

@@ -27,6 +27,9 @@ namespace Player
             var assets = Asset<AssetReferencesPC>();
             // The annotation item prefab is the PC edition's annotation object.
             Set(assets, "<AnnotationItemPrefab>k__BackingField", PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>());
+            // The measurement bar prefab is a mesh with its renderer.
+            assets.MeasurementPrefab.AddComponent<MeshFilter>();
+            assets.MeasurementPrefab.AddComponent<MeshRenderer>();
             Set(installer, "_assetReferences", assets);
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());

@@ -176,4 +176,28 @@ public class SceneToolsTests : IDisposable
         Assert.False(Camera.main.orthographic);
         Assert.False(Camera.main.GetComponent<OrbitCamera>().enabled);
     }
+
+    [Fact]
+    public void AnotherUsersDistanceMeasurementShowsItsLengthsAndIsRemovedWithTheDeleteKey()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k14a Measure");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k14a Groyne");
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new MeasurementCreateDistanceData("Span", new VBColor32(255, 0, 0, 255),
+            new System.Collections.Generic.HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new System.Collections.Generic.List<Vector3> { Vector3.zero, new Vector3(3, 4, 0) })).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "k14a Groyne");
+        var measurements = ((VALVIDEX.MeasurementController)Injector.Resolve<IMeasurementController>()).GuidToMeasurement;
+        Assert.True(HeadlessPlayer.RunUntil(() => measurements.ContainsKey(guid), 1000, 10));
+        Assert.Equal(new[] { "~5mD", "~3mX", "~4mY", "~0mZ" }, measurements[guid].UIItems.Select(i => string.Join("", ((Component)i).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text))));
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, measurements[guid].Data);
+        Input.TapKey(KeyCode.Delete);
+        HeadlessPlayer.Frames(2);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.AcceptButton != null)) != null, 1000, 10));
+        Assert.Equal("Delete Span?", dialog.Title);
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => !measurements.ContainsKey(guid), 1000, 10));
+        Assert.Contains($"{projectGuid}/measurement/{guid}/remove", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]));
+    }
 }
