@@ -19,6 +19,7 @@ namespace Player
             interactive.gameObject.AddComponent<InteractiveCharacter>();
             context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
             // The map and its camera: the GIS controller makes the main camera the map's ArcGIS camera (it adds its ArcGIS components).
+            // The map and its camera: the main camera is the map's ArcGIS camera (the GIS layer controller adds its ArcGIS components).
             var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");
             map.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
             var camera = View<Camera>(map.gameObject, "Main Camera");
@@ -70,6 +71,9 @@ namespace Player
             // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(usersMenu.gameObject);
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
+            // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager, and the marquee box (on the canvas, whose rect it measures).
+            View<PointerManagerView>(canvas, "PointerManagerView");
+            SetProperty(canvas.AddComponent<MarqueeSelectorView>(), "MarqueeImages", new[] { View<UnityEngine.UI.Image>(canvas, "MarqueeImage") });
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
