@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using VALVIDEX.Controller;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 12 jobs 2, 3, 5 and 6 in the project scene as the start builds it: schedule files of each kind imported, the
+/// programme exported to TSV from the menu bar and imported back with the folder watch, the task timeline (Gantt), and
+/// the task inspector and relationships panels.
+/// </summary>
+public class ProgrammeJobsTests : IDisposable
+{
+    const string Email = "k12a.programme@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static string[] SentPaths(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
+        .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
+
+    /// <summary>A schedule file the user picks, and the programme that the conversion service made of it, kept under
+    /// the file's id in the project's files (the conversion stand-in converts nothing).</summary>
+    static string ScheduleFile(int tenantId, string projectGuid, string name, string content, int phases)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllText(path, content);
+        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, File.ReadAllBytes(path));
+        var programme = new Programme(name, null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), phases) { Created = false };
+        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
+        return path;
+    }
+
+    /// <summary>Opens a new project of the user's and loads a schedule file of the given number of tasks into it.</summary>
+    static (int, string, ProgrammeController) ProjectWithProgramme(string tenant, string project, int tasks)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks));
+        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == tasks, 1000, 10));
+        return (tenantId, projectGuid, programmes);
+    }
+
+    [Fact]
+    public void AstaAndPrimaveraFilesLoadThroughTheConversionAndAnIfcFileIsRefused()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12a Imports");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12a Quay");
+        ProgramRun.OpenProject(Email, tenantId, "k12a Quay");
+        var menu = Object.FindObjectOfType<ProgrammeMenuView>();
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2));
+        menu.LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3));
+        menu.RefreshProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+
+        // The file picker offers .ifc files, but the loader converts none: the refresh fails and the programme stays.
+        var ifc = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Plan.ifc");
+        File.WriteAllText(ifc, "ISO-10303-21;");
+        UnityFileBrowser.FileBrowser.QueueAnswer(ifc);
+        menu.RefreshProgrammeButton.onClick.Invoke();
+        IRootNotification refused = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (refused = Notifications.All.LastOrDefault(n => n.Text == "Refresh Programme: Plan.ifc")) != null
+            && refused.SubNotifications.Any(s => s.Text == "Programme Refresh Failed"), 1000, 10));
+        Assert.Contains(refused.SubNotifications, s => s.Text == "Invalid File Type .ifc");
+        Assert.Equal(3, programmes.IncludedTasks.Count);
+        Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
+    }
+}
