@@ -92,6 +92,31 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The task inspector and task relationships panels, each installed on its own object as its window prefab is.
+            var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
+            taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
+            var inspectorView = taskInspector.gameObject.AddComponent<InspectorView>();
+            // The inspector is a tab of the docking layout: its tab content sits in a panel of the layout.
+            var docking = View<WinDocky.LayoutManager>(canvas, "Docking");
+            SetProperty(docking, "ObjectFactory", View<WinDocky.ObjectFactory>(docking.gameObject, "ObjectFactory"));
+            SetProperty(docking.ObjectFactory, "TabPrefab", PrefabAsset.Create("Tab", typeof(RectTransform)).AddComponent<WinDocky.Tab>());
+            SetProperty(inspectorView, "TabContent", View<WinDocky.TabContent>(View<WinDocky.Panel>(docking.gameObject, "Panel").gameObject, "TaskInspectorTab"));
+            // The panel template sits under a hidden parent; the task panel is the inspector's one object inspector.
+            SetProperty(inspectorView, "PanelTemplate", View<InspectorViewPanel>(View<RectTransform>(taskInspector.gameObject, "Templates").gameObject, "PanelTemplate"));
+            var taskPanel = View<TaskInspectorPanel>(taskInspector.gameObject, "TaskPanel");
+            Set(taskPanel, "_name", "Task");
+            SetProperty(taskPanel, "Transform", taskPanel.transform);
+            SetProperty(inspectorView, "ObjectInspectors", new ObjectInspectorPanel[] { taskPanel });
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(taskInspector.gameObject);
+            var relationships = View<InstallOnAwake>(canvas, "TaskRelationships");
+            relationships.Installers = new MonoInstaller[] { relationships.gameObject.AddComponent<TaskRelationshipsViewInstaller>() };
+            // Its rows are copies of the template item, a label per value.
+            var relationshipsView = relationships.gameObject.AddComponent<DynamicInfoView>();
+            var relationshipRow = View<TBNodeItemMultiValue>(relationships.gameObject, "TemplateItem");
+            PlaceholderFill.LeaveUnset(typeof(TBNodeItem), "Parent");
+            SetProperty(relationshipRow, "LabelTemplate", View<TBInputLabel>(relationshipRow.gameObject, "Value").gameObject);
+            SetProperty(relationshipsView, "TemplateItem", relationshipRow);
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(relationships.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

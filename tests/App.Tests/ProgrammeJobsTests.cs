@@ -73,4 +73,32 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(3, programmes.IncludedTasks.Count);
         Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
     }
+
+    /// <summary>The relationships panel's rows, as the values the user reads on each.</summary>
+    static string[][] RelationshipRows(DynamicInfoView panel) => panel.Items.Select(row => row.GetComponentsInChildren<TBInputLabel>()
+        .Select(l => l.text).Where(t => !string.IsNullOrEmpty(t)).ToArray()).OrderBy(r => r.Last()).ToArray();
+
+    [Fact]
+    public void TheTaskInspectorShowsTheActiveTaskAndTheRelationshipsPanelListsItsNeighboursAndMakesAClickedOneActive()
+    {
+        var (_, _, programmes) = ProjectWithProgramme("k12a Inspector", "k12a Berth", 3);
+        var inspector = Object.FindObjectOfType<InspectorView>();
+        var relationships = Object.FindObjectOfType<DynamicInfoView>();
+        var active = Injector.Resolve<IActiveTask>();
+        // The user picks the second phase (as a click on its row in the programme tree does).
+        var (first, second, third) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
+        active.Value = second;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.Header.NameDisplayField.text == second.Name && inspector.HasPanel("Task"), 1000, 10));
+        Assert.Same(second, Object.FindObjectOfType<TaskInspectorPanel>().Target);
+        string Date(DateTime? date) => date?.ToString(TaskRelationshipsViewController.DateTimeFormat);
+        Assert.True(HeadlessPlayer.RunUntil(() => relationships.Items.Count == 2, 1000, 10));
+        Assert.Equal(new[] { new[] { first.Name, Date(first.StartDateTime), Date(first.FinishDateTime), "Precessor" }, new[] { third.Name, Date(third.StartDateTime), Date(third.FinishDateTime), "Successor" } },
+            RelationshipRows(relationships));
+
+        // A click on the successor's row makes it the active task, which the inspector and the panel then show.
+        relationships.Items.Single(r => r.GetComponentsInChildren<TBInputLabel>().Any(l => l.text == "Successor")).Toggle.isOn = true;
+        Assert.Same(third, active.Value);
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.Header.NameDisplayField.text == third.Name, 1000, 10));
+        Assert.Equal(new[] { new[] { second.Name, Date(second.StartDateTime), Date(second.FinishDateTime), "Precessor" } }, RelationshipRows(relationships));
+    }
 }
