@@ -117,6 +117,21 @@ namespace Player
             SetProperty(relationshipRow, "LabelTemplate", View<TBInputLabel>(relationshipRow.gameObject, "Value").gameObject);
             SetProperty(relationshipsView, "TemplateItem", relationshipRow);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(relationships.gameObject);
+            // The task timeline (Gantt) window, installed on its own object as its prefab is: the timeline's and the task
+            // timeline's installers, its scrollbar, filter settings and popup, the label and bar lists, the creation track and
+            // the mode toggles.
+            var gantt = View<InstallOnAwake>(canvas, "TaskTimeline");
+            gantt.Installers = new MonoInstaller[] { gantt.gameObject.AddComponent<TimelineInstaller>(), gantt.gameObject.AddComponent<TaskTimelineInstaller>() };
+            View<HorizontalMinMaxScrollbar>(gantt.gameObject, "Scrollbar");
+            View<TaskFilterSettingsView>(gantt.gameObject, "FilterSettings");
+            View<VALVIDEX.Programme.UI.TimelinePopup>(gantt.gameObject, "Popup");
+            var ganttLabels = View<TaskTimelineLabelsView>(gantt.gameObject, "Labels");
+            SetProperty(ganttLabels, "RecyclingList", List<TaskTimelineLabelView>(ganttLabels.transform, "List"));
+            var ganttBars = View<TaskTimelineBarsView>(gantt.gameObject, "Bars");
+            SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
+            View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
+            View<TaskTimelineModeView>(gantt.gameObject, "Mode");
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -25,6 +25,8 @@ namespace Player
             var context = go.AddComponent<ProjectContext>();
             var installer = go.AddComponent<GlobalInstallerPC>();
             var assets = Asset<AssetReferencesPC>();
+            // The themes' colour sheets hold every colour key, as their asset files do (OnValidate adds the missing ones).
+            foreach (var sheet in new[] { assets.LightTheme.Colours, assets.DarkTheme.Colours }) typeof(TBColourSheet).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sheet, null);
             // The annotation item prefab is the PC edition's annotation object.
             Set(assets, "<AnnotationItemPrefab>k__BackingField", PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>());
             Set(installer, "_assetReferences", assets);

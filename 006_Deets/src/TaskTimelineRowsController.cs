@@ -27,7 +27,36 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
     /// Keyed by row index, which is also stored in each bar's RowIndex, so the two must be kept in
     /// step whenever rows are rebuilt.
     /// </summary>
-    private readonly SortedDictionary<int, TaskTimelineRow> AllTimelineRows;
+    private readonly SortedDictionary<int, TaskTimelineRow> AllTimelineRows = new();
+
+    /// <summary>
+    /// Subscribes what Dispose removes, then lays the rows out for the current mode.
+    /// </summary>
+    public TaskTimelineRowsController(ITaskTimeline taskTimeline, ITaskTimelineItems taskTimelineItems, ITaskTimelineRows taskTimelineRows, ITaskFilter taskFilter,
+        ICurrentTasks currentTasks, IActiveTask activeTask, IModifierKeys modifierKeys, ITaskTimelineBarsView taskTimelineBarView, IHorizontalMinMaxScrollbar horizontalMinMaxScrollbar)
+    {
+        TaskTimeline = taskTimeline;
+        TaskTimelineItems = taskTimelineItems;
+        TaskTimelineRows = taskTimelineRows;
+        TaskFilter = taskFilter;
+        CurrentTasks = currentTasks;
+        ActiveTask = activeTask;
+        ModifierKeys = modifierKeys;
+        TaskTimelineBarView = taskTimelineBarView;
+        HorizontalMinMaxScrollbar = horizontalMinMaxScrollbar;
+
+        CurrentTasks.OnItemAdded += OnCurrentTaskAdded;
+        CurrentTasks.OnItemRemoved += OnCurrentTaskRemoved;
+        TaskTimeline.Mode.OnValueChanged += OnModeChanged;
+        TaskFilter.FilteredCakeTasks.OnCollectionModified += OnFilteredTasksChanged;
+        TaskFilter.FilteredGanttTasks.OnCollectionModified += OnFilteredProgrammeTasksChanged;
+        TaskTimelineItems.OnCollectionModified += RefreshRows;
+        TaskTimelineItems.OnExpanded += OnItemExpanded;
+        ActiveTask.OnValueChangedFromTo += OnActiveTaskChanged;
+
+        KeyInputManager.Instance.AddHandler(this);
+        OnModeChanged();
+    }
 
     public void Dispose()
     {

@@ -101,4 +101,39 @@ public class ProgrammeJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.Header.NameDisplayField.text == third.Name, 1000, 10));
         Assert.Equal(new[] { new[] { second.Name, Date(second.StartDateTime), Date(second.FinishDateTime), "Precessor" } }, RelationshipRows(relationships));
     }
+
+    static TaskTimelineLabelView[] GanttLabels() => Object.FindObjectsOfType<TaskTimelineLabelView>()
+        .Where(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0).OrderBy(r => r.CurrentRow).ToArray();
+
+    static UnityEngine.EventSystems.PointerEventData Pointer(Rect track, float fraction) =>
+        new(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(track.x + track.width * fraction, track.y + track.height / 2) };
+
+    [Fact]
+    public void TheGanttShowsTheTasksZoomsItsSpanWithTheScrollbarAndCreatesATaskDraggedAcrossItsTrack()
+    {
+        var (tenantId, projectGuid, programmes) = ProjectWithProgramme("k12a Gantt", "k12a Slipway", 3);
+        var labels = Object.FindObjectOfType<TaskTimelineLabelsView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => GanttLabels().FirstOrDefault()?.Label.text == "Phase 1", 1000, 10),
+            string.Join(",", labels.TaskTimelineRows.AllRows.Select(r => r.Label?.LabelName)));
+
+        // The user drags the scrollbar's handles to the middle half of the project's span: the Gantt shows that half.
+        var track = Object.FindObjectOfType<TaskCreationTrack>(true);
+        var project = Injector.Resolve<IProjectTimeline>().ProjectDateRange.Value;
+        Object.FindObjectOfType<HorizontalMinMaxScrollbar>().SetTargetBounds(new Range<double>(0.25, 0.75), false);
+        Assert.Equal(project.Lerp(0.25), track.TimeSpanView.StartDateTime);
+        Assert.Equal(project.Lerp(0.75), track.TimeSpanView.FinishDateTime);
+
+        // In edit mode the user drags across the creation track from a quarter to a half of its width: a task of those dates.
+        Object.FindObjectOfType<TaskTimelineModeView>().EditTasksToggle.isOn = true;
+        Assert.True(track.gameObject.activeInHierarchy);
+        var rect = ((RectTransform)track.transform).GetWorldRect();
+        track.OnPointerDown(Pointer(rect, 0.25f));
+        track.OnDrag(Pointer(rect, 0.5f));
+        track.OnPointerUp(Pointer(rect, 0.5f));
+        ProgrammeTask created = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (created = programmes.IncludedTasks.FirstOrDefault(t => t.Name == "New Task")) != null, 1000, 10));
+        Assert.True(created.StartDateTime >= track.TimeSpanView.StartDateTime && created.FinishDateTime <= track.TimeSpanView.FinishDateTime.AddDays(1));
+        // The programme's creation, then the task's.
+        Assert.Equal(new[] { "new", "new" }, SentPaths(tenantId, projectGuid));
+    }
 }
