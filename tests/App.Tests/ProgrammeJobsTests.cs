@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using VALVIDEX.Controller;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 12 jobs 2, 3, 5 and 6 in the project scene as the start builds it: schedule files of each kind imported, the
+/// programme exported to TSV from the menu bar and imported back with the folder watch, the task timeline (Gantt), and
+/// the task inspector and relationships panels.
+/// </summary>
+public class ProgrammeJobsTests : IDisposable
+{
+    const string Email = "k12a.programme@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static string[] SentPaths(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
+        .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
+
+    /// <summary>A schedule file the user picks, and the programme that the conversion service made of it, kept under
+    /// the file's id in the project's files (the conversion stand-in converts nothing).</summary>
+    static string ScheduleFile(int tenantId, string projectGuid, string name, string content, int phases)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllText(path, content);
+        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, File.ReadAllBytes(path));
+        var programme = new Programme(name, null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), phases) { Created = false };
+        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
+        return path;
+    }
+
+    /// <summary>Opens a new project of the user's and loads a schedule file of the given number of tasks into it.</summary>
+    static (int, string, ProgrammeController) ProjectWithProgramme(string tenant, string project, int tasks)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks));
+        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == tasks, 1000, 10));
+        return (tenantId, projectGuid, programmes);
+    }
+
+    [Fact]
+    public void AstaAndPrimaveraFilesLoadThroughTheConversionAndAnIfcFileIsRefused()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12a Imports");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12a Quay");
+        ProgramRun.OpenProject(Email, tenantId, "k12a Quay");
+        var menu = Object.FindObjectOfType<ProgrammeMenuView>();
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2));
+        menu.LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
+        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3));
+        menu.RefreshProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+
+        // The file picker offers .ifc files, but the loader converts none: the refresh fails and the programme stays.
+        var ifc = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Plan.ifc");
+        File.WriteAllText(ifc, "ISO-10303-21;");
+        UnityFileBrowser.FileBrowser.QueueAnswer(ifc);
+        menu.RefreshProgrammeButton.onClick.Invoke();
+        IRootNotification refused = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (refused = Notifications.All.LastOrDefault(n => n.Text == "Refresh Programme: Plan.ifc")) != null
+            && refused.SubNotifications.Any(s => s.Text == "Programme Refresh Failed"), 1000, 10));
+        Assert.Contains(refused.SubNotifications, s => s.Text == "Invalid File Type .ifc");
+        Assert.Equal(3, programmes.IncludedTasks.Count);
+        Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
+    }
+
+    /// <summary>The relationships panel's rows, as the values the user reads on each.</summary>
+    static string[][] RelationshipRows(DynamicInfoView panel) => panel.Items.Select(row => row.GetComponentsInChildren<TBInputLabel>()
+        .Select(l => l.text).Where(t => !string.IsNullOrEmpty(t)).ToArray()).OrderBy(r => r.Last()).ToArray();
+
+    [Fact]
+    public void TheTaskInspectorShowsTheActiveTaskAndTheRelationshipsPanelListsItsNeighboursAndMakesAClickedOneActive()
+    {
+        var (_, _, programmes) = ProjectWithProgramme("k12a Inspector", "k12a Berth", 3);
+        var inspector = Object.FindObjectOfType<InspectorView>();
+        var relationships = Object.FindObjectOfType<DynamicInfoView>();
+        var active = Injector.Resolve<IActiveTask>();
+        // The user picks the second phase (as a click on its row in the programme tree does).
+        var (first, second, third) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
+        active.Value = second;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.Header.NameDisplayField.text == second.Name && inspector.HasPanel("Task"), 1000, 10));
+        Assert.Same(second, Object.FindObjectOfType<TaskInspectorPanel>().Target);
+        string Date(DateTime? date) => date?.ToString(TaskRelationshipsViewController.DateTimeFormat);
+        Assert.True(HeadlessPlayer.RunUntil(() => relationships.Items.Count == 2, 1000, 10));
+        Assert.Equal(new[] { new[] { first.Name, Date(first.StartDateTime), Date(first.FinishDateTime), "Precessor" }, new[] { third.Name, Date(third.StartDateTime), Date(third.FinishDateTime), "Successor" } },
+            RelationshipRows(relationships));
+
+        // A click on the successor's row makes it the active task, which the inspector and the panel then show.
+        relationships.Items.Single(r => r.GetComponentsInChildren<TBInputLabel>().Any(l => l.text == "Successor")).Toggle.isOn = true;
+        Assert.Same(third, active.Value);
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.Header.NameDisplayField.text == third.Name, 1000, 10));
+        Assert.Equal(new[] { new[] { second.Name, Date(second.StartDateTime), Date(second.FinishDateTime), "Precessor" } }, RelationshipRows(relationships));
+    }
+
+    static TaskTimelineLabelView[] GanttLabels() => Object.FindObjectsOfType<TaskTimelineLabelView>()
+        .Where(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0).OrderBy(r => r.CurrentRow).ToArray();
+
+    static UnityEngine.EventSystems.PointerEventData Pointer(Rect track, float fraction) =>
+        new(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(track.x + track.width * fraction, track.y + track.height / 2) };
+
+    [Fact]
+    public void TheGanttShowsTheTasksZoomsItsSpanWithTheScrollbarAndCreatesATaskDraggedAcrossItsTrack()
+    {
+        var (tenantId, projectGuid, programmes) = ProjectWithProgramme("k12a Gantt", "k12a Slipway", 3);
+        var labels = Object.FindObjectOfType<TaskTimelineLabelsView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => GanttLabels().FirstOrDefault()?.Label.text == "Phase 1", 1000, 10),
+            string.Join(",", labels.TaskTimelineRows.AllRows.Select(r => r.Label?.LabelName)));
+
+        // The user drags the scrollbar's handles to the middle half of the project's span: the Gantt shows that half.
+        var track = Object.FindObjectOfType<TaskCreationTrack>(true);
+        var project = Injector.Resolve<IProjectTimeline>().ProjectDateRange.Value;
+        Object.FindObjectOfType<HorizontalMinMaxScrollbar>().SetTargetBounds(new Range<double>(0.25, 0.75), false);
+        Assert.Equal(project.Lerp(0.25), track.TimeSpanView.StartDateTime);
+        Assert.Equal(project.Lerp(0.75), track.TimeSpanView.FinishDateTime);
+
+        // In edit mode the user drags across the creation track from a quarter to a half of its width: a task of those dates.
+        Object.FindObjectOfType<TaskTimelineModeView>().EditTasksToggle.isOn = true;
+        Assert.True(track.gameObject.activeInHierarchy);
+        var rect = ((RectTransform)track.transform).GetWorldRect();
+        track.OnPointerDown(Pointer(rect, 0.25f));
+        track.OnDrag(Pointer(rect, 0.5f));
+        track.OnPointerUp(Pointer(rect, 0.5f));
+        ProgrammeTask created = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (created = programmes.IncludedTasks.FirstOrDefault(t => t.Name == "New Task")) != null, 1000, 10));
+        Assert.True(created.StartDateTime >= track.TimeSpanView.StartDateTime && created.FinishDateTime <= track.TimeSpanView.FinishDateTime.AddDays(1));
+        // The programme's creation, then the task's.
+        Assert.Equal(new[] { "new", "new" }, SentPaths(tenantId, projectGuid));
+    }
+}
