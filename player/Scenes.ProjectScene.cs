@@ -92,6 +92,28 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            // The selection inspector, installed on its own object as the window prefab is (the data providers and the
+            // inspector's controller), with the resource views its installer binds from its hierarchy.
+            var inspectorWindow = View<InstallOnAwake>(canvas, "SelectionInspector");
+            inspectorWindow.Installers = new MonoInstaller[] { inspectorWindow.gameObject.AddComponent<SelectionInspectorInstaller>() };
+            var inspector = inspectorWindow.gameObject.AddComponent<InspectorView>();
+            // Its tab is the docking layout's, which this scene does not hold; the view itself does not use it.
+            PlaceholderFill.LeaveUnset(typeof(InspectorView), "TabContent");
+            // Its panels' fields are copies of the field templates of its list.
+            var inspectorFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
+            SetProperty(inspectorFields, "LabelledFieldView", Prefab<Deets.LabelledFieldView>("Label"));
+            SetProperty(inspectorFields, "FieldViews", new System.Collections.Generic.List<Deets.FieldView> { Prefab<Deets.TextFieldView>("Text"), Prefab<Deets.InputFieldView>("Input"),
+                Prefab<Deets.VectorFieldView>("Vector"), Prefab<Deets.ButtonListFieldView>("ButtonList"), Prefab<Deets.BinaryToggleField>("BinaryToggle"), Prefab<Deets.ToggleFieldView>("Toggle"),
+                Prefab<Deets.DropdownFieldView>("Dropdown"), Prefab<Deets.ButtonFieldView>("Button") });
+            SetProperty(inspector, "FieldViewList", inspectorFields);
+            var inspectorItem = Prefab<Deets.ItemView>("InspectorItem");
+            SetProperty(inspectorItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
+            SetProperty(inspectorItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)inspectorItem.transform });
+            SetProperty(inspector, "ItemViewTemplate", inspectorItem);
+            View<TELSANIA.Resources.ResourceMountPointPickerView>(inspectorWindow.gameObject, "ResourceMountPointPicker");
+            View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced");
+            View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced");
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(inspectorWindow.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -39,6 +39,7 @@ namespace Zenject
         public BindStatement<TContract> FromComponentInHierarchy(bool includeInactive = true)
         {
             var type = Binding.ConcreteType;
+            Binding.FromHierarchy = true;
             Binding.Factory = c => c.FindComponentInHierarchy(type, includeInactive)
                 ?? throw new InvalidOperationException($"No component of type '{type}' in the hierarchy of the context");
             return this;

@@ -11,6 +11,8 @@ namespace Zenject
         /// <summary>Makes the object in the container that holds the binding; null means construct ConcreteType.</summary>
         public Func<DiContainer, object> Factory;
         public bool Single;
+        /// <summary>A scene component found in the hierarchy: handed out as it is, injected with the context's queue (as Zenject does).</summary>
+        public bool FromHierarchy;
         public bool NonLazy;
         public bool HasInstance;
         public object Instance;

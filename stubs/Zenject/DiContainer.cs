@@ -147,7 +147,7 @@ namespace Zenject
         object Produce(Binding binding)
         {
             if (binding.HasInstance) {
-                return InjectIfQueued(binding.Instance);
+                return binding.FromHierarchy ? binding.Instance : InjectIfQueued(binding.Instance);
             }
             if (!_building.Add(binding)) {
                 throw new InvalidOperationException($"Circular dependency while building '{binding.ConcreteType}'");
@@ -157,7 +157,7 @@ namespace Zenject
                 void Keep(object instance) { if (binding.Single) { binding.Instance = instance; binding.HasInstance = true; } }
                 var instance = binding.Factory != null ? binding.Factory(this) : Instantiate(binding.ConcreteType, Keep);
                 Keep(instance);
-                return InjectIfQueued(instance);
+                return binding.FromHierarchy ? instance : InjectIfQueued(instance);
             } finally {
                 _building.Remove(binding);
             }

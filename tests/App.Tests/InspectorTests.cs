@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Quanovia.Runtime.Common;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 job 2 in the project scene as the start builds it: the selection inspector shows the selected model's
+/// transform panel, and editing a position field moves the model and sends its transform event.
+/// </summary>
+public class InspectorTests : IDisposable
+{
+    const string Email = "k14b.inspector@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Another user's program stored the model's file and placed it in the project; the placed object's guid.</summary>
+    static string PlaceModel(int tenantId, string projectGuid, string file)
+    {
+        ProgramRun.PutFile(tenantId, projectGuid, "models/" + file, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
+            { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        return guid;
+    }
+
+    [Fact]
+    public void ASelectedModelsTransformPanelMovesItWhenAPositionFieldIsEditedAndSendsItsTransform()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k14b Inspector");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k14b Berth");
+        var modelGuid = PlaceModel(tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "k14b Berth");
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
+        var inspector = Object.FindObjectOfType<InspectorView>();
+        // The panel opens in lat/long; the user switches it to the grid.
+        Deets.BinaryToggleField space = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (space = inspector.GetComponentInChildren<Deets.BinaryToggleField>()) != null, 1000, 10));
+        space.Toggle.isOn = true;
+        Deets.VectorFieldView position = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (position = inspector.GetComponentsInChildren<Deets.VectorFieldView>()
+            .FirstOrDefault(v => v.Value?.Values.FirstOrDefault()?.Name == "X")) != null, 1000, 10));
+        var x = position.GetComponentsInChildren<Deets.InputFieldView>().First(f => f.Label.Text == "X");
+        x.InputField.text = "12";
+        x.InputField.onEndEdit.Invoke("12");
+
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{modelGuid}/transform"), 1000, 10));
+        Assert.Equal(12, tower.transform.position.x, 3);
+    }
+}
