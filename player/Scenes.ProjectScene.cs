@@ -60,16 +60,7 @@ namespace Player
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
             // The project users window: its menu, installed on its own object as the window prefab is, and the add-user field.
-            var usersMenu = View<InstallOnAwake>(canvas, "ProjectUsersMenu");
-            usersMenu.Installers = new MonoInstaller[] { usersMenu.gameObject.AddComponent<ProjectUsersMenuInstaller>() };
-            var usersList = usersMenu.gameObject.AddComponent<SelectableMenuDeets>();
-            // Its list's rows are copies of the menu item, which the menu sizes as its template.
-            SetProperty(usersList, "RecyclingListView", List<RecyclingListViewItem>(usersMenu.transform, "ListView"));
-            usersList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-            SetProperty(usersList, "TemplateItem", usersList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-            View<Lorsania.Builder.AddProjectUserField>(usersMenu.gameObject, "AddProjectUserField");
-            // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(usersMenu.gameObject);
+            MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"));
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
             // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager, and the marquee box (on the canvas, whose rect it measures).
             View<PointerManagerView>(canvas, "PointerManagerView");
@@ -92,13 +83,14 @@ namespace Player
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
-            // The active task's budget, PDS fields and BIM links panels, each installed on its own object as its window prefab
-            // is; their rows are copies of a multi-value row whose values are input labels. The PDS filter popup.
+            // The active task's budget, PDS fields, BIM links and relationships panels, each installed on its own object as its
+            // window prefab is; their rows are copies of a multi-value row whose values are input labels. The PDS filter popup.
             // A row's parent row is set when it is added under one (the three link groups are rows without one).
             PlaceholderFill.LeaveUnset(typeof(TBNodeItem), "Parent");
             var taskInfoRow = Prefab<TBNodeItemMultiValue>("TaskInfoRow");
             SetProperty(taskInfoRow, "LabelTemplate", Prefab<TBInputLabel>("TaskInfoValue").gameObject);
-            foreach (var (panelName, panelInstaller) in new[] { ("BudgetView", typeof(BudgetViewInstaller)), ("PdsView", typeof(PdsViewInstaller)), ("BimLinksView", typeof(BimLinksViewInstaller)) })
+            foreach (var (panelName, panelInstaller) in new[] { ("BudgetView", typeof(BudgetViewInstaller)), ("PdsView", typeof(PdsViewInstaller)), ("BimLinksView", typeof(BimLinksViewInstaller)),
+                ("TaskRelationships", typeof(TaskRelationshipsViewInstaller)) })
             {
                 var panel = View<InstallOnAwake>(canvas, panelName);
                 panel.Installers = new MonoInstaller[] { (MonoInstaller)panel.gameObject.AddComponent(panelInstaller) };
@@ -108,67 +100,18 @@ namespace Player
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
-            // The library and project resources, automations and materials windows: each a selectable menu installed on its own object, as the users window.
-            foreach (var (window, installer) in new (InstallOnAwake, System.Type)[] { (View<InstallOnAwake>(canvas, "LibraryResourcesMenu"), typeof(LibraryResourcesMenuInstaller)),
-                (View<InstallOnAwake>(canvas, "ProjectResourcesMenu"), typeof(ProjectResourcesMenuInstaller)), (View<InstallOnAwake>(canvas, "AutomationsMenu"), typeof(AutomationsMenuInstaller)),
-                (View<InstallOnAwake>(canvas, "MaterialsMenu"), typeof(MaterialsMenuInstaller)) })
-            {
-                window.Installers = new MonoInstaller[] { (MonoInstaller)window.gameObject.AddComponent(installer) };
-                var windowList = window.gameObject.AddComponent<SelectableMenuDeets>();
-                SetProperty(windowList, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
-                windowList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-                SetProperty(windowList, "TemplateItem", windowList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
-                // Its filter dropdowns are copies of the template, which shows the filter's name as its placeholder.
-                foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
-            }
-            // The local import window: its menu, installed on its own object as the window prefab is, its rows as the users menu's.
-            var importMenu = View<InstallOnAwake>(canvas, "LocalImportMenu");
-            importMenu.Installers = new MonoInstaller[] { importMenu.gameObject.AddComponent<LocalImportMenuInstaller>() };
-            var importList = importMenu.gameObject.AddComponent<SelectableMenuDeets>();
-            SetProperty(importList, "RecyclingListView", List<RecyclingListViewItem>(importMenu.transform, "ListView"));
-            importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-            SetProperty(importList, "TemplateItem", importList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(importMenu.gameObject);
-            // The BIM 360 import window likewise, with its import icons and its bread crumb.
-            var bimMenu = View<InstallOnAwake>(canvas, "BimImportMenu");
-            var bimInstaller = bimMenu.gameObject.AddComponent<BimImportMenuInstaller>();
-            SetProperty(bimInstaller, "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
-            bimMenu.gameObject.AddComponent<ImportBreadCrumb>();
-            bimMenu.Installers = new MonoInstaller[] { bimInstaller };
-            var bimList = bimMenu.gameObject.AddComponent<SelectableMenuDeets>();
-            SetProperty(bimList, "RecyclingListView", List<RecyclingListViewItem>(bimMenu.transform, "ListView"));
-            bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-            SetProperty(bimList, "TemplateItem", bimList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(bimMenu.gameObject);
-            // The Brimeto import window likewise.
-            var brimetoMenu = View<InstallOnAwake>(canvas, "BrimetoImportMenu");
-            var brimetoInstaller = brimetoMenu.gameObject.AddComponent<BrimetoImportMenuInstaller>();
-            SetProperty(brimetoInstaller, "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
-            brimetoMenu.gameObject.AddComponent<ImportBreadCrumb>();
-            brimetoMenu.Installers = new MonoInstaller[] { brimetoInstaller };
-            var brimetoList = brimetoMenu.gameObject.AddComponent<SelectableMenuDeets>();
-            SetProperty(brimetoList, "RecyclingListView", List<RecyclingListViewItem>(brimetoMenu.transform, "ListView"));
-            brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-            SetProperty(brimetoList, "TemplateItem", brimetoList.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(brimetoMenu.gameObject);
-            // The view states and sequences windows: each a selectable menu installed on its own object, as the window prefab is.
-            void Window<TInstaller>(string name) where TInstaller : MonoInstaller
-            {
-                var window = View<InstallOnAwake>(canvas, name);
-                window.Installers = new MonoInstaller[] { window.gameObject.AddComponent<TInstaller>() };
-                var list = window.gameObject.AddComponent<SelectableMenuDeets>();
-                SetProperty(list, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
-                list.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-                SetProperty(list, "TemplateItem", list.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
-                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
-                // The filter dropdowns' template shows its filter's name in its placeholder text.
-                var template = list.DropdownFilters.DropdownTemplate;
-                template.placeholder = View<TMPro.TextMeshProUGUI>(template.gameObject, "Placeholder");
-            }
-            Window<ViewStatesMenuInstaller>("ViewStatesMenu");
-            Window<SequencesMenuInstaller>("SequencesMenu");
-            Window<ARMenuInstaller>("XRViewsMenu");
+            // The library and project resources, automations, materials, local import, view states, sequences and XR views
+            // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
+            foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),
+                ("AutomationsMenu", typeof(AutomationsMenuInstaller)), ("MaterialsMenu", typeof(MaterialsMenuInstaller)), ("LocalImportMenu", typeof(LocalImportMenuInstaller)),
+                ("ViewStatesMenu", typeof(ViewStatesMenuInstaller)), ("SequencesMenu", typeof(SequencesMenuInstaller)), ("XRViewsMenu", typeof(ARMenuInstaller)) })
+                MenuWindow(canvas, name, installer);
+            foreach (var (name, installer) in new[] { ("BimImportMenu", typeof(BimImportMenuInstaller)), ("BrimetoImportMenu", typeof(BrimetoImportMenuInstaller)) })
+                MenuWindow(canvas, name, installer, window =>
+                {
+                    SetProperty(window.GetComponent(installer), "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
+                    window.AddComponent<ImportBreadCrumb>();
+                });
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
             Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));
@@ -183,7 +126,7 @@ namespace Player
             var gisLayers = View<GisLayerView>(canvas, "GisLayers");
             AddInstaller(context, gisLayers.gameObject.AddComponent<GisLayerViewInstaller>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gisLayers.gameObject);
-            // The task inspector and task relationships panels, each installed on its own object as its window prefab is.
+            // The task inspector, installed on its own object as its window prefab is.
             var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
             taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
             var inspectorView = taskInspector.gameObject.AddComponent<InspectorView>();
@@ -199,15 +142,6 @@ namespace Player
             SetProperty(taskPanel, "Transform", taskPanel.transform);
             SetProperty(inspectorView, "ObjectInspectors", new ObjectInspectorPanel[] { taskPanel });
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(taskInspector.gameObject);
-            var relationships = View<InstallOnAwake>(canvas, "TaskRelationships");
-            relationships.Installers = new MonoInstaller[] { relationships.gameObject.AddComponent<TaskRelationshipsViewInstaller>() };
-            // Its rows are copies of the template item, a label per value.
-            var relationshipsView = relationships.gameObject.AddComponent<DynamicInfoView>();
-            var relationshipRow = View<TBNodeItemMultiValue>(relationships.gameObject, "TemplateItem");
-            PlaceholderFill.LeaveUnset(typeof(TBNodeItem), "Parent");
-            SetProperty(relationshipRow, "LabelTemplate", View<TBInputLabel>(relationshipRow.gameObject, "Value").gameObject);
-            SetProperty(relationshipsView, "TemplateItem", relationshipRow);
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(relationships.gameObject);
             // The task timeline (Gantt) window, installed on its own object as its prefab is: the timeline's and the task
             // timeline's installers, its scrollbar, filter settings and popup, the label and bar lists, the creation track and
             // the mode toggles.
@@ -249,6 +183,24 @@ namespace Player
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }
             return Wake(context, context.gameObject);
+        }
+
+        /// <summary>A selectable menu window installed on its own object, as the window prefab is, with its parts: its list's
+        /// rows are copies of the menu item, which the menu sizes as its template; its filter dropdowns are copies of their
+        /// template, which shows the filter's name as its placeholder.</summary>
+        static InstallOnAwake MenuWindow(GameObject canvas, string name, System.Type installer, System.Action<GameObject> parts = null)
+        {
+            var window = View<InstallOnAwake>(canvas, name);
+            window.Installers = new MonoInstaller[] { (MonoInstaller)window.gameObject.AddComponent(installer) };
+            parts?.Invoke(window.gameObject);
+            var list = window.gameObject.AddComponent<SelectableMenuDeets>();
+            SetProperty(list, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
+            list.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
+            SetProperty(list, "TemplateItem", list.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+            foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
+            return window;
         }
 
         /// <summary>A sub-installer on one of the scene's objects, run by the scene's context after those it has.</summary>

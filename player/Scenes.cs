@@ -33,8 +33,6 @@ namespace Player
             assets.MeasurementPrefab.AddComponent<MeshFilter>();
             assets.MeasurementPrefab.AddComponent<MeshRenderer>();
             Set(installer, "_assetReferences", assets);
-            // The theme sheets' files hold every colour key: the editor's OnValidate adds the missing ones when they are saved.
-            foreach (var theme in new[] { assets.LightTheme, assets.DarkTheme }) typeof(TBColourSheet).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(theme.Colours, null);
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
             View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");

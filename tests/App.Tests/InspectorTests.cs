@@ -37,7 +37,7 @@ public class InspectorTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
 
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
-        var inspector = Object.FindObjectOfType<InspectorView>();
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
         // The panel opens in lat/long; the user switches it to the grid.
         Deets.BinaryToggleField space = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (space = inspector.GetComponentInChildren<Deets.BinaryToggleField>()) != null, 1000, 10));

@@ -82,8 +82,8 @@ public class ProgrammeJobsTests : IDisposable
     public void TheTaskInspectorShowsTheActiveTaskAndTheRelationshipsPanelListsItsNeighboursAndMakesAClickedOneActive()
     {
         var (_, _, programmes) = ProjectWithProgramme("k12a Inspector", "k12a Berth", 3);
-        var inspector = Object.FindObjectOfType<InspectorView>();
-        var relationships = Object.FindObjectOfType<DynamicInfoView>();
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        var relationships = Object.FindObjectsOfType<DynamicInfoView>().Single(v => v.GetComponent<TaskRelationshipsViewInstaller>() != null);
         var active = Injector.Resolve<IActiveTask>();
         // The user picks the second phase (as a click on its row in the programme tree does).
         var (first, second, third) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
