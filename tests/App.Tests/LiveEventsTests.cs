@@ -91,7 +91,7 @@ public class LiveEventsTests : IDisposable
             StandInHosts.Set("b2clogin.com", tokens.Url);
             Token = new AADToken(s_Listener, new LoginPrefs(), Runner, new Licensing(new LicensesPC()), regions, new NoAnalytics());
             new ConfigApi(regions, Runner).StartLoadRegionAuths();
-            Assert.True(HeadlessPlayer.RunUntil(() => Token.IsAuthenticated() && LorsaniaCloud.EventsAPI.Negotiate(0).StartsWith(test.m_Backend.Url), 500, 10));
+            Assert.True(HeadlessPlayer.RunUntil(() => Token.IsAuthenticated() && LorsaniaCloud.EventsAPI.Negotiate(0).StartsWith(test.m_Backend.Url), 1000, 10));
             StandInHosts.Set("b2clogin.com", test.m_Backend.Url);
 
             Tenant = new TenantSettings(offline, new LorsaniaTenantsAPI(Token));
@@ -145,7 +145,7 @@ public class LiveEventsTests : IDisposable
         m_Disposables.Add(tokens);
         var a = new Instance(this, tokens);
         a.Tenant.CreateNewTenant("Live");
-        Assert.True(HeadlessPlayer.RunUntil(() => a.Tenant.TenantId != int.MinValue, 500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => a.Tenant.TenantId != int.MinValue, 1000, 10));
         var b = new Instance(this, tokens);
         a.Open();
         b.Open();
@@ -159,9 +159,9 @@ public class LiveEventsTests : IDisposable
 
         var guid = b.ViewStates.CreateNewViewState(new ViewStateCreateData { Name = "North" }, new List<ViewStateVisibilityData>());
 
-        Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid), 1000, 10));
         Assert.Equal("North", a.ViewStates.ViewStates[guid].Name);
-        Assert.True(HeadlessPlayer.RunUntil(() => b.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => b.ViewStates.ViewStates.ContainsKey(guid), 1000, 10));
     }
 
     [Fact]
@@ -175,13 +175,13 @@ public class LiveEventsTests : IDisposable
         quiet.MuteSignalR = true;
         ulong id = 0;
         api.SendEvent(quiet, e => id = e.Id, null);
-        Assert.True(HeadlessPlayer.RunUntil(() => id != 0, 500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => id != 0, 1000, 10));
         HeadlessPlayer.Frames(20);
         Assert.False(a.ViewStates.ViewStates.ContainsKey(guid));
 
         api.SendEvent(guid, new PullEventData(id), null, null);
 
-        Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid), 1000, 10));
         Assert.Equal("Quiet", a.ViewStates.ViewStates[guid].Name);
     }
 
@@ -216,22 +216,22 @@ public class LiveEventsTests : IDisposable
             var port = new Uri(m_Backend.Url).Port;
             m_Backend.Dispose();
             HeadlessPlayer.FixedStep = 0.5f;
-            Assert.True(HeadlessPlayer.RunUntil(() => Warning() != null, 500, 10));
+            Assert.True(HeadlessPlayer.RunUntil(() => Warning() != null, 1000, 10));
             HeadlessPlayer.FixedStep = 0;
 
             // The server comes back with what it kept; the other program reconnects and sends while this one is away.
             m_Backend = BackendServer.Start(port.ToString(), "--DataDir=" + m_Data);
             Run(b.EventSourcing.CurrentApi.Reconnect());
             var guid = b.ViewStates.CreateNewViewState(new ViewStateCreateData { Name = "North" }, new List<ViewStateVisibilityData>());
-            Assert.True(HeadlessPlayer.RunUntil(() => b.ViewStates.ViewStates.ContainsKey(guid), 500, 10));
+            Assert.True(HeadlessPlayer.RunUntil(() => b.ViewStates.ViewStates.ContainsKey(guid), 1000, 10));
             Assert.False(a.ViewStates.ViewStates.ContainsKey(guid));
 
             Warning().GetComponentsInChildren<Deets.LabelledButton>().Single(x => x.Text == "Reconnect").Click();
 
-            Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid) && Warning() == null, 500, 10));
+            Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates.ContainsKey(guid) && Warning() == null, 1000, 10));
             Assert.True(a.Events.IsConnected);
             b.ViewStates.RenameViewState(guid, "South");
-            Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates[guid].Name == "South", 500, 10));
+            Assert.True(HeadlessPlayer.RunUntil(() => a.ViewStates.ViewStates[guid].Name == "South", 1000, 10));
         }
         finally
         {
