@@ -136,4 +136,38 @@ public class ProgrammeJobsTests : IDisposable
         // The programme's creation, then the task's.
         Assert.Equal(new[] { "new", "new" }, SentPaths(tenantId, projectGuid));
     }
+
+    static Deets.IFieldView Field(UserInputView popup, string label) => popup?.Fields.FirstOrDefault(f => f.Label?.Text == label);
+
+    [Fact]
+    public void TheProgrammeExportedFromTheMenuBarIsImportedBackEditedAndTheFolderWatchPicksUpALaterEdit()
+    {
+        var (tenantId, projectGuid, programmes) = ProjectWithProgramme("k12c Exports", "k12c Wharf", 2);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        LorsaniaFoldersBuilder.ProgrammeExportFolder.Value = folder;
+        // The menu bar's export waits for the project's models to have loaded (the project has none).
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectController>().AllProjectObjectsLoaded.Value, 1000, 10));
+        Object.FindObjectOfType<ProgrammeMenuView>().ExportProgrammeButton.onClick.Invoke();
+        var exported = ProgramRun.Popup("Export Succeeded");
+        Assert.NotNull(exported);
+
+        // The user renames the first task in the exported file and imports it from the popup.
+        var path = Path.Combine(folder, "k12c Wharf", "tasks.tsv");
+        var rows = File.ReadAllLines(path).Select(line => line.Split('\t')).ToList();
+        int Column(string name) => Array.IndexOf(rows[0], name);
+        rows[1][Column("ActionName")] = "Update";
+        rows[1][Column("Name")] = "k12c Piling";
+        File.WriteAllLines(path, rows.Select(row => string.Join('\t', row)));
+        ProgramRun.Click(exported, "Import");
+        Assert.True(HeadlessPlayer.RunUntil(() => Field(ProgramRun.Popup("Programme Import"), "Updates") != null, 1000, 10));
+
+        // With the summary open, the user also deletes the second task in the file: the folder watch refreshes it.
+        rows[2][Column("ActionName")] = "Delete";
+        File.WriteAllLines(path, rows.Select(row => string.Join('\t', row)));
+        Assert.True(HeadlessPlayer.RunUntil(() => Field(ProgramRun.Popup("Programme Import"), "Deletions") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Programme Import"), "Import");
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        Assert.Equal("k12c Piling", programmes.IncludedTasks[0].Name);
+        Assert.Equal(new[] { "new", "edit", "remove" }, SentPaths(tenantId, projectGuid));
+    }
 }
