@@ -113,8 +113,11 @@ public class ProgrammeJobsTests : IDisposable
     {
         var (tenantId, projectGuid, programmes) = ProjectWithProgramme("k12a Gantt", "k12a Slipway", 3);
         var labels = Object.FindObjectOfType<TaskTimelineLabelsView>();
-        Assert.True(HeadlessPlayer.RunUntil(() => GanttLabels().FirstOrDefault()?.Label.text == "Phase 1", 1000, 10),
-            string.Join(",", labels.TaskTimelineRows.AllRows.Select(r => r.Label?.LabelName)));
+        // The timeline opens in Cake mode, one row packing the consecutive phases; the user turns the layout toggle to Gantt.
+        Assert.True(HeadlessPlayer.RunUntil(() => labels.TaskTimelineRows.AllRows.Count == 1, 1000, 10));
+        Object.FindObjectOfType<TaskTimelineModeView>().LayoutModeToggle.isOn = false;
+        Assert.True(HeadlessPlayer.RunUntil(() => labels.TaskTimelineRows.AllRows.Select(r => r.Label.LabelName).SequenceEqual(new[] { "Phase 1", "Phase 2", "Phase 3" })
+            && GanttLabels().FirstOrDefault()?.Label.text == "Phase 1", 1000, 10));
 
         // The user drags the scrollbar's handles to the middle half of the project's span: the Gantt shows that half.
         var track = Object.FindObjectOfType<TaskCreationTrack>(true);
