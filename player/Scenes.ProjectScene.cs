@@ -179,6 +179,17 @@ namespace Player
             View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced");
             View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(inspectorWindow.gameObject);
+            // The history of object events: its rows are copies of a button row with the object's type, id and event path,
+            // its filter chips copies of a toggle with a remove button.
+            var history = View<HistoryView>(canvas, "History");
+            var historyItem = Prefab<HistoryItemView>("HistoryItem");
+            historyItem.gameObject.AddComponent<UnityEngine.UI.Button>();
+            Set(history, "_historyItemTemplate", historyItem);
+            var historyFilter = Prefab<HistoryFilterItemView>("HistoryFilterItem");
+            historyFilter.gameObject.AddComponent<UnityEngine.UI.Toggle>();
+            historyFilter.gameObject.AddComponent<UnityEngine.UI.Image>();
+            Set(history, "_historyFilterItemTemplate", historyFilter);
+            for (var i = 0; i < 3; i++) foreach (var part in new[] { history.gameObject, historyItem.gameObject, historyFilter.gameObject }) Placeholders.FillHierarchy(part);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -35,6 +35,7 @@ public class ProjectSceneInstallerPC : VBSceneInstaller
 		BindFromComponent<IExportTimelineView>();
 		BindFromComponent<IFocusCamera>();
 		BindFromComponent<IFolderLocationPopup>();
+		BindFromComponent<IHistoryView>();
 		BindFromComponent<IMeasurementReferences>();
 		BindFromComponent<IMainCanvas>();
 		BindFromComponent<INamedResources>();
@@ -77,6 +78,8 @@ public class ProjectSceneInstallerPC : VBSceneInstaller
 		BindNewInstance<GisStatus>();
 		BindNewInstance<GisTiles>();
 		BindNewInstance<GisVisibilityController>();
+		BindNewInstance<HistoryDataController>();
+		BindNewInstance<HistoryController>();
 		BindNewInstance<Instantiator>();
 		BindNewInstance<LocalImportedModelDeleteController>();
 		BindNewInstance<TransformGizmoMode>();

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 16 job 7 in the project scene as the start builds it: the history of object events, the device and build
+/// vitals panel and the licence view.
+/// </summary>
+public class HistoryJobsTests : IDisposable
+{
+    const string Email = "k16b.history@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static HistoryItemView[] Rows() => Object.FindObjectsOfType<HistoryItemView>().Where(r => r.gameObject.activeInHierarchy).ToArray();
+
+    [Fact]
+    public void AModelsTransformEventFromAnotherUserShowsInTheHistoryListAndAFilterHidesOtherObjects()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k16b History");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k16b Quay");
+        var guids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
+        ProgramRun.OpenProject(Email, tenantId, "k16b Quay");
+
+        // Another user's program moved two models.
+        foreach (var guid in guids)
+            LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token("k16b.site@example.com"), $"api/tenants/{tenantId}/events",
+                new[] { ((IEventData)new ProjectObjectTransformData(new VbTransform(new VbPosition(1, 2, 3), VbRotation.Default))).BuildEvent(projectGuid, guid) });
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().Length == 2, 1000, 10), Rows().Length.ToString());
+        var row = Rows().Single(r => r.objectIdText.text == guids[0]);
+        Assert.Equal(("object", $"{projectGuid}/object/{guids[0]}/transform"), (row.objectTypeText.text, row.eventPathText.text));
+
+        // Clicking the row describes the event; a filter word keeps only the rows that hold it.
+        row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        var view = Object.FindObjectOfType<HistoryView>();
+        var description = (TMPro.TMP_Text)typeof(HistoryView).GetField("_descriptionText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+        Assert.EndsWith("by k16b.site@example.com", description.text);
+        Assert.StartsWith($"object {guids[0]} was {projectGuid}/object/{guids[0]}/transform on ", description.text);
+        var input = (TMPro.TMP_InputField)typeof(HistoryView).GetField("_inputField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+        input.text = guids[1].ToUpper();
+        input.onEndEdit.Invoke(input.text);
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().Length == 1, 1000, 10));
+        Assert.Equal(guids[1], Rows().Single().objectIdText.text);
+    }
+}
