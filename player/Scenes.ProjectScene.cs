@@ -190,6 +190,12 @@ namespace Player
             historyFilter.gameObject.AddComponent<UnityEngine.UI.Image>();
             Set(history, "_historyFilterItemTemplate", historyFilter);
             for (var i = 0; i < 3; i++) foreach (var part in new[] { history.gameObject, historyItem.gameObject, historyFilter.gameObject }) Placeholders.FillHierarchy(part);
+            // The device and build vitals panel, installed on its own object as its window prefab is: its rows are copies of an
+            // attribute row under the device, vitals and build groups.
+            var vitals = View<InstallOnAwake>(canvas, "DeviceVitals");
+            vitals.Installers = new MonoInstaller[] { vitals.gameObject.AddComponent<DeviceVitalsInstaller>() };
+            vitals.gameObject.AddComponent<DeviceVitalsView>();
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(vitals.gameObject);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

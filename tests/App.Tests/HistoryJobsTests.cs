@@ -44,4 +44,17 @@ public class HistoryJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows().Length == 1, 1000, 10));
         Assert.Equal(guids[1], Rows().Single().objectIdText.text);
     }
+
+    [Fact]
+    public void TheVitalsPanelShowsTheDeviceTheBuildAndTheFramesPerSecondAsTheyRun()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k16b Vitals");
+        ProgramRun.CreateProject(Email, tenantId, "k16b Mole");
+        ProgramRun.OpenProject(Email, tenantId, "k16b Mole");
+        var view = Object.FindObjectOfType<DeviceVitalsView>();
+        string Value(string label) => view.GetComponentsInChildren<TBNodeItemAttributeValue>(true).SingleOrDefault(r => r.LabelField.text == label)?.ValueField.text;
+        Assert.Equal($"{SystemInfo.processorCount}", Value("Processor Count"));
+        Assert.Equal((Application.productName, BuildDetails.CommitHash), (Value("Product Name"), Value("Commit Hash")));
+        Assert.True(HeadlessPlayer.RunUntil(() => Value("Frames Per Second") == ((int)(1 / Time.unscaledDeltaTime)).ToString(), 1000, 10), Value("Frames Per Second"));
+    }
 }
