@@ -196,6 +196,8 @@ namespace Player
             vitals.Installers = new MonoInstaller[] { vitals.gameObject.AddComponent<DeviceVitalsInstaller>() };
             vitals.gameObject.AddComponent<DeviceVitalsView>();
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(vitals.gameObject);
+            // The licence view: the licence's product code and, for a trial or a licence near its end, the days left.
+            View<LicenseView>(canvas, "License");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -43,6 +43,7 @@ public class LicenseView : MonoBehaviour
 
 	private bool TrySetExpiryDate(UserLicense license)
 	{
+		if (license.LicenseExpiry == null) return false;
 		var daysRemaining = license.LicenseExpiry.DaysRemaining;
 		if (license.LicenseExpiry.IsTrial)
 		{

@@ -57,4 +57,23 @@ public class HistoryJobsTests : IDisposable
         Assert.Equal((Application.productName, BuildDetails.CommitHash), (Value("Product Name"), Value("Commit Hash")));
         Assert.True(HeadlessPlayer.RunUntil(() => Value("Frames Per Second") == ((int)(1 / Time.unscaledDeltaTime)).ToString(), 1000, 10), Value("Frames Per Second"));
     }
+
+    [Fact]
+    public void TheLicenceViewShowsTheLicenceTheProgramHasAndATrialsDaysLeft()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k16b Licence");
+        ProgramRun.CreateProject(Email, tenantId, "k16b Slip");
+        ProgramRun.OpenProject(Email, tenantId, "k16b Slip");
+        var view = Object.FindObjectOfType<LicenseView>();
+        // The signed-in user's licence has no expiry: its code shows, no days.
+        Assert.Equal(("TBB", true, false), (view.LicenseFieldLabel.text, view.LicenseContent.activeSelf, view.ExpiryContent.activeSelf));
+
+        // A refreshed token (the test's own) holds a trial with 12 days left.
+        var trial = new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(claims: new[] { new System.Security.Claims.Claim("email", Email),
+            new System.Security.Claims.Claim("iddLicenses", "TBB"), new System.Security.Claims.Claim("iddPolicies", "{\"Application\":\"Full\"}"),
+            new System.Security.Claims.Claim("iddTrialExpiries", "{\"isTrial\":true,\"expiryDateString\":\"2030-01-01\",\"daysRemaining\":12}") });
+        Assert.True(view.Licensing.Validate("k16b", Email, trial));
+        Assert.True(view.ExpiryContent.activeSelf);
+        Assert.Equal("You have 12 days remaining on your trial.", view.ExpiryFieldLabel.text);
+    }
 }
