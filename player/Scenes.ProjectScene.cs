@@ -179,6 +179,15 @@ namespace Player
             View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced");
             View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(inspectorWindow.gameObject);
+            // The annotations window.
+            MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
+            // The scene view is a tab of the docking layout, made in its panel from the content database by its id.
+            var sceneViewTab = PrefabAsset.Create("SceneView", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
+            SetProperty(sceneViewTab, "ID", "32a22be7-0e43-4644-9f26-a4777cc3c986");
+            SetProperty(sceneViewTab, "Transform", sceneViewTab.transform);
+            var tabContents = ScriptableObject.CreateInstance<WinDocky.TabContentDatabase>();
+            SetProperty(tabContents, "Prefabs", new System.Collections.Generic.List<WinDocky.TabContent> { sceneViewTab });
+            SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

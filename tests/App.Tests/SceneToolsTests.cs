@@ -17,14 +17,14 @@ public class SceneToolsTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>Opens a project in which another user's program placed the tower model; the placed object.</summary>
-    static (int tenantId, string projectGuid, IProjectObject tower) OpenWithTower(string tenant, string project)
+    static (int tenantId, string projectGuid, IProjectObject tower) OpenWithTower(string tenant, string project, params IEventData[] others)
     {
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
         var guid = Guid.NewGuid().ToString();
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
-            { GUID = guid, ModelFileName = "Tower.trb", BucketKey = "models", ObjectName = "Tower.trb", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+            { GUID = guid, ModelFileName = "Tower.trb", BucketKey = "models", ObjectName = "Tower.trb", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) }.Concat(others.Select(o => o.BuildEvent(projectGuid, Guid.NewGuid().ToString()))));
         ProgramRun.OpenProject(Email, tenantId, project);
         IProjectObject tower = null;
         var objects = Injector.Resolve<IProjectObjectManager>();
@@ -199,5 +199,43 @@ public class SceneToolsTests : IDisposable
         dialog.AcceptButton.Click();
         Assert.True(HeadlessPlayer.RunUntil(() => !measurements.ContainsKey(guid), 1000, 10));
         Assert.Contains($"{projectGuid}/measurement/{guid}/remove", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]));
+    }
+
+    [Fact]
+    public void AnnotationsAreListedSortedAndFilteredAndOneIsCreatedOnTheModelInTheActiveTask()
+    {
+        AnnotationCreateData Note(string title, byte red) => new() { title = title, description = "", color = new VBColor32(red, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) };
+        var (tenantId, projectGuid, tower) = OpenWithTower("k14c Notes", "k14c Quay", Note("Zinc", 0), Note("Apron", 255));
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AnnotationsMenu");
+        string Rows() => string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name));
+        string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains("/annotation/")).Select(k => k.Split('/')[^1]).ToArray();
+        // Listed by colour (blue before magenta), then by name.
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Zinc,Apron", 1000, 10), Rows());
+        menu.SortComparers.ToggleFilter.GetComponentsInChildren<TBSortToggle>().Where(t => t != menu.SortComparers.ToggleFilter.TemplateToggle).ElementAt(1).State.Value = TBSortToggle.SortState.Ascending;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Apron,Zinc", 1000, 10), Rows());
+
+        // A programme of one task, made active: no note is in it yet.
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = "1";
+        popup.AcceptButton.onClick.Invoke();
+        var programmes = Injector.Resolve<IProgrammeController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
+        menu.ToggleFilters.ToggleFilter.GetComponentsInChildren<TBToggle>().Where(t => t != menu.ToggleFilters.ToggleFilter.TemplateToggle).ElementAt(1).isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "", 1000, 10), Rows());
+
+        // Create: the menu's action, then a click on the model places the note there, in the active task, and selects it.
+        var point = AimAt(tower);
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Annotation").Click();
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(point));
+        HeadlessPlayer.Frame();
+        Pointer(Input.mousePosition);
+        var selection = Injector.Resolve<ISelection>();
+        Assert.True(HeadlessPlayer.RunUntil(() => selection.OfType<AnnotationPC>().Any(), 1000, 10), string.Join(",", Sent()));
+        var note = selection.OfType<AnnotationPC>().Single();
+        Assert.True((note.Object.GetPosition() - point).magnitude < 1e-3f, note.Object.GetPosition() + " " + point);
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "New Annotation", 1000, 10), Rows());
     }
 }
