@@ -202,7 +202,7 @@ public class SceneToolsTests : IDisposable
     }
 
     [Fact]
-    public void AnnotationsAreListedSortedAndFilteredAndOneIsCreatedOnTheModelInTheActiveTask()
+    public void AnnotationsAreListedSortedAndFilteredCreatedOnTheModelEditedLinkedMovedAndDeletedWithTheirEvents()
     {
         AnnotationCreateData Note(string title, byte red) => new() { title = title, description = "", color = new VBColor32(red, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) };
         var (tenantId, projectGuid, tower) = OpenWithTower("k14c Notes", "k14c Quay", Note("Zinc", 0), Note("Apron", 255));
@@ -237,5 +237,40 @@ public class SceneToolsTests : IDisposable
         var note = selection.OfType<AnnotationPC>().Single();
         Assert.True((note.Object.GetPosition() - point).magnitude < 1e-3f, note.Object.GetPosition() + " " + point);
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "New Annotation", 1000, 10), Rows());
+
+        // Edit: the inspector's title field and its Apply button.
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Deets.InputFieldView title = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (title = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.Field.Name == "Title")) != null, 1000, 10));
+        title.InputField.text = "Crane base";
+        title.InputField.onEndEdit.Invoke("Crane base");
+        Deets.LabelledButton apply = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (apply = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Apply")) != null, 1000, 10));
+        apply.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Crane base", 1000, 10), Rows());
+
+        // Move: an arrow key bumps the selected note.
+        var at = note.Object.GetPosition();
+        Input.TapKey(KeyCode.RightArrow);
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent().Contains("transform"), 1000, 10), string.Join(",", Sent()));
+        Assert.NotEqual(at, note.Object.GetPosition());
+
+        // Link: another note, picked in the menu, joins the active task through the context menu.
+        menu.ToggleFilters.ToggleFilter.GetComponentsInChildren<TBToggle>().Where(t => t != menu.ToggleFilters.ToggleFilter.TemplateToggle).ElementAt(0).isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Apron,Crane base,Zinc", 1000, 10), Rows());
+        menu.Model.Items.Single(i => i.Name == "Zinc").Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ISelectionContextActions>().Any(a => a.Name == "Add Annotation to Task"), 1000, 10));
+        Injector.Resolve<ISelectionContextActions>().First(a => a.Name == "Add Annotation to Task").Action();
+        menu.ToggleFilters.ToggleFilter.GetComponentsInChildren<TBToggle>().Where(t => t != menu.ToggleFilters.ToggleFilter.TemplateToggle).ElementAt(1).isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Crane base,Zinc", 1000, 10), Rows());
+
+        // Delete: the Delete key and the dialog.
+        selection.ApplySelection(SelectionType.Set, note);
+        Input.TapKey(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.AcceptButton != null)) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Zinc", 1000, 10), Rows());
+        Assert.Equal(new[] { "new", "new", "new", "update", "transform", "set-tasks", "remove" }, Sent());
     }
 }
