@@ -175,6 +175,13 @@ namespace Player
             SetProperty(inspectorItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(inspectorItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)inspectorItem.transform });
             SetProperty(inspector, "ItemViewTemplate", inspectorItem);
+            // The inspector's object selector fields (a resource's mount point, its path) and the picker popup they open, whose rows
+            // are copies of a selectable menu item.
+            inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));
+            var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
+            SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
+            objectSelector.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>();
+            PopupFactory<ObjectSelectorMenuFactory>(canvas, "ObjectSelectorPopup", objectSelector);
             View<TELSANIA.Resources.ResourceMountPointPickerView>(inspectorWindow.gameObject, "ResourceMountPointPicker");
             View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced");
             View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced");

@@ -225,4 +225,61 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 2, 1000, 10));
         Assert.Equal(2, Sent(tenantId, projectGuid).Count(k => k == "task/assign"));
     }
+
+    const string MountEmail = "k13c.mount@example.com";
+
+    [Fact]
+    public void AResourceInstanceIsMountedOnAnotherThroughTheInspectorsMountPickerAndItsKeyframeIsSent()
+    {
+        PublishLibrary();
+        var tenantId = ProgramRun.CreateTenant(MountEmail, "k13c Mount");
+        var projectGuid = ProgramRun.CreateProject(MountEmail, tenantId, "k13c Dock");
+        ProgramRun.OpenProject(MountEmail, tenantId, "k13c Dock");
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView create = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (create = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        create.TasksInput.text = "1";
+        create.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var task = programmes.IncludedTasks[0];
+        Injector.Resolve<IActiveTask>().Value = task;
+
+        // Two cranes dragged from the library onto the ground in front of the camera.
+        var row = Row(Menu("LibraryResourcesMenu"), "k13b Crane");
+        Camera.main.transform.position = Vector3.zero;
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1000, 1);
+        ground.transform.position = Camera.main.transform.forward * 50;
+        ground.transform.rotation = Camera.main.transform.rotation;
+        var scattered = Injector.Resolve<IDistributableObjects>();
+        for (var n = 1; n <= 2; n++)
+        {
+            var state = DragDropState.Drop;
+            Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+            Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
+        }
+        var (carrier, carried) = (scattered.AllObjects.First(), scattered.AllObjects.Last());
+
+        // The carried crane selected, the inspector's mount panel picks the other's mount point from its list.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, carried.Resource);
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Deets.ObjectSelectorFieldView picker = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
+            .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));
+        picker.ObjectSelectorButton.onClick.Invoke();
+        var mounts = Object.FindObjectOfType<ObjectSelectorMenu>();
+        Assert.True(HeadlessPlayer.RunUntil(() => mounts.Items.Count == 1, 1000, 10), string.Join(",", mounts.Items.Select(i => i.Name)));
+        mounts.Items[0].Click();
+
+        // Moving the timeline on asks to keep the change as a keyframe, which is sent.
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        timeline.CurrentDateTime.Value = timeline.CurrentDateTime.Value.AddDays(1);
+        UserInputView ask = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (ask = ProgramRun.Popup("Create Keyframe?")) != null, 1000, 10));
+        ProgramRun.Click(ask, "Create Keyframe");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(MountEmail, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains("/instance/0/batch/")), 1000, 10),
+            string.Join(",", ProgramRun.Events(MountEmail, tenantId, projectGuid).Select(e => (string)e["Key"])));
+        Assert.True(HeadlessPlayer.RunUntil(() => carried.MountPoints.CurrentParent?.Owner == carrier, 1000, 10));
+    }
 }
