@@ -282,4 +282,26 @@ public class ResourceJobsTests : IDisposable
             string.Join(",", ProgramRun.Events(MountEmail, tenantId, projectGuid).Select(e => (string)e["Key"])));
         Assert.True(HeadlessPlayer.RunUntil(() => carried.MountPoints.CurrentParent?.Owner == carrier, 1000, 10));
     }
+
+    [Fact]
+    public void ASelectedAutomationDefinitionIsPublishedAndSetBackToDraftThroughItsContextActions()
+    {
+        const string email = "k13c.automations@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "k13c Automations");
+        ProgramRun.CreateProject(email, tenantId, "k13c Culvert");
+        ProgramRun.OpenProject(email, tenantId, "k13c Culvert");
+        var menu = Menu("AutomationsMenu");
+        menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
+        var popup = ProgramRun.Popup("New Automation Definition");
+        popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13c_Culvert";
+        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("culvert.ghx", "<k13c definition/>"));
+        popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
+        ProgramRun.Click(popup, "Submit");
+        Row(menu, "k13c Culvert").Click();
+        ContextAction("Publish Automation Definition").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, "k13c Culvert").Details.Value == null, 1000, 10));
+        Row(menu, "k13c Culvert").Click();
+        ContextAction("Set Automation Definition as Draft").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, "k13c Culvert").Details.Value == "Draft: Successful", 1000, 10));
+    }
 }
