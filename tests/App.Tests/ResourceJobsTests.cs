@@ -135,8 +135,8 @@ public class ResourceJobsTests : IDisposable
         var row = Row(menu, "k13b Retaining Wall");
         Assert.Equal("Draft: Successful", row.Details.Value);
 
-        // The selected definition's context actions (bound by the selection inspector's installer, which is not built yet)
-        // publish, download and edit it through the definitions controller; its edit form deletes it.
+        // Published, downloaded and edited through the definitions controller, as its context actions do (those are tested
+        // below); its edit form deletes it.
         var definitions = Injector.Resolve<Automation.IAutomationDefinitionsController>();
         var definition = definitions.Items.Single(d => d.Name == "k13b_Retaining Wall");
         definitions.SetDefinitionVisible(definition, true);
