@@ -31,6 +31,24 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 		
 	public void OnShapeChanged() => EventfulShape.InvokeOnValueChanged();
 
+	/// <summary>
+	/// Takes the shared tool services and the scene's view of ViewType, and registers what Dispose removes.
+	/// </summary>
+	protected ShapeTool()
+	{
+		References = Injector.Resolve<ShapeToolReferences>();
+		View = (IShapeToolView)Injector.Resolve(ViewType);
+		IsLastPointTemporary = new EventfulValue<bool>();
+		Mode.OnValueChanging += OnModeChanging;
+		Mode.OnValueChangedFromTo += OnModeChanged;
+		References.KeyInputManager.AddHandler(this);
+		References.PointerManager.AddHandler(PointerPriority.Draw, this);
+		References.CoroutineRunner.AddUpdateAction(Update);
+		References.PointerTarget.Target.OnValueChangedTo += OnTargetChanged;
+		References.Snapping.ShowView.Value = true;
+		References.State.IsToolActive.Value = true;
+	}
+
 
 	#region Create
 
@@ -507,7 +525,8 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 
 	public virtual KeyInputPriority KeyPriority => KeyInputPriority.Tool;
 
-	public virtual KeyCode[] KeysHandled { get; }
+	// The keys OnKeyEvent handles.
+	public virtual KeyCode[] KeysHandled { get; } = { KeyCode.A, KeyCode.Return, KeyCode.KeypadEnter, KeyCode.Backspace, KeyCode.Delete, KeyCode.Escape, KeyCode.Space };
 
 	public virtual void OnKeyEvent(KeyInputEvent keyEvent)
 	{

@@ -273,4 +273,20 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Zinc", 1000, 10), Rows());
         Assert.Equal(new[] { "new", "new", "new", "update", "transform", "set-tasks", "remove" }, Sent());
     }
+
+    /// <summary>Issue 14 job 6: the box zone's toggle starts the box tool with its controls shown; Escape cancels it, which
+    /// turns the toggle off.</summary>
+    [Fact]
+    public void TheBoxZoneToggleStartsTheBoxToolAndEscapeCancelsIt()
+    {
+        OpenWithTower("k14c Zones", "k14c Quay");
+        var tools = Injector.Resolve<IToolController>();
+        var shapeTools = Injector.Resolve<IShapeTools>();
+        shapeTools.UsingBoxTool.Value = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool is BoxTool, 1000, 10));
+        Assert.True(Injector.Resolve<IShapeToolState>().IsToolActive.Value);
+        Input.TapKey(KeyCode.Escape);
+        Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool == null && !shapeTools.UsingBoxTool.Value, 1000, 10));
+        Assert.False(Injector.Resolve<IShapeToolState>().IsToolActive.Value);
+    }
 }
