@@ -1,13 +1,8 @@
-using Deets;
-
 /// <summary>
 /// Panel listing the project file actions offered for the selected project files.
 /// </summary>
-public class ProjectFileInspectorData : IInspectorItemData
+public class ProjectFileInspectorData : ContextActionsPanelData
 {
-	public string PanelName => "Project File";
-	public InspectorPanelPriority PanelPriority => InspectorPanelPriority.ProjectFile;
-
-	[DisplayName("")]
-	public NamedActionList Actions = new();
+	public override string PanelName => "Project File";
+	public override InspectorPanelPriority PanelPriority => InspectorPanelPriority.ProjectFile;
 }

@@ -1,16 +1,11 @@
-using Deets;
-
 namespace TELSANIA.Resources
 {
     /// <summary>
     /// Panel listing the resource actions offered for the selected resources.
     /// </summary>
-    public class ResourceActionsData : IInspectorItemData
+    public class ResourceActionsData : ContextActionsPanelData
     {
-        public string PanelName => "Resource Actions";
-        public InspectorPanelPriority PanelPriority => InspectorPanelPriority.ResourceActions;
-
-        [DisplayName("")]
-        public NamedActionList Actions = new();
+        public override string PanelName => "Resource Actions";
+        public override InspectorPanelPriority PanelPriority => InspectorPanelPriority.ResourceActions;
     }
 }
