@@ -15,22 +15,12 @@ public class InspectorTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>Another user's program stored the model's file and placed it in the project; the placed object's guid.</summary>
-    static string PlaceModel(int tenantId, string projectGuid, string file)
-    {
-        ProgramRun.PutFile(tenantId, projectGuid, "models/" + file, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
-        var guid = Guid.NewGuid().ToString();
-        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
-            { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
-        return guid;
-    }
-
     [Fact]
     public void ASelectedModelsTransformPanelMovesItWhenAPositionFieldIsEditedAndSendsItsTransform()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "k14b Inspector");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k14b Berth");
-        var modelGuid = PlaceModel(tenantId, projectGuid, "Tower.trb");
+        var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "k14b Berth");
         IProjectObject tower = null;
         var objects = Injector.Resolve<IProjectObjectManager>();

@@ -53,6 +53,17 @@ static class ProgramRun
         client.PutAsync(upload, content).Result.EnsureSuccessStatusCode();
     }
 
+    /// <summary>Another user's program placed the model in the project, having stored its file (a TrimBim test model)
+    /// unless told otherwise; the placed object's guid.</summary>
+    public static string PlaceModel(string email, int tenantId, string projectGuid, string file, bool storeFile = true)
+    {
+        if (storeFile) PutFile(tenantId, projectGuid, "models/" + file, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
+            { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        return guid;
+    }
+
     /// <summary>The events stored on the backend for the tenant, or for one project of it, as the user reads them.</summary>
     public static Newtonsoft.Json.Linq.JArray Events(string email, int tenantId, string projectGuid = null)
     {

@@ -113,11 +113,7 @@ public class ProjectSceneEditTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "i14a Hierarchy");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "i14a Pier");
         // Another user's program placed two models; only the tower's file reached storage.
-        ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
-        var guids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
-        foreach (var (file, guid) in new[] { "Tower.trb", "Crane.trb" }.Zip(guids))
-            LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
-                { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        var guids = new[] { ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb"), ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Crane.trb", storeFile: false) };
         ProgramRun.OpenProject(Email, tenantId, "i14a Pier");
         var panel = Object.FindObjectOfType<HierarchyViewPC>();
         Assert.True(HeadlessPlayer.RunUntil(() => Rows().SequenceEqual(new[] { "Tower.trb (3)", "Crane.trb" }), 1000, 10), string.Join(",", Rows()));

@@ -19,16 +19,6 @@ public class SceneSetsTests : IDisposable
 
     static JArray Sent(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid);
 
-    /// <summary>Another user's program stored the model's file and placed it in the project; the placed object's guid.</summary>
-    static string PlaceModel(int tenantId, string projectGuid, string file)
-    {
-        ProgramRun.PutFile(tenantId, projectGuid, "models/" + file, new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
-        var guid = Guid.NewGuid().ToString();
-        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
-            { GUID = guid, ModelFileName = file, BucketKey = "models", ObjectName = file, Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
-        return guid;
-    }
-
     /// <summary>The Delete key as the user presses it: the start's key input view reads the keys each frame.</summary>
     static void PressDelete()
     {
@@ -61,7 +51,7 @@ public class SceneSetsTests : IDisposable
     {
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
-        var modelGuid = PlaceModel(tenantId, projectGuid, "Tower.trb");
+        var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new SelectionSetCreateData(
             new Dictionary<string, List<int>> { [modelGuid] = new() { 0, 1 } }, "Piles", 2)).BuildEvent(projectGuid, Guid.NewGuid().ToString()) });
         ProgramRun.OpenProject(Email, tenantId, project);

@@ -21,10 +21,9 @@ public class SceneToolsTests : IDisposable
     {
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
-        ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
-        var guid = Guid.NewGuid().ToString();
-        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
-            { GUID = guid, ModelFileName = "Tower.trb", BucketKey = "models", ObjectName = "Tower.trb", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) }.Concat(others.Select(o => o.BuildEvent(projectGuid, Guid.NewGuid().ToString()))));
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        if (others.Length > 0)
+            LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", others.Select(o => o.BuildEvent(projectGuid, Guid.NewGuid().ToString())));
         ProgramRun.OpenProject(Email, tenantId, project);
         IProjectObject tower = null;
         var objects = Injector.Resolve<IProjectObjectManager>();

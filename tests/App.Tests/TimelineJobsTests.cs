@@ -92,20 +92,10 @@ public class TimelineJobsTests : IDisposable
         Assert.Equal(new[] { south }, programmes.IncludedTasks.Where(applied.Filter).Select(t => t.UniqueId));
     }
 
-    /// <summary>Another user's program stored the tower model's file and placed it in the project; the placed object's guid.</summary>
-    static string PlaceTower(int tenantId, string projectGuid)
-    {
-        ProgramRun.PutFile(tenantId, projectGuid, "models/Tower.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
-        var guid = Guid.NewGuid().ToString();
-        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
-            { GUID = guid, ModelFileName = "Tower.trb", BucketKey = "models", ObjectName = "Tower.trb", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
-        return guid;
-    }
-
     /// <summary>Opens the project with the tower placed and the programme loaded; returns once every model has loaded.</summary>
     static (ProgrammeController, IProjectObject) LoadWithTower(int tenantId, string projectGuid, string project, Programme programme)
     {
-        var towerGuid = PlaceTower(tenantId, projectGuid);
+        var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         var programmes = Load(tenantId, projectGuid, project, programme);
         IProjectObject tower = null;
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(towerGuid, out tower) && tower.ModelLinker != null
