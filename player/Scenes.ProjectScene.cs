@@ -207,6 +207,9 @@ namespace Player
             View<LicenseView>(canvas, "License");
             // The annotations window.
             MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
+            // The live as built (SensGrid) projects, devices and alerts windows.
+            foreach (var (name, installer) in new[] { ("LabProjectsMenu", typeof(LabProjectMenuInstaller)), ("LabDevicesMenu", typeof(StreamObjectMenuInstaller)), ("LabAlertsMenu", typeof(LabAlertMenuInstaller)) })
+                MenuWindow(canvas, name, installer);
             // The scene view is a tab of the docking layout, made in its panel from the content database by its id.
             var sceneViewTab = PrefabAsset.Create("SceneView", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
             SetProperty(sceneViewTab, "ID", "32a22be7-0e43-4644-9f26-a4777cc3c986");
