@@ -22,6 +22,16 @@ public class LiveAsBuiltTests : IDisposable
         client.PutAsync($"{ProgramRun.Backend.Url}/sensgrid/lab/api/{route}", new StringContent(JsonConvert.SerializeObject(answer))).Result.EnsureSuccessStatusCode();
     }
 
+    /// <summary>SensGrid holds one project (the only one the user sees) with one tiltmeter, which has raised one amber tilt alert.</summary>
+    static void SensGridProject(long sgTenant, long sgProject, string name, long device, string deviceName)
+    {
+        SensGrid("projects", new[] { new { TenantId = sgTenant, TenantName = "m16a Monitoring", PrjId = sgProject, Name = name, TimeZoneName = "UTC" } });
+        SensGrid($"prjinstru/types/tenant/{sgTenant}/{sgProject}", new[] { new { PrjInsTypeId = 5, TypeNameAlias = "Tiltmeter" } });
+        SensGrid($"dx/prjinstru/{sgTenant}/{sgProject}", new { data = new[] { new { TenantId = sgTenant, PrjId = sgProject, PrjInstruId = device, PrjInsTypeId = 5, DisplayName = deviceName, InstruName = deviceName } } });
+        SensGrid($"prjalerttypes/{sgTenant}/{sgProject}", new[] { new { PrjAlertTypeId = 3, Name = "Tilt", Code = "T-AMBER", AlertColor = "#FFA500" } });
+        SensGrid($"dx/prjalert/{sgTenant}/{sgProject}", new { data = new[] { new { PrjInstruId = device, PrjAlertTypeId = 3, TriggeredOn = "2026-12-01T08:00:00Z", TriggeredBy = "m16a sensor", Message = "Tilt over amber" } } });
+    }
+
     static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
@@ -39,11 +49,7 @@ public class LiveAsBuiltTests : IDisposable
     {
         const string email = "m16a.lab@example.com";
         const long sgTenant = 1601, sgProject = 16011, device = 160111;
-        SensGrid("projects", new[] { new { TenantId = sgTenant, TenantName = "m16a Monitoring", PrjId = sgProject, Name = "m16a Tunnel", TimeZoneName = "UTC" } });
-        SensGrid($"prjinstru/types/tenant/{sgTenant}/{sgProject}", new[] { new { PrjInsTypeId = 5, TypeNameAlias = "Tiltmeter" } });
-        SensGrid($"dx/prjinstru/{sgTenant}/{sgProject}", new { data = new[] { new { TenantId = sgTenant, PrjId = sgProject, PrjInstruId = device, PrjInsTypeId = 5, DisplayName = "m16a TM-1", InstruName = "TM-1" } } });
-        SensGrid($"prjalerttypes/{sgTenant}/{sgProject}", new[] { new { PrjAlertTypeId = 3, Name = "Tilt", Code = "T-AMBER", AlertColor = "#FFA500" } });
-        SensGrid($"dx/prjalert/{sgTenant}/{sgProject}", new { data = new[] { new { PrjInstruId = device, PrjAlertTypeId = 3, TriggeredOn = "2026-12-01T08:00:00Z", TriggeredBy = "m16a sensor", Message = "Tilt over amber" } } });
+        SensGridProject(sgTenant, sgProject, "m16a Tunnel", device, "m16a TM-1");
         var tenantId = ProgramRun.CreateTenant(email, "m16a Live");
         ProgramRun.CreateProject(email, tenantId, "m16a Portal");
         ProgramRun.OpenProject(email, tenantId, "m16a Portal");
@@ -60,10 +66,38 @@ public class LiveAsBuiltTests : IDisposable
         var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Latest Alert"), 1000, 10));
         Assert.Contains(inspector.GetComponentsInChildren<Deets.TextFieldView>(), f => f.Value == "Tilt over amber");
+        var selected = (LorsaniaSensGridAlert)alert.Selectable;
+        Assert.Same(selected.DatumAlert, selected.StreamObject.CurrentAlert.Value);
 
-        // SensGrid raises another alert on the device: it is pushed over SignalR and joins the alerts.
+        // SensGrid raises another alert on the device: it is pushed over SignalR, joins the alerts and is toasted.
+        string toast = null;
+        Injector.Resolve<IToast>().OnNewToastCreated += t => toast = t.Message;
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"sensgrid/lab/api/dx/prjAlert/{sgTenant}/{sgProject}",
             new { PrjInstruId = device, PrjAlertTypeId = 3, TriggeredOn = DateTime.UtcNow.ToString("o"), TriggeredBy = "m16a sensor", Message = "Tilt over red" });
-        Assert.True(HeadlessPlayer.RunUntil(() => alerts.Model.Items.Count(i => i.Name == "Tilt\nT-AMBER") == 2, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => alerts.Model.Items.Count(i => i.Name == "Tilt\nT-AMBER") == 2 && toast == "New Alert: Tilt : T-AMBER", 1000, 10));
+    }
+
+    [Fact]
+    public void AProjectAndDeviceTurnedOnEarlierAreOnWhenTheSceneOpensAndTheDeviceTurnedOffDropsItsAlerts()
+    {
+        const string email = "m16a.laboff@example.com";
+        const long sgTenant = 1601, sgProject = 16012, device = 160121;
+        SensGridProject(sgTenant, sgProject, "m16a Viaduct", device, "m16a TM-2");
+        var tenantId = ProgramRun.CreateTenant(email, "m16a Live Off");
+        var projectGuid = ProgramRun.CreateProject(email, tenantId, "m16a Abutment");
+        // Another user's program turned the SensGrid project and its device on.
+        IEventData[] on = { new LaBProjectData { TenantId = sgTenant, ProjectId = sgProject, IsActive = true }, new LaBInstrumentData { TenantId = sgTenant, ProjectId = sgProject, InstrumentId = device, IsActive = true } };
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", on.Select(d => d.BuildEvent(projectGuid, ((LaBEventData)d).ObjectId)).ToArray());
+        ProgramRun.OpenProject(email, tenantId, "m16a Abutment");
+        var alerts = Menu("LabAlertsMenu");
+        Row(alerts, "Tilt\nT-AMBER");
+        var row = Row(Menu("LabDevicesMenu"), "m16a TM-2");
+        Assert.Equal("Active: Tiltmeter", row.Details.Value);
+
+        // The user turns the device off (double-click, then the dialog's Deactivate): the event goes out and its alert leaves.
+        row.DoubleClick();
+        ProgramRun.Click(ProgramRun.Popup("Deactivate m16a TM-2?"), "Deactivate");
+        Assert.True(HeadlessPlayer.RunUntil(() => alerts.Model.Items.Count == 0 && Row(Menu("LabDevicesMenu"), "m16a TM-2").Details.Value == "Tiltmeter", 1000, 10));
+        Assert.Equal($"liveasbuilt/{sgTenant}-{sgProject}-{device}/instrument False", LaBSent(email, tenantId).Last());
     }
 }
