@@ -65,7 +65,7 @@ public class LabAlertMenuController : SelectableMenuController
         // the alerts by time.
         var dateComparer = MenuComparer.Create<LorsaniaSensGridAlert>("Triggered Date", (a, b) => a.SortableDate.CompareTo(b.SortableDate));
 
-        var alertType = MenuComparer.Create<LorsaniaSensGridAlert>("Type", (a, b) => NaturalComparer.Compare(a.AlertType.Name, b.AlertType.Name));
+        var alertType = MenuComparer.Create<LorsaniaSensGridAlert>("Type", (a, b) => NaturalComparer.Compare(a.AlertType?.Name, b.AlertType?.Name));
 
         Model.Sorters.SetContents(new[] { alphabeticalComparer, dateComparer, alertType });
     }
@@ -78,7 +78,7 @@ public class LabAlertMenuController : SelectableMenuController
         }
 
         // An item whose Selectable is not an alert falls into the "Unknown" bucket.
-        var setFilter = new DropdownFilter("Type", (item) => (item.Selectable as LorsaniaSensGridAlert)?.AlertType.Name ?? "Unknown");
+        var setFilter = new DropdownFilter("Type", (item) => (item.Selectable as LorsaniaSensGridAlert)?.AlertType?.Name ?? "Unknown");
 
         var sessionFilter = new DropdownFilter("Code", item => (item.Selectable as LorsaniaSensGridAlert)?.Code ?? "Unknown");
 

@@ -41,6 +41,10 @@ public class LiveAsBuiltTests : IDisposable
         return item;
     }
 
+    /// <summary>The rows the menu shows, in their order.</summary>
+    static string Rows(SelectableMenuDeets menu) =>
+        string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name));
+
     static string[] LaBSent(string email, int tenantId) => ProgramRun.Events(email, tenantId)
         .Where(e => (string)e["ObjectType"] == LaBEventData.Type).Select(e => ((string)e["Key"]).Split('/', 2)[1] + " " + JObject.Parse((string)e["DataJson"])["IsActive"]).ToArray();
 
@@ -83,6 +87,8 @@ public class LiveAsBuiltTests : IDisposable
         const string email = "m16a.laboff@example.com";
         const long sgTenant = 1601, sgProject = 16012, device = 160121;
         SensGridProject(sgTenant, sgProject, "m16a Viaduct", device, "m16a TM-2");
+        // Its device has also raised an alert of a type the project's alert types do not hold (yet).
+        SensGrid($"dx/prjalert/{sgTenant}/{sgProject}", new { data = new[] { new { PrjInstruId = device, PrjAlertTypeId = 3, TriggeredOn = "2026-12-01T08:00:00Z" }, new { PrjInstruId = device, PrjAlertTypeId = 99, TriggeredOn = "2026-12-02T08:00:00Z" } } });
         var tenantId = ProgramRun.CreateTenant(email, "m16a Live Off");
         var projectGuid = ProgramRun.CreateProject(email, tenantId, "m16a Abutment");
         // Another user's program turned the SensGrid project and its device on.
@@ -90,14 +96,17 @@ public class LiveAsBuiltTests : IDisposable
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", on.Select(d => d.BuildEvent(projectGuid, ((LaBEventData)d).ObjectId)).ToArray());
         ProgramRun.OpenProject(email, tenantId, "m16a Abutment");
         var alerts = Menu("LabAlertsMenu");
-        Row(alerts, "Tilt\nT-AMBER");
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(alerts) == "Missing Type\n,Tilt\nT-AMBER", 1000, 10), Rows(alerts));
+        // Sorted by type, descending, the known type comes first.
+        alerts.SortComparers.ToggleFilter.GetComponentsInChildren<TBSortToggle>().Where(t => t != alerts.SortComparers.ToggleFilter.TemplateToggle).ElementAt(2).State.Value = TBSortToggle.SortState.Descending;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(alerts) == "Tilt\nT-AMBER,Missing Type\n", 1000, 10), Rows(alerts));
         var row = Row(Menu("LabDevicesMenu"), "m16a TM-2");
         Assert.Equal("Active: Tiltmeter", row.Details.Value);
 
         // The user turns the device off (double-click, then the dialog's Deactivate): the event goes out and its alert leaves.
         row.DoubleClick();
         ProgramRun.Click(ProgramRun.Popup("Deactivate m16a TM-2?"), "Deactivate");
-        Assert.True(HeadlessPlayer.RunUntil(() => alerts.Model.Items.Count == 0 && Row(Menu("LabDevicesMenu"), "m16a TM-2").Details.Value == "Tiltmeter", 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(alerts) == "" && Row(Menu("LabDevicesMenu"), "m16a TM-2").Details.Value == "Tiltmeter", 1000, 10));
         Assert.Equal($"liveasbuilt/{sgTenant}-{sgProject}-{device}/instrument False", LaBSent(email, tenantId).Last());
     }
 }
