@@ -98,6 +98,8 @@ namespace Player
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
             }
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
+            // The sequence export's progress popup.
+            PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", Popup<SequenceRecordingView>("SequenceRecordingView"));
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
             // The library and project resources, automations, materials, local import, view states, sequences and XR views

@@ -8,7 +8,7 @@ namespace FFmpeg.AutoGen
     /// <summary>
     /// Captures a camera through a RenderTexture at the end of every frame and writes the frames out:
     /// numbered PNG files in a folder for an image sequence, else an MP4 encoded by FFmpeg (H.264, 8 or
-    /// 10 bit). A frame is taken once completeMethod reports the scene drawn, or once the maximum
+    /// 10 bit, or H.265). A frame is taken once completeMethod reports the scene drawn, or once the maximum
     /// delay has passed; while it waits the game clock is held (time scale 0).
     /// </summary>
     public unsafe class CameraCaptureEncoder : ICameraCaptureEncoder
@@ -122,8 +122,8 @@ namespace FFmpeg.AutoGen
             Check(ffmpeg.avformat_alloc_output_context2(&format, null, null, _outputPath));
             _format = format;
 
-            var codec = ffmpeg.avcodec_find_encoder(AVCodecID.AV_CODEC_ID_H264);
-            if (codec == null) throw new InvalidOperationException("No H.264 encoder is available.");
+            var codec = ffmpeg.avcodec_find_encoder(videoCodec == VideoCodec.H265 ? AVCodecID.AV_CODEC_ID_HEVC : AVCodecID.AV_CODEC_ID_H264);
+            if (codec == null) throw new InvalidOperationException($"No {videoCodec} encoder is available.");
 
             _stream = ffmpeg.avformat_new_stream(_format, null);
             _codec = ffmpeg.avcodec_alloc_context3(codec);

@@ -7,5 +7,6 @@ namespace FFmpeg.AutoGen
     {
         H264,
         H264_10Bit,
+        H265,
     }
 }

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using FFmpeg.AutoGen;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 15 job 2 in the project scene as the start builds it: a sequence exported from its editor as an image sequence
+/// into the chosen video folder, and the codec warning. (The MP4 path needs FFmpeg 7.1's libraries, which this
+/// machine's Debian does not serve.)
+/// </summary>
+public class VideoExportTests : IDisposable
+{
+    const string Email = "m11a.video@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
+    static SequencesView OpenEditor()
+    {
+        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
+        tab.SetActive(false);
+        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
+        tab.AddComponent<InstallOnAwake>().Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
+        var view = tab.AddComponent<SequencesView>();
+        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
+        view.CameraBar.Content.sizeDelta = new Vector2(900, 20);
+        tab.SetActive(true);
+        HeadlessPlayer.Frame();
+        return view;
+    }
+
+    [Fact]
+    public void ASequenceIsExportedAsAnImageSequenceIntoTheVideoFolderAndAnH265ChoiceIsWarnedOf()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "m11a Video");
+        ProgramRun.CreateProject(Email, tenantId, "m11a Film");
+        ProgramRun.OpenProject(Email, tenantId, "m11a Film");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        var preferences = Injector.Resolve<IPreferences>();
+        var folder = Path.Combine(Path.GetTempPath(), "m11a-video-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var previousFolder = LorsaniaFoldersBuilder.VideoFolder.Value;
+        try
+        {
+            // H265 chosen in the preferences is warned of; H264 is not.
+            preferences.VideoCodec.Value = VideoCodec.H265;
+            Assert.NotNull(ProgramRun.Popup("H265 Codec Support"));
+            ProgramRun.Click(ProgramRun.Popup("H265 Codec Support"), "Dismiss");
+            preferences.VideoCodec.Value = VideoCodec.H264;
+            HeadlessPlayer.Frame();
+            Assert.Null(ProgramRun.Popup("H265 Codec Support"));
+
+            // A sequence with two camera keyframes, 3 seconds apart.
+            ViewStateTests.Window<SequencesMenuInstaller>().Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+            var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
+            Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 1, 1000, 10));
+            var view = OpenEditor();
+            Injector.Resolve<IActiveSequence>().Value = sequences.Values.Single();
+            var corners = new Vector3[4];
+            view.CameraBar.Content.GetWorldCorners(corners);
+            foreach (var at in new[] { 0f, 3 / 900f })
+                view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Vector3.Lerp(corners[0], corners[2], at) });
+            Assert.True(HeadlessPlayer.RunUntil(() => sequences.Values.Single().Positions.Count == 2, 1000, 10));
+
+            // Exported as an image sequence of a small size into the chosen folder: numbered PNG frames in a folder named
+            // after the sequence.
+            LorsaniaFoldersBuilder.VideoFolder.Value = folder;
+            preferences.VideoImageSequence.Value = true;
+            preferences.VideoWidth.Value = 32;
+            preferences.VideoHeight.Value = 18;
+            var recording = Injector.Resolve<ISequenceRecordingController>();
+            view.ExportButton.onClick.Invoke();
+            Assert.True(recording.IsExporting);
+            Assert.Equal("Sequence", Object.FindObjectOfType<SequenceRecordingView>().HeaderLabel.text);
+            Assert.True(HeadlessPlayer.RunUntil(() => !recording.IsExporting, 1000, 10));
+            var frames = Directory.GetFiles(Path.Combine(folder, "Sequence"), "*.png").OrderBy(f => f).ToArray();
+            Assert.True(frames.Length > 1, frames.Length.ToString());
+            Assert.EndsWith("000000.png", frames[0]);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(frames[0]).Take(4));
+        }
+        finally
+        {
+            LorsaniaFoldersBuilder.VideoFolder.Value = previousFolder;
+            preferences.VideoImageSequence.Value = false;
+            preferences.VideoWidth.Value = 1920;
+            preferences.VideoHeight.Value = 1080;
+            preferences.VideoCodec.Value = VideoCodec.H264;
+            VideoCodecWarning.Mute.Value = false;
+            Directory.Delete(folder, true);
+        }
+    }
+}
