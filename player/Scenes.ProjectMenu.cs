@@ -23,6 +23,8 @@ namespace Player
             camera.AddComponent<Camera>();
             var map = new GameObject("ProjectLocationMap");
             map.SetActive(false);
+            // The map component is made by the location map as it wakes (a placeholder map would be a second map).
+            PlaceholderFill.LeaveUnset(typeof(ProjectLocationMapArcGIS), "_arcGISMapComponent");
             map.AddComponent<ProjectLocationMapArcGIS>();
 
             // A toggle's popup instance is made when the toggle opens it.
@@ -53,6 +55,8 @@ namespace Player
             var named = View<NamedResources>(canvas, "NamedResources");
             typeof(NamedResources).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(named, null);
             View<ProjectLocationMapController>(canvas, "ProjectLocationMarker");
+            // The full-screen pointer receiver that hands clicks on the map to the pointer manager.
+            View<PointerManagerView>(canvas, "PointerManagerView");
             View<ProjectMenuLoadingPanel>(canvas, "LoadingPanel");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TenantDropdown>(canvas, "TenantDropdown");

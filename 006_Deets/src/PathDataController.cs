@@ -9,7 +9,7 @@ using Quanovia.Runtime.Common;
 /// Applies path events from the event-sourcing API to AllPaths and raises local events. The public
 /// methods only send events; state changes when the callbacks run.
 /// </summary>
-public class PathDataController : IPathDataController
+public class PathDataController : IPathDataController, IDisposable
 {
 	public static readonly VBColor32 DefaultColor = new VBColor32(0, 255, 255, 75);
 

@@ -120,6 +120,9 @@ public class ProjectControllerPC : ProjectController, IProjectControllerPC
 			//Close Main Menu
 			SceneManager.CreateScene("LoadProject");
 			await SceneManager.UnloadScene(IScenes.ProjectMenu);
+			// A project loaded over an open one (from the offline testing panel) closes that one first.
+			Injector.TryResolve<IProjectObjectManager>()?.RemoveAll();
+			await SceneManager.UnloadScene(IScenes.ProjectScene);
 			// Set after the menu unloads and before logging, because the log metadata reads
 			// ProjectData.
 			ProjectData = projectData;

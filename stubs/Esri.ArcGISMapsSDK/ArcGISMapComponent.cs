@@ -166,6 +166,7 @@ namespace Esri.ArcGISMapsSDK.Components
             var root = GetComponent<HPRoot>() ?? gameObject.AddComponent<HPRoot>();
             var universeOrigin = View.GeographicToWorld(_originPosition);
             root.SetRootUniverse(universeOrigin, Geodesy.EnuRotation(universeOrigin, _mapType));
+            GetComponentInChildren<ArcGISRendererComponent>(true)?.PlaceGround();
         }
 
         private void Changed()

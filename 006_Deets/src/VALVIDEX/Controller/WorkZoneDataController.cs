@@ -10,7 +10,7 @@ namespace VALVIDEX.Controller
     /// Keeps zone dictionaries in step with workzone events; public Create/Edit/Set methods only
     /// send events, and state changes only when the matching callback runs.
     /// </summary>
-    public class WorkZoneDataController : IWorkZoneDataController
+    public class WorkZoneDataController : IWorkZoneDataController, IDisposable
     {
         public readonly IEventSourcingApi EventSourcingApi;
         public readonly IProjectObjectManager ProjectObjectManager;

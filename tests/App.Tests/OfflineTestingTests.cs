@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 11: the offline testing panel clones the project it made and loads the clone from its dropdown; a new
+/// project's location is picked by a click on the project menu's map.
+/// </summary>
+public class OfflineTestingTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    static T Field<T>(object panel, string name) => (T)typeof(OfflineTestingController).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
+
+    [Fact]
+    public void TheOfflinePanelClonesTheOpenProjectAndLoadsTheCloneFromItsDropdown()
+    {
+        // Signed in and gone offline to the project menu, the testing scene opened over it.
+        ProgramRun.SignIn("m11a.offline@example.com").OfflineButton.onClick.Invoke();
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !projects.IsLoadingScene, 1000, 10));
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Testing, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        HeadlessPlayer.Frames(5);
+        var panel = Object.FindObjectOfType<OfflineTestingController>();
+        var dropdown = Field<TMPro.TMP_Dropdown>(panel, "_dropdown");
+        var name = Field<TMPro.TMP_InputField>(panel, "_projectNameInput");
+
+        // The project the panel creates opens.
+        name.text = "m11a Quarry";
+        Field<Button>(panel, "_createButton").onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "m11a Quarry" && !projects.IsLoadingScene, 1000, 10));
+        HeadlessPlayer.Frames(5);
+
+        // Chosen in the dropdown, it is cloned under the typed name; the clone is listed.
+        dropdown.value = dropdown.options.FindIndex(o => o.text == "m11a Quarry");
+        name.text = "m11a Quarry Copy";
+        Field<Button>(panel, "_cloneButton").onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => dropdown.options.Any(o => o.text == "m11a Quarry Copy"), 1000, 10));
+
+        // The clone, chosen, loads in the project scene.
+        dropdown.value = dropdown.options.FindIndex(o => o.text == "m11a Quarry Copy");
+        Field<Button>(panel, "_loadButton").onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "m11a Quarry Copy" && !projects.IsLoadingScene, 1000, 10));
+        Assert.Single(Object.FindObjectsOfType<Zenject.SceneContext>(), c => c.gameObject.scene.name == IScenes.ProjectScene);
+    }
+
+    [Fact]
+    public void AClickOnTheMapOfTheCreatePanelPutsTheNewProjectWhereTheGroundWasHit()
+    {
+        const string email = "m11a.map@example.com";
+        var menu = ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "m11a Outback"));
+        menu.CreateContentToggle.isOn = true;
+        Assert.Equal("-25.3471011", menu.LatitudeInputField.text);
+
+        // A click where the ground 1 km north of the shown location lies on screen.
+        var map = Object.FindObjectOfType<ProjectLocationMapArcGIS>();
+        map.GetProjectLocation(out Vector3 location);
+        Vector2 screen = map.Camera.WorldToScreenPoint(location + new Vector3(0, 0, 1000));
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = screen, pressPosition = screen, pointerId = -1 };
+        var receiver = Object.FindObjectOfType<PointerManagerView>();
+        receiver.OnPointerDown(pointer);
+        receiver.OnPointerUp(pointer);
+        Assert.Equal(-25.3381, double.Parse(menu.LatitudeInputField.text, System.Globalization.CultureInfo.InvariantCulture), 3);
+        Assert.Equal(131.0368, double.Parse(menu.LongitudeInputField.text, System.Globalization.CultureInfo.InvariantCulture), 3);
+    }
+}
