@@ -132,11 +132,11 @@ public class EventSourcingApi : IEventSourcingApi
 	#region Event Handling
 	private bool TryHandleEvent(IEvent eventToReceive)
 	{
-		// With no current project every parsed event passes. Tooltips and the tenant's project
-		// list pass whatever project is current.
+		// With no current project every parsed event passes. Tooltips pass whatever project is
+		// current.
 		bool shouldCallback = eventToReceive.TrySetTypeAndIdsFromKey()
 					//Tooltips are project neutral, so they will always pass to callbacks
-					&& (eventToReceive.ObjectType == "tooltip" || eventToReceive.ObjectType == ProjectEventData.Type || !HasCurrentProject || CurrentProjectId == eventToReceive.ProjectId);
+					&& (eventToReceive.ObjectType == "tooltip" || !HasCurrentProject || CurrentProjectId == eventToReceive.ProjectId);
 
 		if (!shouldCallback)
 		{

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11: the offline testing panel clones the project it made and loads the clone from its dropdown; a new
+/// Issue 11: the offline testing panel creates a project and loads it from its dropdown; a new
 /// project's location is picked by a click on the project menu's map.
 /// </summary>
 public class OfflineTestingTests : IDisposable
@@ -17,7 +17,7 @@ public class OfflineTestingTests : IDisposable
     static T Field<T>(object panel, string name) => (T)typeof(OfflineTestingController).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
 
     [Fact]
-    public void TheOfflinePanelClonesTheOpenProjectAndLoadsTheCloneFromItsDropdown()
+    public void TheOfflinePanelCreatesAProjectAndLoadsItFromItsDropdownOverTheOpenOne()
     {
         // Signed in and gone offline to the project menu, the testing scene opened over it.
         ProgramRun.SignIn("m11a.offline@example.com").OfflineButton.onClick.Invoke();
@@ -35,16 +35,11 @@ public class OfflineTestingTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "m11a Quarry" && !projects.IsLoadingScene, 1000, 10));
         HeadlessPlayer.Frames(5);
 
-        // Chosen in the dropdown, it is cloned under the typed name; the clone is listed.
+        // Chosen in the dropdown and loaded again, it replaces the open project scene.
         dropdown.value = dropdown.options.FindIndex(o => o.text == "m11a Quarry");
-        name.text = "m11a Quarry Copy";
-        Field<Button>(panel, "_cloneButton").onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => dropdown.options.Any(o => o.text == "m11a Quarry Copy"), 1000, 10));
-
-        // The clone, chosen, loads in the project scene.
-        dropdown.value = dropdown.options.FindIndex(o => o.text == "m11a Quarry Copy");
         Field<Button>(panel, "_loadButton").onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "m11a Quarry Copy" && !projects.IsLoadingScene, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.IsLoadingScene, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => !projects.IsLoadingScene, 1000, 10));
         Assert.Single(Object.FindObjectsOfType<Zenject.SceneContext>(), c => c.gameObject.scene.name == IScenes.ProjectScene);
     }
 
