@@ -157,6 +157,31 @@ namespace Player
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
+            // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
+            // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
+            // keyframe diamonds and the preview diamond over them), the mode view and the keyframe apply, delete and
+            // interpolation controls.
+            var resourceTimeline = View<InstallOnAwake>(canvas, "ResourceTimeline");
+            resourceTimeline.Installers = new MonoInstaller[] { resourceTimeline.gameObject.AddComponent<TimelineInstaller>(), resourceTimeline.gameObject.AddComponent<ResourceTimelineInstaller>() };
+            View<HorizontalMinMaxScrollbar>(resourceTimeline.gameObject, "Scrollbar");
+            View<TaskFilterSettingsView>(resourceTimeline.gameObject, "FilterSettings");
+            View<VALVIDEX.Programme.UI.TimelinePopup>(resourceTimeline.gameObject, "Popup");
+            var resourceLabels = View<ResourceTimelineLabelsView>(resourceTimeline.gameObject, "Labels");
+            SetProperty(resourceLabels, "RecyclingList", List<ResourceTimelineLabelView>(resourceLabels.transform, "List"));
+            var resourceRows = View<ResourceTimelineRowsView>(resourceTimeline.gameObject, "Rows");
+            SetProperty(resourceRows, "RecyclingList", List<ResourceTimelineRowView>(resourceRows.transform, "List"));
+            var resourceRow = (ResourceTimelineRowView)resourceRows.RecyclingList.ChildPrefab;
+            var rowKeyframes = View<ResourceKeyframeView>(resourceRow.gameObject, "Keyframes");
+            SetProperty(rowKeyframes, "KeyframeSize", 8f);
+            SetProperty(rowKeyframes, "InterpolationSize", 4f);
+            SetProperty(resourceRow, "ResourceKeyframeView", rowKeyframes);
+            SetProperty(resourceRow, "ResourceKeyframePreview", View<ResourceKeyframePreviewView>(resourceRow.gameObject, "Preview"));
+            SetProperty(resourceRow.ResourceKeyframePreview, "KeyframeView", rowKeyframes);
+            View<ResourceTimelineModeView>(resourceTimeline.gameObject, "Mode");
+            View<ResourceKeyframeApplyButtonView>(resourceTimeline.gameObject, "ApplyKeyframe");
+            View<ResourceKeyframeDeleteButton>(resourceTimeline.gameObject, "DeleteKeyframe");
+            View<ResourceKeyframeInterpolationToggle>(resourceTimeline.gameObject, "InterpolateKeyframes");
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(resourceTimeline.gameObject);
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.
             var inspectorWindow = View<InstallOnAwake>(canvas, "SelectionInspector");

@@ -23,6 +23,36 @@ public class ResourceTimelineRowsController: IResourceTimelineRowsController, ID
     public readonly IModifierKeys ModifierKeys;
     public readonly IHorizontalMinMaxScrollbar HorizontalMinMaxScrollbar;
 
+    /// <summary>
+    /// Subscribes what Dispose removes, then builds the rows.
+    /// </summary>
+    public ResourceTimelineRowsController(IResourceTimeline resourceTimeline, IResourceTimelineItems resourceTimelineItems, IResourceTimelineRows resourceTimelineRows, ITaskFilter taskFilter,
+        ICurrentTasks currentTasks, IActiveTask activeTask, ILastSelectedProgrammeResource selectedProgrammeResource, IResourceTimelineLabelsView resourceLabelsView,
+        IModifierKeys modifierKeys, IHorizontalMinMaxScrollbar horizontalMinMaxScrollbar)
+    {
+        ResourceTimeline = resourceTimeline;
+        ResourceTimelineItems = resourceTimelineItems;
+        ResourceTimelineRows = resourceTimelineRows;
+        TaskFilter = taskFilter;
+        CurrentTasks = currentTasks;
+        ActiveTask = activeTask;
+        SelectedProgrammeResource = selectedProgrammeResource;
+        ResourceLabelsView = resourceLabelsView;
+        ModifierKeys = modifierKeys;
+        HorizontalMinMaxScrollbar = horizontalMinMaxScrollbar;
+
+        ResourceTimelineItems.OnCollectionModified += RefreshRows;
+        ResourceTimeline.IsIsolatingResource.OnValueChanged += RefreshRows;
+        TaskFilter.FilteredCakeTasks.OnCollectionModified += RefreshRows;
+        CurrentTasks.OnItemAdded += HighlightCurrentTask;
+        CurrentTasks.OnItemRemoved += UnhighlightCurrentTask;
+        ActiveTask.OnValueChangedFromTo += OnActiveTaskChanged;
+        SelectedProgrammeResource.OnValueChanged += OnResourceSelectionChanged;
+
+        KeyInputManager.Instance.AddHandler(this as IKeyInputHandler);
+        RefreshRows();
+    }
+
     public void Dispose()
     {
         // Removes the pending delayed refresh so it cannot run against a disposed controller.
@@ -191,7 +221,8 @@ public class ResourceTimelineRowsController: IResourceTimelineRowsController, ID
     }
 
     KeyInputPriority IKeyInputHandler.KeyPriority => KeyInputPriority.FOCUS;
-    KeyCode[] IKeyInputHandler.KeysHandled { get; }
+    // The key OnKeyEvent handles.
+    KeyCode[] IKeyInputHandler.KeysHandled { get; } = { KeyCode.R };
 
     void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {
