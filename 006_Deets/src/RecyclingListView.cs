@@ -225,6 +225,8 @@ public class RecyclingListView : MonoBehaviour
         while (_items.Count < count)
         {
             RecyclingListViewItem item = Instantiate(ChildPrefab, Content);
+            // Items are injected as the scene's objects are, so their [Inject] members are set.
+            Injector.Instance?.Inject(item.gameObject);
             _items.Add(item);
         }
 

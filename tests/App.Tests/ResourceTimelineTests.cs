@@ -68,7 +68,49 @@ public class ResourceTimelineTests : IDisposable
         return (tenantId, projectGuid, task.ResourceAssignments.Single());
     }
 
-    static ResourceTimelineRowView[] Rows() => Object.FindObjectsOfType<ResourceTimelineRowView>().Where(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0).OrderBy(r => r.CurrentRow).ToArray();
+    static ResourceTimelineRowView Row() => Object.FindObjectsOfType<ResourceTimelineRowView>().Single(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0);
+
+    /// <summary>The user selects the instance in the scene, moves the timeline on by these days and applies: the keyframe's
+    /// date, once its diamond is drawn in the row.</summary>
+    static DateTime Apply(ResourceTaskAssignment assignment, int days)
+    {
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        var date = timeline.CurrentDateTime.Value.Date.AddDays(days);
+        timeline.CurrentDateTime.Value = date;
+        var apply = Object.FindObjectOfType<ResourceKeyframeApplyButtonView>();
+        var editor = Injector.Resolve<IResourceKeyframeEditor>();
+        Assert.True(HeadlessPlayer.RunUntil(() => editor.Target.Value?.DateTime == date && apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Create Keyframe", 1000, 10),
+            $"{editor.Target.Value?.DateTime} {apply.ApplyButton.IsInteractable} {apply.ApplyButtonLabel.text}");
+        apply.ApplyButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Row().ResourceKeyframeView.KeyframeDates.Contains(date), 1000, 10), string.Join(",", Row().ResourceKeyframeView.KeyframeDates));
+        return date;
+    }
+
+    /// <summary>A left click on the row's diamond of that date, as the canvas has drawn it.</summary>
+    static void ClickKeyframe(DateTime date)
+    {
+        var view = Row().ResourceKeyframeView;
+        view.Rebuild(UnityEngine.UI.CanvasUpdate.PreRender);
+        var corners = new Vector3[4];
+        ((RectTransform)view.transform).GetWorldCorners(corners);
+        var along = Object.FindObjectOfType<ResourceTimelineRowsView>().TimeSpanView.ViewBounds.Value.InverseLerp(date);
+        var at = new Vector2(Mathf.Lerp(corners[0].x, corners[2].x, (float)along), (corners[0].y + corners[2].y) / 2);
+        var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = at, pressPosition = at };
+        view.OnPointerDown(pointer);
+        view.OnPointerUp(pointer);
+    }
+
+    /// <summary>A key pressed as the user does, with Control held or not: the start's key input view reads the keys each frame.</summary>
+    static void Press(KeyCode key, bool control = false)
+    {
+        if (control) Input.PressKey(KeyCode.LeftControl);
+        Input.PressKey(key);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(key);
+        if (control) Input.ReleaseKey(KeyCode.LeftControl);
+        HeadlessPlayer.Frame();
+    }
 
     [Fact]
     public void TheDroppedResourceHasARowAndTheApplyButtonKeepsTheSelectedInstanceAsAKeyframeDrawnInIt()
@@ -76,19 +118,68 @@ public class ResourceTimelineTests : IDisposable
         var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Rows", "m12a Cutting");
         var labels = Object.FindObjectsOfType<ResourceTimelineLabelView>().Where(l => l.gameObject.activeInHierarchy && l.CurrentRow >= 0);
         Assert.True(HeadlessPlayer.RunUntil(() => labels.Any(l => l.Label.text == "m12a Digger"), 1000, 10), string.Join(",", labels.Select(l => l.Label.text)));
-        var before = Rows().Single().ResourceKeyframeView.KeyframeDates.ToArray();
+        var before = Row().ResourceKeyframeView.KeyframeDates.Count;
 
-        // The user selects the instance in the scene, moves the timeline on and applies: a keyframe at that day.
+        Apply(assignment, 2);
+        Assert.Equal(before + 1, Row().ResourceKeyframeView.KeyframeDates.Count);
+        Assert.Equal("Update Keyframe", Object.FindObjectOfType<ResourceKeyframeApplyButtonView>().ApplyButtonLabel.text);
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Any(k => k.Contains("/batch/")), 1000, 10), string.Join(",", Sent(tenantId, projectGuid)));
+    }
+
+    [Fact]
+    public void AKeyframeClickedInTheRowIsSelectedAndTheDeleteKeyDeletesItThroughItsDialog()
+    {
+        var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Delete", "m12a Embankment");
+        var date = Apply(assignment, 2);
+        var sent = Sent(tenantId, projectGuid).Length;
+
+        ClickKeyframe(date);
+        var selection = Injector.Resolve<IResourceKeyframeSelection>();
+        Assert.True(selection.Contains(assignment, ResourceKeyframeItemType.Keyframe, date), string.Join(",", selection.Select(k => k.DateTime)));
+        Press(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Delete Key Frame")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => !Row().ResourceKeyframeView.KeyframeDates.Contains(date) && selection.Count == 0, 1000, 10), string.Join(",", Row().ResourceKeyframeView.KeyframeDates));
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Length > sent, 1000, 10));
+    }
+
+    [Fact]
+    public void TheInterpolationToggleLinksTheSelectedKeyframeToTheOneBefore()
+    {
+        var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Interpolate", "m12a Spillway");
+        Apply(assignment, 2);
+        var date = Apply(assignment, 3);
+        var sent = Sent(tenantId, projectGuid).Length;
+
+        ClickKeyframe(date);
+        var toggle = Object.FindObjectOfType<ResourceKeyframeInterpolationToggle>().Toggle;
+        Assert.True(HeadlessPlayer.RunUntil(() => toggle.interactable, 1000, 10));
+        var interpolated = toggle.isOn;
+        toggle.isOn = !interpolated;
+        Assert.True(HeadlessPlayer.RunUntil(() => toggle.isOn != interpolated && Sent(tenantId, projectGuid).Length > sent, 1000, 10), $"{toggle.isOn} {interpolated}");
+        var flags = string.Join(",", Enumerable.Range(0, assignment.Instances[0].KeyFrames.Count).Select(i => assignment.Instances[0].KeyFrames[i].DateTime + "=" + assignment.Instances[0].KeyFrames[i].Interpolate));
+        Assert.True(assignment.Instances[0].KeyFrames.TryGetAtOrBefore(date.AddDays(-1), out var keyframe) && keyframe.Interpolate != interpolated, interpolated + " " + flags);
+    }
+
+    [Fact]
+    public void AKeyframeCopiedWithControlCIsPastedWithControlVAtTheCurrentTimeReplacingTheInstancesKeyframes()
+    {
+        var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Clipboard", "m12a Jetty");
+        var date = Apply(assignment, 2);
+        ClickKeyframe(date);
+        Press(KeyCode.C, control: true);
+        Assert.Equal(1, Injector.Resolve<IResourceKeyframeClipboard>().Value.KeyFrameCount);
+
+        // The instance selected, the timeline moved on four days, Ctrl+V asks where and how to paste.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
         var timeline = Injector.Resolve<IProjectTimeline>();
-        timeline.CurrentDateTime.Value = timeline.CurrentDateTime.Value.AddDays(2);
-        var apply = Object.FindObjectOfType<ResourceKeyframeApplyButtonView>();
-        Assert.True(HeadlessPlayer.RunUntil(() => apply.ApplyButton.IsInteractable, 1000, 10));
-        Assert.Equal("Create Keyframe", apply.ApplyButtonLabel.text);
-        apply.ApplyButton.Click();
-        Assert.True(HeadlessPlayer.RunUntil(() => Rows().Single().ResourceKeyframeView.KeyframeDates.Count == before.Length + 1, 1000, 10),
-            string.Join(",", before) + " / " + string.Join(",", Rows().Single().ResourceKeyframeView.KeyframeDates));
-        Assert.Contains(timeline.CurrentDateTime.Value.Date, Rows().Single().ResourceKeyframeView.KeyframeDates);
-        Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Any(k => k.Contains("/batch/")), 1000, 10), string.Join(",", Sent(tenantId, projectGuid)));
+        timeline.CurrentDateTime.Value = date.AddDays(4);
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IResourceKeyframeEditor>().Target.Value?.DateTime == date.AddDays(4), 1000, 10));
+        Press(KeyCode.V, control: true);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup(ResourceKeyframeClipboard.PasteDialogueHeader)) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Paste");
+        Assert.True(HeadlessPlayer.RunUntil(() => Row().ResourceKeyframeView.KeyframeDates.SequenceEqual(new[] { date.AddDays(4) }), 1000, 10), string.Join(",", Row().ResourceKeyframeView.KeyframeDates));
     }
 }
