@@ -18,15 +18,17 @@ public class ResourceTimelineTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>The resource library's excavator with its model, as the library's maintainers publish it.</summary>
+    /// <summary>The resource library's excavator and roller with their model, as the library's maintainers publish them.</summary>
     static void PublishLibrary()
     {
         using var client = new System.Net.Http.HttpClient();
         void Put(string path, System.Net.Http.HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
-        Put("plant/m12a-digger/digger.gltf", new System.Net.Http.StringContent(@"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
+        foreach (var name in new[] { "digger", "roller" })
+            Put($"plant/m12a-{name}/{name}.gltf", new System.Net.Http.StringContent(@"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
 ""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
 ""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}"));
-        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/m12a-digger"",""Name"":""m12a Digger"",""Guid"":""m12a-digger"",""ModelFileName"":""digger.gltf"",""date"":""2026-01-01T00:00:00Z""}]}"));
+        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/m12a-digger"",""Name"":""m12a Digger"",""Guid"":""m12a-digger"",""ModelFileName"":""digger.gltf"",""date"":""2026-01-01T00:00:00Z""},
+{""path"":""plant/m12a-roller"",""Name"":""m12a Roller"",""Guid"":""m12a-roller"",""ModelFileName"":""roller.gltf"",""date"":""2026-01-01T00:00:00Z""}]}"));
     }
 
     /// <summary>The programme events sent for the project's resources, as "batch", "assign"...</summary>
@@ -50,12 +52,18 @@ public class ResourceTimelineTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
-        var timeline = Injector.Resolve<IProjectTimeline>();
-        timeline.CurrentDateTime.Value = task.StartDateTime.Value.AddDays(1);
+        Injector.Resolve<IProjectTimeline>().CurrentDateTime.Value = task.StartDateTime.Value.AddDays(1);
 
+        return (tenantId, projectGuid, Drop("m12a Digger", 1));
+    }
+
+    /// <summary>The library's resource dragged onto the ground in front of the camera; its assignment to the active task, once
+    /// its instance is the scene's nth scattered object.</summary>
+    static ResourceTaskAssignment Drop(string name, int n)
+    {
         var library = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LibraryResourcesMenu");
         SelectableMenuItemData row = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (row = library.Model.Items.FirstOrDefault(i => i.Name == "m12a Digger")) != null, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (row = library.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10));
         Camera.main.transform.position = Vector3.zero;
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(1000, 1000, 1);
@@ -64,8 +72,8 @@ public class ResourceTimelineTests : IDisposable
         var state = DragDropState.Drop;
         Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
         var scattered = Injector.Resolve<IDistributableObjects>();
-        Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1, 1000, 10));
-        return (tenantId, projectGuid, task.ResourceAssignments.Single());
+        Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
+        return Injector.Resolve<IActiveTask>().Value.ResourceAssignments.Single(a => a.Resource.Name == name);
     }
 
     static ResourceTimelineRowView Row() => Object.FindObjectsOfType<ResourceTimelineRowView>().Single(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0);
@@ -124,6 +132,24 @@ public class ResourceTimelineTests : IDisposable
         Assert.Equal(before + 1, Row().ResourceKeyframeView.KeyframeDates.Count);
         Assert.Equal("Update Keyframe", Object.FindObjectOfType<ResourceKeyframeApplyButtonView>().ApplyButtonLabel.text);
         Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Any(k => k.Contains("/batch/")), 1000, 10), string.Join(",", Sent(tenantId, projectGuid)));
+    }
+
+    static string[] Labels() => Object.FindObjectsOfType<ResourceTimelineLabelView>().Where(l => l.gameObject.activeInHierarchy && l.CurrentRow >= 0 && l.Data.Value is { IsBlank: false })
+        .OrderBy(l => l.CurrentRow).Select(l => l.Label.text).ToArray();
+
+    [Fact]
+    public void AResourcesLabelClickedSelectsItsInstanceAndTheIsolationToggleKeepsOnlyItsRow()
+    {
+        var (_, _, digger) = OpenWithDigger("m12a Isolate", "m12a Causeway");
+        var roller = Drop("m12a Roller", 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => Labels().OrderBy(l => l).SequenceEqual(new[] { "m12a Digger", "m12a Roller" }), 1000, 10), string.Join(",", Labels()));
+
+        var label = Object.FindObjectsOfType<ResourceTimelineLabelView>().Single(l => l.gameObject.activeInHierarchy && l.Label.text == "m12a Roller");
+        label.MainButton.OnClick.Invoke();
+        Assert.Equal(new object[] { roller.Instances[0] }, Injector.Resolve<IResourceInstanceSelection>().Cast<object>());
+        Assert.True(HeadlessPlayer.RunUntil(() => label.MainButton.IsOn, 1000, 10));
+        Object.FindObjectOfType<ResourceTimelineModeView>().ResourceIsolationToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Labels().SequenceEqual(new[] { "m12a Roller" }), 1000, 10), string.Join(",", Labels()));
     }
 
     [Fact]
