@@ -95,8 +95,9 @@ public class ResourceTimelineTests : IDisposable
         return date;
     }
 
-    /// <summary>A left click on the row's diamond of that date, as the canvas has drawn it.</summary>
-    static void ClickKeyframe(DateTime date)
+    /// <summary>A left click on the row's diamond of that date, as the canvas has drawn it, or a drag from it by this many
+    /// points to the right.</summary>
+    static void ClickKeyframe(DateTime date, float drag = 0)
     {
         var view = Row().ResourceKeyframeView;
         view.Rebuild(UnityEngine.UI.CanvasUpdate.PreRender);
@@ -106,6 +107,12 @@ public class ResourceTimelineTests : IDisposable
         var at = new Vector2(Mathf.Lerp(corners[0].x, corners[2].x, (float)along), (corners[0].y + corners[2].y) / 2);
         var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = at, pressPosition = at };
         view.OnPointerDown(pointer);
+        if (drag != 0)
+        {
+            pointer.dragging = true;
+            pointer.position = at + new Vector2(drag, 0);
+            view.OnDrag(pointer);
+        }
         view.OnPointerUp(pointer);
     }
 
@@ -167,6 +174,41 @@ public class ResourceTimelineTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Delete Key Frame")) != null, 1000, 10));
         ProgramRun.Click(dialog, "Delete");
         Assert.True(HeadlessPlayer.RunUntil(() => !Row().ResourceKeyframeView.KeyframeDates.Contains(date) && selection.Count == 0, 1000, 10), string.Join(",", Row().ResourceKeyframeView.KeyframeDates));
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Length > sent, 1000, 10));
+    }
+
+    [Fact]
+    public void ThePreviewDiamondAtTheCurrentDayIsClickedToKeepAKeyframeThereAndSelectIt()
+    {
+        var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Preview", "m12a Groyne");
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        var date = timeline.CurrentDateTime.Value.Date.AddDays(2);
+        timeline.CurrentDateTime.Value = date;
+        HeadlessPlayer.Frame();
+        var sent = Sent(tenantId, projectGuid).Length;
+
+        Row().ResourceKeyframePreview.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Assert.True(HeadlessPlayer.RunUntil(() => Row().ResourceKeyframeView.KeyframeDates.Contains(date), 1000, 10), string.Join(",", Row().ResourceKeyframeView.KeyframeDates));
+        Assert.True(Injector.Resolve<IResourceKeyframeSelection>().Contains(assignment, ResourceKeyframeItemType.Keyframe, date));
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Length > sent, 1000, 10));
+    }
+
+    [Fact]
+    public void AKeyframeDraggedAlongTheRowMovesThroughItsDialogWithinItsTask()
+    {
+        var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Move", "m12a Breakwater");
+        var date = Apply(assignment, 2);
+        var sent = Sent(tenantId, projectGuid).Length;
+
+        ClickKeyframe(date, drag: 2000);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Move Keyframe?")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Move");
+        // Dragged far past the task's end, the keyframe stops at it, and stays selected there.
+        var finish = assignment.Task.FinishDateTime.Value;
+        Assert.True(HeadlessPlayer.RunUntil(() => !Row().ResourceKeyframeView.KeyframeDates.Contains(date) && Row().ResourceKeyframeView.KeyframeDates.Max() == assignment.RoundKeyframeDate(finish), 1000, 10),
+            finish + ": " + string.Join(",", Row().ResourceKeyframeView.KeyframeDates));
+        Assert.True(Injector.Resolve<IResourceKeyframeSelection>().Contains(assignment, ResourceKeyframeItemType.Keyframe, assignment.RoundKeyframeDate(finish)));
         Assert.True(HeadlessPlayer.RunUntil(() => Sent(tenantId, projectGuid).Length > sent, 1000, 10));
     }
 
