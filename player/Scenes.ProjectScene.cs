@@ -182,6 +182,9 @@ namespace Player
             View<ResourceKeyframeDeleteButton>(resourceTimeline.gameObject, "DeleteKeyframe");
             View<ResourceKeyframeInterpolationToggle>(resourceTimeline.gameObject, "InterpolateKeyframes");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(resourceTimeline.gameObject);
+            // The apply button's dropdown of other actions shows no option chosen (its placeholder), so picking one changes it.
+            var applyActions = resourceTimeline.GetComponentInChildren<ResourceKeyframeApplyButtonView>(true).Dropdown;
+            applyActions.placeholder = View<TMPro.TextMeshProUGUI>(applyActions.gameObject, "Placeholder");
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.
             var inspectorWindow = View<InstallOnAwake>(canvas, "SelectionInspector");

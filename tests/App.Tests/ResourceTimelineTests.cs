@@ -194,6 +194,31 @@ public class ResourceTimelineTests : IDisposable
     }
 
     [Fact]
+    public void AnInstanceMovedInTheInspectorIsRevertedToItsKeyframeThroughTheApplyButtonsDropdown()
+    {
+        var (_, _, assignment) = OpenWithDigger("m12a Revert", "m12a Pier");
+        Apply(assignment, 2);
+        var digger = ((Component)Injector.Resolve<IDistributableObjects>().AllObjects.Single()).transform;
+        var kept = digger.position;
+
+        // The instance still selected, the user types a new X in the inspector's transform panel (on the grid).
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Deets.BinaryToggleField space = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (space = inspector.GetComponentInChildren<Deets.BinaryToggleField>()) != null, 1000, 10));
+        space.Toggle.isOn = true;
+        Deets.VectorFieldView position = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (position = inspector.GetComponentsInChildren<Deets.VectorFieldView>().FirstOrDefault(v => v.Value?.Values.FirstOrDefault()?.Name == "X")) != null, 1000, 10));
+        var x = position.GetComponentsInChildren<Deets.InputFieldView>().First(f => f.Label.Text == "X");
+        x.InputField.text = "12";
+        x.InputField.onEndEdit.Invoke("12");
+        var apply = Object.FindObjectOfType<ResourceKeyframeApplyButtonView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => digger.position != kept && apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Update Keyframe", 1000, 10), digger.position.ToString());
+
+        apply.Dropdown.value = 0;
+        Assert.True(HeadlessPlayer.RunUntil(() => digger.position == kept && !apply.ApplyButton.IsInteractable, 1000, 10), digger.position.ToString());
+    }
+
+    [Fact]
     public void AKeyframeDraggedAlongTheRowMovesThroughItsDialogWithinItsTask()
     {
         var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Move", "m12a Breakwater");
