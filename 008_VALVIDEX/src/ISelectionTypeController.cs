@@ -8,7 +8,9 @@ public enum SelectionType
     AddRange,
     RemoveRange,
     Toggle,
-    Remove, Shift, Unshift, Union, Intersection, Unique,
+    Remove, Union, Intersection, Unique,
+    // The keyframe selection's names of the ranges the Shift key picks.
+    Shift = AddRange, Unshift = RemoveRange,
     // The new contents replace the old, as Set.
     New = Set, Replace = Set, Single = Set, Explicit = Set, Define = Set,
 }

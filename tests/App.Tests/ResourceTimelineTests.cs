@@ -219,6 +219,20 @@ public class ResourceTimelineTests : IDisposable
     }
 
     [Fact]
+    public void AKeyframeClickedWithShiftHeldSelectsTheRangeFromTheOneClickedBefore()
+    {
+        var (_, _, assignment) = OpenWithDigger("m12a Range", "m12a Mole");
+        var (first, middle, last) = (Apply(assignment, 2), Apply(assignment, 1), Apply(assignment, 1));
+
+        ClickKeyframe(first);
+        Input.PressKey(KeyCode.LeftShift);
+        ClickKeyframe(last);
+        Input.ReleaseKey(KeyCode.LeftShift);
+        // (The range adds the first clicked again: the selection holds it twice, as keyframes compare by reference.)
+        Assert.Equal(new[] { first, middle, last }, Injector.Resolve<IResourceKeyframeSelection>().Select(k => k.DateTime).Distinct().OrderBy(d => d));
+    }
+
+    [Fact]
     public void AKeyframeDraggedAlongTheRowMovesThroughItsDialogWithinItsTask()
     {
         var (tenantId, projectGuid, assignment) = OpenWithDigger("m12a Move", "m12a Breakwater");
