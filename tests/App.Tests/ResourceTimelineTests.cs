@@ -9,8 +9,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 job 7 in the project scene as the start builds it: the resource timeline's rows, and its keyframes applied,
-/// selected, deleted, interpolated, copied and pasted.
+/// Issue 12 job 7 in the project scene as the start builds it: the resource timeline's rows (labels, selection, isolation),
+/// and its keyframes applied, reverted, made from the preview, selected (a click, a Shift range), dragged, deleted,
+/// interpolated, copied and pasted.
 /// </summary>
 public class ResourceTimelineTests : IDisposable
 {
