@@ -157,6 +157,28 @@ namespace Player
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
+            // The stream (device) timeline window, installed on its own object as its prefab is: the timeline's installer set
+            // for a stream timeline and the stream timeline's, its scrollbar, settings and popup, the label and row lists and the
+            // playback controls.
+            var streamTimeline = View<InstallOnAwake>(canvas, "StreamTimeline");
+            var streamTimelineInstaller = streamTimeline.gameObject.AddComponent<TimelineInstaller>();
+            SetProperty(streamTimelineInstaller, "IsStreamTimeline", true);
+            streamTimeline.Installers = new MonoInstaller[] { streamTimelineInstaller, streamTimeline.gameObject.AddComponent<StreamTimelineInstaller>() };
+            View<HorizontalMinMaxScrollbar>(streamTimeline.gameObject, "Scrollbar");
+            View<StreamTimelineSettingsView>(streamTimeline.gameObject, "Settings");
+            View<VALVIDEX.Programme.UI.TimelinePopup>(streamTimeline.gameObject, "Popup");
+            var streamLabels = View<StreamTimelineLabelsView>(streamTimeline.gameObject, "Labels");
+            SetProperty(streamLabels, "RecyclingList", List<StreamTimelineLabelView>(streamLabels.transform, "List"));
+            var streamRows = View<StreamTimelineRowsView>(streamTimeline.gameObject, "Rows");
+            SetProperty(streamRows, "RecyclingList", List<StreamTimelineRowView>(streamRows.transform, "List"));
+            // Its rows are injected when copied (the row prefab's auto injecter wakes first).
+            var streamRow = PrefabAsset.Create("StreamRow", typeof(RectTransform));
+            streamRow.AddComponent<ZenAutoInjecter>();
+            streamRows.RecyclingList.ChildPrefab = streamRow.AddComponent<StreamTimelineRowView>();
+            View<StreamTimelinePlaybackControlsView>(streamTimeline.gameObject, "PlaybackControls");
+            // The focus camera (which follows a device) moves the main camera.
+            SetProperty(camera.GetComponent<FocusCamera>(), "Camera", camera);
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(streamTimeline.gameObject);
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.
             var inspectorWindow = View<InstallOnAwake>(canvas, "SelectionInspector");

@@ -34,6 +34,12 @@ namespace Player
             assets.MeasurementPrefab.AddComponent<MeshRenderer>();
             Set(installer, "_assetReferences", assets);
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
+            // The inbuilt models hold the default device model (a mesh with its renderer); the device path's prefab holds its keyframes.
+            var defaultDevice = PrefabAsset.Create("Default");
+            defaultDevice.AddComponent<MeshFilter>();
+            defaultDevice.AddComponent<MeshRenderer>();
+            SetProperty(typeof(GlobalInstallerBuilder).GetField("_inbuiltModels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installer), "Models", new[] { new IInbuiltModels.Model { displayName = "Default", prefab = defaultDevice } });
+            assets.StreamObjectPathRendererPrefab.gameObject.AddComponent<StreamObjectPathKeyframes>();
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
             View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
             // The dev console's rows are log items.

@@ -25,6 +25,9 @@ public class TimelineSyncController : IDisposable
         ProgrammeController = programmeController;
         ProgrammeDataController = programmeDataController;
 
+        // The ranges as they start are the recorded ones, so the first (disabled) call keeps them.
+        _originalProjectDates = ProjectTimeline.ProjectDateRange.Value;
+        _originalStreamDates = StreamTimeline.StreamDateRange.Value;
         TimelineSync.IsEnabled.InvokeAndRegisterOnValueChanged(OnEnabledChanged);
     }
 
@@ -65,8 +68,8 @@ public class TimelineSyncController : IDisposable
             return;
         }
 
-        // The disable path also runs when sync was never on. In that case it puts back whatever
-        // ranges were last recorded.
+        // The disable path also runs when sync was never on. In that case it puts back the ranges
+        // recorded at construction.
         ProjectTimeline.ProjectDateRange.OnValueChangedTo -= OnProjectDatesChanged;
         StreamTimeline.StreamDateRange.OnValueChangedTo -= OnStreamDatesChanged;
         ProjectTimeline.CurrentDateTime.OnValueChangedTo -= OnCurrentDateTimeChanged;

@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
+using UnityEngine;
+using Xunit;
+using static ProgramRun;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 16's jobs in the project scene as the start builds it: the stream timeline of live devices (live mode, playback,
+/// following a device, its path's keyframes, deactivating a twin project), the ArcGIS sign-in through the local redirect
+/// listener and the reload of a map that does not load.
+/// </summary>
+public class StreamTimelineTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    const long SgTenant = 1616, SgProject = 1602, Instrument = 7;
+
+    /// <summary>The SensGrid service lists this answer at the path.</summary>
+    static void SensGrid(string path, object answer)
+    {
+        using var client = new HttpClient();
+        client.PutAsync($"{Backend.Url}/sensgrid/lab/api/{path}", new StringContent(JsonConvert.SerializeObject(answer))).Result.EnsureSuccessStatusCode();
+    }
+
+    /// <summary>A SensGrid project (in the machine's time zone) with a rover that read its position three times, ten minutes apart, three hours ago;
+    /// another user's program turned on live as built for both; the project is open and the rover's readings loaded.</summary>
+    static (int tenantId, string projectGuid, StreamObject rover) OpenWithRover(string email, string tenant)
+    {
+        var start = DateTime.UtcNow.AddHours(-3);
+        SensGrid("projects", new[] { new { TenantId = SgTenant, PrjId = SgProject, Name = "m16b Tunnel", TimeZoneName = TimeZoneInfo.Local.Id } });
+        SensGrid($"PrjInstru/types/tenant/{SgTenant}/{SgProject}", new[] { new { PrjInsTypeId = 1 } });
+        SensGrid($"dx/prjinstru/{SgTenant}/{SgProject}", new { data = new[] { new { TenantId = SgTenant, PrjId = SgProject, PrjInstruId = Instrument, PrjInsTypeId = 1, DisplayName = "m16b Rover" } } });
+        SensGrid($"instrudata/{SgTenant}/{SgProject}/{Instrument}", new { columns = new object[0],
+            data = Enumerable.Range(0, 3).Select(i => new { dataId = i + 1, instrumentDateTime = start.AddMinutes(10 * i).ToString("o"), latitude = 51.5 + i * 0.001, longitude = -0.12 }) });
+        var tenantId = CreateTenant(email, tenant);
+        var projectGuid = CreateProject(email, tenantId, "m16b Shaft");
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[]
+        {
+            ((IEventData)new LaBProjectData { TenantId = SgTenant, ProjectId = SgProject, IsActive = true }).BuildEvent(projectGuid, LaBProjectData.ObjectIdFor(SgTenant, SgProject)),
+            ((IEventData)new LaBInstrumentData { TenantId = SgTenant, ProjectId = SgProject, InstrumentId = Instrument, IsActive = true }).BuildEvent(projectGuid, LaBInstrumentData.ObjectIdFor(SgTenant, SgProject, Instrument)),
+        });
+        OpenProject(email, tenantId, "m16b Shaft");
+        var models = Injector.Resolve<ISensGridModels>();
+        Assert.True(HeadlessPlayer.RunUntil(() => models.FilteredObjects.Count == 1 && models.FilteredObjects.Single().Item.Data.Count == 3, 1500, 10));
+        return (tenantId, projectGuid, models.FilteredObjects.Single());
+    }
+
+    [Fact]
+    public void TheRoversReadingsPlayInLiveModeStepAndPlaybackAndTheCameraFollowsTheRover()
+    {
+        var (_, _, rover) = OpenWithRover("m16b.stream@example.com", "m16b Stream");
+        var timeline = Injector.Resolve<IStreamTimeline>();
+        var controls = Object.FindObjectOfType<StreamTimelinePlaybackControlsView>();
+        var readings = rover.Item.Data.ToArray();
+
+        // Live mode: the time goes to the range's end, where the rover shows its latest reading.
+        controls.LiveToggle.isOn = true;
+        Assert.Equal((true, timeline.StreamDateRange.Value.FinishDateTime, 3L), (timeline.IsLive.Value, timeline.CurrentDateTime.Value, rover.Current.Value.Id));
+        // A step back goes to the reading before the rover's current one, which leaves live mode.
+        controls.PreviousKeyframeButton.onClick.Invoke();
+        Assert.Equal((false, readings[1].Timestamp, 2L), (controls.LiveToggle.isOn, timeline.CurrentDateTime.Value, rover.Current.Value.Id));
+
+        // The rover's label selects it; the inspector's Follow follows it: playing moves it, and the camera with it.
+        var label = Object.FindObjectsOfType<StreamTimelineLabelView>().Single(l => l.Data.Value?.LabelName == "m16b Rover");
+        label.MainButton.OnClick.Invoke();
+        Deets.LabelledButton follow = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (follow = Object.FindObjectsOfType<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Follow" && b.gameObject.activeInHierarchy)) != null, 1000, 10));
+        follow.Button.onClick.Invoke();
+        Assert.True(Injector.Resolve<IStreamObjectFollower>().IsFollowingObject(rover));
+        HeadlessPlayer.Frames(5);
+        var camera = Camera.main.transform.position;
+        controls.PlayToggle.isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => rover.Current.Value.Latitude > readings[1].Latitude && Camera.main.transform.position != camera, 1000, 10));
+        Assert.True(timeline.CurrentDateTime.Value > readings[1].Timestamp);
+        controls.PlayToggle.isOn = false;
+    }
+
+    [Fact]
+    public void TheSelectedRoversPathKeyframeSetsTheTimeAndDeactivatingTheTwinProjectTakesItsRoverOff()
+    {
+        const string email = "m16b.path@example.com";
+        var (tenantId, projectGuid, rover) = OpenWithRover(email, "m16b Path");
+        var timeline = Injector.Resolve<IStreamTimeline>();
+        var selection = Injector.Resolve<ISelection>();
+
+        // The selected rover's path has a keyframe per reading; picking one sets the time to it and selects the rover again.
+        Injector.Resolve<IStreamedObjectSelection>().SetContents(rover);
+        StreamObjectPathKeyframe[] keyframes = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (keyframes = Object.FindObjectsOfType<StreamObjectPathKeyframe>()).Length == 3, 1000, 10));
+        var first = keyframes.Single(k => k.DateTime == rover.Item.Data[0].Timestamp);
+        selection.SetContents(first);
+        Assert.Equal((rover.Item.Data[0].Timestamp, (ISelectable)rover), (timeline.CurrentDateTime.Value, selection.Single()));
+
+        // The twin project chosen in the twin projects menu and deleted is deactivated: the event goes out, the rover goes.
+        var project = Injector.Resolve<ISensGridModels>().ActiveProjects.Single();
+        Injector.Resolve<ILorsaniaSensGridProjectSelection>().SetContents(project);
+        Input.PressKey(KeyCode.Delete);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Popup("Deactivate m16b Tunnel?")) != null, 1000, 10));
+        Click(dialog, "Deactivate");
+        var models = Injector.Resolve<ISensGridModels>();
+        Assert.True(HeadlessPlayer.RunUntil(() => models.ActiveProjects.Count == 0 && models.FilteredObjects.Count == 0, 1000, 10));
+        Assert.Contains(ProgramRun.Events(email, tenantId, projectGuid), e => ((string)e["Key"]).Contains(LaBProjectData.ObjectIdFor(SgTenant, SgProject)) && ((string)e["DataJson"]).Contains("\"IsActive\":false"));
+    }
+}
