@@ -8,9 +8,8 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's jobs in the project scene as the start builds it: the stream timeline of live devices (live mode, playback,
-/// following a device, its path's keyframes, deactivating a twin project), the ArcGIS sign-in through the local redirect
-/// listener and the reload of a map that does not load.
+/// Issue 16's job 6 in the project scene as the start builds it: the stream timeline of live devices (live mode, playback,
+/// following a device, its path's keyframes, deactivating a twin project).
 /// </summary>
 public class StreamTimelineTests : IDisposable
 {
