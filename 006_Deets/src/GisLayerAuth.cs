@@ -36,9 +36,10 @@ public class GisLayerAuth : IDisposable, IGisLayerAuth
     private bool TryFindValidRedirectUriPort(out string redirectUri)
     {
         redirectUri = null;
-        var httpListener = new HttpListener();
         foreach(var port in Ports)
         {
+            // A listener that failed to start is closed, so each port is tried with a new one.
+            var httpListener = new HttpListener();
             // The trailing slash is required by HttpListener prefixes, while the redirect URI
             // itself is kept without it.
             redirectUri = string.Format("http://localhost:{0}/arcgis", port);

@@ -8,8 +8,9 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's job 6 in the project scene as the start builds it: the stream timeline of live devices (live mode, playback,
-/// following a device, its path's keyframes, deactivating a twin project).
+/// Issue 16's jobs 6 and 4 in the project scene as the start builds it: the stream timeline of live devices (live mode,
+/// playback, following a device, its path's keyframes, deactivating a twin project); the ArcGIS sign-in's set-up with its
+/// local redirect listener.
 /// </summary>
 public class StreamTimelineTests : IDisposable
 {
@@ -105,5 +106,30 @@ public class StreamTimelineTests : IDisposable
         var models = Injector.Resolve<ISensGridModels>();
         Assert.True(HeadlessPlayer.RunUntil(() => models.ActiveProjects.Count == 0 && models.FilteredObjects.Count == 0, 1000, 10));
         Assert.Contains(ProgramRun.Events(email, tenantId, projectGuid), e => ((string)e["Key"]).Contains(LaBProjectData.ObjectIdFor(SgTenant, SgProject)) && ((string)e["DataJson"]).Contains("\"IsActive\":false"));
+    }
+
+    [Fact]
+    public void ACustomBaseMapOnAnArcGisPortalSetsUpItsSignInWithTheRedirectOnTheFirstFreeLocalPort()
+    {
+        const string email = "m16b.signin@example.com", portal = "https://m16b.maps.arcgis.com";
+        // Another program listens on the first of the redirect ports.
+        using var busy = new System.Net.HttpListener();
+        busy.Prefixes.Add("http://localhost:4450/arcgis/");
+        busy.Start();
+        var tenantId = CreateTenant(email, "m16b SignIn");
+        var guid = Guid.NewGuid().ToString();
+        void Send(ProjectCreateData data) => LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { data.BuildEvent(guid, guid) });
+        Send(new ProjectCreateData { guid = guid, name = "m16b Mole", createUserId = email, latitude = 51.5, longitude = -0.12 });
+        OpenProject(email, tenantId, "m16b Mole");
+        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && !GisExtensions.HPRoot.WorldMatrix.Equals(Unity.Mathematics.double4x4.identity)
+            && Injector.Resolve<IGisDataController>().ProjectGisData != null, 1500, 10));
+        // Another user's program gives the project a custom base map that the portal's sign-in guards.
+        Send(new ProjectUpdateData { guid = guid, name = "m16b Mole", createUserId = email, latitude = 51.5, longitude = -0.12, useCustomGisData = true,
+            customGisData = new CustomGisData { BaseMap = portal + "/arcgis/rest/services/Site/MapServer" } });
+        Esri.GameEngine.Authentication.ArcGISOAuthUserConfiguration config = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Esri.ArcGISMapsSDK.Authentication.ArcGISAuthenticationManager.OAuthUserConfigurations.TryFind(c => c.PortalURL == portal, out config), 500, 10));
+        Assert.Equal((LorsaniaCloud.GisAuthConfigs.First(c => c.Domain == "arcgis.com").ClientID, "http://localhost:4451/arcgis", true), (config.ClientId, config.RedirectURI, config.EnablePKCE));
+        Assert.Equal((Esri.GameEngine.Map.ArcGISMapType.Local, Esri.ArcGISMapsSDK.Authentication.ArcGISAuthenticationType.OAuth2UsingPKCE),
+            (GisExtensions.ArcGISMapComponent.MapType, GisExtensions.ArcGISMapComponent.BasemapAuthenticationType));
     }
 }
