@@ -100,6 +100,8 @@ namespace Player
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
+            // The scene view state's toggles: All, 4D and the scene filter.
+            View<SceneViewStateToggleAll>(canvas, "SceneViewStateAll"); View<SceneViewStateToggle4D>(canvas, "SceneViewState4D"); View<SceneViewStateToggleSceneFilter>(canvas, "SceneViewStateSceneFilter");
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
             // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
             foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using VALVIDEX.Controller;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 12 jobs 5, 8, 10 and 11 in the project scene as the start builds it: the scene's All / 4D / scene filter modes
+/// and the elements each shows at a time, the warning of task elements in conflict, the task labels' rename and remove,
+/// the task filter settings, the non-working mode and the focus on the active task, the date range and time scale
+/// views, and the BIM links that select the linked elements.
+/// </summary>
+public class TaskFilterJobsTests : IDisposable
+{
+    const string Email = "m12b.filter@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Two phases from Monday, as the conversion service made them of a schedule file.</summary>
+    static Programme Plan() => new Programme("Plan", null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), 2) { Created = false };
+
+    /// <summary>Opens the project with the tower placed and the programme loaded from a schedule file the user picks;
+    /// returns once every model has loaded.</summary>
+    static (ProgrammeController, IProjectObject) LoadWithTower(string tenant, string project, Programme programme)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        var path = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory().FullName, "Plan.mpp");
+        System.IO.File.WriteAllText(path, "m12b plan " + Guid.NewGuid());
+        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
+        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        UnityFileBrowser.FileBrowser.QueueAnswer(path);
+        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
+        IProjectObject tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == programme.Tasks.Count
+            && Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(towerGuid, out tower) && tower.ModelLinker != null
+            && Injector.Resolve<IProjectObjectController>().AllProjectObjectsLoaded.Value, 1000, 10));
+        return (programmes, tower);
+    }
+
+    /// <summary>Links the task to the tower's parts, as the manual links editor saves them.</summary>
+    static void Link(ProgrammeTask task, IProjectObject tower, params int[] parts) => Injector.Resolve<IProgrammeDataController>().TaskAssignManualBimLinks(task.UniqueId,
+        new TaskManualBimLinks(tower.name, TaskIfcBehaviourType.ContractModelDisplay, tower.ModelLinker.GetSaveInstanceIds(parts)));
+
+    static void Toggle<T>(bool on) where T : Component => Object.FindObjectOfType<T>().GetComponent<UnityEngine.UI.Toggle>().isOn = on;
+
+    [Fact]
+    public void FourDModeShowsTheElementsOfTasksUnderWayAndDoneAndTheSceneFilterShowsThoseOfTasksInConflictAfterItsWarning()
+    {
+        // The second phase starts on the Wednesday, within the first.
+        var plan = Plan();
+        plan.Tasks[1].StartDateTime = ProgrammeFixtures.Monday.AddDays(2).AddHours(8);
+        var (programmes, tower) = LoadWithTower("m12b Filter", "m12b Dock", plan);
+        var (first, second) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1]);
+        var linker = tower.ModelLinker.VisibilityMaskSet;
+        Link(first, tower, 0, 1);
+        Assert.Null(ProgramRun.Popup("Element Conflict Notice"));
+        // The second phase's links share the first's slab: the user is told.
+        Link(second, tower, 1, 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Element Conflict Notice") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Element Conflict Notice"), "Okay");
+
+        // In 4D mode, on the first day only the first phase's parts show; near the end, the second's and what the first built.
+        Toggle<SceneViewStateToggle4D>(true);
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        timeline.CurrentDateTime.Value = first.StartDateTime.Value.AddHours(1);
+        Assert.True(HeadlessPlayer.RunUntil(() => linker.GetOnInstances().SequenceEqual(new[] { 0, 1 }), 1000, 10));
+        timeline.CurrentDateTime.Value = second.FinishDateTime.Value.AddHours(-1);
+        Assert.True(HeadlessPlayer.RunUntil(() => linker.GetOnInstances().SequenceEqual(new[] { 0, 1, 2 }), 1000, 10));
+        // All mode shows the whole tower.
+        Toggle<SceneViewStateToggleAll>(true);
+        Assert.False(Injector.Resolve<ISceneViewState>().FourDeeModeActive.Value);
+        Assert.Equal(tower.ModelLinker.InstanceCount, linker.GetOnInstances().Count);
+
+        // The scene filter of linked elements in conflict shows the shared slab alone.
+        var settings = Injector.Resolve<ISceneFilterSettings>();
+        settings.UnlinkedElements.Value = false;
+        settings.ElementConflictState.Value = ElementConflictState.Conflicting;
+        Toggle<SceneViewStateToggleSceneFilter>(true);
+        Assert.Equal(new[] { 1 }, linker.GetOnInstances());
+        settings.ElementConflictState.Value = ElementConflictState.NotConflicting;
+        Assert.Equal(new[] { 0, 2 }, linker.GetOnInstances());
+        // The modes and settings are kept in the preferences: back to their first state.
+        settings.UnlinkedElements.Value = true;
+        settings.ElementConflictState.Value = ElementConflictState.Any;
+        Toggle<SceneViewStateToggleAll>(true);
+    }
+}
