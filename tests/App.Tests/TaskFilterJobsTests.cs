@@ -90,4 +90,34 @@ public class TaskFilterJobsTests : IDisposable
         settings.ElementConflictState.Value = ElementConflictState.Any;
         Toggle<SceneViewStateToggleAll>(true);
     }
+
+    [Fact]
+    public void TheSelectButtonsOfTheIfcAndManualLinksSelectTheLinkedPartsOfTheModel()
+    {
+        // The schedule file links the first phase to the tower's wall by its IFC id.
+        var plan = Plan();
+        plan.SetProgrammeDatabaseData(new List<ProgrammeDatabase.TaskIfcModelProductLinks> { new() { TaskId = plan.Tasks[0].UniqueId, ModelName = "Tower.trb",
+            BehaviourType = TaskIfcBehaviourType.ContractModelDisplay, IfcProducts = new[] { App.Tests.TrimBimTestModel.WallGuid.ToString() } } }, null, null, null, null, null);
+        var (programmes, tower) = LoadWithTower("m12b Links", "m12b Quay", plan);
+        var (first, second) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1]);
+        Link(second, tower, 1, 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => second.HasManualBimLinks, 1000, 10));
+        var view = Object.FindObjectOfType<BimLinksView>();
+        var active = Injector.Resolve<IActiveTask>();
+        var subSelection = Injector.Resolve<ISubSelection>();
+        int[] Selected() => subSelection.TryGet(tower, out var selected) ? selected.SelectedIds.OrderBy(i => i).ToArray() : null;
+
+        active.Value = first;
+        Assert.True(view.IFCLinksEditor.CanSelect);
+        Assert.False(view.ManualLinksEditor.CanSelect);
+        view.IFCLinksEditor.SelectButton.onClick.Invoke();
+        Assert.Equal(new object[] { tower }, Injector.Resolve<ISelection>().Cast<object>());
+        Assert.Equal(new[] { 0 }, Selected());
+
+        active.Value = second;
+        Assert.False(view.IFCLinksEditor.CanSelect);
+        Assert.True(view.ManualLinksEditor.CanSelect);
+        view.ManualLinksEditor.SelectButton.onClick.Invoke();
+        Assert.Equal(new[] { 1, 2 }, Selected());
+    }
 }
