@@ -158,6 +158,8 @@ namespace Player
             SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
+            // The button that brings the active task into the task timeline's view.
+            View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.

@@ -120,4 +120,58 @@ public class TaskFilterJobsTests : IDisposable
         view.ManualLinksEditor.SelectButton.onClick.Invoke();
         Assert.Equal(new[] { 1, 2 }, Selected());
     }
+
+    static TaskTimelineLabelView GanttLabel(string name) => Object.FindObjectsOfType<TaskTimelineLabelView>()
+        .FirstOrDefault(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0 && r.Label.text == name);
+
+    [Fact]
+    public void TheGanttLabelsRenameAndRemoveCreatedTasksTheSearchKeepsTheMatchingOnesAndTheFocusButtonScrollsToTheActiveTask()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "m12b Gantt");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "m12b Slip");
+        ProgramRun.OpenProject(Email, tenantId, "m12b Slip");
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = "3";
+        popup.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        var (first, second, third) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
+        var mode = Object.FindObjectOfType<TaskTimelineModeView>();
+        mode.LayoutModeToggle.isOn = false;
+        mode.EditTasksToggle.isOn = true;
+
+        // In edit mode the user renames the first task from its label and removes the second through its dialog.
+        TaskTimelineLabelView label = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (label = GanttLabel(first.Name)) != null && label.RenameButton.gameObject.activeSelf, 1000, 10));
+        label.RenameButton.onClick.Invoke();
+        label.Label.text = "m12b Piling";
+        label.Label.onEndEdit.Invoke("m12b Piling");
+        Assert.True(HeadlessPlayer.RunUntil(() => first.Name == "m12b Piling", 1000, 10));
+        var title = $"Delete {second.Name}?";
+        GanttLabel(second.Name).DeleteButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup(title) != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup(title), "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2, 1000, 10));
+        Assert.Equal(new[] { "new", "rename", "remove" }, ProgramRun.Events(Email, tenantId, projectGuid)
+            .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()));
+
+        // The filter's search keeps the matching task's row.
+        var rows = Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows;
+        var search = Object.FindObjectOfType<TaskFilterSettingsView>().TaskSearchInput;
+        search.text = "Piling";
+        Assert.True(HeadlessPlayer.RunUntil(() => rows.AllRows.Select(r => r.Label.LabelName).SequenceEqual(new[] { "m12b Piling" }), 1000, 10));
+        search.text = "";
+        Assert.True(HeadlessPlayer.RunUntil(() => rows.AllRows.Count == 2, 1000, 10));
+
+        // With the Gantt zoomed to the project's first quarter, the focus button brings the active last task into view.
+        var span = Object.FindObjectOfType<TaskCreationTrack>(true).TimeSpanView;
+        Object.FindObjectOfType<HorizontalMinMaxScrollbar>().SetTargetBounds(new Range<double>(0, 0.25), false);
+        Assert.True(span.FinishDateTime < third.StartDateTime.Value);
+        Injector.Resolve<IActiveTask>().Value = third;
+        HeadlessPlayer.Frames(2);
+        Object.FindObjectOfType<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => span.StartDateTime < third.StartDateTime.Value && third.StartDateTime.Value < span.FinishDateTime, 1000, 10));
+    }
 }
