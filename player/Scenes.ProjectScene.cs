@@ -98,6 +98,10 @@ namespace Player
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
             }
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
+            // The calendar popup that picks a date (the timelines' view range); its copies are injected when they wake.
+            var calendar = Popup<Lorsania.CalendarView>("CalendarView");
+            calendar.gameObject.AddComponent<ZenAutoInjecter>();
+            PopupFactory<Lorsania.CalendarViewFactory>(canvas, "CalendarPopup", calendar);
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
             // The scene view state's toggles: All, 4D and the scene filter.

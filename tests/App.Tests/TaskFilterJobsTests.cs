@@ -121,15 +121,12 @@ public class TaskFilterJobsTests : IDisposable
         Assert.Equal(new[] { 1, 2 }, Selected());
     }
 
-    static TaskTimelineLabelView GanttLabel(string name) => Object.FindObjectsOfType<TaskTimelineLabelView>()
-        .FirstOrDefault(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0 && r.Label.text == name);
-
-    [Fact]
-    public void TheGanttLabelsRenameAndRemoveCreatedTasksTheSearchKeepsTheMatchingOnesAndTheFocusButtonScrollsToTheActiveTask()
+    /// <summary>Opens a new project of the user's and creates a programme of three tasks in it through its popup.</summary>
+    static (int, string, ProgrammeController) CreateProgramme(string tenant, string project)
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "m12b Gantt");
-        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "m12b Slip");
-        ProgramRun.OpenProject(Email, tenantId, "m12b Slip");
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
         Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
         CreateProgrammeView popup = null;
@@ -137,6 +134,16 @@ public class TaskFilterJobsTests : IDisposable
         popup.TasksInput.text = "3";
         popup.AcceptButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        return (tenantId, projectGuid, programmes);
+    }
+
+    static TaskTimelineLabelView GanttLabel(string name) => Object.FindObjectsOfType<TaskTimelineLabelView>()
+        .FirstOrDefault(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0 && r.Label.text == name);
+
+    [Fact]
+    public void TheGanttLabelsRenameAndRemoveCreatedTasksTheSearchKeepsTheMatchingOnesAndTheFocusButtonScrollsToTheActiveTask()
+    {
+        var (tenantId, projectGuid, programmes) = CreateProgramme("m12b Gantt", "m12b Slip");
         var (first, second, third) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
         var mode = Object.FindObjectOfType<TaskTimelineModeView>();
         mode.LayoutModeToggle.isOn = false;
@@ -173,5 +180,24 @@ public class TaskFilterJobsTests : IDisposable
         HeadlessPlayer.Frames(2);
         Object.FindObjectOfType<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => span.StartDateTime < third.StartDateTime.Value && third.StartDateTime.Value < span.FinishDateTime, 1000, 10));
+    }
+
+    [Fact]
+    public void ADoubleClickOnTheScrollbarsStartHandlePicksTheGanttsFirstDayInTheCalendar()
+    {
+        CreateProgramme("m12b Range", "m12b Lock");
+        var span = Object.FindObjectOfType<TaskCreationTrack>(true).TimeSpanView;
+        var (start, finish) = (span.StartDateTime, span.FinishDateTime);
+        var handle = (UnityEngine.EventSystems.IPointerClickHandler)Object.FindObjectOfType<HorizontalMinMaxScrollbar>().MinHandle;
+        handle.OnPointerClick(new(UnityEngine.EventSystems.EventSystem.current) { clickCount = 2, button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        Lorsania.CalendarView calendar = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (calendar = Object.FindObjectOfType<Lorsania.CalendarView>()) != null, 1000, 10));
+
+        // The user clicks the project's fourth day in the month shown and accepts: the Gantt starts on that day.
+        var day = start.Date.AddDays(3);
+        calendar.GetComponentsInChildren<Lorsania.CalendarViewItem>().First(i => i.Date == day && i.Button.gameObject.activeSelf).Button.Button.onClick.Invoke();
+        calendar.AcceptButton.onClick.Invoke();
+        Assert.Equal(day, span.StartDateTime);
+        Assert.Equal(finish, span.FinishDateTime);
     }
 }
