@@ -92,16 +92,18 @@ public class TaskFilterJobsTests : IDisposable
     }
 
     [Fact]
-    public void TheSelectButtonsOfTheIfcAndManualLinksSelectTheLinkedPartsOfTheModel()
+    public void TheSelectButtonsOfTheIfcManualAndSearchSetLinksSelectTheLinkedPartsOfTheModel()
     {
         // The schedule file links the first phase to the tower's wall by its IFC id.
-        var plan = Plan();
+        var plan = new Programme("Plan", null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), 3) { Created = false };
         plan.SetProgrammeDatabaseData(new List<ProgrammeDatabase.TaskIfcModelProductLinks> { new() { TaskId = plan.Tasks[0].UniqueId, ModelName = "Tower.trb",
             BehaviourType = TaskIfcBehaviourType.ContractModelDisplay, IfcProducts = new[] { App.Tests.TrimBimTestModel.WallGuid.ToString() } } }, null, null, null, null, null);
         var (programmes, tower) = LoadWithTower("m12b Links", "m12b Quay", plan);
-        var (first, second) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1]);
+        var (first, second, third) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
         Link(second, tower, 1, 2);
-        Assert.True(HeadlessPlayer.RunUntil(() => second.HasManualBimLinks, 1000, 10));
+        Injector.Resolve<IProgrammeDataController>().TaskAssignSearchSetBimLinks(third.UniqueId,
+            new TaskSearchSetBimLinks(tower.name, TaskIfcBehaviourType.ContractModelDisplay, tower.ModelLinker.GetSaveInstanceIds(new[] { 3 }), new PropertySearchSet()));
+        Assert.True(HeadlessPlayer.RunUntil(() => second.HasManualBimLinks && third.HasSearchSetBimLinks, 1000, 10));
         var view = Object.FindObjectOfType<BimLinksView>();
         var active = Injector.Resolve<IActiveTask>();
         var subSelection = Injector.Resolve<ISubSelection>();
@@ -119,6 +121,14 @@ public class TaskFilterJobsTests : IDisposable
         Assert.True(view.ManualLinksEditor.CanSelect);
         view.ManualLinksEditor.SelectButton.onClick.Invoke();
         Assert.Equal(new[] { 1, 2 }, Selected());
+
+        // With nothing selected, the search set's Select picks the parts it matched.
+        Injector.Resolve<ISelection>().Clear();
+        active.Value = third;
+        Assert.False(view.ManualLinksEditor.CanSelect);
+        Assert.True(view.SearchSetLinksEditor.CanSelect);
+        view.SearchSetLinksEditor.SelectButton.onClick.Invoke();
+        Assert.Equal(new[] { 3 }, Selected());
     }
 
     /// <summary>Opens a new project of the user's and creates a programme of three tasks in it through its popup.</summary>
