@@ -221,6 +221,15 @@ namespace Player
             SetProperty(sceneViewTab, "Transform", sceneViewTab.transform);
             var tabContents = ScriptableObject.CreateInstance<WinDocky.TabContentDatabase>();
             SetProperty(tabContents, "Prefabs", new System.Collections.Generic.List<WinDocky.TabContent> { sceneViewTab });
+            // The search set editor is a tab made from the content database by its id, installed on its own object (its
+            // copies are injected when they wake).
+            var searchSetTab = PrefabAsset.Create("SearchSetEditor", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
+            SetProperty(searchSetTab, "ID", "6b6c05a4-555c-45a9-8c3f-a44e3ed88463");
+            SetProperty(searchSetTab, "Transform", searchSetTab.transform);
+            SetProperty(searchSetTab.gameObject.AddComponent<SearchSetEditor>(), "TabContent", searchSetTab);
+            searchSetTab.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { searchSetTab.gameObject.AddComponent<SearchSetEditorInstaller>() };
+            searchSetTab.gameObject.AddComponent<ZenAutoInjecter>();
+            tabContents.Prefabs.Add(searchSetTab);
             SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.

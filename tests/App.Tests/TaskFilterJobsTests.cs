@@ -210,4 +210,31 @@ public class TaskFilterJobsTests : IDisposable
         Assert.Equal(day, span.StartDateTime);
         Assert.Equal(finish, span.FinishDateTime);
     }
+
+    [Fact]
+    public void ASearchSetBuiltInItsEditorOnTheSelectedModelIsSavedAsTheActiveTasksLinks()
+    {
+        var plan = Plan();
+        var (programmes, tower) = LoadWithTower("m12b Search", "m12b Wharf", plan);
+        var task = programmes.IncludedTasks[1];
+        Injector.Resolve<IActiveTask>().Value = task;
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower);
+        var links = Object.FindObjectOfType<BimLinksView>().SearchSetLinksEditor;
+        Assert.True(HeadlessPlayer.RunUntil(() => links.CanAdd, 1000, 10));
+        links.EditorButton.onClick.Invoke();
+        SearchSetEditor editor = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (editor = Object.FindObjectOfType<SearchSetEditor>()) != null, 1000, 10));
+
+        // The user adds a clause of all those that must match: the slab's length is 300.
+        editor.TopFilterGroup.AddItemButton.onClick.Invoke();
+        var clause = editor.TopFilterGroup.ContentRect.GetComponentInChildren<SearchSetEditorItem>();
+        clause.PropertiesDropdown.DropdownChanged(clause.PropertiesDropdown.AllValues.ToList().FindIndex(v => v.StartsWith("Pset_Slab.Length")));
+        clause.ValuesDropdown.DropdownChanged(clause.ValuesDropdown.AllValues.ToList().FindIndex(v => v.StartsWith("300")));
+        editor.SaveButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Are you sure you want to apply search set?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Are you sure you want to apply search set?"), "Apply");
+        Assert.True(HeadlessPlayer.RunUntil(() => task.HasSearchSetBimLinks, 1000, 10));
+        Assert.Equal(new[] { 1, 4 }, task.SearchSetBimLinks.GetLinkedInstances(tower).OrderBy(i => i));
+    }
 }
