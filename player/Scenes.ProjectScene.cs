@@ -164,6 +164,8 @@ namespace Player
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
             // The button that brings the active task into the task timeline's view.
             View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
+            // The dropdown of the tasks the timeline shows: all, those of the scene filter or those of the BIM selection.
+            View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.

@@ -92,6 +92,25 @@ public class TaskFilterJobsTests : IDisposable
     }
 
     [Fact]
+    public void InBimSelectionModeTheGanttKeepsTheTasksLinkedToThePartsPickedInTheScene()
+    {
+        var (programmes, tower) = LoadWithTower("m12b Picks", "m12b Pier", Plan());
+        var (first, second) = (programmes.IncludedTasks[0], programmes.IncludedTasks[1]);
+        Link(first, tower, 0);
+        Link(second, tower, 1, 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => first.HasManualBimLinks && second.HasManualBimLinks, 1000, 10));
+        Object.FindObjectOfType<TaskTimelineModeView>().LayoutModeToggle.isOn = false;
+        Object.FindObjectOfType<VALVIDEX.Programme.UI.TimelineFilterModeView>().Dropdown.value = 2;
+        var rows = Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows;
+        Assert.True(HeadlessPlayer.RunUntil(() => rows.AllRows.Count == 2, 1000, 10));
+
+        // The user picks the slab in the scene: the Gantt keeps the second phase, whose links hold it.
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower).SelectedIds.ApplySelection(SelectionType.Set, new[] { 2 });
+        Assert.True(HeadlessPlayer.RunUntil(() => rows.AllRows.Select(r => r.Label.LabelName).SequenceEqual(new[] { second.Name }), 1000, 10));
+    }
+
+    [Fact]
     public void TheSelectButtonsOfTheIfcManualAndSearchSetLinksSelectTheLinkedPartsOfTheModel()
     {
         // The schedule file links the first phase to the tower's wall by its IFC id.
