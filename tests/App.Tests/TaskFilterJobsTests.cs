@@ -64,6 +64,12 @@ public class TaskFilterJobsTests : IDisposable
         Link(second, tower, 1, 2);
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Element Conflict Notice") != null, 1000, 10));
         ProgramRun.Click(ProgramRun.Popup("Element Conflict Notice"), "Okay");
+        // The slab picked in the scene shows its conflict in the selection inspector.
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower).SelectedIds.ApplySelection(SelectionType.Set, new[] { 1 });
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Conflicts"), 1000, 10));
+        Injector.Resolve<ISelection>().Clear();
 
         // In 4D mode, on the first day only the first phase's parts show; near the end, the second's and what the first built.
         Toggle<SceneViewStateToggle4D>(true);
