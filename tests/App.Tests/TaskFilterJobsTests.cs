@@ -8,9 +8,9 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 12 jobs 5, 8, 10 and 11 in the project scene as the start builds it: the scene's All / 4D / scene filter modes
-/// and the elements each shows at a time, the warning of task elements in conflict, the task labels' rename and remove,
-/// the task filter settings, the non-working mode and the focus on the active task, the date range and time scale
-/// views, and the BIM links that select the linked elements.
+/// and the elements each shows at a time, the warning and inspector panel of task elements in conflict, the task labels'
+/// rename and remove, the task filter's search and BIM selection mode, the focus on the active task, the date range
+/// picked in the calendar, the BIM links that select the linked elements and the search set built in its editor.
 /// </summary>
 public class TaskFilterJobsTests : IDisposable
 {
