@@ -100,8 +100,14 @@ namespace Player
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The sequence export's progress popup.
             PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", Popup<SequenceRecordingView>("SequenceRecordingView"));
+            // The calendar popup that picks a date (the timelines' view range); its copies are injected when they wake.
+            var calendar = Popup<Lorsania.CalendarView>("CalendarView");
+            calendar.gameObject.AddComponent<ZenAutoInjecter>();
+            PopupFactory<Lorsania.CalendarViewFactory>(canvas, "CalendarPopup", calendar);
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
+            // The scene view state's toggles: All, 4D and the scene filter.
+            View<SceneViewStateToggleAll>(canvas, "SceneViewStateAll"); View<SceneViewStateToggle4D>(canvas, "SceneViewState4D"); View<SceneViewStateToggleSceneFilter>(canvas, "SceneViewStateSceneFilter");
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
             // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
             foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),
@@ -158,6 +164,10 @@ namespace Player
             SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
+            // The button that brings the active task into the task timeline's view.
+            View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
+            // The dropdown of the tasks the timeline shows: all, those of the scene filter or those of the BIM selection.
+            View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
@@ -268,6 +278,15 @@ namespace Player
             SetProperty(sceneViewTab, "Transform", sceneViewTab.transform);
             var tabContents = ScriptableObject.CreateInstance<WinDocky.TabContentDatabase>();
             SetProperty(tabContents, "Prefabs", new System.Collections.Generic.List<WinDocky.TabContent> { sceneViewTab });
+            // The search set editor is a tab made from the content database by its id, installed on its own object (its
+            // copies are injected when they wake).
+            var searchSetTab = PrefabAsset.Create("SearchSetEditor", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
+            SetProperty(searchSetTab, "ID", "6b6c05a4-555c-45a9-8c3f-a44e3ed88463");
+            SetProperty(searchSetTab, "Transform", searchSetTab.transform);
+            SetProperty(searchSetTab.gameObject.AddComponent<SearchSetEditor>(), "TabContent", searchSetTab);
+            searchSetTab.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { searchSetTab.gameObject.AddComponent<SearchSetEditorInstaller>() };
+            searchSetTab.gameObject.AddComponent<ZenAutoInjecter>();
+            tabContents.Prefabs.Add(searchSetTab);
             SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
