@@ -27,7 +27,7 @@ namespace Player
             camera.gameObject.AddComponent<Esri.HPFramework.HPTransform>();
             Set(camera.gameObject.AddComponent<MainCamera>(), "<Camera>k__BackingField", camera);
             camera.gameObject.AddComponent<OrbitCamera>();
-            camera.gameObject.AddComponent<FocusCamera>();
+            Set(camera.gameObject.AddComponent<FocusCameraPC>(), "<Camera>k__BackingField", camera);
             var overlay = View<Camera>(context.gameObject, "Overlay Camera");
             Set(overlay.gameObject.AddComponent<OverlayCamera>(), "<Camera>k__BackingField", overlay);
 
@@ -214,6 +214,17 @@ namespace Player
             var tabContents = ScriptableObject.CreateInstance<WinDocky.TabContentDatabase>();
             SetProperty(tabContents, "Prefabs", new System.Collections.Generic.List<WinDocky.TabContent> { sceneViewTab });
             SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
+            // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
+            View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");
+            var sectioning = View<SectioningSettingsView>(canvas, "SectioningSettings");
+            var sectioningFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
+            SetProperty(sectioningFields, "LabelledFieldView", Prefab<Deets.LabelledFieldView>("Label"));
+            SetProperty(sectioningFields, "FieldViews", new System.Collections.Generic.List<Deets.FieldView> { Prefab<Deets.ToggleFieldView>("Toggle") });
+            SetProperty(sectioning, "FieldViewList", sectioningFields);
+            var sectioningItem = View<Deets.ItemView>(sectioning.gameObject, "Item");
+            SetProperty(sectioningItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
+            SetProperty(sectioningItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)sectioningItem.transform });
+            SetProperty(sectioning, "ItemView", sectioningItem);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -36,6 +36,11 @@ namespace Player
             Set(installer, "_inbuiltModels", Asset<InbuiltModels>());
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
             View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
+            // The section plane's prefab holds the plane's thin box collider, on the Ignore Raycast layer that the scene's rays skip.
+            var planeCollider = assets.SectioningPlanePrefab.gameObject.AddComponent<BoxCollider>();
+            planeCollider.gameObject.layer = 2;
+            planeCollider.size = new Vector3(1, 0.01f, 1);
+            SetProperty(assets.SectioningPlanePrefab, "Colliders", new Collider[] { planeCollider });
             // The dev console's rows are log items.
             SetProperty(assets.DevConsoleView, "ListView", List<DevConsoleLogItem>(assets.DevConsoleView.transform, "ListView"));
             // The skybox view's prefab holds the view with its installer on its own context, and its items' template.

@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 jobs 8 and 12 in the project scene as the start builds it: the section plane placed on a model and its
+/// settings; focus on the selection with F.
+/// </summary>
+public class SectionZoneJobsTests : IDisposable
+{
+    const string Email = "m14a.section@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Opens a project in which another user's program placed the tower model; the placed object.</summary>
+    static IProjectObject OpenWithTower(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, project);
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        return tower;
+    }
+
+    /// <summary>A point on the model's first face and the face's normal, with the main camera ten metres in front of it, looking at it.</summary>
+    static (Vector3 point, Vector3 normal) AimAt(IProjectObject model)
+    {
+        var collider = model.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
+        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
+        Vector3 a = collider.transform.TransformPoint(v[t[0]]), b = collider.transform.TransformPoint(v[t[1]]), c = collider.transform.TransformPoint(v[t[2]]);
+        var (point, normal) = ((a + b + c) / 3, Vector3.Cross(b - a, c - a).normalized);
+        Camera.main.transform.position = point + normal * 10;
+        Camera.main.transform.LookAt(point);
+        return (point, normal);
+    }
+
+    /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
+    static void Click(Vector2 at)
+    {
+        Input.SetMousePosition(at);
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        view.OnPointerUp(pointer);
+    }
+
+    /// <summary>Issue 14 job 8: the toolbar's section toggle starts placing the plane, which follows the pointer over the
+    /// model; a click places it there and cuts the scene; the settings panel's Cut BIM Models field stops the models' cut;
+    /// the toggle turned off clears the plane and the cut.</summary>
+    [Fact]
+    public void TheSectionToggleStartsThePlaneAClickOnTheModelPlacesItAndCutsAndTheSettingsFieldStopsTheModelsCut()
+    {
+        var tower = OpenWithTower("m14a Section", "m14a Dock");
+        var settings = Injector.Resolve<ISectioningSettings>();
+        var (point, normal) = AimAt(tower);
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(point);
+        Input.SetMousePosition(screen);
+
+        Object.FindObjectOfType<SectioningPlaneToggle>().Toggle.isOn = true;
+        var plane = Object.FindObjectsOfType<SectioningPlane>(true).Single();
+        Assert.True(HeadlessPlayer.RunUntil(() => plane.gameObject.activeSelf && (plane.transform.position - point).magnitude < 1e-3f, 100, 10), plane.transform.position + " " + point);
+        Assert.False(settings.IsClipping.Value);
+
+        Click(screen);
+        Assert.True(settings.IsClipping.Value);
+        Assert.True((settings.ClippingData.Value.Position - (point - normal * 0.01f)).magnitude < 1e-3f);
+        Assert.True((settings.ClippingData.Value.Direction - normal).magnitude < 1e-3f);
+        Assert.True(Shader.IsKeywordEnabled("_CLIPPING_ON") && Shader.IsKeywordEnabled("_BIM_CLIPPING_ON"));
+        Assert.False(plane.IsBeingPlaced);
+        Assert.Empty(Injector.Resolve<ISectioningSelection>());
+
+        // The settings panel's Cut BIM Models field.
+        var cutBim = Object.FindObjectOfType<SectioningSettingsView>().GetComponentsInChildren<Deets.FieldView>()
+            .Single(f => f.Field.Name == "Cut BIM Models").GetComponentInChildren<UnityEngine.UI.Toggle>();
+        cutBim.isOn = false;
+        Assert.False(settings.CutBim.Value);
+        Assert.False(Shader.IsKeywordEnabled("_BIM_CLIPPING_ON"));
+        Assert.True(Shader.IsKeywordEnabled("_CLIPPING_ON"));
+        cutBim.isOn = true;
+
+        Object.FindObjectOfType<SectioningPlaneToggle>().Toggle.isOn = false;
+        Assert.False(settings.IsClipping.Value);
+        Assert.False(plane.gameObject.activeSelf);
+        Assert.False(Shader.IsKeywordEnabled("_CLIPPING_ON"));
+    }
+
+    /// <summary>Issue 14 job 12: F turns the camera's view onto the selected model: the camera keeps its rotation and
+    /// moves to frame the selection's bounds in the middle of the view.</summary>
+    [Fact]
+    public void FMovesTheCameraToFrameTheSelectedModel()
+    {
+        var tower = OpenWithTower("m14a Focus", "m14a Slip");
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
+        Assert.True(Injector.Resolve<ISelectionBounds>().TryGetBounds(out var bounds));
+        var camera = Camera.main.transform;
+        var far = camera.position = bounds.center + new Vector3(300, 40, -200);
+        var rotation = camera.rotation;
+
+        Input.TapKey(KeyCode.F);
+        Assert.True(HeadlessPlayer.RunUntil(() => camera.position != far, 100, 10));
+        var seen = Camera.main.WorldToViewportPoint(bounds.center);
+        Assert.True(Mathf.Abs(seen.x - 0.5f) < 1e-3f && Mathf.Abs(seen.y - 0.5f) < 1e-3f && seen.z > 0, seen.ToString());
+        // Every corner of the bounds is in view, the nearest at the edge of the frame's 70 per cent.
+        var corners = new[] { -1, 1 }.SelectMany(x => new[] { -1, 1 }.SelectMany(y => new[] { -1, 1 }.Select(z => Camera.main.WorldToViewportPoint(bounds.center + Vector3.Scale(bounds.extents, new Vector3(x, y, z)))))).ToArray();
+        Assert.All(corners, c => Assert.True(c.x > 0 && c.x < 1 && c.y > 0 && c.y < 1 && c.z > 0, c.ToString()));
+        Assert.True(Quaternion.Angle(rotation, camera.rotation) < 0.01f);
+    }
+}
