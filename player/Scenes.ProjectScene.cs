@@ -213,6 +213,12 @@ namespace Player
             SetProperty(sceneViewTab, "Transform", sceneViewTab.transform);
             var tabContents = ScriptableObject.CreateInstance<WinDocky.TabContentDatabase>();
             SetProperty(tabContents, "Prefabs", new System.Collections.Generic.List<WinDocky.TabContent> { sceneViewTab });
+            // The selection sets window is a tab made from the content database by its id too: it holds the sets menu.
+            var setsTab = PrefabAsset.Create("SelectionSetsTab", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
+            SetProperty(setsTab, "ID", "0093384e-d309-4c8b-8adb-1b58a4c930a1");
+            SetProperty(setsTab, "Transform", setsTab.transform);
+            MenuWindow(setsTab.gameObject, "SelectionSetsMenu", typeof(SelectionSetsMenuInstaller));
+            tabContents.Prefabs.Add(setsTab);
             SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
             // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
             View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");

@@ -6,8 +6,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 8 and 12 in the project scene as the start builds it: the section plane placed on a model and its
-/// settings; focus on the selection with F.
+/// Issue 14 jobs 8, 11 and 12 in the project scene as the start builds it: the section plane placed on a model and its
+/// settings; a selection set made from a picked part; focus on the selection with F.
 /// </summary>
 public class SectionZoneJobsTests : IDisposable
 {
@@ -16,10 +16,12 @@ public class SectionZoneJobsTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>Opens a project in which another user's program placed the tower model; the placed object.</summary>
-    static IProjectObject OpenWithTower(string tenant, string project)
+    static IProjectObject OpenWithTower(string tenant, string project) => OpenWithTower(tenant, project, out _, out _);
+
+    static IProjectObject OpenWithTower(string tenant, string project, out int tenantId, out string projectGuid)
     {
-        var tenantId = ProgramRun.CreateTenant(Email, tenant);
-        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        tenantId = ProgramRun.CreateTenant(Email, tenant);
+        projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, project);
         IProjectObject tower = null;
@@ -110,5 +112,29 @@ public class SectionZoneJobsTests : IDisposable
         var corners = new[] { -1, 1 }.SelectMany(x => new[] { -1, 1 }.SelectMany(y => new[] { -1, 1 }.Select(z => Camera.main.WorldToViewportPoint(bounds.center + Vector3.Scale(bounds.extents, new Vector3(x, y, z)))))).ToArray();
         Assert.All(corners, c => Assert.True(c.x > 0 && c.x < 1 && c.y > 0 && c.y < 1 && c.z > 0, c.ToString()));
         Assert.True(Quaternion.Angle(rotation, camera.rotation) < 0.01f);
+    }
+
+    /// <summary>Issue 14 job 11: a part picked in the selected model makes a selection set through the context menu: the
+    /// set is sent and the selection sets window opens as a tab, listing it.</summary>
+    [Fact]
+    public void APickedPartMakesASelectionSetFromTheContextMenuWhichIsSentAndListedInTheOpenedSetsWindow()
+    {
+        var tower = OpenWithTower("m14a Sets", "m14a Mole", out var tenantId, out var projectGuid);
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(AimAt(tower).point);
+        Click(screen);
+        Click(screen);
+        Assert.True(Injector.Resolve<ISubSelection>().TryGet(tower, out var parts));
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == "Create Selection Set from Sub-Selection"), 100, 10));
+        actions.First(a => a.Name == "Create Selection Set from Sub-Selection").Action();
+
+        var sets = Injector.Resolve<ISelectionSetDataController>().SelectionSets;
+        Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
+        var set = sets[0];
+        Assert.Equal(("Selection Set", parts.SelectedIds.Count), (set.Name, set.EntityCount));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).StartsWith($"{projectGuid}/selectionSet/{set.Guid}")), 1000, 10));
+        Assert.True(WinDocky.TabContentManager.Instance.TryGetExistingContentInstance("0093384e-d309-4c8b-8adb-1b58a4c930a1", out var tab));
+        var menu = tab.GetComponentInChildren<SelectableMenuDeets>();
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.GetComponentsInChildren<SelectableMenuItemView>().Any(r => r.gameObject.activeInHierarchy && r.Data?.Name == "Selection Set"), 1000, 10));
     }
 }
