@@ -45,6 +45,15 @@ namespace Player
             View<CylinderToolView>(world, "CylinderTool");
             View<PathToolView>(world, "PathTool");
             View<PolygonToolView>(world, "PolygonTool");
+            // The path tool's view draws the path with its path renderer, a mesh renderer's; its collider lies on the Ignore Raycast
+            // layer that the scene's rays skip, so the path being drawn is not hit under the pointer.
+            var pathRenderer = View<VALVIDEX.PathRenderer>(world.GetComponentInChildren<PathToolView>(true).gameObject, "PathRenderer");
+            SetProperty(world.GetComponentInChildren<PathToolView>(true), "PathRenderer", pathRenderer);
+            SetProperty(pathRenderer, "Renderer", pathRenderer.gameObject.AddComponent<MeshRenderer>());
+            SetProperty(pathRenderer, "Collider", View<MeshCollider>(pathRenderer.gameObject, "Collider"));
+            pathRenderer.Collider.gameObject.layer = 2;
+            // The zone tools' views hold their polygon shapes with the shapes' parts (filled a level deeper each pass).
+            foreach (var zoneView in world.GetComponentsInChildren<BasePolygonToolView>(true)) for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(zoneView.gameObject);
 
             canvas.AddComponent<MainCanvas>();
             View<WinDocky.PopupManager>(canvas, "PopupManager");

@@ -32,13 +32,14 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 	public void OnShapeChanged() => EventfulShape.InvokeOnValueChanged();
 
 	/// <summary>
-	/// Takes the shared tool services and the scene's view of ViewType, and registers what Dispose removes.
+	/// Takes the shared tool services and the scene's view of ViewType (showing the tool's shape), and registers what Dispose removes.
 	/// </summary>
 	protected ShapeTool()
 	{
 		References = Injector.Resolve<ShapeToolReferences>();
 		View = (IShapeToolView)Injector.Resolve(ViewType);
 		IsLastPointTemporary = new EventfulValue<bool>();
+		View.SetShape(EventfulShape, IsLastPointTemporary);
 		Mode.OnValueChanging += OnModeChanging;
 		Mode.OnValueChangedFromTo += OnModeChanged;
 		References.KeyInputManager.AddHandler(this);

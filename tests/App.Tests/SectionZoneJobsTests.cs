@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -6,8 +7,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 8, 11 and 12 in the project scene as the start builds it: the section plane placed on a model and its
-/// settings; a selection set made from a picked part; focus on the selection with F.
+/// Issue 14 jobs 6, 8, 11 and 12 in the project scene as the start builds it: a path drawn on a model with snapping;
+/// the section plane placed on a model and its settings; a selection set made from a picked part; focus on the selection with F.
 /// </summary>
 public class SectionZoneJobsTests : IDisposable
 {
@@ -136,5 +137,52 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(WinDocky.TabContentManager.Instance.TryGetExistingContentInstance("0093384e-d309-4c8b-8adb-1b58a4c930a1", out var tab));
         var menu = tab.GetComponentInChildren<SelectableMenuDeets>();
         Assert.True(HeadlessPlayer.RunUntil(() => menu.GetComponentsInChildren<SelectableMenuItemView>().Any(r => r.gameObject.activeInHierarchy && r.Data?.Name == "Selection Set"), 1000, 10));
+    }
+
+    /// <summary>Issue 14 job 6: the path tool draws a path on the model: each click a few pixels off a corner of the
+    /// model's face snaps to the corner; Enter completes the path, which is made and sent with those corners.</summary>
+    [Fact]
+    public void ThePathToolsClicksSnapToTheModelsCornersAndEnterMakesAndSendsThePath()
+    {
+        var tower = OpenWithTower("m14a Path", "m14a Berth", out var tenantId, out var projectGuid);
+        // A programme of one task, made active: a path is drawn in the active task.
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = "1";
+        popup.AcceptButton.onClick.Invoke();
+        var programmes = Injector.Resolve<IProgrammeController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
+        var collider = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
+        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
+        var corners = new[] { collider.transform.TransformPoint(v[t[0]]), collider.transform.TransformPoint(v[t[1]]) };
+        var middle = (corners[0] + corners[1] + collider.transform.TransformPoint(v[t[2]])) / 3;
+        var snap = Injector.Resolve<ISnapSettings>();
+        (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (true, true, false);
+        Injector.Resolve<IShapeTools>().UsingPathTool.Value = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool, 1000, 10));
+
+        foreach (var corner in corners)
+        {
+            AimAt(tower);
+            // Four pixels from the corner, towards the face's middle.
+            var at = (Vector2)Camera.main.WorldToScreenPoint(corner);
+            at += ((Vector2)Camera.main.WorldToScreenPoint(middle) - at).normalized * 4;
+            Input.SetMousePosition(at);
+            HeadlessPlayer.Frames(2);
+            Click(at);
+        }
+        Input.TapKey(KeyCode.Return);
+        var paths = Injector.Resolve<IPathDataController>().AllPaths;
+        Assert.True(HeadlessPlayer.RunUntil(() => paths.Count == 1, 1000, 10));
+        var path = paths.Values.Single();
+        var placed = path.Positions.Select(p => path.transform.TransformPoint(p)).ToArray();
+        Assert.Equal(2, placed.Length);
+        // Compared on the ground plan: the height goes through the geographic position, whose altitude comes back up to a quarter metre off.
+        Vector2 Plan(Vector3 p) => new(p.x, p.z);
+        Assert.True((Plan(placed[0]) - Plan(corners[0])).magnitude < 1e-3f && (Plan(placed[1]) - Plan(corners[1])).magnitude < 1e-3f, string.Join(" ", placed) + " / " + string.Join(" ", corners));
+        Assert.Equal(new HashSet<int> { programmes.IncludedTasks[0].UniqueId }, path.TaskIds);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(path.GUID)), 1000, 10));
     }
 }
