@@ -7,8 +7,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 6, 8, 11 and 12 in the project scene as the start builds it: a path drawn on a model with snapping;
-/// the section plane placed on a model and its settings; a selection set made from a picked part; focus on the selection with F.
+/// Issue 14 jobs 2, 6, 8, 11 and 12 in the project scene as the start builds it: a selection set's inspector panel; a path
+/// drawn on a model with snapping; the section plane placed on a model and its settings; a selection set made from a
+/// picked part; focus on the selection with F.
 /// </summary>
 public class SectionZoneJobsTests : IDisposable
 {
@@ -184,5 +185,29 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True((Plan(placed[0]) - Plan(corners[0])).magnitude < 1e-3f && (Plan(placed[1]) - Plan(corners[1])).magnitude < 1e-3f, string.Join(" ", placed) + " / " + string.Join(" ", corners));
         Assert.Equal(new HashSet<int> { programmes.IncludedTasks[0].UniqueId }, path.TaskIds);
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(path.GUID)), 1000, 10));
+    }
+
+    /// <summary>Issue 14 job 2: the selection inspector's panel of a selected selection set: its name typed in the name
+    /// field renames the set and sends the new name.</summary>
+    [Fact]
+    public void ASelectedSetsInspectorPanelRenamesItFromItsNameFieldAndSendsTheName()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "m14a Inspect");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "m14a Pier");
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new Quanovia.Runtime.Common.SelectionSetCreateData(
+            new Dictionary<string, List<int>>(), "Piles", 0)).BuildEvent(projectGuid, Guid.NewGuid().ToString()) });
+        ProgramRun.OpenProject(Email, tenantId, "m14a Pier");
+        var sets = Injector.Resolve<ISelectionSetDataController>().SelectionSets;
+        Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, sets[0]);
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Deets.InputFieldView name = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Selection Set") && (name = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.InputField.text == "Piles")) != null, 1000, 10));
+        name.InputField.text = "Piles north";
+        name.InputField.onEndEdit.Invoke("Piles north");
+
+        Assert.True(HeadlessPlayer.RunUntil(() => sets[0].Name == "Piles north", 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["DataJson"])?.Contains("Piles north") == true), 1000, 10));
     }
 }
