@@ -27,7 +27,7 @@ namespace Player
             camera.gameObject.AddComponent<Esri.HPFramework.HPTransform>();
             Set(camera.gameObject.AddComponent<MainCamera>(), "<Camera>k__BackingField", camera);
             camera.gameObject.AddComponent<OrbitCamera>();
-            camera.gameObject.AddComponent<FocusCamera>();
+            Set(camera.gameObject.AddComponent<FocusCameraPC>(), "<Camera>k__BackingField", camera);
             var overlay = View<Camera>(context.gameObject, "Overlay Camera");
             Set(overlay.gameObject.AddComponent<OverlayCamera>(), "<Camera>k__BackingField", overlay);
 
@@ -45,6 +45,15 @@ namespace Player
             View<CylinderToolView>(world, "CylinderTool");
             View<PathToolView>(world, "PathTool");
             View<PolygonToolView>(world, "PolygonTool");
+            // The path tool's view draws the path with its path renderer, a mesh renderer's; its collider lies on the Ignore Raycast
+            // layer that the scene's rays skip, so the path being drawn is not hit under the pointer.
+            var pathRenderer = View<VALVIDEX.PathRenderer>(world.GetComponentInChildren<PathToolView>(true).gameObject, "PathRenderer");
+            SetProperty(world.GetComponentInChildren<PathToolView>(true), "PathRenderer", pathRenderer);
+            SetProperty(pathRenderer, "Renderer", pathRenderer.gameObject.AddComponent<MeshRenderer>());
+            SetProperty(pathRenderer, "Collider", View<MeshCollider>(pathRenderer.gameObject, "Collider"));
+            pathRenderer.Collider.gameObject.layer = 2;
+            // The zone tools' views hold their polygon shapes with the shapes' parts (filled a level deeper each pass).
+            foreach (var zoneView in world.GetComponentsInChildren<BasePolygonToolView>(true)) for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(zoneView.gameObject);
 
             canvas.AddComponent<MainCanvas>();
             View<WinDocky.PopupManager>(canvas, "PopupManager");
@@ -287,7 +296,24 @@ namespace Player
             searchSetTab.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { searchSetTab.gameObject.AddComponent<SearchSetEditorInstaller>() };
             searchSetTab.gameObject.AddComponent<ZenAutoInjecter>();
             tabContents.Prefabs.Add(searchSetTab);
+            // The selection sets window is a tab made from the content database by its id too: it holds the sets menu.
+            var setsTab = PrefabAsset.Create("SelectionSetsTab", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
+            SetProperty(setsTab, "ID", "0093384e-d309-4c8b-8adb-1b58a4c930a1");
+            SetProperty(setsTab, "Transform", setsTab.transform);
+            MenuWindow(setsTab.gameObject, "SelectionSetsMenu", typeof(SelectionSetsMenuInstaller));
+            tabContents.Prefabs.Add(setsTab);
             SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
+            // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
+            View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");
+            var sectioning = View<SectioningSettingsView>(canvas, "SectioningSettings");
+            var sectioningFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
+            SetProperty(sectioningFields, "LabelledFieldView", Prefab<Deets.LabelledFieldView>("Label"));
+            SetProperty(sectioningFields, "FieldViews", new System.Collections.Generic.List<Deets.FieldView> { Prefab<Deets.ToggleFieldView>("Toggle") });
+            SetProperty(sectioning, "FieldViewList", sectioningFields);
+            var sectioningItem = View<Deets.ItemView>(sectioning.gameObject, "Item");
+            SetProperty(sectioningItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
+            SetProperty(sectioningItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)sectioningItem.transform });
+            SetProperty(sectioning, "ItemView", sectioningItem);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 jobs 2, 6, 8, 11 and 12 in the project scene as the start builds it: a selection set's inspector panel; a path
+/// drawn on a model with snapping; the section plane placed on a model and its settings; a selection set made from a
+/// picked part; focus on the selection with F.
+/// </summary>
+public class SectionZoneJobsTests : IDisposable
+{
+    const string Email = "m14a.section@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Opens a project in which another user's program placed the tower model; the placed object.</summary>
+    static IProjectObject OpenWithTower(string tenant, string project) => OpenWithTower(tenant, project, out _, out _);
+
+    static IProjectObject OpenWithTower(string tenant, string project, out int tenantId, out string projectGuid)
+    {
+        tenantId = ProgramRun.CreateTenant(Email, tenant);
+        projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, project);
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        return tower;
+    }
+
+    /// <summary>A point on the model's first face and the face's normal, with the main camera ten metres in front of it, looking at it.</summary>
+    static (Vector3 point, Vector3 normal) AimAt(IProjectObject model)
+    {
+        var collider = model.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
+        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
+        Vector3 a = collider.transform.TransformPoint(v[t[0]]), b = collider.transform.TransformPoint(v[t[1]]), c = collider.transform.TransformPoint(v[t[2]]);
+        var (point, normal) = ((a + b + c) / 3, Vector3.Cross(b - a, c - a).normalized);
+        Camera.main.transform.position = point + normal * 10;
+        Camera.main.transform.LookAt(point);
+        return (point, normal);
+    }
+
+    /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
+    static void Click(Vector2 at)
+    {
+        Input.SetMousePosition(at);
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        view.OnPointerUp(pointer);
+    }
+
+    /// <summary>Issue 14 job 8: the toolbar's section toggle starts placing the plane, which follows the pointer over the
+    /// model; a click places it there and cuts the scene; the settings panel's Cut BIM Models field stops the models' cut;
+    /// the toggle turned off clears the plane and the cut.</summary>
+    [Fact]
+    public void TheSectionToggleStartsThePlaneAClickOnTheModelPlacesItAndCutsAndTheSettingsFieldStopsTheModelsCut()
+    {
+        var tower = OpenWithTower("m14a Section", "m14a Dock");
+        var settings = Injector.Resolve<ISectioningSettings>();
+        var (point, normal) = AimAt(tower);
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(point);
+        Input.SetMousePosition(screen);
+
+        Object.FindObjectOfType<SectioningPlaneToggle>().Toggle.isOn = true;
+        var plane = Object.FindObjectsOfType<SectioningPlane>(true).Single();
+        Assert.True(HeadlessPlayer.RunUntil(() => plane.gameObject.activeSelf && (plane.transform.position - point).magnitude < 1e-3f, 100, 10), plane.transform.position + " " + point);
+        Assert.False(settings.IsClipping.Value);
+
+        Click(screen);
+        Assert.True(settings.IsClipping.Value);
+        Assert.True((settings.ClippingData.Value.Position - (point - normal * 0.01f)).magnitude < 1e-3f);
+        Assert.True((settings.ClippingData.Value.Direction - normal).magnitude < 1e-3f);
+        Assert.True(Shader.IsKeywordEnabled("_CLIPPING_ON") && Shader.IsKeywordEnabled("_BIM_CLIPPING_ON"));
+        Assert.False(plane.IsBeingPlaced);
+        Assert.Empty(Injector.Resolve<ISectioningSelection>());
+
+        // The settings panel's Cut BIM Models field.
+        var cutBim = Object.FindObjectOfType<SectioningSettingsView>().GetComponentsInChildren<Deets.FieldView>()
+            .Single(f => f.Field.Name == "Cut BIM Models").GetComponentInChildren<UnityEngine.UI.Toggle>();
+        cutBim.isOn = false;
+        Assert.False(settings.CutBim.Value);
+        Assert.False(Shader.IsKeywordEnabled("_BIM_CLIPPING_ON"));
+        Assert.True(Shader.IsKeywordEnabled("_CLIPPING_ON"));
+        cutBim.isOn = true;
+
+        Object.FindObjectOfType<SectioningPlaneToggle>().Toggle.isOn = false;
+        Assert.False(settings.IsClipping.Value);
+        Assert.False(plane.gameObject.activeSelf);
+        Assert.False(Shader.IsKeywordEnabled("_CLIPPING_ON"));
+    }
+
+    /// <summary>Issue 14 job 12: F turns the camera's view onto the selected model: the camera keeps its rotation and
+    /// moves to frame the selection's bounds in the middle of the view.</summary>
+    [Fact]
+    public void FMovesTheCameraToFrameTheSelectedModel()
+    {
+        var tower = OpenWithTower("m14a Focus", "m14a Slip");
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
+        Assert.True(Injector.Resolve<ISelectionBounds>().TryGetBounds(out var bounds));
+        var camera = Camera.main.transform;
+        var far = camera.position = bounds.center + new Vector3(300, 40, -200);
+        var rotation = camera.rotation;
+
+        Input.TapKey(KeyCode.F);
+        Assert.True(HeadlessPlayer.RunUntil(() => camera.position != far, 100, 10));
+        var seen = Camera.main.WorldToViewportPoint(bounds.center);
+        Assert.True(Mathf.Abs(seen.x - 0.5f) < 1e-3f && Mathf.Abs(seen.y - 0.5f) < 1e-3f && seen.z > 0, seen.ToString());
+        // Every corner of the bounds is in view, the nearest at the edge of the frame's 70 per cent.
+        var corners = new[] { -1, 1 }.SelectMany(x => new[] { -1, 1 }.SelectMany(y => new[] { -1, 1 }.Select(z => Camera.main.WorldToViewportPoint(bounds.center + Vector3.Scale(bounds.extents, new Vector3(x, y, z)))))).ToArray();
+        Assert.All(corners, c => Assert.True(c.x > 0 && c.x < 1 && c.y > 0 && c.y < 1 && c.z > 0, c.ToString()));
+        Assert.True(Quaternion.Angle(rotation, camera.rotation) < 0.01f);
+    }
+
+    /// <summary>Issue 14 job 11: a part picked in the selected model makes a selection set through the context menu: the
+    /// set is sent and the selection sets window opens as a tab, listing it.</summary>
+    [Fact]
+    public void APickedPartMakesASelectionSetFromTheContextMenuWhichIsSentAndListedInTheOpenedSetsWindow()
+    {
+        var tower = OpenWithTower("m14a Sets", "m14a Mole", out var tenantId, out var projectGuid);
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(AimAt(tower).point);
+        Click(screen);
+        Click(screen);
+        Assert.True(Injector.Resolve<ISubSelection>().TryGet(tower, out var parts));
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == "Create Selection Set from Sub-Selection"), 100, 10));
+        actions.First(a => a.Name == "Create Selection Set from Sub-Selection").Action();
+
+        var sets = Injector.Resolve<ISelectionSetDataController>().SelectionSets;
+        Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
+        var set = sets[0];
+        Assert.Equal(("Selection Set", parts.SelectedIds.Count), (set.Name, set.EntityCount));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).StartsWith($"{projectGuid}/selectionSet/{set.Guid}")), 1000, 10));
+        Assert.True(WinDocky.TabContentManager.Instance.TryGetExistingContentInstance("0093384e-d309-4c8b-8adb-1b58a4c930a1", out var tab));
+        var menu = tab.GetComponentInChildren<SelectableMenuDeets>();
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.GetComponentsInChildren<SelectableMenuItemView>().Any(r => r.gameObject.activeInHierarchy && r.Data?.Name == "Selection Set"), 1000, 10));
+    }
+
+    /// <summary>Issue 14 job 6: the path tool draws a path on the model: each click a few pixels off a corner of the
+    /// model's face snaps to the corner; Enter completes the path, which is made and sent with those corners.</summary>
+    [Fact]
+    public void ThePathToolsClicksSnapToTheModelsCornersAndEnterMakesAndSendsThePath()
+    {
+        var tower = OpenWithTower("m14a Path", "m14a Berth", out var tenantId, out var projectGuid);
+        // A programme of one task, made active: a path is drawn in the active task.
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = "1";
+        popup.AcceptButton.onClick.Invoke();
+        var programmes = Injector.Resolve<IProgrammeController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
+        var collider = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
+        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
+        var corners = new[] { collider.transform.TransformPoint(v[t[0]]), collider.transform.TransformPoint(v[t[1]]) };
+        var middle = (corners[0] + corners[1] + collider.transform.TransformPoint(v[t[2]])) / 3;
+        var snap = Injector.Resolve<ISnapSettings>();
+        (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (true, true, false);
+        Injector.Resolve<IShapeTools>().UsingPathTool.Value = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool, 1000, 10));
+
+        foreach (var corner in corners)
+        {
+            AimAt(tower);
+            // Four pixels from the corner, towards the face's middle.
+            var at = (Vector2)Camera.main.WorldToScreenPoint(corner);
+            at += ((Vector2)Camera.main.WorldToScreenPoint(middle) - at).normalized * 4;
+            Input.SetMousePosition(at);
+            HeadlessPlayer.Frames(2);
+            Click(at);
+        }
+        Input.TapKey(KeyCode.Return);
+        var paths = Injector.Resolve<IPathDataController>().AllPaths;
+        Assert.True(HeadlessPlayer.RunUntil(() => paths.Count == 1, 1000, 10));
+        var path = paths.Values.Single();
+        var placed = path.Positions.Select(p => path.transform.TransformPoint(p)).ToArray();
+        Assert.Equal(2, placed.Length);
+        // Compared on the ground plan: the height goes through the geographic position, whose altitude comes back up to a quarter metre off.
+        Vector2 Plan(Vector3 p) => new(p.x, p.z);
+        Assert.True((Plan(placed[0]) - Plan(corners[0])).magnitude < 1e-3f && (Plan(placed[1]) - Plan(corners[1])).magnitude < 1e-3f, string.Join(" ", placed) + " / " + string.Join(" ", corners));
+        Assert.Equal(new HashSet<int> { programmes.IncludedTasks[0].UniqueId }, path.TaskIds);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(path.GUID)), 1000, 10));
+    }
+
+    /// <summary>Issue 14 job 2: the selection inspector's panel of a selected selection set: its name typed in the name
+    /// field renames the set and sends the new name.</summary>
+    [Fact]
+    public void ASelectedSetsInspectorPanelRenamesItFromItsNameFieldAndSendsTheName()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "m14a Inspect");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "m14a Pier");
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new Quanovia.Runtime.Common.SelectionSetCreateData(
+            new Dictionary<string, List<int>>(), "Piles", 0)).BuildEvent(projectGuid, Guid.NewGuid().ToString()) });
+        ProgramRun.OpenProject(Email, tenantId, "m14a Pier");
+        var sets = Injector.Resolve<ISelectionSetDataController>().SelectionSets;
+        Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, sets[0]);
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Deets.InputFieldView name = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Selection Set") && (name = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.InputField.text == "Piles")) != null, 1000, 10));
+        name.InputField.text = "Piles north";
+        name.InputField.onEndEdit.Invoke("Piles north");
+
+        Assert.True(HeadlessPlayer.RunUntil(() => sets[0].Name == "Piles north", 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["DataJson"])?.Contains("Piles north") == true), 1000, 10));
+    }
+}
