@@ -178,6 +178,13 @@ namespace Player
             // The inspector's object selector fields (a resource's mount point, its path) and the picker popup they open, whose rows
             // are copies of a selectable menu item.
             inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));
+            // The inspector's sliders (a resource's distance along its path).
+            inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
+            // Plain bool fields (a material's double-sided flag) take the toggle, which converts them: the binary toggle, which
+            // only shows its own data, comes after it.
+            var binaryToggle = System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<Deets.BinaryToggleField>(inspectorFields.FieldViews));
+            inspectorFields.FieldViews.Remove(binaryToggle);
+            inspectorFields.FieldViews.Add(binaryToggle);
             var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
             SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
             objectSelector.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>();
