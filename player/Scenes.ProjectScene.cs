@@ -100,6 +100,10 @@ namespace Player
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
+            // The materials' global setting: BIM materials drawn double-sided.
+            var doubleSided = View<DoubleSidedMaterialsToggle>(canvas, "DoubleSidedMaterialsToggle");
+            Set(doubleSided, "<UseTwoSidedBimMaterials>k__BackingField", View<Deets.BinaryToggleField>(doubleSided.gameObject, "UseTwoSidedBimMaterials"));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(doubleSided.gameObject);
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
             // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
             foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),

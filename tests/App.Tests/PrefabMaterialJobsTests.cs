@@ -118,6 +118,7 @@ public class PrefabMaterialJobsTests : IDisposable
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1, 1000, 10));
         var crane = scattered.AllObjects.Single();
+        Assert.True(HeadlessPlayer.RunUntil(() => ((Component)crane).GetComponentInChildren<MeshFilter>() != null, 1000, 10));
 
         // Selected, the inspector's path panel picks the road from its list and the distance slider moves it along.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, crane.Resource);
@@ -166,7 +167,7 @@ public class PrefabMaterialJobsTests : IDisposable
     }
 
     [Fact]
-    public void ALibraryMaterialIsCopiedRenamedAndAssignedToAModelThroughTheInspectorWhichListsItsAssignment()
+    public void ALibraryMaterialIsCopiedRenamedAndAssignedToAModelThroughTheInspectorWhichListsItsAssignmentAndTheGlobalSettingMakesItDoubleSided()
     {
         PublishMaterial();
         var tenantId = ProgramRun.CreateTenant(Email, "m13a Materials");
@@ -204,6 +205,15 @@ public class PrefabMaterialJobsTests : IDisposable
         // The red brick selected again: its assignments panel lists the model.
         menu.Model.Items.First(i => i.Name == "m13a Red Brick").Click();
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Material Assignments") && inspector.GetComponentsInChildren<Deets.LabelledFieldView>().Any(l => l.Text == shed.SelectableName), 1000, 10));
+
+        // The global setting turned on draws library materials double-sided, as the library brick's properties show; its copy keeps its own.
+        Object.FindObjectOfType<DoubleSidedMaterialsToggle>().UseTwoSidedBimMaterials.Toggle.isOn = true;
+        foreach (var (material, doubleSided) in new[] { ("m13a Brick", true), ("m13a Red Brick", false) })
+        {
+            Row(menu, material).Click();
+            Assert.True(HeadlessPlayer.RunUntil(() => inspector.GetComponentsInChildren<Deets.ToggleFieldView>().SingleOrDefault(t => t.Label?.Text == "Double Sided")?.Toggle.isOn == doubleSided, 1000, 10), material);
+        }
     }
 }
+
 
