@@ -117,6 +117,10 @@ namespace Player
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
             // The scene view state's toggles: All, 4D and the scene filter.
             View<SceneViewStateToggleAll>(canvas, "SceneViewStateAll"); View<SceneViewStateToggle4D>(canvas, "SceneViewState4D"); View<SceneViewStateToggleSceneFilter>(canvas, "SceneViewStateSceneFilter");
+            // The materials' global setting: BIM materials drawn double-sided.
+            var doubleSided = View<DoubleSidedMaterialsToggle>(canvas, "DoubleSidedMaterialsToggle");
+            Set(doubleSided, "<UseTwoSidedBimMaterials>k__BackingField", View<Deets.BinaryToggleField>(doubleSided.gameObject, "UseTwoSidedBimMaterials"));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(doubleSided.gameObject);
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
             // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
             foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),
@@ -249,6 +253,13 @@ namespace Player
             // The inspector's object selector fields (a resource's mount point, its path) and the picker popup they open, whose rows
             // are copies of a selectable menu item.
             inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));
+            // The inspector's sliders (a resource's distance along its path).
+            inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
+            // Plain bool fields (a material's double-sided flag) take the toggle, which converts them: the binary toggle, which
+            // only shows its own data, comes after it.
+            var binaryToggle = System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<Deets.BinaryToggleField>(inspectorFields.FieldViews));
+            inspectorFields.FieldViews.Remove(binaryToggle);
+            inspectorFields.FieldViews.Add(binaryToggle);
             var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
             SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
             objectSelector.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>();
