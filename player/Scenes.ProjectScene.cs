@@ -18,7 +18,6 @@ namespace Player
             var interactive = View<InteractiveCar>(context.gameObject, "Interactive");
             interactive.gameObject.AddComponent<InteractiveCharacter>();
             context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
-            // The map and its camera: the GIS controller makes the main camera the map's ArcGIS camera (it adds its ArcGIS components).
             // The map and its camera: the main camera is the map's ArcGIS camera (the GIS layer controller adds its ArcGIS components).
             var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");
             map.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
@@ -243,7 +242,7 @@ namespace Player
             var inspectorFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
             SetProperty(inspectorFields, "LabelledFieldView", Prefab<Deets.LabelledFieldView>("Label"));
             SetProperty(inspectorFields, "FieldViews", new System.Collections.Generic.List<Deets.FieldView> { Prefab<Deets.TextFieldView>("Text"), Prefab<Deets.InputFieldView>("Input"),
-                Prefab<Deets.VectorFieldView>("Vector"), Prefab<Deets.ButtonListFieldView>("ButtonList"), Prefab<Deets.BinaryToggleField>("BinaryToggle"), Prefab<Deets.ToggleFieldView>("Toggle"),
+                Prefab<Deets.VectorFieldView>("Vector"), Prefab<Deets.ButtonListFieldView>("ButtonList"), Prefab<Deets.ToggleFieldView>("Toggle"),
                 Prefab<Deets.DropdownFieldView>("Dropdown"), Prefab<Deets.ButtonFieldView>("Button") });
             SetProperty(inspector, "FieldViewList", inspectorFields);
             var inspectorItem = Prefab<Deets.ItemView>("InspectorItem");
@@ -255,11 +254,9 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));
             // The inspector's sliders (a resource's distance along its path).
             inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
-            // Plain bool fields (a material's double-sided flag) take the toggle, which converts them: the binary toggle, which
-            // only shows its own data, comes after it.
-            var binaryToggle = System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<Deets.BinaryToggleField>(inspectorFields.FieldViews));
-            inspectorFields.FieldViews.Remove(binaryToggle);
-            inspectorFields.FieldViews.Add(binaryToggle);
+            // The binary toggle, which shows only its own data, comes last: plain bool fields (a material's double-sided flag)
+            // take the toggle, which converts them.
+            inspectorFields.FieldViews.Add(Prefab<Deets.BinaryToggleField>("BinaryToggle"));
             var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
             SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
             objectSelector.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>();

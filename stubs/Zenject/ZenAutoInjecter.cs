@@ -1,16 +1,15 @@
-// Stand-in for Zenject: ZenAutoInjecter, which a prefab holds so that a copy made with a plain Instantiate is injected
-// from the nearest context above it (or the project context) when it wakes.
+// Stand-in for Zenject: ZenAutoInjecter, the component a prefab carries so that a copy made with a plain Instantiate is
+// injected when it wakes, from the context above it (a GameObjectContext or the scene's), else the project's.
 using UnityEngine;
 
 namespace Zenject
 {
-    [DefaultExecutionOrder(-9999)]
     public class ZenAutoInjecter : MonoBehaviour
     {
         protected virtual void Awake()
         {
-            var context = (Context)GetComponentInParent<Context>(true) ?? ProjectContext.Instance;
-            context.Container.InjectGameObject(gameObject);
+            var context = transform.parent != null ? transform.parent.GetComponentInParent<Context>() : null;
+            (context != null ? context.Container : ProjectContext.Instance.Container).InjectGameObject(gameObject);
         }
     }
 }
