@@ -133,6 +133,7 @@ public class PrefabMaterialJobsTests : IDisposable
         Deets.SliderFieldView distance = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (distance = inspector.GetComponentsInChildren<Deets.SliderFieldView>().FirstOrDefault(s => s.Label?.Text == "Distance (%)")) != null, 1000, 10));
         // It rides the road from the point closest to it (its distance shown in percent); half way is that far along the road.
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IResourceKeyframeEditor>().Target.Value != null, 1000, 10));
         HeadlessPlayer.Frames(2);
         var (picked, along) = (((Component)crane).transform.position, distance.Slider.value);
         distance.Slider.value = 50;
