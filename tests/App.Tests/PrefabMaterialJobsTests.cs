@@ -52,13 +52,7 @@ public class PrefabMaterialJobsTests : IDisposable
     static void OpenWithTask(int tenantId, string project)
     {
         ProgramRun.OpenProject(Email, tenantId, project);
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView create = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (create = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        create.TasksInput.text = "1";
-        create.AcceptButton.onClick.Invoke();
-        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(1);
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
     }
 

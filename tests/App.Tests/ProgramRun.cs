@@ -132,6 +132,19 @@ static class ProgramRun
         return context;
     }
 
+    /// <summary>Creates a programme of the given number of tasks in the open project through the programme menu's popup.</summary>
+    public static ProgrammeController CreateProgramme(int tasks)
+    {
+        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
+        CreateProgrammeView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+        popup.TasksInput.text = tasks.ToString();
+        popup.AcceptButton.onClick.Invoke();
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == tasks, 1000, 10));
+        return programmes;
+    }
+
     public static void Close()
     {
         Injector.TryResolve<IAuthTokens>()?.ClearAllTokens();

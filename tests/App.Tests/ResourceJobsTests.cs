@@ -57,13 +57,7 @@ public class ResourceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.OpenProject(Email, tenantId, project);
-        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        popup.TasksInput.text = "1";
-        popup.AcceptButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(1);
         return (tenantId, projectGuid, programmes.IncludedTasks[0]);
     }
 
@@ -235,13 +229,7 @@ public class ResourceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(MountEmail, "k13c Mount");
         var projectGuid = ProgramRun.CreateProject(MountEmail, tenantId, "k13c Dock");
         ProgramRun.OpenProject(MountEmail, tenantId, "k13c Dock");
-        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView create = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (create = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        create.TasksInput.text = "1";
-        create.AcceptButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(1);
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
 

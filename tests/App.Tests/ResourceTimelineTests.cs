@@ -44,13 +44,7 @@ public class ResourceTimelineTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.OpenProject(Email, tenantId, project);
-        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        popup.TasksInput.text = "1";
-        popup.AcceptButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(1);
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
         Injector.Resolve<IProjectTimeline>().CurrentDateTime.Value = task.StartDateTime.Value.AddDays(1);

@@ -214,13 +214,7 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Apron,Zinc", 1000, 10), Rows());
 
         // A programme of one task, made active: no note is in it yet.
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        popup.TasksInput.text = "1";
-        popup.AcceptButton.onClick.Invoke();
-        var programmes = Injector.Resolve<IProgrammeController>();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(1);
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
         menu.ToggleFilters.ToggleFilter.GetComponentsInChildren<TBToggle>().Where(t => t != menu.ToggleFilters.ToggleFilter.TemplateToggle).ElementAt(1).isOn = true;
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "", 1000, 10), Rows());

@@ -147,13 +147,7 @@ public class SectionZoneJobsTests : IDisposable
     {
         var tower = OpenWithTower("m14a Path", "m14a Berth", out var tenantId, out var projectGuid);
         // A programme of one task, made active: a path is drawn in the active task.
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        popup.TasksInput.text = "1";
-        popup.AcceptButton.onClick.Invoke();
-        var programmes = Injector.Resolve<IProgrammeController>();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 1, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(1);
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
         var collider = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
         var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);

@@ -162,13 +162,7 @@ public class TaskFilterJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.OpenProject(Email, tenantId, project);
-        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        Object.FindObjectOfType<ProgrammeMenuView>().CreateProgrammeButton.onClick.Invoke();
-        CreateProgrammeView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
-        popup.TasksInput.text = "3";
-        popup.AcceptButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        var programmes = ProgramRun.CreateProgramme(3);
         return (tenantId, projectGuid, programmes);
     }
 
