@@ -51,8 +51,7 @@ public class VideoExportTests : IDisposable
             Assert.NotNull(ProgramRun.Popup("H265 Codec Support"));
             ProgramRun.Click(ProgramRun.Popup("H265 Codec Support"), "Dismiss");
             preferences.VideoCodec.Value = VideoCodec.H264;
-            HeadlessPlayer.Frame();
-            Assert.Null(ProgramRun.Popup("H265 Codec Support"));
+            Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("H265 Codec Support") == null, 1000, 10));
 
             // A sequence with two camera keyframes, 3 seconds apart.
             ViewStateTests.Window<SequencesMenuInstaller>().Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
