@@ -254,6 +254,8 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));
             // The inspector's sliders (a resource's distance along its path).
             inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
+            // The inspector's shape fields (an automation's outline), whose button starts the shape tool.
+            inspectorFields.FieldViews.Add(Prefab<ShapeFieldView>("Shape"));
             // The binary toggle, which shows only its own data, comes last: plain bool fields (a material's double-sided flag)
             // take the toggle, which converts them.
             inspectorFields.FieldViews.Add(Prefab<Deets.BinaryToggleField>("BinaryToggle"));

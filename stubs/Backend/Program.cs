@@ -3,7 +3,7 @@
 // and BIM 360, SensGrid, CRS look-up, the map key service, analytics). It binds 127.0.0.1 on the port
 // given as last number argument (0 or none: any free port) and prints "Now listening on: URL". It keeps what
 // it is sent (Store.cs; --DataDir=folder keeps it on disk) and answers from that. Conversions,
-// automations, CRS, SensGrid, Forge and analytics are plain stand-ins: they accept the call and answer
+// CRS, SensGrid, Forge and analytics are plain stand-ins: they accept the call and answer
 // with what was stored for that route (a PUT to the same path stores an answer) or an empty but
 // well-formed result. Sign-in issues unsigned tokens holding only the user's email (no licence claims).
 using System;
@@ -383,8 +383,9 @@ app.MapPost("/consumption/{name}", async (string name, HttpRequest r) =>
 });
 app.MapPut("/consumption/{name}", async (string name, HttpRequest r) => { store.Put("answers/consumption/" + name.ToLowerInvariant(), await Body(r)); return Results.Ok(); });
 
-// ---- Automations (Grasshopper definitions): stored tools; generation runs nothing, so each job
-// reports a completed error; a PUT to its status stores another.
+// ---- Automations (Grasshopper definitions): stored tools. Generation runs no definition: a job for a stored tool
+// writes the plainest IFC of its inputs (Ifc below) as "{job id}.ifc" into the request's bucket and is complete at
+// once; a job for a tool not stored reports a completed error. A PUT to a job's status stores another.
 app.MapGet("/rhino/generators", () => Results.Json(new { tools_v2 = store.Keys("rhino/tools/").Select(k => store.Node(k)) }));
 app.MapGet("/rhino/generators/{name}/definition", (string name) =>
     store.Get("rhino/definitions/" + Esc(name)) is { } v ? Results.Bytes(v, "application/xml") : Results.NotFound());
@@ -420,11 +421,34 @@ app.MapPut("/rhino/tools/visibility", async (HttpRequest r) =>
     }
     return Results.Ok(new { });
 });
+// The IFC (STEP text) of a request: the project and one annotation named OutputName, whose shape is the outline of the
+// "Points" parameter as one polyline, in metres.
+byte[] Ifc(JsonNode request)
+{
+    const string digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz_$";
+    string IfcGuid() { var n = new System.Numerics.BigInteger(Guid.NewGuid().ToByteArray(), true); return "'" + string.Concat(Enumerable.Range(0, 22).Reverse().Select(i => digits[(int)((n >> (6 * i)) & 63)])) + "'"; }
+    var name = "'" + (request?["OutputName"]?.GetValue<string>() ?? "").Replace("'", "''") + "'";
+    var points = request?["Parameters"]?["Points"]?.AsArray().Select(p => "IFCCARTESIANPOINT((" + string.Join(",",
+        p.AsArray().Select(c => c.GetValue<double>().ToString("0.0##########", System.Globalization.CultureInfo.InvariantCulture))) + "))").ToList() ?? new();
+    var data = new List<string> { $"IFCPROJECT({IfcGuid()},$,{name},$,$,$,$,(#2),#3)", "IFCGEOMETRICREPRESENTATIONCONTEXT($,'Model',3,1.E-05,#4,$)",
+        "IFCUNITASSIGNMENT((#5))", "IFCAXIS2PLACEMENT3D(#6,$,$)", "IFCSIUNIT(*,.LENGTHUNIT.,$,.METRE.)", "IFCCARTESIANPOINT((0.,0.,0.))", "IFCLOCALPLACEMENT($,#4)",
+        $"IFCANNOTATION({IfcGuid()},$,{name},$,$,#7,#9)", "IFCPRODUCTDEFINITIONSHAPE($,$,(#10))", "IFCSHAPEREPRESENTATION(#2,'Annotation','Curve3D',(#11))",
+        "IFCPOLYLINE((" + string.Join(",", points.Select((_, i) => $"#{12 + i}")) + "))" };
+    return Encoding.UTF8.GetBytes(string.Join("\n", new[] { "ISO-10303-21;", "HEADER;", "FILE_DESCRIPTION(('ViewDefinition [ReferenceView]'),'2;1');",
+        $"FILE_NAME({name},'{DateTime.UtcNow:yyyy-MM-ddTHH:mm:ss}',(''),(''),'','','');", "FILE_SCHEMA(('IFC4'));", "ENDSEC;", "DATA;" }
+        .Concat(data.Concat(points).Select((e, i) => $"#{i + 1}={e};")).Concat(new[] { "ENDSEC;", "END-ISO-10303-21;", "" })));
+}
 app.MapPost("/rhino/generate", async (HttpRequest r) =>
 {
-    var id = Guid.NewGuid().ToString("N");
-    Keep("generate", await Body(r));
-    store.Write("rhino/jobs/" + id, new { status = "Failed", message = "The stand-in runs no definitions", complete = true, error = true });
+    var id = Guid.NewGuid().ToString();
+    var body = await Body(r);
+    Keep("generate", body);
+    var request = JsonNode.Parse(body);
+    var tool = request?["ToolName"]?.GetValue<string>();
+    var stored = store.Node("rhino/tools/" + Esc(tool)) != null;
+    if (stored) PutBlob(OssKey(request["BucketKey"]?.GetValue<string>(), id + ".ifc"), Ifc(request), "application/x-step");
+    store.Write("rhino/jobs/" + id, stored ? new { status = "Completed", message = "", complete = true, error = false }
+        : new { status = "Failed", message = $"No definition named {tool}", complete = true, error = true });
     return Results.Json(new { ID = id });
 });
 app.MapGet("/rhino/status/{id}", (string id) => store.Get("rhino/jobs/" + id) is { } v ? Raw(v) : Results.NotFound());

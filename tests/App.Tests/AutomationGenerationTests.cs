@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 13 job 10, generation, in the project scene as the start builds it: an automation is drawn and generated from the
+/// selected definition's inspector panel, the generator's IFC is placed in the project, and the instance's IFC is saved.
+/// </summary>
+public class AutomationGenerationTests : IDisposable
+{
+    const string Email = "h13gen.automation@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
+    static void Click(Vector2 at)
+    {
+        Input.SetMousePosition(at);
+        HeadlessPlayer.Frames(2);
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        view.OnPointerUp(pointer);
+    }
+
+    [Fact]
+    public void AnAutomationDrawnOnTheModelIsGeneratedFromItsDefinitionsPanelAndItsIfcIsPlacedInTheProject()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h13gen Automations");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13gen Kerb");
+        var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h13gen Kerb");
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(towerGuid, out tower) && tower.ColliderToRenderer.Count > 0, 1000, 10));
+
+        // A line definition (the form's first shape), made through the automations menu.
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AutomationsMenu");
+        menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
+        var popup = ProgramRun.Popup("New Automation Definition");
+        popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "h13gen_Kerb";
+        var ghx = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ghx");
+        System.IO.File.WriteAllText(ghx, "<h13gen definition/>");
+        UnityFileBrowser.FileBrowser.QueueAnswer(ghx);
+        popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
+        ProgramRun.Click(popup, "Submit");
+        SelectableMenuItemData row = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (row = menu.Model.Items.FirstOrDefault(i => i.Name == "h13gen Kerb")) != null, 1000, 10));
+        row.Click();
+
+        // The panel's shape field starts the line tool; two clicks on the model's face and Enter draw the line.
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        ShapeFieldView shape = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Automation Settings") && (shape = inspector.GetComponentInChildren<ShapeFieldView>()) != null, 1000, 10));
+        shape.EditShapeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool<IPathToolView>, 1000, 10));
+        var collider = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
+        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
+        Vector3 a = collider.transform.TransformPoint(v[t[0]]), b = collider.transform.TransformPoint(v[t[1]]), c = collider.transform.TransformPoint(v[t[2]]);
+        var middle = (a + b + c) / 3;
+        foreach (var corner in new[] { a, b })
+        {
+            Camera.main.transform.position = middle + Vector3.Cross(b - a, c - a).normalized * 10;
+            Camera.main.transform.LookAt(middle);
+            Click(Vector2.Lerp(Camera.main.WorldToScreenPoint(corner), Camera.main.WorldToScreenPoint(middle), 0.25f));
+        }
+        Input.TapKey(KeyCode.Return);
+        Deets.LabelledButton generate = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (generate = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(l => l.Text == "Generate" && l.IsInteractable)) != null, 1000, 10));
+        generate.Click();
+
+        // The generated object is placed in the project: its create event names the IFC the generator wrote to the bucket.
+        var data = Injector.Resolve<IProjectObjectDataController>();
+        Automation.AutomationObjectData placed = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (placed = data.ProjectObjects?.Values.OfType<Automation.AutomationObjectData>().FirstOrDefault()) != null, 2000, 10));
+        Assert.Equal(("h13gen_Kerb", "h13gen_Kerb", placed.GUID + ".ifc", 2), (placed.GeneratorName, placed.JobName, placed.ModelFileName, placed.Positions.Count));
+        Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => (string)e["Key"] == $"{projectGuid}/automation/{placed.GUID}/new");
+        // The IFC is in the placed object's bucket (the stand-in answers 404 for a missing object, which Post throws on).
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), "consumption/TwoLeggedApi",
+            new { action = "signeddownload", bucketKey = placed.ModelBucketKey, objectKey = placed.ModelFileName.Full });
+
+        // Its context action saves the IFC of another generation with the same outline and parameters.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, placed);
+        var actions = Injector.Resolve<ISelectionContextActions>();
+        Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(x => x.Name == "Download Automation IFC Model"), 1000, 10), string.Join(",", actions.Select(x => x.Name)));
+        var saved = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), "kerb.ifc");
+        UnityFileBrowser.FileBrowser.QueueAnswer(saved);
+        actions.First(x => x.Name == "Download Automation IFC Model").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(saved), 2000, 10));
+        var ifc = System.IO.File.ReadAllText(saved);
+        Assert.Matches(@"IFCPROJECT\('.{22}',\$,'h13gen_Kerb'", ifc);
+        Assert.Contains("IFCPOLYLINE((#12,#13))", ifc);
+    }
+}
