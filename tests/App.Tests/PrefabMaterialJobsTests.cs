@@ -52,6 +52,7 @@ public class PrefabMaterialJobsTests : IDisposable
     static void OpenWithTask(int tenantId, string project)
     {
         ProgramRun.OpenProject(Email, tenantId, project);
+        ProgramRun.WaitForMap();
         var programmes = ProgramRun.CreateProgramme(1);
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
     }

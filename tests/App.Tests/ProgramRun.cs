@@ -132,6 +132,10 @@ static class ProgramRun
         return context;
     }
 
+    /// <summary>Runs frames until the open project's map is set up and drawn: by then its set-up has placed the camera,
+    /// which a test's own camera moves must follow.</summary>
+    public static void WaitForMap() => Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IGisStatus>().IsDrawStatusComplete(), 1000, 10));
+
     /// <summary>Creates a programme of the given number of tasks in the open project through the programme menu's popup.</summary>
     public static ProgrammeController CreateProgramme(int tasks)
     {

@@ -67,7 +67,7 @@ public class SequenceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "k15a Sequences");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k15a Flight");
         var scene = ProgramRun.OpenProject(Email, tenantId, "k15a Flight");
-        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        ProgramRun.WaitForMap();
         var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
         var window = ViewStateTests.Window<SequencesMenuInstaller>();
         window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
@@ -267,7 +267,7 @@ public class SequenceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "k15a Headset");
         ProgramRun.CreateProject(Email, tenantId, "k15a Deck");
         ProgramRun.OpenProject(Email, tenantId, "k15a Deck");
-        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        ProgramRun.WaitForMap();
         UnityEngine.EventSystems.EventSystem.Ensure();
         var loaders = UnityEngine.XR.Management.XRGeneralSettings.Instance.Manager.loaders;
         var headset = ScriptableObject.CreateInstance<HeadsetLoader>();
@@ -310,7 +310,7 @@ public class SequenceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "k15a Walk");
         ProgramRun.CreateProject(Email, tenantId, "k15a Yard");
         ProgramRun.OpenProject(Email, tenantId, "k15a Yard");
-        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        ProgramRun.WaitForMap();
         // The docking layout that holds the scene view's tab (the scene builder has none), which a drop focuses.
         using var docking = new WinDockyScene(new[] { "32a22be7-0e43-4644-9f26-a4777cc3c986" });
         var cameraMode = Injector.Resolve<ICameraMode>();

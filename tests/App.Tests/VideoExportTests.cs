@@ -39,7 +39,7 @@ public class VideoExportTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "m11a Video");
         ProgramRun.CreateProject(Email, tenantId, "m11a Film");
         ProgramRun.OpenProject(Email, tenantId, "m11a Film");
-        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        ProgramRun.WaitForMap();
         var preferences = Injector.Resolve<IPreferences>();
         var folder = Path.Combine(Path.GetTempPath(), "m11a-video-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
@@ -76,6 +76,8 @@ public class VideoExportTests : IDisposable
             Assert.True(recording.IsExporting);
             Assert.Equal("Sequence", Object.FindObjectOfType<SequenceRecordingView>().HeaderLabel.text);
             Assert.True(HeadlessPlayer.RunUntil(() => !recording.IsExporting, 1000, 10));
+            // An error logged while recording stops the export and deletes its frames; the error's notification tells which.
+            Assert.True(Directory.Exists(Path.Combine(folder, "Sequence")), string.Join("\n", Notifications.All.Where(n => n.Text == "Sequence Export Error").SelectMany(n => n.SubNotifications).Select(n => n.Text)));
             var frames = Directory.GetFiles(Path.Combine(folder, "Sequence"), "*.png").OrderBy(f => f).ToArray();
             Assert.True(frames.Length > 1, frames.Length.ToString());
             Assert.EndsWith("000000.png", frames[0]);

@@ -47,7 +47,7 @@ public class ViewStateTests : IDisposable
         var scene = ProgramRun.OpenProject(Email, tenantId, "j15a Dock");
         Assert.True(scene.HasResolved);
         // The camera is placed once the map has put its root at the project's origin.
-        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        ProgramRun.WaitForMap();
         var camera = Object.FindObjectOfType<MainCamera>().transform;
         camera.position = new Vector3(10, 20, 30);
 
@@ -100,7 +100,7 @@ public class ViewStateTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(email, "k15a Views");
         ProgramRun.CreateProject(email, tenantId, "k15a Quay");
         ProgramRun.OpenProject(email, tenantId, "k15a Quay");
-        Assert.True(HeadlessPlayer.RunUntil(() => GisExtensions.HasHPRoot && GisExtensions.HPRoot.RootUniversePosition.x != 0, 1000, 10));
+        ProgramRun.WaitForMap();
         var camera = Object.FindObjectOfType<MainCamera>().transform;
         camera.position = new Vector3(1, 2, 3);
         var window = Window<ViewStatesMenuInstaller>();
