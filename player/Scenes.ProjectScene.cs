@@ -310,6 +310,16 @@ namespace Player
             SetProperty(setsTab, "Transform", setsTab.transform);
             MenuWindow(setsTab.gameObject, "SelectionSetsMenu", typeof(SelectionSetsMenuInstaller));
             tabContents.Prefabs.Add(setsTab);
+            // The prefab creation window (a model's sub-selection made a prefab) is a tab made from the content database by its id.
+            var prefabCreateTab = PrefabAsset.Create("PrefabCreate", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
+            SetProperty(prefabCreateTab, "ID", PrefabCreateController.PrefabCreateTabGUID);
+            SetProperty(prefabCreateTab, "Transform", prefabCreateTab.transform);
+            // Its name field and create button are its own parts (not prefabs, which their names would make of them).
+            var prefabCreate = prefabCreateTab.gameObject.AddComponent<PrefabCreateView>();
+            SetProperty(prefabCreate, "PrefabNameInput", View<ValidatedInputField>(prefabCreateTab.gameObject, "PrefabNameInput"));
+            SetProperty(prefabCreate, "CreatePrefabButton", View<UnityEngine.UI.Button>(prefabCreateTab.gameObject, "CreatePrefabButton"));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(prefabCreateTab.gameObject);
+            tabContents.Prefabs.Add(prefabCreateTab);
             SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
             // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
             View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");

@@ -70,14 +70,14 @@ public class ObjectStreamingStatusDataProvider : IInspectorDataProvider
             EventfulField.Create<string>(datum.IsInterpolated ? $"{nameof(LorsaniaSensGridInstrument.Datum.Longitude)} (Estimated)" : nameof(LorsaniaSensGridInstrument.Datum.Longitude), datum.Longitude.ToString()),
         };
         
-        // Only raw keys matching a visible column are shown; values that parse as dates are shown
+        // Only raw keys matching a visible column are shown; values (not numbers) that parse as dates are shown
         // in the project's local time.
         foreach (KeyValuePair<string, JToken> pair in datum.RawDatum)
         {
             if (pair.Value != null && TryFilterKey(pair.Key, out string heading))
             {
                 string stringValue = pair.Value.ToString();
-                if (TryParseDateTime(stringValue, streamedObject.Item.Project.TimeZoneInfo, out DateTime localDateTime))
+                if (pair.Value.Type is not (JTokenType.Integer or JTokenType.Float) && TryParseDateTime(stringValue, streamedObject.Item.Project.TimeZoneInfo, out DateTime localDateTime))
                 {
                     statusData.Add(EventfulField.Create<string>(heading, localDateTime.ToString()));
                 }
