@@ -99,7 +99,7 @@ public class LiveEventsTests : IDisposable
             var tenantHub = new CurrentTenantEventSignalR(Tenant, Token);
             Events = new UnityEventService(Tenant, Token, offline, Runner, tooltipHub, tenantHub);
             // The hubs close before the test's server stops, so no dropped connection logs into later tests.
-            test.m_Disposables.Add(new Closer(() => { var closed = System.Threading.Tasks.Task.WhenAll(tooltipHub.Reset(), tenantHub.Reset()); HeadlessPlayer.RunUntil(() => closed.IsCompleted, 200, 10); }));
+            test.m_Disposables.Add(new Closer(() => { var closed = System.Threading.Tasks.Task.WhenAll(tooltipHub.Reset(), tenantHub.Reset()); HeadlessPlayer.RunUntil(() => closed.IsCompleted, 1000, 10); }));
             EventSourcing = new EventSourcingApiController(Events, new UnityViewService(Tenant, Token), new EventCallbacks(), new ProjectStringGuid(Project), offline, Token);
             ViewStates = new ViewStateDataController(EventSourcing.CurrentApi);
         }

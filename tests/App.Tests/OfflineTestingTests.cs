@@ -53,7 +53,9 @@ public class OfflineTestingTests : IDisposable
 
         // A click where the ground 1 km north of the shown location lies on screen.
         var map = Object.FindObjectOfType<ProjectLocationMapArcGIS>();
-        map.GetProjectLocation(out Vector3 location);
+        // Once the map has placed them, the camera stands at its start height (10 km) above the location.
+        Vector3 location = default;
+        Assert.True(HeadlessPlayer.RunUntil(() => { map.GetProjectLocation(out location); return Vector3.Distance(map.Camera.transform.position, location) > 9000; }, 1000, 10));
         Vector2 screen = map.Camera.WorldToScreenPoint(location + new Vector3(0, 0, 1000));
         var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = screen, pressPosition = screen, pointerId = -1 };
         var receiver = Object.FindObjectOfType<PointerManagerView>();
