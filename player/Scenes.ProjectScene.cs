@@ -180,6 +180,8 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
             // The dropdown of the tasks the timeline shows: all, those of the scene filter or those of the BIM selection.
             View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
+            // The toggle of the timeline's non-working mode.
+            View<VALVIDEX.Programme.UI.TimelineNonWorkingModeToggle>(gantt.gameObject, "NonWorkingMode");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
