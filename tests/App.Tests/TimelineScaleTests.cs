@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using VALVIDEX.Programme.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -36,5 +37,70 @@ public class TimelineScaleTests : IDisposable
         Assert.False(timeline.NonWorkingMode.Value);
         toggle.gameObject.SetActive(true);
         Assert.False(toggle.Toggle.isOn);
+    }
+
+    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
+    static SequencesView OpenEditor()
+    {
+        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
+        tab.SetActive(false);
+        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
+        tab.AddComponent<InstallOnAwake>().Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
+        var view = tab.AddComponent<SequencesView>();
+        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
+        view.DateTimeBar.Content.sizeDelta = new Vector2(900, 20);
+        tab.SetActive(true);
+        HeadlessPlayer.Frame();
+        return view;
+    }
+
+    /// <summary>A click on the date track at this fraction along it.</summary>
+    static void ClickDateTrack(SequencesView view, float fraction)
+    {
+        var corners = new Vector3[4];
+        view.DateTimeBar.Content.GetWorldCorners(corners);
+        view.DateTimeBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Vector3.Lerp(corners[0], corners[2], fraction) });
+    }
+
+    [Fact]
+    public void TheExportTimelineShowsTheSequencesDatesInTheFormatOfTheScaleTheirSpanChoosesAndItsPickFollowsTheProjectDate()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h12nw Export");
+        ProgramRun.CreateProject(Email, tenantId, "h12nw Reel");
+        ProgramRun.OpenProject(Email, tenantId, "h12nw Reel");
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 1, 1000, 10));
+        var sequence = sequences.Values.Single();
+        var view = OpenEditor();
+        Injector.Resolve<IActiveSequence>().Value = sequence;
+
+        // Date keyframes ten days apart (at 8 o'clock) clicked on the date track, then the export timeline turned on.
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        var start = timeline.ProjectDateRange.Value.StartDateTime.Date.AddHours(8);
+        timeline.CurrentDateTime.Value = start;
+        ClickDateTrack(view, 0);
+        timeline.CurrentDateTime.Value = start.AddDays(10);
+        ClickDateTrack(view, 3 / 900f);
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.ProjectTimes.Count == 2, 1000, 10));
+        view.EnableTimelineToggle.isOn = true;
+        var export = Object.FindObjectOfType<ExportTimelineView>();
+        Assert.True(export.Content.activeSelf);
+
+        // Ten days are shown in days: each end and the pick (at the project's date) give the date and the hour.
+        static string Day(DateTime d) => $"{d:ddd dd MMM yy} - {d:HH}:00";
+        Assert.Equal(Day(start), export.TimeScaleView.LeftTimeLabel.text);
+        Assert.Equal(Day(start.AddDays(10)), export.TimeScaleView.RightTimeLabel.text);
+        Assert.Equal(Day(start.AddDays(10)), export.TimelinePick.TimeLabel.text);
+        timeline.CurrentDateTime.Value = start.AddDays(5);
+        Assert.Equal(0.5f, export.TimelinePick.Pick.anchorMin.x, 3);
+        Assert.Equal(Day(start.AddDays(5)), export.TimelinePick.TimeLabel.text);
+
+        // Turned off, the export timeline hides, its pick goes back to the first keyframe and no longer follows the project.
+        view.EnableTimelineToggle.isOn = false;
+        timeline.CurrentDateTime.Value = start.AddDays(2);
+        Assert.False(export.Content.activeSelf);
+        Assert.Equal(Day(start), export.TimelinePick.TimeLabel.text);
     }
 }
