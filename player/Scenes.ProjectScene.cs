@@ -182,6 +182,9 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
             // The toggle of the timeline's non-working mode.
             View<VALVIDEX.Programme.UI.TimelineNonWorkingModeToggle>(gantt.gameObject, "NonWorkingMode");
+            // The task timeline's time scale over the span it shows (its ticks' labels are copies of its template label).
+            var ganttScale = View<TimeScaleView>(gantt.gameObject, "TimeScale");
+            SetProperty(ganttScale.gameObject.AddComponent<ProjectTimeScaleView>(), "TimeScaleView", ganttScale);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its

@@ -23,6 +23,7 @@ namespace UnityEngine.UI
             {
                 foreach (var canvas in Object.FindObjectsOfType<Canvas>())
                     if (canvas.isRootCanvas) LayoutRebuilder.ForceRebuildLayoutImmediate(canvas.transform as RectTransform);
+                CanvasUpdateRegistry.RebuildGraphics();
             };
         }
     }
@@ -48,9 +49,22 @@ namespace UnityEngine.UI
         public static bool IsRebuildingGraphics() => false;
         public static void RegisterCanvasElementForLayoutRebuild(ICanvasElement element) { }
         public static bool TryRegisterCanvasElementForLayoutRebuild(ICanvasElement element) => true;
-        public static void RegisterCanvasElementForGraphicRebuild(ICanvasElement element) { }
-        public static bool TryRegisterCanvasElementForGraphicRebuild(ICanvasElement element) => true;
-        public static void UnRegisterCanvasElementForRebuild(ICanvasElement element) { }
+        // graphics made dirty since the last canvas update get their meshes rebuilt in it, once each
+        static readonly List<ICanvasElement> s_Graphics = new List<ICanvasElement>();
+        public static void RegisterCanvasElementForGraphicRebuild(ICanvasElement element) => TryRegisterCanvasElementForGraphicRebuild(element);
+        public static bool TryRegisterCanvasElementForGraphicRebuild(ICanvasElement element) { if (s_Graphics.Contains(element)) return false; s_Graphics.Add(element); return true; }
+        public static void UnRegisterCanvasElementForRebuild(ICanvasElement element) => s_Graphics.Remove(element);
+        internal static void RebuildGraphics()
+        {
+            var dirty = s_Graphics.ToArray();
+            s_Graphics.Clear();
+            foreach (var e in dirty)
+            {
+                if (e.IsDestroyed() || (e is Graphic g && !g.IsActive())) continue;
+                try { e.Rebuild(CanvasUpdate.PreRender); e.GraphicUpdateComplete(); }
+                catch (Exception ex) { Debug.LogException(ex); }
+            }
+        }
     }
 
     public struct UIVertex
@@ -135,7 +149,7 @@ namespace UnityEngine.UI
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() => dirtyLayoutCallback?.Invoke();
-        public virtual void SetVerticesDirty() => dirtyVerticesCallback?.Invoke();
+        public virtual void SetVerticesDirty() { if (IsActive()) CanvasUpdateRegistry.RegisterCanvasElementForGraphicRebuild(this); dirtyVerticesCallback?.Invoke(); }
         public virtual void SetMaterialDirty() => dirtyMaterialCallback?.Invoke();
         public virtual void Rebuild(CanvasUpdate update)
         {

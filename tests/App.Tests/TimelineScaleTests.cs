@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 12 jobs 5 and 8 in the project scene as the start builds it: the task timeline's non-working mode set from its
-/// toggle, and the export timeline's scale and labels over a sequence's dates.
+/// toggle, the Gantt's time scale as it is zoomed and the export timeline's scale and labels over a sequence's dates.
 /// </summary>
 public class TimelineScaleTests : IDisposable
 {
@@ -102,5 +102,28 @@ public class TimelineScaleTests : IDisposable
         timeline.CurrentDateTime.Value = start.AddDays(2);
         Assert.False(export.Content.activeSelf);
         Assert.Equal(Day(start), export.TimelinePick.TimeLabel.text);
+    }
+
+    [Fact]
+    public void TheGanttsTimeScaleTakesTheUnitItsZoomCallsForAndLabelsTheSpanAndTicksInIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h12nw Ruler");
+        ProgramRun.CreateProject(Email, tenantId, "h12nw Jetty");
+        ProgramRun.OpenProject(Email, tenantId, "h12nw Jetty");
+        var scale = Object.FindObjectOfType<TimeScaleView>();
+        var scrollbar = scale.transform.parent.GetComponentInChildren<HorizontalMinMaxScrollbar>();
+        var start = Injector.Resolve<IProjectTimeline>().ProjectDateRange.Value.StartDateTime;
+        string[] Ticks() => scale.ContentRect.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToArray();
+
+        // The project's hundred days are shown in months: the ends give the years.
+        Assert.True(HeadlessPlayer.RunUntil(() => scale.LeftTimeLabel.gameObject.activeSelf && scale.LeftTimeLabel.text == $"{start:yyyy}", 1000, 10));
+        // Zoomed to five days, in days: the ends give the month, the ticks the days.
+        scrollbar.SetTargetBounds(new Range<double>(0, 0.05), false);
+        Assert.True(HeadlessPlayer.RunUntil(() => scale.LeftTimeLabel.text == $"{start:MMM yyyy}", 1000, 10));
+        Assert.Contains($"{start:MMM dd}", Ticks());
+        // Zoomed to a day, in hours: the ends give the day.
+        scrollbar.SetTargetBounds(new Range<double>(0, 0.01), false);
+        Assert.True(HeadlessPlayer.RunUntil(() => scale.LeftTimeLabel.text == $"{start:ddd dd MMM yyyy}", 1000, 10));
+        Assert.Contains($"{start:h:mm:tt}", Ticks());
     }
 }
