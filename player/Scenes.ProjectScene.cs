@@ -233,6 +233,8 @@ namespace Player
             streamRow.AddComponent<ZenAutoInjecter>();
             streamRows.RecyclingList.ChildPrefab = streamRow.AddComponent<StreamTimelineRowView>();
             View<StreamTimelinePlaybackControlsView>(streamTimeline.gameObject, "PlaybackControls");
+            // The ruler of the stream's date range, with the pick at the stream's time.
+            View<VALVIDEX.Programme.UI.TimelineBoundsView>(streamTimeline.gameObject, "Bounds");
             // The focus camera (which follows a device) moves the main camera.
             SetProperty(camera.GetComponent<FocusCamera>(), "Camera", camera);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(streamTimeline.gameObject);

@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 12 jobs 5 and 8 in the project scene as the start builds it: the task timeline's non-working mode set from its
-/// toggle, the Gantt's time scale as it is zoomed and the export timeline's scale and labels over a sequence's dates.
+/// toggle, the Gantt's time scale as it is zoomed, the stream's date range ruler and the export timeline's scale and labels over a sequence's dates.
 /// </summary>
 public class TimelineScaleTests : IDisposable
 {
@@ -125,5 +125,22 @@ public class TimelineScaleTests : IDisposable
         scrollbar.SetTargetBounds(new Range<double>(0, 0.01), false);
         Assert.True(HeadlessPlayer.RunUntil(() => scale.LeftTimeLabel.text == $"{start:ddd dd MMM yyyy}", 1000, 10));
         Assert.Contains($"{start:h:mm:tt}", Ticks());
+    }
+
+    [Fact]
+    public void TheStreamRulersPickStandsAtTheStreamsTimeAndItsDayLabelsNameEachMonthOnce()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h12nw Gauge");
+        ProgramRun.CreateProject(Email, tenantId, "h12nw Weir");
+        ProgramRun.OpenProject(Email, tenantId, "h12nw Weir");
+        var ruler = Object.FindObjectOfType<TimelineBoundsView>();
+        foreach (var rect in new[] { ruler.rectTransform, ruler.ContentRect }) rect.sizeDelta = new Vector2(900, 30);
+
+        // The stream goes to noon on 3 March: a week's range to noon on the 4th, in days from 25 February.
+        Injector.Resolve<IStreamTimeline>().GoToDateWithOffset(new DateTime(2026, 3, 3, 12, 0, 0));
+        Assert.Equal(6 / 7f, (ruler.Pick.anchorMin.x + ruler.Pick.anchorMax.x) / 2, 3);
+        static string Month(int month, int day) => $"{new DateTime(2026, month, day):MMM dd}";
+        var expected = new[] { Month(2, 25), "26", "27", "28", Month(3, 1), "02", "03", "04", "05" }.OrderBy(t => t);
+        Assert.True(HeadlessPlayer.RunUntil(() => ruler.ContentRect.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).OrderBy(t => t).SequenceEqual(expected), 1000, 10));
     }
 }
