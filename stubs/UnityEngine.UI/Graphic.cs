@@ -18,7 +18,7 @@ namespace UnityEngine.UI
             Placeholders.MapAbstract(typeof(MaskableGraphic), typeof(Image));
             Placeholders.MapAbstract(typeof(LayoutGroup), typeof(VerticalLayoutGroup));
             Placeholders.MapAbstract(typeof(HorizontalOrVerticalLayoutGroup), typeof(VerticalLayoutGroup));
-            // each frame's canvas update lays out every root canvas
+            // each frame's canvas update lays out every root canvas and rebuilds the meshes of the graphics made dirty
             Canvas.willRenderCanvases += () =>
             {
                 foreach (var canvas in Object.FindObjectsOfType<Canvas>())
