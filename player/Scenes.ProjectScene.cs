@@ -180,6 +180,11 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
             // The dropdown of the tasks the timeline shows: all, those of the scene filter or those of the BIM selection.
             View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
+            // The toggle of the timeline's non-working mode.
+            View<VALVIDEX.Programme.UI.TimelineNonWorkingModeToggle>(gantt.gameObject, "NonWorkingMode");
+            // The task timeline's time scale over the span it shows (its ticks' labels are copies of its template label).
+            var ganttScale = View<TimeScaleView>(gantt.gameObject, "TimeScale");
+            SetProperty(ganttScale.gameObject.AddComponent<ProjectTimeScaleView>(), "TimeScaleView", ganttScale);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
@@ -228,6 +233,8 @@ namespace Player
             streamRow.AddComponent<ZenAutoInjecter>();
             streamRows.RecyclingList.ChildPrefab = streamRow.AddComponent<StreamTimelineRowView>();
             View<StreamTimelinePlaybackControlsView>(streamTimeline.gameObject, "PlaybackControls");
+            // The ruler of the stream's date range, with the pick at the stream's time.
+            View<VALVIDEX.Programme.UI.TimelineBoundsView>(streamTimeline.gameObject, "Bounds");
             // The focus camera (which follows a device) moves the main camera.
             SetProperty(camera.GetComponent<FocusCamera>(), "Camera", camera);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(streamTimeline.gameObject);
