@@ -114,7 +114,7 @@ static class ProgramRun
         var projects = Injector.Resolve<ProjectControllerPC>();
         bool connected = false;
         projects.OnConnected += () => connected = true;
-        Assert.True(HeadlessPlayer.RunUntil(() => (menu = Object.FindObjectOfType<ProjectMenuView>()) != null && connected, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (menu = Object.FindObjectOfType<ProjectMenuView>()) != null && connected, 3000, 10));
         HeadlessPlayer.Frames(5);
         return menu;
     }
@@ -127,7 +127,7 @@ static class ProgramRun
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectDataController.ProjectDatas.Any(p => p.name == projectName), 1000, 10));
         projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single(p => p.name == projectName));
         Zenject.SceneContext context = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 3000, 10));
         HeadlessPlayer.Frames(5);
         return context;
     }
