@@ -93,6 +93,7 @@ namespace UnityEngine
             foreach (var mb in live) if (mb.isActiveAndEnabled && mb.m_Started) Lifecycle.Call(mb, "FixedUpdate");
             foreach (var mb in live) if (mb.isActiveAndEnabled && mb.m_Started) Lifecycle.Call(mb, "Update");
             Coroutines.ResumeUpdate();
+            SceneManager.ProcessPendingUnloads();
             Context.RunPending();
             RunStarts();
             foreach (var mb in Running()) if (mb.isActiveAndEnabled && mb.m_Started) Lifecycle.Call(mb, "LateUpdate");

@@ -51,6 +51,7 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<string, Action<Scene>> s_Builders = new Dictionary<string, Action<Scene>>();
         static readonly List<string> s_BuildOrder = new List<string>();
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> s_Pending = new List<(string, LoadSceneMode, AsyncOperation)>();
+        static readonly List<(SceneData scene, AsyncOperation op)> s_PendingUnloads = new List<(SceneData, AsyncOperation)>();
         static readonly SceneData s_DontDestroy = new SceneData { Handle = -1, Name = "DontDestroyOnLoad", IsLoaded = true };
         static SceneData s_Active;
         static int s_NextHandle;
@@ -138,10 +139,10 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
         public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
         {
-            if (scene.Data == null || !s_Loaded.Contains(scene.Data) || s_Loaded.Count == 1) return null;
+            if (scene.Data == null || !s_Loaded.Contains(scene.Data) || s_Loaded.Count == 1 || s_PendingUnloads.Any(u => u.scene == scene.Data)) return null;
+            // As in Unity, the scene unloads in the frame loop, not within the call (see ProcessPendingUnloads).
             var op = new AsyncOperation();
-            UnloadNow(scene.Data);
-            op.Complete();
+            s_PendingUnloads.Add((scene.Data, op));
             return op;
         }
         [Obsolete] public static bool UnloadScene(string sceneName) => UnloadSceneAsync(sceneName) != null;
@@ -154,6 +155,17 @@ namespace UnityEngine.SceneManagement
             s_Loaded.Remove(d);
             if (s_Active == d && s_Loaded.Count > 0) SetActiveScene(new Scene(s_Loaded[0]));
             sceneUnloaded?.Invoke(new Scene(d));
+        }
+
+        /// <summary>Unloads what was asked for, after the scripts' Update, where awaits of operations resume (through coroutines).</summary>
+        internal static void ProcessPendingUnloads()
+        {
+            foreach (var u in s_PendingUnloads.ToArray())
+            {
+                s_PendingUnloads.Remove(u);
+                if (s_Loaded.Contains(u.scene)) UnloadNow(u.scene);
+                u.op.Complete();
+            }
         }
 
         /// <summary>Loads what was asked for (Unity loads scenes at the start of the next frame).</summary>
