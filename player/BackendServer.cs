@@ -29,13 +29,15 @@ namespace Player
             return new BackendServer(process, line.Substring("Now listening on: ".Length).Trim());
         }
 
-        /// <summary>Points the program at this server: the config files, the tenant's sign-in host, the Forge API and Brimeto Connect.</summary>
+        /// <summary>Points the program at this server: the config files, the tenant's sign-in host, the Forge API, Brimeto Connect and
+        /// the ArcGIS Online portals' sign-in.</summary>
         public void Use()
         {
             ConfigApi.Url.Value = Url + "/config";
             StandInHosts.Set("b2clogin.com", Url);
             StandInHosts.Set("developer.api.autodesk.com", Url + "/forge");
             StandInHosts.Set("brimeto.com", Url + "/brimeto");
+            StandInHosts.Set("arcgis.com", Url + "/arcgis");
         }
 
         public void Dispose()

@@ -88,7 +88,7 @@ app.MapGet("/config/{**file}", (string file, HttpRequest r) =>
 });
 app.MapPut("/config/{**file}", async (string file, HttpRequest r) => { store.Put("config/" + file, await Body(r)); return Results.Ok(); });
 
-// ---- Sign-in (the tenant's authorize/token/logout, Forge three-legged and Brimeto authorize): the
+// ---- Sign-in (the tenant's authorize/token/logout, Forge three-legged, Brimeto and ArcGIS portals' authorize): the
 // authorize page sends the browser back to redirect_uri with a code; the email is login_hint, else
 // the SignInEmail setting, else the page asks for it.
 IResult Authorize(HttpRequest r)
@@ -135,6 +135,8 @@ foreach (var prefix in new[] { "", "/{domain}/{policy}" })
 }
 app.MapGet("/forge/authentication/v2/authorize", Authorize);
 app.MapGet("/brimeto/oauth/authorize", Authorize);
+app.MapGet("/arcgis/sharing/rest/oauth2/authorize", Authorize);
+app.MapPost("/arcgis/sharing/rest/oauth2/token", Token);
 app.MapPost("/consumption/Bim360Token", Token);
 app.MapPost("/consumption/BrimetoToken", Token);
 

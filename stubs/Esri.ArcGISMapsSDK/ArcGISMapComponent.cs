@@ -1,7 +1,8 @@
 // Stand-in for the Esri ArcGIS Maps SDK: the map component. It keeps the map's settings (origin,
 // map type, basemap, elevation, layers, extent, key), places its HPRoot at the origin (world space
 // is then east-up-north at the origin) and owns the view that converts coordinates. No tiles are
-// fetched or drawn: a change of the map starts a draw that completes on the next frame.
+// fetched or drawn: a change of the map starts a draw that completes on the next frame, or once the
+// basemap, layers and elevation that need sign-in have their portals' tokens.
 using System;
 using System.Collections.Generic;
 using Esri.ArcGISMapsSDK.Authentication;
@@ -156,9 +157,20 @@ namespace Esri.ArcGISMapsSDK.Components
 
         protected virtual void Update()
         {
-            if (!_drawPending) return;
+            if (!_drawPending || !SignedIn()) return;
             _drawPending = false;
             View.SetDrawStatus(ArcGISDrawStatus.Completed);
+        }
+
+        private bool SignedIn()
+        {
+            var auth = Esri.GameEngine.ArcGISRuntimeEnvironment.AuthenticationManager;
+            var signedIn = BasemapAuthenticationType != ArcGISAuthenticationType.OAuth2UsingPKCE || auth.SignedIn(_basemap);
+            foreach (var layer in _layers)
+                if (layer != null && layer.IsVisible && layer.AuthenticationType == ArcGISAuthenticationType.OAuth2UsingPKCE) signedIn &= auth.SignedIn(layer.Source);
+            foreach (var source in _mapElevation.ElevationSources)
+                if (source.IsEnabled && source.AuthenticationType == ArcGISAuthenticationType.OAuth2UsingPKCE) signedIn &= auth.SignedIn(source.Source);
+            return signedIn;
         }
 
         private void PlaceRoot()

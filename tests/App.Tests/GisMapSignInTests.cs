@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Esri.GameEngine.Map;
+using Esri.GameEngine.MapView;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,7 +9,8 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's job 1 in the project scene as the start builds it: the map-load timeout's reload with the base map cleared.
+/// Issue 16's jobs 1 and 4 in the project scene as the start builds it: the map-load timeout's reload with the base map
+/// cleared; the ArcGIS OAuth sign-in of a custom base map through the local redirect listener.
 /// </summary>
 public class GisMapSignInTests : IDisposable
 {
@@ -40,5 +42,30 @@ public class GisMapSignInTests : IDisposable
         Assert.Equal(NamedResources.GetBaseMapData("Imagery").Url, GisExtensions.ArcGISMapComponent.Basemap);
         var update = ProgramRun.Events(email, tenantId, guid).Select(e => JObject.Parse((string)e["DataJson"])).Last(d => d["name"] != null);
         Assert.Equal((false, ""), ((bool)update["useCustomGisData"], (string)update["customGisData"]["BaseMap"]));
+    }
+
+    [Fact]
+    public void ACustomBaseMapOnAnArcGisPortalIsDrawnOnceTheUserSignsInThroughTheRedirectListener()
+    {
+        const string email = "h16map.signin@example.com", portal = "https://h16map.maps.arcgis.com";
+        var tenantId = CreateTenant(email, "h16map SignIn");
+        var guid = Guid.NewGuid().ToString();
+        // Another user's program made the project with a custom base map that the portal's sign-in guards.
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "h16map Berth",
+            createUserId = email, latitude = 51.5, longitude = -0.12, useCustomGisData = true, customGisData = new CustomGisData { BaseMap = portal + "/arcgis/rest/services/Site/MapServer" } }.BuildEvent(guid, guid) });
+        OpenProject(email, tenantId, "h16map Berth");
+
+        // The map asks for the sign-in: the browser opens the portal's authorize page, which returns to the app's redirect listener.
+        var status = Injector.Resolve<IGisStatus>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Application.LastOpenedURL?.StartsWith(portal + "/sharing/rest/oauth2/authorize?") == true && status.DrawStatus.Value == ArcGISDrawStatus.InProgress, 1500, 10));
+        Esri.ArcGISMapsSDK.Authentication.ArcGISAuthenticationManager.OAuthUserConfigurations.TryFind(c => c.PortalURL == portal, out var config);
+        Assert.Contains("redirect_uri=" + Uri.EscapeDataString(config.RedirectURI) + "&code_challenge=", Application.LastOpenedURL);
+        HeadlessPlayer.Frames(5);
+        Assert.Equal(ArcGISDrawStatus.InProgress, status.DrawStatus.Value);
+
+        // The user signs in on the page; the listener takes the code, the token is fetched and the map is drawn.
+        using (var browser = new System.Net.Http.HttpClient())
+            Assert.Equal("Signed in. You can close this page.", browser.GetStringAsync(StandInHosts.Map(new Uri(Application.LastOpenedURL + "&login_hint=" + email))).Result);
+        Assert.True(HeadlessPlayer.RunUntil(() => status.DrawStatus.Value == ArcGISDrawStatus.Completed, 1000, 10));
     }
 }
