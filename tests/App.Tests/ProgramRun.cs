@@ -127,7 +127,8 @@ static class ProgramRun
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectDataController.ProjectDatas.Any(p => p.name == projectName), 1000, 10));
         projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single(p => p.name == projectName));
         Zenject.SceneContext context = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 3000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 3000, 10),
+            $"loading: {projects.IsLoadingScene}; scenes: {string.Join(", ", Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount).Select(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).name))}");
         HeadlessPlayer.Frames(5);
         return context;
     }
