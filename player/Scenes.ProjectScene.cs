@@ -20,7 +20,6 @@ namespace Player
             context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
             // The map and its camera: the main camera is the map's ArcGIS camera (the GIS layer controller adds its ArcGIS components).
             var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");
-            map.gameObject.AddComponent<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
             var camera = View<Camera>(map.gameObject, "Main Camera");
             camera.tag = "MainCamera";
             camera.gameObject.AddComponent<Esri.HPFramework.HPTransform>();
