@@ -538,7 +538,7 @@ public class ArEditorController : IDisposable
   private void DoPublish(ArView view, ArPublishSettings publishSettings)
   {
     // Publishing replaces the working draft. The draft is deprecated, and a new record is created
-    // with Published status.
+    // with Publishing status; the publishing host sets the outcome.
     if (DraftGUID != null)
     {
       DataController.Deprecate(DraftGUID);
@@ -546,7 +546,7 @@ public class ArEditorController : IDisposable
     view.guid = DataController.Create(view);
     DataController.Update(view.guid, view);
     DataController.SetTimeInfo(view.guid, view.timeInfo);
-    DataController.SetStatus(view.guid, ArViewStatus.PublishSuccess);
+    DataController.SetStatus(view.guid, ArViewStatus.Publishing);
     PublishController.StartPublish(publishSettings, view);
     // CloseView runs only after StartPublish has been given the view, because destroying the view
     // disposes this controller and clears ActiveArView.

@@ -62,7 +62,7 @@ public partial class ArPublishController : IDisposable, IArPublishController {
             case ArViewStatus.PublishFailure:
                 // Success and failure both end tracking, so the same view can be published again.
                 notification.DeactivateAfterTime(false);
-                notification.AddSubNotification("ArPublish Succeeded", NotificationStatus.Success, true);
+                notification.AddSubNotification(status == ArViewStatus.PublishSuccess ? "ArPublish Succeeded" : "ArPublish Failed", status == ArViewStatus.PublishSuccess ? NotificationStatus.Success : NotificationStatus.Error, true);
                 Notifications.Remove(data.guid);
                 break;
         }

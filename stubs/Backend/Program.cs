@@ -335,8 +335,9 @@ app.MapPut("/convert/ConvertSvfToGlb", async (string urn, HttpRequest r) => { st
 app.MapGet("/convert/status/{id}", (string id) => store.Get("jobs/convert/" + id) is { } v ? Raw(v) : Results.NotFound());
 app.MapPut("/convert/status/{id}", async (string id, HttpRequest r) => { store.Put("jobs/convert/" + id, await Body(r)); return Results.Ok(); });
 
-// ---- AR publishing: the publish request is kept; the stand-in publishes nothing.
+// ---- AR publishing: the publish request is kept (a GET lists the kept ones); the stand-in publishes nothing.
 app.MapPost("/arpublish/publish", async (HttpRequest r) => { Keep("arpublish", await Body(r)); return Results.Ok(); });
+app.MapGet("/arpublish/publish", () => Results.Json(store.Keys("sent/arpublish/").Select(k => store.Node(k))));
 
 // ---- Programme conversion: keeps the (gzip) upload and answers the programme file of that content
 // (same id as the client's ProgrammeFile.WithUniqueIdFromBytes); the stand-in converts nothing, so
