@@ -181,6 +181,56 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(path.GUID)), 1000, 10));
     }
 
+    /// <summary>Issue 14 job 6: the polygon zone's toggle starts the polygon tool; three clicks on the model's face, Enter
+    /// closes the loop, the pointer raised draws the height and a click finishes the zone, which is made and sent.</summary>
+    [Fact]
+    public void ThePolygonToolsClicksEnterAndAHeightClickMakeAndSendAPolygonZone()
+    {
+        var tower = OpenWithTower("h14nav Zone", "h14nav Wharf", out var tenantId, out var projectGuid);
+        var programmes = ProgramRun.CreateProgramme(1);
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
+        // The model's broadest triangle (the greatest height over its longest side): the model's meshes are built on worker
+        // threads, so which collider comes first varies from run to run, and the first one's first triangle may be a sliver
+        // of the rebar whose corners lie within the tool's pick radius of each other on screen.
+        var corners = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().Where(c => c.sharedMesh != null).SelectMany(c => c.sharedMesh.triangles.Chunk(3)
+            .Select(t => t.Select(i => c.transform.TransformPoint(c.sharedMesh.vertices[i])).ToArray()))
+            .MaxBy(f => Vector3.Cross(f[1] - f[0], f[2] - f[0]).magnitude / Mathf.Max((f[1] - f[0]).magnitude, (f[2] - f[1]).magnitude, (f[0] - f[2]).magnitude));
+        var middle = (corners[0] + corners[1] + corners[2]) / 3;
+        var normal = Vector3.Cross(corners[1] - corners[0], corners[2] - corners[0]).normalized;
+        // From a little off the face's normal (from straight above there is no height to draw), twice as far off as the
+        // face is wide.
+        var size = Mathf.Max((corners[1] - corners[0]).magnitude, (corners[2] - corners[0]).magnitude);
+        Camera.main.transform.position = middle + (normal + new Vector3(0.3f, 0.1f, 0.2f)) * size * 2;
+        Camera.main.transform.LookAt(middle);
+        Injector.Resolve<IShapeTools>().UsingPolyTool.Value = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PolygonTool, 1000, 10));
+
+        foreach (var corner in corners)
+        {
+            var at = (Vector2)Camera.main.WorldToScreenPoint(Vector3.Lerp(middle, corner, 0.8f));
+            Input.SetMousePosition(at);
+            HeadlessPlayer.Frames(2);
+            Click(at);
+        }
+        Input.TapKey(KeyCode.Return);
+        Assert.True(HeadlessPlayer.RunUntil(() => ((PolygonTool)Injector.Resolve<IToolController>().CurrentTool).IsDrawingHeight, 100, 10));
+        // The height is drawn looking level at a point a quarter of the face's width above its middle.
+        Camera.main.transform.position = middle + Vector3.up * size / 4 + new Vector3(3, 0, 2) * size;
+        Camera.main.transform.LookAt(middle + Vector3.up * size / 4);
+        var top = (Vector2)Camera.main.WorldToScreenPoint(middle + Vector3.up * size / 4);
+        Input.SetMousePosition(top);
+        HeadlessPlayer.Frames(2);
+        Click(top);
+
+        var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));
+        var zone = zones.Values.Single();
+        Assert.Equal(3, zone.Positions.Count);
+        // Raised above the 0.01 m the tool starts with (the clicks land on the model's surfaces, up to a quarter of the face's width below the pointer).
+        Assert.True(zone.Height > 0.02f, zone.Height.ToString());
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(zone.GUID)), 1000, 10));
+    }
+
     /// <summary>Issue 14 job 2: the selection inspector's panel of a selected selection set: its name typed in the name
     /// field renames the set and sends the new name.</summary>
     [Fact]
