@@ -322,6 +322,14 @@ namespace Player
             SetProperty(sectioningItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(sectioningItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)sectioningItem.transform });
             SetProperty(sectioning, "ItemView", sectioningItem);
+            // The nav cube in the scene view's top right corner: its pick points lie in its own rect's space.
+            var navCube = View<NavCube>(canvas, "NavCube");
+            SetProperty(navCube, "Transform", navCube.transform);
+            ((RectTransform)navCube.transform).anchorMin = ((RectTransform)navCube.transform).anchorMax = Vector2.one;
+            ((RectTransform)navCube.transform).anchoredPosition = new Vector2(-80, -80);
+            // The orbit camera (which the cube turns in orbit mode) moves the main camera it sits on, about a target it makes itself.
+            camera.GetComponent<OrbitCamera>().camera = camera;
+            PlaceholderFill.LeaveUnset(typeof(OrbitCamera), "target");
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

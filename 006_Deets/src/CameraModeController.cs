@@ -59,6 +59,8 @@ public class CameraModeController : IDisposable
 
         switch (mode)
         {
+            // A restored view state names the mode that is not orbit Pan (as the touch controls do).
+            case CameraControlMode.Pan:
             case CameraControlMode.Normal:
                 normalMode.enabled = true;
                 break;
