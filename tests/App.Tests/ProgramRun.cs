@@ -156,6 +156,12 @@ static class ProgramRun
         for (var i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i >= 0; i--)
             foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()) Object.DestroyImmediate(root);
         foreach (var projectContext in Object.FindObjectsOfType<Zenject.ProjectContext>(true)) Object.DestroyImmediate(projectContext.gameObject);
+        // The pointer manager is one per process: handlers left on it by what went without removing them (a tool still on
+        // when its project closed) go with the run, as a new process starts with none.
+        var pointers = (PointerManager)PointerManager.Instance;
+        foreach (var list in new[] { pointers.DownHandlers.Select(h => ((object)h.Value, h.Key)), pointers.UpHandlers.Select(h => ((object)h.Value, h.Key)), pointers.DragHandlers.Select(h => ((object)h.Value, h.Key)) })
+            foreach (var (handler, priority) in list.ToArray()) pointers.RemoveHandler(priority, handler);
+        pointers.ClearPointers();
         // A refused token's user identification waits for hosts that the next start sets.
         typeof(LorsaniaCloud).GetField(nameof(LorsaniaCloud.OnHostsSet), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, (Action)(() => { }));
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
