@@ -16,42 +16,10 @@ public class ArPublishTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    static void Put(string path, string json)
-    {
-        using var client = new HttpClient();
-        client.PutAsync(ProgramRun.Backend.Url + path, new StringContent(json)).Result.EnsureSuccessStatusCode();
-    }
-
-    static byte[] Gzip(string text)
-    {
-        using var bytes = new System.IO.MemoryStream();
-        using (var zip = new System.IO.Compression.GZipStream(bytes, System.IO.Compression.CompressionMode.Compress)) zip.Write(System.Text.Encoding.UTF8.GetBytes(text));
-        return bytes.ToArray();
-    }
-
     /// <summary>A glTF model of one bollard (one triangle), its node named by its entity's id.</summary>
     const string Bollard = @"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""name"":""1"",""mesh"":0}],
 ""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
 ""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}";
-
-    /// <summary>The AR editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
-    static ArEditorView OpenArEditor()
-    {
-        var tab = new GameObject("AREditor", typeof(RectTransform));
-        tab.SetActive(false);
-        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
-        var context = tab.AddComponent<InstallOnAwake>();
-        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<ArEditorInstaller>() };
-        var view = tab.AddComponent<ArEditorView>();
-        var tabContent = new GameObject("TabContent", typeof(RectTransform));
-        tabContent.SetActive(false);
-        tabContent.transform.SetParent(tab.transform, false);
-        WinDockyScene.Set(view, "TabContent", tabContent.AddComponent<WinDocky.TabContent>());
-        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
-        tab.SetActive(true);
-        HeadlessPlayer.Frame();
-        return view;
-    }
 
     [Fact]
     public void AnArViewWithAModelIsPublishedThroughItsDialogAndTheHostsProgressShowsInItsNotification()
@@ -60,10 +28,10 @@ public class ArPublishTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h15pub Wharf");
         // A BIM 360 model, translated by Forge and converted to a glb with its properties in the project's files (a TrimBim model is not published).
         var name = $"Bollard {Guid.NewGuid():N}";
-        Put($"/forge/modelderivative/v2/designdata/urn-acc-{name}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
-        Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb", ["propertiesKey"] = name + ".json.gz" }.ToString());
+        ModelJobsTests.Put($"/forge/modelderivative/v2/designdata/urn-acc-{name}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
+        ModelJobsTests.Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb", ["propertiesKey"] = name + ".json.gz" }.ToString());
         ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new StringContent(Bollard));
-        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.json.gz", new ByteArrayContent(Gzip(
+        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.json.gz", new ByteArrayContent(PrefabStreamingTests.Gzip(
             @"{""Values"":[""Quay"",""Bollard""],""Attributes"":[],""Entities"":[{""nameId"":0,""parentId"":-1},{""nameId"":1,""parentId"":0}]}")));
         var modelGuid = Guid.NewGuid().ToString();
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
@@ -73,7 +41,7 @@ public class ArPublishTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<ProjectObjectPC>().Any(o => o.Data?.GUID == modelGuid && o.BimPropertiesHandler != null), 2000, 10));
 
         // A new view takes the shown model; its ground anchor is placed.
-        var editor = OpenArEditor();
+        var editor = SequenceJobsTests.OpenArEditor();
         var active = Injector.Resolve<IActiveArView>();
         active.CreateNewView();
         editor.EditName.text = "h15pub Wharf View";

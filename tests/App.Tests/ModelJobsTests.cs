@@ -169,7 +169,7 @@ public class ModelJobsTests : IDisposable
         }.ToString());
     }
 
-    static void Put(string path, string json)
+    internal static void Put(string path, string json)
     {
         using var client = new HttpClient();
         client.PutAsync(ProgramRun.Backend.Url + path, new StringContent(json)).Result.EnsureSuccessStatusCode();

@@ -16,13 +16,7 @@ public class PrefabStreamingTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    static void Put(string path, string json)
-    {
-        using var client = new HttpClient();
-        client.PutAsync(ProgramRun.Backend.Url + path, new StringContent(json)).Result.EnsureSuccessStatusCode();
-    }
-
-    static byte[] Gzip(string text)
+    internal static byte[] Gzip(string text)
     {
         using var bytes = new System.IO.MemoryStream();
         using (var zip = new System.IO.Compression.GZipStream(bytes, System.IO.Compression.CompressionMode.Compress)) zip.Write(System.Text.Encoding.UTF8.GetBytes(text));
@@ -41,8 +35,8 @@ public class PrefabStreamingTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13pre Wharf");
         // A BIM 360 model that Forge translated; the conversion service puts it and its properties in the project's files.
         var name = $"Wharf {Guid.NewGuid():N}";
-        Put($"/forge/modelderivative/v2/designdata/urn-acc-{name}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
-        Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb", ["propertiesKey"] = name + ".json.gz" }.ToString());
+        ModelJobsTests.Put($"/forge/modelderivative/v2/designdata/urn-acc-{name}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
+        ModelJobsTests.Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb", ["propertiesKey"] = name + ".json.gz" }.ToString());
         ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new StringContent(Piers));
         ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.json.gz", new ByteArrayContent(Gzip(
             @"{""Values"":[""Wharf"",""Pier 1"",""Pier 2""],""Attributes"":[],""Entities"":[{""nameId"":0,""parentId"":-1},{""nameId"":1,""parentId"":0},{""nameId"":2,""parentId"":0}]}")));

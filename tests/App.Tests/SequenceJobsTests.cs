@@ -172,7 +172,7 @@ public class SequenceJobsTests : IDisposable
 
     /// <summary>The XR view editor's tab content as its prefab holds it: the view with its installer on its own context
     /// (its tab, made by the docking layout, waits inactive).</summary>
-    static ArEditorView OpenArEditor()
+    internal static ArEditorView OpenArEditor()
     {
         var tab = new GameObject("AREditor", typeof(RectTransform));
         tab.SetActive(false);
