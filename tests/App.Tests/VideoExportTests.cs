@@ -9,8 +9,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 15 job 2 in the project scene as the start builds it: a sequence exported from its editor as an image sequence
-/// into the chosen video folder, and the codec warning. (The MP4 path needs FFmpeg 7.1's libraries, which this
-/// machine's Debian does not serve.)
+/// and as an H.264 MP4 (FFmpeg 7.1's libraries, which .ci/run builds from Debian's source) into the chosen video
+/// folder, and the codec warning.
 /// </summary>
 public class VideoExportTests : IDisposable
 {
@@ -34,7 +34,7 @@ public class VideoExportTests : IDisposable
     }
 
     [Fact]
-    public void ASequenceIsExportedAsAnImageSequenceIntoTheVideoFolderAndAnH265ChoiceIsWarnedOf()
+    public void ASequenceIsExportedAsAnImageSequenceAndAnMp4IntoTheVideoFolderAndAnH265ChoiceIsWarnedOf()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "m11a Video");
         ProgramRun.CreateProject(Email, tenantId, "m11a Film");
@@ -82,6 +82,20 @@ public class VideoExportTests : IDisposable
             Assert.True(frames.Length > 1, frames.Length.ToString());
             Assert.EndsWith("000000.png", frames[0]);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(frames[0]).Take(4));
+
+            // Exported as an MP4 (at a size whose bit rate x264 takes: 1 kbit/s or more): one H.264 track ('avc1') muxed
+            // with its index ('moov') and frames ('mdat').
+            preferences.VideoImageSequence.Value = false;
+            preferences.VideoWidth.Value = 64;
+            preferences.VideoHeight.Value = 36;
+            view.ExportButton.onClick.Invoke();
+            Assert.True(recording.IsExporting);
+            Assert.True(HeadlessPlayer.RunUntil(() => !recording.IsExporting, 1000, 10));
+            var video = Path.Combine(folder, "Sequence.mp4");
+            Assert.True(File.Exists(video), string.Join("\n", Notifications.All.Where(n => n.Text == "Sequence Export Error").SelectMany(n => n.SubNotifications).Select(n => n.Text)));
+            var text = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(video));
+            Assert.Equal("ftyp", text.Substring(4, 4));
+            Assert.All(new[] { "moov", "mdat", "avc1" }, box => Assert.Contains(box, text));
         }
         finally
         {
