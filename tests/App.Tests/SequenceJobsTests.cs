@@ -196,9 +196,8 @@ public class SequenceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "k15a XR");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k15a Pier");
         ProgramRun.OpenProject(Email, tenantId, "k15a Pier");
-        // The XR views window lists its rows once the project's models have loaded, which waits for the map's camera
-        // (GisLayerController.CreateCamera stops where the builder's camera already holds its ArcGIS components), so the
-        // views are read from the data controller the window lists.
+        // The XR views window lists its rows once the project's models have loaded, after the map is set up.
+        ProgramRun.WaitForMap();
         var views = Injector.Resolve<IProjectArViewDataController>();
         // The window's "Create New XR View" once the editor's tab is open: a new view named after the count.
         var editor = OpenArEditor();
@@ -243,8 +242,12 @@ public class SequenceJobsTests : IDisposable
         ProgramRun.Click(confirm, "Cancel");
         var draft = views.ArViews.Single();
 
-        // Chosen (as a click on its row does), the view is deleted with the Delete key and its dialog.
-        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, draft);
+        // The XR views window lists the draft; chosen with a click on its row, it is deleted with the Delete key and its dialog.
+        var window = ViewStateTests.Window<ARMenuInstaller>();
+        SelectableMenuItemData row = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (row = window.Model.Items.SingleOrDefault(i => i.Name == "k15a Pier View")) != null, 1000, 10));
+        row.Click();
+        Assert.Contains(draft, Injector.Resolve<IArViewSelection>());
         Press(KeyCode.Delete);
         UserInputView dialog = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (dialog = Object.FindObjectsOfType<UserInputView>().FirstOrDefault(p => p.Title?.StartsWith("Delete") == true)) != null, 1000, 10));
