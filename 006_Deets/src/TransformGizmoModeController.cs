@@ -14,7 +14,14 @@ public partial class TransformGizmoModeController : IDisposable
 		TransformGizmoMode = transformGizmoMode;
 		TransformGizmo = transformGizmo;
 		TransformGizmoMode.Type.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetTransformType);
+		TransformGizmoMode.Pivot.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetPivot);
+		TransformGizmoMode.Space.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetSpace);
 	}
 
-	public void Dispose() => TransformGizmoMode.Type.OnValueChangedTo -= TransformGizmo.SetTransformType;
+	public void Dispose()
+	{
+		TransformGizmoMode.Type.OnValueChangedTo -= TransformGizmo.SetTransformType;
+		TransformGizmoMode.Pivot.OnValueChangedTo -= TransformGizmo.SetPivot;
+		TransformGizmoMode.Space.OnValueChangedTo -= TransformGizmo.SetSpace;
+	}
 }

@@ -20,6 +20,8 @@ namespace RuntimeGizmos
         event Action<List<Transform>> OnSelectedTransformed;
 
         void SetTransformType(TransformType type);
+        void SetPivot(TransformPivot pivot);
+        void SetSpace(TransformSpace space);
         void AddTargets(IEnumerable<Transform> targets);
         void RemoveTarget(Transform target);
         void AddOrRemoveTarget(Transform target, bool add);
