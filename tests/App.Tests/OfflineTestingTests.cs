@@ -17,7 +17,7 @@ public class OfflineTestingTests : IDisposable
     static T Field<T>(object panel, string name) => (T)typeof(OfflineTestingController).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
 
     [Fact]
-    public void TheOfflinePanelCreatesAProjectAndLoadsItFromItsDropdownOverTheOpenOne()
+    public void TheOfflinePanelCreatesAProjectClonesItAndLoadsItFromItsDropdownOverTheOpenOne()
     {
         // Signed in and gone offline to the project menu, the testing scene opened over it.
         ProgramRun.SignIn("m11a.offline@example.com").OfflineButton.onClick.Invoke();
@@ -35,8 +35,23 @@ public class OfflineTestingTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "m11a Quarry" && !projects.IsLoadingScene, 1000, 10));
         HeadlessPlayer.Frames(5);
 
-        // Chosen in the dropdown and loaded again, it replaces the open project scene.
+        // Chosen in the dropdown, it is cloned under the typed name: the clone's create event names its parent. (With a
+        // project open, the event sourcing drops other projects' events, so the dropdown lists the clone no sooner than
+        // the project menu does.)
         dropdown.value = dropdown.options.FindIndex(o => o.text == "m11a Quarry");
+        var parent = projects.ProjectData.guid;
+        var events = Injector.Resolve<IEventSourcingApiController>().CurrentOrTestAPI.EventService;
+        IEvent clone = null;
+        EventReceivedDelegate received = e => clone ??= e.DataJson?.Contains("m11a Quarry Copy") == true ? e : null;
+        events.OnEventReceived += received;
+        name.text = "m11a Quarry Copy";
+        Field<Button>(panel, "_cloneButton").onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => clone != null, 1000, 10));
+        events.OnEventReceived -= received;
+        Assert.Contains(parent, clone.DataJson);
+        Assert.NotEqual(parent, clone.ProjectId);
+
+        // Loaded again from the dropdown, it replaces the open project scene.
         Field<Button>(panel, "_loadButton").onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => projects.IsLoadingScene, 1000, 10));
         Assert.True(HeadlessPlayer.RunUntil(() => !projects.IsLoadingScene, 1000, 10));
