@@ -294,6 +294,10 @@ namespace Player
             View<LicenseView>(canvas, "License");
             // The annotations window.
             MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
+            // The work zones window, with its installer's box, cylinder and polygon icons.
+            var zoneIcons = new WorkZonesMenuIcons();
+            foreach (var icon in new[] { "Box", "Cylinder", "Polygon" }) SetProperty(zoneIcons, icon, new Deets.TextureFieldData());
+            MenuWindow(canvas, "WorkZonesMenu", typeof(WorkZonesMenuInstaller), window => SetProperty(window.GetComponent<WorkZonesMenuInstaller>(), "Icons", zoneIcons));
             // The live as built (SensGrid) projects, devices and alerts windows.
             foreach (var (name, installer) in new[] { ("LabProjectsMenu", typeof(LabProjectMenuInstaller)), ("LabDevicesMenu", typeof(StreamObjectMenuInstaller)), ("LabAlertsMenu", typeof(LabAlertMenuInstaller)) })
                 MenuWindow(canvas, name, installer);

@@ -77,8 +77,8 @@ public class CylinderTool : PolygonTool
                 //通过判断当前顶点数量 确认 Cylinder绘制到第二步
                 References.ContextualInput.TryClear();
 
-                // 当前为中心圆模式
-                if (CurrentCircleMode == CircleMode.CenterToEdge)
+                // Edge-to-edge mode: the circle's centre lies midway between the two points
+                if (CurrentCircleMode != CircleMode.CenterToEdge)
                 {
                     // Re-center pivot
                     RecenterPivotPoint();

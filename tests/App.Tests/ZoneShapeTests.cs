@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 job 6 in the project scene as the start builds it: a box zone and a cylinder zone drawn with their tools,
+/// started from the work zones window's actions.
+/// </summary>
+public class ZoneShapeTests : IDisposable
+{
+    const string Email = "h14zone.zones@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The user's left click at a screen point, through the scene's pointer receiver, the pointer having rested there.</summary>
+    static void Click(Vector3 world)
+    {
+        var at = (Vector2)Camera.main.WorldToScreenPoint(world);
+        Input.SetMousePosition(at);
+        HeadlessPlayer.Frames(2);
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        view.OnPointerUp(pointer);
+    }
+
+    /// <summary>Draws the height: the camera level at the height over the face, looking at it, and a click in the middle of the view.</summary>
+    static void RaiseTo(Vector3 face, float height)
+    {
+        Camera.main.transform.position = face + new Vector3(8, height, 6);
+        Camera.main.transform.LookAt(face + Vector3.up * height);
+        Click(face + Vector3.up * height);
+    }
+
+    /// <summary>Issue 14 job 6: the work zones window's Create Box starts the box tool; clicks on the model's face draw its
+    /// length and width, the pointer raised its height, and a click makes and sends it. Create Cylinder likewise: the two
+    /// clicks span the base circle's diameter, centred between them.</summary>
+    [Fact]
+    public void TheWorkZonesActionsDrawABoxAndACylinderOnTheModelWhichAreMadeAndSent()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h14zone Zones");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14zone Basin");
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h14zone Basin");
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        ProgramRun.WaitForMap();
+        // The wall's face: four metres square and level, with a hole a metre square; the clicks keep off the hole.
+        var face = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().Single(c => Mathf.Abs(c.bounds.size.x - 4) < 1e-3f && c.bounds.size.y < 1e-3f).bounds;
+        Vector3 On(float x, float z) => face.min + new Vector3(x, 0, z);
+        void Above()
+        {
+            Camera.main.transform.position = face.center + new Vector3(1, 6, -2);
+            Camera.main.transform.LookAt(face.center);
+        }
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "WorkZonesMenu");
+        var tools = Injector.Resolve<IToolController>();
+        var zones = Injector.Resolve<IWorkZoneDataController>();
+        Vector2 Plan(Vector3 p) => new(p.x, p.z);
+
+        // The box: two clicks draw its length, a third its width, the pointer raised draws its height and a click ends it.
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Box").Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool is BoxTool, 1000, 10));
+        Above();
+        Click(On(0.5f, 0.5f));
+        Click(On(3.5f, 0.5f));
+        Click(On(3.5f, 2.5f));
+        Assert.True(HeadlessPlayer.RunUntil(() => ((BoxTool)tools.CurrentTool).IsDrawingHeight, 100, 10));
+        RaiseTo(face.center, 1.5f);
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.BoxZones.Count == 1, 1000, 10));
+        var box = zones.BoxZones.Values.Single();
+        Assert.True(Mathf.Abs(box.Length - 3) < 1e-2f && Mathf.Abs(box.Width - 2) < 1e-2f && Mathf.Abs(box.Height - 1.5f) < 1e-2f, $"{box.Length} {box.Width} {box.Height}");
+        Assert.True((Plan(box.transform.position) - Plan(On(2, 1.5f))).magnitude < 1e-2f, box.transform.position + " " + On(2, 1.5f));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(box.GUID)), 1000, 10));
+        Assert.Null(tools.CurrentTool);
+
+        // The cylinder: two clicks on its edge draw its base circle, the pointer raised draws its height and a click ends it.
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Cylinder").Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool is CylinderTool, 1000, 10));
+        Above();
+        Click(On(0.5f, 0.5f));
+        Click(On(3.5f, 0.5f));
+        Assert.True(HeadlessPlayer.RunUntil(() => ((CylinderTool)tools.CurrentTool).IsDrawingHeight, 100, 10));
+        RaiseTo(face.center, 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.CylinderZones.Count == 1, 1000, 10));
+        var cylinder = zones.CylinderZones.Values.Single();
+        Assert.True(Mathf.Abs(cylinder.Radius - 1.5f) < 1e-2f && Mathf.Abs(cylinder.Height - 2) < 1e-2f, $"{cylinder.Radius} {cylinder.Height}");
+        Assert.True((Plan(cylinder.transform.position) - Plan(On(2, 0.5f))).magnitude < 1e-2f, cylinder.transform.position + " " + On(2, 0.5f));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(cylinder.GUID)), 1000, 10));
+        Assert.Null(tools.CurrentTool);
+        // Both listed in the window.
+        string Rows() => string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name).OrderBy(n => n));
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Box Zone 1,Cylinder Zone 1", 1000, 10), Rows());
+    }
+}
