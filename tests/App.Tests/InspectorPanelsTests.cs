@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Quanovia.Runtime.Common;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 job 2 in the project scene as the start builds it: the selection inspector's panels that no other test
+/// reaches (a location marker's, an annotation's and a zone's transform, the marker's settings, a measurement's and a
+/// zone's shape panel, the model's mesh details); editing a field changes the selected thing and sends its event.
+/// </summary>
+public class InspectorPanelsTests : IDisposable
+{
+    const string Email = "h14insp.panels@example.com";
+    readonly CoordinateSpaces m_Space = TransformInspectorData.Space.Value;
+
+    // The transform panel's Grid/Lat-Long choice is shared by every panel of the process: put back as it was found.
+    public void Dispose()
+    {
+        TransformInspectorData.Space.Value = m_Space;
+        ProgramRun.Close();
+    }
+
+    /// <summary>Another user's program made the project with these things in it; the project is open.</summary>
+    static (int tenantId, string projectGuid) Open(string name, params (string guid, IEventData data)[] things)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h14insp " + name);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14insp " + name + " Site");
+        if (things.Length > 0)
+            LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", things.Select(t => t.data.BuildEvent(projectGuid, t.guid)));
+        ProgramRun.OpenProject(Email, tenantId, "h14insp " + name + " Site");
+        return (tenantId, projectGuid);
+    }
+
+    static InspectorView Inspector() => Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+
+    static string Shown(InspectorView inspector) => string.Join(",", inspector.GetComponentsInChildren<Deets.FieldView>()
+        .Where(f => f.gameObject.activeInHierarchy && f.Label != null).Select(f => $"{f.Label.Text}={(f as Deets.TextFieldView)?.Value}"));
+
+    static void Type(Deets.InputFieldView field, string text)
+    {
+        field.InputField.text = text;
+        field.InputField.onEndEdit.Invoke(text);
+    }
+
+    /// <summary>The user switches the selection's transform panel to the grid and types an X.</summary>
+    static void TypeGridX(InspectorView inspector, string x)
+    {
+        Deets.BinaryToggleField space = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (space = inspector.GetComponentInChildren<Deets.BinaryToggleField>()) != null, 1000, 10));
+        space.Toggle.isOn = true;
+        Deets.VectorFieldView position = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (position = inspector.GetComponentsInChildren<Deets.VectorFieldView>().FirstOrDefault(v => v.Value?.Values.FirstOrDefault()?.Name == "X")) != null, 1000, 10));
+        Type(position.GetComponentsInChildren<Deets.InputFieldView>().First(f => f.Label.Text == "X"), x);
+    }
+
+    static Deets.InputFieldView Field(InspectorView inspector, string panel, string name)
+    {
+        Deets.InputFieldView field = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel(panel) && (field = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.Field.Name == name)) != null, 1000, 10), Shown(inspector));
+        return field;
+    }
+
+    static void ClickApply(InspectorView inspector)
+    {
+        Deets.LabelledButton apply = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (apply = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Apply" && b.IsInteractable)) != null, 1000, 10));
+        apply.Click();
+    }
+
+    [Fact]
+    public void ASelectedMarkersPanelsRenameItFromItsNameFieldAndMoveItFromTheTransformsX()
+    {
+        Open("Markers");
+        List<LocationMarker> saved = null;
+        Injector.Resolve<ILocationMarkerCoordinator>().SetAndTrack(new List<LocationMarker> { new("Gate", new VbTransform(new VbPosition(1, 2, 3), VbRotation.Default)) }, markers => saved = markers);
+        var marker = Injector.Resolve<ILocationMarkers>().AllMarkers.Single();
+        var view = Object.FindObjectsOfType<LocationMarkerView>().Single(v => v.Marker == marker);
+        Injector.Resolve<ILocationMarkerSelection>().ApplySelection(SelectionType.Set, marker);
+        var inspector = Inspector();
+
+        Type(Field(inspector, "Image Target Settings", "Image Target Name"), "West gate");
+        Assert.True(HeadlessPlayer.RunUntil(() => view.LabelText.text == "West gate" && saved?.Single().Name == "West gate", 1000, 10));
+
+        TypeGridX(inspector, "7");
+        Assert.True(HeadlessPlayer.RunUntil(() => Mathf.Abs(view.transform.position.x - 7) < 1e-3f, 1000, 10), view.transform.position.ToString());
+        Assert.True(HeadlessPlayer.RunUntil(() => !saved.Single().Transform.Position.Equals(new VbPosition(1, 2, 3)), 1000, 10));
+    }
+
+    [Fact]
+    public void ASelectedAnnotationsTransformPanelMovesItAndSendsItsTransform()
+    {
+        var guid = Guid.NewGuid().ToString();
+        var (tenantId, projectGuid) = Open("Notes", (guid, new AnnotationCreateData { title = "Kerb", description = "", color = new VBColor32(0, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) }));
+        var notes = Injector.Resolve<IAnnotations>();
+        AnnotationPC note = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => notes.TryGetValue(guid, out note) && note.Object != null, 1000, 10));
+        var at = note.Object.GetPosition();
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, note);
+        TypeGridX(Inspector(), "9");
+
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/annotation/{guid}/transform"), 1000, 10));
+        Assert.NotEqual(at, note.Object.GetPosition());
+    }
+
+    [Fact]
+    public void ASelectedMeasurementsPanelShowsItsLengthAndItsNameIsAppliedAndSent()
+    {
+        var guid = Guid.NewGuid().ToString();
+        var (tenantId, projectGuid) = Open("Measure", (guid, new MeasurementCreateDistanceData("Span", new VBColor32(255, 0, 0, 255), new HashSet<int>(),
+            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new List<Vector3> { Vector3.zero, new Vector3(3, 4, 0) })));
+        var measurements = ((VALVIDEX.MeasurementController)Injector.Resolve<IMeasurementController>()).GuidToMeasurement;
+        Assert.True(HeadlessPlayer.RunUntil(() => measurements.ContainsKey(guid), 1000, 10));
+        var span = measurements[guid].Data;
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, span);
+        var inspector = Inspector();
+        var name = Field(inspector, "Measurement", "Name");
+        Assert.Contains("Length=5", Shown(inspector));
+        Type(name, "Span east");
+        ClickApply(inspector);
+
+        Assert.True(HeadlessPlayer.RunUntil(() => span.Name == "Span east", 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(guid) && ((string)e["DataJson"])?.Contains("Span east") == true), 1000, 10));
+    }
+
+    [Fact]
+    public void ASelectedBoxZonesPanelAppliesATypedHeightAndItsTransformPanelMovesItEachWithItsEvent()
+    {
+        var guid = Guid.NewGuid().ToString();
+        var (tenantId, projectGuid) = Open("Zones", (guid, new WorkZoneCreateBoxData("Laydown", new VBColor32(0, 255, 0, 255), new HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
+            new List<Vector3> { Vector3.zero, new(4, 0, 0), new(4, 0, 3), new(0, 0, 3) }, 2, 4, 3)));
+        var zones = Injector.Resolve<IWorkZoneDataController>().BoxZones;
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.ContainsKey(guid), 1000, 10));
+        var zone = zones[guid];
+        string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains(guid)).ToArray();
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, zone);
+        var inspector = Inspector();
+        Type(Field(inspector, "Box Work Zone", "Height"), "5");
+        ClickApply(inspector);
+        Assert.True(HeadlessPlayer.RunUntil(() => zone.Height == 5 && Sent().Length == 2, 1000, 10), string.Join(",", Sent()));
+
+        TypeGridX(inspector, "6");
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent().Length == 3, 1000, 10), string.Join(",", Sent()));
+        Assert.Equal(6, zone.transform.position.x, 3);
+    }
+
+    [Fact]
+    public void ASelectedModelsMeshDetailsPanelShowsItsVertexAndTriangleTotals()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h14insp Meshes");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14insp Meshes Site");
+        var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h14insp Meshes Site");
+        IProjectObject tower = null;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
+        var meshes = Enumerable.Range(0, tower.SubObjectMaterials.RendererCount).Select(i => tower.SubObjectMaterials.GetRendererInfo(i).Mesh).ToArray();
+        var vertices = meshes.Sum(m => m.vertexCount);
+        var triangles = meshes.Sum(m => Enumerable.Range(0, m.subMeshCount).Sum(s => (long)m.GetIndexCount(s))) / 3;
+        Assert.True(vertices > 0);
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
+        var inspector = Inspector();
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Mesh Details") && Shown(inspector).Contains($"Total Vertex Count={vertices:N0},Total Triangle Count={triangles:N0}"), 1000, 10), Shown(inspector));
+    }
+}
