@@ -262,6 +262,11 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
             // The inspector's shape fields (an automation's outline), whose button starts the shape tool.
             inspectorFields.FieldViews.Add(Prefab<ShapeFieldView>("Shape"));
+            // The inspector's dropdowns of options with their chosen index (a visibility set's quality), whose placeholder is a text.
+            var dropdownData = Prefab<Deets.DropdownFieldDataView>("DropdownData");
+            Placeholders.FillHierarchy(dropdownData.gameObject);
+            dropdownData.DropdownField.placeholder = View<TMPro.TextMeshProUGUI>(dropdownData.DropdownField.gameObject, "Placeholder");
+            inspectorFields.FieldViews.Add(dropdownData);
             // The binary toggle, which shows only its own data, comes last: plain bool fields (a material's double-sided flag)
             // take the toggle, which converts them.
             inspectorFields.FieldViews.Add(Prefab<Deets.BinaryToggleField>("BinaryToggle"));

@@ -8,8 +8,10 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 14 job 2 in the project scene as the start builds it: the selection inspector's panels that no other test
-/// reaches (a location marker's, an annotation's and a zone's transform, the marker's settings, a measurement's and a
-/// zone's shape panel, the model's mesh details); editing a field changes the selected thing and sends its event.
+/// reaches (the transform of a location marker, an annotation, a zone and an XR view's ground anchor; the marker's
+/// settings; the shape panels of a measurement, a box zone and a path; a view state's and a sequence's panel as their
+/// windows' rows choose them; a visibility set's quality; a model's mesh details); editing a field changes the thing and
+/// sends its event.
 /// </summary>
 public class InspectorPanelsTests : IDisposable
 {
@@ -133,16 +135,20 @@ public class InspectorPanelsTests : IDisposable
         var guid = Guid.NewGuid().ToString();
         var (tenantId, projectGuid) = Open("Zones", (guid, new WorkZoneCreateBoxData("Laydown", new VBColor32(0, 255, 0, 255), new HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
             new List<Vector3> { Vector3.zero, new(4, 0, 0), new(4, 0, 3), new(0, 0, 3) }, 2, 4, 3)));
-        var zones = Injector.Resolve<IWorkZoneDataController>().BoxZones;
-        Assert.True(HeadlessPlayer.RunUntil(() => zones.ContainsKey(guid), 1000, 10));
-        var zone = zones[guid];
+        var controller = Injector.Resolve<IWorkZoneDataController>();
+        // The zone's scene object, which the transform panel moves, is made once the map is laid.
+        BoxZoneData zone = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => controller.BoxZones.TryGetValue(guid, out zone) && !zone.transform.IsNullOrDestroyed(), 1000, 10));
         string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains(guid)).ToArray();
 
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, zone);
         var inspector = Inspector();
         Type(Field(inspector, "Box Work Zone", "Height"), "5");
+        // The edit's event, back from the backend, rebuilds the inspector's panels: the next field is typed after that.
+        var edited = false;
+        controller.OnEditBox += _ => edited = true;
         ClickApply(inspector);
-        Assert.True(HeadlessPlayer.RunUntil(() => zone.Height == 5 && Sent().Length == 2, 1000, 10), string.Join(",", Sent()));
+        Assert.True(HeadlessPlayer.RunUntil(() => zone.Height == 5 && Sent().Length == 2 && edited, 1000, 10), string.Join(",", Sent()));
 
         TypeGridX(inspector, "6");
         Assert.True(HeadlessPlayer.RunUntil(() => Sent().Length == 3, 1000, 10), string.Join(",", Sent()));
@@ -167,5 +173,86 @@ public class InspectorPanelsTests : IDisposable
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
         var inspector = Inspector();
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Mesh Details") && Shown(inspector).Contains($"Total Vertex Count={vertices:N0},Total Triangle Count={triangles:N0}"), 1000, 10), Shown(inspector));
+    }
+
+    [Fact]
+    public void ASelectedPathsPanelAppliesATypedWidthAndSendsTheShape()
+    {
+        var guid = Guid.NewGuid().ToString();
+        var (tenantId, projectGuid) = Open("Paths", (guid, new PathCreateData("Haul road", new VBColor32(0, 0, 255, 255), new HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
+            new List<VbVector3> { Vector3.zero.ToVbVector3(), new Vector3(10, 0, 0).ToVbVector3() }, 2, false, false, false)));
+        var paths = Injector.Resolve<IPathDataController>().AllPaths;
+        Assert.True(HeadlessPlayer.RunUntil(() => paths.ContainsKey(guid), 1000, 10));
+        var path = paths[guid];
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, path);
+        var inspector = Inspector();
+        Type(Field(inspector, "Path", "Width"), "3");
+        ClickApply(inspector);
+
+        Assert.True(HeadlessPlayer.RunUntil(() => path.Width == 3, 1000, 10), path.Width.ToString());
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).Contains(guid)) == 2, 1000, 10));
+    }
+
+    /// <summary>The window's row of this name, clicked; the field of the inspector's panel that shows the name.</summary>
+    static Deets.InputFieldView Choose(SelectableMenuDeets window, string name, string panel)
+    {
+        SelectableMenuItemData row = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (row = window.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10));
+        row.Click();
+        var inspector = Inspector();
+        Deets.InputFieldView field = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel(panel) && (field = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.InputField.text == name)) != null, 1000, 10), Shown(inspector));
+        return field;
+    }
+
+    [Fact]
+    public void AViewStateAndASequenceChosenInTheirWindowsAreRenamedFromTheirPanelsAndTheNamesSent()
+    {
+        var (tenantId, projectGuid) = Open("Views");
+        ProgramRun.WaitForMap();
+        var views = ViewStateTests.Window<ViewStatesMenuInstaller>();
+        views.Actions.NamedActions.Single(a => a.Name == "Create New View State").Action.Invoke();
+        Type(Choose(views, "View State 1", "View State"), "Gate");
+        Assert.True(HeadlessPlayer.RunUntil(() => views.Model.Items.Any(i => i.Name == "Gate"), 1000, 10));
+
+        var sequences = ViewStateTests.Window<SequencesMenuInstaller>();
+        sequences.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        Type(Choose(sequences, "Sequence", "Sequence"), "Approach");
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Model.Items.Any(i => i.Name == "Approach"), 1000, 10));
+
+        var sent = ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
+        Assert.Contains(sent, k => k.Contains("/viewstate/") && k.EndsWith("/rename"));
+        Assert.Contains(sent, k => k.Contains("/sequence/") && k.EndsWith("/rename"));
+    }
+
+    [Fact]
+    public void AnXrViewsGroundAnchorMovesFromItsTransformPanelAndItsModelsVisibilitySetTakesTheQualityChosenInItsPanel()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h14insp Xr");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14insp Xr Site");
+        var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h14insp Xr Site");
+        ProgramRun.WaitForMap();
+        IProjectObject tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
+        var editor = SequenceJobsTests.OpenArEditor();
+        var active = Injector.Resolve<IActiveArView>();
+        active.CreateNewView();
+        editor.SelectGroundButton.onClick.Invoke();
+        var anchor = Injector.Resolve<IArGroundAnchor>();
+        anchor.Position.Value = new Vector3(2, 0, 3).ToVbPosition();
+        var inspector = Inspector();
+
+        TypeGridX(inspector, "8");
+        Assert.True(HeadlessPlayer.RunUntil(() => Mathf.Abs(anchor.Position.Value.ToWorldPosition().x - 8) < 1e-3f, 1000, 10), anchor.Position.Value.ToWorldPosition().ToString());
+
+        VisibilitySet set = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (set = active.CurrentVisibilitySets.FirstOrDefault(s => s.projectObjectGUID == modelGuid)) != null, 1000, 10));
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, set);
+        Deets.DropdownFieldDataView quality = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Visibility Set") && (quality = inspector.GetComponentInChildren<Deets.DropdownFieldDataView>()) != null, 1000, 10), Shown(inspector));
+        quality.DropdownField.value = EnumNames<VisibilitySetQuality>.GetIndex(VisibilitySetQuality.LowRendering);
+        Assert.True(HeadlessPlayer.RunUntil(() => set.simplify == VisibilitySetQuality.LowRendering.ToFloat(), 1000, 10), set.simplify.ToString());
     }
 }
