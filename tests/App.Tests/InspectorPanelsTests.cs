@@ -9,9 +9,9 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Issue 14 job 2 in the project scene as the start builds it: the selection inspector's panels that no other test
 /// reaches (the transform of a location marker, an annotation, a zone and an XR view's ground anchor; the marker's
-/// settings; the shape panels of a measurement, a box zone and a path; a view state's and a sequence's panel as their
-/// windows' rows choose them; a visibility set's quality; a model's mesh details); editing a field changes the thing and
-/// sends its event.
+/// settings; the shape panels of a distance and an area measurement, a box zone and a path; a view state's and a
+/// sequence's panel as their windows' rows choose them; a sequence's camera keyframe; a visibility set's quality; a model's
+/// mesh details); editing a field changes the thing and sends its event.
 /// </summary>
 public class InspectorPanelsTests : IDisposable
 {
@@ -109,13 +109,15 @@ public class InspectorPanelsTests : IDisposable
     }
 
     [Fact]
-    public void ASelectedMeasurementsPanelShowsItsLengthAndItsNameIsAppliedAndSent()
+    public void ASelectedMeasurementsPanelShowsItsLengthOrAreaAndItsNameIsAppliedAndSent()
     {
-        var guid = Guid.NewGuid().ToString();
+        var (guid, area) = (Guid.NewGuid().ToString(), Guid.NewGuid().ToString());
         var (tenantId, projectGuid) = Open("Measure", (guid, new MeasurementCreateDistanceData("Span", new VBColor32(255, 0, 0, 255), new HashSet<int>(),
-            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new List<Vector3> { Vector3.zero, new Vector3(3, 4, 0) })));
+            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new List<Vector3> { Vector3.zero, new Vector3(3, 4, 0) })),
+            (area, new MeasurementCreateSurfaceAreaData("Slab", new VBColor32(255, 0, 0, 255), new HashSet<int>(),
+            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new List<Vector3> { Vector3.zero, new(3, 0, 0), new(3, 0, 4), new(0, 0, 4) })));
         var measurements = ((VALVIDEX.MeasurementController)Injector.Resolve<IMeasurementController>()).GuidToMeasurement;
-        Assert.True(HeadlessPlayer.RunUntil(() => measurements.ContainsKey(guid), 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => measurements.ContainsKey(guid) && measurements.ContainsKey(area), 1000, 10));
         var span = measurements[guid].Data;
 
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, span);
@@ -127,6 +129,9 @@ public class InspectorPanelsTests : IDisposable
 
         Assert.True(HeadlessPlayer.RunUntil(() => span.Name == "Span east", 1000, 10));
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(guid) && ((string)e["DataJson"])?.Contains("Span east") == true), 1000, 10));
+
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, measurements[area].Data);
+        Assert.True(HeadlessPlayer.RunUntil(() => Field(inspector, "Measurement", "Name").InputField.text == "Slab" && Shown(inspector).Contains("Area=12"), 1000, 10), Shown(inspector));
     }
 
     [Fact]
@@ -254,5 +259,33 @@ public class InspectorPanelsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Visibility Set") && (quality = inspector.GetComponentInChildren<Deets.DropdownFieldDataView>()) != null, 1000, 10), Shown(inspector));
         quality.DropdownField.value = EnumNames<VisibilitySetQuality>.GetIndex(VisibilitySetQuality.LowRendering);
         Assert.True(HeadlessPlayer.RunUntil(() => set.simplify == VisibilitySetQuality.LowRendering.ToFloat(), 1000, 10), set.simplify.ToString());
+    }
+
+    [Fact]
+    public void ASelectedCameraKeyframesPanelUpdatesItToWhereTheCameraIsNowAndSendsIt()
+    {
+        var (tenantId, projectGuid) = Open("Keyframes");
+        ProgramRun.WaitForMap();
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        var data = Injector.Resolve<ISequencesDataController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => data.Sequences.Count == 1, 1000, 10));
+        var sequence = data.Sequences.Values.Single();
+        // Opened in the editor, whose camera track's click keys the camera where it stands, and whose keyframe's click selects it.
+        Injector.Resolve<IActiveSequence>().Value = sequence;
+        var camera = Object.FindObjectOfType<MainCamera>().transform;
+        camera.position = new Vector3(1, 2, 3);
+        data.Transform(sequence.guid, SequencesView.StartTime, VbTransformExtensions.From(camera.position));
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 1, 1000, 10));
+        Injector.Resolve<ISequenceKeyframeSelection>().ApplySelection(SelectionType.Set, new SequenceCameraKeyframe { DateTime = SequencesView.StartTime });
+        var inspector = Inspector();
+        Deets.LabelledButton update = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Sequence Keyframe") && (update = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Update Keyframe")) != null, 1000, 10), Shown(inspector));
+
+        camera.position = new Vector3(4, 5, 6);
+        update.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.Positions.Count == 1 && Vector3.Distance(sequence.Positions[0].Position.ToWorldPosition(), new Vector3(4, 5, 6)) < 0.01f, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains("/sequence/")).Select(k => k.Split('/')[3])
+            .SequenceEqual(new[] { "new", "transform", "transformremove", "transform" }), 1000, 10));
     }
 }
