@@ -517,7 +517,7 @@ public class GisLayerController : IArcGisLayerController, IGisLayerController, I
                 Auth.ConfigureForSource(source);
             }
             
-            if (layer.LayerType == VBLayerTypes.ElevationLayer)
+            if (layer.LayerType is VBLayerTypes.ElevationLayer or VBLayerTypes.ArcGisElevation)
             {
                 // Dictionary.Add throws if the same GisLayer appears twice in data.Layers.
                 _arcGisElevationLayers.Add(layer, new ArcGISElevationSourceInstanceData

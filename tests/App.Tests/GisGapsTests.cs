@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using Esri.ArcGISMapsSDK.Components;
+using UnityEngine;
+using Xunit;
+using static ProgramRun;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 16's jobs 2 and 3 in the project scene as the start builds it, on the paths the other GIS tests leave: an
+/// elevation layer from a file and another user's layers coming back; the POI base map, quality and elevation settings;
+/// a model set down on the map's ground.
+/// </summary>
+public class GisGapsTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>The map has loaded: its root is placed and the project's GIS data set up on it.</summary>
+    static bool MapLoaded() => GisExtensions.HasHPRoot && !GisExtensions.HPRoot.WorldMatrix.Equals(Unity.Mathematics.double4x4.identity)
+        && Injector.Resolve<IGisDataController>().ProjectGisData != null;
+
+    [Fact]
+    public void AMapThatDoesNotLoadIsLeftForTheProjectMenuWithTheProjectUnchanged()
+    {
+        const string email = "h16aud.return@example.com";
+        var tenantId = CreateTenant(email, "h16aud Return");
+        var guid = Guid.NewGuid().ToString();
+        // Another user's program made the project with a custom base map, which does not load.
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "h16aud Spit",
+            createUserId = email, latitude = 51.5, longitude = -0.12, useCustomGisData = true, customGisData = new CustomGisData { BaseMap = Backend.Url + "/gis/h16aud/MapServer" } }.BuildEvent(guid, guid) });
+        OpenProject(email, tenantId, "h16aud Spit");
+        UserInputView popup = null;
+        Assert.True(HeadlessPlayer.RunUntil(() =>
+        {
+            if (GisExtensions.HasHPRoot) GisExtensions.HPRoot.SetRootUniverse(default, Esri.ArcGISMapsSDK.Utils.Math.Quaterniond.Identity);
+            return (popup = Popup(GisMapLoadTimeoutController.Heading)) != null;
+        }, 3000, 10));
+
+        Click(popup, GisMapLoadTimeoutController.ButtonReturnToMenu);
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !projects.IsLoadingScene
+            && !Object.FindObjectsOfType<Zenject.SceneContext>().Any(c => c.gameObject.scene.name == IScenes.ProjectScene), 3000, 10));
+        // Only the create event names the project: it was not updated.
+        Assert.Single(ProgramRun.Events(email, tenantId, guid), e => Newtonsoft.Json.Linq.JObject.Parse((string)e["DataJson"])["name"] != null);
+    }
+
+    [Fact]
+    public void ATifAddedAsElevationJoinsTheMapsTerrainAndStaysHiddenWhenAnotherUsersLayersComeBack()
+    {
+        const string email = "h16aud.elevation@example.com";
+        var tenantId = CreateTenant(email, "h16aud Elevation");
+        var projectGuid = CreateProject(email, tenantId, "h16aud Dune");
+        OpenProject(email, tenantId, "h16aud Dune");
+        Assert.True(HeadlessPlayer.RunUntil(MapLoaded, 1500, 10));
+        var data = Injector.Resolve<IGisDataController>();
+        var view = Object.FindObjectOfType<GisLayerView>();
+        var map = GisExtensions.ArcGISMapComponent;
+
+        // The user adds a height model file, choosing the elevation type: it goes to the map's terrain after the base one.
+        var file = Path.Combine(Path.GetTempPath(), "h16aud dem.tif");
+        view.PickFileButton.Button.onClick.Invoke();
+        view.FilePickerField.Value = file;
+        view.LayerTypeField.ValueString = "ArcGisElevation";
+        Click(Popup("Add Layer File"), "Add");
+        Assert.True(HeadlessPlayer.RunUntil(() => map.MapElevation.ElevationSources.Select(s => s.Source).SequenceEqual(new[] { ArcGISMapComponent.DefaultElevationSourceData.Source, file }), 1000, 10));
+        view.ContentRoot.GetComponentsInChildren<GisLayerViewItem>().Single().VisibilityToggle.isOn = false;
+        Assert.False(map.MapElevation.ElevationSources.Last().IsEnabled);
+
+        // Another user's program adds a vector tile package: it comes back as a vector tile layer; the user's hidden terrain stays hidden.
+        const string vtpk = "https://gis.example.com/h16aud/harbour.vtpk";
+        var layers = data.ProjectGisData.Layers.Select(l => new GisLayer(l)).Append(new GisLayer("h16aud harbour", vtpk, 1, true, false, VBLayerTypes.Guess)).ToList();
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token("h16aud.site@example.com"), $"api/tenants/{tenantId}/events",
+            new[] { ((IEventData)new GisLayersData { Layers = layers }).BuildEvent(projectGuid, data.ProjectGisData.GUID) });
+        Assert.True(HeadlessPlayer.RunUntil(() => view.ContentRoot.GetComponentsInChildren<GisLayerViewItem>().Length == 2 && map.Layers.Any(l => l.Source == vtpk), 1000, 10));
+        Assert.Equal(LayerTypes.ArcGISVectorTileLayer, map.Layers.Single(l => l.Source == vtpk).Type);
+        Assert.Equal((file, false), (map.MapElevation.ElevationSources.Last().Source, map.MapElevation.ElevationSources.Last().IsEnabled));
+    }
+
+    [Fact]
+    public void ThePoiBaseMapQualityAndElevationChosenInTheSettingsGoToTheMapAndItsCamera()
+    {
+        const string email = "h16aud.settings@example.com";
+        var tenantId = CreateTenant(email, "h16aud Settings");
+        CreateProject(email, tenantId, "h16aud Jetty");
+        OpenProject(email, tenantId, "h16aud Jetty");
+        Assert.True(HeadlessPlayer.RunUntil(MapLoaded, 1500, 10));
+        var view = Object.FindObjectOfType<GisLayerView>();
+        var map = GisExtensions.ArcGISMapComponent;
+
+        view.BaseMapLayerDropdown.value = view.BaseMapLayerDropdown.options.FindIndex(o => o.text == "Imagery + POI");
+        Assert.Equal(NamedResources.GetBaseMapData("Imagery + POI").Url, map.Basemap);
+        // One step left from High.
+        view.QualityToggle.LeftButton.onClick.Invoke();
+        Assert.Equal(("Medium", 0.4f), (view.QualityToggle.Label.text, Camera.main.GetComponent<ArcGISCameraComponent>().qualityScalingFactor));
+        view.HeightToggle.Value.Value.Value = false;
+        Assert.Empty(map.MapElevation.ElevationSources);
+    }
+
+    [Fact]
+    public void CtrlGSetsTheSelectedModelDownOnTheMapsGroundAndTheMoveGoesOut()
+    {
+        const string email = "h16aud.ground@example.com";
+        var tenantId = CreateTenant(email, "h16aud Ground");
+        var projectGuid = CreateProject(email, tenantId, "h16aud Apron");
+        var guid = PlaceModel(email, tenantId, projectGuid, "Tower.trb");
+        OpenProject(email, tenantId, "h16aud Apron");
+        IProjectObject tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        WaitForMap();
+        float Bottom() { Assert.True(VALVIDEX.Utility.HierarchyUtils.TryGetBounds(((ITransformableObject)tower).Renderers, out var b)); return b.min.y; }
+        var ground = Object.FindObjectOfType<ArcGISRendererComponent>().transform.GetChild(0);
+
+        tower.transform.position += Vector3.up * 20;
+        Injector.Resolve<ISelection>().Add(tower);
+        Input.PressKey(KeyCode.LeftControl);
+        Input.PressKey(KeyCode.G);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.G);
+        Input.ReleaseKey(KeyCode.LeftControl);
+        Assert.True(Math.Abs(Bottom() - ground.position.y) < 0.01f, $"{Bottom()} {ground.position.y}");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{guid}/transform"), 1000, 10));
+        Injector.Resolve<ISelection>().Clear();
+    }
+}
