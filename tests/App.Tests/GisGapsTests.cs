@@ -41,8 +41,9 @@ public class GisGapsTests : IDisposable
         var projects = Injector.Resolve<ProjectControllerPC>();
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !projects.IsLoadingScene
             && !Object.FindObjectsOfType<Zenject.SceneContext>().Any(c => c.gameObject.scene.name == IScenes.ProjectScene), 3000, 10));
-        // Only the create event names the project: it was not updated.
-        Assert.Single(ProgramRun.Events(email, tenantId, guid), e => Newtonsoft.Json.Linq.JObject.Parse((string)e["DataJson"])["name"] != null);
+        // The project keeps its custom base map.
+        var project = ProgramRun.Events(email, tenantId, guid).Select(e => Newtonsoft.Json.Linq.JObject.Parse((string)e["DataJson"])).Last(d => d["name"] != null);
+        Assert.Equal((true, Backend.Url + "/gis/h16aud/MapServer"), ((bool)project["useCustomGisData"], (string)project["customGisData"]["BaseMap"]));
     }
 
     [Fact]
@@ -94,6 +95,19 @@ public class GisGapsTests : IDisposable
         view.QualityToggle.LeftButton.onClick.Invoke();
         Assert.Equal(("Medium", 0.4f), (view.QualityToggle.Label.text, Camera.main.GetComponent<ArcGISCameraComponent>().qualityScalingFactor));
         view.HeightToggle.Value.Value.Value = false;
+        Assert.Empty(map.MapElevation.ElevationSources);
+
+        // They are kept on this device: the project left and opened again shows them.
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Object.FindObjectOfType<ExitProjectView>().BackToMainMenuButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !projects.IsLoadingScene, 1000, 10));
+        projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single(p => p.name == "h16aud Jetty"));
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<GisLayerView>() is { } v && v != view && MapLoaded() && GisExtensions.ArcGISMapComponent != map, 3000, 10));
+        view = Object.FindObjectOfType<GisLayerView>();
+        map = GisExtensions.ArcGISMapComponent;
+        Assert.Equal(("Imagery + POI", "Medium", false), (view.BaseMapLayerDropdown.options[view.BaseMapLayerDropdown.value].text, view.QualityToggle.Label.text, view.HeightToggle.Value.Value.Value.ValueOrDefault()));
+        Assert.True(HeadlessPlayer.RunUntil(() => Camera.main.GetComponent<ArcGISCameraComponent>()?.qualityScalingFactor == 0.4f, 1000, 10));
+        Assert.Equal(NamedResources.GetBaseMapData("Imagery + POI").Url, map.Basemap);
         Assert.Empty(map.MapElevation.ElevationSources);
     }
 
