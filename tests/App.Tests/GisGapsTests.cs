@@ -8,9 +8,9 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's jobs 2 and 3 in the project scene as the start builds it, on the paths the other GIS tests leave: an
-/// elevation layer from a file and another user's layers coming back; the POI base map, quality and elevation settings;
-/// a model set down on the map's ground.
+/// Issue 16's jobs 1, 2 and 3 in the project scene as the start builds it, on the paths the other GIS tests leave: the
+/// map-load timeout's return to the menu; an elevation layer from a file, another user's layers coming back, a layer
+/// edited; the POI base map, quality and elevation settings kept on the device; a model set down on the map's ground.
 /// </summary>
 public class GisGapsTests : IDisposable
 {
@@ -76,6 +76,35 @@ public class GisGapsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => view.ContentRoot.GetComponentsInChildren<GisLayerViewItem>().Length == 2 && map.Layers.Any(l => l.Source == vtpk), 1000, 10));
         Assert.Equal(LayerTypes.ArcGISVectorTileLayer, map.Layers.Single(l => l.Source == vtpk).Type);
         Assert.Equal((file, false), (map.MapElevation.ElevationSources.Last().Source, map.MapElevation.ElevationSources.Last().IsEnabled));
+    }
+
+    [Fact]
+    public void EditingAUrlLayerFlagsANameAnotherLayerHasAndItsNewUrlGoesToTheMap()
+    {
+        const string email = "h16aud.edit@example.com", roads = "https://gis.example.com/h16aud/Roads/MapServer", rail = "https://gis.example.com/h16aud/Rail/MapServer";
+        var tenantId = CreateTenant(email, "h16aud Edit");
+        var projectGuid = CreateProject(email, tenantId, "h16aud Sidings");
+        // Another user's program set up the project's map with two layers.
+        var gis = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new GisCreateData { GUID = gis }).BuildEvent(projectGuid, gis),
+            ((IEventData)new GisLayersData { Layers = new() { new GisLayer("Roads", roads, 0, true, false, VBLayerTypes.Guess), new GisLayer("Rail", rail, 1, true, false, VBLayerTypes.Guess) } }).BuildEvent(projectGuid, gis) });
+        OpenProject(email, tenantId, "h16aud Sidings");
+        var map = GisExtensions.ArcGISMapComponent;
+        Assert.True(HeadlessPlayer.RunUntil(() => MapLoaded() && (map = GisExtensions.ArcGISMapComponent).Layers.Any(l => l.Source == rail), 1500, 10));
+        var view = Object.FindObjectOfType<GisLayerView>();
+
+        view.ContentRoot.GetComponentsInChildren<GisLayerViewItem>().Single(i => i.NameInput.text == "Rail").EditButton.onClick.Invoke();
+        Assert.Equal(("Rail", rail), (view.NameField.Text, view.UrlField.Text));
+        // The user types in a field and leaves it.
+        static void Type(Deets.IInputFieldView field, string text) { var input = ((Deets.InputFieldView)field).InputField; input.text = text; input.onEndEdit.Invoke(text); }
+        Type(view.NameField, "Roads");
+        Assert.Equal("Please enter a unique layer name", view.NameField.Value.Error.Value);
+        Type(view.NameField, "Rail North");
+        Assert.Null(view.NameField.Value.Error.Value);
+        Type(view.UrlField, rail + "/2");
+        Click(Popup("Edit Layer"), "Apply");
+        Assert.True(HeadlessPlayer.RunUntil(() => map.Layers.Any(l => l.Source == rail + "/2" && l.Name == "Rail North") && map.Layers.All(l => l.Source != rail), 1000, 10));
+        Assert.Equal(new[] { "Roads", "Rail North" }, view.ContentRoot.GetComponentsInChildren<GisLayerViewItem>().Select(i => i.NameInput.text));
     }
 
     [Fact]
