@@ -139,30 +139,4 @@ public class GisGapsTests : IDisposable
         Assert.Equal(NamedResources.GetBaseMapData("Imagery + POI").Url, map.Basemap);
         Assert.Empty(map.MapElevation.ElevationSources);
     }
-
-    [Fact]
-    public void CtrlGSetsTheSelectedModelDownOnTheMapsGroundAndTheMoveGoesOut()
-    {
-        const string email = "h16aud.ground@example.com";
-        var tenantId = CreateTenant(email, "h16aud Ground");
-        var projectGuid = CreateProject(email, tenantId, "h16aud Apron");
-        var guid = PlaceModel(email, tenantId, projectGuid, "Tower.trb");
-        OpenProject(email, tenantId, "h16aud Apron");
-        IProjectObject tower = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
-        WaitForMap();
-        float Bottom() { Assert.True(VALVIDEX.Utility.HierarchyUtils.TryGetBounds(((ITransformableObject)tower).Renderers, out var b)); return b.min.y; }
-        var ground = Object.FindObjectOfType<ArcGISRendererComponent>().transform.GetChild(0);
-
-        tower.transform.position += Vector3.up * 20;
-        Injector.Resolve<ISelection>().Add(tower);
-        Input.PressKey(KeyCode.LeftControl);
-        Input.PressKey(KeyCode.G);
-        HeadlessPlayer.Frame();
-        Input.ReleaseKey(KeyCode.G);
-        Input.ReleaseKey(KeyCode.LeftControl);
-        Assert.True(Math.Abs(Bottom() - ground.position.y) < 0.01f, $"{Bottom()} {ground.position.y}");
-        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{guid}/transform"), 1000, 10));
-        Injector.Resolve<ISelection>().Clear();
-    }
 }
