@@ -184,6 +184,11 @@ namespace Player
             // The task timeline's time scale over the span it shows (its ticks' labels are copies of its template label).
             var ganttScale = View<TimeScaleView>(gantt.gameObject, "TimeScale");
             SetProperty(ganttScale.gameObject.AddComponent<ProjectTimeScaleView>(), "TimeScaleView", ganttScale);
+            // The bars' scroll view pans (Shift+wheel, middle drag) and zooms (Control+wheel) the span through the scrollbar.
+            var ganttRowScroll = View<AdvancedScrollRect>(gantt.gameObject, "RowScrollRect");
+            ganttRowScroll.MakePlaceholderParts();
+            SetProperty(ganttRowScroll, "Scrollbar", gantt.GetComponentInChildren<HorizontalMinMaxScrollbar>(true));
+            SetProperty(gantt.GetComponentInChildren<TaskTimelineModeView>(true), "RowScrollRect", ganttRowScroll);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its

@@ -98,7 +98,7 @@ public class AdvancedScrollRect : SmoothScrollRect
         // The wheel delta is split into steps of at most 1, so a delta of 2.5 applies three zoom
         // steps of 1, 1 and 0.5; the second and later steps build on the pending target rather
         // than the shown bounds.
-        for (; delta > 0f; delta--)
+        for (; delta > 0f;)
         {
             var slice = delta >= 1f ? 1f : delta;
             delta -= slice;

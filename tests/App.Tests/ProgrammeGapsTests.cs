@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using VALVIDEX.Controller;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 12's items that no other test drives, in the project scene as the start builds it: a task's bar dragged along the
+/// Gantt in edit mode; the wheel over the Gantt zooming and panning its span; a task's manual BIM links replaced in the links editor and the replacement undone.
+/// </summary>
+public class ProgrammeGapsTests : IDisposable
+{
+    const string Email = "h12aud.gaps@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static string[] SentPaths(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
+        .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
+
+    /// <summary>Opens a new project of the user's with a programme of three tasks created through its popup, the Gantt laid
+    /// out a row per task.</summary>
+    static (int, string, ProgrammeController) OpenWithProgramme(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
+        var programmes = ProgramRun.CreateProgramme(3);
+        Object.FindObjectOfType<TaskTimelineModeView>().LayoutModeToggle.isOn = false;
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows.AllRows.Count == 3, 1000, 10));
+        return (tenantId, projectGuid, programmes);
+    }
+
+    /// <summary>A pointer at this fraction along the row.</summary>
+    static PointerEventData Pointer(TaskTimelineBarView row, double fraction)
+    {
+        var rect = ((RectTransform)row.transform).GetWorldRect();
+        return new(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(rect.x + rect.width * (float)fraction, rect.y + rect.height / 2) };
+    }
+
+    [Fact]
+    public void ATasksBarDraggedAlongTheGanttInEditModeMovesItsDatesThroughItsDialog()
+    {
+        var (tenantId, projectGuid, programmes) = OpenWithProgramme("h12aud Edit", "h12aud Dock");
+        var task = programmes.IncludedTasks[1];
+        var (start, finish) = (task.StartDateTime.Value, task.FinishDateTime.Value);
+        Object.FindObjectOfType<TaskTimelineModeView>().EditTasksToggle.isOn = true;
+        TaskTimelineBarView row = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (row = Object.FindObjectsOfType<TaskTimelineBarView>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.CurrentRow == 1)) != null, 1000, 10));
+
+        // The user grabs the middle of the second task's bar and drags it right by a tenth of the span.
+        var range = Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows.AllRows[1].Bars.Single().TaskRange;
+        var middle = (range.min + range.max) / 2;
+        row.OnPointerDown(Pointer(row, middle));
+        row.OnDrag(Pointer(row, middle + 0.1));
+        row.OnPointerUp(Pointer(row, middle + 0.1));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Edit Task Dates?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Edit Task Dates?"), "Edit");
+        Assert.True(HeadlessPlayer.RunUntil(() => task.StartDateTime > start && task.FinishDateTime > finish, 1000, 10), $"{task.StartDateTime} {task.FinishDateTime}");
+        Assert.Equal(new[] { "new", "edit" }, SentPaths(tenantId, projectGuid));
+    }
+
+    [Fact]
+    public void ATasksManualLinksAreReplacedByThePartsPickedInTheSceneAndTheUndoButtonBringsTheOldLinksBack()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h12aud Links");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h12aud Pier");
+        var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h12aud Pier");
+        var programmes = ProgramRun.CreateProgramme(2);
+        IProjectObject tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(towerGuid, out tower) && tower.ModelLinker != null
+            && Injector.Resolve<IProjectObjectController>().AllProjectObjectsLoaded.Value, 1000, 10));
+        var task = programmes.IncludedTasks[0];
+        Injector.Resolve<IProgrammeDataController>().TaskAssignManualBimLinks(task.UniqueId,
+            new TaskManualBimLinks(tower.name, TaskIfcBehaviourType.ContractModelDisplay, tower.ModelLinker.GetSaveInstanceIds(new[] { 0 })));
+        Assert.True(HeadlessPlayer.RunUntil(() => task.HasManualBimLinks, 1000, 10));
+        var editor = Object.FindObjectsOfType<BimLinksView>().Single(p => p.name == "BimLinksView").ManualLinksEditor;
+        Injector.Resolve<IActiveTask>().Value = task;
+
+        // The user picks two other parts in the scene, adds them and saves over the old links, keeping their behaviour.
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower).SelectedIds.ApplySelection(SelectionType.Set, new[] { 2, 3 });
+        editor.AddButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => editor.CanAccept, 1000, 10));
+        editor.AcceptButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Save BIM Links?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Save BIM Links?"), "Save");
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks.GetLinkedInstances(tower).OrderBy(i => i).SequenceEqual(new[] { 2, 3 }), 1000, 10));
+        Assert.Equal(TaskIfcBehaviourType.ContractModelDisplay, task.ManualBimLinks.BehaviourType);
+
+        Object.FindObjectOfType<UndoRedoButtons>().UndoButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks.GetLinkedInstances(tower).SequenceEqual(new[] { 0 }), 1000, 10));
+        Assert.Equal(3, ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).EndsWith("/assignmanualbimlinks")));
+    }
+
+    [Fact]
+    public void TheWheelOverTheGanttsBarsZoomsItsSpanWithControlHeldAndPansItWithShiftHeld()
+    {
+        OpenWithProgramme("h12aud Wheel", "h12aud Lock");
+        var span = Object.FindObjectOfType<TaskCreationTrack>(true).TimeSpanView;
+        var scroll = (AdvancedScrollRect)Object.FindObjectOfType<TaskTimelineModeView>().RowScrollRect;
+        var bounds = scroll.Scrollbar.NormalizedBounds;
+        var project = span.ViewBounds.Value;
+        PointerEventData Wheel(float y) => new(EventSystem.current) { position = scroll.content.GetWorldRect().center, scrollDelta = new Vector2(0, y) };
+
+        // Control and a wheel turn of 500 over the middle of the bars: 500 steps in of 1/2000 each, about the middle.
+        Input.PressKey(KeyCode.LeftControl);
+        scroll.OnScroll(Wheel(500));
+        Input.ReleaseKey(KeyCode.LeftControl);
+        var zoomed = Math.Pow(1 - 1 / 2000.0, 500);
+        Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.Size() - zoomed) < 1e-4, 1000, 10), bounds.Value.ToString());
+        Assert.True(span.StartDateTime > project.StartDateTime && span.FinishDateTime < project.FinishDateTime);
+
+        // Shift and a wheel turn back of 300 pans right by a tenth of the free space's share, the span keeping its length.
+        var (before, length) = (bounds.Value, span.FinishDateTime - span.StartDateTime);
+        Input.PressKey(KeyCode.LeftShift);
+        scroll.OnScroll(Wheel(-300));
+        Input.ReleaseKey(KeyCode.LeftShift);
+        Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.min - before.min - 0.1 * zoomed * (1 - zoomed)) < 1e-4, 1000, 10), bounds.Value.ToString());
+        Assert.True((span.FinishDateTime - span.StartDateTime - length).Duration() < TimeSpan.FromMinutes(1));
+    }
+}
