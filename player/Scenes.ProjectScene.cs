@@ -260,6 +260,14 @@ namespace Player
             SetProperty(inspectorItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(inspectorItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)inspectorItem.transform });
             SetProperty(inspector, "ItemViewTemplate", inspectorItem);
+            // The task inspector's panels (the task's BIM link visualisation: its style, colours and Edit/Apply buttons) take the same fields, and the style's dropdown.
+            SetProperty(inspectorView, "FieldViewList", inspectorFields);
+            SetProperty(inspectorView, "ItemViewTemplate", inspectorItem);
+            var dropdownData = Prefab<Deets.DropdownFieldDataView>("DropdownData");
+            SetProperty(dropdownData, "DropdownField", View<TMPro.TMP_Dropdown>(dropdownData.gameObject, "Dropdown"));
+            dropdownData.DropdownField.MakePlaceholderParts();
+            dropdownData.DropdownField.placeholder = View<TMPro.TextMeshProUGUI>(dropdownData.DropdownField.gameObject, "Placeholder");
+            inspectorFields.FieldViews.Add(dropdownData);
             // The inspector's object selector fields (a resource's mount point, its path) and the picker popup they open, whose rows
             // are copies of a selectable menu item.
             inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));

@@ -8,7 +8,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 12's items that no other test drives, in the project scene as the start builds it: a task's bar dragged along the
-/// Gantt in edit mode; the wheel over the Gantt zooming and panning its span; a task's manual BIM links replaced in the links editor and the replacement undone.
+/// Gantt in edit mode; the wheel over the Gantt zooming and panning its span; a task's manual BIM links replaced in the links editor and the replacement undone; a linked task's BIM link
+/// visualisation style edited in the task inspector.
 /// </summary>
 public class ProgrammeGapsTests : IDisposable
 {
@@ -61,21 +62,29 @@ public class ProgrammeGapsTests : IDisposable
         Assert.Equal(new[] { "new", "edit" }, SentPaths(tenantId, projectGuid));
     }
 
-    [Fact]
-    public void ATasksManualLinksAreReplacedByThePartsPickedInTheSceneAndTheUndoButtonBringsTheOldLinksBack()
+    /// <summary>Opens a new project with the tower placed and a programme of two tasks created, the first linked to the
+    /// tower's first part with this behaviour, as the manual links editor saves them; returns once the model has loaded.</summary>
+    static (int, string, IProjectObject, ProgrammeTask) OpenWithLinkedTask(string tenant, string project, TaskIfcBehaviourType behaviour)
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "h12aud Links");
-        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h12aud Pier");
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
-        ProgramRun.OpenProject(Email, tenantId, "h12aud Pier");
+        ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = ProgramRun.CreateProgramme(2);
         IProjectObject tower = null;
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(towerGuid, out tower) && tower.ModelLinker != null
             && Injector.Resolve<IProjectObjectController>().AllProjectObjectsLoaded.Value, 1000, 10));
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IProgrammeDataController>().TaskAssignManualBimLinks(task.UniqueId,
-            new TaskManualBimLinks(tower.name, TaskIfcBehaviourType.ContractModelDisplay, tower.ModelLinker.GetSaveInstanceIds(new[] { 0 })));
+            new TaskManualBimLinks(tower.name, behaviour, tower.ModelLinker.GetSaveInstanceIds(new[] { 0 })));
         Assert.True(HeadlessPlayer.RunUntil(() => task.HasManualBimLinks, 1000, 10));
+        return (tenantId, projectGuid, tower, task);
+    }
+
+    [Fact]
+    public void ATasksManualLinksAreReplacedByThePartsPickedInTheSceneAndTheUndoButtonBringsTheOldLinksBack()
+    {
+        var (tenantId, projectGuid, tower, task) = OpenWithLinkedTask("h12aud Links", "h12aud Pier", TaskIfcBehaviourType.ContractModelDisplay);
         var editor = Object.FindObjectsOfType<BimLinksView>().Single(p => p.name == "BimLinksView").ManualLinksEditor;
         Injector.Resolve<IActiveTask>().Value = task;
 
@@ -120,5 +129,29 @@ public class ProgrammeGapsTests : IDisposable
         Input.ReleaseKey(KeyCode.LeftShift);
         Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.min - before.min - 0.1 * zoomed * (1 - zoomed)) < 1e-4, 1000, 10), bounds.Value.ToString());
         Assert.True((span.FinishDateTime - span.StartDateTime - length).Duration() < TimeSpan.FromMinutes(1));
+    }
+
+    static void Press(InspectorView inspector, string button) => inspector.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == button).Button.onClick.Invoke();
+
+    [Fact]
+    public void ALinkedTasksVisualisationStyleIsEditedInTheTaskInspectorAndAppliedAsAnEvent()
+    {
+        var (tenantId, projectGuid, _, task) = OpenWithLinkedTask("h12aud Styles", "h12aud Quay", TaskIfcBehaviourType.Construction);
+        Injector.Resolve<IActiveTask>().Value = task;
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Visualisation") && inspector.GetComponentsInChildren<Deets.LabelledButton>().Any(b => b.Text == "Edit" && b.IsInteractable), 1000, 10));
+
+        // The user presses Edit, picks the Grow style and applies it.
+        Press(inspector, "Edit");
+        TMPro.TMP_Dropdown style = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (style = inspector.GetComponentsInChildren<Deets.DropdownFieldDataView>().FirstOrDefault()?.DropdownField) != null && style.interactable
+            && inspector.GetComponentsInChildren<Deets.LabelledButton>().Any(b => b.Text == "Apply" && b.IsInteractable), 1000, 10));
+        style.value = style.options.FindIndex(o => o.text == "Grow");
+        Press(inspector, "Apply");
+        BimLinkVisualisationSetData applied = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IBimLinkVisualisations>().TryGet(task.UniqueId, out applied) && applied.Style == BimLinkVisualisationStyle.Grow
+            && !Injector.Resolve<IBimCvsPrefs>().IsEditing.Value, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(BimLinkVisualisationEventData.Type)), 1000, 10),
+            string.Join(",", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"])));
     }
 }
