@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Issue 12's items that no other test drives, in the project scene as the start builds it: a task's bar dragged along the
 /// Gantt in edit mode; the wheel over the Gantt zooming and panning its span; a task's manual BIM links replaced in the links editor and the replacement undone; a linked task's BIM link
-/// visualisation style edited in the task inspector.
+/// visualisation style edited in the task inspector; the task filter's BIM link button.
 /// </summary>
 public class ProgrammeGapsTests : IDisposable
 {
@@ -153,5 +153,23 @@ public class ProgrammeGapsTests : IDisposable
             && !Injector.Resolve<IBimCvsPrefs>().IsEditing.Value, 1000, 10));
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(BimLinkVisualisationEventData.Type)), 1000, 10),
             string.Join(",", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"])));
+    }
+
+    [Fact]
+    public void TheTaskFiltersBimLinkButtonCyclesTheGanttThroughTheLinkedTasksTheUnlinkedOnesAndAll()
+    {
+        var (_, _, _, linked) = OpenWithLinkedTask("h12aud Filter", "h12aud Mole", TaskIfcBehaviourType.ContractModelDisplay);
+        var unlinked = ((ProgrammeController)Injector.Resolve<IProgrammeController>()).IncludedTasks[1];
+        Object.FindObjectOfType<TaskTimelineModeView>().LayoutModeToggle.isOn = false;
+        var rows = Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows;
+        Assert.True(HeadlessPlayer.RunUntil(() => rows.AllRows.Count == 2, 1000, 10));
+        var button = Object.FindObjectsOfType<TaskFilterSettingsView>().Single(v => v.transform.parent.name == "TaskTimeline").BimLinkFilter.Button;
+
+        // Each click moves the button on: linked tasks only, unlinked only, then all again (as the filter started).
+        foreach (var shown in new[] { new[] { linked.Name }, new[] { unlinked.Name }, new[] { linked.Name, unlinked.Name } })
+        {
+            button.onClick.Invoke();
+            Assert.True(HeadlessPlayer.RunUntil(() => rows.AllRows.Select(r => r.Label.LabelName).OrderBy(n => n).SequenceEqual(shown), 1000, 10), string.Join(",", rows.AllRows.Select(r => r.Label.LabelName)));
+        }
     }
 }
