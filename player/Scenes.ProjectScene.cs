@@ -184,6 +184,11 @@ namespace Player
             // The task timeline's time scale over the span it shows (its ticks' labels are copies of its template label).
             var ganttScale = View<TimeScaleView>(gantt.gameObject, "TimeScale");
             SetProperty(ganttScale.gameObject.AddComponent<ProjectTimeScaleView>(), "TimeScaleView", ganttScale);
+            // The bars' scroll view pans (Shift+wheel, middle drag) and zooms (Control+wheel) the span through the scrollbar.
+            var ganttRowScroll = View<AdvancedScrollRect>(gantt.gameObject, "RowScrollRect");
+            ganttRowScroll.MakePlaceholderParts();
+            SetProperty(ganttRowScroll, "Scrollbar", gantt.GetComponentInChildren<HorizontalMinMaxScrollbar>(true));
+            SetProperty(gantt.GetComponentInChildren<TaskTimelineModeView>(true), "RowScrollRect", ganttRowScroll);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
@@ -255,6 +260,14 @@ namespace Player
             SetProperty(inspectorItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(inspectorItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)inspectorItem.transform });
             SetProperty(inspector, "ItemViewTemplate", inspectorItem);
+            // The task inspector's panels (the task's BIM link visualisation: its style, colours and Edit/Apply buttons) take the same fields, and the style's dropdown.
+            SetProperty(inspectorView, "FieldViewList", inspectorFields);
+            SetProperty(inspectorView, "ItemViewTemplate", inspectorItem);
+            var dropdownData = Prefab<Deets.DropdownFieldDataView>("DropdownData");
+            SetProperty(dropdownData, "DropdownField", View<TMPro.TMP_Dropdown>(dropdownData.gameObject, "Dropdown"));
+            dropdownData.DropdownField.MakePlaceholderParts();
+            dropdownData.DropdownField.placeholder = View<TMPro.TextMeshProUGUI>(dropdownData.DropdownField.gameObject, "Placeholder");
+            inspectorFields.FieldViews.Add(dropdownData);
             // The inspector's object selector fields (a resource's mount point, its path) and the picker popup they open, whose rows
             // are copies of a selectable menu item.
             inspectorFields.FieldViews.Add(Prefab<Deets.ObjectSelectorFieldView>("ObjectSelector"));
