@@ -260,7 +260,8 @@ namespace Player
             SetProperty(inspectorItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(inspectorItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)inspectorItem.transform });
             SetProperty(inspector, "ItemViewTemplate", inspectorItem);
-            // The task inspector's panels (the task's BIM link visualisation: its style, colours and Edit/Apply buttons) take the same fields, and the style's dropdown.
+            // The task inspector's panels (the task's BIM link visualisation: its style, colours and Edit/Apply buttons) take the same
+            // fields. Dropdowns of options with their chosen index (the style, a visibility set's quality) have a text placeholder.
             SetProperty(inspectorView, "FieldViewList", inspectorFields);
             SetProperty(inspectorView, "ItemViewTemplate", inspectorItem);
             var dropdownData = Prefab<Deets.DropdownFieldDataView>("DropdownData");
@@ -275,11 +276,6 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
             // The inspector's shape fields (an automation's outline), whose button starts the shape tool.
             inspectorFields.FieldViews.Add(Prefab<ShapeFieldView>("Shape"));
-            // The inspector's dropdowns of options with their chosen index (a visibility set's quality), whose placeholder is a text.
-            var dropdownData = Prefab<Deets.DropdownFieldDataView>("DropdownData");
-            Placeholders.FillHierarchy(dropdownData.gameObject);
-            dropdownData.DropdownField.placeholder = View<TMPro.TextMeshProUGUI>(dropdownData.DropdownField.gameObject, "Placeholder");
-            inspectorFields.FieldViews.Add(dropdownData);
             // The binary toggle, which shows only its own data, comes last: plain bool fields (a material's double-sided flag)
             // take the toggle, which converts them.
             inspectorFields.FieldViews.Add(Prefab<Deets.BinaryToggleField>("BinaryToggle"));
