@@ -352,6 +352,20 @@ namespace Player
             // The orbit camera (which the cube turns in orbit mode) moves the main camera it sits on, about a target it makes itself.
             camera.GetComponent<OrbitCamera>().camera = camera;
             PlaceholderFill.LeaveUnset(typeof(OrbitCamera), "target");
+            // The toolbar's gizmo mode toggles; the default camera location's Go To and Set buttons; the preferences popup's
+            // content, the preferences view (its copies are injected when they wake).
+            View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
+            foreach (var function in new[] { DefaultCameraLocationButton.DefaultCameraLocationFunction.GoTo, DefaultCameraLocationButton.DefaultCameraLocationFunction.Set })
+                Set(View<DefaultCameraLocationButton>(canvas, "DefaultCameraLocation" + function), "<Function>k__BackingField", function);
+            var preferences = canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab.gameObject;
+            preferences.AddComponent<ZenAutoInjecter>();
+            preferences.AddComponent<PreferencesView>();
+            // Its fields hold their labels (the shared field views' are left unset, as the popups' fields are given theirs).
+            Placeholders.FillHierarchy(preferences);
+            foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) SetProperty(field, "Label", View<Deets.LabelledFieldView>(field.gameObject, "Label"));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(preferences);
+            // The field of view slider spans the camera's own range.
+            (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -1,0 +1,229 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using RuntimeGizmos;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using VALVIDEX.Utility;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 jobs 1, 3, 7 and 12 in the project scene as the start builds it: the marquee within a selected model's parts;
+/// the gizmo's space and pivot toggles with the preferences' translation snap; the distance and area measurement tools;
+/// the preferences' field of view and the default camera location's buttons.
+/// </summary>
+public class SceneToolGapsTests : IDisposable
+{
+    const string Email = "h14aud.gaps@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    /// <summary>Opens a project in which another user's program placed the tower model; the placed object.</summary>
+    static (int tenantId, string projectGuid, IProjectObject tower) OpenWithTower(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, project);
+        IProjectObject tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        ProgramRun.WaitForMap();
+        return (tenantId, projectGuid, tower);
+    }
+
+    /// <summary>The corners of the model's broadest triangle (its meshes are built on worker threads, so which comes first
+    /// varies), or of the part's, with the main camera looking straight at its middle from twice its width.</summary>
+    static Vector3[] AimAtBroadestFace(IProjectObject model, Renderer part = null)
+    {
+        var corners = model.ColliderToRenderer.Where(p => part == null || p.Value == part).Select(p => p.Key).OfType<MeshCollider>().Where(c => c.sharedMesh != null).SelectMany(c => c.sharedMesh.triangles.Chunk(3)
+            .Select(t => t.Select(i => c.transform.TransformPoint(c.sharedMesh.vertices[i])).ToArray()))
+            .MaxBy(f => Vector3.Cross(f[1] - f[0], f[2] - f[0]).magnitude / Mathf.Max((f[1] - f[0]).magnitude, (f[2] - f[1]).magnitude, (f[0] - f[2]).magnitude));
+        var middle = (corners[0] + corners[1] + corners[2]) / 3;
+        var size = Mathf.Max((corners[1] - corners[0]).magnitude, (corners[2] - corners[0]).magnitude);
+        Camera.main.transform.position = middle + Vector3.Cross(corners[1] - corners[0], corners[2] - corners[0]).normalized * size * 2;
+        Camera.main.transform.LookAt(middle);
+        return corners;
+    }
+
+    /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver, the
+    /// pointer having rested at the press a frame.</summary>
+    static void Pointer(Vector2 down, Vector2? up = null)
+    {
+        Input.SetMousePosition(down);
+        HeadlessPlayer.Frames(2);
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = down, pressPosition = down, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        if (up is { } to)
+        {
+            pointer.dragging = true;
+            pointer.delta = to - down;
+            pointer.position = to;
+            view.OnDrag(pointer);
+        }
+        view.OnPointerUp(pointer);
+        pointer.dragging = false;
+    }
+
+    /// <summary>Space held, a marquee drag between two screen points.</summary>
+    static void Marquee(Vector2 from, Vector2 to)
+    {
+        Input.PressKey(KeyCode.Space);
+        HeadlessPlayer.Frame();
+        Pointer(from, to);
+        Input.ReleaseKey(KeyCode.Space);
+        HeadlessPlayer.Frame();
+    }
+
+    /// <summary>Issue 14 job 1: with a model selected the marquee picks its parts: a small box round a point of its wall
+    /// (its mapped part) picks the wall's instances; a box off the model picks none, which leaves nothing selected.</summary>
+    [Fact]
+    public void WithAModelSelectedTheMarqueePicksThePartsWithinItsBox()
+    {
+        var (_, _, tower) = OpenWithTower("h14aud Parts", "h14aud Quay");
+        var wall = Enumerable.Range(0, tower.Renderers.Length).Single(i => tower.Data.ModelMapping.Mapping[i].Length > 0);
+        var corners = AimAtBroadestFace(tower, tower.Renderers[wall]);
+        var screen = (Vector2)Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3);
+        Pointer(screen);
+        Assert.Equal(new ISelectable[] { tower }, Injector.Resolve<ISelection>().ToArray());
+
+        Marquee(screen - new Vector2(3, 3), screen + new Vector2(3, 3));
+        Assert.True(Injector.Resolve<ISubSelection>().TryGet(tower, out var parts));
+        Assert.Equal(tower.Data.ModelMapping.Mapping[wall].Select(m => m.instanceId).Distinct().OrderBy(i => i), parts.SelectedIds.OrderBy(i => i));
+        Marquee(Vector2.zero, new Vector2(3, 3));
+        Assert.Empty(parts.SelectedIds);
+        Assert.Empty(Injector.Resolve<ISelection>());
+    }
+
+    /// <summary>Issue 14 jobs 3 and 12: the preferences' Translation Snap typed as 2 and the gizmo toggles set to world space
+    /// and the selection's centre: a drag along the world's right handle, from the centre of the turned model's bounds, moves
+    /// it along the world's x axis in 2 m steps and sends its transform; the field of view slider sets the camera's.</summary>
+    [Fact]
+    public void ThePreferencesStepAndTheGizmoToggleForWorldSpaceAtTheCentreMoveTheTurnedModelAlongTheWorldsAxisInThoseSteps()
+    {
+        var (tenantId, projectGuid, tower) = OpenWithTower("h14aud Gizmo", "h14aud Wharf");
+        var preferences = Injector.Resolve<IPreferences>();
+        var mode = Injector.Resolve<ITransformGizmoMode>();
+        var was = (preferences.Step.Value, preferences.CameraFov.Value, mode.Space.Value, mode.Pivot.Value);
+        try
+        {
+            Injector.Resolve<IPreferencesPopup>().Show();
+            PreferencesView view = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (view = Object.FindObjectOfType<PreferencesView>()) != null, 1000, 10));
+            view.Step.InputField.text = "2";
+            view.Step.InputField.onEndEdit.Invoke("2");
+            Assert.Equal(2f, preferences.Step.Value);
+            view.CameraFov.value = 55;
+            Assert.Equal(55f, Camera.main.fieldOfView);
+
+            var toggles = Object.FindObjectOfType<TransformGizmoModeView>();
+            toggles.WorldOrLocalSpaceToggle.isOn = false;
+            toggles.PivotOrCentreToggle.isOn = false;
+            Assert.Equal((TransformSpace.World, TransformPivot.Center), (mode.Space.Value, mode.Pivot.Value));
+
+            var model = tower.transform;
+            model.rotation = Quaternion.AngleAxis(90, Vector3.up) * model.rotation;
+            Injector.Resolve<ISelection>().Add(tower);
+            Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITransformGizmo>().HasSelection, 100, 10));
+            Assert.True(((ITransformableObject)tower).Renderers.TryGetBounds(out var bounds));
+            var (centre, start) = (bounds.center, model.position);
+            var camera = Camera.main.transform;
+            camera.position = centre + new Vector3(30, 25, -50);
+            camera.LookAt(centre);
+            var onHandle = 0.2f * Vector3.Distance(camera.position, centre);
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(centre + Vector3.right * onHandle));
+            Input.PressKey(KeyCode.Mouse0);
+            HeadlessPlayer.Frame();
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(centre + Vector3.right * (onHandle + 4.6f)));
+            HeadlessPlayer.Frame();
+            Input.ReleaseKey(KeyCode.Mouse0);
+            HeadlessPlayer.Frame();
+            Assert.True((model.position - (start + new Vector3(4, 0, 0))).magnitude < 1e-3f, model.position + " from " + start);
+            Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{tower.Data.GUID}/transform"), 1000, 10));
+        }
+        finally
+        {
+            (preferences.Step.Value, preferences.CameraFov.Value, mode.Space.Value, mode.Pivot.Value) = was;
+        }
+    }
+
+    /// <summary>Issue 14 job 7: the distance tool's two clicks on the model make a distance measurement, and the area tool's
+    /// three clicks and Enter a surface area, numbered in turn, each sent and labelled with its length or area.</summary>
+    [Fact]
+    public void TheDistanceAndAreaToolsClicksOnTheModelMakeLabelledMeasurementsWhichAreSent()
+    {
+        var (tenantId, projectGuid, tower) = OpenWithTower("h14aud Measure", "h14aud Mole");
+        Injector.Resolve<IActiveTask>().Value = ProgramRun.CreateProgramme(1).IncludedTasks[0];
+        var corners = AimAtBroadestFace(tower);
+        var middle = (corners[0] + corners[1] + corners[2]) / 3;
+        var points = corners.Select(c => Vector3.Lerp(middle, c, 0.6f)).ToArray();
+        var tools = Injector.Resolve<IShapeTools>();
+        var data = (VALVIDEX.MeasurementDataController)Injector.Resolve<IMeasurementDataController>();
+        var shown = ((VALVIDEX.MeasurementController)Injector.Resolve<IMeasurementController>()).GuidToMeasurement;
+        string Label(string guid, int item) => string.Join("", ((Component)shown[guid].UIItems[item]).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text));
+        string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
+
+        tools.UsingDistanceTool.Value = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is DistanceMeasurementTool, 1000, 10));
+        Pointer(Camera.main.WorldToScreenPoint(points[0]));
+        Pointer(Camera.main.WorldToScreenPoint(points[1]));
+        Assert.True(HeadlessPlayer.RunUntil(() => data.Distances.Count == 1 && shown.ContainsKey(data.Distances.Keys.Single()), 1000, 10));
+        var (distanceGuid, distance) = data.Distances.Single();
+        Assert.Equal("Distance 1", distance.Name);
+        Assert.True(Mathf.Abs(distance.Length - Vector3.Distance(points[0], points[1])) < 1e-2f, distance.Length + " " + Vector3.Distance(points[0], points[1]));
+        Assert.Equal("~" + LocalisationUnits.Displaying.DisplayDistance(Math.Abs(distance.Length)) + "D", Label(distanceGuid, 0));
+        Assert.False(tools.UsingDistanceTool.Value);
+
+        tools.UsingAreaTool.Value = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is AreaMeasurementTool, 1000, 10));
+        foreach (var point in points) Pointer(Camera.main.WorldToScreenPoint(point));
+        Input.TapKey(KeyCode.Return);
+        Assert.True(HeadlessPlayer.RunUntil(() => data.SurfaceAreas.Count == 1 && shown.ContainsKey(data.SurfaceAreas.Keys.Single()), 1000, 10));
+        var (areaGuid, area) = data.SurfaceAreas.Single();
+        Assert.Equal("Surface Area 2", area.Name);
+        var expected = Vector3.Cross(points[1] - points[0], points[2] - points[0]).magnitude / 2;
+        Assert.True(Mathf.Abs(area.SurfaceArea - expected) < expected * 0.05f, area.SurfaceArea + " " + expected);
+        Assert.Equal("~" + LocalisationUnits.Displaying.DisplayArea(area.SurfaceArea) + "S", Label(areaGuid, 0));
+        Assert.True(HeadlessPlayer.RunUntil(() => Sent().Any(k => k.Contains(distanceGuid)) && Sent().Any(k => k.Contains(areaGuid)), 1000, 10));
+    }
+
+    /// <summary>Issue 14 job 12: the default camera location's Set button asks, then sends the camera's place as the
+    /// project's; its Go To button moves the camera away from elsewhere, and, pressed again there, back to that place.</summary>
+    [Fact]
+    public void TheDefaultLocationsSetButtonSendsTheCamerasPlaceAndGoToPressedTwiceReturnsThere()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h14aud Home");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14aud Slip");
+        ProgramRun.OpenProject(Email, tenantId, "h14aud Slip");
+        ProgramRun.WaitForMap();
+        var buttons = Object.FindObjectsOfType<DefaultCameraLocationButton>();
+        var camera = Camera.main.transform;
+        var home = camera.position += new Vector3(40, 25, -30);
+        camera.rotation = Quaternion.Euler(35, 60, 0);
+
+        buttons.Single(b => b.Function == DefaultCameraLocationButton.DefaultCameraLocationFunction.Set).Button.onClick.Invoke();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Set Default Camera Location")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Set Default");
+        var project = Injector.Resolve<IProjectControllerPC>();
+        var sentAt = home.ToVbPosition();
+        Assert.True(HeadlessPlayer.RunUntil(() => project.ProjectData.hasCameraTransform, 1000, 10));
+        Assert.True(Vector3.Distance(project.ProjectData.transform.Position.ToWorldPosition(), home) < 1e-2f, project.ProjectData.transform.Position.ToWorldPosition() + " " + home);
+        var sent = JObject.Parse((string)ProgramRun.Events(Email, tenantId).Last(e => ((string)e["Key"]).StartsWith(projectGuid) && ((string)e["Key"]).EndsWith("/transform"))["DataJson"]);
+        Assert.Equal(sentAt.Longitude, (double)sent["Transform"]["Position"]["Longitude"], 1e-9);
+
+        // Go To: to the camera's place kept for the project (none saved: the project's location), and, pressed there, to
+        // the project's location.
+        camera.position = home + new Vector3(500, 100, 200);
+        var goTo = buttons.Single(b => b.Function == DefaultCameraLocationButton.DefaultCameraLocationFunction.GoTo).Button;
+        var kept = Injector.Resolve<IViewStateSettings>().LocalViewState.Value.CameraTransform.Position.ToWorldPosition();
+        goTo.onClick.Invoke();
+        Assert.True(Vector3.Distance(camera.position, kept) < 1e-2f, camera.position + " " + kept);
+        camera.position += new Vector3(0.05f, 0, 0);
+        goTo.onClick.Invoke();
+        var data = project.ProjectData;
+        var located = new VbPosition(data.longitude, data.latitude, data.altitude).ToWorldPosition();
+        Assert.True(Vector3.Distance(camera.position, located) < 1e-2f, camera.position + " " + located);
+    }
+}
