@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Issue 14 jobs 1, 3, 7 and 12 in the project scene as the start builds it: the marquee within a selected model's parts;
 /// the gizmo's space and pivot toggles with the preferences' translation snap; the distance and area measurement tools;
-/// the preferences' field of view and the default camera location's buttons.
+/// the preferences' field of view and zoom sensitivity, the orbit camera and the default camera location's buttons.
 /// </summary>
 public class SceneToolGapsTests : IDisposable
 {
@@ -225,5 +225,81 @@ public class SceneToolGapsTests : IDisposable
         var data = project.ProjectData;
         var located = new VbPosition(data.longitude, data.latitude, data.altitude).ToWorldPosition();
         Assert.True(Vector3.Distance(camera.position, located) < 1e-2f, camera.position + " " + located);
+    }
+
+    /// <summary>Issue 14 job 12: in orbit mode a scroll over the model zooms toward the point under the pointer by the zoom
+    /// sensitivity set in the preferences; an Alt+middle drag then orbits the camera round that point at the same distance.</summary>
+    [Fact]
+    public void InOrbitModeAScrollZoomsTowardThePointerByThePreferencesSensitivityAndAnAltDragOrbitsRoundIt()
+    {
+        var (_, _, tower) = OpenWithTower("h14aud Orbit", "h14aud Jetty");
+        var preferences = Injector.Resolve<IPreferences>();
+        var mode = Injector.Resolve<ICameraMode>();
+        var was = (preferences.Zoom.Value, mode.ControlMode.Value);
+        try
+        {
+            Injector.Resolve<IPreferencesPopup>().Show();
+            PreferencesView settings = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (settings = Object.FindObjectOfType<PreferencesView>()) != null, 1000, 10));
+            settings.ZoomSensitivity.value = 0.05f;
+            Assert.Equal(0.05f, preferences.Zoom.Value);
+            mode.ControlMode.Value = CameraControlMode.Orbit;
+            var orbit = Camera.main.GetComponent<OrbitCamera>();
+            var corners = AimAtBroadestFace(tower);
+            var point = (corners[0] + corners[1] + corners[2]) / 3;
+            HeadlessPlayer.Frames(2);
+            var camera = Camera.main.transform;
+            var from = camera.position;
+            var screen = (Vector2)Camera.main.WorldToScreenPoint(point);
+            var view = Object.FindObjectOfType<PointerManagerView>();
+            view.OnPointerEnter(new PointerEventData(EventSystem.current) { position = screen, pointerId = -1 });
+
+            Input.SetMousePosition(screen);
+            Input.SetScroll(new Vector2(0, 1));
+            HeadlessPlayer.Frame();
+            Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
+            var zoomed = point + (from - point) * (1 + orbit.zoomScrollRate * 0.05f * 10);
+            Assert.True(HeadlessPlayer.RunUntil(() => (camera.position - zoomed).magnitude < 1e-2f, 1000, 10), camera.position + " " + zoomed);
+
+            Input.PressKey(KeyCode.LeftAlt);
+            HeadlessPlayer.Frame();
+            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Middle, position = screen, pressPosition = screen, pointerId = -3 };
+            view.OnPointerDown(drag);
+            HeadlessPlayer.Frame();
+            (drag.dragging, drag.position) = (true, screen + new Vector2(0, 12));
+            Input.SetMousePosition(drag.position);
+            view.OnDrag(drag);
+            HeadlessPlayer.Frame();
+            view.OnPointerUp(drag);
+            Input.ReleaseKey(KeyCode.LeftAlt);
+            HeadlessPlayer.Frame();
+            Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
+            Assert.True(Mathf.Abs((camera.position - point).magnitude - (zoomed - point).magnitude) < 1e-2f, (camera.position - point).magnitude + " " + (zoomed - point).magnitude);
+            Assert.True(Vector3.Angle(camera.position - point, zoomed - point) > 1, camera.position + " " + zoomed);
+        }
+        finally
+        {
+            (preferences.Zoom.Value, mode.ControlMode.Value) = was;
+        }
+    }
+
+    /// <summary>Issue 14 job 1: a clicked model's selection context menu (the selection inspector's Actions panel) offers
+    /// Remove Selection; its button asks, and the model is removed and its removal sent.</summary>
+    [Fact]
+    public void AClickedModelsContextMenuRemovesItThroughItsDialog()
+    {
+        var (tenantId, projectGuid, tower) = OpenWithTower("h14aud Actions", "h14aud Pier");
+        var corners = AimAtBroadestFace(tower);
+        Pointer(Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3));
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        Deets.LabelledButton remove = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (remove = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Remove Selection")) != null, 1000, 10));
+        remove.Click();
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Remove Tower.trb?")) != null, 1000, 10));
+        dialog.AcceptButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => !Injector.Resolve<IProjectObjectManager>().ProjectObjects.Contains(tower), 1000, 10));
+        Assert.Empty(Injector.Resolve<ISelection>());
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{tower.Data.GUID}/remove"), 1000, 10));
     }
 }
