@@ -266,7 +266,8 @@ public class SceneToolGapsTests : IDisposable
             var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Middle, position = screen, pressPosition = screen, pointerId = -3 };
             view.OnPointerDown(drag);
             HeadlessPlayer.Frame();
-            (drag.dragging, drag.position) = (true, screen + new Vector2(0, 12));
+            // Up the screen when looking down at the face, down it when looking up (tilting away from straight up or down).
+            (drag.dragging, drag.position) = (true, screen + new Vector2(0, camera.forward.y < 0 ? 12 : -12));
             Input.SetMousePosition(drag.position);
             view.OnDrag(drag);
             HeadlessPlayer.Frame();
