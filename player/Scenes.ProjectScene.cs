@@ -262,6 +262,19 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
             // The inspector's shape fields (an automation's outline), whose button starts the shape tool.
             inspectorFields.FieldViews.Add(Prefab<ShapeFieldView>("Shape"));
+            // The inspector's collapsible headers (a BIM property category): the chevron shows the child container, whose rows are
+            // copies of the same field templates.
+            var header = Prefab<Deets.HeaderFieldView>("Header");
+            var headerRows = new GameObject("Rows", typeof(RectTransform));
+            headerRows.transform.SetParent(header.transform, false);
+            var headerItem = headerRows.AddComponent<Deets.ItemView>();
+            SetProperty(headerItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
+            SetProperty(headerItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)headerRows.transform });
+            var chevron = new GameObject("Chevron", typeof(RectTransform));
+            chevron.transform.SetParent(header.transform, false);
+            foreach (var (property, value) in new (string, object)[] { ("ChildContainer", headerRows.transform), ("ItemView", headerItem), ("FieldViewList", inspectorFields),
+                ("CollapsableToggle", chevron.AddComponent<UnityEngine.UI.Toggle>()), ("HorizontalLayout", header.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>()) }) SetProperty(header, property, value);
+            inspectorFields.FieldViews.Add(header);
             // The binary toggle, which shows only its own data, comes last: plain bool fields (a material's double-sided flag)
             // take the toggle, which converts them.
             inspectorFields.FieldViews.Add(Prefab<Deets.BinaryToggleField>("BinaryToggle"));

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using WinDocky;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 13 items no other test drives, in the project scene as the start builds it: a local project file placed in the
+/// scene, converted and loaded; a TrimBim model's properties in the inspector.
+/// </summary>
+public class ModelGapsTests : IDisposable
+{
+    const string Email = "h13aud.gaps@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+
+    static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
+    {
+        SelectableMenuItemData item = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (item = menu.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10), string.Join(",", menu.Model.Items.Select(i => i.Name)));
+        return item;
+    }
+
+    /// <summary>Drags the item onto the ground in front of the camera.</summary>
+    static DragDropState Drop(object item)
+    {
+        Camera.main.transform.position = Vector3.zero;
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1000, 1);
+        ground.transform.position = Camera.main.transform.forward * 50;
+        ground.transform.rotation = Camera.main.transform.rotation;
+        var state = DragDropState.Drop;
+        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { item }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        return state;
+    }
+
+    [Fact]
+    public void AnUploadedProjectFileDroppedIntoTheSceneIsTranslatedByItsBucketAndObjectConvertedAndLoaded()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h13aud Local");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13aud Culvert");
+        // Another user's program uploaded the file; Forge translates it (the urn names its bucket and object) and the conversion
+        // service turns the translation into a glb in the project's files.
+        var name = $"Culvert {Guid.NewGuid():N}";
+        var upload = new ProjectFileUploadData(name + ".ifc", ProjectFileUploader.BucketKey, name + ".ifc", "h13aud.other@example.com", DateTime.UtcNow, 3, Guid.NewGuid());
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)upload).BuildEvent(projectGuid, upload.Guid) });
+        var urn = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"urn:adsk.objects:os.object:{ProjectFileUploader.BucketKey}/{upload.ObjectKey}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        ModelJobsTests.Put($"/forge/modelderivative/v2/designdata/{urn}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
+        ModelJobsTests.Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb" }.ToString());
+        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new StringContent(Triangle));
+        ProgramRun.OpenProject(Email, tenantId, "h13aud Culvert");
+        ProgramRun.WaitForMap();
+
+        // The file chosen in the local import menu is dragged onto the ground.
+        var row = Row(Menu("LocalImportMenu"), name + ".ifc");
+        row.Click();
+        Assert.Equal(DragDropState.Dropped, Drop(row.Selectable));
+        JObject sent = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (sent = ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/project-file-object/"))
+            .Select(e => JObject.Parse((string)e["DataJson"])).FirstOrDefault()) != null, 1000, 10));
+        Assert.Equal((name + ".ifc", upload.Guid), ((string)sent["ModelFileName"], (string)sent["ProjectFileUploadDataGuid"]));
+        ProjectObjectPC culvert = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (culvert = Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == (string)sent["GUID"] && o.GetComponentInChildren<MeshFilter>() != null)) != null, 2000, 10),
+            string.Join(",", Notifications.All.SelectMany(n => n.SubNotifications).Select(s => s.Text)));
+        Assert.Equal(3, culvert.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+    }
+
+    static InspectorView Inspector() => Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+
+    static string Shown(InspectorView inspector) => string.Join(",", inspector.GetComponentsInChildren<Deets.FieldView>()
+        .Where(f => f.gameObject.activeInHierarchy && f.Label != null).Select(f => $"{f.Label.Text}={(f as Deets.TextFieldView)?.Value}"));
+
+    [Fact]
+    public void AWallSubSelectedInATrimBimModelShowsItsIdentityAndPropertySetInTheInspectorsBimPropertiesPanel()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h13aud Properties");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13aud Tower");
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h13aud Tower");
+        ProjectObjectPC tower = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (tower = Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == guid && o.BimPropertiesHandler != null && o.ColliderToRenderer.Count > 0)) != null, 2000, 10));
+        var inspector = Inspector();
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("BIM Properties") && Shown(inspector).Contains("Sub-select elements to view properties="), 1000, 10), Shown(inspector));
+
+        // The wall (the model's face with a hole) picked in the model: the panel lists its entity and its categories, collapsed.
+        var wall = tower.GetComponentsInChildren<MeshCollider>().First(c => c.sharedMesh.vertexCount == 8);
+        var (v, t) = (wall.sharedMesh.vertices, wall.sharedMesh.triangles);
+        var onWall = wall.transform.TransformPoint((v[t[0]] + v[t[1]] + v[t[2]]) / 3);
+        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(onWall + Vector3.up * 50, Vector3.down));
+        Injector.Resolve<ISubSelection>().SetSelection(tower, new() { hit.InstanceId });
+        Assert.True(HeadlessPlayer.RunUntil(() => Shown(inspector).Contains("Selected Entities [1]=,Identity=,Pset_Common="), 1000, 10), Shown(inspector));
+        Assert.DoesNotContain("Material=", Shown(inspector));
+
+        // Its property set opened by its chevron shows the wall's values (the category is kept open for later: closed again here).
+        var pset = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().Single(h => h.Label.Text == "Pset_Common").CollapsableToggle;
+        pset.isOn = true;
+        try
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => Shown(inspector).Contains("Material=Concrete"), 1000, 10), Shown(inspector));
+        }
+        finally { pset.isOn = false; }
+    }
+
+    /// <summary>A glTF model of one triangle.</summary>
+    const string Triangle = @"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
+""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
+""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}";
+}
