@@ -108,6 +108,71 @@ public class ModelGapsTests : IDisposable
         finally { pset.isOn = false; }
     }
 
+    /// <summary>The resource library's crane, as the library's maintainers publish it.</summary>
+    static void PublishCrane()
+    {
+        using var client = new HttpClient();
+        void Put(string path, HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
+        Put("plant/h13aud-crane/crane.gltf", new StringContent(Triangle));
+        Put("plant/h13aud-crane/crane.png", new ByteArrayContent(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")));
+        Put("manifest.json", new StringContent(@"{""files"":[{""path"":""plant/h13aud-crane"",""Name"":""h13aud Crane"",""Guid"":""h13aud-crane"",""ModelFileName"":""crane.gltf"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
+    }
+
+    /// <summary>The user's left-button drag from one world point to another as the main camera shows them.</summary>
+    static void Drag(Vector3 from, Vector3 to)
+    {
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(from));
+        Input.PressKey(KeyCode.Mouse0);
+        HeadlessPlayer.Frame();
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(to));
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Mouse0);
+        HeadlessPlayer.Frame();
+    }
+
+    [Fact]
+    public void AResourceInstanceMovedWithTheGizmoIsKeptAsAKeyframeThroughTheApplyButton()
+    {
+        PublishCrane();
+        var tenantId = ProgramRun.CreateTenant(Email, "h13aud Movement");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13aud Yard");
+        ProgramRun.OpenProject(Email, tenantId, "h13aud Yard");
+        ProgramRun.WaitForMap();
+        var task = ProgramRun.CreateProgramme(1).IncludedTasks[0];
+        Injector.Resolve<IActiveTask>().Value = task;
+        Assert.Equal(DragDropState.Dropped, Drop(Row(Menu("LibraryResourcesMenu"), "h13aud Crane").Selectable));
+        var scattered = Injector.Resolve<IDistributableObjects>();
+        Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1 && ((Component)scattered.AllObjects.Single()).GetComponentInChildren<MeshFilter>() != null, 1000, 10));
+        var crane = ((Component)scattered.AllObjects.Single()).transform;
+
+        // Selected, the crane's place is kept as a keyframe; dragged 3.4 m along the gizmo's right handle it moves 3 m (1 m steps),
+        // which the apply button updates the keyframe with.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, scattered.AllObjects.Single().Resource);
+        var apply = Object.FindObjectOfType<ResourceKeyframeApplyButtonView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<RuntimeGizmos.ITransformGizmo>().HasSelection && apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Create Keyframe", 1000, 10));
+        apply.ApplyButton.Click();
+        int Batches() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).Contains("/instance/0/batch/"));
+        var kept = 0;
+        Assert.True(HeadlessPlayer.RunUntil(() => (kept = Batches()) > 0 && !apply.ApplyButton.IsInteractable, 1000, 10));
+        var pivot = crane.position;
+        Camera.main.transform.position = pivot + new Vector3(30, 25, -50);
+        Camera.main.transform.LookAt(pivot);
+        var onHandle = 0.2f * Vector3.Distance(Camera.main.transform.position, pivot);
+        var mode = Injector.Resolve<ITransformGizmoMode>();
+        var was = mode.Type.Value;
+        try
+        {
+            mode.Type.Value = RuntimeGizmos.TransformType.Move;
+            var right = crane.right;
+            Drag(pivot + right * onHandle, pivot + right * (onHandle + 3.4f));
+            Assert.True((crane.position - (pivot + right * 3)).magnitude < 1e-3f, crane.position.ToString());
+        }
+        finally { mode.Type.Value = was; }
+        Assert.True(HeadlessPlayer.RunUntil(() => apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Update Keyframe", 1000, 10), apply.ApplyButtonLabel.text);
+        apply.ApplyButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Batches() > kept, 1000, 10));
+    }
+
     /// <summary>A glTF model of one triangle.</summary>
     const string Triangle = @"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
 ""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
