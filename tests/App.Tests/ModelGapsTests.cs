@@ -10,7 +10,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 13 items no other test drives, in the project scene as the start builds it: a local project file placed in the
-/// scene, converted and loaded; a TrimBim model's properties in the inspector.
+/// scene, converted and loaded; a TrimBim model's properties in the inspector; a resource instance moved with the gizmo;
+/// a failed translation reported.
 /// </summary>
 public class ModelGapsTests : IDisposable
 {
@@ -171,6 +172,23 @@ public class ModelGapsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Update Keyframe", 1000, 10), apply.ApplyButtonLabel.text);
         apply.ApplyButton.Click();
         Assert.True(HeadlessPlayer.RunUntil(() => Batches() > kept, 1000, 10));
+    }
+
+    [Fact]
+    public void AModelThatForgeFailedToTranslateIsReportedFailedInItsNotification()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h13aud Failed");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13aud Weir");
+        // Another user's program placed a BIM 360 model that Forge did not translate (no manifest is stored for its urn).
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProjectObjectCreateData
+            { GUID = guid, ModelFileName = "h13aud Weir.rvt", ModelUrn = $"urn-acc-h13aud-{guid}", Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "h13aud Weir");
+
+        IRootNotification job = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (job = Notifications.All.LastOrDefault(n => n.SubNotifications.Any(s => s.Text == "ACC Conversion Failed"))) != null, 1000, 10),
+            string.Join(",", Notifications.All.SelectMany(n => n.SubNotifications).Select(s => s.Text)));
+        Assert.Equal(NotificationStatus.Error, job.SubNotifications.Single(s => s.Text == "ACC Conversion Failed").Status);
     }
 
     /// <summary>A glTF model of one triangle.</summary>
