@@ -74,7 +74,14 @@ public class ResourceJobsTests : IDisposable
         // The user makes the task active and drags the project resource onto the ground in front of the camera (a project
         // with no location leaves the map's camera at no position: it is put at the map's origin).
         Injector.Resolve<IActiveTask>().Value = task;
-        Assert.Equal(DragDropState.Dropped, PrefabMaterialJobsTests.Drop(row.Selectable));
+        Camera.main.transform.position = Vector3.zero;
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1000, 1);
+        ground.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 50;
+        ground.transform.rotation = Camera.main.transform.rotation;
+        var state = DragDropState.Drop;
+        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        Assert.Equal(DragDropState.Dropped, state);
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
         Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
         Assert.Contains("task/assign", Sent(tenantId, projectGuid));
