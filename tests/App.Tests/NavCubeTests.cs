@@ -18,7 +18,10 @@ public class NavCubeTests : IDisposable
     {
         Input.SetMousePosition(at);
         HeadlessPlayer.Frame();
-        SceneToolsTests.Pointer(at);
+        var view = Object.FindObjectOfType<PointerManagerView>();
+        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
+        view.OnPointerDown(pointer);
+        view.OnPointerUp(pointer);
     }
 
     /// <summary>The camera turned this way (again, until no pending placement of the camera undoes it).</summary>
