@@ -124,11 +124,17 @@ static class ProgramRun
     {
         OpenProjectMenu(email, tenantId);
         var projects = Injector.Resolve<ProjectControllerPC>();
+        // What went wrong in a load that returns to the menu is only logged: it is kept for the failure's message.
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type is LogType.Error or LogType.Exception) errors.Add(message + " " + stack); };
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectDataController.ProjectDatas.Any(p => p.name == projectName), 1000, 10));
+        Application.logMessageReceived += log;
         projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single(p => p.name == projectName));
         Zenject.SceneContext context = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 3000, 10),
-            $"loading: {projects.IsLoadingScene}; scenes: {string.Join(", ", Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount).Select(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).name))}");
+        var loaded = HeadlessPlayer.RunUntil(() => (context = Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == IScenes.ProjectScene)) != null && !projects.IsLoadingScene, 3000, 10);
+        Application.logMessageReceived -= log;
+        Assert.True(loaded,
+            $"loading: {projects.IsLoadingScene}; scenes: {string.Join(", ", Enumerable.Range(0, UnityEngine.SceneManagement.SceneManager.sceneCount).Select(i => UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).name))}; logged: {string.Join(" | ", errors)}");
         HeadlessPlayer.Frames(5);
         return context;
     }
