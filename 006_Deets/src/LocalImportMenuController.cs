@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 
@@ -6,17 +7,27 @@ using UnityEngine.Events;
 /// Lists the models in the project, lets the user filter them as current or archived, and uploads
 /// local files. Its actions, toggles and sorters are built only once.
 /// </summary>
-public class LocalImportMenuController : SelectableMenuController
+public class LocalImportMenuController : SelectableMenuController, IFileDragAndDropHandler
 {
     public readonly IProjectModels LocalModelController;
+    private readonly IFileDragAndDrop FileDragAndDrop;
+
+    public string DisplayName => "Import BIM";
+    public string Question => "Upload these files to the project?";
+    public string Action => "Import";
 
     public LocalImportMenuController(ISelectableMenuData model,
                                      ISelection selection,
                                      ISelectionTypeController selectionTypeController,
-                                     IProjectModels localModelController)
+                                     IProjectModels localModelController,
+                                     IFileDragAndDrop fileDragAndDrop)
                                      : base(model, selection, selectionTypeController)
     {
         LocalModelController = localModelController;
+        FileDragAndDrop = fileDragAndDrop;
+        // Model files dropped on the window are uploaded as Import BIM's chosen files are, where Import BIM acts.
+        if (Features.ProjectFile.CanWrite)
+            FileDragAndDrop.RegisterHandler(this, LocalImportFileTypes.SvfFileExtensions);
         // Any change to the project models rebuilds the whole list right away, without a delay.
         LocalModelController.OnCollectionModified += RefreshItems;
         
@@ -30,6 +41,7 @@ public class LocalImportMenuController : SelectableMenuController
     {
         base.Dispose();
         LocalModelController.OnCollectionModified -= RefreshItems;
+        FileDragAndDrop.RemoveHandler(this);
     }
     
     private void InitializeActions()
@@ -115,4 +127,6 @@ public class LocalImportMenuController : SelectableMenuController
             Injector.Resolve<IProjectFileUploader>().UploadFiles(paths);
         }
     }
+
+    public void HandleDroppedFiles(List<string> filePaths) => Injector.Resolve<IProjectFileUploader>().UploadFiles(filePaths.ToArray());
 }
