@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 
@@ -25,9 +26,10 @@ public class LocalImportMenuController : SelectableMenuController, IFileDragAndD
     {
         LocalModelController = localModelController;
         FileDragAndDrop = fileDragAndDrop;
-        // Model files dropped on the window are uploaded as Import BIM's chosen files are, where Import BIM acts.
+        // Model files dropped on the window are uploaded as Import BIM's chosen files are, where Import BIM acts. The list is
+        // handed as a copy without its repeated entry, which the registration would log as a clash and null out.
         if (Features.ProjectFile.CanWrite)
-            FileDragAndDrop.RegisterHandler(this, LocalImportFileTypes.SvfFileExtensions);
+            FileDragAndDrop.RegisterHandler(this, LocalImportFileTypes.SvfFileExtensions.Distinct().ToArray());
         // Any change to the project models rebuilds the whole list right away, without a delay.
         LocalModelController.OnCollectionModified += RefreshItems;
         
