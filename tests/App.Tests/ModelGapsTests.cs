@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Issue 13 items no other test drives, in the project scene as the start builds it: a local project file placed in the
 /// scene, converted and loaded; a TrimBim model's properties in the inspector; a resource instance moved with the gizmo;
-/// a failed translation reported.
+/// a failed translation reported; a model with its download info (as an AR view publishes it) downloaded without conversion.
 /// </summary>
 public class ModelGapsTests : IDisposable
 {
@@ -151,6 +151,8 @@ public class ModelGapsTests : IDisposable
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, scattered.AllObjects.Single().Resource);
         var apply = Object.FindObjectOfType<ResourceKeyframeApplyButtonView>();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<RuntimeGizmos.ITransformGizmo>().HasSelection && apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Create Keyframe", 1000, 10));
+        var inspector = Inspector();
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Animation") && Shown(inspector).Contains($"Task={task.Name},Resource=h13aud Crane"), 1000, 10), Shown(inspector));
         apply.ApplyButton.Click();
         int Batches() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).Contains("/instance/0/batch/"));
         var kept = 0;
@@ -189,6 +191,28 @@ public class ModelGapsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => (job = Notifications.All.LastOrDefault(n => n.SubNotifications.Any(s => s.Text == "ACC Conversion Failed"))) != null, 1000, 10),
             string.Join(",", Notifications.All.SelectMany(n => n.SubNotifications).Select(s => s.Text)));
         Assert.Equal(NotificationStatus.Error, job.SubNotifications.Single(s => s.Text == "ACC Conversion Failed").Status);
+    }
+
+    [Fact]
+    public void AModelWithItsDownloadInfoAsAnArViewPublishesItIsDownloadedFromItsBucketAndLoadedWithoutConversion()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h13direct Published");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13direct Jetty");
+        // The AR publish service stored the model's glb in the project's files and lists it on an AR view by bucket and object.
+        var name = $"Jetty {Guid.NewGuid():N}";
+        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new StringContent(Triangle));
+        ProgramRun.OpenProject(Email, tenantId, "h13direct Jetty");
+        var guid = Guid.NewGuid().ToString();
+        var published = new ArModel(ModelType.BIM, guid, name + ".ifc", PivotMode.Default, VbVector3.Zero, VbVector3.Zero,
+            new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), "vb_glb", name + ".glb", null, null, null, 0, 0, 0);
+        Injector.Resolve<IProjectObjectDataController>().AddProjectObject(published.CreateProjectObjectData());
+        var job = Notifications.All.Last(n => n.Text == name + ".ifc");
+        ProjectObjectPC jetty = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (jetty = Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == guid && o.ColliderToRenderer.Count > 0)) != null, 2000, 10),
+            string.Join(",", job.SubNotifications.Select(s => s.Text)));
+        Assert.Equal(3, jetty.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Contains("Downloaded Model File", job.SubNotifications.Select(s => s.Text));
+        Assert.DoesNotContain(job.SubNotifications, s => s.Text.Contains("Conversion"));
     }
 
     /// <summary>A glTF model of one triangle.</summary>
