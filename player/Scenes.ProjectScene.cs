@@ -125,6 +125,10 @@ namespace Player
                 ("AutomationsMenu", typeof(AutomationsMenuInstaller)), ("MaterialsMenu", typeof(MaterialsMenuInstaller)), ("LocalImportMenu", typeof(LocalImportMenuInstaller)),
                 ("ViewStatesMenu", typeof(ViewStatesMenuInstaller)), ("SequencesMenu", typeof(SequencesMenuInstaller)), ("XRViewsMenu", typeof(ARMenuInstaller)) })
                 MenuWindow(canvas, name, installer);
+            // The XR editor's image targets window (its Add Image Target action puts a new marker in the selection) and the scene's
+            // click-drop, which hands the selection to the scene's drop zone on a left click (a new marker is placed where it lands).
+            MenuWindow(canvas, "LocationMarkersMenu", typeof(LocationMarkerMenuInstaller));
+            canvas.GetComponentInChildren<SceneDropZone>(true).gameObject.AddComponent<VALVIDEX.ClickDropHandler>();
             foreach (var (name, installer) in new[] { ("BimImportMenu", typeof(BimImportMenuInstaller)), ("BrimetoImportMenu", typeof(BrimetoImportMenuInstaller)) })
                 MenuWindow(canvas, name, installer, window =>
                 {

@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 14 job 9 (location markers: place) in the project scene as the start builds it: the XR editor's image targets
+/// window adds a marker to the selection, a click on the scene drops it where it lands.
+/// </summary>
+public class LocationMarkerDropTests : IDisposable
+{
+    const string Email = "h14marker.place@example.com";
+
+    public void Dispose() => ProgramRun.Close();
+
+    [Fact]
+    public void AnAddedImageTargetIsPlacedWhereTheClickOnTheSceneLandsSavedWithItsViewAndUndone()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h14marker Targets");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14marker Wharf");
+        ProgramRun.OpenProject(Email, tenantId, "h14marker Wharf");
+        ProgramRun.WaitForMap();
+        var editor = SequenceJobsTests.OpenArEditor();
+        var active = Injector.Resolve<IActiveArView>();
+        active.CreateNewView();
+        editor.EditName.text = "h14marker Wharf View";
+
+        // Add Image Target: a new, unplaced marker becomes the selection.
+        ViewStateTests.Window<LocationMarkerMenuInstaller>().Actions.NamedActions.Single(a => a.Name == "Add Image Target").Action.Invoke();
+        var marker = Injector.Resolve<ILocationMarkerSelection>().Single();
+        Assert.True(marker.Transform.IsNaN);
+
+        // A click on the scene, whose ray meets the ground in front of the camera, drops it where the ray lands.
+        Camera.main.transform.position = Vector3.zero;
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1000, 1);
+        ground.transform.position = Camera.main.transform.forward * 50;
+        ground.transform.rotation = Camera.main.transform.rotation;
+        var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
+        Assert.True(ground.Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, 1000));
+        var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
+        Assert.Same(marker, markers.Single());
+        Assert.Equal("Image Target 1", marker.Name);
+        Assert.True(Vector3.Distance(hit.point, marker.Transform.Position.ToWorldPosition()) < 0.01f, $"{hit.point} {marker.Transform}");
+
+        // Saved with its XR view (which takes the editor's marker list a frame later), the marker reaches the backend; undo
+        // takes the placing back.
+        Assert.True(HeadlessPlayer.RunUntil(() => active.Value.locationMarkers?.Count == 1, 1000, 10));
+        editor.SaveButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid)
+            .Any(e => ((string)e["Key"]).EndsWith("/update") && ((string)e["DataJson"]).Contains("Image Target 1")), 1000, 10));
+        Injector.Resolve<IUndoRedo>().Undo();
+        Assert.Empty(markers);
+    }
+}
