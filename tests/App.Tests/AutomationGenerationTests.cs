@@ -94,4 +94,33 @@ public class AutomationGenerationTests : IDisposable
         Assert.Matches(@"IFCPROJECT\('.{22}',\$,'h13gen_Kerb'", ifc);
         Assert.Contains("IFCPOLYLINE((#12,#13))", ifc);
     }
+    [Fact]
+    public void AnAutomationObjectJoinsTheInstancesWhenItsModelLoadsAndLeavesWhenTheUserRemovesIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h13auto Instances");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13auto Wall");
+        // Another user's program placed an automation object whose model is a TrimBim file in the project's models.
+        ProgramRun.PutFile(tenantId, projectGuid, "models/Wall.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        var guid = Guid.NewGuid().ToString();
+        var create = new Automation.AutomationObjectCreateData(new ProjectObjectCreateData { GUID = guid, ModelFileName = "Wall.trb", BucketKey = "models", ObjectName = "Wall.trb",
+            Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }, new() { new VbVector3(0, 0, 0), new VbVector3(5, 0, 0) }, "h13auto_Wall", "Line", new(), true, "h13auto_Wall_1");
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)create).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "h13auto Wall");
+
+        var instances = Injector.Resolve<Automation.IAutomationInstances>().Instances;
+        var objects = Injector.Resolve<IProjectObjectManager>();
+        IProjectObject wall = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out wall) && wall.ColliderToRenderer.Count > 0, 1000, 10));
+        Assert.Equal(new[] { wall.Data }, instances.Cast<ProjectObjectData>());
+
+        // The user removes the selected object with the Delete key and the dialog's Remove button.
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, wall.Data);
+        Input.PressKey(KeyCode.Delete);
+        HeadlessPlayer.Frame();
+        Input.ReleaseKey(KeyCode.Delete);
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Remove h13auto_Wall_1?")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => instances.Count == 0, 1000, 10));
+    }
 }
