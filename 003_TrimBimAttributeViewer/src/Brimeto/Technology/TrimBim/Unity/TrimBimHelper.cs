@@ -436,13 +436,15 @@ namespace Brimeto.Technology.TrimBim.Unity
         /// </summary>
         private async void MapIfcGuids()
         {
+            // The model is read on the worker through a local: Destroy clears the field while a closed viewer's mapping may run.
+            var model = Model;
             _instanceIfcGuids = await Task.Run(() =>
             {
-                var ifcGuids = new List<string>(Model.Geometry.Instances.Count);
-                for (int instanceIdx = 0; instanceIdx < Model.Geometry.Instances.Count; instanceIdx++)
+                var ifcGuids = new List<string>(model.Geometry.Instances.Count);
+                for (int instanceIdx = 0; instanceIdx < model.Geometry.Instances.Count; instanceIdx++)
                 {
-                    var instance = Model.Geometry.Instances[instanceIdx];
-                    var entityInfo = Model.Entities.EntityInformations[(int)instance.EntityId];
+                    var instance = model.Geometry.Instances[instanceIdx];
+                    var entityInfo = model.Entities.EntityInformations[(int)instance.EntityId];
                     // Instances without a GUID identifier get null, which keeps list position
                     // equal to instance index.
                     if (entityInfo.Identifier is GuidIdentifier guidIdentifier)
