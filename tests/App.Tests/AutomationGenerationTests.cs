@@ -16,15 +16,7 @@ public class AutomationGenerationTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
-    static void Click(Vector2 at)
-    {
-        Input.SetMousePosition(at);
-        HeadlessPlayer.Frames(2);
-        var view = Object.FindObjectOfType<PointerManagerView>();
-        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
-        view.OnPointerDown(pointer);
-        view.OnPointerUp(pointer);
-    }
+    static void Click(Vector2 at) => SceneToolGapsTests.Pointer(at);
 
     [Fact]
     public void AnAutomationDrawnOnTheModelIsGeneratedFromItsDefinitionsPanelAndItsIfcIsPlacedInTheProject()

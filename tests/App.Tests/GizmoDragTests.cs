@@ -13,7 +13,7 @@ public class GizmoDragTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>The user's left-button drag from one world point to another as the main camera shows them.</summary>
-    static void Drag(Vector3 from, Vector3 to)
+    internal static void Drag(Vector3 from, Vector3 to)
     {
         Input.SetMousePosition(Camera.main.WorldToScreenPoint(from));
         Input.PressKey(KeyCode.Mouse0);

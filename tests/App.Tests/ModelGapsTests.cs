@@ -28,19 +28,6 @@ public class ModelGapsTests : IDisposable
         return item;
     }
 
-    /// <summary>Drags the item onto the ground in front of the camera.</summary>
-    static DragDropState Drop(object item)
-    {
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
-        var state = DragDropState.Drop;
-        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { item }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
-        return state;
-    }
-
     [Fact]
     public void AnUploadedProjectFileDroppedIntoTheSceneIsTranslatedByItsBucketAndObjectConvertedAndLoaded()
     {
@@ -61,7 +48,7 @@ public class ModelGapsTests : IDisposable
         // The file chosen in the local import menu is dragged onto the ground.
         var row = Row(Menu("LocalImportMenu"), name + ".ifc");
         row.Click();
-        Assert.Equal(DragDropState.Dropped, Drop(row.Selectable));
+        Assert.Equal(DragDropState.Dropped, PrefabMaterialJobsTests.Drop(row.Selectable));
         JObject sent = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (sent = ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/project-file-object/"))
             .Select(e => JObject.Parse((string)e["DataJson"])).FirstOrDefault()) != null, 1000, 10));
@@ -119,18 +106,6 @@ public class ModelGapsTests : IDisposable
         Put("manifest.json", new StringContent(@"{""files"":[{""path"":""plant/h13aud-crane"",""Name"":""h13aud Crane"",""Guid"":""h13aud-crane"",""ModelFileName"":""crane.gltf"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
     }
 
-    /// <summary>The user's left-button drag from one world point to another as the main camera shows them.</summary>
-    static void Drag(Vector3 from, Vector3 to)
-    {
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(from));
-        Input.PressKey(KeyCode.Mouse0);
-        HeadlessPlayer.Frame();
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(to));
-        HeadlessPlayer.Frame();
-        Input.ReleaseKey(KeyCode.Mouse0);
-        HeadlessPlayer.Frame();
-    }
-
     [Fact]
     public void AResourceInstanceMovedWithTheGizmoIsKeptAsAKeyframeThroughTheApplyButton()
     {
@@ -141,7 +116,7 @@ public class ModelGapsTests : IDisposable
         ProgramRun.WaitForMap();
         var task = ProgramRun.CreateProgramme(1).IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
-        Assert.Equal(DragDropState.Dropped, Drop(Row(Menu("LibraryResourcesMenu"), "h13aud Crane").Selectable));
+        Assert.Equal(DragDropState.Dropped, PrefabMaterialJobsTests.Drop(Row(Menu("LibraryResourcesMenu"), "h13aud Crane").Selectable));
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1 && ((Component)scattered.AllObjects.Single()).GetComponentInChildren<MeshFilter>() != null, 1000, 10));
         var crane = ((Component)scattered.AllObjects.Single()).transform;
@@ -167,7 +142,7 @@ public class ModelGapsTests : IDisposable
         {
             mode.Type.Value = RuntimeGizmos.TransformType.Move;
             var right = crane.right;
-            Drag(pivot + right * onHandle, pivot + right * (onHandle + 3.4f));
+            GizmoDragTests.Drag(pivot + right * onHandle, pivot + right * (onHandle + 3.4f));
             Assert.True((crane.position - (pivot + right * 3)).magnitude < 1e-3f, crane.position.ToString());
         }
         finally { mode.Type.Value = was; }

@@ -18,10 +18,7 @@ public class NavCubeTests : IDisposable
     {
         Input.SetMousePosition(at);
         HeadlessPlayer.Frame();
-        var view = Object.FindObjectOfType<PointerManagerView>();
-        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
-        view.OnPointerDown(pointer);
-        view.OnPointerUp(pointer);
+        SceneToolsTests.Pointer(at);
     }
 
     /// <summary>The camera turned this way (again, until no pending placement of the camera undoes it).</summary>

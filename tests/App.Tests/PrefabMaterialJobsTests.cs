@@ -58,7 +58,7 @@ public class PrefabMaterialJobsTests : IDisposable
     }
 
     /// <summary>Drags the library row's item onto the ground in front of the camera.</summary>
-    static void Drop(object item)
+    internal static DragDropState Drop(object item)
     {
         Camera.main.transform.position = Vector3.zero;
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
@@ -67,6 +67,7 @@ public class PrefabMaterialJobsTests : IDisposable
         ground.transform.rotation = Camera.main.transform.rotation;
         var state = DragDropState.Drop;
         Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { item }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        return state;
     }
 
     [Fact]

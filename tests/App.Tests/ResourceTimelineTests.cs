@@ -59,13 +59,7 @@ public class ResourceTimelineTests : IDisposable
         var library = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LibraryResourcesMenu");
         SelectableMenuItemData row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (row = library.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10));
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
-        var state = DragDropState.Drop;
-        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        PrefabMaterialJobsTests.Drop(row.Selectable);
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
         return Injector.Resolve<IActiveTask>().Value.ResourceAssignments.Single(a => a.Resource.Name == name);

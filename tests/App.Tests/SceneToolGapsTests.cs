@@ -48,22 +48,11 @@ public class SceneToolGapsTests : IDisposable
 
     /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver, the
     /// pointer having rested at the press a frame.</summary>
-    static void Pointer(Vector2 down, Vector2? up = null)
+    internal static void Pointer(Vector2 down, Vector2? up = null)
     {
         Input.SetMousePosition(down);
         HeadlessPlayer.Frames(2);
-        var view = Object.FindObjectOfType<PointerManagerView>();
-        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = down, pressPosition = down, pointerId = -1 };
-        view.OnPointerDown(pointer);
-        if (up is { } to)
-        {
-            pointer.dragging = true;
-            pointer.delta = to - down;
-            pointer.position = to;
-            view.OnDrag(pointer);
-        }
-        view.OnPointerUp(pointer);
-        pointer.dragging = false;
+        SceneToolsTests.Pointer(down, up);
     }
 
     /// <summary>Space held, a marquee drag between two screen points.</summary>

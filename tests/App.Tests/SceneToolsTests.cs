@@ -45,7 +45,7 @@ public class SceneToolsTests : IDisposable
     }
 
     /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver.</summary>
-    static void Pointer(Vector2 down, Vector2? up = null)
+    internal static void Pointer(Vector2 down, Vector2? up = null)
     {
         var view = Object.FindObjectOfType<PointerManagerView>();
         var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = down, pressPosition = down, pointerId = -1 };

@@ -48,10 +48,7 @@ public class SectionZoneJobsTests : IDisposable
     static void Click(Vector2 at)
     {
         Input.SetMousePosition(at);
-        var view = Object.FindObjectOfType<PointerManagerView>();
-        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
-        view.OnPointerDown(pointer);
-        view.OnPointerUp(pointer);
+        SceneToolsTests.Pointer(at);
     }
 
     /// <summary>Issue 14 job 8: the toolbar's section toggle starts placing the plane, which follows the pointer over the

@@ -16,16 +16,7 @@ public class ZoneShapeTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>The user's left click at a screen point, through the scene's pointer receiver, the pointer having rested there.</summary>
-    static void Click(Vector3 world)
-    {
-        var at = (Vector2)Camera.main.WorldToScreenPoint(world);
-        Input.SetMousePosition(at);
-        HeadlessPlayer.Frames(2);
-        var view = Object.FindObjectOfType<PointerManagerView>();
-        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at, pointerId = -1 };
-        view.OnPointerDown(pointer);
-        view.OnPointerUp(pointer);
-    }
+    static void Click(Vector3 world) => SceneToolGapsTests.Pointer(Camera.main.WorldToScreenPoint(world));
 
     /// <summary>Draws the height: the camera level at the height over the face, looking at it, and a click in the middle of the view.</summary>
     static void RaiseTo(Vector3 face, float height)
