@@ -49,7 +49,8 @@ public class VideoExportTests : IDisposable
             // H265 chosen in the preferences is warned of; H264 is not.
             preferences.VideoCodec.Value = VideoCodec.H265;
             Assert.NotNull(ProgramRun.Popup("H265 Codec Support"));
-            ProgramRun.Click(ProgramRun.Popup("H265 Codec Support"), "Dismiss");
+            // The codec preference is one per process: a warning left listening by an earlier scene warns too.
+            foreach (var warning in Object.FindObjectsOfType<UserInputView>().Where(p => p.Title == "H265 Codec Support")) ProgramRun.Click(warning, "Dismiss");
             preferences.VideoCodec.Value = VideoCodec.H264;
             Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("H265 Codec Support") == null, 1000, 10));
 
