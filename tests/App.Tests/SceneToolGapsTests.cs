@@ -228,9 +228,9 @@ public class SceneToolGapsTests : IDisposable
     }
 
     /// <summary>Issue 14 job 12: in orbit mode a scroll over the model zooms toward the point under the pointer by the zoom
-    /// sensitivity set in the preferences.</summary>
+    /// sensitivity set in the preferences; an Alt+middle drag then orbits the camera round that point at the same distance.</summary>
     [Fact]
-    public void InOrbitModeAScrollZoomsTowardThePointerByThePreferencesSensitivity()
+    public void InOrbitModeAScrollZoomsTowardThePointerByThePreferencesSensitivityAndAnAltDragOrbitsRoundIt()
     {
         var (_, _, tower) = OpenWithTower("h14aud Orbit", "h14aud Jetty");
         var preferences = Injector.Resolve<IPreferences>();
@@ -260,6 +260,30 @@ public class SceneToolGapsTests : IDisposable
             Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
             var zoomed = point + (from - point) * (1 + orbit.zoomScrollRate * 0.05f * 10);
             Assert.True(HeadlessPlayer.RunUntil(() => (camera.position - zoomed).magnitude < 1e-2f, 1000, 10), camera.position + " " + zoomed);
+
+            // Alt held, the middle button pressed over the model, the mouse moved up (looking down) or down the screen over
+            // a few frames, released.
+            Input.PressKey(KeyCode.LeftAlt);
+            Input.PressKey(KeyCode.Mouse2);
+            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Middle, position = screen, pressPosition = screen, pointerId = -3 };
+            view.OnPointerDown(drag);
+            Assert.True(PointerManager.Instance.HasClaimed(orbit), PointerManager.Instance.ToString());
+            HeadlessPlayer.Frame();
+            var step = new Vector2(0, camera.forward.y < 0 ? 4 : -4);
+            for (var i = 0; i < 3; i++)
+            {
+                (drag.dragging, drag.delta) = (true, step);
+                Input.SetMousePosition(drag.position += drag.delta);
+                view.OnDrag(drag);
+                HeadlessPlayer.Frame();
+            }
+            view.OnPointerUp(drag);
+            Input.ReleaseKey(KeyCode.Mouse2);
+            Input.ReleaseKey(KeyCode.LeftAlt);
+            HeadlessPlayer.Frame();
+            Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
+            Assert.True(Mathf.Abs((camera.position - point).magnitude - (zoomed - point).magnitude) < 1e-2f, (camera.position - point).magnitude + " " + (zoomed - point).magnitude);
+            Assert.True(Vector3.Angle(camera.position - point, zoomed - point) > 1, camera.position + " " + zoomed);
         }
         finally
         {
