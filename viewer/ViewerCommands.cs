@@ -38,9 +38,8 @@ namespace Viewer
                     Input.SetAxis("Mouse X", F(4));
                     Input.SetAxis("Mouse Y", F(5));
                     HeadlessPlayer.Frames((int)F(6, 1));
-                    Input.SetAxis("Mouse X", 0);
-                    Input.SetAxis("Mouse Y", 0);
                     Input.ReleaseKey(button);
+                    Input.ResetInputAxes();
                     HeadlessPlayer.Frame();
                     break;
                 case "scroll":

@@ -261,8 +261,10 @@ public class SceneToolGapsTests : IDisposable
             var zoomed = point + (from - point) * (1 + orbit.zoomScrollRate * 0.05f * 10);
             Assert.True(HeadlessPlayer.RunUntil(() => (camera.position - zoomed).magnitude < 1e-2f, 1000, 10), camera.position + " " + zoomed);
 
-            // Alt held, the middle button pressed over the model, the mouse moved up (looking down) or down the screen over
-            // a few frames, released.
+            // Alt held, the middle button pressed over the model, the mouse moved over a few frames, released: up the screen
+            // when looking down, down it when looking up (the pitch stops at straight up or down, and the face aimed at
+            // may be seen from below: whichever meshes were built first).
+            Input.ResetInputAxes(); // the mouse axes follow the mouse's moves, no value set on them before
             Input.PressKey(KeyCode.LeftAlt);
             Input.PressKey(KeyCode.Mouse2);
             var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Middle, position = screen, pressPosition = screen, pointerId = -3 };
@@ -287,6 +289,8 @@ public class SceneToolGapsTests : IDisposable
         }
         finally
         {
+            Input.ReleaseKey(KeyCode.Mouse2);
+            Input.ReleaseKey(KeyCode.LeftAlt);
             (preferences.Zoom.Value, mode.ControlMode.Value) = was;
         }
     }
