@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 
@@ -26,10 +25,9 @@ public class LocalImportMenuController : SelectableMenuController, IFileDragAndD
     {
         LocalModelController = localModelController;
         FileDragAndDrop = fileDragAndDrop;
-        // Model files dropped on the window are uploaded as Import BIM's chosen files are, where Import BIM acts. The list is
-        // handed as a copy without its repeated entry, which the registration would log as a clash and null out.
+        // Model files dropped on the window are uploaded as Import BIM's chosen files are, where Import BIM acts.
         if (Features.ProjectFile.CanWrite)
-            FileDragAndDrop.RegisterHandler(this, LocalImportFileTypes.SvfFileExtensions.Distinct().ToArray());
+            FileDragAndDrop.RegisterHandler(this, LocalImportFileTypes.SvfFileExtensions);
         // Any change to the project models rebuilds the whole list right away, without a delay.
         LocalModelController.OnCollectionModified += RefreshItems;
         
