@@ -25,9 +25,7 @@ public class AutomationGenerationTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13gen Kerb");
         var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h13gen Kerb");
-        IProjectObject tower = null;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(towerGuid, out tower) && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(towerGuid);
 
         // A line definition (the form's first shape), made through the automations menu.
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AutomationsMenu");
@@ -100,9 +98,7 @@ public class AutomationGenerationTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "h13auto Wall");
 
         var instances = Injector.Resolve<Automation.IAutomationInstances>().Instances;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        IProjectObject wall = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out wall) && wall.ColliderToRenderer.Count > 0, 1000, 10));
+        var wall = ProgramRun.WaitForModel(guid);
         Assert.Equal(new[] { wall.Data }, instances.Cast<ProjectObjectData>());
 
         // The user removes the selected object with the Delete key and the dialog's Remove button.

@@ -34,8 +34,7 @@ public class GizmoDragTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14drag Wharf");
         var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h14drag Wharf");
-        IProjectObject tower = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(guid);
         ProgramRun.WaitForMap();
         Injector.Resolve<ISelection>().Add(tower);
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITransformGizmo>().HasSelection, 100, 10));

@@ -18,8 +18,7 @@ public class GizmoTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14giz Quay");
         var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h14giz Quay");
-        IProjectObject tower = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(guid);
         ProgramRun.WaitForMap();
         Injector.Resolve<ISelection>().Add(tower);
         var gizmo = Injector.Resolve<RuntimeGizmos.ITransformGizmo>();

@@ -167,9 +167,7 @@ public class InspectorPanelsTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14insp Meshes Site");
         var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h14insp Meshes Site");
-        IProjectObject tower = null;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
+        var tower = ProgramRun.WaitForModel(modelGuid);
         var meshes = Enumerable.Range(0, tower.SubObjectMaterials.RendererCount).Select(i => tower.SubObjectMaterials.GetRendererInfo(i).Mesh).ToArray();
         var vertices = meshes.Sum(m => m.vertexCount);
         var triangles = meshes.Sum(m => Enumerable.Range(0, m.subMeshCount).Sum(s => (long)m.GetIndexCount(s))) / 3;
@@ -239,8 +237,7 @@ public class InspectorPanelsTests : IDisposable
         var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h14insp Xr Site");
         ProgramRun.WaitForMap();
-        IProjectObject tower = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
+        var tower = ProgramRun.WaitForModel(modelGuid);
         var editor = SequenceJobsTests.OpenArEditor();
         var active = Injector.Resolve<IActiveArView>();
         active.CreateNewView();

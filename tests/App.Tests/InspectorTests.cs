@@ -22,9 +22,7 @@ public class InspectorTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k14b Berth");
         var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "k14b Berth");
-        IProjectObject tower = null;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(modelGuid, out tower) && tower.ModelLinker != null, 1000, 10));
+        var tower = ProgramRun.WaitForModel(modelGuid);
 
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
         var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);

@@ -139,6 +139,15 @@ static class ProgramRun
         return context;
     }
 
+    /// <summary>Runs frames until the open project's object of this GUID has its model loaded, linked and given colliders;
+    /// returns it.</summary>
+    public static IProjectObject WaitForModel(string guid)
+    {
+        IProjectObject model = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out model) && model.ModelLinker != null && model.ColliderToRenderer.Count > 0, 1000, 10));
+        return model;
+    }
+
     /// <summary>Runs frames until the open project's map is set up and drawn: by then its set-up has placed the camera,
     /// which a test's own camera moves must follow.</summary>
     public static void WaitForMap() => Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IGisStatus>().IsDrawStatusComplete(), 1000, 10));

@@ -26,8 +26,7 @@ public class SceneToolGapsTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, project);
-        IProjectObject tower = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(guid);
         ProgramRun.WaitForMap();
         return (tenantId, projectGuid, tower);
     }

@@ -25,9 +25,7 @@ public class SceneToolsTests : IDisposable
         if (others.Length > 0)
             LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", others.Select(o => o.BuildEvent(projectGuid, Guid.NewGuid().ToString())));
         ProgramRun.OpenProject(Email, tenantId, project);
-        IProjectObject tower = null;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(guid);
         return (tenantId, projectGuid, tower);
     }
 

@@ -26,9 +26,7 @@ public class SectionZoneJobsTests : IDisposable
         projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, project);
-        IProjectObject tower = null;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(guid);
         return tower;
     }
 

@@ -36,9 +36,7 @@ public class ZoneShapeTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14zone Basin");
         var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h14zone Basin");
-        IProjectObject tower = null;
-        var objects = Injector.Resolve<IProjectObjectManager>();
-        Assert.True(HeadlessPlayer.RunUntil(() => objects.TryGetProjectObject(guid, out tower) && tower.ModelLinker != null && tower.ColliderToRenderer.Count > 0, 1000, 10));
+        var tower = ProgramRun.WaitForModel(guid);
         ProgramRun.WaitForMap();
         // The wall's face: four metres square and level, with a hole a metre square; the clicks keep off the hole.
         var face = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().Single(c => Mathf.Abs(c.bounds.size.x - 4) < 1e-3f && c.bounds.size.y < 1e-3f).bounds;
