@@ -316,8 +316,13 @@ namespace Zenject
             _disposed = true;
             var disposables = _ordered.Where(b => b.HasInstance && b.Contracts.Contains(typeof(IDisposable)))
                 .Select(b => b.Instance).Distinct().Reverse().ToArray();
+            // As Zenject does, one that throws is logged and the ones after it are still disposed.
             foreach (IDisposable disposable in disposables) {
-                disposable.Dispose();
+                try {
+                    disposable.Dispose();
+                } catch (Exception e) {
+                    Debug.LogException(e);
+                }
             }
         }
     }
