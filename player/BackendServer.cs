@@ -30,7 +30,7 @@ namespace Player
         }
 
         /// <summary>Points the program at this server: the config files, the tenant's sign-in host, the Forge API, Brimeto Connect and
-        /// the ArcGIS Online portals' sign-in.</summary>
+        /// the ArcGIS Online portals' sign-in and map services.</summary>
         public void Use()
         {
             ConfigApi.Url.Value = Url + "/config";
@@ -38,6 +38,7 @@ namespace Player
             StandInHosts.Set("developer.api.autodesk.com", Url + "/forge");
             StandInHosts.Set("brimeto.com", Url + "/brimeto");
             StandInHosts.Set("arcgis.com", Url + "/arcgis");
+            StandInHosts.Set("arcgisonline.com", Url + "/arcgis");
         }
 
         public void Dispose()

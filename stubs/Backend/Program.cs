@@ -1,6 +1,6 @@
 // Stand-in for the app's backend (config, tenants, events with their SignalR hub, cloud files, object
 // storage, conversions, automations) and for the outside services the program calls (sign-in, Forge
-// and BIM 360, SensGrid, CRS look-up, the map key service, analytics). It binds 127.0.0.1 on the port
+// and BIM 360, SensGrid, CRS look-up, the map key service, ArcGIS Online's map services, analytics). It binds 127.0.0.1 on the port
 // given as last number argument (0 or none: any free port) and prints "Now listening on: URL". It keeps what
 // it is sent (Store.cs; --DataDir=folder keeps it on disk) and answers from that. Conversions,
 // CRS, SensGrid, Forge and analytics are plain stand-ins: they accept the call and answer
@@ -137,6 +137,10 @@ app.MapGet("/forge/authentication/v2/authorize", Authorize);
 app.MapGet("/brimeto/oauth/authorize", Authorize);
 app.MapGet("/arcgis/sharing/rest/oauth2/authorize", Authorize);
 app.MapPost("/arcgis/sharing/rest/oauth2/token", Token);
+// ArcGIS Online's map services and items (its hosts point at /arcgis): each answers with a plain description, so a basemap
+// served there can be had; any other path here answers 404.
+app.MapGet("/arcgis/arcgis/rest/services/{**service}", (string service) => Results.Json(new { currentVersion = 11.3, serviceDescription = service }));
+app.MapGet("/arcgis/home/item.html", (string id) => Results.Content($"<html><body>Item {System.Net.WebUtility.HtmlEncode(id)}</body></html>", "text/html"));
 app.MapPost("/consumption/Bim360Token", Token);
 app.MapPost("/consumption/BrimetoToken", Token);
 

@@ -1,7 +1,7 @@
 // Stand-in for the Esri ArcGIS Maps SDK: places its object at a geographic position and
 // heading/pitch/roll through the map's view and the object's HPTransform. A position or rotation
-// that is set is synced on StartSync (or the next Update); otherwise both are read back from the
-// HPTransform, so they follow the object when something else moves it.
+// that is set is synced on StartSync (or the next Update) once the map is drawn; otherwise both are
+// read back from the HPTransform, so they follow the object when something else moves it.
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using Esri.ArcGISMapsSDK.Utils.Math;
 using Esri.GameEngine.Geometry;
@@ -63,16 +63,20 @@ namespace Esri.ArcGISMapsSDK.Components
             }
         }
 
-        /// <summary>Writes the position and rotation to the HPTransform (no terrain to align to here, so every action places alike).</summary>
+        /// <summary>Writes the position and rotation to the HPTransform once the map is drawn (no terrain to align to here, so
+        /// every action places alike).</summary>
         public void StartSync(SyncAction action = SyncAction.None)
         {
             var map = Map;
-            if (map == null) return;
+            if (map == null || !map.Drawn) return;
             var hp = HpTransform;
             var position = _position;
             if (!_positionPending || position == null)
                 position = map.View.WorldToGeographic(hp.UniversePosition);
             var rotation = _rotationPending ? _rotation : Rotation;
+            // An object never placed stands at the universe's origin, where no local frame reads its rotation: it takes its own.
+            if (double.IsNaN(rotation.Heading + rotation.Pitch + rotation.Roll))
+                rotation = _rotation;
             var universePosition = map.View.GeographicToWorld(position);
             hp.UniversePosition = universePosition;
             hp.UniverseRotation = GeoUtils.ToCartesianRotation(universePosition, rotation, map.View.SpatialReference, map.View.Map.MapType).ToQuaternion();

@@ -1,12 +1,18 @@
 // Stand-in for the Esri ArcGIS Maps SDK: the map component. It keeps the map's settings (origin,
 // map type, basemap, elevation, layers, extent, key), places its HPRoot at the origin (world space
 // is then east-up-north at the origin) and owns the view that converts coordinates. No tiles are
-// fetched or drawn: a change of the map starts a draw that completes on the next frame, or once the
-// basemap, layers and elevation that need sign-in have their portals' tokens.
+// fetched or drawn: a change of the map starts a draw that completes once the basemap, layers and
+// elevation that need sign-in have their portals' tokens and the basemap's host has answered its
+// request. A basemap whose host answers with an error or not at all leaves the map undrawn: its
+// root stays at identity and its ground tile hidden.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Esri.ArcGISMapsSDK.Authentication;
 using Esri.ArcGISMapsSDK.Utils.GeoCoord;
+using Esri.ArcGISMapsSDK.Utils.Math;
 using Esri.GameEngine.Elevation.Base;
 using Esri.GameEngine.Geometry;
 using Esri.GameEngine.Map;
@@ -29,12 +35,29 @@ namespace Esri.ArcGISMapsSDK.Components
         private List<ArcGISLayerInstanceData> _layers = new List<ArcGISLayerInstanceData>();
         private ArcGISMapElevationInstanceData _mapElevation = new ArcGISMapElevationInstanceData();
         private bool _drawPending;
+        private bool _meshCollidersEnabled;
+        private string _drawnBasemap;
+        private (string Source, Task<bool> Answered) _basemapRequest;
+        private static readonly HttpClient s_Http = new HttpClient();
 
         public string APIKey { get; set; } = string.Empty;
-        public bool MeshCollidersEnabled { get; set; }
+
+        /// <summary>Gives the map's tiles mesh colliders, so rays cast with Physics hit the map.</summary>
+        public bool MeshCollidersEnabled
+        {
+            get => _meshCollidersEnabled;
+            set
+            {
+                _meshCollidersEnabled = value;
+                GetComponentInChildren<ArcGISRendererComponent>(true)?.SetColliders(value);
+            }
+        }
         public bool EnableExtent { get; set; }
         public ArcGISExtentInstanceData Extent { get; set; }
         public ArcGISAuthenticationType BasemapAuthenticationType { get; set; }
+
+        /// <summary>Stand-in only: the basemap has been had and the root placed.</summary>
+        internal bool Drawn => _drawnBasemap != null;
 
         public ArcGISView View => _view ??= new ArcGISView(new ArcGISMap(_mapType));
 
@@ -158,8 +181,42 @@ namespace Esri.ArcGISMapsSDK.Components
         protected virtual void Update()
         {
             if (!_drawPending || !SignedIn()) return;
+            if (_drawnBasemap != _basemap)
+            {
+                if (_basemapRequest.Answered == null || _basemapRequest.Source != _basemap)
+                    _basemapRequest = (_basemap, Answers(_basemap));
+                if (!_basemapRequest.Answered.IsCompleted) return;
+                var answered = _basemapRequest.Answered.Result;
+                _basemapRequest = default;
+                if (!answered)
+                {
+                    _drawPending = false;
+                    return;
+                }
+                _drawnBasemap = _basemap;
+                PlaceRoot();
+            }
             _drawPending = false;
             View.SetDrawStatus(ArcGISDrawStatus.Completed);
+        }
+
+        /// <summary>Whether the basemap can be had: none, a file that exists, or a service whose host answers its request with success.</summary>
+        private static async Task<bool> Answers(string source)
+        {
+            if (string.IsNullOrWhiteSpace(source)) return true;
+            if (!Uri.TryCreate(source.Trim(), UriKind.Absolute, out var uri)) return false;
+            if (uri.IsFile) return File.Exists(uri.LocalPath);
+            try
+            {
+                using var response = await s_Http.GetAsync(StandInHosts.Map(uri), HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode) Debug.LogWarning($"Basemap {source}: {(int)response.StatusCode} {response.ReasonPhrase}");
+                return response.IsSuccessStatusCode;
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning($"Basemap {source}: {e.Message}");
+                return false;
+            }
         }
 
         private bool SignedIn()
@@ -173,16 +230,23 @@ namespace Esri.ArcGISMapsSDK.Components
             return signedIn;
         }
 
+        /// <summary>Places the root at the origin once the map is drawn; an undrawn map's root stays at identity.</summary>
         private void PlaceRoot()
         {
             var root = GetComponent<HPRoot>() ?? gameObject.AddComponent<HPRoot>();
+            var drawn = Drawn;
             var universeOrigin = View.GeographicToWorld(_originPosition);
-            root.SetRootUniverse(universeOrigin, Geodesy.EnuRotation(universeOrigin, _mapType));
-            GetComponentInChildren<ArcGISRendererComponent>(true)?.PlaceGround();
+            root.SetRootUniverse(drawn ? universeOrigin : default, drawn ? Geodesy.EnuRotation(universeOrigin, _mapType) : Quaterniond.Identity);
+            GetComponentInChildren<ArcGISRendererComponent>(true)?.PlaceGround(drawn);
         }
 
         private void Changed()
         {
+            if (_drawnBasemap != null && _drawnBasemap != _basemap)
+            {
+                _drawnBasemap = null;
+                PlaceRoot();
+            }
             View.SetAttributionText(Attribution());
             View.SetDrawStatus(ArcGISDrawStatus.InProgress);
             _drawPending = true;

@@ -1,6 +1,7 @@
 // Stand-in for the Esri HPFramework: a transform kept in universe space. The Unity transform holds
 // the value; a universe position or rotation that is set waits until UpdateUnityTransformWorldSpace
-// (or the next LateUpdate) to be written to it.
+// (or the next LateUpdate) to be written to it. The universe position written keeps its double
+// precision while the Unity transform stays where it was written.
 using Unity.Mathematics;
 using UnityEngine;
 
@@ -13,6 +14,7 @@ namespace Esri.HPFramework
         private quaternion _universeRotation = quaternion.identity;
         private bool _positionPending;
         private bool _rotationPending;
+        private Vector3? _writtenPosition;
 
         private HPRoot Root => GetComponentInParent<HPRoot>();
 
@@ -20,7 +22,7 @@ namespace Esri.HPFramework
         {
             get
             {
-                if (_positionPending) return _universePosition;
+                if (_positionPending || _writtenPosition?.Equals(transform.position) == true) return _universePosition;
                 var world = HPMath.ToDouble3(transform.position);
                 var root = Root;
                 return root != null ? root.InverseTransformPoint(world) : world;
@@ -66,6 +68,7 @@ namespace Esri.HPFramework
             {
                 var world = root != null ? root.TransformPoint(_universePosition) : _universePosition;
                 transform.position = new Vector3((float)world.x, (float)world.y, (float)world.z);
+                _writtenPosition = transform.position;
                 _positionPending = false;
             }
             if (_rotationPending)

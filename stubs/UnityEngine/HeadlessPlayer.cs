@@ -36,11 +36,14 @@ namespace UnityEngine
         public static bool IsMainThread => s_MainThread == null || Thread.CurrentThread == s_MainThread;
 
         /// <summary>Makes the calling thread the engine's main thread and installs its synchronization context, so
-        /// async continuations run in the frame loop (a start program calls it; without it frames run on any thread).</summary>
+        /// async continuations run in the frame loop (a start program calls it; without it frames run on any thread), and reads
+        /// the screen and quality settings kept at an earlier start.</summary>
         public static void Init()
         {
             s_MainThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(Context);
+            Screen.ReadPlayerPrefs();
+            QualitySettings.ReadPlayerPrefs();
         }
 
         internal static void Register(MonoBehaviour mb) { s_Behaviours.Add(mb); }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: small engine services that keep their values (clipboard, cursor, audio listener,
-// quality and render settings, resources, gizmos/GL/graphics calls that draw nothing), SystemInfo of this machine.
+// quality settings (the level kept in PlayerPrefs), render settings, resources, gizmos/GL/graphics calls that draw nothing), SystemInfo of this machine.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -23,11 +23,14 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
+        // The level is kept in PlayerPrefs under Unity's key and read at start, as Unity keeps it for the next start.
+        const string LevelKey = "UnityGraphicsQuality";
         static int s_Level = 0;
         public static string[] names { get; set; } = { "Low", "Medium", "High" };
         public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => s_Level = Mathf.Clamp(index, 0, names.Length - 1);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => PlayerPrefs.SetInt(LevelKey, s_Level = Mathf.Clamp(index, 0, names.Length - 1));
+        internal static void ReadPlayerPrefs() => s_Level = Mathf.Clamp(PlayerPrefs.GetInt(LevelKey, 0), 0, names.Length - 1);
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
         public static float shadowDistance { get; set; } = 150f;

@@ -26,16 +26,12 @@ public class GisGapsTests : IDisposable
         const string email = "h16aud.return@example.com";
         var tenantId = CreateTenant(email, "h16aud Return");
         var guid = Guid.NewGuid().ToString();
-        // Another user's program made the project with a custom base map, which does not load.
+        // Another user's program made the project with a custom base map, whose host answers 404.
         LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "h16aud Spit",
             createUserId = email, latitude = 51.5, longitude = -0.12, useCustomGisData = true, customGisData = new CustomGisData { BaseMap = Backend.Url + "/gis/h16aud/MapServer" } }.BuildEvent(guid, guid) });
         OpenProject(email, tenantId, "h16aud Spit");
         UserInputView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() =>
-        {
-            if (GisExtensions.HasHPRoot) GisExtensions.HPRoot.SetRootUniverse(default, Esri.ArcGISMapsSDK.Utils.Math.Quaterniond.Identity);
-            return (popup = Popup(GisMapLoadTimeoutController.Heading)) != null;
-        }, 3000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Popup(GisMapLoadTimeoutController.Heading)) != null, 3000, 10));
 
         Click(popup, GisMapLoadTimeoutController.ButtonReturnToMenu);
         var projects = Injector.Resolve<ProjectControllerPC>();

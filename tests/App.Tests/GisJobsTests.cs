@@ -42,15 +42,11 @@ public class GisJobsTests : IDisposable
         Assert.Equal("Terrain 3D", map.MapElevation.ElevationSources.Single().Name);
         Assert.Same(map.transform, Camera.main.transform.parent);
 
-        // Another user's program gives the project a custom base map, which does not load (its sign-in is not done): the
-        // map's root stays where an unloaded map's root is.
+        // Another user's program gives the project a custom base map, whose host answers 404: the map is left
+        // undrawn.
         SendProject(email, tenantId, new ProjectUpdateData { guid = projectGuid, name = "k16a Quay", useCustomGisData = true, customGisData = new CustomGisData { BaseMap = Backend.Url + "/gis/k16a/MapServer" } });
         UserInputView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() =>
-        {
-            if (GisExtensions.HasHPRoot) GisExtensions.HPRoot.SetRootUniverse(default, Esri.ArcGISMapsSDK.Utils.Math.Quaterniond.Identity);
-            return (popup = Popup(GisMapLoadTimeoutController.Heading)) != null;
-        }, 3000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Popup(GisMapLoadTimeoutController.Heading)) != null, 3000, 10));
         Assert.Equal(ArcGISMapType.Local, map.MapType);
         Assert.EndsWith(GisMapLoadTimeoutController.CustomGISMessage.Split("\n")[1], popup.GetComponentsInChildren<Deets.LabelledFieldView>().First().LabelText.text);
         Assert.Equal(Backend.Url + "/gis/k16a/MapServer", popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text);

@@ -22,16 +22,12 @@ public class GisMapSignInTests : IDisposable
         const string email = "h16map.reload@example.com";
         var tenantId = CreateTenant(email, "h16map Reload");
         var guid = Guid.NewGuid().ToString();
-        // Another user's program made the project with a custom base map, which does not load.
+        // Another user's program made the project with a custom base map, whose host answers 404.
         LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = "h16map Dock",
             createUserId = email, latitude = 51.5, longitude = -0.12, useCustomGisData = true, customGisData = new CustomGisData { BaseMap = Backend.Url + "/gis/h16map/MapServer" } }.BuildEvent(guid, guid) });
         var scene = OpenProject(email, tenantId, "h16map Dock");
         UserInputView popup = null;
-        Assert.True(HeadlessPlayer.RunUntil(() =>
-        {
-            if (GisExtensions.HasHPRoot) GisExtensions.HPRoot.SetRootUniverse(default, Esri.ArcGISMapsSDK.Utils.Math.Quaterniond.Identity);
-            return (popup = Popup(GisMapLoadTimeoutController.Heading)) != null;
-        }, 3000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (popup = Popup(GisMapLoadTimeoutController.Heading)) != null, 3000, 10));
 
         // The user clears the URLs and reloads: the project goes out without its custom map and opens again with the default one.
         popup.GetComponentsInChildren<Deets.ButtonFieldView>().Single(b => b.Text == "Clear").Button.onClick.Invoke();

@@ -32,14 +32,10 @@ public class LocationMarkerDropTests : IDisposable
         var marker = Injector.Resolve<ILocationMarkerSelection>().Single();
         Assert.True(marker.Transform.IsNaN);
 
-        // A click on the scene, whose ray meets the ground in front of the camera, drops it where the ray lands.
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
+        // A click on the scene, whose ray meets the map's ground in front of the camera, drops it where the ray lands.
         var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
-        Assert.True(ground.Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, 1000));
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, Camera.main.farClipPlane));
+        Assert.Equal("GroundTile", hit.collider.name);
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);

@@ -81,7 +81,7 @@ public class ModelGapsTests : IDisposable
         var wall = tower.GetComponentsInChildren<MeshCollider>().First(c => c.sharedMesh.vertexCount == 8);
         var (v, t) = (wall.sharedMesh.vertices, wall.sharedMesh.triangles);
         var onWall = wall.transform.TransformPoint((v[t[0]] + v[t[1]] + v[t[2]]) / 3);
-        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(onWall + Vector3.up * 50, Vector3.down));
+        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(onWall + Vector3.up, Vector3.down));
         Injector.Resolve<ISubSelection>().SetSelection(tower, new() { hit.InstanceId });
         Assert.True(HeadlessPlayer.RunUntil(() => Shown(inspector).Contains("Selected Entities [1]=,Identity=,Pset_Common="), 1000, 10), Shown(inspector));
         Assert.DoesNotContain("Material=", Shown(inspector));

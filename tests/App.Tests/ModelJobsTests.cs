@@ -55,11 +55,11 @@ public class ModelJobsTests : IDisposable
         ProjectObjectPC tower = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (tower = Loaded(guid)) != null, 2000, 10));
 
-        // The user clicks on the wall (the model's face with a hole) from above.
+        // The user clicks on the wall (the model's face with a hole) from just above it (it lies below the map's ground).
         var wall = tower.GetComponentsInChildren<MeshCollider>().First(c => c.sharedMesh.vertexCount == 8);
         var (v, t) = (wall.sharedMesh.vertices, wall.sharedMesh.triangles);
         var onWall = wall.transform.TransformPoint((v[t[0]] + v[t[1]] + v[t[2]]) / 3);
-        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(onWall + Vector3.up * 50, Vector3.down));
+        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(onWall + Vector3.up, Vector3.down));
         Assert.Same(tower, hit.Selectable);
         // Its properties, as the properties panel lists them: the wall's identity and property set.
         var properties = tower.GetCategorisedProperties(hit.InstanceId);

@@ -57,14 +57,9 @@ public class PrefabMaterialJobsTests : IDisposable
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
     }
 
-    /// <summary>Drags the library row's item onto the ground in front of the camera.</summary>
+    /// <summary>Drags the library row's item onto the map's ground in front of the camera.</summary>
     internal static DragDropState Drop(object item)
     {
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
         var state = DragDropState.Drop;
         Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { item }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
         return state;

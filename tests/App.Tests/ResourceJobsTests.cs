@@ -71,16 +71,12 @@ public class ResourceJobsTests : IDisposable
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
-        // The user makes the task active and drags the project resource onto the ground in front of the camera (a project
-        // with no location leaves the map's camera at no position: it is put at the map's origin).
+        // The user makes the task active and drags the project resource onto the map's ground in front of the camera.
         Injector.Resolve<IActiveTask>().Value = task;
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
+        var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(centre), out var ground, Camera.main.farClipPlane));
         var state = DragDropState.Drop;
-        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, centre, ref state);
         Assert.Equal(DragDropState.Dropped, state);
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
         Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
@@ -89,7 +85,7 @@ public class ResourceJobsTests : IDisposable
         var scattered = Injector.Resolve<IDistributableObjects>();
         List<IDistributableObject> clones = null;
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.TryGetClones(assignment, out clones) && clones.Count == 1, 1000, 10));
-        Assert.True(Vector3.Distance(((Component)clones[0]).transform.position, ground.transform.position) < 1, ((Component)clones[0]).transform.position.ToString());
+        Assert.True(Vector3.Distance(((Component)clones[0]).transform.position, ground.point) < 1, ((Component)clones[0]).transform.position.ToString());
 
         // Selected in the scene, the instance is removed from the project through the context menu's dialog.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
@@ -233,13 +229,8 @@ public class ResourceJobsTests : IDisposable
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
 
-        // Two cranes dragged from the library onto the ground in front of the camera.
+        // Two cranes dragged from the library onto the map's ground in front of the camera.
         var row = Row(Menu("LibraryResourcesMenu"), "k13b Crane");
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
         var scattered = Injector.Resolve<IDistributableObjects>();
         for (var n = 1; n <= 2; n++)
         {
