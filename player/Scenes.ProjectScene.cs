@@ -16,7 +16,15 @@ namespace Player
             // The XR and interactive modes' installers sit on their objects and bind into the scene's container.
             var xr = View<XRPlayer>(context.gameObject, "XRPlayer");
             var interactive = View<InteractiveCar>(context.gameObject, "Interactive");
-            interactive.gameObject.AddComponent<InteractiveCharacter>();
+            var character = interactive.gameObject.AddComponent<InteractiveCharacter>();
+            // Each interactive's prefab (the car with its rigidbody, the character with its controller) lies under it, so it stands
+            // where the interactive is dropped.
+            var car = View<Rigidbody>(interactive.gameObject, "Car");
+            Set(interactive, "<Prefab>k__BackingField", car.gameObject);
+            Set(interactive, "<Rigidbody>k__BackingField", car);
+            var walker = View<StarterAssets.ThirdPersonController>(interactive.gameObject, "Character");
+            Set(character, "<Prefab>k__BackingField", walker.gameObject);
+            Set(character, "<ThirdPersonController>k__BackingField", walker);
             context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
             // The map and its camera: the main camera is the map's ArcGIS camera (the GIS layer controller adds its ArcGIS components).
             var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");

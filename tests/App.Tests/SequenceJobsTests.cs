@@ -340,4 +340,21 @@ public class SequenceJobsTests : IDisposable
         Assert.False(character.Prefab.activeSelf);
         Assert.Equal(before, cameraMode.ControlMode.Value);
     }
+
+    [Fact]
+    public void TheCarPickedUpIsDroppedOnTheMapWhereTheClickOnTheSceneLands()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Drive");
+        ProgramRun.CreateProject(Email, tenantId, "k15a Road");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Road");
+        ProgramRun.WaitForMap();
+
+        // The car's toggle picks it up; a click on the scene, whose ray meets the map's ground, drops it there.
+        Object.FindObjectOfType<InteractiveCarToggle>().Toggle.isOn = true;
+        var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
+        var car = Object.FindObjectOfType<InteractiveCar>();
+        Assert.True(car.Prefab.activeSelf);
+        Assert.True(GisExtensions.ArcGISMapComponent.GetComponentInChildren<MeshCollider>().Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, Camera.main.farClipPlane));
+        Assert.True(HeadlessPlayer.RunUntil(() => Vector3.Distance(hit.point, car.Prefab.transform.position) < 0.01f, 100), $"{hit.point} {car.Prefab.transform.position}");
+    }
 }
