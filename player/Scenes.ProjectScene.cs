@@ -69,8 +69,10 @@ namespace Player
             // The project users window: its menu, installed on its own object as the window prefab is, and the add-user field.
             MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"));
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
-            // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager, and the marquee box (on the canvas, whose rect it measures).
-            View<PointerManagerView>(canvas, "PointerManagerView");
+            // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager (behind the windows), and the marquee box (on the canvas, whose rect it measures).
+            var pointerReceiver = (RectTransform)View<PointerManagerView>(canvas, "PointerManagerView").transform;
+            (pointerReceiver.anchorMin, pointerReceiver.anchorMax, pointerReceiver.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+            pointerReceiver.SetAsFirstSibling();
             SetProperty(canvas.AddComponent<MarqueeSelectorView>(), "MarqueeImages", new[] { View<UnityEngine.UI.Image>(canvas, "MarqueeImage") });
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");

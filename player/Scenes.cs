@@ -100,6 +100,7 @@ namespace Player
             canvas.SetActive(false);
             canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
             canvas.AddComponent<CanvasScaler>();
+            canvas.AddComponent<GraphicRaycaster>();
             return (context, canvas);
         }
 

@@ -274,10 +274,11 @@ namespace UnityEngine.EventSystems
         public void UpdateModules() { }
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
         public bool IsPointerOverGameObject(int pointerId) => m_Hovered != null;
+        /// <summary>What the scenes' raycasters hit at the pointer's position, the top-most canvas's first.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            if (m_Hovered != null) raycastResults.Add(new RaycastResult { gameObject = m_Hovered, screenPosition = eventData.position });
+            foreach (var raycaster in FindObjectsOfType<BaseRaycaster>().Where(r => r.isActiveAndEnabled).OrderByDescending(r => r.sortOrderPriority)) raycaster.Raycast(eventData, raycastResults);
         }
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -311,11 +312,11 @@ namespace UnityEngine.EventSystems
             }
             return go != null ? (Vector2)go.transform.position : Vector2.zero;
         }
-        PointerEventData Pointer(int id, GameObject target, InputButton button)
+        PointerEventData Pointer(int id, GameObject target, InputButton button, Vector2? at)
         {
             if (!m_Pointers.TryGetValue(id, out var p)) m_Pointers[id] = p = new PointerEventData(this) { pointerId = id };
             p.button = (PointerEventData.InputButton)(int)button;
-            var pos = CenterOf(target);
+            var pos = at ?? CenterOf(target);
             p.delta = pos - p.position;
             p.position = pos;
             p.pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = pos, module = FindObjectOfType<BaseRaycaster>() };
@@ -323,10 +324,19 @@ namespace UnityEngine.EventSystems
         }
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-        /// <summary>Stand-in only: the pointer moves over <paramref name="target"/> (exit and enter events).</summary>
-        public PointerEventData Hover(GameObject target, int pointerId = PointerInputModule.kMouseLeftId)
+        /// <summary>Stand-in only: the top-most object at a screen point that the scenes' raycasters hit, or null.</summary>
+        public GameObject ObjectAt(Vector2 point)
         {
-            var p = Pointer(pointerId, target, InputButton.Left);
+            var hits = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = point }, hits);
+            return hits.Count > 0 ? hits[0].gameObject : null;
+        }
+
+        /// <summary>Stand-in only: the pointer moves over <paramref name="target"/> (exit and enter events), to its middle or to the
+        /// screen point <paramref name="at"/>.</summary>
+        public PointerEventData Hover(GameObject target, int pointerId = PointerInputModule.kMouseLeftId, Vector2? at = null)
+        {
+            var p = Pointer(pointerId, target, InputButton.Left, at);
             Input.SetMousePosition(p.position);
             if (m_Hovered == target) return p;
             for (var t = m_Hovered ? m_Hovered.transform : null; t != null; t = t.parent)
@@ -343,17 +353,19 @@ namespace UnityEngine.EventSystems
             return p;
         }
 
-        /// <summary>Stand-in only: a press on <paramref name="target"/> (down event to the first handler up the hierarchy; it gets selected).</summary>
-        public PointerEventData Press(GameObject target, InputButton button = InputButton.Left, int pointerId = PointerInputModule.kMouseLeftId)
+        /// <summary>Stand-in only: a press on <paramref name="target"/>, at its middle or at the screen point <paramref name="at"/> (down
+        /// event to the first handler up the hierarchy; a selection elsewhere is dropped, the pressed object selects itself).</summary>
+        public PointerEventData Press(GameObject target, InputButton button = InputButton.Left, int pointerId = PointerInputModule.kMouseLeftId, Vector2? at = null)
         {
-            var p = Hover(target, pointerId);
-            p = Pointer(pointerId, target, button);
+            var p = Hover(target, pointerId, at);
+            p = Pointer(pointerId, target, button, at);
             p.eligibleForClick = true;
             p.delta = Vector2.zero;
             p.dragging = false;
             p.useDragThreshold = true;
             p.pressPosition = p.position;
             p.pointerPressRaycast = p.pointerCurrentRaycast;
+            if (ExecuteEvents.GetEventHandler<ISelectHandler>(target) != m_Selected) SetSelectedGameObject(null, p);
             var press = ExecuteEvents.ExecuteHierarchy(target, p, ExecuteEvents.pointerDownHandler);
             var click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             if (press == null) press = click;
@@ -365,8 +377,6 @@ namespace UnityEngine.EventSystems
             p.pointerClick = click;
             p.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
             if (p.pointerDrag != null) ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.initializePotentialDrag);
-            var sel = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
-            if (sel != m_Selected) SetSelectedGameObject(sel, p);
             Input.PressKey(KeyCode.Mouse0 + (int)button);
             return p;
         }
@@ -410,10 +420,10 @@ namespace UnityEngine.EventSystems
             return Release(target);
         }
 
-        /// <summary>Stand-in only: a scroll wheel turn over <paramref name="target"/>.</summary>
-        public PointerEventData Scroll(GameObject target, Vector2 delta)
+        /// <summary>Stand-in only: a scroll wheel turn over <paramref name="target"/>, at its middle or at the screen point <paramref name="at"/>.</summary>
+        public PointerEventData Scroll(GameObject target, Vector2 delta, Vector2? at = null)
         {
-            var p = Hover(target);
+            var p = Hover(target, PointerInputModule.kMouseLeftId, at);
             p.scrollDelta = delta;
             Input.SetScroll(delta);
             ExecuteEvents.ExecuteHierarchy(target, p, ExecuteEvents.scrollHandler);
