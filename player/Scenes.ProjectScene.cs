@@ -17,14 +17,16 @@ namespace Player
             var xr = View<XRPlayer>(context.gameObject, "XRPlayer");
             var interactive = View<InteractiveCar>(context.gameObject, "Interactive");
             var character = interactive.gameObject.AddComponent<InteractiveCharacter>();
-            // Each interactive's prefab (the car with its rigidbody, the character with its controller) lies under it, so it stands
-            // where the interactive is dropped.
+            // Each interactive's prefab (the car with its rigidbody, the character with its controller) lies under it, hidden until it
+            // is dropped, so it stands where the interactive is dropped.
             var car = View<Rigidbody>(interactive.gameObject, "Car");
             Set(interactive, "<Prefab>k__BackingField", car.gameObject);
             Set(interactive, "<Rigidbody>k__BackingField", car);
             var walker = View<StarterAssets.ThirdPersonController>(interactive.gameObject, "Character");
             Set(character, "<Prefab>k__BackingField", walker.gameObject);
             Set(character, "<ThirdPersonController>k__BackingField", walker);
+            car.gameObject.SetActive(false);
+            walker.gameObject.SetActive(false);
             context.Installers = new MonoInstaller[] { xr.gameObject.AddComponent<XRModeInstaller>(), interactive.gameObject.AddComponent<InteractiveModeInstaller>() };
             // The map and its camera: the main camera is the map's ArcGIS camera (the GIS layer controller adds its ArcGIS components).
             var map = View<Esri.HPFramework.HPRoot>(context.gameObject, "ArcGISMap");
@@ -78,7 +80,11 @@ namespace Player
             MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"));
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
             // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager (behind the windows), and the marquee box (on the canvas, whose rect it measures).
-            var pointerReceiver = (RectTransform)View<PointerManagerView>(canvas, "PointerManagerView").transform;
+            // It is the scene's drop zone, whose click-drop (which hands the selection to the drop zone on a left click: a new marker, a
+            // resource or an interactive is placed where it lands) takes the click first, before the pointer manager sees it.
+            var pointerReceiver = (RectTransform)canvas.GetComponentInChildren<SceneDropZone>(true).transform;
+            pointerReceiver.gameObject.AddComponent<VALVIDEX.ClickDropHandler>();
+            pointerReceiver.gameObject.AddComponent<PointerManagerView>();
             (pointerReceiver.anchorMin, pointerReceiver.anchorMax, pointerReceiver.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
             pointerReceiver.SetAsFirstSibling();
             SetProperty(canvas.AddComponent<MarqueeSelectorView>(), "MarqueeImages", new[] { View<UnityEngine.UI.Image>(canvas, "MarqueeImage") });
@@ -135,10 +141,8 @@ namespace Player
                 ("AutomationsMenu", typeof(AutomationsMenuInstaller)), ("MaterialsMenu", typeof(MaterialsMenuInstaller)), ("LocalImportMenu", typeof(LocalImportMenuInstaller)),
                 ("ViewStatesMenu", typeof(ViewStatesMenuInstaller)), ("SequencesMenu", typeof(SequencesMenuInstaller)), ("XRViewsMenu", typeof(ARMenuInstaller)) })
                 MenuWindow(canvas, name, installer);
-            // The XR editor's image targets window (its Add Image Target action puts a new marker in the selection) and the scene's
-            // click-drop, which hands the selection to the scene's drop zone on a left click (a new marker is placed where it lands).
+            // The XR editor's image targets window (its Add Image Target action puts a new marker in the selection).
             MenuWindow(canvas, "LocationMarkersMenu", typeof(LocationMarkerMenuInstaller));
-            canvas.GetComponentInChildren<SceneDropZone>(true).gameObject.AddComponent<VALVIDEX.ClickDropHandler>();
             foreach (var (name, installer) in new[] { ("BimImportMenu", typeof(BimImportMenuInstaller)), ("BrimetoImportMenu", typeof(BrimetoImportMenuInstaller)) })
                 MenuWindow(canvas, name, installer, window =>
                 {

@@ -350,9 +350,10 @@ public class SequenceJobsTests : IDisposable
         ProgramRun.WaitForMap();
 
         // The car's toggle picks it up; a click on the scene, whose ray meets the map's ground, drops it there.
+        var car = Object.FindObjectOfType<InteractiveCar>();
+        Assert.False(car.Prefab.activeSelf);
         Object.FindObjectOfType<InteractiveCarToggle>().Toggle.isOn = true;
         var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
-        var car = Object.FindObjectOfType<InteractiveCar>();
         Assert.True(car.Prefab.activeSelf);
         Assert.True(GisExtensions.ArcGISMapComponent.GetComponentInChildren<MeshCollider>().Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, Camera.main.farClipPlane));
         Assert.True(HeadlessPlayer.RunUntil(() => Vector3.Distance(hit.point, car.Prefab.transform.position) < 0.01f, 100), $"{hit.point} {car.Prefab.transform.position}");
