@@ -153,10 +153,8 @@ namespace Player
             var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
             taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
             var inspectorView = taskInspector.gameObject.AddComponent<InspectorView>();
-            // The inspector is a tab of the docking layout: its tab content sits in a panel of the layout.
-            var docking = View<WinDocky.LayoutManager>(canvas, "Docking");
-            SetProperty(docking, "ObjectFactory", View<WinDocky.ObjectFactory>(docking.gameObject, "ObjectFactory"));
-            SetProperty(docking.ObjectFactory, "TabPrefab", PrefabAsset.Create("Tab", typeof(RectTransform)).AddComponent<WinDocky.Tab>());
+            // The docking layout (Scenes.Docking.cs); the task inspector's tab content sits in a panel of its own there.
+            var docking = Docking(canvas, new WinDocky.TabContent[0]);
             SetProperty(inspectorView, "TabContent", View<WinDocky.TabContent>(View<WinDocky.Panel>(docking.gameObject, "Panel").gameObject, "TaskInspectorTab"));
             // The panel template sits under a hidden parent; the task panel is the inspector's one object inspector.
             SetProperty(inspectorView, "PanelTemplate", View<InspectorViewPanel>(View<RectTransform>(taskInspector.gameObject, "Templates").gameObject, "PanelTemplate"));
@@ -248,11 +246,11 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(streamTimeline.gameObject);
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.
-            var inspectorWindow = View<InstallOnAwake>(canvas, "SelectionInspector");
+            var inspectorWindow = View<InstallOnAwake>(TabPrefab(docking, "SelectionInspectorTab", "457a44dd-1a92-41f9-abc6-1c044a991eeb").gameObject, "SelectionInspector");
             inspectorWindow.Installers = new MonoInstaller[] { inspectorWindow.gameObject.AddComponent<SelectionInspectorInstaller>() };
             var inspector = inspectorWindow.gameObject.AddComponent<InspectorView>();
-            // Its tab is the docking layout's, which this scene does not hold; the view itself does not use it.
-            PlaceholderFill.LeaveUnset(typeof(InspectorView), "TabContent");
+            // Its tab content is the docking layout's tab it sits in.
+            SetProperty(inspector, "TabContent", inspectorWindow.transform.parent.GetComponent<WinDocky.TabContent>());
             // Its panels' fields are copies of the field templates of its list.
             var inspectorFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
             SetProperty(inspectorFields, "LabelledFieldView", Prefab<Deets.LabelledFieldView>("Label"));
@@ -332,38 +330,8 @@ namespace Player
             // The live as built (SensGrid) projects, devices and alerts windows.
             foreach (var (name, installer) in new[] { ("LabProjectsMenu", typeof(LabProjectMenuInstaller)), ("LabDevicesMenu", typeof(StreamObjectMenuInstaller)), ("LabAlertsMenu", typeof(LabAlertMenuInstaller)) })
                 MenuWindow(canvas, name, installer);
-            // The scene view is a tab of the docking layout, made in its panel from the content database by its id.
-            var sceneViewTab = PrefabAsset.Create("SceneView", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
-            SetProperty(sceneViewTab, "ID", "32a22be7-0e43-4644-9f26-a4777cc3c986");
-            SetProperty(sceneViewTab, "Transform", sceneViewTab.transform);
-            var tabContents = ScriptableObject.CreateInstance<WinDocky.TabContentDatabase>();
-            SetProperty(tabContents, "Prefabs", new System.Collections.Generic.List<WinDocky.TabContent> { sceneViewTab });
-            // The search set editor is a tab made from the content database by its id, installed on its own object (its
-            // copies are injected when they wake).
-            var searchSetTab = PrefabAsset.Create("SearchSetEditor", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
-            SetProperty(searchSetTab, "ID", "6b6c05a4-555c-45a9-8c3f-a44e3ed88463");
-            SetProperty(searchSetTab, "Transform", searchSetTab.transform);
-            SetProperty(searchSetTab.gameObject.AddComponent<SearchSetEditor>(), "TabContent", searchSetTab);
-            searchSetTab.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { searchSetTab.gameObject.AddComponent<SearchSetEditorInstaller>() };
-            searchSetTab.gameObject.AddComponent<ZenAutoInjecter>();
-            tabContents.Prefabs.Add(searchSetTab);
-            // The selection sets window is a tab made from the content database by its id too: it holds the sets menu.
-            var setsTab = PrefabAsset.Create("SelectionSetsTab", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
-            SetProperty(setsTab, "ID", "0093384e-d309-4c8b-8adb-1b58a4c930a1");
-            SetProperty(setsTab, "Transform", setsTab.transform);
-            MenuWindow(setsTab.gameObject, "SelectionSetsMenu", typeof(SelectionSetsMenuInstaller));
-            tabContents.Prefabs.Add(setsTab);
-            // The prefab creation window (a model's sub-selection made a prefab) is a tab made from the content database by its id.
-            var prefabCreateTab = PrefabAsset.Create("PrefabCreate", typeof(RectTransform)).AddComponent<WinDocky.TabContent>();
-            SetProperty(prefabCreateTab, "ID", PrefabCreateController.PrefabCreateTabGUID);
-            SetProperty(prefabCreateTab, "Transform", prefabCreateTab.transform);
-            // Its name field and create button are its own parts (not prefabs, which their names would make of them).
-            var prefabCreate = prefabCreateTab.gameObject.AddComponent<PrefabCreateView>();
-            SetProperty(prefabCreate, "PrefabNameInput", View<ValidatedInputField>(prefabCreateTab.gameObject, "PrefabNameInput"));
-            SetProperty(prefabCreate, "CreatePrefabButton", View<UnityEngine.UI.Button>(prefabCreateTab.gameObject, "CreatePrefabButton"));
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(prefabCreateTab.gameObject);
-            tabContents.Prefabs.Add(prefabCreateTab);
-            SetProperty(docking.GetComponentInChildren<WinDocky.Panel>(true).gameObject.AddComponent<WinDocky.DirectTabContentManager>(), "Prefabs", tabContents);
+            // The docking layout's other tab contents (Scenes.Docking.cs).
+            TabContents(docking);
             // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
             View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");
             var sectioning = View<SectioningSettingsView>(canvas, "SectioningSettings");

@@ -5,9 +5,10 @@ namespace WinDocky
 {
     /// <summary>
     /// Something that can be picked up and dragged, such as a tab. A drag starts only while the
-    /// component is enabled and every CanBeginDrag listener agrees.
+    /// component is enabled and every CanBeginDrag listener agrees; where it is dropped, the drop
+    /// handler under the pointer takes it (a panel's TabDropZone).
     /// </summary>
-    public class DraggableObject : MonoBehaviour, IBeginDragHandler
+    public class DraggableObject : MonoBehaviour, IBeginDragHandler, IDragHandler
     {
         public delegate void CanBeginDragHandler(ref bool canBeginDrag);
 
@@ -22,6 +23,13 @@ namespace WinDocky
                 // With no drag target the event system sends no drag events for this gesture.
                 pointer.pointerDrag = null;
             }
+        }
+
+        /// <summary>
+        /// Left empty; it is implemented so that the event system makes this object the one dragged.
+        /// </summary>
+        public virtual void OnDrag(PointerEventData pointer)
+        {
         }
 
         /// <summary>

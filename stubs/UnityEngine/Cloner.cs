@@ -75,13 +75,14 @@ namespace UnityEngine
             {
                 if (!SerializedFields.IsStandIn(t)) continue;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType) && !SerializedFields.IsUnityEvent(f.FieldType)) Copy(f, src, dst, map, 0);
+                    if (!f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType)) Copy(f, src, dst, map, 0);
             }
         }
 
         static void Copy(FieldInfo f, object src, object dst, Dictionary<Object, Object> map, int depth)
         {
-            if (SerializedFields.IsUnityEvent(f.FieldType)) return;   // listeners added at run time are not copied
+            // Listeners added at run time are not copied; persistent ones are, pointed into the clone.
+            if (SerializedFields.IsUnityEvent(f.FieldType)) { if (f.GetValue(src) is Events.UnityEventBase from && f.GetValue(dst) is Events.UnityEventBase to) to.CopyPersistent(from, o => Value(o, map, 0)); return; }
             f.SetValue(dst, Value(f.GetValue(src), map, depth));
         }
 

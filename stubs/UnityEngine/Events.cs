@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine: UnityEvent and UnityAction (runtime listeners; none are set in scenes).
+// Stand-in for the Unity engine: UnityEvent and UnityAction (runtime listeners, and the persistent ones a scene or
+// prefab builder sets, which Instantiate points at the clone's objects).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.Events
@@ -18,6 +20,14 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         readonly List<Delegate> m_Listeners = new List<Delegate>();
+        readonly List<Delegate> m_Persistent = new List<Delegate>();
+        /// <summary>Stand-in only: a listener as a scene or prefab file holds it, a method of one of its objects.</summary>
+        public void AddPersistentListener(Delegate call) { if (call?.Target is Object) m_Persistent.Add(call); }
+        internal void CopyPersistent(UnityEventBase from, Func<object, object> map)
+        {
+            m_Persistent.Clear();
+            foreach (var d in from.m_Persistent) m_Persistent.Add(Delegate.CreateDelegate(d.GetType(), map(d.Target), d.Method));
+        }
         protected void AddCall(Delegate d) { if (d != null) m_Listeners.Add(d); }
         protected void RemoveCall(Delegate d)
         {
@@ -26,19 +36,19 @@ namespace UnityEngine.Events
         }
         protected void Call(params object[] args)
         {
-            foreach (var d in m_Listeners.ToArray())
+            foreach (var d in Calls)
             {
                 try { d.DynamicInvoke(args); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
         }
-        protected Delegate[] Calls => m_Listeners.ToArray();
+        protected Delegate[] Calls => m_Persistent.Concat(m_Listeners).ToArray();
         public void RemoveAllListeners() => m_Listeners.Clear();
         /// <summary>Stand-in only: the number of runtime listeners.</summary>
         public int ListenerCount => m_Listeners.Count;
-        public int GetPersistentEventCount() => 0;
-        public Object GetPersistentTarget(int index) => null;
-        public string GetPersistentMethodName(int index) => null;
+        public int GetPersistentEventCount() => m_Persistent.Count;
+        public Object GetPersistentTarget(int index) => (Object)m_Persistent[index].Target;
+        public string GetPersistentMethodName(int index) => m_Persistent[index].Method.Name;
         public void SetPersistentListenerState(int index, UnityEventCallState state) { }
         public UnityEventCallState GetPersistentListenerState(int index) => UnityEventCallState.RuntimeOnly;
         public override string ToString() => base.ToString() + " " + GetType().FullName;

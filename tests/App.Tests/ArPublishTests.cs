@@ -41,9 +41,8 @@ public class ArPublishTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<ProjectObjectPC>().Any(o => o.Data?.GUID == modelGuid && o.BimPropertiesHandler != null), 2000, 10));
 
         // A new view takes the shown model; its ground anchor is placed.
-        var editor = SequenceJobsTests.OpenArEditor();
+        var editor = SequenceJobsTests.CreateXrView();
         var active = Injector.Resolve<IActiveArView>();
-        active.CreateNewView();
         editor.EditName.text = "h15pub Wharf View";
         editor.SelectGroundButton.onClick.Invoke();
         Injector.Resolve<IArGroundAnchor>().Position.Value = new Vector3(1, 0, 2).ToVbPosition();

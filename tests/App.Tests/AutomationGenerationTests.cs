@@ -42,7 +42,7 @@ public class AutomationGenerationTests : IDisposable
         row.Click();
 
         // The panel's shape field starts the line tool; two clicks on the model's face and Enter draw the line.
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         ShapeFieldView shape = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Automation Settings") && (shape = inspector.GetComponentInChildren<ShapeFieldView>()) != null, 1000, 10));
         shape.EditShapeButton.onClick.Invoke();

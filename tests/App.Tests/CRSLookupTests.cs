@@ -77,13 +77,13 @@ public class CRSLookupTests
         // The popup prefab as the scene holds it: its content and its item button set.
         var prefab = PrefabAsset.Create("CRSLookup", typeof(RectTransform)).AddComponent<CRSLookupView>();
         var content = prefab.gameObject.AddComponent<PopupContent>();
-        WinDockyScene.Set(content, "Transform", prefab.transform);
-        WinDockyScene.Set(prefab, "PopupContent", content);
+        Serialized.Set(content, "Transform", prefab.transform);
+        Serialized.Set(prefab, "PopupContent", content);
         var item = PrefabAsset.Create("Item", typeof(RectTransform)).AddComponent<LabelledButton>();
-        WinDockyScene.Set(item, "Label", item.gameObject.AddComponent<TextMeshProUGUI>());
-        WinDockyScene.Set(item, "Button", item.gameObject.AddComponent<Button>());
-        WinDockyScene.Set(prefab, "ItemTemplate", item);
-        WinDockyScene.Set(factory, "Prefab", prefab);
+        Serialized.Set(item, "Label", item.gameObject.AddComponent<TextMeshProUGUI>());
+        Serialized.Set(item, "Button", item.gameObject.AddComponent<Button>());
+        Serialized.Set(prefab, "ItemTemplate", item);
+        Serialized.Set(factory, "Prefab", prefab);
         var api = new CrsEndpoints();
         CRSData picked = default;
 

@@ -36,7 +36,7 @@ public class InspectorPanelsTests : IDisposable
         return (tenantId, projectGuid);
     }
 
-    static InspectorView Inspector() => Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+    static InspectorView Inspector() => InspectorTests.SelectionInspector();
 
     static string Shown(InspectorView inspector) => string.Join(",", inspector.GetComponentsInChildren<Deets.FieldView>()
         .Where(f => f.gameObject.activeInHierarchy && f.Label != null).Select(f => $"{f.Label.Text}={(f as Deets.TextFieldView)?.Value}"));
@@ -238,9 +238,8 @@ public class InspectorPanelsTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "h14insp Xr Site");
         ProgramRun.WaitForMap();
         var tower = ProgramRun.WaitForModel(modelGuid);
-        var editor = SequenceJobsTests.OpenArEditor();
+        var editor = SequenceJobsTests.CreateXrView();
         var active = Injector.Resolve<IActiveArView>();
-        active.CreateNewView();
         editor.SelectGroundButton.onClick.Invoke();
         var anchor = Injector.Resolve<IArGroundAnchor>();
         anchor.Position.Value = new Vector3(2, 0, 3).ToVbPosition();

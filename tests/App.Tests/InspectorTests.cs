@@ -15,6 +15,13 @@ public class InspectorTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
+    /// <summary>The selection inspector's view, its tab opened as a row's double click opens it.</summary>
+    internal static InspectorView SelectionInspector()
+    {
+        SelectionInspectorController.Open();
+        return Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+    }
+
     [Fact]
     public void ASelectedModelsTransformPanelMovesItWhenAPositionFieldIsEditedAndSendsItsTransform()
     {
@@ -25,7 +32,7 @@ public class InspectorTests : IDisposable
         var tower = ProgramRun.WaitForModel(modelGuid);
 
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         // The panel opens in lat/long; the user switches it to the grid.
         Deets.BinaryToggleField space = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (space = inspector.GetComponentInChildren<Deets.BinaryToggleField>()) != null, 1000, 10));

@@ -67,7 +67,7 @@ public class LiveAsBuiltTests : IDisposable
 
         // The alert selected, the inspector shows it.
         alert.Click();
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Latest Alert"), 1000, 10));
         Assert.Contains(inspector.GetComponentsInChildren<Deets.TextFieldView>(), f => f.Value == "Tilt over amber");
         var selected = (LorsaniaSensGridAlert)alert.Selectable;

@@ -193,13 +193,13 @@ public class LiveEventsTests : IDisposable
         var factory = root.AddComponent<UserInputViewFactory>();
         var prefab = PrefabAsset.Create("UserInputView", typeof(RectTransform)).AddComponent<UserInputView>();
         var content = prefab.gameObject.AddComponent<WinDocky.PopupContent>();
-        WinDockyScene.Set(content, "Transform", prefab.transform);
-        WinDockyScene.Set(prefab, "PopupContent", content);
+        Serialized.Set(content, "Transform", prefab.transform);
+        Serialized.Set(prefab, "PopupContent", content);
         var fields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
-        WinDockyScene.Set(fields, "FieldViews", new List<Deets.FieldView> { PrefabAsset.Create("Text", typeof(RectTransform)).AddComponent<Deets.MultiLineTextFieldView>() });
-        WinDockyScene.Set(fields, "LabelledFieldView", PrefabAsset.Create("Label", typeof(RectTransform)).AddComponent<Deets.LabelledFieldView>());
-        WinDockyScene.Set(prefab, "FieldPrefabs", fields);
-        WinDockyScene.Set(factory, "Prefab", prefab);
+        Serialized.Set(fields, "FieldViews", new List<Deets.FieldView> { PrefabAsset.Create("Text", typeof(RectTransform)).AddComponent<Deets.MultiLineTextFieldView>() });
+        Serialized.Set(fields, "LabelledFieldView", PrefabAsset.Create("Label", typeof(RectTransform)).AddComponent<Deets.LabelledFieldView>());
+        Serialized.Set(prefab, "FieldPrefabs", fields);
+        Serialized.Set(factory, "Prefab", prefab);
         root.SetActive(true);
         return root;
     }

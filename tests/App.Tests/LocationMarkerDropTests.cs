@@ -22,9 +22,8 @@ public class LocationMarkerDropTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14marker Wharf");
         ProgramRun.OpenProject(Email, tenantId, "h14marker Wharf");
         ProgramRun.WaitForMap();
-        var editor = SequenceJobsTests.OpenArEditor();
+        var editor = SequenceJobsTests.CreateXrView();
         var active = Injector.Resolve<IActiveArView>();
-        active.CreateNewView();
         editor.EditName.text = "h14marker Wharf View";
 
         // Add Image Target: a new, unplaced marker becomes the selection.

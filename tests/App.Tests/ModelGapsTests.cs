@@ -59,7 +59,7 @@ public class ModelGapsTests : IDisposable
         Assert.Equal(3, culvert.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
     }
 
-    static InspectorView Inspector() => Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+    static InspectorView Inspector() => InspectorTests.SelectionInspector();
 
     static string Shown(InspectorView inspector) => string.Join(",", inspector.GetComponentsInChildren<Deets.FieldView>()
         .Where(f => f.gameObject.activeInHierarchy && f.Label != null).Select(f => $"{f.Label.Text}={(f as Deets.TextFieldView)?.Value}"));

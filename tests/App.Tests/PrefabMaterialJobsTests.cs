@@ -39,7 +39,7 @@ public class PrefabMaterialJobsTests : IDisposable
 
     static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
 
-    static InspectorView Inspector() => Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+    static InspectorView Inspector() => InspectorTests.SelectionInspector();
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
     {

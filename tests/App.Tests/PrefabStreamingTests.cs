@@ -116,7 +116,7 @@ public class PrefabStreamingTests : IDisposable
         SelectableMenuItemData row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (row = menu.Model.Items.FirstOrDefault(i => i.Name == "h13pre Piezometer")) != null, 1000, 10));
         row.Click();
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         string Shown() => string.Join(",", inspector.GetComponentsInChildren<Deets.FieldView>().Where(f => f.gameObject.activeInHierarchy && f.Label != null).Select(f => $"{f.Label.Text}={(f as Deets.TextFieldView)?.Value}"));
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Info") && inspector.HasPanel("Latest Status") && Shown().Contains("Pore Pressure (kPa)=118.5"), 1000, 10), Shown());
         Assert.Contains($"Instrument Id={device}", Shown());

@@ -165,11 +165,14 @@ static class ProgramRun
         return programmes;
     }
 
-    public static void Close()
+    /// <summary>Ends the run; the layouts it saved go too (the project scene's next start loads the default one) unless
+    /// they are kept for the next start.</summary>
+    public static void Close(bool keepLayouts = false)
     {
         Injector.TryResolve<IAuthTokens>()?.ClearAllTokens();
         for (var i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i >= 0; i--)
             foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects()) Object.DestroyImmediate(root);
+        if (!keepLayouts && System.IO.Directory.Exists(WinDocky.CustomLayouts.DirectoryPath)) System.IO.Directory.Delete(WinDocky.CustomLayouts.DirectoryPath, true);
         foreach (var projectContext in Object.FindObjectsOfType<Zenject.ProjectContext>(true)) Object.DestroyImmediate(projectContext.gameObject);
         // The pointer manager is one per process: handlers left on it by what went without removing them (a tool still on
         // when its project closed) go with the run, as a new process starts with none.

@@ -251,7 +251,7 @@ public class ResourceJobsTests : IDisposable
 
         // The carried crane selected, the inspector's mount panel picks the other's mount point from its list.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, carried.Resource);
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.ObjectSelectorFieldView picker = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));

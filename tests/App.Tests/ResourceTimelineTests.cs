@@ -191,7 +191,7 @@ public class ResourceTimelineTests : IDisposable
         var kept = digger.position;
 
         // The instance still selected, the user types a new X in the inspector's transform panel (on the grid).
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.BinaryToggleField space = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Transform") && (space = inspector.GetComponentInChildren<Deets.BinaryToggleField>()) != null, 1000, 10));
         space.Toggle.isOn = true;

@@ -291,7 +291,7 @@ public class SceneToolGapsTests : IDisposable
         var (tenantId, projectGuid, tower) = OpenWithTower("h14aud Actions", "h14aud Pier");
         var corners = AimAtBroadestFace(tower);
         Pointer(Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3));
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.LabelledButton remove = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (remove = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Remove Selection")) != null, 1000, 10));
         remove.Click();

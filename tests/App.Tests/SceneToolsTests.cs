@@ -230,7 +230,7 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "New Annotation", 1000, 10), Rows());
 
         // Edit: the inspector's title field and its Apply button.
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.InputFieldView title = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (title = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.Field.Name == "Title")) != null, 1000, 10));
         title.InputField.text = "Crane base";

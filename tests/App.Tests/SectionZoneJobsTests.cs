@@ -240,7 +240,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => sets.Count == 1, 1000, 10));
 
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, sets[0]);
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.InputFieldView name = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Selection Set") && (name = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.InputField.text == "Piles")) != null, 1000, 10));
         name.InputField.text = "Piles north";

@@ -29,22 +29,6 @@ public class SequenceJobsTests : IDisposable
         return data.GetOrCreate<SequenceInspectorData>().Value;
     }
 
-    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
-    static SequencesView OpenEditor()
-    {
-        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
-        tab.SetActive(false);
-        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
-        var context = tab.AddComponent<InstallOnAwake>();
-        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
-        var view = tab.AddComponent<SequencesView>();
-        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
-        foreach (var bar in new[] { view.CameraBar, view.DateTimeBar }) bar.Content.sizeDelta = new Vector2(900, 20);
-        tab.SetActive(true);
-        HeadlessPlayer.Frame();
-        return view;
-    }
-
     /// <summary>A screen point at this fraction along the bar's track.</summary>
     static Vector2 Along(RectTransform content, float fraction)
     {
@@ -77,10 +61,9 @@ public class SequenceJobsTests : IDisposable
         Inspect(scene, sequence).Name.Value.Text.Value = "Approach";
         Assert.True(HeadlessPlayer.RunUntil(() => window.Model.Items.Any(i => i.Name == "Approach"), 1000, 10));
 
-        // Opened in the editor (as a double click on its row does, once the tab is open), a click on the camera track
-        // adds a keyframe at the camera's place.
-        var view = OpenEditor();
-        Injector.Resolve<IActiveSequence>().Value = sequence;
+        // Opened in its editor tab with a double click on its row, a click on the camera track adds a keyframe at the camera's place.
+        window.Model.Items.Single().DoubleClick();
+        var view = Object.FindObjectOfType<SequencesView>();
         var camera = Object.FindObjectOfType<MainCamera>().transform;
         camera.position = new Vector3(1, 2, 3);
         view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Along(view.CameraBar.Content, 0) });
@@ -170,24 +153,11 @@ public class SequenceJobsTests : IDisposable
         }
     }
 
-    /// <summary>The XR view editor's tab content as its prefab holds it: the view with its installer on its own context
-    /// (its tab, made by the docking layout, waits inactive).</summary>
-    internal static ArEditorView OpenArEditor()
+    /// <summary>A new XR view, made with the XR views window's "Create New XR View": its editor tab opens on it.</summary>
+    internal static ArEditorView CreateXrView()
     {
-        var tab = new GameObject("AREditor", typeof(RectTransform));
-        tab.SetActive(false);
-        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
-        var context = tab.AddComponent<InstallOnAwake>();
-        context.Installers = new Zenject.MonoInstaller[] { tab.AddComponent<ArEditorInstaller>() };
-        var view = tab.AddComponent<ArEditorView>();
-        var tabContent = new GameObject("TabContent", typeof(RectTransform));
-        tabContent.SetActive(false);
-        tabContent.transform.SetParent(tab.transform, false);
-        WinDockyScene.Set(view, "TabContent", tabContent.AddComponent<WinDocky.TabContent>());
-        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
-        tab.SetActive(true);
-        HeadlessPlayer.Frame();
-        return view;
+        ViewStateTests.Window<ARMenuInstaller>().Actions.NamedActions.Single(a => a.Name == "Create New XR View").Action.Invoke();
+        return Object.FindObjectOfType<ArEditorView>();
     }
 
     [Fact]
@@ -199,10 +169,9 @@ public class SequenceJobsTests : IDisposable
         // The XR views window lists its rows once the project's models have loaded, after the map is set up.
         ProgramRun.WaitForMap();
         var views = Injector.Resolve<IProjectArViewDataController>();
-        // The window's "Create New XR View" once the editor's tab is open: a new view named after the count.
-        var editor = OpenArEditor();
+        // The window's "Create New XR View": a new view named after the count in its editor.
+        var editor = CreateXrView();
         var active = Injector.Resolve<IActiveArView>();
-        active.CreateNewView();
         Assert.Equal("XR View 1", editor.EditName.text);
         editor.EditName.text = "k15a Pier View";
         editor.HasDateRangeToggle.isOn = true;
@@ -314,8 +283,6 @@ public class SequenceJobsTests : IDisposable
         ProgramRun.CreateProject(Email, tenantId, "k15a Yard");
         ProgramRun.OpenProject(Email, tenantId, "k15a Yard");
         ProgramRun.WaitForMap();
-        // The docking layout that holds the scene view's tab (the scene builder has none), which a drop focuses.
-        using var docking = new WinDockyScene(new[] { "32a22be7-0e43-4644-9f26-a4777cc3c986" });
         var cameraMode = Injector.Resolve<ICameraMode>();
         var before = cameraMode.ControlMode.Value;
 

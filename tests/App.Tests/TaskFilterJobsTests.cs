@@ -67,7 +67,7 @@ public class TaskFilterJobsTests : IDisposable
         // The slab picked in the scene shows its conflict in the selection inspector.
         Injector.Resolve<ISelection>().SetContents(tower);
         Injector.Resolve<ISubSelection>().GetOrCreate(tower).SelectedIds.ApplySelection(SelectionType.Set, new[] { 1 });
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Conflicts"), 1000, 10));
         Injector.Resolve<ISelection>().Clear();
 

@@ -39,21 +39,6 @@ public class TimelineScaleTests : IDisposable
         Assert.False(toggle.Toggle.isOn);
     }
 
-    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
-    static SequencesView OpenEditor()
-    {
-        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
-        tab.SetActive(false);
-        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
-        tab.AddComponent<InstallOnAwake>().Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
-        var view = tab.AddComponent<SequencesView>();
-        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
-        view.DateTimeBar.Content.sizeDelta = new Vector2(900, 20);
-        tab.SetActive(true);
-        HeadlessPlayer.Frame();
-        return view;
-    }
-
     /// <summary>A click on the date track at this fraction along it.</summary>
     static void ClickDateTrack(SequencesView view, float fraction)
     {
@@ -73,8 +58,10 @@ public class TimelineScaleTests : IDisposable
         var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
         Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 1, 1000, 10));
         var sequence = sequences.Values.Single();
-        var view = OpenEditor();
+        // Opened in its editor as the sequence inspector's Edit does.
+        SequenceEditorTab.Open();
         Injector.Resolve<IActiveSequence>().Value = sequence;
+        var view = Object.FindObjectOfType<SequencesView>();
 
         // Date keyframes ten days apart (at 8 o'clock) clicked on the date track, then the export timeline turned on.
         var timeline = Injector.Resolve<IProjectTimeline>();

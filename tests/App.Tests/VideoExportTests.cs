@@ -18,21 +18,6 @@ public class VideoExportTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>The sequence editor's tab content as its prefab holds it: the view with its installer on its own context.</summary>
-    static SequencesView OpenEditor()
-    {
-        var tab = new GameObject("SequenceEditor", typeof(RectTransform));
-        tab.SetActive(false);
-        tab.transform.SetParent(Object.FindObjectOfType<MainCanvas>().transform, false);
-        tab.AddComponent<InstallOnAwake>().Installers = new Zenject.MonoInstaller[] { tab.AddComponent<SequencesViewInstaller>() };
-        var view = tab.AddComponent<SequencesView>();
-        for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab);
-        view.CameraBar.Content.sizeDelta = new Vector2(900, 20);
-        tab.SetActive(true);
-        HeadlessPlayer.Frame();
-        return view;
-    }
-
     [Fact]
     public void ASequenceIsExportedAsAnImageSequenceAndAnMp4IntoTheVideoFolderAndAnH265ChoiceIsWarnedOf()
     {
@@ -54,12 +39,15 @@ public class VideoExportTests : IDisposable
             preferences.VideoCodec.Value = VideoCodec.H264;
             Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("H265 Codec Support") == null, 1000, 10));
 
-            // A sequence with two camera keyframes, 3 seconds apart.
-            ViewStateTests.Window<SequencesMenuInstaller>().Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+            // A sequence, opened in its editor tab with a double click on its row, given two camera keyframes 3 seconds apart.
+            var window = ViewStateTests.Window<SequencesMenuInstaller>();
+            window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
             var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
-            Assert.True(HeadlessPlayer.RunUntil(() => sequences.Count == 1, 1000, 10));
-            var view = OpenEditor();
-            Injector.Resolve<IActiveSequence>().Value = sequences.Values.Single();
+            SelectableMenuItemData row = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (row = window.Model.Items.SingleOrDefault()) != null, 1000, 10));
+            row.DoubleClick();
+            var view = Object.FindObjectOfType<SequencesView>();
+            Assert.Same(view.TabContent, view.TabContent.Tab.Panel.ActiveTab.Content);
             var corners = new Vector3[4];
             view.CameraBar.Content.GetWorldCorners(corners);
             foreach (var at in new[] { 0f, 3 / 900f })

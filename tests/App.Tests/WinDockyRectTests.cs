@@ -16,18 +16,18 @@ public class WinDockyRectTests
             canvas.SetActive(false);
             canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
             // An 800x600 area in the middle of the screen holding a 200x100 panel at its centre.
-            var bounds = WinDockyScene.Child(canvas, "Bounds");
+            var bounds = Serialized.Child(canvas, "Bounds");
             bounds.anchorMin = bounds.anchorMax = new Vector2(0.5f, 0.5f);
             bounds.sizeDelta = new Vector2(800, 600);
-            var panel = WinDockyScene.Child(bounds.gameObject, "Panel");
+            var panel = Serialized.Child(bounds.gameObject, "Panel");
             panel.SetAnchorRect(new Rect(0.375f, 250f / 600, 0.25f, 100f / 600));
 
-            var drag = WinDockyScene.Child(panel.gameObject, "Header").gameObject.AddComponent<DraggableRect>();
-            WinDockyScene.Set(drag, "Move", panel);
-            WinDockyScene.Set(drag, "Bounds", bounds);
-            WinDockyScene.Set(drag, "ClampWithinBounds", true);
-            var resize = WinDockyScene.Child(panel.gameObject, "Border").gameObject.AddComponent<ResizeableRect>();
-            WinDockyScene.Set(resize, "Resize", panel);
+            var drag = Serialized.Child(panel.gameObject, "Header").gameObject.AddComponent<DraggableRect>();
+            Serialized.Set(drag, "Move", panel);
+            Serialized.Set(drag, "Bounds", bounds);
+            Serialized.Set(drag, "ClampWithinBounds", true);
+            var resize = Serialized.Child(panel.gameObject, "Border").gameObject.AddComponent<ResizeableRect>();
+            Serialized.Set(resize, "Resize", panel);
             canvas.SetActive(true);
 
             var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);

@@ -1,0 +1,160 @@
+// The project scene's docking layout (WinDocky) as its scene file and prefabs hold it: the layout manager with its root
+// window and the object factory's window, panel group, panel and tab prefabs; the content manager over the database of
+// the tab contents the code opens by id; the serializer, the auto-save of the 'Current' layout, the tab maximiser, the
+// layout picker with its save dialogue; the tab contents the code opens by id (the selection inspector's is built with
+// its view in Scenes.ProjectScene.cs).
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using WinDocky;
+using Zenject;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>The docking layout on the canvas, its content database holding the contents given (more are added
+        /// with TabPrefab before the scene wakes).</summary>
+        public static LayoutManager Docking(GameObject canvas, IEnumerable<TabContent> contents)
+        {
+            var factory = View<ObjectFactory>(canvas, "Docking");
+            var docking = factory.gameObject;
+            ((RectTransform)docking.transform).SetStretched();
+            var window = PrefabAsset.Create("Window", typeof(RectTransform)).AddComponent<Window>();
+            SetProperty(window, "ChildContentRoot", Stretched(window.gameObject, "Content"));
+            SetProperty(factory, "WindowPrefab", window);
+            var group = PrefabAsset.Create("PanelGroup", typeof(RectTransform), typeof(LayoutElement)).AddComponent<HorizontalLayoutGroup>();
+            group.childControlWidth = group.childControlHeight = true;
+            group.childForceExpandWidth = group.childForceExpandHeight = false;
+            SetProperty(factory, "PanelGroupPrefab", group.gameObject.AddComponent<PanelGroup>());
+            // A panel takes tabs dropped on it; its tab bar drags a floating window; its drop zone passes drops on to
+            // the content it shows (the scene view's).
+            var panel = DockPanel(PrefabAsset.Create("Panel", typeof(RectTransform), typeof(LayoutElement)));
+            panel.ChildContentRoot.gameObject.AddComponent<DraggableRect>();
+            foreach (var unset in new[] { "Move", "Bounds" }) PlaceholderFill.LeaveUnset(typeof(DraggableRect), unset);
+            SetProperty(panel.gameObject.AddComponent<TabDropZone>(), "Panel", panel);
+            panel.gameObject.AddComponent<DropZone>();
+            SetProperty(factory, "PanelPrefab", panel);
+            // A tab is dragged by its header; its buttons focus, maximise and close it.
+            var tab = PrefabAsset.Create("Tab", typeof(RectTransform)).AddComponent<Tab>();
+            tab.gameObject.AddComponent<DraggableObject>();
+            View<Button>(tab.gameObject, "Focus").onClick.AddPersistentListener(new UnityAction(tab.Focus));
+            var maximise = View<MaximiseTabButton>(tab.gameObject, "Maximise");
+            SetProperty(maximise, "Button", maximise.gameObject.AddComponent<Button>());
+            SetProperty(maximise, "Tab", tab);
+            View<Button>(tab.gameObject, "Close").onClick.AddPersistentListener(new UnityAction(tab.Close));
+            SetProperty(factory, "TabPrefab", tab);
+
+            var database = ScriptableObject.CreateInstance<TabContentDatabase>();
+            SetProperty(database, "Prefabs", new List<TabContent>(contents));
+            var contentManager = docking.AddComponent<DirectTabContentManager>();
+            SetProperty(contentManager, "Prefabs", database);
+            var layout = docking.AddComponent<LayoutManager>();
+            var root = Stretched(docking, "RootWindow").gameObject.AddComponent<Window>();
+            SetProperty(root, "ChildContentRoot", Stretched(root.gameObject, "Content"));
+            SetProperty(layout, "ObjectFactory", factory);
+            SetProperty(layout, "RootWindow", root);
+            var serializer = docking.AddComponent<LayoutSerializer>();
+            foreach (var (property, value) in new (string, object)[] { ("LayoutManager", layout), ("ObjectFactory", factory), ("ContentManager", contentManager) }) SetProperty(serializer, property, value);
+            // A maximised tab shows alone in the maximiser's panel over the hidden root window.
+            var maximiser = docking.AddComponent<TabMaximiser>();
+            SetProperty(maximiser, "RootWindow", root);
+            SetProperty(maximiser, "Panel", DockPanel(Stretched(docking, "MaximisedPanel").gameObject));
+            // The auto-save loads the last layout (or the default preset) when it wakes, after the layout's parts.
+            var autoSave = docking.AddComponent<LayoutAutoSave>();
+            foreach (var (property, value) in new (string, object)[] { ("LayoutManager", layout), ("LayoutSerializer", serializer), ("ContentManager", contentManager) }) SetProperty(autoSave, property, value);
+            // The layout picker lists the presets and saved layouts; its Save Layout entry asks for a name in its dialogue.
+            var picker = View<LayoutSelectorView>(canvas, "LayoutSelector");
+            var layouts = View<TMPro.TMP_Dropdown>(picker.gameObject, "Dropdown");
+            layouts.placeholder = View<TMPro.TextMeshProUGUI>(layouts.gameObject, "Placeholder");
+            SetProperty(picker, "Dropdown", layouts);
+            SetProperty(picker, "LayoutSerializer", serializer);
+            var dialogue = Prefab<SaveLayoutDialogue>("SaveLayoutDialogue");
+            SetProperty(dialogue, "NameField", View<TMPro.TMP_InputField>(dialogue.gameObject, "Name"));
+            SetProperty(dialogue, "SaveButton", View<Button>(dialogue.gameObject, "Save"));
+            SetProperty(dialogue, "CancelButton", View<Button>(dialogue.gameObject, "Cancel"));
+            SetProperty(picker, "SaveDialoguePrefab", dialogue);
+            return layout;
+        }
+
+        /// <summary>A tab content prefab with its id, in the docking layout's content database.</summary>
+        static TabContent TabPrefab(LayoutManager docking, string name, string id)
+        {
+            var tab = PrefabAsset.Create(name, typeof(RectTransform)).AddComponent<TabContent>();
+            SetProperty(tab, "ID", id);
+            SetProperty(tab, "Transform", tab.transform);
+            docking.GetComponent<DirectTabContentManager>().Prefabs.Prefabs.Add(tab);
+            return tab;
+        }
+
+        /// <summary>The tab contents opened by id: the scene view, the search set editor, the selection sets, the prefab
+        /// creation, the sequence editor and the XR view editor.</summary>
+        static void TabContents(LayoutManager docking)
+        {
+            // The scene view is a tab of the docking layout, made in its panel from the content database by its id.
+            TabPrefab(docking, "SceneView", "32a22be7-0e43-4644-9f26-a4777cc3c986");
+            // The search set editor is a tab made from the content database by its id, installed on its own object (its
+            // copies are injected when they wake).
+            var searchSetTab = TabPrefab(docking, "SearchSetEditor", "6b6c05a4-555c-45a9-8c3f-a44e3ed88463");
+            SetProperty(searchSetTab.gameObject.AddComponent<SearchSetEditor>(), "TabContent", searchSetTab);
+            searchSetTab.gameObject.AddComponent<GameObjectContext>().Installers = new MonoInstaller[] { searchSetTab.gameObject.AddComponent<SearchSetEditorInstaller>() };
+            searchSetTab.gameObject.AddComponent<ZenAutoInjecter>();
+            // The selection sets window is a tab made from the content database by its id too: it holds the sets menu.
+            MenuWindow(TabPrefab(docking, "SelectionSetsTab", "0093384e-d309-4c8b-8adb-1b58a4c930a1").gameObject, "SelectionSetsMenu", typeof(SelectionSetsMenuInstaller));
+            // The prefab creation window (a model's sub-selection made a prefab) is a tab made from the content database by its id.
+            var prefabCreateTab = TabPrefab(docking, "PrefabCreate", PrefabCreateController.PrefabCreateTabGUID);
+            // Its name field and create button are its own parts (not prefabs, which their names would make of them).
+            var prefabCreate = prefabCreateTab.gameObject.AddComponent<PrefabCreateView>();
+            SetProperty(prefabCreate, "PrefabNameInput", View<ValidatedInputField>(prefabCreateTab.gameObject, "PrefabNameInput"));
+            SetProperty(prefabCreate, "CreatePrefabButton", View<Button>(prefabCreateTab.gameObject, "CreatePrefabButton"));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(prefabCreateTab.gameObject);
+            // The sequence editor and the XR view editor: their view with its installer on their own context.
+            // The sequence editor's time pick lies in the scroll view of its tracks.
+            var sequences = EditorTab<SequencesView, SequencesViewInstaller>(TabPrefab(docking, "SequenceEditor", "675fa5ab-739c-4df2-89ab-7153b73066ac"), view =>
+            {
+                var tracks = View<ScrollRect>(view.gameObject, "Tracks");
+                ((IPlaceholderParts)tracks).MakePlaceholderParts();
+                SetProperty(view, "TimePick", View<TimePick>(tracks.content.gameObject, "TimePick"));
+            });
+            // The keyframe tracks are 900 wide.
+            foreach (var bar in new[] { sequences.CameraBar, sequences.DateTimeBar }) bar.Content.sizeDelta = new Vector2(900, 20);
+            EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
+        }
+
+        static TView EditorTab<TView, TInstaller>(TabContent tab, System.Action<TView> parts = null) where TView : Component where TInstaller : MonoInstaller
+        {
+            // The context installs before the view wakes.
+            var context = tab.gameObject.AddComponent<InstallOnAwake>();
+            context.Installers = new MonoInstaller[] { tab.gameObject.AddComponent<TInstaller>() };
+            var view = tab.gameObject.AddComponent<TView>();
+            SetProperty(view, "TabContent", tab);
+            parts?.Invoke(view);
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(tab.gameObject);
+            return view;
+        }
+
+        /// <summary>A panel: its tab bar along its top, 24 high, its content below.</summary>
+        static Panel DockPanel(GameObject go)
+        {
+            var panel = go.AddComponent<Panel>();
+            var tabs = Stretched(go, "Tabs");
+            tabs.anchorMin = new Vector2(0, 1);
+            tabs.pivot = new Vector2(0.5f, 1);
+            tabs.sizeDelta = new Vector2(0, 24);
+            SetProperty(panel, "ChildContentRoot", tabs);
+            var content = Stretched(go, "Content");
+            content.offsetMax = new Vector2(0, -24);
+            SetProperty(panel, "ContentRoot", content);
+            return panel;
+        }
+
+        static RectTransform Stretched(GameObject parent, string name)
+        {
+            var transform = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
+            transform.SetParent(parent.transform, false);
+            transform.SetStretched();
+            return transform;
+        }
+    }
+}
