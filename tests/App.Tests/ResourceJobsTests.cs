@@ -278,6 +278,8 @@ public class ResourceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(email, "k13c Automations");
         ProgramRun.CreateProject(email, tenantId, "k13c Culvert");
         ProgramRun.OpenProject(email, tenantId, "k13c Culvert");
+        // An automation's context actions are the selection inspector's, once its tab is open.
+        InspectorTests.SelectionInspector();
         var menu = Menu("AutomationsMenu");
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");

@@ -64,6 +64,7 @@ public class StreamTimelineTests : IDisposable
         Assert.Equal((false, readings[1].Timestamp, 2L), (controls.LiveToggle.isOn, timeline.CurrentDateTime.Value, rover.Current.Value.Id));
 
         // The rover's label selects it; the inspector's Follow follows it: playing moves it, and the camera with it.
+        InspectorTests.SelectionInspector();
         var label = Object.FindObjectsOfType<StreamTimelineLabelView>().Single(l => l.Data.Value?.LabelName == "m16b Rover");
         label.MainButton.OnClick.Invoke();
         Deets.LabelledButton follow = null;
