@@ -134,9 +134,10 @@ namespace Player
             return view;
         }
 
-        /// <summary>A panel: its tab bar along its top, 24 high, its content below.</summary>
+        /// <summary>A panel on its background: its tab bar along its top, 24 high, its content below.</summary>
         static Panel DockPanel(GameObject go)
         {
+            go.AddComponent<Image>();
             var panel = go.AddComponent<Panel>();
             var tabs = Stretched(go, "Tabs");
             tabs.anchorMin = new Vector2(0, 1);

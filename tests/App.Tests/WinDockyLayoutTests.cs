@@ -170,12 +170,12 @@ public class WinDockyLayoutTests : IDisposable
         HeadlessPlayer.Frame();
         Assert.NotSame(sceneView, inspector.Tab.Panel);
 
-        // Its tab dragged onto the scene view's bottom edge splits that panel, the inspector below.
+        // Its tab dragged onto the scene view's bottom edge (released over what lies there) splits that panel, the inspector below.
         var events = EventSystem.Ensure();
         var area = sceneView.Transform.GetWorldRect();
         var from = events.Press(inspector.Tab.gameObject).position;
-        events.DragBy(new Vector2(area.center.x, area.yMin + area.height / 10) - from);
-        events.Release(sceneView.ContentRoot.gameObject);
+        var at = events.DragBy(new Vector2(area.center.x, area.yMin + area.height / 10) - from).position;
+        events.Release(events.ObjectAt(at));
         HeadlessPlayer.Frame();
         var split = Assert.IsType<PanelGroup>(layout.RootWindow.Child);
         Assert.True(split.IsVertical);
