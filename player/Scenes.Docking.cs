@@ -28,17 +28,18 @@ namespace Player
             group.childControlWidth = group.childControlHeight = true;
             group.childForceExpandWidth = group.childForceExpandHeight = false;
             SetProperty(factory, "PanelGroupPrefab", group.gameObject.AddComponent<PanelGroup>());
-            // A panel takes tabs dropped on it; its tab bar drags a floating window; its drop zone passes drops on to
-            // the content it shows (the scene view's).
+            // A panel's tab bar drags a floating window; its drop zone passes drops on to the content it shows (the scene
+            // view's).
             var panel = DockPanel(PrefabAsset.Create("Panel", typeof(RectTransform), typeof(LayoutElement)));
             panel.ChildContentRoot.gameObject.AddComponent<DraggableRect>();
             foreach (var unset in new[] { "Move", "Bounds" }) PlaceholderFill.LeaveUnset(typeof(DraggableRect), unset);
-            SetProperty(panel.gameObject.AddComponent<TabDropZone>(), "Panel", panel);
             panel.gameObject.AddComponent<DropZone>();
             SetProperty(factory, "PanelPrefab", panel);
-            // A tab is dragged by its header; its buttons focus, maximise and close it.
+            // A tab is dragged by its header and dropped on the panel under the pointer; its buttons focus, maximise and
+            // close it.
             var tab = PrefabAsset.Create("Tab", typeof(RectTransform)).AddComponent<Tab>();
             tab.gameObject.AddComponent<DraggableObject>();
+            SetProperty(tab.gameObject.AddComponent<TabDrop>(), "Tab", tab);
             View<Button>(tab.gameObject, "Focus").onClick.AddPersistentListener(new UnityAction(tab.Focus));
             var maximise = View<MaximiseTabButton>(tab.gameObject, "Maximise");
             SetProperty(maximise, "Button", maximise.gameObject.AddComponent<Button>());
@@ -134,10 +135,9 @@ namespace Player
             return view;
         }
 
-        /// <summary>A panel on its background: its tab bar along its top, 24 high, its content below.</summary>
+        /// <summary>A panel: its tab bar along its top, 24 high, its content below.</summary>
         static Panel DockPanel(GameObject go)
         {
-            go.AddComponent<Image>();
             var panel = go.AddComponent<Panel>();
             var tabs = Stretched(go, "Tabs");
             tabs.anchorMin = new Vector2(0, 1);

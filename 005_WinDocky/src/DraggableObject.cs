@@ -5,8 +5,8 @@ namespace WinDocky
 {
     /// <summary>
     /// Something that can be picked up and dragged, such as a tab. A drag starts only while the
-    /// component is enabled and every CanBeginDrag listener agrees; where it is dropped, the drop
-    /// handler under the pointer takes it (a panel's TabDropZone).
+    /// component is enabled and every CanBeginDrag listener agrees; where it is dropped, its end
+    /// of drag handler takes it (a tab's TabDrop).
     /// </summary>
     public class DraggableObject : MonoBehaviour, IBeginDragHandler, IDragHandler
     {
