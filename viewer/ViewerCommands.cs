@@ -26,13 +26,16 @@ namespace Viewer
             switch (p[0].ToLowerInvariant())
             {
                 case "click":
+                    // The mouse comes to the point a frame before its button goes down, as a hand moves it: its move is no drag.
                     Input.SetMousePosition(new Vector3(F(1), F(2), 0));
+                    HeadlessPlayer.Frame();
                     Input.TapKey(KeyCode.Mouse0);
                     HeadlessPlayer.Frames(2);
                     break;
                 case "drag":
                     var button = KeyCode.Mouse0 + (int)F(1);
                     Input.SetMousePosition(new Vector3(F(2), F(3), 0));
+                    HeadlessPlayer.Frame();
                     Input.PressKey(button);
                     HeadlessPlayer.Frame();
                     Input.SetAxis("Mouse X", F(4));

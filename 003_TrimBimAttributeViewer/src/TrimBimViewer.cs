@@ -821,9 +821,9 @@ public class TrimBimViewer : MonoBehaviour
 
         if (largeObject.InstanceID != -1)
         {
-            // Distance is squared, as the Math.Sqrt in the selection log also shows, so the root
-            // gives the pointer length. With no large hit, the length stays at 20.
-            length = (float)Math.Sqrt(largeObject.Distance);
+            // Distance is the ray parameter t along the normalised ray, so it is the pointer length.
+            // With no large hit, the length stays at 20.
+            length = (float)largeObject.Distance;
         }
 
         Vector3 endPos = startPoint + (endPoint - startPoint).normalized * (length);
@@ -951,7 +951,7 @@ public class TrimBimViewer : MonoBehaviour
             ToleratedObject = Holder[largeObject.Item1].Create(largeObject.Item2.InstanceID, selectedMaterial);
             ToleratedObject.transform.SetParent(ModelRoot[largeObject.Item1].transform, false);
             ToleratedObject.SetActive(true);
-            Debug.Log("Selected: " + largeObject.Item2.InstanceID + " distance: " + Math.Sqrt(largeObject.Item2.Distance));
+            Debug.Log("Selected: " + largeObject.Item2.InstanceID + " distance: " + largeObject.Item2.Distance);
         }
         else
         {

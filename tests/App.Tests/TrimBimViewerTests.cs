@@ -103,6 +103,7 @@ namespace App.Tests
             var p = v.ScreenPoint(3, 7.8, 1.5);
             var ray = v.Scene.Camera.ScreenPointToRay(p);
             Assert.True(v.Scene.Viewer.GetControllerFocusDetails(ray.origin, ray.origin + ray.direction, out var focus));
+            Assert.True((focus.Item1 - v.Scene.Viewer.GetModelTransform().TransformPoint(new Vector3(-3, 0.15f, 3.8f))).magnitude < 0.01f);
             var start = root.position;
 
             LoadedViewer.Run($"drag 0 {p.x} {p.y} 5 0 3");
