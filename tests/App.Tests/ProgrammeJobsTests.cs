@@ -102,6 +102,30 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { new[] { second.Name, Date(second.StartDateTime), Date(second.FinishDateTime), "Precessor" } }, RelationshipRows(relationships));
     }
 
+    /// <summary>Issue 31: a task deleted in the Gantt's edit mode leaves its neighbours: the next task, made active, lists
+    /// its successor alone in the relationships panel, no longer the deleted task as its predecessor.</summary>
+    [Fact]
+    public void ATaskDeletedInTheGanttIsNoLongerTheNextTasksPredecessor()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k31 Deletes");
+        ProgramRun.CreateProject(Email, tenantId, "k31 Jetty");
+        ProgramRun.OpenProject(Email, tenantId, "k31 Jetty");
+        var programmes = ProgramRun.CreateProgramme(3);
+        var (second, third) = (programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
+        var mode = Object.FindObjectOfType<TaskTimelineModeView>();
+        mode.LayoutModeToggle.isOn = false;
+        mode.EditTasksToggle.isOn = true;
+        TaskTimelineLabelView first = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (first = GanttLabels().FirstOrDefault(l => l.Label.text == "Phase 1")) != null && first.DeleteButton.gameObject.activeInHierarchy, 1000, 10));
+        first.DeleteButton.onClick.Invoke();
+        ProgramRun.Click(ProgramRun.Popup("Delete Phase 1?"), "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2, 1000, 10));
+
+        Injector.Resolve<IActiveTask>().Value = second;
+        var relationships = Object.FindObjectsOfType<DynamicInfoView>().Single(v => v.GetComponent<TaskRelationshipsViewInstaller>() != null);
+        Assert.Equal(new[] { third.Name + " Successor" }, RelationshipRows(relationships).Select(r => r.First() + " " + r.Last()));
+    }
+
     static TaskTimelineLabelView[] GanttLabels() => Object.FindObjectsOfType<TaskTimelineLabelView>()
         .Where(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0).OrderBy(r => r.CurrentRow).ToArray();
 

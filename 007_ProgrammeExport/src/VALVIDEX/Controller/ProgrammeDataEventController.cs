@@ -732,6 +732,8 @@ namespace VALVIDEX.Controller
             CurrentProgramme.Tasks.Remove(task);
             CurrentProgramme.TaskMap.Remove(data.UniqueId);
             task.ParentTask?.ChildTasks.Remove(task);
+            foreach (var successor in task.Sucessors) successor.Predecessors.Remove(task);
+            foreach (var predecessor in task.Predecessors) predecessor.Sucessors.Remove(task);
             OnProgrammeTaskRemoved.Invoke(task);
         }
 
