@@ -92,12 +92,12 @@ namespace TELSANIA.Resources
 			{
 				case State.OutOfDate:
 					// Falls through to start a new gather, with the callback queued.
-					OnGatheringComplete.AddUnique(onComplete);
+					if (onComplete != null) OnGatheringComplete.AddUnique(onComplete);
 					break;
 				case State.Updating:
 					// A gather is already running; the callback joins it instead of starting
 					// another.
-					OnGatheringComplete.AddUnique(onComplete);
+					if (onComplete != null) OnGatheringComplete.AddUnique(onComplete);
 					return;
 				case State.UpToDate:
 					onComplete?.Invoke();
