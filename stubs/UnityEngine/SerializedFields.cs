@@ -174,6 +174,8 @@ namespace UnityEngine
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(t)) { var so = ScriptableObject.CreateInstance(t); so.name = fieldName; return so; }
+            // A sprite always has a texture: the blank one is a white 4 x 4.
+            if (t == typeof(Sprite)) { var sprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, 4, 4), Vector2.zero); sprite.name = fieldName; return sprite; }
             if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var o = (Object)Activator.CreateInstance(t, true);
             o.name = fieldName;
