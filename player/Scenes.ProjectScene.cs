@@ -391,9 +391,10 @@ namespace Player
             var preferences = canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab.gameObject;
             preferences.AddComponent<ZenAutoInjecter>();
             preferences.AddComponent<PreferencesView>();
-            // Its fields hold their labels (the shared field views' are left unset, as the popups' fields are given theirs).
+            // Its fields have their labels beside them, each label taking its field in when the field wakes (the shared field
+            // views' are left unset, as the popups' fields are given theirs).
             Placeholders.FillHierarchy(preferences);
-            foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) SetProperty(field, "Label", View<Deets.LabelledFieldView>(field.gameObject, "Label"));
+            foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) SetProperty(field, "Label", View<Deets.LabelledFieldView>(field.transform.parent.gameObject, "Label"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(preferences);
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
