@@ -115,7 +115,7 @@ namespace VALVIDEX.Placement
         {
             // Deselection can arrive after the object was destroyed. Its transform must not be
             // touched then.
-            if (selectable.IsNullOrDestroyed()) return;
+            if (selectable.IsNullOrDestroyed(false)) return;
 
             if (selectable is ITransformableObject transformable
                 || SelectableTransformables.Pairs.TryGetValue(selectable, out transformable))
