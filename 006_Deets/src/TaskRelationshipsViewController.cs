@@ -4,7 +4,22 @@ public class TaskRelationshipsViewController : DynamicInfoViewController
 {
 	public const string DateTimeFormat = "dd/MM/yy HH:mm";
 
-	public TaskRelationshipsViewController(IActiveTask activeTask, IDynamicInfoView view) : base(activeTask, view) { }
+	public readonly IProgrammeDataEventController ProgrammeDataEventController;
+
+	public TaskRelationshipsViewController(IActiveTask activeTask, IDynamicInfoView view, IProgrammeDataEventController programmeDataEventController) : base(activeTask, view)
+	{
+		ProgrammeDataEventController = programmeDataEventController;
+		// A removed task leaves its neighbours' rows, so the active task's rows are drawn again.
+		ProgrammeDataEventController.OnProgrammeTaskRemoved += OnTaskRemoved;
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		ProgrammeDataEventController.OnProgrammeTaskRemoved -= OnTaskRemoved;
+	}
+
+	private void OnTaskRemoved(ProgrammeTask task) => OnCurrentTaskChanged(ActiveTask.Value);
 
 	protected override void OnCurrentTaskChanged(ProgrammeTask task)
 	{

@@ -102,8 +102,8 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { new[] { second.Name, Date(second.StartDateTime), Date(second.FinishDateTime), "Precessor" } }, RelationshipRows(relationships));
     }
 
-    /// <summary>Issue 31: a task deleted in the Gantt's edit mode leaves its neighbours: the next task, made active, lists
-    /// its successor alone in the relationships panel, no longer the deleted task as its predecessor.</summary>
+    /// <summary>Issue 31: a task deleted in the Gantt's edit mode leaves its neighbours: the relationships panel of the next
+    /// task, active meanwhile, lists its successor alone, no longer the deleted task as its predecessor.</summary>
     [Fact]
     public void ATaskDeletedInTheGanttIsNoLongerTheNextTasksPredecessor()
     {
@@ -112,6 +112,7 @@ public class ProgrammeJobsTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "k31 Jetty");
         var programmes = ProgramRun.CreateProgramme(3);
         var (second, third) = (programmes.IncludedTasks[1], programmes.IncludedTasks[2]);
+        Injector.Resolve<IActiveTask>().Value = second;
         var mode = Object.FindObjectOfType<TaskTimelineModeView>();
         mode.LayoutModeToggle.isOn = false;
         mode.EditTasksToggle.isOn = true;
@@ -120,8 +121,6 @@ public class ProgrammeJobsTests : IDisposable
         first.DeleteButton.onClick.Invoke();
         ProgramRun.Click(ProgramRun.Popup("Delete Phase 1?"), "Delete");
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2, 1000, 10));
-
-        Injector.Resolve<IActiveTask>().Value = second;
         var relationships = Object.FindObjectsOfType<DynamicInfoView>().Single(v => v.GetComponent<TaskRelationshipsViewInstaller>() != null);
         Assert.Equal(new[] { third.Name + " Successor" }, RelationshipRows(relationships).Select(r => r.First() + " " + r.Last()));
     }
