@@ -51,6 +51,7 @@ namespace Player
             SetProperty(folders, "Prefab", Popup<RectTransform>("FolderLocations").GetComponent<PopupContent>());
             SetProperty(folders, "Parent", canvas.transform);
             SetProperty(folders.gameObject.AddComponent<FolderLocationPopup>(), "Target", folders);
+            FolderLocations(folders.Prefab);
             // Reset fills the named images as the editor does when the component is added.
             var named = View<NamedResources>(canvas, "NamedResources");
             typeof(NamedResources).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(named, null);

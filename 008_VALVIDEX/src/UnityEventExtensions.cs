@@ -89,7 +89,9 @@ public static class UnityEventExtensions
 	}
 	static void SetIsOnWithoutNotify(this Toggle toggle, MixedValue<bool> value)
 	{
-		toggle.SetIsOnWithoutNotify(value.ValueOrDefault());
+		// A binary toggle's own setter (it hides Toggle's) also shows the value on its on/off pair.
+		if (toggle is TBToggleBinary binary) binary.SetIsOnWithoutNotify(value.ValueOrDefault());
+		else toggle.SetIsOnWithoutNotify(value.ValueOrDefault());
 	}
 
 	public static void Bind(this TMP_Dropdown dropdown, IEventfulValue<int> eventful)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Esri.ArcGISMapsSDK.Components;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static ProgramRun;
 using Object = UnityEngine.Object;
@@ -123,7 +124,10 @@ public class GisGapsTests : IDisposable
         // One step left from High.
         view.QualityToggle.LeftButton.onClick.Invoke();
         Assert.Equal(("Medium", 0.4f), (view.QualityToggle.Label.text, Camera.main.GetComponent<ArcGISCameraComponent>().qualityScalingFactor));
-        view.HeightToggle.Value.Value.Value = false;
+        // The height pair shows the elevation on; its Off, clicked, turns it off.
+        Toggle Half(string name) => view.HeightToggle.Toggle.GetComponentsInChildren<TBToggle>().Single(t => t.name == name);
+        Assert.Equal((true, false), (Half("_onToggle").isOn, Half("_offToggle").isOn));
+        UnityEngine.EventSystems.EventSystem.Ensure().Click(Half("_offToggle").gameObject);
         Assert.Empty(map.MapElevation.ElevationSources);
 
         // They are kept on this device: the project left and opened again shows them.

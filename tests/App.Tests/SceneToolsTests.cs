@@ -139,15 +139,24 @@ public class SceneToolsTests : IDisposable
     }
 
     [Fact]
-    public void AScreenshotOfTheSceneIsWrittenAsAPngNamedAfterTheProjectIntoTheScreenshotFolder()
+    public void AScreenshotOfTheSceneIsWrittenAsAPngNamedAfterTheProjectIntoTheScreenshotFolderPickedInTheFolderLocations()
     {
         OpenWithTower("k14a Shot", "k14a Mole");
         var folder = System.IO.Directory.CreateTempSubdirectory("k14a").FullName;
         var saved = LorsaniaFoldersBuilder.ScreenshotFolder.Value;
-        LorsaniaFoldersBuilder.ScreenshotFolder.Value = folder;
+        LorsaniaFoldersBuilder.ScreenshotFolder.Value = System.IO.Path.Combine(folder, "gone");
+        var button = Object.FindObjectOfType<CameraScreenshotButton>().Button.gameObject;
         try
         {
-            Injector.Resolve<ICameraScreenshotController>().CaptureScreenshot();
+            // A folder that is not there: the button says so and opens the folder locations, where the user picks one.
+            EventSystem.Ensure().Click(button);
+            Assert.NotNull(ProgramRun.Popup("Cannot Take Screenshot"));
+            var locations = Object.FindObjectOfType<FolderLocationView>();
+            Assert.Equal("Folder Locations", locations.GetComponent<WinDocky.PopupContent>().Window.Title);
+            UnityFileBrowser.FileBrowser.QueueAnswer(folder);
+            EventSystem.Ensure().Click(locations.ScreenshotFolder.OpenPickerButton.gameObject);
+            Assert.Equal(folder, LorsaniaFoldersBuilder.ScreenshotFolder.Value);
+            EventSystem.Ensure().Click(button);
             string[] files = null;
             Assert.True(HeadlessPlayer.RunUntil(() => (files = System.IO.Directory.GetFiles(folder)).Length == 1, 100, 10));
             Assert.StartsWith("k14a Mole_", System.IO.Path.GetFileName(files[0]));
@@ -279,5 +288,32 @@ public class SceneToolsTests : IDisposable
         Input.TapKey(KeyCode.Escape);
         Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool == null && !shapeTools.UsingBoxTool.Value, 1000, 10));
         Assert.False(Injector.Resolve<IShapeToolState>().IsToolActive.Value);
+    }
+
+    /// <summary>Issue 29: the sun settings' auto rotation puts the sun where it stands at the project's place at the
+    /// timeline's time, and locks the manual rotation.</summary>
+    [Fact]
+    public void TheSunsAutoRotationPutsItWhereItStandsAtTheProjectsPlaceAndTime()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k29 Sun");
+        // Another user's program made the project in Sydney, where the midday sun stands in the north.
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events",
+            new[] { new ProjectCreateData { guid = guid, name = "k29 Cove", createUserId = Email, latitude = -33.9, longitude = 151.2 }.BuildEvent(guid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "k29 Cove");
+        ProgramRun.CreateProgramme(1);
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        var day = timeline.ProjectDateRange.Value.StartDateTime.Date;
+        timeline.CurrentDateTime.Value = day.AddHours(12);
+        var settings = Object.FindObjectOfType<VALVIDEX.SunSettingsView>().ItemView;
+        Assert.True(settings.TryGetActiveField("Sun Auto Rotation", out var auto));
+        Assert.True(settings.TryGetActiveField("Sun Manual Rotation", out var manual));
+        EventSystem.Ensure().Click(((Deets.ToggleFieldView)auto).Toggle.gameObject);
+        Assert.False(manual.FieldIsInteractable);
+        var sun = Object.FindObjectOfType<Sun>();
+        Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude > 0 && (sun.Position.Azimuth < 20 || sun.Position.Azimuth > 340), 1000, 10), $"{sun.Position.Altitude} {sun.Position.Azimuth}");
+        // At eight in the morning it stands low in the east.
+        timeline.CurrentDateTime.Value = day.AddHours(8);
+        Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude is > 0 and < 45 && sun.Position.Azimuth is > 45 and < 120, 1000, 10), $"{sun.Position.Altitude} {sun.Position.Azimuth}");
     }
 }

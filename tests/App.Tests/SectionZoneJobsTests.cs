@@ -149,9 +149,17 @@ public class SectionZoneJobsTests : IDisposable
         var corners = new[] { collider.transform.TransformPoint(v[t[0]]), collider.transform.TransformPoint(v[t[1]]) };
         var middle = (corners[0] + corners[1] + collider.transform.TransformPoint(v[t[2]])) / 3;
         var snap = Injector.Resolve<ISnapSettings>();
-        (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (true, true, false);
+        (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (false, true, false);
         Injector.Resolve<IShapeTools>().UsingPathTool.Value = true;
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool, 1000, 10));
+        // The snap settings show while the tool draws; Ctrl+1 turns snapping on.
+        var snapView = Object.FindObjectOfType<SnapSettingsView>();
+        Assert.False(snapView.EnabledToggle.isOn || snapView.VertexToggle.interactable);
+        Input.PressKey(KeyCode.LeftControl);
+        Input.TapKey(KeyCode.Alpha1);
+        HeadlessPlayer.Frames(2);
+        Input.ReleaseKey(KeyCode.LeftControl);
+        Assert.True(snapView.EnabledToggle.isOn && snapView.VertexToggle.interactable);
 
         foreach (var corner in corners)
         {

@@ -85,8 +85,13 @@ public class TimelineJobsTests : IDisposable
         PDSFilterView popup = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<PDSFilterView>()) != null, 1000, 10));
         var row = ((PDSFilterViewSet)popup.FilterSets.Single()).ContentRoot.GetComponentsInChildren<PDSFilterViewSetItem>().Single();
-        row.NameDropdown.DropdownChanged(row.NameDropdown.AllValues.ToList().IndexOf("Zone"));
-        row.ValueDropDown.DropdownChanged(row.ValueDropDown.AllValues.ToList().IndexOf("South"));
+        // A click on a dropdown's field lists its values in rows; a click on a row picks it.
+        foreach (var (dropdown, value) in new[] { (row.NameDropdown, "Zone"), (row.ValueDropDown, "South") })
+        {
+            UnityEngine.EventSystems.EventSystem.Ensure().Click(dropdown.Input.gameObject);
+            var item = dropdown.GetComponentsInChildren<SearchableDropdownItem>().Single(i => i.GetComponentInChildren<TMPro.TMP_Text>().text == value);
+            UnityEngine.EventSystems.EventSystem.Ensure().Click(item.GetComponentInChildren<UnityEngine.UI.Toggle>().gameObject);
+        }
         popup.ApplyButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => popup == null, 1000, 10));
         Assert.Equal(new[] { south }, programmes.IncludedTasks.Where(applied.Filter).Select(t => t.UniqueId));
@@ -146,6 +151,15 @@ public class TimelineJobsTests : IDisposable
         var bars = Injector.Resolve<IHistogram>().NormalisedList;
         Assert.Equal((projectRange.FinishDateTime.Date - projectRange.StartDateTime.Date).Days + 1, bars.Count);
         Assert.Equal(1f, bars.Max());
+        // The task timeline draws them in its histogram, a quad a day, and its tasks' bars (with their sprite's texture).
+        static int Drawn(UnityEngine.UI.Graphic graphic)
+        {
+            var mesh = new UnityEngine.UI.VertexHelper();
+            typeof(UnityEngine.UI.Graphic).GetMethod("OnPopulateMesh", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, new[] { typeof(UnityEngine.UI.VertexHelper) }).Invoke(graphic, new object[] { mesh });
+            return mesh.currentVertCount;
+        }
+        Assert.Equal(bars.Count * 4, Drawn(Object.FindObjectOfType<TaskTimelineBarsView>().transform.parent.GetComponentInChildren<HistogramView>()));
+        Assert.True(Drawn(Object.FindObjectsOfType<TaskTimelineBarView>().First(b => b.MaskableGraphic.GetBars().Any()).MaskableGraphic) > 0);
 
         var sync = Object.FindObjectOfType<TimelineSyncToggle>().Toggle;
         sync.isOn = true;

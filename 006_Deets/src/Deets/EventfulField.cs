@@ -51,9 +51,9 @@ namespace Deets
             ReadonlyFieldOverrides.TryGetOverrides(obj, out var readOnlyOverrides);
 
             var fields = new List<EventfulField>();
-            // Auto-properties carry their display name on their backing field ([field: DisplayName]); those fields count too.
+            // Non-public fields count when they carry a display name (auto-properties carry theirs on their backing field, [field: DisplayName]).
             var allFields = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(obj.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy),
-                System.Linq.Enumerable.Where(obj.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance), f => f.Name.StartsWith("<") && DisplayNameAttribute.Get(f) != null)));
+                System.Linq.Enumerable.Where(obj.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance), f => DisplayNameAttribute.Get(f) != null)));
             // Fields of base classes come before fields of derived classes.
             allFields.InsertionSort(CompareWithBaseTypeFirst);
             foreach (var field in allFields)

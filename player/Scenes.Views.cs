@@ -1,0 +1,68 @@
+// The views of the project scene and the project menu that their controllers use and the scene files hold: the task
+// timeline's histogram, the snap settings, the screenshot button, the sun settings, the hierarchy's opacity slider
+// popup, the toggle popups' titles and the folder locations popup's content.
+using System.Collections.Generic;
+using Deets;
+using UnityEngine;
+using WinDocky;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>The project scene's views of this file, on its canvas.</summary>
+        static void Views(GameObject canvas)
+        {
+            // The task timeline's histogram of the tasks under way each day of the project, behind its scrollbar (which spans the project).
+            var ganttScrollbar = canvas.GetComponentInChildren<TaskTimelineInstaller>(true).GetComponentInChildren<HorizontalMinMaxScrollbar>(true);
+            View<HistogramView>(ganttScrollbar.gameObject, "Histogram");
+            // The timelines' bar rows draw their bars with a sliced sprite of a texture.
+            var barSprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            foreach (var list in new[] { canvas.GetComponentInChildren<TaskTimelineBarsView>(true).RecyclingList, canvas.GetComponentInChildren<ResourceTimelineRowsView>(true).RecyclingList,
+                canvas.GetComponentInChildren<StreamTimelineRowsView>(true).RecyclingList })
+            {
+                var bars = View<TimelineBarMaskableGraphic>(list.ChildPrefab.gameObject, "Bars");
+                SetProperty(bars, "Sprite", barSprite);
+                SetProperty(list.ChildPrefab, "MaskableGraphic", bars);
+            }
+            // The PDS filter's searchable dropdowns list their values in rows.
+            var pdsFilter = canvas.GetComponentInChildren<PDSFilterViewFactory>(true).Prefab.gameObject;
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(pdsFilter);
+            foreach (var dropdown in pdsFilter.GetComponentsInChildren<SearchableDropdown>(true)) dropdown.GetComponentInChildren<RecyclingListView>(true).ChildPrefab = Prefab<SearchableDropdownItem>("DropdownItem");
+            // The snap settings, shown while a shape tool draws; the toolbar's screenshot button.
+            var snap = View<SnapSettingsView>(canvas, "SnapSettings");
+            var screenshot = View<CameraScreenshotButton>(canvas, "CameraScreenshot");
+            // The sun settings: its item's fields are copies of the toggle and slider templates of its list.
+            var sun = View<VALVIDEX.SunSettingsView>(canvas, "SunSettings");
+            var sunFields = ScriptableObject.CreateInstance<FieldViewList>();
+            SetProperty(sunFields, "LabelledFieldView", Prefab<LabelledFieldView>("Label"));
+            SetProperty(sunFields, "FieldViews", new List<FieldView> { Prefab<ToggleFieldView>("Toggle"), Prefab<SliderFieldView>("Slider") });
+            SetProperty(sun, "FieldViewList", sunFields);
+            var sunItem = View<ItemView>(sun.gameObject, "Item");
+            SetProperty(sunItem, "FixedFields", new List<FieldView>());
+            SetProperty(sunItem, "DynamicFieldParents", new List<RectTransform> { (RectTransform)sunItem.transform });
+            SetProperty(sun, "ItemView", sunItem);
+            for (var i = 0; i < 3; i++) foreach (var part in new Component[] { snap, screenshot, sun }) Placeholders.FillHierarchy(part.gameObject);
+            // The hierarchy's opacity slider popup (a model row's opacity button opens it).
+            PopupFactory<OpacitySliderViewFactory>(canvas, "OpacitySliderPopup", Popup<OpacitySliderView>("OpacitySliderView"));
+            // The toggle popups' titles; the folder locations popup's content.
+            var folders = canvas.GetComponentInChildren<FolderLocationPopup>(true).Target.Prefab;
+            Set(folders, "<Title>k__BackingField", "Folder Locations");
+            Set(canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab, "<Title>k__BackingField", "Preferences");
+            FolderLocations(folders);
+        }
+
+        /// <summary>The folder locations popup's content: a folder picker for each of the program's folders, with its label.</summary>
+        static void FolderLocations(PopupContent content)
+        {
+            var view = content.gameObject.AddComponent<FolderLocationView>();
+            foreach (var name in new[] { "VideoFolder", "ScreenshotFolder", "ProgrammeFolder", "LorsaniaCacheFolder" })
+            {
+                var picker = View<PickerFieldView>(content.gameObject, name);
+                SetProperty(picker, "Label", View<LabelledFieldView>(picker.gameObject, "Label"));
+                SetProperty(view, name, picker);
+            }
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(content.gameObject);
+        }
+    }
+}
