@@ -1,6 +1,7 @@
 // The views of the project scene and the project menu that their controllers use and the scene files hold: the task
-// timeline's histogram, the snap settings, the screenshot button, the sun settings, the hierarchy's opacity slider
-// popup, the toggle popups' titles and the folder locations popup's content.
+// timeline's histogram, the snap settings, the screenshot button, the sun settings, the inspector's colour fields with
+// their picker popup, the hierarchy's opacity slider popup, the toggle popups' titles and the folder locations popup's
+// content; the parts of the timelines' bar rows and of the PDS filter's dropdowns that the views draw and list with.
 using System.Collections.Generic;
 using Deets;
 using UnityEngine;
@@ -43,6 +44,11 @@ namespace Player
             SetProperty(sunItem, "DynamicFieldParents", new List<RectTransform> { (RectTransform)sunItem.transform });
             SetProperty(sun, "ItemView", sunItem);
             for (var i = 0; i < 3; i++) foreach (var part in new Component[] { snap, screenshot, sun }) Placeholders.FillHierarchy(part.gameObject);
+            // The inspector's colour fields (a zone's, a material's colour, before the binary toggle that comes last) and the colour
+            // picker popup they open.
+            var inspectorFields = canvas.GetComponentInChildren<SelectionInspectorInstaller>(true).GetComponent<InspectorView>().FieldViewList.FieldViews;
+            inspectorFields.Insert(inspectorFields.Count - 1, Prefab<ColorPickerFieldView>("ColourPicker"));
+            PopupFactory<ColourPickerViewFactory>(canvas, "ColourPickerPopup", Popup<ColourPickerView>("ColourPickerView"));
             // The hierarchy's opacity slider popup (a model row's opacity button opens it).
             PopupFactory<OpacitySliderViewFactory>(canvas, "OpacitySliderPopup", Popup<OpacitySliderView>("OpacitySliderView"));
             // The toggle popups' titles; the folder locations popup's content.

@@ -135,7 +135,7 @@ public class InspectorPanelsTests : IDisposable
     }
 
     [Fact]
-    public void ASelectedBoxZonesPanelAppliesATypedHeightAndItsTransformPanelMovesItEachWithItsEvent()
+    public void ASelectedBoxZonesPanelAppliesATypedHeightItsTransformPanelMovesItAndItsColourPickerRecoloursItEachWithItsEvent()
     {
         var guid = Guid.NewGuid().ToString();
         var (tenantId, projectGuid) = Open("Zones", (guid, new WorkZoneCreateBoxData("Laydown", new VBColor32(0, 255, 0, 255), new HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
@@ -158,6 +158,15 @@ public class InspectorPanelsTests : IDisposable
         TypeGridX(inspector, "6");
         Assert.True(HeadlessPlayer.RunUntil(() => Sent().Length == 3, 1000, 10), string.Join(",", Sent()));
         Assert.Equal(6, zone.transform.position.x, 3);
+
+        // Its colour field opens the colour picker, whose sliders make it red; Apply sends it.
+        Deets.ColorPickerFieldView colour = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (colour = inspector.GetComponentInChildren<Deets.ColorPickerFieldView>()) != null, 1000, 10), Shown(inspector));
+        colour.OpenPickerButton.onClick.Invoke();
+        var picker = Object.FindObjectOfType<ColourPickerView>();
+        (picker.Red.value, picker.Green.value) = (1, 0);
+        ClickApply(inspector);
+        Assert.True(HeadlessPlayer.RunUntil(() => (zone.Color.r, zone.Color.g, zone.Color.b) == (255, 0, 0) && Sent().Length == 4, 1000, 10), $"{zone.Color.r},{zone.Color.g},{zone.Color.b} {string.Join(",", Sent())}");
     }
 
     [Fact]

@@ -138,6 +138,14 @@ public class ProjectSceneEditTests : IDisposable
         popup.GroupByButtons.Single().DeleteButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => Tree(root) == byModel, 1000, 10), Tree(root));
 
+        // The tower's opacity toggle opens the opacity popup, whose slider fades the model.
+        tower.OpacityToggle.isOn = !tower.OpacityToggle.isOn;
+        OpacitySliderView opacity = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (opacity = Object.FindObjectOfType<OpacitySliderView>()) != null, 1000, 10));
+        Assert.Equal("Tower.trb", opacity.Label.text);
+        opacity.Slider.value = 0.4f;
+        Assert.Equal(0.4f, Injector.Resolve<IModelVisibilityController>().GetProjectObjectModelTransparency(root.ProjectObject));
+
         var crane = rows.Single(r => r.Name.text == "Crane.trb");
         Assert.True(HeadlessPlayer.RunUntil(() => crane.FailedImage.activeSelf && crane.DeleteButton.gameObject.activeSelf, 1000, 10));
         crane.DeleteButton.onClick.Invoke();
