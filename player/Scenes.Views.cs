@@ -58,14 +58,15 @@ namespace Player
             FolderLocations(folders);
         }
 
-        /// <summary>The folder locations popup's content: a folder picker for each of the program's folders, with its label.</summary>
+        /// <summary>The folder locations popup's content: a folder picker for each of the program's folders, in its labelled row.</summary>
         static void FolderLocations(PopupContent content)
         {
             var view = content.gameObject.AddComponent<FolderLocationView>();
             foreach (var name in new[] { "VideoFolder", "ScreenshotFolder", "ProgrammeFolder", "LorsaniaCacheFolder" })
             {
+                var label = View<LabelledFieldView>(content.gameObject, name + "Label");
                 var picker = View<PickerFieldView>(content.gameObject, name);
-                SetProperty(picker, "Label", View<LabelledFieldView>(picker.gameObject, "Label"));
+                SetProperty(picker, "Label", label);
                 SetProperty(view, name, picker);
             }
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(content.gameObject);

@@ -50,6 +50,11 @@ public class ProjectMenuSceneTests : IDisposable
             Assert.Equal("Harbour Works", Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName);
             Assert.Equal(new[] { "Quay Wall" }, Injector.Resolve<ProjectMenuControllerPC>().ListedProjectData.Select(p => p.name));
             Assert.Equal(Email, menu.UserLabel.text);
+            // The folder locations popup's toggle shows a folder picker for each of the program's folders.
+            Object.FindObjectOfType<FolderLocationPopup>().Target.Toggle.isOn = true;
+            var folders = Object.FindObjectOfType<FolderLocationView>();
+            Assert.Equal(new[] { "Video Exports", "Screenshots", "Programme Exports", "Lorsania Cache" },
+                new[] { folders.VideoFolder, folders.ScreenshotFolder, folders.ProgrammeFolder, folders.LorsaniaCacheFolder }.Select(p => p.Label.Text));
             Assert.True(errors.Count == 0, string.Join("\n", errors));
         }
         finally
