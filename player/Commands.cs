@@ -14,7 +14,7 @@
 //   hold KEY[+KEY]      the keys go down and stay held (around other commands: hold ctrl, click ..., release ctrl)
 //   release KEY[+KEY]   the held keys come up
 //   answer [PATH ...]   the next file dialog (open, folder or save) returns these paths; with none it is cancelled
-//   tree                print the active objects with their texts and values
+//   tree                print the active objects with their texts and values (a light: its pitch and heading)
 //   frames N            run N frames
 //   quit                leave
 // NAME is an object's name or the end of its path (A/B/C), quoted when it has spaces ("Add Image Target"); NAME#N is
@@ -205,6 +205,7 @@ namespace Player
                     case Toggle tg: d.Append($" [toggle {(tg.isOn ? "on" : "off")}]"); break;
                     case Slider s: d.Append($" [slider {s.value.ToString(CultureInfo.InvariantCulture)}]"); break;
                     case Button b: d.Append(b.interactable ? " [button]" : " [button disabled]"); break;
+                    case Light l: d.Append(FormattableString.Invariant($" [light {l.transform.eulerAngles.x:F1} {l.transform.eulerAngles.y:F1}]")); break;
                     case TMP_Text tx when tx.text.Length > 0: d.Append($" \"{tx.GetParsedText()}\""); break;
                     case Text tx when tx.text.Length > 0: d.Append($" \"{tx.text}\""); break;
                 }

@@ -137,6 +137,7 @@ namespace UnityEngine
         public static KeyCode KeyFromName(string name)
         {
             var n = name.Trim();
+            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
             if (Enum.TryParse<KeyCode>(n, true, out var k)) return k;
             switch (n.ToLowerInvariant())
             {
@@ -149,7 +150,6 @@ namespace UnityEngine
                 case "page up": return KeyCode.PageUp; case "page down": return KeyCode.PageDown; case "space": return KeyCode.Space;
                 case "ctrl": return KeyCode.LeftControl; case "shift": return KeyCode.LeftShift; case "alt": return KeyCode.LeftAlt;
             }
-            if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
             throw new ArgumentException($"Input Key named: {name} is unknown");
         }
 
