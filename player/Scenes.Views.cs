@@ -1,7 +1,7 @@
 // The views of the project scene and the project menu that their controllers use and the scene files hold: the task
 // timeline's histogram, the snap settings, the screenshot button, the sun settings, the inspector's colour fields with
 // their picker popup, the hierarchy's opacity slider popup, the toggle popups' titles and the folder locations popup's
-// content; the parts of the timelines' bar rows and of the PDS filter's dropdowns that the views draw and list with.
+// content; the rows of the PDS filter's dropdowns.
 using System.Collections.Generic;
 using Deets;
 using UnityEngine;
@@ -17,15 +17,6 @@ namespace Player
             // The task timeline's histogram of the tasks under way each day of the project, behind its scrollbar (which spans the project).
             var ganttScrollbar = canvas.GetComponentInChildren<TaskTimelineInstaller>(true).GetComponentInChildren<HorizontalMinMaxScrollbar>(true);
             View<HistogramView>(ganttScrollbar.gameObject, "Histogram");
-            // The timelines' bar rows draw their bars with a sliced sprite of a texture.
-            var barSprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-            foreach (var list in new[] { canvas.GetComponentInChildren<TaskTimelineBarsView>(true).RecyclingList, canvas.GetComponentInChildren<ResourceTimelineRowsView>(true).RecyclingList,
-                canvas.GetComponentInChildren<StreamTimelineRowsView>(true).RecyclingList })
-            {
-                var bars = View<TimelineBarMaskableGraphic>(list.ChildPrefab.gameObject, "Bars");
-                SetProperty(bars, "Sprite", barSprite);
-                SetProperty(list.ChildPrefab, "MaskableGraphic", bars);
-            }
             // The PDS filter's searchable dropdowns list their values in rows.
             var pdsFilter = canvas.GetComponentInChildren<PDSFilterViewFactory>(true).Prefab.gameObject;
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(pdsFilter);
@@ -44,9 +35,9 @@ namespace Player
             SetProperty(sunItem, "DynamicFieldParents", new List<RectTransform> { (RectTransform)sunItem.transform });
             SetProperty(sun, "ItemView", sunItem);
             for (var i = 0; i < 3; i++) foreach (var part in new Component[] { snap, screenshot, sun }) Placeholders.FillHierarchy(part.gameObject);
-            // The inspector's colour fields (a zone's, a material's colour, before the binary toggle that comes last) and the colour
-            // picker popup they open.
-            var inspectorFields = canvas.GetComponentInChildren<SelectionInspectorInstaller>(true).GetComponent<InspectorView>().FieldViewList.FieldViews;
+            // The inspectors' colour fields (in the field list they share: a zone's, a material's colour, before the binary toggle
+            // that comes last) and the colour picker popup they open.
+            var inspectorFields = canvas.GetComponentInChildren<TaskInspectorInstaller>(true).GetComponent<InspectorView>().FieldViewList.FieldViews;
             inspectorFields.Insert(inspectorFields.Count - 1, Prefab<ColorPickerFieldView>("ColourPicker"));
             PopupFactory<ColourPickerViewFactory>(canvas, "ColourPickerPopup", Popup<ColourPickerView>("ColourPickerView"));
             // The hierarchy's opacity slider popup (a model row's opacity button opens it).

@@ -251,7 +251,7 @@ public class ResourceJobsTests : IDisposable
 
         // The carried crane selected, the inspector's mount panel picks the other's mount point from its list.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, carried.Resource);
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.ObjectSelectorFieldView picker = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));
@@ -278,6 +278,8 @@ public class ResourceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(email, "k13c Automations");
         ProgramRun.CreateProject(email, tenantId, "k13c Culvert");
         ProgramRun.OpenProject(email, tenantId, "k13c Culvert");
+        // An automation's context actions are the selection inspector's, once its tab is open.
+        InspectorTests.SelectionInspector();
         var menu = Menu("AutomationsMenu");
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");
