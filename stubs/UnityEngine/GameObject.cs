@@ -87,6 +87,8 @@ namespace UnityEngine
                 return null;
             var c = Component.Create(type, this);
             ComponentsList.Add(c);
+            // As Unity's serializer, before any script wakes (a parent's Awake may read a child's serialized class).
+            SerializedFields.Normalize(c);
             Lifecycle.ComponentAdded(c);
             return c;
         }
