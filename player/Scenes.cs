@@ -27,8 +27,12 @@ namespace Player
             var assets = Asset<AssetReferencesPC>();
             // The themes' colour sheets hold every colour key, as their asset files do (OnValidate adds the missing ones).
             foreach (var sheet in new[] { assets.LightTheme.Colours, assets.DarkTheme.Colours }) typeof(TBColourSheet).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sheet, null);
-            // The annotation item prefab is the PC edition's annotation object.
-            Set(assets, "<AnnotationItemPrefab>k__BackingField", PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>());
+            // The annotation item prefab is the PC edition's annotation object, with its board; the placement marker is an anchor
+            // without one (its placement moves a board only by an annotation's offset, which the marker never has).
+            var annotationItem = PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>();
+            SetProperty(annotationItem, "PanelTransform", View<RectTransform>(annotationItem.gameObject, "PanelTransform"));
+            PlaceholderFill.LeaveUnset(typeof(Quanovia.Runtime.Features.Annotations.AnnotationObjectBase), "PanelTransform");
+            Set(assets, "<AnnotationItemPrefab>k__BackingField", annotationItem);
             // The measurement bar prefab is a mesh with its renderer.
             assets.MeasurementPrefab.AddComponent<MeshFilter>();
             assets.MeasurementPrefab.AddComponent<MeshRenderer>();
