@@ -57,7 +57,8 @@ namespace Player
             View<WinDocky.PopupManager>(canvas, "PopupManager");
             View<SceneOverlayCanvas>(canvas, "SceneOverlay");
             View<MeasurementReferences>(canvas, "MeasurementReferences");
-            View<ContextualInput>(canvas, "ContextualInput");
+            // The typed-distance box that follows the pointer lets the pointer's clicks through to the scene.
+            View<ContextualInput>(canvas, "ContextualInput").gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
             View<SceneDropZone>(canvas, "SceneDropZone");
             View<ExportTimelineView>(canvas, "ExportTimeline");
             TogglePopup<FolderLocationPopup>(canvas, "FolderLocationPopup");
@@ -399,6 +400,11 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(preferences);
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
+            // The windows lie docked along the screen's left edge; the scene view fills the screen behind them (the pointer receiver,
+            // the drop zone in its middle), where popups open.
+            foreach (RectTransform window in canvas.transform)
+                if (window.anchorMin == new Vector2(0.5f, 0.5f) && window.anchorMax == window.anchorMin && !window.GetComponent<WinDocky.PopupManager>() && !window.GetComponent<SceneDropZone>())
+                    (window.anchorMin, window.anchorMax, window.anchoredPosition) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(200, 0));
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

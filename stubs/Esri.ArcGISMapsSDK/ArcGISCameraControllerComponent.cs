@@ -115,6 +115,8 @@ namespace Esri.ArcGISMapsSDK.Samples.Components
             var deltaMouse = GetDeltaMouse();
             if (IsMouseLeftClicked())
             {
+                // the grabbed point is taken at the press and followed only while the mouse moves, as a right drag turns only then
+                if (!firstDragStep && deltaMouse == Vector3.zero) { _lastMousePosition = GetMousePosition(); return; }
                 var position = hpTransform.UniversePosition;
                 if (arcGISMapComponent.MapType == GameEngine.Map.ArcGISMapType.Global)
                 {

@@ -16,7 +16,7 @@ public class AutomationGenerationTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
-    static void Click(Vector2 at) => SceneToolGapsTests.Pointer(at);
+    static void Click(Vector2 at) => SceneToolsTests.Pointer(at);
 
     [Fact]
     public void AnAutomationDrawnOnTheModelIsGeneratedFromItsDefinitionsPanelAndItsIfcIsPlacedInTheProject()
@@ -34,7 +34,7 @@ public class AutomationGenerationTests : IDisposable
         popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "h13gen_Kerb";
         var ghx = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ghx");
         System.IO.File.WriteAllText(ghx, "<h13gen definition/>");
-        UnityFileBrowser.FileBrowser.QueueAnswer(ghx);
+        ProgramRun.Command($"answer \"{ghx}\"");
         popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
         ProgramRun.Click(popup, "Submit");
         SelectableMenuItemData row = null;
@@ -77,7 +77,7 @@ public class AutomationGenerationTests : IDisposable
         var actions = Injector.Resolve<ISelectionContextActions>();
         Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(x => x.Name == "Download Automation IFC Model"), 1000, 10), string.Join(",", actions.Select(x => x.Name)));
         var saved = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), "kerb.ifc");
-        UnityFileBrowser.FileBrowser.QueueAnswer(saved);
+        ProgramRun.Command($"answer \"{saved}\"");
         actions.First(x => x.Name == "Download Automation IFC Model").Action();
         Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(saved), 2000, 10));
         var ifc = System.IO.File.ReadAllText(saved);

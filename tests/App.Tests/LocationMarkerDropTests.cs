@@ -38,8 +38,8 @@ public class LocationMarkerDropTests : IDisposable
         ground.size = new Vector3(1000, 1000, 1);
         ground.transform.position = Camera.main.transform.forward * 50;
         ground.transform.rotation = Camera.main.transform.rotation;
-        var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
-        Assert.True(ground.Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, 1000));
+        ProgramRun.Command($"click SceneDropZone");
+        Assert.True(ground.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, 1000));
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);

@@ -47,8 +47,7 @@ public class ModelGapsTests : IDisposable
 
         // The file chosen in the local import menu is dragged onto the ground.
         var row = Row(Menu("LocalImportMenu"), name + ".ifc");
-        row.Click();
-        Assert.Equal(DragDropState.Dropped, PrefabMaterialJobsTests.Drop(row.Selectable));
+        PrefabMaterialJobsTests.Drop(row);
         JObject sent = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (sent = ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/project-file-object/"))
             .Select(e => JObject.Parse((string)e["DataJson"])).FirstOrDefault()) != null, 1000, 10));
@@ -116,7 +115,7 @@ public class ModelGapsTests : IDisposable
         ProgramRun.WaitForMap();
         var task = ProgramRun.CreateProgramme(1).IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
-        Assert.Equal(DragDropState.Dropped, PrefabMaterialJobsTests.Drop(Row(Menu("LibraryResourcesMenu"), "h13aud Crane").Selectable));
+        PrefabMaterialJobsTests.Drop(Row(Menu("LibraryResourcesMenu"), "h13aud Crane"));
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1 && ((Component)scattered.AllObjects.Single()).GetComponentInChildren<MeshFilter>() != null, 1000, 10));
         var crane = ((Component)scattered.AllObjects.Single()).transform;

@@ -113,7 +113,7 @@ public class ModelJobsTests : IDisposable
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "k13a-" + Guid.NewGuid().ToString("N"), "Bridge.ifc");
         System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
         System.IO.File.WriteAllText(path, "ISO-10303-21;");
-        UnityFileBrowser.FileBrowser.QueueAnswer(path);
+        ProgramRun.Command($"answer \"{path}\"");
         menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Import BIM").Click();
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Bridge.ifc,Quay.ifc", 1000, 10), Rows(menu));
         var sent = JObject.Parse((string)ProgramRun.Events(Email, tenantId, projectGuid).Last(e => ((string)e["Key"]).Contains("/project-file/"))["DataJson"]);

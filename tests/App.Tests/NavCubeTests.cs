@@ -13,14 +13,6 @@ public class NavCubeTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>The user's left click at a screen point, through the scene's pointer receiver, the pointer having been there a frame.</summary>
-    static void Click(Vector2 at)
-    {
-        Input.SetMousePosition(at);
-        HeadlessPlayer.Frame();
-        SceneToolsTests.Pointer(at);
-    }
-
     /// <summary>The camera turned this way (again, until no pending placement of the camera undoes it).</summary>
     static void Turn(Quaternion rotation) =>
         Assert.True(HeadlessPlayer.RunUntil(() => { var held = Camera.main.transform.rotation == rotation; Camera.main.transform.rotation = rotation; return held; }, 1000, 10));
@@ -47,7 +39,7 @@ public class NavCubeTests : IDisposable
         var map = Injector.Resolve<IGisStatus>().DrawStatus;
         Assert.True(HeadlessPlayer.RunUntil(() => map.Value == Esri.GameEngine.MapView.ArcGISDrawStatus.Completed, 1500, 10));
         Turn(Quaternion.Euler(30, 40, 0));
-        Click(Face(cube, Vector3.up));
+        SceneToolsTests.Pointer(Face(cube, Vector3.up));
         Assert.True(HeadlessPlayer.RunUntil(() => Vector3.Angle(camera.forward, Vector3.down) < 0.01f, 1000, 10), camera.forward.ToString());
 
         var mode = Injector.Resolve<ICameraMode>();
@@ -57,7 +49,7 @@ public class NavCubeTests : IDisposable
             mode.ControlMode.Value = CameraControlMode.Orbit;
             mode.IsOrthographic.Value = true;
             Turn(Quaternion.Euler(20, -30, 0));
-            Click(Face(cube, Vector3.back));
+            SceneToolsTests.Pointer(Face(cube, Vector3.back));
             Assert.True(HeadlessPlayer.RunUntil(() => Vector3.Angle(camera.forward, Vector3.forward) < 0.01f, 1000, 10), camera.forward.ToString());
             Assert.True(Camera.main.orthographic);
         }

@@ -57,17 +57,17 @@ public class PrefabMaterialJobsTests : IDisposable
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
     }
 
-    /// <summary>Drags the library row's item onto the ground in front of the camera.</summary>
-    internal static DragDropState Drop(object item)
+    /// <summary>The user selects the menu row's item and drops it onto the ground in front of the camera with a click on the
+    /// scene's drop zone.</summary>
+    internal static void Drop(SelectableMenuItemData row)
     {
         Camera.main.transform.position = Vector3.zero;
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(1000, 1000, 1);
         ground.transform.position = Camera.main.transform.forward * 50;
         ground.transform.rotation = Camera.main.transform.rotation;
-        var state = DragDropState.Drop;
-        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { item }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
-        return state;
+        row.Click();
+        ProgramRun.Command($"click SceneDropZone");
     }
 
     [Fact]
@@ -82,7 +82,7 @@ public class PrefabMaterialJobsTests : IDisposable
         OpenWithTask(tenantId, "m13a Viaduct");
 
         var library = Menu("LibraryResourcesMenu");
-        Drop(Row(library, "m13a Pier Cap").Selectable);
+        Drop(Row(library, "m13a Pier Cap"));
         Assert.True(HeadlessPlayer.RunUntil(() => Keys(tenantId, projectGuid).Any(k => k.EndsWith("/prefab-instance")), 1000, 10), string.Join(",", Keys(tenantId, projectGuid)));
         var instance = ProgramRun.Events(Email, tenantId, projectGuid).Last(e => ((string)e["Key"]).EndsWith("/prefab-instance"));
         Assert.Equal(definition, (string)Newtonsoft.Json.Linq.JObject.Parse((string)instance["DataJson"])["DefinitionGUID"]);
@@ -110,7 +110,7 @@ public class PrefabMaterialJobsTests : IDisposable
         Send(tenantId, projectGuid, road, new PathCreateData("m13a Haul Road", new VBColor32(0, 0, 255, 255), new HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
             new List<VbVector3> { new VbVector3(0, 0, 0), new VbVector3(40, 0, 0) }, 4, false, false, false));
         OpenWithTask(tenantId, "m13a Haul Road");
-        Drop(Row(Menu("LibraryResourcesMenu"), "m13a Crane").Selectable);
+        Drop(Row(Menu("LibraryResourcesMenu"), "m13a Crane"));
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1, 1000, 10));
         var crane = scattered.AllObjects.Single();

@@ -78,6 +78,14 @@ static class ProgramRun
     /// <summary>Clicks the popup's button with this text.</summary>
     public static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
 
+    /// <summary>Types one of the start's commands (player/Commands.cs) as the user does; it reports nothing when it went.</summary>
+    public static void Command(FormattableString line)
+    {
+        var output = new System.IO.StringWriter();
+        new Commands(output).Run(line.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        Assert.True(output.ToString() == "", output.ToString());
+    }
+
     /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
     public static LoginView SignIn(string email)
     {

@@ -39,7 +39,7 @@ public class ProgrammeJobsTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks)}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == tasks, 1000, 10));
         return (tenantId, projectGuid, programmes);
@@ -54,17 +54,17 @@ public class ProgrammeJobsTests : IDisposable
         var menu = Object.FindObjectOfType<ProgrammeMenuView>();
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
 
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2)}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3)}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
 
         // The file picker offers .ifc files, but the loader converts none: the refresh fails and the programme stays.
         var ifc = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Plan.ifc");
         File.WriteAllText(ifc, "ISO-10303-21;");
-        UnityFileBrowser.FileBrowser.QueueAnswer(ifc);
+        ProgramRun.Command($"answer \"{ifc}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         IRootNotification refused = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (refused = Notifications.All.LastOrDefault(n => n.Text == "Refresh Programme: Plan.ifc")) != null

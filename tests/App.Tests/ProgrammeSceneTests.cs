@@ -72,10 +72,10 @@ public class ProgrammeSceneTests : IDisposable
         var menu = Object.FindObjectOfType<ProgrammeMenuView>();
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
 
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, first issue", 2));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, first issue", 2)}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, second issue", 4));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, second issue", 4)}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
         Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
@@ -95,7 +95,7 @@ public class ProgrammeSceneTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j12a Jetty");
         ProgramRun.OpenProject(Email, tenantId, "j12a Jetty");
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Tree.mpp", "j12a tree", 3));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Tree.mpp", "j12a tree", 3)}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
         // The tree's rows: the programme's sections and, once the user opens the task section, a row per task.

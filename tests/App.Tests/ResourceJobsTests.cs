@@ -71,17 +71,12 @@ public class ResourceJobsTests : IDisposable
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
-        // The user makes the task active and drags the project resource onto the ground in front of the camera (a project
-        // with no location leaves the map's camera at no position: it is put at the map's origin).
+        // The user makes the task active and, the map drawn, drops the project resource onto the ground in front of the camera
+        // (a project with no location leaves the map's camera at no position: it is put at the map's origin).
         Injector.Resolve<IActiveTask>().Value = task;
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
-        var state = DragDropState.Drop;
-        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
-        Assert.Equal(DragDropState.Dropped, state);
+        ProgramRun.WaitForMap();
+        PrefabMaterialJobsTests.Drop(row);
+        var ground = Object.FindObjectsOfType<BoxCollider>().Single(c => c.name == "Ground");
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
         Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
         Assert.Contains("task/assign", Sent(tenantId, projectGuid));
@@ -123,7 +118,7 @@ public class ResourceJobsTests : IDisposable
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");
         popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13b_Retaining Wall";
-        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("wall.ghx", "<k13b definition/>"));
+        ProgramRun.Command($"answer \"{TempFile("wall.ghx", "<k13b definition/>")}\"");
         popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
         ProgramRun.Click(popup, "Submit");
         var row = Row(menu, "k13b Retaining Wall");
@@ -136,7 +131,7 @@ public class ResourceJobsTests : IDisposable
         definitions.SetDefinitionVisible(definition, true);
         Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, "k13b Retaining Wall").Details.Value == null, 1000, 10));
         var saved = TempFile("saved.ghx", null);
-        UnityFileBrowser.FileBrowser.QueueAnswer(saved);
+        ProgramRun.Command($"answer \"{saved}\"");
         definitions.DownloadDefinition(definition);
         Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(saved), 1000, 10));
         Assert.Equal("<k13b definition/>", System.IO.File.ReadAllText(saved));
@@ -235,16 +230,10 @@ public class ResourceJobsTests : IDisposable
 
         // Two cranes dragged from the library onto the ground in front of the camera.
         var row = Row(Menu("LibraryResourcesMenu"), "k13b Crane");
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
         var scattered = Injector.Resolve<IDistributableObjects>();
         for (var n = 1; n <= 2; n++)
         {
-            var state = DragDropState.Drop;
-            Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+            PrefabMaterialJobsTests.Drop(row);
             Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
         }
         var (carrier, carried) = (scattered.AllObjects.First(), scattered.AllObjects.Last());
@@ -282,7 +271,7 @@ public class ResourceJobsTests : IDisposable
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");
         popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13c_Culvert";
-        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("culvert.ghx", "<k13c definition/>"));
+        ProgramRun.Command($"answer \"{TempFile("culvert.ghx", "<k13c definition/>")}\"");
         popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
         ProgramRun.Click(popup, "Submit");
         Row(menu, "k13c Culvert").Click();

@@ -59,7 +59,7 @@ public class ResourceTimelineTests : IDisposable
         var library = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LibraryResourcesMenu");
         SelectableMenuItemData row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (row = library.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10));
-        PrefabMaterialJobsTests.Drop(row.Selectable);
+        PrefabMaterialJobsTests.Drop(row);
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
         return Injector.Resolve<IActiveTask>().Value.ResourceAssignments.Single(a => a.Resource.Name == name);

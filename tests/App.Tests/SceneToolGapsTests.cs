@@ -45,22 +45,12 @@ public class SceneToolGapsTests : IDisposable
         return corners;
     }
 
-    /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver, the
-    /// pointer having rested at the press a frame.</summary>
-    internal static void Pointer(Vector2 down, Vector2? up = null)
-    {
-        Input.SetMousePosition(down);
-        HeadlessPlayer.Frames(2);
-        SceneToolsTests.Pointer(down, up);
-    }
-
     /// <summary>Space held, a marquee drag between two screen points.</summary>
     static void Marquee(Vector2 from, Vector2 to)
     {
-        Input.PressKey(KeyCode.Space);
-        HeadlessPlayer.Frame();
-        Pointer(from, to);
-        Input.ReleaseKey(KeyCode.Space);
+        ProgramRun.Command($"hold space");
+        SceneToolsTests.Pointer(from, to);
+        ProgramRun.Command($"release space");
         HeadlessPlayer.Frame();
     }
 
@@ -73,7 +63,7 @@ public class SceneToolGapsTests : IDisposable
         var wall = Enumerable.Range(0, tower.Renderers.Length).Single(i => tower.Data.ModelMapping.Mapping[i].Length > 0);
         var corners = AimAtBroadestFace(tower, tower.Renderers[wall]);
         var screen = (Vector2)Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3);
-        Pointer(screen);
+        SceneToolsTests.Pointer(screen);
         Assert.Equal(new ISelectable[] { tower }, Injector.Resolve<ISelection>().ToArray());
 
         Marquee(screen - new Vector2(3, 3), screen + new Vector2(3, 3));
@@ -154,8 +144,8 @@ public class SceneToolGapsTests : IDisposable
 
         tools.UsingDistanceTool.Value = true;
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is DistanceMeasurementTool, 1000, 10));
-        Pointer(Camera.main.WorldToScreenPoint(points[0]));
-        Pointer(Camera.main.WorldToScreenPoint(points[1]));
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(points[0]));
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(points[1]));
         Assert.True(HeadlessPlayer.RunUntil(() => data.Distances.Count == 1 && shown.ContainsKey(data.Distances.Keys.Single()), 1000, 10));
         var (distanceGuid, distance) = data.Distances.Single();
         Assert.Equal("Distance 1", distance.Name);
@@ -165,7 +155,7 @@ public class SceneToolGapsTests : IDisposable
 
         tools.UsingAreaTool.Value = true;
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is AreaMeasurementTool, 1000, 10));
-        foreach (var point in points) Pointer(Camera.main.WorldToScreenPoint(point));
+        foreach (var point in points) SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(point));
         Input.TapKey(KeyCode.Return);
         Assert.True(HeadlessPlayer.RunUntil(() => data.SurfaceAreas.Count == 1 && shown.ContainsKey(data.SurfaceAreas.Keys.Single()), 1000, 10));
         var (areaGuid, area) = data.SurfaceAreas.Single();
@@ -239,11 +229,7 @@ public class SceneToolGapsTests : IDisposable
             var camera = Camera.main.transform;
             var from = camera.position;
             var screen = (Vector2)Camera.main.WorldToScreenPoint(point);
-            var view = Object.FindObjectOfType<PointerManagerView>();
-            view.OnPointerEnter(new PointerEventData(EventSystem.current) { position = screen, pointerId = -1 });
-
-            Input.SetMousePosition(screen);
-            Input.SetScroll(new Vector2(0, 1));
+            ProgramRun.Command($"scroll {screen.x} {screen.y} 1");
             HeadlessPlayer.Frame();
             Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
             var zoomed = point + (from - point) * (1 + orbit.zoomScrollRate * 0.05f * 10);
@@ -253,23 +239,9 @@ public class SceneToolGapsTests : IDisposable
             // when looking down, down it when looking up (the pitch stops at straight up or down, and the face aimed at
             // may be seen from below: whichever meshes were built first).
             Input.ResetInputAxes(); // the mouse axes follow the mouse's moves, no value set on them before
-            Input.PressKey(KeyCode.LeftAlt);
-            Input.PressKey(KeyCode.Mouse2);
-            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Middle, position = screen, pressPosition = screen, pointerId = -3 };
-            view.OnPointerDown(drag);
-            Assert.True(PointerManager.Instance.HasClaimed(orbit), PointerManager.Instance.ToString());
-            HeadlessPlayer.Frame();
-            var step = new Vector2(0, camera.forward.y < 0 ? 4 : -4);
-            for (var i = 0; i < 3; i++)
-            {
-                (drag.dragging, drag.delta) = (true, step);
-                Input.SetMousePosition(drag.position += drag.delta);
-                view.OnDrag(drag);
-                HeadlessPlayer.Frame();
-            }
-            view.OnPointerUp(drag);
-            Input.ReleaseKey(KeyCode.Mouse2);
-            Input.ReleaseKey(KeyCode.LeftAlt);
+            ProgramRun.Command($"hold alt");
+            ProgramRun.Command($"drag middle {screen.x} {screen.y} 0 {(camera.forward.y < 0 ? 12 : -12)} 3");
+            ProgramRun.Command($"release alt");
             HeadlessPlayer.Frame();
             Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
             Assert.True(Mathf.Abs((camera.position - point).magnitude - (zoomed - point).magnitude) < 1e-2f, (camera.position - point).magnitude + " " + (zoomed - point).magnitude);
@@ -290,7 +262,7 @@ public class SceneToolGapsTests : IDisposable
     {
         var (tenantId, projectGuid, tower) = OpenWithTower("h14aud Actions", "h14aud Pier");
         var corners = AimAtBroadestFace(tower);
-        Pointer(Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3));
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3));
         var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
         Deets.LabelledButton remove = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (remove = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Remove Selection")) != null, 1000, 10));

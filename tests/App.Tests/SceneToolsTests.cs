@@ -42,22 +42,9 @@ public class SceneToolsTests : IDisposable
         return point;
     }
 
-    /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver.</summary>
-    internal static void Pointer(Vector2 down, Vector2? up = null)
-    {
-        var view = Object.FindObjectOfType<PointerManagerView>();
-        var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = down, pressPosition = down, pointerId = -1 };
-        view.OnPointerDown(pointer);
-        if (up is { } to)
-        {
-            pointer.dragging = true;
-            pointer.delta = to - down;
-            pointer.position = to;
-            view.OnDrag(pointer);
-        }
-        view.OnPointerUp(pointer);
-        pointer.dragging = false;
-    }
+    /// <summary>The user's left click at a screen point, or drag from it to another, with the start's commands.</summary>
+    internal static void Pointer(Vector2 down, Vector2? up = null) =>
+        ProgramRun.Command(up is { } to ? (FormattableString)$"drag {down.x} {down.y} {to.x - down.x} {to.y - down.y}" : $"click {down.x} {down.y}");
 
     static void PressWith(KeyCode modifier, KeyCode key)
     {
@@ -94,11 +81,11 @@ public class SceneToolsTests : IDisposable
         Assert.Equal(0, tower.SubObjectRenderFlags.TextureData[0] & SubObjectRenderFlags.Selected);
 
         // Space held, a drag over the whole view (the camera turned to the model again: it has run frames since).
-        Input.PressKey(KeyCode.Space);
+        ProgramRun.Command($"hold space");
         HeadlessPlayer.Frame();
         AimAt(tower);
         Pointer(Vector2.zero, new Vector2(Screen.width, Screen.height));
-        Input.ReleaseKey(KeyCode.Space);
+        ProgramRun.Command($"release space");
         HeadlessPlayer.Frame();
         Assert.Equal(new ISelectable[] { tower }, selection.ToArray());
     }
@@ -220,9 +207,7 @@ public class SceneToolsTests : IDisposable
         // Create: the menu's action, then a click on the model places the note there, in the active task, and selects it.
         var point = AimAt(tower);
         menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Annotation").Click();
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(point));
-        HeadlessPlayer.Frame();
-        Pointer(Input.mousePosition);
+        Pointer(Camera.main.WorldToScreenPoint(point));
         var selection = Injector.Resolve<ISelection>();
         Assert.True(HeadlessPlayer.RunUntil(() => selection.OfType<AnnotationPC>().Any(), 1000, 10), string.Join(",", Sent()));
         var note = selection.OfType<AnnotationPC>().Single();

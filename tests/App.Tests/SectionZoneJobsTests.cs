@@ -42,13 +42,6 @@ public class SectionZoneJobsTests : IDisposable
         return (point, normal);
     }
 
-    /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
-    static void Click(Vector2 at)
-    {
-        Input.SetMousePosition(at);
-        SceneToolsTests.Pointer(at);
-    }
-
     /// <summary>Issue 14 job 8: the toolbar's section toggle starts placing the plane, which follows the pointer over the
     /// model; a click places it there and cuts the scene; the settings panel's Cut BIM Models field stops the models' cut;
     /// the toggle turned off clears the plane and the cut.</summary>
@@ -66,7 +59,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => plane.gameObject.activeSelf && (plane.transform.position - point).magnitude < 1e-3f, 100, 10), plane.transform.position + " " + point);
         Assert.False(settings.IsClipping.Value);
 
-        Click(screen);
+        SceneToolsTests.Pointer(screen);
         Assert.True(settings.IsClipping.Value);
         Assert.True((settings.ClippingData.Value.Position - (point - normal * 0.01f)).magnitude < 1e-3f);
         Assert.True((settings.ClippingData.Value.Direction - normal).magnitude < 1e-3f);
@@ -118,8 +111,8 @@ public class SectionZoneJobsTests : IDisposable
     {
         var tower = OpenWithTower("m14a Sets", "m14a Mole", out var tenantId, out var projectGuid);
         var screen = (Vector2)Camera.main.WorldToScreenPoint(AimAt(tower).point);
-        Click(screen);
-        Click(screen);
+        SceneToolsTests.Pointer(screen);
+        SceneToolsTests.Pointer(screen);
         Assert.True(Injector.Resolve<ISubSelection>().TryGet(tower, out var parts));
         var actions = Injector.Resolve<ISelectionContextActions>();
         Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == "Create Selection Set from Sub-Selection"), 100, 10));
@@ -161,7 +154,7 @@ public class SectionZoneJobsTests : IDisposable
             at += ((Vector2)Camera.main.WorldToScreenPoint(middle) - at).normalized * 4;
             Input.SetMousePosition(at);
             HeadlessPlayer.Frames(2);
-            Click(at);
+            SceneToolsTests.Pointer(at);
         }
         Input.TapKey(KeyCode.Return);
         var paths = Injector.Resolve<IPathDataController>().AllPaths;
@@ -205,7 +198,7 @@ public class SectionZoneJobsTests : IDisposable
             var at = (Vector2)Camera.main.WorldToScreenPoint(Vector3.Lerp(middle, corner, 0.8f));
             Input.SetMousePosition(at);
             HeadlessPlayer.Frames(2);
-            Click(at);
+            SceneToolsTests.Pointer(at);
         }
         Input.TapKey(KeyCode.Return);
         Assert.True(HeadlessPlayer.RunUntil(() => ((PolygonTool)Injector.Resolve<IToolController>().CurrentTool).IsDrawingHeight, 100, 10));
@@ -215,7 +208,7 @@ public class SectionZoneJobsTests : IDisposable
         var top = (Vector2)Camera.main.WorldToScreenPoint(middle + Vector3.up * size / 4);
         Input.SetMousePosition(top);
         HeadlessPlayer.Frames(2);
-        Click(top);
+        SceneToolsTests.Pointer(top);
 
         var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
         Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));

@@ -227,7 +227,7 @@ public class SequenceJobsTests : IDisposable
 
         // The image target is saved as PNG where the file dialog points.
         var target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"k15a-{Guid.NewGuid():N}.png");
-        UnityFileBrowser.FileBrowser.QueueAnswer(target);
+        ProgramRun.Command($"answer \"{target}\"");
         editor.DownloadImageTargetButton.onClick.Invoke();
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(target).Take(4));
         System.IO.File.Delete(target);

@@ -34,7 +34,7 @@ public class TaskFilterJobsTests : IDisposable
         ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        UnityFileBrowser.FileBrowser.QueueAnswer(path);
+        ProgramRun.Command($"answer \"{path}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         IProjectObject tower = null;
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == programme.Tasks.Count

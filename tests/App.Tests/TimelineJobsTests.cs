@@ -32,7 +32,7 @@ public class TimelineJobsTests : IDisposable
         ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        UnityFileBrowser.FileBrowser.QueueAnswer(path);
+        ProgramRun.Command($"answer \"{path}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == programme.Tasks.Count, 1000, 10));
         return programmes;

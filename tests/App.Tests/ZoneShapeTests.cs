@@ -15,8 +15,8 @@ public class ZoneShapeTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>The user's left click at a screen point, through the scene's pointer receiver, the pointer having rested there.</summary>
-    static void Click(Vector3 world) => SceneToolGapsTests.Pointer(Camera.main.WorldToScreenPoint(world));
+    /// <summary>The user's left click at the screen point of a world point.</summary>
+    static void Click(Vector3 world) => SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(world));
 
     /// <summary>Draws the height: the camera level at the height over the face, looking at it, and a click in the middle of the view.</summary>
     static void RaiseTo(Vector3 face, float height)
