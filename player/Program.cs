@@ -16,6 +16,8 @@ namespace Player
     {
         public static int Main(string[] args)
         {
+            // A player runs in its own folder, where what it ships lies (the new programme's calendar, Programme/).
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
             HeadlessPlayer.Init();
             // Settings (--Name=value) go to the backend stand-in, such as the email its sign-in page answers with.
             using var backend = BackendServer.Start(args.Where(a => a.StartsWith("--")).ToArray());

@@ -121,4 +121,19 @@ public class StartTests : IDisposable
 
         Assert.True(HeadlessPlayer.RunUntil(() => Popup($"Lorsania Builder v{Application.version} has been deprecated") != null, 500, 10));
     }
+
+    /// <summary>Started from another folder, the start works in its own, where the new programme's calendar lies.</summary>
+    [Fact]
+    public void TheStartStartedElsewhereWorksInItsOwnFolderWhereTheProgrammesCalendarLies()
+    {
+        var (folder, input) = (Environment.CurrentDirectory, Console.In);
+        Environment.CurrentDirectory = System.IO.Path.GetTempPath();
+        Console.SetIn(new System.IO.StringReader("quit\n"));
+        try
+        {
+            Player.Program.Main(new string[0]);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(ProgrammeController.ProgrammeDirectoryPath, "DefaultCalendar.json")), Environment.CurrentDirectory);
+        }
+        finally { Environment.CurrentDirectory = folder; Console.SetIn(input); }
+    }
 }
