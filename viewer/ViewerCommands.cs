@@ -26,13 +26,16 @@ namespace Viewer
             switch (p[0].ToLowerInvariant())
             {
                 case "click":
+                    // the pointer moves there and rests a frame (no jump read as a mouse move), then the button goes down
                     Input.SetMousePosition(new Vector3(F(1), F(2), 0));
+                    HeadlessPlayer.Frame();
                     Input.TapKey(KeyCode.Mouse0);
                     HeadlessPlayer.Frames(2);
                     break;
                 case "drag":
                     var button = KeyCode.Mouse0 + (int)F(1);
                     Input.SetMousePosition(new Vector3(F(2), F(3), 0));
+                    HeadlessPlayer.Frame();
                     Input.PressKey(button);
                     HeadlessPlayer.Frame();
                     Input.SetAxis("Mouse X", F(4));
@@ -44,6 +47,7 @@ namespace Viewer
                     break;
                 case "scroll":
                     Input.SetMousePosition(new Vector3(F(1), F(2), 0));
+                    HeadlessPlayer.Frame();
                     Input.SetScroll(new Vector2(0, F(3)));
                     HeadlessPlayer.Frames(10);
                     break;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -85,13 +86,17 @@ namespace Viewer
             HeadlessPlayer.FixedStep = fixedStep;
         }
 
-        /// <summary>Runs frames until every model has its "modelroot N" object and the HUD progress is cleared.</summary>
+        /// <summary>Runs frames until every model that loads (a file that fails to parse makes none) has its "modelroot N"
+        /// object and the HUD progress is cleared.</summary>
         public bool RunUntilLoaded(int maxFrames = 20000)
         {
+            // the viewer starts (it takes the files named on the command line) on the first frame
+            HeadlessPlayer.Frame();
+            var loads = Viewer.fileNames.Select(f => File.Exists(f) && Brimeto.Technology.TrimBim.Model.TryParse(File.ReadAllBytes(f), out _)).ToArray();
             return HeadlessPlayer.RunUntil(() =>
             {
                 for (int i = 0; i < Viewer.fileNames.Length; i++)
-                    if (GameObject.Find("modelroot " + i) == null) return false;
+                    if (loads[i] && GameObject.Find("modelroot " + i) == null) return false;
                 return Hud.GetComponent<TextMesh>().text == "";
             }, maxFrames, 1);
         }

@@ -93,6 +93,25 @@ namespace App.Tests
             LoadedViewer.Run($"click 960 1070");
             Assert.DoesNotContain("GUID", v.Log);
             Assert.Null(Highlight());
+
+            // The pointer's move to the next click is no drag: the camera stays, and the wall is picked again.
+            LoadedViewer.Run($"click {wall.x} {wall.y}");
+            Assert.Contains("Pset_Wall", v.Log);
+        }
+
+        [Fact]
+        public void AFileThatFailsToParse_IsPassedOver_AndTheNextLoadsWithoutWaitingForIt()
+        {
+            var (broken, sample) = (Path.Combine(Path.GetTempPath(), $"viewer-{Guid.NewGuid():N}.trb"), Path.Combine(Path.GetTempPath(), $"viewer-{Guid.NewGuid():N}.trb"));
+            File.WriteAllBytes(broken, new byte[] { 1, 2, 3 });
+            File.WriteAllBytes(sample, SampleModel.Build());
+            using (var scene = ViewerScene.Build(broken, sample))
+            {
+                Assert.True(scene.RunUntilLoaded(500));
+                Assert.NotNull(GameObject.Find("modelroot 1"));
+            }
+            File.Delete(broken);
+            File.Delete(sample);
         }
 
         [Fact]
