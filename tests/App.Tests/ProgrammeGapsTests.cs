@@ -112,21 +112,21 @@ public class ProgrammeGapsTests : IDisposable
         var scroll = (AdvancedScrollRect)Object.FindObjectOfType<TaskTimelineModeView>().RowScrollRect;
         var bounds = scroll.Scrollbar.NormalizedBounds;
         var project = span.ViewBounds.Value;
-        PointerEventData Wheel(float y) => new(EventSystem.current) { position = scroll.content.GetWorldRect().center, scrollDelta = new Vector2(0, y) };
+        const string bars = "TaskTimeline/RowScrollRect/Viewport/Content";
 
         // Control and a wheel turn of 500 over the middle of the bars: 500 steps in of 1/2000 each, about the middle.
-        Input.PressKey(KeyCode.LeftControl);
-        scroll.OnScroll(Wheel(500));
-        Input.ReleaseKey(KeyCode.LeftControl);
+        ProgramRun.Command($"hold ctrl");
+        ProgramRun.Command($"scroll {bars} 500");
+        ProgramRun.Command($"release ctrl");
         var zoomed = Math.Pow(1 - 1 / 2000.0, 500);
         Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.Size() - zoomed) < 1e-4, 1000, 10), bounds.Value.ToString());
         Assert.True(span.StartDateTime > project.StartDateTime && span.FinishDateTime < project.FinishDateTime);
 
         // Shift and a wheel turn back of 300 pans right by a tenth of the free space's share, the span keeping its length.
         var (before, length) = (bounds.Value, span.FinishDateTime - span.StartDateTime);
-        Input.PressKey(KeyCode.LeftShift);
-        scroll.OnScroll(Wheel(-300));
-        Input.ReleaseKey(KeyCode.LeftShift);
+        ProgramRun.Command($"hold shift");
+        ProgramRun.Command($"scroll {bars} -300");
+        ProgramRun.Command($"release shift");
         Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.min - before.min - 0.1 * zoomed * (1 - zoomed)) < 1e-4, 1000, 10), bounds.Value.ToString());
         Assert.True((span.FinishDateTime - span.StartDateTime - length).Duration() < TimeSpan.FromMinutes(1));
     }

@@ -105,9 +105,6 @@ public class ProgrammeJobsTests : IDisposable
     static TaskTimelineLabelView[] GanttLabels() => Object.FindObjectsOfType<TaskTimelineLabelView>()
         .Where(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0).OrderBy(r => r.CurrentRow).ToArray();
 
-    static UnityEngine.EventSystems.PointerEventData Pointer(Rect track, float fraction) =>
-        new(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(track.x + track.width * fraction, track.y + track.height / 2) };
-
     [Fact]
     public void TheGanttShowsTheTasksZoomsItsSpanWithTheScrollbarAndCreatesATaskDraggedAcrossItsTrack()
     {
@@ -119,6 +116,13 @@ public class ProgrammeJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => labels.TaskTimelineRows.AllRows.Select(r => r.Label.LabelName).SequenceEqual(new[] { "Phase 1", "Phase 2", "Phase 3" })
             && GanttLabels().FirstOrDefault()?.Label.text == "Phase 1", 1000, 10));
 
+        // A click on the second label row's name makes its task the active one.
+        const string second = "Labels/List/Viewport/Content/ListItem(Clone)/Label#2";
+        var name = Player.Commands.Find(second).GetComponent<TBInputLabel>().text;
+        Assert.NotEqual(name, Injector.Resolve<IActiveTask>().Value?.Name);
+        ProgramRun.Command($"click {second}");
+        Assert.Equal(name, Injector.Resolve<IActiveTask>().Value?.Name);
+
         // The user drags the scrollbar's handles to the middle half of the project's span: the Gantt shows that half.
         var track = Object.FindObjectOfType<TaskCreationTrack>(true);
         var project = Injector.Resolve<IProjectTimeline>().ProjectDateRange.Value;
@@ -126,13 +130,10 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(project.Lerp(0.25), track.TimeSpanView.StartDateTime);
         Assert.Equal(project.Lerp(0.75), track.TimeSpanView.FinishDateTime);
 
-        // In edit mode the user drags across the creation track from a quarter to a half of its width: a task of those dates.
+        // In edit mode the user drags across the creation track from its middle by a quarter of its width: a task of those dates.
         Object.FindObjectOfType<TaskTimelineModeView>().EditTasksToggle.isOn = true;
         Assert.True(track.gameObject.activeInHierarchy);
-        var rect = ((RectTransform)track.transform).GetWorldRect();
-        track.OnPointerDown(Pointer(rect, 0.25f));
-        track.OnDrag(Pointer(rect, 0.5f));
-        track.OnPointerUp(Pointer(rect, 0.5f));
+        ProgramRun.Command($"drag CreationTrack {((RectTransform)track.transform).GetWorldRect().width / 4} 0");
         ProgrammeTask created = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (created = programmes.IncludedTasks.FirstOrDefault(t => t.Name == "New Task")) != null, 1000, 10));
         Assert.True(created.StartDateTime >= track.TimeSpanView.StartDateTime && created.FinishDateTime <= track.TimeSpanView.FinishDateTime.AddDays(1));
