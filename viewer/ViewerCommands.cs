@@ -26,7 +26,7 @@ namespace Viewer
             switch (p[0].ToLowerInvariant())
             {
                 case "click":
-                    // the pointer moves there and rests a frame (no jump read as a mouse move), then the button goes down
+                    // The mouse comes to the point a frame before its button goes down, as a hand moves it: its move is no drag.
                     Input.SetMousePosition(new Vector3(F(1), F(2), 0));
                     HeadlessPlayer.Frame();
                     Input.TapKey(KeyCode.Mouse0);

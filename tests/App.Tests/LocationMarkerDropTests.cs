@@ -22,9 +22,8 @@ public class LocationMarkerDropTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h14marker Wharf");
         ProgramRun.OpenProject(Email, tenantId, "h14marker Wharf");
         ProgramRun.WaitForMap();
-        var editor = SequenceJobsTests.OpenArEditor();
+        var editor = SequenceJobsTests.CreateXrView();
         var active = Injector.Resolve<IActiveArView>();
-        active.CreateNewView();
         editor.EditName.text = "h14marker Wharf View";
 
         // Add Image Target: a new, unplaced marker becomes the selection.
@@ -32,14 +31,10 @@ public class LocationMarkerDropTests : IDisposable
         var marker = Injector.Resolve<ILocationMarkerSelection>().Single();
         Assert.True(marker.Transform.IsNaN);
 
-        // A click on the scene, whose ray meets the ground in front of the camera, drops it where the ray lands.
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
+        // A click on the scene, whose ray meets the map's ground in front of the camera, drops it where the ray lands.
         ProgramRun.Command($"click SceneDropZone");
-        Assert.True(ground.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, 1000));
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, Camera.main.farClipPlane));
+        Assert.Equal("GroundTile", hit.collider.name);
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);

@@ -39,7 +39,7 @@ public class PrefabMaterialJobsTests : IDisposable
 
     static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
 
-    static InspectorView Inspector() => Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+    static InspectorView Inspector() => InspectorTests.SelectionInspector();
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
     {
@@ -57,15 +57,10 @@ public class PrefabMaterialJobsTests : IDisposable
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[0];
     }
 
-    /// <summary>The user selects the menu row's item and drops it onto the ground in front of the camera with a click on the
-    /// scene's drop zone.</summary>
+    /// <summary>The user selects the menu row's item and drops it onto the map's ground in front of the camera with a click on
+    /// the scene's drop zone.</summary>
     internal static void Drop(SelectableMenuItemData row)
     {
-        Camera.main.transform.position = Vector3.zero;
-        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-        ground.size = new Vector3(1000, 1000, 1);
-        ground.transform.position = Camera.main.transform.forward * 50;
-        ground.transform.rotation = Camera.main.transform.rotation;
         row.Click();
         ProgramRun.Command($"click SceneDropZone");
     }

@@ -71,12 +71,10 @@ public class ResourceJobsTests : IDisposable
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
-        // The user makes the task active and, the map drawn, drops the project resource onto the ground in front of the camera
-        // (a project with no location leaves the map's camera at no position: it is put at the map's origin).
+        // The user makes the task active and drops the project resource onto the map's ground in front of the camera.
         Injector.Resolve<IActiveTask>().Value = task;
-        ProgramRun.WaitForMap();
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(new Vector2(Screen.width / 2f, Screen.height / 2f)), out var ground, Camera.main.farClipPlane));
         PrefabMaterialJobsTests.Drop(row);
-        var ground = Object.FindObjectsOfType<BoxCollider>().Single(c => c.name == "Ground");
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
         Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
         Assert.Contains("task/assign", Sent(tenantId, projectGuid));
@@ -84,7 +82,7 @@ public class ResourceJobsTests : IDisposable
         var scattered = Injector.Resolve<IDistributableObjects>();
         List<IDistributableObject> clones = null;
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.TryGetClones(assignment, out clones) && clones.Count == 1, 1000, 10));
-        Assert.True(Vector3.Distance(((Component)clones[0]).transform.position, ground.transform.position) < 1, ((Component)clones[0]).transform.position.ToString());
+        Assert.True(Vector3.Distance(((Component)clones[0]).transform.position, ground.point) < 1, ((Component)clones[0]).transform.position.ToString());
 
         // Selected in the scene, the instance is removed from the project through the context menu's dialog.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Instances[0]);
@@ -228,7 +226,7 @@ public class ResourceJobsTests : IDisposable
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
 
-        // Two cranes dragged from the library onto the ground in front of the camera.
+        // Two cranes dragged from the library onto the map's ground in front of the camera.
         var row = Row(Menu("LibraryResourcesMenu"), "k13b Crane");
         var scattered = Injector.Resolve<IDistributableObjects>();
         for (var n = 1; n <= 2; n++)
@@ -240,7 +238,7 @@ public class ResourceJobsTests : IDisposable
 
         // The carried crane selected, the inspector's mount panel picks the other's mount point from its list.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, carried.Resource);
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<SelectionInspectorInstaller>() != null);
+        var inspector = InspectorTests.SelectionInspector();
         Deets.ObjectSelectorFieldView picker = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));
@@ -267,6 +265,8 @@ public class ResourceJobsTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(email, "k13c Automations");
         ProgramRun.CreateProject(email, tenantId, "k13c Culvert");
         ProgramRun.OpenProject(email, tenantId, "k13c Culvert");
+        // An automation's context actions are the selection inspector's, once its tab is open.
+        InspectorTests.SelectionInspector();
         var menu = Menu("AutomationsMenu");
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");
