@@ -47,6 +47,7 @@ namespace Viewer
                     break;
                 case "scroll":
                     Input.SetMousePosition(new Vector3(F(1), F(2), 0));
+                    HeadlessPlayer.Frame();
                     Input.SetScroll(new Vector2(0, F(3)));
                     HeadlessPlayer.Frames(10);
                     break;

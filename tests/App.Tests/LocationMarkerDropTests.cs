@@ -32,8 +32,8 @@ public class LocationMarkerDropTests : IDisposable
         Assert.True(marker.Transform.IsNaN);
 
         // A click on the scene, whose ray meets the map's ground in front of the camera, drops it where the ray lands.
-        var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
-        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, Camera.main.farClipPlane));
+        ProgramRun.Command($"click SceneDropZone");
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, Camera.main.farClipPlane));
         Assert.Equal("GroundTile", hit.collider.name);
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
         Assert.Same(marker, markers.Single());
