@@ -120,7 +120,8 @@ namespace Player
             Set(doubleSided, "<UseTwoSidedBimMaterials>k__BackingField", View<Deets.BinaryToggleField>(doubleSided.gameObject, "UseTwoSidedBimMaterials"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(doubleSided.gameObject);
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
-            // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
+            // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb (on a child: signed out,
+            // the crumb is switched off, not the window with its Sign In).
             foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),
                 ("AutomationsMenu", typeof(AutomationsMenuInstaller)), ("MaterialsMenu", typeof(MaterialsMenuInstaller)), ("LocalImportMenu", typeof(LocalImportMenuInstaller)),
                 ("ViewStatesMenu", typeof(ViewStatesMenuInstaller)), ("SequencesMenu", typeof(SequencesMenuInstaller)), ("XRViewsMenu", typeof(ARMenuInstaller)) })
@@ -133,7 +134,7 @@ namespace Player
                 MenuWindow(canvas, name, installer, window =>
                 {
                     SetProperty(window.GetComponent(installer), "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
-                    window.AddComponent<ImportBreadCrumb>();
+                    View<ImportBreadCrumb>(window, "BreadCrumb");
                 });
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
@@ -383,9 +384,11 @@ namespace Player
             // The orbit camera (which the cube turns in orbit mode) moves the main camera it sits on, about a target it makes itself.
             camera.GetComponent<OrbitCamera>().camera = camera;
             PlaceholderFill.LeaveUnset(typeof(OrbitCamera), "target");
-            // The toolbar's gizmo mode toggles; the default camera location's Go To and Set buttons; the preferences popup's
-            // content, the preferences view (its copies are injected when they wake).
-            View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
+            // The toolbar's gizmo mode toggles (one type at a time); the default camera location's Go To and Set buttons; the
+            // preferences popup's content, the preferences view (its copies are injected when they wake).
+            var gizmoMode = View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
+            Placeholders.FillHierarchy(gizmoMode.gameObject);
+            Group("GizmoTypes", gizmoMode.MoveToggle, gizmoMode.RotateToggle, gizmoMode.PanToggle);
             foreach (var function in new[] { DefaultCameraLocationButton.DefaultCameraLocationFunction.GoTo, DefaultCameraLocationButton.DefaultCameraLocationFunction.Set })
                 Set(View<DefaultCameraLocationButton>(canvas, "DefaultCameraLocation" + function), "<Function>k__BackingField", function);
             var preferences = canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab.gameObject;

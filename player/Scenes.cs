@@ -86,6 +86,10 @@ namespace Player
             volume.maxValue = 100;
             SetProperty(settings, "MasterVolumeSlider", volume);
             View<UiScaleDropdown>(settings.gameObject, "UiScaleDropdown");
+            // One window mode and one quality level at a time.
+            Placeholders.FillHierarchy(settings.gameObject);
+            Group("ScreenModes", settings.FullScreenToggle, settings.WindowedFullScreenToggle, settings.WindowedToggle);
+            Group("GraphicsModes", settings.LowGraphicsToggle, settings.MedGraphicsToggle, settings.HighGraphicsToggle, settings.UltraGraphicsToggle);
             View<ThemeToggle>(settings.gameObject, "ThemeToggle");
             return Wake(context, canvas);
         }
@@ -108,6 +112,13 @@ namespace Player
             var go = new GameObject(name, typeof(RectTransform));
             go.transform.SetParent(parent.transform, false);
             return go.AddComponent<T>();
+        }
+
+        /// <summary>Mutually exclusive toggles: one group, on its own object beside them, turns the others off.</summary>
+        static void Group(string name, params Toggle[] toggles)
+        {
+            var group = View<ToggleGroup>(toggles[0].transform.parent.gameObject, name);
+            foreach (var toggle in toggles) toggle.group = group;
         }
 
         static SceneContext Wake(SceneContext context, params GameObject[] roots)

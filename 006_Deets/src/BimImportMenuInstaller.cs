@@ -13,7 +13,7 @@ public class BimImportMenuInstaller : SelectableMenuInstaller<BimImportMenuContr
     {
         base.InstallBindings();
         BindFromInstance(ImportMenuIcons);
-        // The breadcrumb component has to be on this object for it to bind.
+        // The breadcrumb component has to be in this window for it to bind (on a child: it is switched off when signed out).
         BindFromComponent<IImportBreadCrumb>();
         BindNewInstance<Bim360ViewController>();
     }

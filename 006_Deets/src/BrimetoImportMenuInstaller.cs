@@ -10,7 +10,7 @@ public class BrimetoImportMenuInstaller : SelectableMenuInstaller<BrimetoImportM
     {
         base.InstallBindings();
         BindFromInstance(ImportMenuIcons);
-        // This needs an IImportBreadCrumb component on the same object.
+        // This needs an IImportBreadCrumb component in this window (on a child: it is switched off when signed out).
         BindFromComponent<IImportBreadCrumb>();
         BindNewInstance<BrimetoViewController>();
     }

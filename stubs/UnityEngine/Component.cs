@@ -82,6 +82,7 @@ namespace UnityEngine
             }
         }
         internal void SetEnabledQuiet(bool v) => m_Enabled = v;
-        public bool isActiveAndEnabled => !m_Destroyed && m_Enabled && gameObject != null && gameObject.activeInHierarchy;
+        /// <summary>As in Unity, a script counts as active and enabled from its OnEnable on (not yet in its Awake).</summary>
+        public bool isActiveAndEnabled => !m_Destroyed && m_Enabled && gameObject != null && gameObject.activeInHierarchy && (!(this is MonoBehaviour mb) || mb.m_EnabledCalled);
     }
 }

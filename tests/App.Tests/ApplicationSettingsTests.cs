@@ -28,6 +28,9 @@ public class ApplicationSettingsTests : IDisposable
             var settings = Object.FindObjectOfType<ApplicationSettingsView>();
             settings.WindowedFullScreenToggle.isOn = true;
             settings.HighGraphicsToggle.isOn = true;
+            // One window mode and one quality level at a time.
+            Assert.Equal(new[] { false, true, false }, new Toggle[] { settings.FullScreenToggle, settings.WindowedFullScreenToggle, settings.WindowedToggle }.Select(t => t.isOn));
+            Assert.Equal(new[] { false, false, true, false }, new[] { settings.LowGraphicsToggle, settings.MedGraphicsToggle, settings.HighGraphicsToggle, settings.UltraGraphicsToggle }.Select(t => t.isOn));
             var resolution = settings.ResolutionDropdown.options.FindIndex(o => o.text == "1280 x 720 @ 60Hz");
             settings.ResolutionDropdown.value = resolution;
             settings.MasterVolumeSlider.value = 40;

@@ -217,7 +217,6 @@ public class ModelJobsTests : IDisposable
     {
         var tenantId = ProgramRun.CreateTenant(Email, "k13a Bim360");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Mole");
-        SignedInEarlier("/forge/authentication/v2/authorize", "/consumption/Bim360Token", "threeLeggedTokenStoreV2");
         Listed("project/v1/hubs", Forge("hubs", "b.k13a", "k13a Hub"));
         Listed("project/v1/hubs/b.k13a/projects", Forge("projects", "b.mole", "Mole works"));
         Listed("project/v1/hubs/b.k13a/projects/b.mole/topFolders", Forge("folders", "f.plans", "Plans"));
@@ -226,6 +225,11 @@ public class ModelJobsTests : IDisposable
         Listed("data/v1/projects/b.mole/items/i.deck/versions", Version("v.deck", "Deck.rvt"));
         ProgramRun.OpenProject(Email, tenantId, "k13a Mole");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BimImportMenu");
+        // Signed out, the window shows its Sign In (its bread crumb is switched off): the browser opens the sign-in page, where
+        // the user signs in, and the code comes back to the program's listener.
+        Assert.True(menu.gameObject.activeInHierarchy);
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Sign In").Click();
+        using (var browser = new HttpClient(new HttpClientHandler { MaxAutomaticRedirections = 1 })) browser.GetAsync(StandInHosts.Map(new Uri(Application.LastOpenedURL + "&login_hint=" + Email))).Wait();
 
         foreach (var (folder, next) in new[] { ("k13a Hub", "Mole works"), ("Mole works", "Plans"), ("Plans", "Deck.rvt,Pier.rvt") })
         {

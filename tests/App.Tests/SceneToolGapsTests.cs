@@ -85,7 +85,7 @@ public class SceneToolGapsTests : IDisposable
     }
 
     /// <summary>Issue 14 jobs 3 and 12: the preferences' Translation Snap typed as 2 and the gizmo toggles set to world space
-    /// and the selection's centre: a drag along the world's right handle, from the centre of the turned model's bounds, moves
+    /// and the selection's centre (issue 29: its type toggles turn each other off): a drag along the world's right handle, from the centre of the turned model's bounds, moves
     /// it along the world's x axis in 2 m steps and sends its transform; the field of view slider sets the camera's.</summary>
     [Fact]
     public void ThePreferencesStepAndTheGizmoToggleForWorldSpaceAtTheCentreMoveTheTurnedModelAlongTheWorldsAxisInThoseSteps()
@@ -109,6 +109,11 @@ public class SceneToolGapsTests : IDisposable
             toggles.WorldOrLocalSpaceToggle.isOn = false;
             toggles.PivotOrCentreToggle.isOn = false;
             Assert.Equal((TransformSpace.World, TransformPivot.Center), (mode.Space.Value, mode.Pivot.Value));
+            // One gizmo type at a time: Rotate turns Move off, and Move Rotate.
+            toggles.RotateToggle.isOn = true;
+            Assert.Equal((TransformType.Rotate, false), (mode.Type.Value, toggles.MoveToggle.isOn));
+            toggles.MoveToggle.isOn = true;
+            Assert.False(toggles.RotateToggle.isOn);
 
             var model = tower.transform;
             model.rotation = Quaternion.AngleAxis(90, Vector3.up) * model.rotation;
