@@ -326,6 +326,8 @@ namespace Player
             View<LicenseView>(canvas, "License");
             // The annotations window.
             MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
+            // The measurements, paths and visibility sets windows and the views with installers of their own (player/Scenes.Menus.cs).
+            Menus(context, canvas);
             // The work zones window, with its installer's box, cylinder and polygon icons.
             var zoneIcons = new WorkZonesMenuIcons();
             foreach (var icon in new[] { "Box", "Cylinder", "Polygon" }) SetProperty(zoneIcons, icon, new Deets.TextureFieldData());

@@ -9,6 +9,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Issue 15 job 4 in the project scene as the start builds it: an AR view with a model in it is published through its
 /// confirm dialog; the request reaches the publishing host and the host's progress shows in the publish notification.
+/// Issue 29: the view's visibility sets are listed and follow the model hidden and shown again.
 /// </summary>
 public class ArPublishTests : IDisposable
 {
@@ -48,6 +49,20 @@ public class ArPublishTests : IDisposable
         editor.SelectGroundButton.onClick.Invoke();
         Injector.Resolve<IArGroundAnchor>().Position.Value = new Vector3(1, 0, 2).ToVbPosition();
         Assert.True(HeadlessPlayer.RunUntil(() => active.CurrentVisibilitySets.Any(s => s.projectObjectGUID == modelGuid && !s.IsUnsupported), 1000, 10));
+
+        // Issue 29: the visibility sets window lists the model's set. The model hidden with the selection's visibility toggle
+        // leaves the view; Show All brings it back.
+        var sets = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "VisibilitySetsMenu").Model.Items;
+        string Listed() => string.Join(",", sets.Select(i => $"{i.Name}: {i.Details.Value}"));
+        Assert.True(HeadlessPlayer.RunUntil(() => Listed() == name + ".ifc: Full Quality | All Elements", 1000, 10), Listed());
+        Injector.Resolve<IProjectObjectSelection>().ApplySelection(SelectionType.Set, Object.FindObjectsOfType<ProjectObjectPC>().Single(o => o.Data?.GUID == modelGuid));
+        var visibility = Object.FindObjectOfType<SelectionVisibilityView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => visibility.HideSelectedObjectsToggle.gameObject.activeSelf && visibility.HideSelectedObjectsToggle.isOn, 1000, 10));
+        visibility.HideSelectedObjectsToggle.isOn = false;
+        Assert.True(HeadlessPlayer.RunUntil(() => Listed() == "", 1000, 10), Listed());
+        visibility.HideAllObjectsButton.Click();
+        Assert.True(HeadlessPlayer.RunUntil(() => Listed() == name + ".ifc: Full Quality | All Elements", 1000, 10), Listed());
+        Injector.Resolve<ISelection>().Clear();
 
         // Publish asks first, listing the model; its Publish button sends the request to the publishing host.
         editor.PublishButton.onClick.Invoke();

@@ -44,6 +44,9 @@ public class LocationMarkerDropTests : IDisposable
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);
         Assert.True(Vector3.Distance(hit.point, marker.Transform.Position.ToWorldPosition()) < 0.01f, $"{hit.point} {marker.Transform}");
+        // Its label over the scene (issue 29) bears its name.
+        var labels = Object.FindObjectOfType<LocationMarkerLabelsView>().MarkerToLabel;
+        Assert.Equal("Image Target 1", labels[marker].Label.text);
 
         // Saved with its XR view (which takes the editor's marker list a frame later), the marker reaches the backend; undo
         // takes the placing back.
@@ -53,5 +56,6 @@ public class LocationMarkerDropTests : IDisposable
             .Any(e => ((string)e["Key"]).EndsWith("/update") && ((string)e["DataJson"]).Contains("Image Target 1")), 1000, 10));
         Injector.Resolve<IUndoRedo>().Undo();
         Assert.Empty(markers);
+        Assert.Empty(labels);
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>Job 8: the notifications view lists running and finished jobs with their status.</summary>
 public class NotificationsTests
@@ -79,5 +81,23 @@ public class NotificationsTests
         Assert.True(icon.IsLoading);
         job.IsActive = false;
         Assert.False(icon.IsLoading);
+    }
+
+    /// <summary>Issue 29: the project scene's notifications list shows its jobs as they run: a placed model's load with its steps.</summary>
+    [Fact]
+    public void TheProjectScenesListShowsAPlacedModelsLoadWithItsSteps()
+    {
+        const string email = "h29.notifications@example.com";
+        try
+        {
+            var tenantId = ProgramRun.CreateTenant(email, "h29 Notifications");
+            var projectGuid = ProgramRun.CreateProject(email, tenantId, "h29 Lock");
+            var guid = ProgramRun.PlaceModel(email, tenantId, projectGuid, "Tower.trb");
+            ProgramRun.OpenProject(email, tenantId, "h29 Lock");
+            var jobs = Object.FindObjectOfType<NotificationsView>().Jobs.Items;
+            Assert.True(HeadlessPlayer.RunUntil(() => jobs.Any(j => j.gameObject.activeSelf && j.Text.text == "Tower.trb"
+                && j.GetComponentsInChildren<NotificationsViewJobSubItem>().Any(s => s.Text.text == "Loaded Model")), 1000, 10));
+        }
+        finally { ProgramRun.Close(); }
     }
 }

@@ -141,8 +141,10 @@ public class SceneToolGapsTests : IDisposable
         }
     }
 
-    /// <summary>Issue 14 job 7: the distance tool's two clicks on the model make a distance measurement, and the area tool's
-    /// three clicks and Enter a surface area, numbered in turn, each sent and labelled with its length or area.</summary>
+    /// <summary>Issue 14 job 7, issue 29: the measurements window's Create Distance starts the distance tool, whose two clicks
+    /// on the model make a distance measurement, and its Create Surface Area the area tool, whose three clicks and Enter make
+    /// a surface area, numbered in turn, each sent, labelled with its length or area and listed in the window; the visibility
+    /// settings hide and show them.</summary>
     [Fact]
     public void TheDistanceAndAreaToolsClicksOnTheModelMakeLabelledMeasurementsWhichAreSent()
     {
@@ -157,28 +159,37 @@ public class SceneToolGapsTests : IDisposable
         string Label(string guid, int item) => string.Join("", ((Component)shown[guid].UIItems[item]).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text));
         string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
 
-        tools.UsingDistanceTool.Value = true;
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "MeasurementsMenu");
+        void Create(string action) => menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == action).Click();
+        Create("Create Distance");
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is DistanceMeasurementTool, 1000, 10));
         Pointer(Camera.main.WorldToScreenPoint(points[0]));
         Pointer(Camera.main.WorldToScreenPoint(points[1]));
         Assert.True(HeadlessPlayer.RunUntil(() => data.Distances.Count == 1 && shown.ContainsKey(data.Distances.Keys.Single()), 1000, 10));
         var (distanceGuid, distance) = data.Distances.Single();
-        Assert.Equal("Distance 1", distance.Name);
+        Assert.Equal("Distance Measurement 1", distance.Name);
         Assert.True(Mathf.Abs(distance.Length - Vector3.Distance(points[0], points[1])) < 1e-2f, distance.Length + " " + Vector3.Distance(points[0], points[1]));
         Assert.Equal("~" + LocalisationUnits.Displaying.DisplayDistance(Math.Abs(distance.Length)) + "D", Label(distanceGuid, 0));
         Assert.False(tools.UsingDistanceTool.Value);
 
-        tools.UsingAreaTool.Value = true;
+        Create("Create Surface Area");
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is AreaMeasurementTool, 1000, 10));
         foreach (var point in points) Pointer(Camera.main.WorldToScreenPoint(point));
         Input.TapKey(KeyCode.Return);
         Assert.True(HeadlessPlayer.RunUntil(() => data.SurfaceAreas.Count == 1 && shown.ContainsKey(data.SurfaceAreas.Keys.Single()), 1000, 10));
         var (areaGuid, area) = data.SurfaceAreas.Single();
-        Assert.Equal("Surface Area 2", area.Name);
+        Assert.Equal("Area Measurement 2", area.Name);
         var expected = Vector3.Cross(points[1] - points[0], points[2] - points[0]).magnitude / 2;
         Assert.True(Mathf.Abs(area.SurfaceArea - expected) < expected * 0.05f, area.SurfaceArea + " " + expected);
         Assert.Equal("~" + LocalisationUnits.Displaying.DisplayArea(area.SurfaceArea) + "S", Label(areaGuid, 0));
         Assert.True(HeadlessPlayer.RunUntil(() => Sent().Any(k => k.Contains(distanceGuid)) && Sent().Any(k => k.Contains(areaGuid)), 1000, 10));
+        Assert.Equal(new[] { "Area Measurement 2", "Distance Measurement 1" }, menu.Model.Items.Select(i => i.Name).OrderBy(n => n));
+        // The visibility settings' measurements toggle hides them and shows them again.
+        var settings = Object.FindObjectOfType<VisibilitySettingsView>();
+        settings.MeasurementsToggle.isOn = false;
+        Assert.False(shown[distanceGuid].Enabled || shown[areaGuid].Enabled);
+        settings.MeasurementsToggle.isOn = true;
+        Assert.True(shown[distanceGuid].Enabled && shown[areaGuid].Enabled);
     }
 
     /// <summary>Issue 14 job 12: the default camera location's Set button asks, then sends the camera's place as the

@@ -135,8 +135,9 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => menu.GetComponentsInChildren<SelectableMenuItemView>().Any(r => r.gameObject.activeInHierarchy && r.Data?.Name == "Selection Set"), 1000, 10));
     }
 
-    /// <summary>Issue 14 job 6: the path tool draws a path on the model: each click a few pixels off a corner of the
-    /// model's face snaps to the corner; Enter completes the path, which is made and sent with those corners.</summary>
+    /// <summary>Issue 14 job 6, issue 29: the paths window's Create Path starts the path tool, which draws a path on the
+    /// model: each click a few pixels off a corner of the model's face snaps to the corner; Enter completes the path, which
+    /// is made and sent with those corners and listed in the window.</summary>
     [Fact]
     public void ThePathToolsClicksSnapToTheModelsCornersAndEnterMakesAndSendsThePath()
     {
@@ -150,7 +151,8 @@ public class SectionZoneJobsTests : IDisposable
         var middle = (corners[0] + corners[1] + collider.transform.TransformPoint(v[t[2]])) / 3;
         var snap = Injector.Resolve<ISnapSettings>();
         (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (true, true, false);
-        Injector.Resolve<IShapeTools>().UsingPathTool.Value = true;
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "PathsMenu");
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Path").Click();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool, 1000, 10));
 
         foreach (var corner in corners)
@@ -174,6 +176,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True((Plan(placed[0]) - Plan(corners[0])).magnitude < 1e-3f && (Plan(placed[1]) - Plan(corners[1])).magnitude < 1e-3f, string.Join(" ", placed) + " / " + string.Join(" ", corners));
         Assert.Equal(new HashSet<int> { programmes.IncludedTasks[0].UniqueId }, path.TaskIds);
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(path.GUID)), 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.Model.Items.SingleOrDefault()?.Name == "Path 1", 1000, 10));
     }
 
     /// <summary>Issue 14 job 6: the polygon zone's toggle starts the polygon tool; three clicks on the model's face, Enter

@@ -328,6 +328,11 @@ public class SequenceJobsTests : IDisposable
         Assert.True(character.Prefab.activeSelf);
         Assert.Equal(CameraControlMode.FirstPerson, cameraMode.ControlMode.Value);
         Assert.False(character.ThirdPersonController.IsMovementEnabled);
+        // The interactive canvas (issue 29) shows, undocked; Tab docks it.
+        var canvas = Object.FindObjectOfType<InteractiveCanvas>();
+        Assert.True(canvas.UndockedPanel.activeSelf && !canvas.DockedPanel.activeSelf);
+        Hold(KeyCode.Tab);
+        Assert.True(canvas.DockedPanel.activeSelf && !canvas.UndockedPanel.activeSelf);
         Hold(KeyCode.W);
         Assert.True(character.ThirdPersonController.IsMovementEnabled);
 
@@ -338,6 +343,7 @@ public class SequenceJobsTests : IDisposable
         Hold(KeyCode.Escape);
         Assert.False(Injector.Resolve<IInteractiveMenuData>().InteractiveModeActive.Value);
         Assert.False(character.Prefab.activeSelf);
+        Assert.False(canvas.gameObject.activeSelf);
         Assert.Equal(before, cameraMode.ControlMode.Value);
     }
 }

@@ -1,0 +1,40 @@
+// The project scene's measurements, paths and visibility sets windows, and the views that bind through an installer of
+// their own: visibility settings, selection visibility, the notifications list, the location markers' labels and the
+// interactive mode's canvas. Built by ProjectScene as the other windows and views there are.
+using UnityEngine;
+using Zenject;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        static void Menus(SceneContext context, GameObject canvas)
+        {
+            // The measurements window, with its installer's distance and surface area icons; the paths and visibility sets windows.
+            var measurementIcons = new MeasurementsMenuIcons();
+            foreach (var icon in new[] { "Distance", "SurfaceArea" }) SetProperty(measurementIcons, icon, new Deets.TextureFieldData());
+            MenuWindow(canvas, "MeasurementsMenu", typeof(MeasurementsMenuInstaller), window => SetProperty(window.GetComponent<MeasurementsMenuInstaller>(), "Icons", measurementIcons));
+            MenuWindow(canvas, "PathsMenu", typeof(PathsMenuInstaller));
+            MenuWindow(canvas, "VisibilitySetsMenu", typeof(VisibilitySetMenuInstaller));
+            // Each view with its installer (the view and its controller), run by the scene's context.
+            AddInstaller(context, View<VisibilitySettingsView>(canvas, "VisibilitySettings").gameObject.AddComponent<VisibilitySettingsViewsInstaller>());
+            var selectionVisibility = View<SelectionVisibilityView>(canvas, "SelectionVisibility");
+            AddInstaller(context, selectionVisibility.gameObject.AddComponent<SelectionVisibilityViewInstaller>());
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(selectionVisibility.gameObject);
+            // The notifications list: its jobs tab scrolls (to the top when shown) over the rows, copies of its item template.
+            var notifications = View<NotificationsView>(canvas, "Notifications");
+            AddInstaller(context, notifications.gameObject.AddComponent<NotificationsViewInstaller>());
+            var jobs = View<UnityEngine.UI.ScrollRect>(notifications.gameObject, "Jobs");
+            ((IPlaceholderParts)jobs).MakePlaceholderParts();
+            jobs.verticalScrollbar = View<UnityEngine.UI.Scrollbar>(jobs.gameObject, "Scrollbar");
+            var jobsTab = new NotificationsView.JobsTab();
+            SetProperty(jobsTab, "ScrollRect", jobs);
+            SetProperty(jobsTab, "ContentRoot", jobs.content);
+            SetProperty(notifications, "Jobs", jobsTab);
+            // The location markers' labels follow the main camera (none is set).
+            PlaceholderFill.LeaveUnset(typeof(LocationMarkerLabelsView), "Camera");
+            AddInstaller(context, View<LocationMarkerLabelsView>(canvas, "LocationMarkerLabels").gameObject.AddComponent<LocationMarkerInstaller>());
+            AddInstaller(context, View<InteractiveCanvas>(canvas, "InteractiveCanvas").gameObject.AddComponent<InteractiveCanvasInstaller>());
+        }
+    }
+}
