@@ -67,6 +67,7 @@ namespace Player
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectMenu, _ => ProjectMenu());
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(IScenes.ProjectScene, _ => ProjectScene());
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(Testing, _ => TestingScene());
+            UnityEngine.SceneManagement.SceneManager.RegisterBuilder(DemoMenu, _ => DemoMenuScene());
         }
 
         /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>

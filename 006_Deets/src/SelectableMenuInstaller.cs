@@ -12,7 +12,7 @@ public abstract class SelectableMenuInstaller<T> : VBMonoInstaller where T : Sel
 
     private void OnEnable()
     {
-        FeatureEnforcer.Enforce(Feature, gameObject, false);
+        Feature?.Enforce(gameObject, false);
     }
 
     public override void InstallBindings()

@@ -7,13 +7,34 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 11 jobs 6, 7, 9 and 10 through the start's scenes: opening a project and leaving it, the connection error,
-/// the old data clean-up offer and the version notice at login, and the dev console.
+/// the old data clean-up offer and the version notice at login, and the dev console; issue 29: the demo menu scene.
 /// </summary>
 public class ProgramFlowTests : IDisposable
 {
     public void Dispose() => ProgramRun.Close();
 
     static Zenject.SceneContext Scene(string name) => Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == name);
+
+    /// <summary>Issue 29: the demo menu scene, opened by name, lists its data's selectables, creates another and filters them.</summary>
+    [Fact]
+    public void TheDemoMenuSceneOpensByNameListsItsSelectablesCreatesAnotherAndFiltersThem()
+    {
+        ProgramRun.SignIn("h29.demo@example.com");
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + "\n" + stack); };
+        Application.logMessageReceived += log;
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.DemoMenu);
+        HeadlessPlayer.Frame();
+        Application.logMessageReceived -= log;
+        Assert.Empty(exceptions);
+        var menu = Object.FindObjectOfType<SelectableMenuDeets>();
+        string Rows() => string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.Data != null).Select(r => r.Data.Name));
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Test 0,Test 1,Test 2", 100, 10), Rows());
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Resource").Click();
+        Assert.Equal("Test 3", menu.Model.Items.Last().Name);
+        menu.ToggleFilters.ToggleFilter.GetComponentsInChildren<TBToggle>().Single(t => t.GetComponentInChildren<TMPro.TMP_Text>()?.text == "Available").isOn = true;
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Test 0,Test 2", 100, 10), Rows());
+    }
 
     [Fact]
     public void OpeningAProjectReplaysItsEventsAndLeavingItReturnsToTheMenuAndThenToLogin()
