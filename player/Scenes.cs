@@ -105,6 +105,7 @@ namespace Player
             canvas.SetActive(false);
             canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
             canvas.AddComponent<CanvasScaler>();
+            canvas.AddComponent<GraphicRaycaster>();
             return (context, canvas);
         }
 
