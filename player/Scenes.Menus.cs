@@ -8,6 +8,7 @@ namespace Player
 {
     public static partial class Scenes
     {
+        /// <summary>The windows and views above on the project scene's canvas.</summary>
         static void Menus(SceneContext context, GameObject canvas)
         {
             // The measurements window, with its installer's distance and surface area icons; the paths and visibility sets windows.
