@@ -244,13 +244,13 @@ public class PointerManager : IPointerManager,
 
     public void OnPointerUp(PointerEventData pointer)
     {
-        // A pointer marked used this frame is not released; it stays down.
-        if (IsUsed(pointer)) return;
+        // A pointer marked used this frame is released without reaching the handlers.
+        bool used = IsUsed(pointer);
 
         PointerToDownFrame.Remove(pointer.pointerId);
 
-        // Releasing a pointer that is not down only drops any claim left on it.
-        if (!IdToPointerDown.Remove(pointer.pointerId))
+        // Releasing a pointer that is not down, or used, only drops any claim left on it.
+        if (!IdToPointerDown.Remove(pointer.pointerId) || used)
         {
             ClaimedPointerToHandler.Remove(pointer);
             return;

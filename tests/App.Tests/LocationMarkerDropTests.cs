@@ -33,6 +33,8 @@ public class LocationMarkerDropTests : IDisposable
 
         // A click on the scene, whose ray meets the map's ground in front of the camera, drops it where the ray lands.
         ProgramRun.Command($"click SceneDropZone");
+        // The click the drop used is released all the same: no button stays down for the scene's next click or drag.
+        Assert.Empty(Injector.Resolve<IPointerManager>().IdToPointerDown);
         Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, Camera.main.farClipPlane));
         Assert.Equal("GroundTile", hit.collider.name);
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
