@@ -67,7 +67,8 @@ namespace Player
             View<WinDocky.PopupManager>(canvas, "PopupManager");
             View<SceneOverlayCanvas>(canvas, "SceneOverlay");
             View<MeasurementReferences>(canvas, "MeasurementReferences");
-            View<ContextualInput>(canvas, "ContextualInput");
+            // The typed-distance box that follows the pointer lets the pointer's clicks through to the scene.
+            View<ContextualInput>(canvas, "ContextualInput").gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
             View<SceneDropZone>(canvas, "SceneDropZone");
             View<ExportTimelineView>(canvas, "ExportTimeline");
             TogglePopup<FolderLocationPopup>(canvas, "FolderLocationPopup");
@@ -136,7 +137,8 @@ namespace Player
             Set(doubleSided, "<UseTwoSidedBimMaterials>k__BackingField", View<Deets.BinaryToggleField>(doubleSided.gameObject, "UseTwoSidedBimMaterials"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(doubleSided.gameObject);
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
-            // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb.
+            // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb (on a child: signed out,
+            // the crumb is switched off, not the window with its Sign In).
             foreach (var (name, installer) in new[] { ("LibraryResourcesMenu", typeof(LibraryResourcesMenuInstaller)), ("ProjectResourcesMenu", typeof(ProjectResourcesMenuInstaller)),
                 ("AutomationsMenu", typeof(AutomationsMenuInstaller)), ("MaterialsMenu", typeof(MaterialsMenuInstaller)), ("LocalImportMenu", typeof(LocalImportMenuInstaller)),
                 ("ViewStatesMenu", typeof(ViewStatesMenuInstaller)), ("SequencesMenu", typeof(SequencesMenuInstaller)), ("XRViewsMenu", typeof(ARMenuInstaller)) })
@@ -147,7 +149,7 @@ namespace Player
                 MenuWindow(canvas, name, installer, window =>
                 {
                     SetProperty(window.GetComponent(installer), "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
-                    window.AddComponent<ImportBreadCrumb>();
+                    View<ImportBreadCrumb>(window, "BreadCrumb");
                 });
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
@@ -337,6 +339,8 @@ namespace Player
             View<LicenseView>(canvas, "License");
             // The annotations window.
             MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
+            // The measurements, paths and visibility sets windows and the views with installers of their own (player/Scenes.Menus.cs).
+            Menus(context, canvas);
             // The work zones window, with its installer's box, cylinder and polygon icons.
             var zoneIcons = new WorkZonesMenuIcons();
             foreach (var icon in new[] { "Box", "Cylinder", "Polygon" }) SetProperty(zoneIcons, icon, new Deets.TextureFieldData());
@@ -365,9 +369,11 @@ namespace Player
             // The orbit camera (which the cube turns in orbit mode) moves the main camera it sits on, about a target it makes itself.
             camera.GetComponent<OrbitCamera>().camera = camera;
             PlaceholderFill.LeaveUnset(typeof(OrbitCamera), "target");
-            // The toolbar's gizmo mode toggles; the default camera location's Go To and Set buttons; the preferences popup's
-            // content, the preferences view (its copies are injected when they wake).
-            View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
+            // The toolbar's gizmo mode toggles (one type at a time); the default camera location's Go To and Set buttons; the
+            // preferences popup's content, the preferences view (its copies are injected when they wake).
+            var gizmoMode = View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
+            Placeholders.FillHierarchy(gizmoMode.gameObject);
+            Group("GizmoTypes", gizmoMode.MoveToggle, gizmoMode.RotateToggle, gizmoMode.PanToggle);
             foreach (var function in new[] { DefaultCameraLocationButton.DefaultCameraLocationFunction.GoTo, DefaultCameraLocationButton.DefaultCameraLocationFunction.Set })
                 Set(View<DefaultCameraLocationButton>(canvas, "DefaultCameraLocation" + function), "<Function>k__BackingField", function);
             var preferences = canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab.gameObject;
@@ -381,6 +387,11 @@ namespace Player
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
+            // The windows lie docked along the screen's left edge; the scene view fills the screen behind them (the pointer receiver,
+            // the drop zone in its middle), where popups open.
+            foreach (RectTransform window in canvas.transform)
+                if (window.anchorMin == new Vector2(0.5f, 0.5f) && window.anchorMax == window.anchorMin && !window.GetComponent<WinDocky.PopupManager>() && !window.GetComponent<SceneDropZone>())
+                    (window.anchorMin, window.anchorMax, window.anchoredPosition) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(200, 0));
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

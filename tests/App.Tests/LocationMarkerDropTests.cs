@@ -32,13 +32,18 @@ public class LocationMarkerDropTests : IDisposable
         Assert.True(marker.Transform.IsNaN);
 
         // A click on the scene, whose ray meets the map's ground in front of the camera, drops it where the ray lands.
-        var click = EventSystem.Ensure().Click(Object.FindObjectOfType<SceneDropZone>().gameObject);
-        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(click.position), out var hit, Camera.main.farClipPlane));
+        ProgramRun.Command($"click SceneDropZone");
+        // The click the drop used is released all the same: no button stays down for the scene's next click or drag.
+        Assert.Empty(Injector.Resolve<IPointerManager>().IdToPointerDown);
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, Camera.main.farClipPlane));
         Assert.Equal("GroundTile", hit.collider.name);
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);
         Assert.True(Vector3.Distance(hit.point, marker.Transform.Position.ToWorldPosition()) < 0.01f, $"{hit.point} {marker.Transform}");
+        // Its label over the scene (issue 29) bears its name.
+        var labels = Object.FindObjectOfType<LocationMarkerLabelsView>().MarkerToLabel;
+        Assert.Equal("Image Target 1", labels[marker].Label.text);
 
         // Saved with its XR view (which takes the editor's marker list a frame later), the marker reaches the backend; undo
         // takes the placing back.
@@ -48,5 +53,6 @@ public class LocationMarkerDropTests : IDisposable
             .Any(e => ((string)e["Key"]).EndsWith("/update") && ((string)e["DataJson"]).Contains("Image Target 1")), 1000, 10));
         Injector.Resolve<IUndoRedo>().Undo();
         Assert.Empty(markers);
+        Assert.Empty(labels);
     }
 }

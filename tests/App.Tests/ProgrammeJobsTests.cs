@@ -39,7 +39,7 @@ public class ProgrammeJobsTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks)}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == tasks, 1000, 10));
         return (tenantId, projectGuid, programmes);
@@ -54,17 +54,17 @@ public class ProgrammeJobsTests : IDisposable
         var menu = Object.FindObjectOfType<ProgrammeMenuView>();
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
 
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2)}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
-        UnityFileBrowser.FileBrowser.QueueAnswer(ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3));
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3)}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
 
         // The file picker offers .ifc files, but the loader converts none: the refresh fails and the programme stays.
         var ifc = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Plan.ifc");
         File.WriteAllText(ifc, "ISO-10303-21;");
-        UnityFileBrowser.FileBrowser.QueueAnswer(ifc);
+        ProgramRun.Command($"answer \"{ifc}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         IRootNotification refused = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (refused = Notifications.All.LastOrDefault(n => n.Text == "Refresh Programme: Plan.ifc")) != null
@@ -128,9 +128,6 @@ public class ProgrammeJobsTests : IDisposable
     static TaskTimelineLabelView[] GanttLabels() => Object.FindObjectsOfType<TaskTimelineLabelView>()
         .Where(r => r.gameObject.activeInHierarchy && r.CurrentRow >= 0).OrderBy(r => r.CurrentRow).ToArray();
 
-    static UnityEngine.EventSystems.PointerEventData Pointer(Rect track, float fraction) =>
-        new(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(track.x + track.width * fraction, track.y + track.height / 2) };
-
     [Fact]
     public void TheGanttShowsTheTasksZoomsItsSpanWithTheScrollbarAndCreatesATaskDraggedAcrossItsTrack()
     {
@@ -142,6 +139,13 @@ public class ProgrammeJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => labels.TaskTimelineRows.AllRows.Select(r => r.Label.LabelName).SequenceEqual(new[] { "Phase 1", "Phase 2", "Phase 3" })
             && GanttLabels().FirstOrDefault()?.Label.text == "Phase 1", 1000, 10));
 
+        // A click on the second label row's name makes its task the active one.
+        const string second = "Labels/List/Viewport/Content/ListItem(Clone)/Label#2";
+        var name = Player.Commands.Find(second).GetComponent<TBInputLabel>().text;
+        Assert.NotEqual(name, Injector.Resolve<IActiveTask>().Value?.Name);
+        ProgramRun.Command($"click {second}");
+        Assert.Equal(name, Injector.Resolve<IActiveTask>().Value?.Name);
+
         // The user drags the scrollbar's handles to the middle half of the project's span: the Gantt shows that half.
         var track = Object.FindObjectOfType<TaskCreationTrack>(true);
         var project = Injector.Resolve<IProjectTimeline>().ProjectDateRange.Value;
@@ -149,13 +153,10 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(project.Lerp(0.25), track.TimeSpanView.StartDateTime);
         Assert.Equal(project.Lerp(0.75), track.TimeSpanView.FinishDateTime);
 
-        // In edit mode the user drags across the creation track from a quarter to a half of its width: a task of those dates.
+        // In edit mode the user drags across the creation track from its middle by a quarter of its width: a task of those dates.
         Object.FindObjectOfType<TaskTimelineModeView>().EditTasksToggle.isOn = true;
         Assert.True(track.gameObject.activeInHierarchy);
-        var rect = ((RectTransform)track.transform).GetWorldRect();
-        track.OnPointerDown(Pointer(rect, 0.25f));
-        track.OnDrag(Pointer(rect, 0.5f));
-        track.OnPointerUp(Pointer(rect, 0.5f));
+        ProgramRun.Command($"drag CreationTrack {((RectTransform)track.transform).GetWorldRect().width / 4} 0");
         ProgrammeTask created = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (created = programmes.IncludedTasks.FirstOrDefault(t => t.Name == "New Task")) != null, 1000, 10));
         Assert.True(created.StartDateTime >= track.TimeSpanView.StartDateTime && created.FinishDateTime <= track.TimeSpanView.FinishDateTime.AddDays(1));

@@ -71,13 +71,10 @@ public class ResourceJobsTests : IDisposable
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
-        // The user makes the task active and drags the project resource onto the map's ground in front of the camera.
+        // The user makes the task active and drops the project resource onto the map's ground in front of the camera.
         Injector.Resolve<IActiveTask>().Value = task;
-        var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
-        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(centre), out var ground, Camera.main.farClipPlane));
-        var state = DragDropState.Drop;
-        Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, centre, ref state);
-        Assert.Equal(DragDropState.Dropped, state);
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(new Vector2(Screen.width / 2f, Screen.height / 2f)), out var ground, Camera.main.farClipPlane));
+        PrefabMaterialJobsTests.Drop(row);
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
         Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null && assignment.Instances.Count > 0, 1000, 10));
         Assert.Contains("task/assign", Sent(tenantId, projectGuid));
@@ -119,7 +116,7 @@ public class ResourceJobsTests : IDisposable
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");
         popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13b_Retaining Wall";
-        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("wall.ghx", "<k13b definition/>"));
+        ProgramRun.Command($"answer \"{TempFile("wall.ghx", "<k13b definition/>")}\"");
         popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
         ProgramRun.Click(popup, "Submit");
         var row = Row(menu, "k13b Retaining Wall");
@@ -132,7 +129,7 @@ public class ResourceJobsTests : IDisposable
         definitions.SetDefinitionVisible(definition, true);
         Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, "k13b Retaining Wall").Details.Value == null, 1000, 10));
         var saved = TempFile("saved.ghx", null);
-        UnityFileBrowser.FileBrowser.QueueAnswer(saved);
+        ProgramRun.Command($"answer \"{saved}\"");
         definitions.DownloadDefinition(definition);
         Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(saved), 1000, 10));
         Assert.Equal("<k13b definition/>", System.IO.File.ReadAllText(saved));
@@ -234,8 +231,7 @@ public class ResourceJobsTests : IDisposable
         var scattered = Injector.Resolve<IDistributableObjects>();
         for (var n = 1; n <= 2; n++)
         {
-            var state = DragDropState.Drop;
-            Object.FindObjectOfType<SceneDropZone>().HandleDragDrop(new List<object> { row.Selectable }, new Vector2(Screen.width / 2f, Screen.height / 2f), ref state);
+            PrefabMaterialJobsTests.Drop(row);
             Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
         }
         var (carrier, carried) = (scattered.AllObjects.First(), scattered.AllObjects.Last());
@@ -275,7 +271,7 @@ public class ResourceJobsTests : IDisposable
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");
         popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "k13c_Culvert";
-        UnityFileBrowser.FileBrowser.QueueAnswer(TempFile("culvert.ghx", "<k13c definition/>"));
+        ProgramRun.Command($"answer \"{TempFile("culvert.ghx", "<k13c definition/>")}\"");
         popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
         ProgramRun.Click(popup, "Submit");
         Row(menu, "k13c Culvert").Click();

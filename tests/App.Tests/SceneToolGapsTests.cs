@@ -45,22 +45,12 @@ public class SceneToolGapsTests : IDisposable
         return corners;
     }
 
-    /// <summary>The user's press, optional drag and release at screen points, through the scene's pointer receiver, the
-    /// pointer having rested at the press a frame.</summary>
-    internal static void Pointer(Vector2 down, Vector2? up = null)
-    {
-        Input.SetMousePosition(down);
-        HeadlessPlayer.Frames(2);
-        SceneToolsTests.Pointer(down, up);
-    }
-
     /// <summary>Space held, a marquee drag between two screen points.</summary>
     static void Marquee(Vector2 from, Vector2 to)
     {
-        Input.PressKey(KeyCode.Space);
-        HeadlessPlayer.Frame();
-        Pointer(from, to);
-        Input.ReleaseKey(KeyCode.Space);
+        ProgramRun.Command($"hold space");
+        SceneToolsTests.Pointer(from, to);
+        ProgramRun.Command($"release space");
         HeadlessPlayer.Frame();
     }
 
@@ -73,7 +63,7 @@ public class SceneToolGapsTests : IDisposable
         var wall = Enumerable.Range(0, tower.Renderers.Length).Single(i => tower.Data.ModelMapping.Mapping[i].Length > 0);
         var corners = AimAtBroadestFace(tower, tower.Renderers[wall]);
         var screen = (Vector2)Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3);
-        Pointer(screen);
+        SceneToolsTests.Pointer(screen);
         Assert.Equal(new ISelectable[] { tower }, Injector.Resolve<ISelection>().ToArray());
 
         Marquee(screen - new Vector2(3, 3), screen + new Vector2(3, 3));
@@ -85,7 +75,7 @@ public class SceneToolGapsTests : IDisposable
     }
 
     /// <summary>Issue 14 jobs 3 and 12: the preferences' Translation Snap typed as 2 and the gizmo toggles set to world space
-    /// and the selection's centre: a drag along the world's right handle, from the centre of the turned model's bounds, moves
+    /// and the selection's centre (issue 29: its type toggles turn each other off): a drag along the world's right handle, from the centre of the turned model's bounds, moves
     /// it along the world's x axis in 2 m steps and sends its transform; the field of view slider sets the camera's.</summary>
     [Fact]
     public void ThePreferencesStepAndTheGizmoToggleForWorldSpaceAtTheCentreMoveTheTurnedModelAlongTheWorldsAxisInThoseSteps()
@@ -109,6 +99,11 @@ public class SceneToolGapsTests : IDisposable
             toggles.WorldOrLocalSpaceToggle.isOn = false;
             toggles.PivotOrCentreToggle.isOn = false;
             Assert.Equal((TransformSpace.World, TransformPivot.Center), (mode.Space.Value, mode.Pivot.Value));
+            // One gizmo type at a time: Rotate turns Move off, and Move Rotate.
+            toggles.RotateToggle.isOn = true;
+            Assert.Equal((TransformType.Rotate, false), (mode.Type.Value, toggles.MoveToggle.isOn));
+            toggles.MoveToggle.isOn = true;
+            Assert.False(toggles.RotateToggle.isOn);
 
             var model = tower.transform;
             model.rotation = Quaternion.AngleAxis(90, Vector3.up) * model.rotation;
@@ -136,8 +131,10 @@ public class SceneToolGapsTests : IDisposable
         }
     }
 
-    /// <summary>Issue 14 job 7: the distance tool's two clicks on the model make a distance measurement, and the area tool's
-    /// three clicks and Enter a surface area, numbered in turn, each sent and labelled with its length or area.</summary>
+    /// <summary>Issue 14 job 7, issue 29: the measurements window's Create Distance starts the distance tool, whose two clicks
+    /// on the model make a distance measurement, and its Create Surface Area the area tool, whose three clicks and Enter make
+    /// a surface area, numbered in turn, each sent, labelled with its length or area and listed in the window; the visibility
+    /// settings hide and show them.</summary>
     [Fact]
     public void TheDistanceAndAreaToolsClicksOnTheModelMakeLabelledMeasurementsWhichAreSent()
     {
@@ -152,28 +149,37 @@ public class SceneToolGapsTests : IDisposable
         string Label(string guid, int item) => string.Join("", ((Component)shown[guid].UIItems[item]).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text));
         string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
 
-        tools.UsingDistanceTool.Value = true;
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "MeasurementsMenu");
+        void Create(string action) => menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == action).Click();
+        Create("Create Distance");
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is DistanceMeasurementTool, 1000, 10));
-        Pointer(Camera.main.WorldToScreenPoint(points[0]));
-        Pointer(Camera.main.WorldToScreenPoint(points[1]));
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(points[0]));
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(points[1]));
         Assert.True(HeadlessPlayer.RunUntil(() => data.Distances.Count == 1 && shown.ContainsKey(data.Distances.Keys.Single()), 1000, 10));
         var (distanceGuid, distance) = data.Distances.Single();
-        Assert.Equal("Distance 1", distance.Name);
+        Assert.Equal("Distance Measurement 1", distance.Name);
         Assert.True(Mathf.Abs(distance.Length - Vector3.Distance(points[0], points[1])) < 1e-2f, distance.Length + " " + Vector3.Distance(points[0], points[1]));
         Assert.Equal("~" + LocalisationUnits.Displaying.DisplayDistance(Math.Abs(distance.Length)) + "D", Label(distanceGuid, 0));
         Assert.False(tools.UsingDistanceTool.Value);
 
-        tools.UsingAreaTool.Value = true;
+        Create("Create Surface Area");
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is AreaMeasurementTool, 1000, 10));
-        foreach (var point in points) Pointer(Camera.main.WorldToScreenPoint(point));
+        foreach (var point in points) SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(point));
         Input.TapKey(KeyCode.Return);
         Assert.True(HeadlessPlayer.RunUntil(() => data.SurfaceAreas.Count == 1 && shown.ContainsKey(data.SurfaceAreas.Keys.Single()), 1000, 10));
         var (areaGuid, area) = data.SurfaceAreas.Single();
-        Assert.Equal("Surface Area 2", area.Name);
+        Assert.Equal("Area Measurement 2", area.Name);
         var expected = Vector3.Cross(points[1] - points[0], points[2] - points[0]).magnitude / 2;
         Assert.True(Mathf.Abs(area.SurfaceArea - expected) < expected * 0.05f, area.SurfaceArea + " " + expected);
         Assert.Equal("~" + LocalisationUnits.Displaying.DisplayArea(area.SurfaceArea) + "S", Label(areaGuid, 0));
         Assert.True(HeadlessPlayer.RunUntil(() => Sent().Any(k => k.Contains(distanceGuid)) && Sent().Any(k => k.Contains(areaGuid)), 1000, 10));
+        Assert.Equal(new[] { "Area Measurement 2", "Distance Measurement 1" }, menu.Model.Items.Select(i => i.Name).OrderBy(n => n));
+        // The visibility settings' measurements toggle hides them and shows them again.
+        var settings = Object.FindObjectOfType<VisibilitySettingsView>();
+        settings.MeasurementsToggle.isOn = false;
+        Assert.False(shown[distanceGuid].Enabled || shown[areaGuid].Enabled);
+        settings.MeasurementsToggle.isOn = true;
+        Assert.True(shown[distanceGuid].Enabled && shown[areaGuid].Enabled);
     }
 
     /// <summary>Issue 14 job 12: the default camera location's Set button asks, then sends the camera's place as the
@@ -239,11 +245,7 @@ public class SceneToolGapsTests : IDisposable
             var camera = Camera.main.transform;
             var from = camera.position;
             var screen = (Vector2)Camera.main.WorldToScreenPoint(point);
-            var view = Object.FindObjectOfType<PointerManagerView>();
-            view.OnPointerEnter(new PointerEventData(EventSystem.current) { position = screen, pointerId = -1 });
-
-            Input.SetMousePosition(screen);
-            Input.SetScroll(new Vector2(0, 1));
+            ProgramRun.Command($"scroll {screen.x} {screen.y} 1");
             HeadlessPlayer.Frame();
             Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
             var zoomed = point + (from - point) * (1 + orbit.zoomScrollRate * 0.05f * 10);
@@ -253,23 +255,9 @@ public class SceneToolGapsTests : IDisposable
             // when looking down, down it when looking up (the pitch stops at straight up or down, and the face aimed at
             // may be seen from below: whichever meshes were built first).
             Input.ResetInputAxes(); // the mouse axes follow the mouse's moves, no value set on them before
-            Input.PressKey(KeyCode.LeftAlt);
-            Input.PressKey(KeyCode.Mouse2);
-            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Middle, position = screen, pressPosition = screen, pointerId = -3 };
-            view.OnPointerDown(drag);
-            Assert.True(PointerManager.Instance.HasClaimed(orbit), PointerManager.Instance.ToString());
-            HeadlessPlayer.Frame();
-            var step = new Vector2(0, camera.forward.y < 0 ? 4 : -4);
-            for (var i = 0; i < 3; i++)
-            {
-                (drag.dragging, drag.delta) = (true, step);
-                Input.SetMousePosition(drag.position += drag.delta);
-                view.OnDrag(drag);
-                HeadlessPlayer.Frame();
-            }
-            view.OnPointerUp(drag);
-            Input.ReleaseKey(KeyCode.Mouse2);
-            Input.ReleaseKey(KeyCode.LeftAlt);
+            ProgramRun.Command($"hold alt");
+            ProgramRun.Command($"drag middle {screen.x} {screen.y} 0 {(camera.forward.y < 0 ? 12 : -12)} 3");
+            ProgramRun.Command($"release alt");
             HeadlessPlayer.Frame();
             Assert.True((orbit.TargetWorldPosition - point).magnitude < 1e-2f, orbit.TargetWorldPosition + " " + point);
             Assert.True(Mathf.Abs((camera.position - point).magnitude - (zoomed - point).magnitude) < 1e-2f, (camera.position - point).magnitude + " " + (zoomed - point).magnitude);
@@ -290,7 +278,7 @@ public class SceneToolGapsTests : IDisposable
     {
         var (tenantId, projectGuid, tower) = OpenWithTower("h14aud Actions", "h14aud Pier");
         var corners = AimAtBroadestFace(tower);
-        Pointer(Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3));
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint((corners[0] + corners[1] + corners[2]) / 3));
         var inspector = InspectorTests.SelectionInspector();
         Deets.LabelledButton remove = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (remove = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Remove Selection")) != null, 1000, 10));

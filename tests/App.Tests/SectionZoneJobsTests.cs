@@ -42,13 +42,6 @@ public class SectionZoneJobsTests : IDisposable
         return (point, normal);
     }
 
-    /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
-    static void Click(Vector2 at)
-    {
-        Input.SetMousePosition(at);
-        SceneToolsTests.Pointer(at);
-    }
-
     /// <summary>Issue 14 job 8: the toolbar's section toggle starts placing the plane, which follows the pointer over the
     /// model; a click places it there and cuts the scene; the settings panel's Cut BIM Models field stops the models' cut;
     /// the toggle turned off clears the plane and the cut.</summary>
@@ -66,7 +59,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => plane.gameObject.activeSelf && (plane.transform.position - point).magnitude < 1e-3f, 100, 10), plane.transform.position + " " + point);
         Assert.False(settings.IsClipping.Value);
 
-        Click(screen);
+        SceneToolsTests.Pointer(screen);
         Assert.True(settings.IsClipping.Value);
         Assert.True((settings.ClippingData.Value.Position - (point - normal * 0.01f)).magnitude < 1e-3f);
         Assert.True((settings.ClippingData.Value.Direction - normal).magnitude < 1e-3f);
@@ -118,8 +111,8 @@ public class SectionZoneJobsTests : IDisposable
     {
         var tower = OpenWithTower("m14a Sets", "m14a Mole", out var tenantId, out var projectGuid);
         var screen = (Vector2)Camera.main.WorldToScreenPoint(AimAt(tower).point);
-        Click(screen);
-        Click(screen);
+        SceneToolsTests.Pointer(screen);
+        SceneToolsTests.Pointer(screen);
         Assert.True(Injector.Resolve<ISubSelection>().TryGet(tower, out var parts));
         var actions = Injector.Resolve<ISelectionContextActions>();
         Assert.True(HeadlessPlayer.RunUntil(() => actions.Any(a => a.Name == "Create Selection Set from Sub-Selection"), 100, 10));
@@ -135,8 +128,9 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => menu.GetComponentsInChildren<SelectableMenuItemView>().Any(r => r.gameObject.activeInHierarchy && r.Data?.Name == "Selection Set"), 1000, 10));
     }
 
-    /// <summary>Issue 14 job 6: the path tool draws a path on the model: each click a few pixels off a corner of the
-    /// model's face snaps to the corner; Enter completes the path, which is made and sent with those corners.</summary>
+    /// <summary>Issue 14 job 6, issue 29: the paths window's Create Path starts the path tool, which draws a path on the
+    /// model: each click a few pixels off a corner of the model's face snaps to the corner; Enter completes the path, which
+    /// is made and sent with those corners and listed in the window.</summary>
     [Fact]
     public void ThePathToolsClicksSnapToTheModelsCornersAndEnterMakesAndSendsThePath()
     {
@@ -150,7 +144,8 @@ public class SectionZoneJobsTests : IDisposable
         var middle = (corners[0] + corners[1] + collider.transform.TransformPoint(v[t[2]])) / 3;
         var snap = Injector.Resolve<ISnapSettings>();
         (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (false, true, false);
-        Injector.Resolve<IShapeTools>().UsingPathTool.Value = true;
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "PathsMenu");
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Path").Click();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool, 1000, 10));
         // The snap settings show while the tool draws; Ctrl+1 turns snapping on.
         var snapView = Object.FindObjectOfType<SnapSettingsView>();
@@ -169,7 +164,7 @@ public class SectionZoneJobsTests : IDisposable
             at += ((Vector2)Camera.main.WorldToScreenPoint(middle) - at).normalized * 4;
             Input.SetMousePosition(at);
             HeadlessPlayer.Frames(2);
-            Click(at);
+            SceneToolsTests.Pointer(at);
         }
         Input.TapKey(KeyCode.Return);
         var paths = Injector.Resolve<IPathDataController>().AllPaths;
@@ -182,6 +177,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True((Plan(placed[0]) - Plan(corners[0])).magnitude < 1e-3f && (Plan(placed[1]) - Plan(corners[1])).magnitude < 1e-3f, string.Join(" ", placed) + " / " + string.Join(" ", corners));
         Assert.Equal(new HashSet<int> { programmes.IncludedTasks[0].UniqueId }, path.TaskIds);
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(path.GUID)), 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.Model.Items.SingleOrDefault()?.Name == "Path 1", 1000, 10));
     }
 
     /// <summary>Issue 14 job 6: the polygon zone's toggle starts the polygon tool; three clicks on the model's face, Enter
@@ -213,7 +209,7 @@ public class SectionZoneJobsTests : IDisposable
             var at = (Vector2)Camera.main.WorldToScreenPoint(Vector3.Lerp(middle, corner, 0.8f));
             Input.SetMousePosition(at);
             HeadlessPlayer.Frames(2);
-            Click(at);
+            SceneToolsTests.Pointer(at);
         }
         Input.TapKey(KeyCode.Return);
         Assert.True(HeadlessPlayer.RunUntil(() => ((PolygonTool)Injector.Resolve<IToolController>().CurrentTool).IsDrawingHeight, 100, 10));
@@ -223,7 +219,7 @@ public class SectionZoneJobsTests : IDisposable
         var top = (Vector2)Camera.main.WorldToScreenPoint(middle + Vector3.up * size / 4);
         Input.SetMousePosition(top);
         HeadlessPlayer.Frames(2);
-        Click(top);
+        SceneToolsTests.Pointer(top);
 
         var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
         Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));
