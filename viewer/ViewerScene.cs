@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -86,19 +85,20 @@ namespace Viewer
             HeadlessPlayer.FixedStep = fixedStep;
         }
 
-        /// <summary>Runs frames until every model that loads (a file that fails to parse makes none) has its "modelroot N"
-        /// object and the HUD progress is cleared.</summary>
+        /// <summary>Runs frames until every file has made its "modelroot N" object or been reported as failing to parse
+        /// (the viewer passes over such a file), and the HUD progress is cleared.</summary>
         public bool RunUntilLoaded(int maxFrames = 20000)
         {
-            // the viewer starts (it takes the files named on the command line) on the first frame
-            HeadlessPlayer.Frame();
-            var loads = Viewer.fileNames.Select(f => File.Exists(f) && Brimeto.Technology.TrimBim.Model.TryParse(File.ReadAllBytes(f), out _)).ToArray();
-            return HeadlessPlayer.RunUntil(() =>
+            int failed = 0;
+            Application.LogCallback onLog = (message, _, _) => { if (message == "Failed to parse TRB model!") failed++; };
+            Application.logMessageReceived += onLog;
+            try
             {
-                for (int i = 0; i < Viewer.fileNames.Length; i++)
-                    if (loads[i] && GameObject.Find("modelroot " + i) == null) return false;
-                return Hud.GetComponent<TextMesh>().text == "";
-            }, maxFrames, 1);
+                return HeadlessPlayer.RunUntil(() =>
+                    Enumerable.Range(0, Viewer.fileNames.Length).Count(i => GameObject.Find("modelroot " + i) != null) + failed == Viewer.fileNames.Length
+                    && Hud.GetComponent<TextMesh>().text == "", maxFrames, 1);
+            }
+            finally { Application.logMessageReceived -= onLog; }
         }
     }
 }
