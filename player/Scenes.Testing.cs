@@ -1,6 +1,7 @@
 // The offline testing scene, a developer's scene that no scene of IScenes loads: SceneContext with TestingSceneInstaller
 // and, on a canvas, the offline testing panel (OfflineTestingController). The start opens it when its name is given on
 // the command line.
+using UnityEngine;
 using Zenject;
 
 namespace Player
@@ -12,7 +13,13 @@ namespace Player
         public static SceneContext TestingScene()
         {
             var (context, canvas) = Scene<TestingSceneInstaller>();
-            View<OfflineTestingController>(canvas, "OfflineTesting");
+            // The controller's lock (its CanvasGroup) holds the project controls; the sign-in button and the user's name lie outside it.
+            var panel = View<OfflineTestingController>(canvas, "OfflineTesting");
+            var projects = View<CanvasGroup>(panel.gameObject, "Projects");
+            Set(panel, "_canvasGroup", projects);
+            Placeholders.FillHierarchy(panel.gameObject);
+            foreach (var control in new[] { "_currentProjectName", "_projectNameInput", "_createButton", "_dropdown", "_cloneButton", "_loadButton" })
+                panel.transform.Find(control).SetParent(projects.transform, false);
             return Wake(context, canvas);
         }
     }

@@ -58,6 +58,24 @@ public class OfflineTestingTests : IDisposable
         Assert.Single(Object.FindObjectsOfType<Zenject.SceneContext>(), c => c.gameObject.scene.name == IScenes.ProjectScene);
     }
 
+    /// <summary>Issue 34 item 7: opened by name at the start, no user identified, the panel's lock covers its project
+    /// controls, so a typed name and a click on Create reach nothing and nothing throws.</summary>
+    [Fact]
+    public void BeforeTheUserIsIdentifiedThePanelsLockKeepsCreateFromRunning()
+    {
+        ProgramRun.Start(Player.Scenes.Testing);
+        HeadlessPlayer.Frames(5);
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + "\n" + stack); };
+        Application.logMessageReceived += log;
+        ProgramRun.Command($"type _projectNameInput m11a Yard");
+        ProgramRun.Command($"click _createButton");
+        HeadlessPlayer.Frames(2);
+        Application.logMessageReceived -= log;
+        Assert.Empty(exceptions);
+        Assert.Equal("", Field<TMPro.TMP_InputField>(Object.FindObjectOfType<OfflineTestingController>(), "_projectNameInput").text);
+    }
+
     [Fact]
     public void AClickOnTheMapOfTheCreatePanelPutsTheNewProjectWhereTheGroundWasHit()
     {

@@ -86,15 +86,12 @@ static class ProgramRun
         Assert.True(output.ToString() == "", output.ToString());
     }
 
-    /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
-    public static LoginView SignIn(string email)
+    /// <summary>Starts the program as the start does, with the named scene first (the start's SCENE; none: the login
+    /// menu), no one signed in.</summary>
+    public static void Start(string scene = null)
     {
         HeadlessPlayer.Init();
         Backend.Use();
-        s_SignIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
-        bool hostsSet = false;
-        Action onHostsSet = () => hostsSet = true;
-        LorsaniaCloud.OnHostsSet += onHostsSet;
         // The start's [RuntimeInitializeOnLoadMethod] methods that the scenes rest on: the scene names, the delayed
         // calls and the key input read each frame (the last two outlive the scenes, as in one process).
         ScenesPC.InitScenes();
@@ -102,8 +99,18 @@ static class ProgramRun
         if (Object.FindObjectOfType<KeyInputManagerView>() == null) typeof(KeyInputManagerView).GetMethod("Create", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         Scenes.BuildProjectContext();
         Scenes.Register();
-        UnityEngine.SceneManagement.SceneManager.LoadScene(IScenes.LoginMenu);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene ?? IScenes.LoginMenu);
         HeadlessPlayer.Frame();
+    }
+
+    /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
+    public static LoginView SignIn(string email)
+    {
+        bool hostsSet = false;
+        Action onHostsSet = () => hostsSet = true;
+        LorsaniaCloud.OnHostsSet += onHostsSet;
+        Start();
+        s_SignIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
         var login = Object.FindObjectOfType<LoginView>();
         Assert.True(HeadlessPlayer.RunUntil(() => login.RegionDropdown.options.Count > 0, 500, 10));
         login.SigninButton.onClick.Invoke();
