@@ -29,7 +29,7 @@ namespace Player
 
             // A toggle's popup instance is made when the toggle opens it.
             PlaceholderFill.LeaveUnset(typeof(ViewToggle<PopupContent>), "Instance");
-            var menu = View<ProjectMenuView>(canvas, "ProjectMenuView");
+            var menu = NumberFields(View<ProjectMenuView>(canvas, "ProjectMenuView"), TMP_InputField.ContentType.DecimalNumber, "LatitudeInputField", "LongitudeInputField", "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField");
             SetProperty(menu, "ProjectItemsList", List<ProjectMenuProjectItem>(menu.transform, "ProjectItemsList"));
             var users = View<ProjectUsersView>(canvas, "ProjectUsersView");
             var userRows = List<ProjectUsersViewItem>(users.transform, "ListView");
@@ -161,5 +161,18 @@ namespace Player
         }
 
         static void SetProperty(object target, string property, object value) => Set(target, $"<{property}>k__BackingField", value);
+
+        /// <summary>The view's input fields whose text its code parses as a number, with the content type that parse implies.</summary>
+        static T NumberFields<T>(T view, TMP_InputField.ContentType type, params string[] properties) where T : Component
+        {
+            foreach (var property in properties)
+            {
+                var field = View<TMP_InputField>(view.gameObject, property);
+                field.MakePlaceholderParts();
+                field.contentType = type;
+                SetProperty(view, property, field);
+            }
+            return view;
+        }
     }
 }

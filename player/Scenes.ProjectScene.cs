@@ -98,7 +98,8 @@ namespace Player
             // The project menu bar with its installer (the bar and the update-project controller), and the update-project popup.
             var menuBar = View<ProjectMenuBarView>(canvas, "ProjectMenuBar");
             AddInstaller(context, menuBar.gameObject.AddComponent<ProjectMenuBarViewInstaller>());
-            PopupFactory<UpdateProjectViewFactory>(canvas, "UpdateProjectPopup", Popup<UpdateProjectView>("UpdateProjectView"));
+            PopupFactory<UpdateProjectViewFactory>(canvas, "UpdateProjectPopup", NumberFields(Popup<UpdateProjectView>("UpdateProjectView"), TMPro.TMP_InputField.ContentType.DecimalNumber,
+                "LatitudeInput", "LongitudeInput", "GridOffsetXInput", "GridOffsetYInput", "GridOffsetZInput"));
             // The programme menu with its installer (the menu and its controller), and the create-programme popup.
             var programmeMenu = View<ProgrammeMenuView>(canvas, "ProgrammeMenu");
             AddInstaller(context, programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>());
@@ -106,7 +107,7 @@ namespace Player
             var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
-            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", Popup<CreateProgrammeView>("CreateProgrammeView"));
+            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput"));
             // The active task's budget, PDS fields, BIM links and relationships panels, each installed on its own object as its
             // window prefab is; their rows are copies of a multi-value row whose values are input labels. The PDS filter popup.
             // A row's parent row is set when it is added under one (the three link groups are rows without one).

@@ -49,6 +49,10 @@ public class ProgrammeSceneTests : IDisposable
         CreateProgrammeView popup = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
         Assert.Equal("j12a Dock", popup.ProgrammeNameInput.text);
+        // Letters typed as the task count: its number field takes none, and Accept shows the count's error.
+        ProgramRun.Command($"type TasksInput abc\\n");
+        popup.AcceptButton.onClick.Invoke();
+        Assert.True(popup.TasksError.activeSelf);
         popup.TasksInput.text = "3";
         popup.AcceptButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
