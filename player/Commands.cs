@@ -198,13 +198,13 @@ namespace Player
             foreach (var c in go.GetComponents<Component>())
                 switch (c)
                 {
-                    case TMP_InputField f: d.Append($" [input \"{f.text}\"{(f.interactable ? "" : " disabled")}]"); break;
-                    case InputField f: d.Append($" [input \"{f.text}\"{(f.interactable ? "" : " disabled")}]"); break;
+                    case TMP_InputField f: d.Append($" [input \"{f.text}\"{(f.IsInteractable() ? "" : " disabled")}]"); break;
+                    case InputField f: d.Append($" [input \"{f.text}\"{(f.IsInteractable() ? "" : " disabled")}]"); break;
                     case TMP_Dropdown dd: d.Append($" [dropdown {dd.value}: {string.Join(" | ", dd.options.Select(o => o.text))}]"); break;
                     case Dropdown dd: d.Append($" [dropdown {dd.value}: {string.Join(" | ", dd.options.Select(o => o.text))}]"); break;
                     case Toggle tg: d.Append($" [toggle {(tg.isOn ? "on" : "off")}]"); break;
                     case Slider s: d.Append($" [slider {s.value.ToString(CultureInfo.InvariantCulture)}]"); break;
-                    case Button b: d.Append(b.interactable ? " [button]" : " [button disabled]"); break;
+                    case Button b: d.Append(b.IsInteractable() ? " [button]" : " [button disabled]"); break;
                     case Light l: d.Append(FormattableString.Invariant($" [light {l.transform.eulerAngles.x:F1} {l.transform.eulerAngles.y:F1}]")); break;
                     case TMP_Text tx when tx.text.Length > 0: d.Append($" \"{tx.GetParsedText()}\""); break;
                     case Text tx when tx.text.Length > 0: d.Append($" \"{tx.text}\""); break;
