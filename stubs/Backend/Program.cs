@@ -2,7 +2,8 @@
 // storage, conversions, automations) and for the outside services the program calls (sign-in, Forge
 // and BIM 360, SensGrid, CRS look-up, the map key service, ArcGIS Online's map services, analytics). It binds 127.0.0.1 on the port
 // given as last number argument (0 or none: any free port) and prints "Now listening on: URL". It keeps what
-// it is sent (Store.cs; --DataDir=folder keeps it on disk) and answers from that. Conversions,
+// it is sent (Store.cs; --DataDir=folder keeps it on disk) and answers from that. The programme
+// conversion reads XER files (Xer.cs); other conversions,
 // CRS, SensGrid, Forge and analytics are plain stand-ins: they accept the call and answer
 // with what was stored for that route (a PUT to the same path stores an answer) or an empty but
 // well-formed result. Sign-in issues unsigned tokens holding only the user's email (no licence claims).
@@ -257,6 +258,8 @@ app.MapGet("/files/tenants/{t}/{**rest}", (string t, string rest, HttpRequest r)
     var key = $"files/{t}/{(parts[1].Length == 0 ? "_none" : Esc(parts[1]))}/{Esc(path[0])}/{Esc(path[1])}";
     if (parts[2] == "writetoken") return Results.Json(new { UploadUrl = SignedLink(r, "PUT", key), BlobInfo = (object)null });
     if (parts[2] != "readtoken") return Results.NotFound();
+    // A file the project does not hold is read from the object storage bucket of that name, where the conversions write.
+    if (store.Get(key) == null) key = OssKey(path[0], path[1]);
     return store.Get(key) is { } data ? Results.Json(new { DownloadUrl = SignedLink(r, "GET", key), BlobInfo = BlobInfo(key, data) }) : Results.NotFound();
 });
 bool Signed(HttpRequest r, string verb, string key) =>
@@ -346,8 +349,9 @@ app.MapPost("/arpublish/publish", async (HttpRequest r) => { Keep("arpublish", a
 app.MapGet("/arpublish/publish", () => Results.Json(store.Keys("sent/arpublish/").Select(k => store.Node(k))));
 
 // ---- Programme conversion: keeps the (gzip) upload and answers the programme file of that content
-// (same id as the client's ProgrammeFile.WithUniqueIdFromBytes); the stand-in converts nothing, so
-// the converted object is there only if it was stored in the bucket.
+// (same id as the client's ProgrammeFile.WithUniqueIdFromBytes), whose object "{id}.programme_v01.json" in the bucket
+// is the programme JSON that Xer.cs makes of a Primavera XER file. Other schedules (.mpp, .pp: binary, no reader here)
+// and a file that is no XER answer a failed conversion (422).
 app.MapPut("/programme/convert", async (string fileName, string bucketKey, HttpRequest r) =>
 {
     var data = await Body(r);
@@ -360,6 +364,11 @@ app.MapPut("/programme/convert", async (string fileName, string bucketKey, HttpR
     var keyed = data.Concat(Encoding.UTF8.GetBytes(bucketKey ?? "")).Append((byte)1).ToArray();
     var uniqueId = new Guid(MD5.HashData(keyed)).ToString();
     PutBlob(OssKey(bucketKey, $"{uniqueId}.{fileName}"), data, null);
+    if (!Path.GetExtension(fileName ?? "").Equals(".xer", StringComparison.OrdinalIgnoreCase)) return Results.UnprocessableEntity($"No reader for {Path.GetExtension(fileName)} files");
+    byte[] programme;
+    try { programme = Encoding.UTF8.GetBytes(Xer.Programme(Encoding.UTF8.GetString(data), fileName).ToJsonString()); }
+    catch (Exception e) { return Results.UnprocessableEntity("Not a readable XER file: " + e.Message); }
+    PutBlob(OssKey(bucketKey, $"{uniqueId}.programme_v01.json"), programme, "application/json");
     return Results.Json(new { BucketKey = bucketKey, UniqueId = uniqueId });
 });
 

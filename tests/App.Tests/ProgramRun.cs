@@ -64,6 +64,18 @@ static class ProgramRun
         return guid;
     }
 
+    /// <summary>Another user's program loaded the programme into the project: its file is in the project's files and its
+    /// create event in the project's history, as ProgrammeData.UploadProgramme and ProgrammeDataController.CreateProgramme
+    /// leave them.</summary>
+    public static void PlaceProgramme(string email, int tenantId, string projectGuid, VALVIDEX.Controller.Programme programme)
+    {
+        var bytes = System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(programme));
+        var file = VALVIDEX.Controller.ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, bytes);
+        PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.ByteArrayContent(bytes));
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new ProgrammeCreateData
+            { UniqueId = file.UniqueId, BucketKey = file.BucketKey, ObjectId = file.ObjectKey }).BuildEvent(projectGuid, file.UniqueId) });
+    }
+
     /// <summary>The events stored on the backend for the tenant, or for one project of it, as the user reads them.</summary>
     public static Newtonsoft.Json.Linq.JArray Events(string email, int tenantId, string projectGuid = null)
     {

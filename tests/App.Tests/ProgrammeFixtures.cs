@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using ProgrammeExport;
 using TELSANIA.Resources;
 using VALVIDEX.Controller;
@@ -23,6 +25,29 @@ static class ProgrammeFixtures
                 weekend ? new DateTime[0, 2] : new DateTime[,] { { Monday.AddHours(8), Monday.AddHours(16) } });
         }
         return new ProgrammeCalendar { Name = "Standard", UniqueId = 1, Days = days, MinutesPerDay = 480 };
+    }
+
+    /// <summary>A schedule file of this name and text that the user picks, in a folder of its own.</summary>
+    public static string ScheduleFile(string name, string text)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+        File.WriteAllText(path, text);
+        return path;
+    }
+
+    /// <summary>The CALENDAR table of a Primavera XER file: calendar 1, Monday to Friday 08:00-16:00.</summary>
+    public static readonly string[] XerCalendar = { "%T\tCALENDAR", "%F\tclndr_id\tdefault_flag\tclndr_name\tday_hr_cnt\tclndr_data", "%R\t1\tY\tStandard\t8\t(0||CalendarData()((0||DaysOfWeek()("
+        + string.Concat(Enumerable.Range(1, 7).Select(d => $"(0||{d}()(" + (d is 1 or 7 ? "" : "(0||0(s|08:00|f|16:00)())") + ")")) + "))))" };
+
+    /// <summary>A Primavera XER file of the project's phases over 20 days from Monday (as a created programme of so many
+    /// tasks splits them) on calendar 1, each phase the next one's predecessor.</summary>
+    public static string Xer(string project, int phases)
+    {
+        var plan = new Programme(project, null, Monday, Monday.AddDays(20), Calendar(), phases);
+        return string.Join("\n", XerCalendar.Concat(new[] { "%T\tPROJECT", "%F\tproj_id\tproj_short_name", $"%R\t1\t{project}",
+            "%T\tTASK", "%F\ttask_id\tclndr_id\ttask_name\ttarget_start_date\ttarget_end_date" })
+            .Concat(plan.Tasks.Select(t => $"%R\t{t.UniqueId}\t1\t{t.Name}\t{t.StartDateTime.ToString("yyyy-MM-dd HH:mm")}\t{t.FinishDateTime.ToString("yyyy-MM-dd HH:mm")}"))
+            .Concat(plan.TaskPredecessors.Select(l => $"%R\t{l.item1}\t{l.item2}").Prepend("%F\ttask_id\tpred_task_id").Prepend("%T\tTASKPRED")));
     }
 
     /// <summary>

@@ -20,18 +20,6 @@ public class ProgrammeJobsTests : IDisposable
     static string[] SentPaths(int tenantId, string projectGuid) => ProgramRun.Events(Email, tenantId, projectGuid)
         .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
 
-    /// <summary>A schedule file the user picks, and the programme that the conversion service made of it, kept under
-    /// the file's id in the project's files (the conversion stand-in converts nothing).</summary>
-    static string ScheduleFile(int tenantId, string projectGuid, string name, string content, int phases)
-    {
-        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
-        File.WriteAllText(path, content);
-        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, File.ReadAllBytes(path));
-        var programme = new Programme(name, null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), phases) { Created = false };
-        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
-        return path;
-    }
-
     /// <summary>Opens a new project of the user's and loads a schedule file of the given number of tasks into it.</summary>
     static (int, string, ProgrammeController) ProjectWithProgramme(string tenant, string project, int tasks)
     {
@@ -39,14 +27,14 @@ public class ProgrammeJobsTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", project, tasks)}\"");
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.xer", ProgrammeFixtures.Xer(project, tasks))}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == tasks, 1000, 10));
         return (tenantId, projectGuid, programmes);
     }
 
     [Fact]
-    public void AstaAndPrimaveraFilesLoadThroughTheConversionAndAnIfcFileIsRefused()
+    public void APrimaveraFileLoadsAsItsWbsTasksAndLinkWhileAProjectFileFailsItsConversionAndAnIfcFileIsRefused()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "k12a Imports");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12a Quay");
@@ -54,24 +42,35 @@ public class ProgrammeJobsTests : IDisposable
         var menu = Object.FindObjectOfType<ProgrammeMenuView>();
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
 
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.pp", "k12a asta plan", 2)}\"");
+        // The user's Primavera export: three activities in two WBS nodes under the project's own node, the deck after the cut.
+        var xer = ProgrammeFixtures.XerCalendar.Concat(new[] { "%T\tPROJWBS", "%F\twbs_id\tproj_node_flag\twbs_name\tparent_wbs_id", "%R\t10\tY\tQuay\t",
+            "%R\t11\tN\tPiling\t10", "%R\t12\tN\tDeck\t10", "%T\tTASK", "%F\ttask_id\twbs_id\tclndr_id\ttask_name\ttarget_start_date\ttarget_end_date",
+            "%R\t1\t11\t1\tDrive piles\t2026-03-02 08:00\t2026-03-06 16:00", "%R\t2\t11\t1\tCut piles\t2026-03-09 08:00\t2026-03-10 16:00",
+            "%R\t3\t12\t1\tPour deck\t2026-03-11 08:00\t2026-03-13 16:00", "%T\tTASKPRED", "%F\ttask_id\tpred_task_id", "%R\t3\t2" });
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Quay.xer", string.Join("\r\n", xer))}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "PLAN.XER", "k12a primavera plan", 3)}\"");
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 5 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
+        Assert.Equal(new[] { "Drive piles Piling 02 08:00-06 16:00", "Cut piles Piling 09 08:00-10 16:00", "Pour deck Deck 11 08:00-13 16:00", "Piling  02 08:00-10 16:00", "Deck  11 08:00-13 16:00" },
+            programmes.IncludedTasks.Select(t => $"{t.Name} {t.ParentTask?.Name} {t.StartDateTime.ToString("dd HH:mm")}-{t.FinishDateTime.ToString("dd HH:mm")}"));
+        Assert.Equal("Cut piles", programmes.IncludedTasks[2].Predecessors.Single().Name);
+
+        // A Project file is binary, which the conversion cannot read: the refresh fails and the programme stays.
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Quay.mpp", "k12a binary")}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        IRootNotification failed = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (failed = Notifications.All.LastOrDefault(n => n.Text == "Refresh Programme: Quay.mpp")) != null
+            && failed.SubNotifications.Any(s => s.Text == "Programme Refresh Failed"), 1000, 10));
+        Assert.Contains(failed.SubNotifications, s => s.Text == "Failed to run Conversion");
 
         // The file picker offers .ifc files, but the loader converts none: the refresh fails and the programme stays.
-        var ifc = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Plan.ifc");
-        File.WriteAllText(ifc, "ISO-10303-21;");
-        ProgramRun.Command($"answer \"{ifc}\"");
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.ifc", "ISO-10303-21;")}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         IRootNotification refused = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (refused = Notifications.All.LastOrDefault(n => n.Text == "Refresh Programme: Plan.ifc")) != null
             && refused.SubNotifications.Any(s => s.Text == "Programme Refresh Failed"), 1000, 10));
         Assert.Contains(refused.SubNotifications, s => s.Text == "Invalid File Type .ifc");
-        Assert.Equal(3, programmes.IncludedTasks.Count);
-        Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
+        Assert.Equal(5, programmes.IncludedTasks.Count);
+        Assert.Equal(new[] { "new" }, SentPaths(tenantId, projectGuid));
     }
 
     /// <summary>The relationships panel's rows, as the values the user reads on each.</summary>

@@ -22,19 +22,6 @@ public class ProgrammeSceneTests : IDisposable
             .Select(e => (string)e["Key"]).Where(k => k.Contains("/programme/")).Select(k => k.Split('/').Last()).ToArray();
     }
 
-    /// <summary>A schedule file the user picks, and the programme that the conversion service made of it, kept under
-    /// the file's id in the project's files (the conversion stand-in converts nothing).</summary>
-    static string ScheduleFile(int tenantId, string projectGuid, string name, string content, int phases)
-    {
-        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
-        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-        System.IO.File.WriteAllText(path, content);
-        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
-        var programme = new Programme(name, null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), phases) { Created = false };
-        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
-        return path;
-    }
-
     [Fact]
     public void AProgrammeIsCreatedThroughItsPopupAndRemovedThroughItsDialog()
     {
@@ -72,10 +59,10 @@ public class ProgrammeSceneTests : IDisposable
         var menu = Object.FindObjectOfType<ProgrammeMenuView>();
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
 
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, first issue", 2)}\"");
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.xer", ProgrammeFixtures.Xer("j12a plan, first issue", 2))}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Plan.mpp", "j12a plan, second issue", 4)}\"");
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.xer", ProgrammeFixtures.Xer("j12a plan, second issue", 4))}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
         Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
@@ -92,10 +79,10 @@ public class ProgrammeSceneTests : IDisposable
     public void TheProgrammeTreeShowsARowPerTaskAndAClickOnARowMakesItsTaskActive()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "j12a Tree");
-        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j12a Jetty");
+        ProgramRun.CreateProject(Email, tenantId, "j12a Jetty");
         ProgramRun.OpenProject(Email, tenantId, "j12a Jetty");
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Tree.mpp", "j12a tree", 3)}\"");
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Tree.xer", ProgrammeFixtures.Xer("j12a tree", 3))}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
         // The tree's rows: the programme's sections and, once the user opens the task section, a row per task.

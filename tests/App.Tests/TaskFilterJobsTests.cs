@@ -21,21 +21,16 @@ public class TaskFilterJobsTests : IDisposable
     /// <summary>Two phases from Monday, as the conversion service made them of a schedule file.</summary>
     static Programme Plan() => new Programme("Plan", null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), 2) { Created = false };
 
-    /// <summary>Opens the project with the tower placed and the programme loaded from a schedule file the user picks;
+    /// <summary>Opens the project with the tower placed and the programme loaded into it by another user's program;
     /// returns once every model has loaded.</summary>
     static (ProgrammeController, IProjectObject) LoadWithTower(string tenant, string project, Programme programme)
     {
         var tenantId = ProgramRun.CreateTenant(Email, tenant);
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, project);
         var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
-        var path = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory().FullName, "Plan.mpp");
-        System.IO.File.WriteAllText(path, "m12b plan " + Guid.NewGuid());
-        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
-        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
+        ProgramRun.PlaceProgramme(Email, tenantId, projectGuid, programme);
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        ProgramRun.Command($"answer \"{path}\"");
-        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         IProjectObject tower = null;
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == programme.Tasks.Count
             && Injector.Resolve<IProjectObjectManager>().TryGetProjectObject(towerGuid, out tower) && tower.ModelLinker != null

@@ -22,18 +22,12 @@ public class TimelineJobsTests : IDisposable
     /// <summary>Two phases from Monday, as the conversion service made them of a schedule file.</summary>
     static Programme Plan() => new Programme("Plan", null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), 2) { Created = false };
 
-    /// <summary>Opens the project and loads the programme from a schedule file the user picks; the loaded programme's controller.</summary>
+    /// <summary>Opens the project, into which another user's program loaded the programme; the loaded programme's controller.</summary>
     static ProgrammeController Load(int tenantId, string projectGuid, string project, Programme programme)
     {
-        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Plan.mpp");
-        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-        System.IO.File.WriteAllText(path, "k12b plan " + Guid.NewGuid());
-        var file = ProgrammeFile.WithUniqueIdFromBytes(LorsaniaCloud.ProgrammeAPI.BucketKey, System.IO.File.ReadAllBytes(path));
-        ProgramRun.PutFile(tenantId, projectGuid, $"{file.BucketKey}/{file.ObjectKey}", new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(programme)));
+        ProgramRun.PlaceProgramme(Email, tenantId, projectGuid, programme);
         ProgramRun.OpenProject(Email, tenantId, project);
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        ProgramRun.Command($"answer \"{path}\"");
-        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == programme.Tasks.Count, 1000, 10));
         return programmes;
     }
