@@ -3,7 +3,7 @@
 // and BIM 360, SensGrid, CRS look-up, the map key service, ArcGIS Online's map services, analytics). It binds 127.0.0.1 on the port
 // given as last number argument (0 or none: any free port) and prints "Now listening on: URL". It keeps what
 // it is sent (Store.cs; --DataDir=folder keeps it on disk) and answers from that. The programme
-// conversion reads XER files (Xer.cs); other conversions,
+// conversion reads XER files (Xer.cs) and the model translation glTF/GLB files; other conversions,
 // CRS, SensGrid, Forge and analytics are plain stand-ins: they accept the call and answer
 // with what was stored for that route (a PUT to the same path stores an answer) or an empty but
 // well-formed result. Sign-in issues unsigned tokens holding only the user's email (no licence claims).
@@ -326,16 +326,23 @@ app.MapPut("/{lib:regex(^(materials|resources)$)}/vb_get_file", async (string li
     return Results.Ok();
 });
 
-// ---- Model conversion (SVF to GLB): the stand-in converts nothing, so the job it stores reports
-// Failed, unless an output was stored for the model's urn (a PUT with ?urn=): then the job is
-// answered Pending and its stored status is Completed with that output. Its status URL answers the
-// stored job, and a PUT there stores another.
+// ---- Model conversion (SVF to GLB): the GLB made from the translated upload that the request's urn names (see
+// ConvertBim360ToSvf), written to the bucket "{bucketPrefix}_glb" as "{its SHA-1}.glb", else the output stored for the
+// urn (a PUT with ?urn=). With an output the job is answered Pending and its stored status is Completed with that
+// output; with none it reports Failed. Its status URL answers the stored job, and a PUT there stores another.
 app.MapPost("/convert/ConvertSvfToGlb", async (HttpRequest r) =>
 {
     var id = Guid.NewGuid().ToString("N");
     var body = await Body(r);
     Keep("ConvertSvfToGlb", body);
-    var output = store.Node("answers/convert/" + Esc(JsonNode.Parse(body)?["urn"]?.ToString()));
+    var request = JsonNode.Parse(body);
+    var output = store.Node("answers/convert/" + Esc(request?["urn"]?.ToString()));
+    if (output == null && Glb(Upload(r, request?["urn"]?.ToString())) is { } glb)
+    {
+        var (bucket, key) = ($"{request["bucketPrefix"]}_glb", Sha1(glb) + ".glb");
+        PutBlob(OssKey(bucket, key), glb, "model/gltf-binary");
+        output = new JsonObject { ["status"] = "success", ["bucketKey"] = bucket, ["glbKey"] = key };
+    }
     object Status(string runtimeStatus) => new { instanceId = id, runtimeStatus, output, httpManagement = new { statusQueryGetUri = $"{Base(r)}/convert/status/{id}" } };
     store.Write("jobs/convert/" + id, Status(output == null ? "Failed" : "Completed"));
     return Results.Json(Status(output == null ? "Failed" : "Pending"));
@@ -372,7 +379,9 @@ app.MapPut("/programme/convert", async (string fileName, string bucketKey, HttpR
     return Results.Json(new { BucketKey = bucketKey, UniqueId = uniqueId });
 });
 
-// ---- BIM 360 to SVF: the Forge stand-in's manifest stored for the urn, else one with no derivatives (nothing is translated).
+// ---- BIM 360 to SVF: the Forge stand-in's manifest stored for the urn, else the translation of the upload the urn
+// (or the request's bucket and object) names: a glTF or GLB file, which the stand-in can read, gets a manifest with its
+// SVF derivative; any other file, or none, a failed manifest with no derivatives.
 app.MapPut("/consumption/ConvertBim360ToSvf", async (HttpRequest r) =>
 {
     var body = await JsonBody(r);
@@ -380,8 +389,40 @@ app.MapPut("/consumption/ConvertBim360ToSvf", async (HttpRequest r) =>
     var urn = body?["urn"]?.ToString();
     if (string.IsNullOrEmpty(urn)) urn = Tokens.B64(Encoding.UTF8.GetBytes($"urn:adsk.objects:os.object:{body?["bucketKey"]}/{body?["objectKey"]}"));
     if (store.Get($"answers/forge/modelderivative/v2/designdata/{urn}/manifest") is { } manifest) return Raw(manifest);
-    return Results.Json(new { type = "manifest", urn, status = "failed", progress = "complete", derivatives = Array.Empty<object>() });
+    if (Glb(Upload(r, urn)) == null) return Results.Json(new { type = "manifest", urn, status = "failed", progress = "complete", derivatives = Array.Empty<object>() });
+    var svf = new { type = "geometry", role = "3d", mime = "application/autodesk-svf", status = "success", progress = "complete", urn = $"urn:adsk.viewing:fs.file:{urn}/output/0/0.svf" };
+    return Results.Json(new { type = "manifest", urn, status = "success", progress = "complete",
+        derivatives = new[] { new { name = body?["objectKey"]?.ToString(), outputType = "svf", status = "success", progress = "complete", children = new[] { svf } } } });
 });
+// The upload an object's urn (base64url of "urn:adsk.objects:os.object:{bucket}/{object}") names: the newest file of that
+// bucket and object in the projects of the caller's tenants (a local import's upload), else the stored object.
+byte[] Upload(HttpRequest r, string urn)
+{
+    const string prefix = "urn:adsk.objects:os.object:";
+    string name;
+    try { name = Encoding.UTF8.GetString(Tokens.UnB64(urn ?? "")); } catch (FormatException) { return null; }
+    var slash = name.IndexOf('/');
+    if (!name.StartsWith(prefix) || slash < 0) return null;
+    var (bucket, obj) = (name[prefix.Length..slash], name[(slash + 1)..]);
+    var tenants = Accesses().Where(a => a.userName.Equals(UserOf(r), StringComparison.OrdinalIgnoreCase)).Select(a => $"files/{a.tenantId}/").ToList();
+    var newest = store.Keys("files/").Where(k => tenants.Any(t => k.StartsWith(t)) && k.EndsWith($"/{Esc(bucket)}/{Esc(obj)}"))
+        .MaxBy(k => store.Node("meta/" + k)?["LastModified"]?.GetValue<DateTimeOffset>());
+    return store.Get(newest ?? OssKey(bucket, obj));
+}
+// The GLB of a glTF or GLB file: a GLB as it is, a glTF whose buffers are inline (data: URIs) as the JSON chunk of a GLB;
+// null for any other file.
+byte[] Glb(byte[] data)
+{
+    if (data is { Length: >= 12 } && BitConverter.ToUInt32(data, 0) == 0x46546C67) return data;
+    try
+    {
+        var gltf = JsonNode.Parse(data);
+        if (gltf["asset"] == null || gltf["buffers"]?.AsArray().Any(b => b?["uri"]?.GetValue<string>()?.StartsWith("data:") != true) == true) return null;
+    }
+    catch (Exception) { return null; }
+    var json = data.Concat(Enumerable.Repeat((byte)' ', (4 - data.Length % 4) % 4)).ToArray();
+    return new[] { 0x46546C67u, 2u, (uint)(20 + json.Length), (uint)json.Length, 0x4E4F534Au }.SelectMany(u => BitConverter.GetBytes(u)).Concat(json).ToArray();
+}
 
 // ---- Other consumption routes: analytics, TrimBim upload trigger, CRS look-up, map key service,
 // model derivative thumbnails. Each keeps what it is sent; PUT to the same path stores its answer.

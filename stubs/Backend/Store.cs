@@ -74,7 +74,7 @@ public static class Tokens
     static readonly byte[] Secret = RandomNumberGenerator.GetBytes(32);
 
     public static string B64(byte[] bytes) => Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-    static byte[] UnB64(string s) { s = s.Replace('-', '+').Replace('_', '/'); return Convert.FromBase64String(s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=')); }
+    public static byte[] UnB64(string s) { s = s.Replace('-', '+').Replace('_', '/'); return Convert.FromBase64String(s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=')); }
 
     /// <summary>The token holds only the user's email: no licence, policy or expiry claims.</summary>
     public static string Jwt(string email) =>

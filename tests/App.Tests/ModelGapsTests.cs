@@ -9,8 +9,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 items no other test drives, in the project scene as the start builds it: a local project file placed in the
-/// scene, converted and loaded; a TrimBim model's properties in the inspector; a resource instance moved with the gizmo;
+/// Issue 13 items no other test drives, in the project scene as the start builds it: a local glTF file imported, placed in
+/// the scene, translated, converted and loaded; a TrimBim model's properties in the inspector; a resource instance moved with the gizmo;
 /// a failed translation reported; a model with its download info (as an AR view publishes it) downloaded without conversion.
 /// </summary>
 public class ModelGapsTests : IDisposable
@@ -29,29 +29,26 @@ public class ModelGapsTests : IDisposable
     }
 
     [Fact]
-    public void AnUploadedProjectFileDroppedIntoTheSceneIsTranslatedByItsBucketAndObjectConvertedAndLoaded()
+    public void ALocalGltfFileImportedAndDroppedIntoTheSceneIsTranslatedConvertedToAGlbAndLoaded()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "h13aud Local");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13aud Culvert");
-        // Another user's program uploaded the file; Forge translates it (the urn names its bucket and object) and the conversion
-        // service turns the translation into a glb in the project's files.
-        var name = $"Culvert {Guid.NewGuid():N}";
-        var upload = new ProjectFileUploadData(name + ".ifc", ProjectFileUploader.BucketKey, name + ".ifc", "h13aud.other@example.com", DateTime.UtcNow, 3, Guid.NewGuid());
-        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)upload).BuildEvent(projectGuid, upload.Guid) });
-        var urn = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"urn:adsk.objects:os.object:{ProjectFileUploader.BucketKey}/{upload.ObjectKey}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        ModelJobsTests.Put($"/forge/modelderivative/v2/designdata/{urn}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
-        ModelJobsTests.Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb" }.ToString());
-        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new StringContent(Triangle));
         ProgramRun.OpenProject(Email, tenantId, "h13aud Culvert");
         ProgramRun.WaitForMap();
 
-        // The file chosen in the local import menu is dragged onto the ground.
-        var row = Row(Menu("LocalImportMenu"), name + ".ifc");
-        PrefabMaterialJobsTests.Drop(row);
+        // The user imports a glTF file from this machine through the local import menu and drags it onto the ground: Forge
+        // translates the upload and the conversion service makes a glb of it.
+        var name = $"Culvert {Guid.NewGuid():N}.gltf";
+        var path = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory().FullName, name);
+        System.IO.File.WriteAllText(path, Triangle);
+        ProgramRun.Command($"answer \"{path}\"");
+        var menu = Menu("LocalImportMenu");
+        menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Import BIM").Click();
+        PrefabMaterialJobsTests.Drop(Row(menu, name));
         JObject sent = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (sent = ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/project-file-object/"))
             .Select(e => JObject.Parse((string)e["DataJson"])).FirstOrDefault()) != null, 1000, 10));
-        Assert.Equal((name + ".ifc", upload.Guid), ((string)sent["ModelFileName"], (string)sent["ProjectFileUploadDataGuid"]));
+        Assert.Equal(name, (string)sent["ModelFileName"]);
         ProjectObjectPC culvert = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (culvert = Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == (string)sent["GUID"] && o.GetComponentInChildren<MeshFilter>() != null)) != null, 2000, 10),
             string.Join(",", Notifications.All.SelectMany(n => n.SubNotifications).Select(s => s.Text)));
