@@ -119,7 +119,11 @@ public class ProgrammeGapsTests : IDisposable
         ProgramRun.Command($"scroll {bars} 500");
         ProgramRun.Command($"release ctrl");
         var zoomed = Math.Pow(1 - 1 / 2000.0, 500);
-        Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.Size() - zoomed) < 1e-4, 1000, 10), bounds.Value.ToString());
+        // The scrollbar eases towards its target: each step is read once the bounds stop moving.
+        var last = bounds.Value;
+        bool Settled() { var moved = bounds.Value != last; last = bounds.Value; return !moved; }
+        HeadlessPlayer.Frame();
+        Assert.True(HeadlessPlayer.RunUntil(Settled, 1000, 10) && Math.Abs(bounds.Value.Size() - zoomed) < 1e-4, bounds.Value.ToString());
         Assert.True(span.StartDateTime > project.StartDateTime && span.FinishDateTime < project.FinishDateTime);
 
         // Shift and a wheel turn back of 300 pans right by a tenth of the free space's share, the span keeping its length.
@@ -127,7 +131,8 @@ public class ProgrammeGapsTests : IDisposable
         ProgramRun.Command($"hold shift");
         ProgramRun.Command($"scroll {bars} -300");
         ProgramRun.Command($"release shift");
-        Assert.True(HeadlessPlayer.RunUntil(() => Math.Abs(bounds.Value.min - before.min - 0.1 * zoomed * (1 - zoomed)) < 1e-4, 1000, 10), bounds.Value.ToString());
+        HeadlessPlayer.Frame();
+        Assert.True(HeadlessPlayer.RunUntil(Settled, 1000, 10) && Math.Abs(bounds.Value.min - before.min - 0.1 * zoomed * (1 - zoomed)) < 1e-4, bounds.Value.ToString());
         Assert.True((span.FinishDateTime - span.StartDateTime - length).Duration() < TimeSpan.FromMinutes(1));
     }
 
