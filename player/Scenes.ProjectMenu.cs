@@ -31,6 +31,16 @@ namespace Player
             PlaceholderFill.LeaveUnset(typeof(ViewToggle<PopupContent>), "Instance");
             var menu = View<ProjectMenuView>(canvas, "ProjectMenuView");
             SetProperty(menu, "ProjectItemsList", List<ProjectMenuProjectItem>(menu.transform, "ProjectItemsList"));
+            // The project's tabs are one row (one open at a time); a form's error images lie in its tab's content root, shown
+            // only while the tab is open, so a closed tab's error disables no other tab's button (the view counts those shown).
+            Placeholders.FillHierarchy(menu.gameObject);
+            Group("ProjectTabs", menu.UsersContentToggle, menu.DeleteContentToggle, menu.RenameContentToggle, menu.CloneContentToggle);
+            foreach (var (root, images) in new[] { (menu.CreateContentRoot, new[] { menu.ProjectNameErrorImage, menu.LatitudeErrorImage, menu.LongitudeErrorImage }),
+                (menu.RenameProjectContentRoot, new[] { menu.RenameProjectErrorImage }), (menu.CloneProjectContentRoot, new[] { menu.CloneProjectNameErrorImage }) })
+            {
+                root.SetActive(false);
+                foreach (var image in images) image.transform.SetParent(root.transform, false);
+            }
             var users = View<ProjectUsersView>(canvas, "ProjectUsersView");
             var userRows = List<ProjectUsersViewItem>(users.transform, "ListView");
             SetProperty(users, "ListView", userRows);

@@ -118,13 +118,15 @@ public class ProjectMenuProjectsTests : IDisposable
         menu.AZFilterToggle.isOn = true;
         HeadlessPlayer.Frames(2);
 
-        menu.RenameProjectInputField.SimulateTyping("Yard East");
-        menu.RenameProjectButton.onClick.Invoke();
+        // Each in its tab: the emptied rename field's error, in the closed rename tab, leaves the clone button enabled.
+        foreach (var line in new[] { "click RenameContentToggle", "type RenameProjectInputField Yard East", "click RenameProjectButton" })
+            ProgramRun.Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard East" }), 1000, 10));
 
-        menu.CloneProjectNameInputField.SimulateTyping("Yard West");
-        menu.CloneProjectButton.onClick.Invoke();
+        foreach (var line in new[] { "click CloneContentToggle", "type CloneProjectNameInputField Yard West", "click CloneProjectButton" })
+            ProgramRun.Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).SequenceEqual(new[] { "Yard East", "Yard West" }), 1000, 10));
+        Assert.Single(Events(email, tenantId), e => e.Key.EndsWith("/new") && (string)e.Data["parentProjectGuid"] == guid);
 
         // The clone is selected once it arrives; the original is chosen again and archived.
         Assert.True(HeadlessPlayer.RunUntil(() => Row(menu, 1).MainToggle.isOn, 1000, 10));
