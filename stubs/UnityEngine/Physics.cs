@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: colliders and Physics queries (ray casts worked out against the colliders'
-// shapes: boxes, spheres, and mesh triangles); no simulation.
+// shapes: boxes, spheres, mesh triangles, and a convex mesh's hull); no simulation.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,6 +115,7 @@ namespace UnityEngine
             point = normal = default; triangle = -1;
             if (sharedMesh == null) return false;
             var v = sharedMesh.vertices; var tris = sharedMesh.triangles;
+            if (convex) return HullCast(v, o, d, out point, out normal);
             float best = float.MaxValue;
             for (int i = 0; i + 2 < tris.Length; i += 3)
             {
@@ -128,6 +129,29 @@ namespace UnityEngine
                 if (t >= 0f && t < best) { best = t; point = o + d * t; normal = Vector3.Cross(e1, e2).normalized; triangle = i / 3; }
             }
             return triangle >= 0;
+        }
+
+        // A convex collider is the hull of its mesh's vertices, as Unity cooks it (the mesh's own triangles may leave faces
+        // open): its faces lie on the planes through three vertices with all the others behind. The ray enters through the
+        // last face it crosses inward, if that comes before the first it crosses outward; one starting inside meets nothing.
+        static bool HullCast(Vector3[] v, Vector3 o, Vector3 d, out Vector3 point, out Vector3 normal)
+        {
+            point = normal = default;
+            float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+            for (int i = 0; i < v.Length; i++) for (int j = i + 1; j < v.Length; j++) for (int k = j + 1; k < v.Length; k++)
+            {
+                var n = Vector3.Cross(v[j] - v[i], v[k] - v[i]).normalized;
+                float hi = v.Max(p => Vector3.Dot(n, p - v[i])), lo = v.Min(p => Vector3.Dot(n, p - v[i]));
+                if ((hi > 1e-3f && lo < -1e-3f) || hi - lo <= 1e-3f) continue;
+                if (hi > 1e-3f) n = -n;
+                float along = Vector3.Dot(n, d), t = -Vector3.Dot(n, o - v[i]) / along;
+                if (along < 0f && t > enter) { enter = t; normal = n; }
+                else if (along > 0f) exit = Math.Min(exit, t);
+                else if (along == 0f && Vector3.Dot(n, o - v[i]) > 0f) return false;
+            }
+            if (enter < 0f || enter > exit) return false;
+            point = o + d * enter;
+            return true;
         }
     }
     [Flags] public enum MeshColliderCookingOptions { None = 0, CookForFasterSimulation = 2, EnableMeshCleaning = 4, WeldColocatedVertices = 8, UseFastMidphase = 16 }
