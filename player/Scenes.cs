@@ -31,6 +31,13 @@ namespace Player
             // without one (its placement moves a board only by an annotation's offset, which the marker never has).
             var annotationItem = PrefabAsset.Create("AnnotationItemPrefab", typeof(RectTransform)).AddComponent<AnnotationObjectPC>();
             SetProperty(annotationItem, "PanelTransform", View<RectTransform>(annotationItem.gameObject, "PanelTransform"));
+            // A click picks a note by its anchor's ball (the anchor object, scaled with the camera's distance) or its board's
+            // box, and a location marker by its own ball.
+            var anchor = View<SphereCollider>(annotationItem.gameObject, "AnchorTransform");
+            SetProperty(annotationItem, "AnchorTransform", anchor.transform);
+            SetProperty(annotationItem, "AnchorCollider", anchor);
+            SetProperty(annotationItem, "PanelCollider", View<BoxCollider>(annotationItem.PanelTransform.gameObject, "PanelCollider"));
+            SetProperty(assets.LocationMarkerPrefab, "Collider", assets.LocationMarkerPrefab.gameObject.AddComponent<SphereCollider>());
             PlaceholderFill.LeaveUnset(typeof(Quanovia.Runtime.Features.Annotations.AnnotationObjectBase), "PanelTransform");
             Set(assets, "<AnnotationItemPrefab>k__BackingField", annotationItem);
             // The measurement bar prefab is a mesh with its renderer.

@@ -35,8 +35,8 @@ public class LocationMarkerDropTests : IDisposable
         ProgramRun.Command($"click SceneDropZone");
         // The click the drop used is released all the same: no button stays down for the scene's next click or drag.
         Assert.Empty(Injector.Resolve<IPointerManager>().IdToPointerDown);
-        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var hit, Camera.main.farClipPlane));
-        Assert.Equal("GroundTile", hit.collider.name);
+        // (The ray now meets the marker first, lying on the ground.)
+        var hit = Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition), Camera.main.farClipPlane).Single(h => h.collider.name == "GroundTile");
         var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);

@@ -259,6 +259,48 @@ public class SceneToolsTests : IDisposable
         Assert.Equal(new[] { "new", "new", "new", "update", "transform", "set-tasks", "remove" }, Sent());
     }
 
+    /// <summary>Issue 36: a location marker, a note and a polygon zone placed by clicks on the map, seen from straight
+    /// above, are each selected by a click on them, after a click on bare ground has cleared the selection; Delete then
+    /// removes the zone.</summary>
+    [Fact]
+    public void PlacedMarkersNotesAndPolygonZonesAreSelectedByAClickOnThem()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h36 Pick");
+        ProgramRun.CreateProject(Email, tenantId, "h36 Pier");
+        ProgramRun.OpenProject(Email, tenantId, "h36 Pier");
+        ProgramRun.WaitForMap();
+        var selection = Injector.Resolve<ISelection>();
+        ProgramRun.Command($"click XRViewsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
+        ProgramRun.Command($"click LocationMarkersMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#2");
+        ProgramRun.Command($"click 1100 500");
+        ProgramRun.Command($"click AnnotationsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
+        ProgramRun.Command($"click 800 400");
+        Assert.True(HeadlessPlayer.RunUntil(() => selection.OfType<AnnotationPC>().Any(), 1000, 10));
+        // The zone's tool (it starts in a few frames), its corners, Return, and a height click just beyond the last corner.
+        ProgramRun.Command($"click WorkZonesMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#3");
+        HeadlessPlayer.Frames(5);
+        foreach (var at in new[] { "1250 650", "1450 650", "1350 800", "1353 802" })
+        {
+            ProgramRun.Command($"click {at}");
+            if (at == "1350 800") ProgramRun.Command($"key return");
+        }
+        var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));
+
+        foreach (var (at, type) in new[] { ("1100 500", typeof(LocationMarker)), ("800 400", typeof(AnnotationPC)), ("1350 700", typeof(PolygonZoneData)) })
+        {
+            ProgramRun.Command($"click 600 700");
+            Assert.Empty(selection);
+            ProgramRun.Command($"click {at}");
+            Assert.IsType(type, selection.SingleOrDefault());
+        }
+        ProgramRun.Command($"key Delete");
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Delete Polygon Zone 1?")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Delete");
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 0, 1000, 10));
+    }
+
     /// <summary>Issue 14 job 6: the box zone's toggle starts the box tool with its controls shown; Escape cancels it, which
     /// turns the toggle off.</summary>
     [Fact]
