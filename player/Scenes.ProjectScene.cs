@@ -312,7 +312,7 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.BinaryToggleField>("BinaryToggle"));
             var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
             SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
-            objectSelector.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>();
+            MenuRow(objectSelector.RecyclingListView);
             PopupFactory<ObjectSelectorMenuFactory>(canvas, "ObjectSelectorPopup", objectSelector);
             View<TELSANIA.Resources.ResourceMountPointPickerView>(inspectorWindow.gameObject, "ResourceMountPointPicker");
             View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced");
@@ -408,12 +408,27 @@ namespace Player
             parts?.Invoke(window.gameObject);
             var list = window.gameObject.AddComponent<SelectableMenuDeets>();
             SetProperty(list, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
-            list.RecyclingListView.ChildPrefab.gameObject.AddComponent<Deets.ItemView>();
-            SetProperty(list, "TemplateItem", list.RecyclingListView.ChildPrefab.gameObject.AddComponent<SelectableMenuItemView>());
+            SetProperty(list, "TemplateItem", MenuRow(list.RecyclingListView));
             // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
             foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
             return window;
+        }
+
+        /// <summary>A menu list's row, as the menu windows and the object picker have it: its item view fills its name and details
+        /// labels, its selectable item view takes its clicks.</summary>
+        static SelectableMenuItemView MenuRow(RecyclingListView list)
+        {
+            var row = list.ChildPrefab.gameObject;
+            var fields = new System.Collections.Generic.List<Deets.FieldView>();
+            foreach (var name in new[] { "Name", "Details" })
+            {
+                var field = View<Deets.DetailsLabelFieldView>(row, name);
+                SetProperty(field, "ValueText", field.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
+                fields.Add(field);
+            }
+            SetProperty(row.AddComponent<Deets.ItemView>(), "FixedFields", fields);
+            return row.AddComponent<SelectableMenuItemView>();
         }
 
         /// <summary>A sub-installer on one of the scene's objects, run by the scene's context after those it has.</summary>
