@@ -42,8 +42,7 @@ public class LiveAsBuiltTests : IDisposable
     }
 
     /// <summary>The rows the menu shows, in their order.</summary>
-    static string Rows(SelectableMenuDeets menu) =>
-        string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name));
+    static string Rows(SelectableMenuDeets menu) => string.Join(",", ProgramRun.Rows(menu));
 
     static string[] LaBSent(string email, int tenantId) => ProgramRun.Events(email, tenantId)
         .Where(e => (string)e["ObjectType"] == LaBEventData.Type).Select(e => ((string)e["Key"]).Split('/', 2)[1] + " " + JObject.Parse((string)e["DataJson"])["IsActive"]).ToArray();
@@ -59,8 +58,8 @@ public class LiveAsBuiltTests : IDisposable
         ProgramRun.OpenProject(email, tenantId, "m16a Portal");
 
         // The user turns the SensGrid project on, then its device: each goes out as a live as built event and comes back.
-        Row(Menu("LabProjectsMenu"), "m16a Tunnel").DoubleClick();
-        Row(Menu("LabDevicesMenu"), "m16a TM-1").DoubleClick();
+        ProgramRun.ClickRow(Menu("LabProjectsMenu"), "m16a Tunnel", 2);
+        ProgramRun.ClickRow(Menu("LabDevicesMenu"), "m16a TM-1", 2);
         var alerts = Menu("LabAlertsMenu");
         var alert = Row(alerts, "Tilt\nT-AMBER");
         Assert.Equal(new[] { $"liveasbuilt/{sgTenant}-{sgProject}/project True", $"liveasbuilt/{sgTenant}-{sgProject}-{device}/instrument True" }, LaBSent(email, tenantId));
@@ -100,13 +99,13 @@ public class LiveAsBuiltTests : IDisposable
         // Sorted by type, descending, the known type comes first.
         alerts.SortComparers.ToggleFilter.GetComponentsInChildren<TBSortToggle>().Where(t => t != alerts.SortComparers.ToggleFilter.TemplateToggle).ElementAt(2).State.Value = TBSortToggle.SortState.Descending;
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(alerts) == "Tilt\nT-AMBER,Missing Type\n", 1000, 10), Rows(alerts));
-        var row = Row(Menu("LabDevicesMenu"), "m16a TM-2");
-        Assert.Equal("Active: Tiltmeter", row.Details.Value);
+        var devices = Menu("LabDevicesMenu");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(devices, "Details").SequenceEqual(new[] { "Active: Tiltmeter" }), 1000, 10));
 
         // The user turns the device off (double-click, then the dialog's Deactivate): the event goes out and its alert leaves.
-        row.DoubleClick();
+        ProgramRun.ClickRow(devices, "m16a TM-2", 2);
         ProgramRun.Click(ProgramRun.Popup("Deactivate m16a TM-2?"), "Deactivate");
-        Assert.True(HeadlessPlayer.RunUntil(() => Rows(alerts) == "" && Row(Menu("LabDevicesMenu"), "m16a TM-2").Details.Value == "Tiltmeter", 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(alerts) == "" && ProgramRun.Rows(devices, "Details").SequenceEqual(new[] { "Tiltmeter" }), 1000, 10));
         Assert.Equal($"liveasbuilt/{sgTenant}-{sgProject}-{device}/instrument False", LaBSent(email, tenantId).Last());
     }
 }

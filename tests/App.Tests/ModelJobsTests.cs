@@ -89,7 +89,7 @@ public class ModelJobsTests : IDisposable
     static SelectableMenuDeets ImportMenu() => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LocalImportMenu");
 
     static string Rows(SelectableMenuDeets menu) =>
-        string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name).OrderBy(n => n));
+        string.Join(",", ProgramRun.Rows(menu).OrderBy(n => n));
 
     /// <summary>Clicks the menu's tab with this index (Current, Archived).</summary>
     static void Tab(SelectableMenuDeets menu, int index) =>

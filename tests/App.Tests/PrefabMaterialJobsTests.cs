@@ -118,9 +118,7 @@ public class PrefabMaterialJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Path") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Path")) != null, 1000, 10));
         picker.ObjectSelectorButton.onClick.Invoke();
-        var paths = Object.FindObjectOfType<ObjectSelectorMenu>();
-        Assert.True(HeadlessPlayer.RunUntil(() => paths.Items.Count == 1, 1000, 10), string.Join(",", paths.Items.Select(i => i.Name)));
-        paths.Items[0].Click();
+        ProgramRun.ClickRow(Object.FindObjectOfType<ObjectSelectorMenu>(), "m13a Haul Road");
         Deets.SliderFieldView distance = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (distance = inspector.GetComponentsInChildren<Deets.SliderFieldView>().FirstOrDefault(s => s.Label?.Text == "Distance (%)")) != null, 1000, 10));
         // It rides the road from the point closest to it (its distance shown in percent); half way is that far along the road.
@@ -188,9 +186,8 @@ public class PrefabMaterialJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Rendering Materials") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick a Material")) != null, 1000, 10));
         picker.ObjectSelectorButton.onClick.Invoke();
-        var materials = Object.FindObjectOfType<ObjectSelectorMenu>();
-        Assert.True(HeadlessPlayer.RunUntil(() => materials.Items.Any(i => i.Name == "m13a Red Brick"), 1000, 10), string.Join(",", materials.Items.Select(i => i.Name)));
-        materials.Items.First(i => i.Name == "m13a Red Brick").Click();
+        ProgramRun.Command($"type ObjectSelectorMenu(Clone)/SearchFilter/InputField Red");
+        ProgramRun.ClickRow(Object.FindObjectOfType<ObjectSelectorMenu>(), "m13a Red Brick");
         Assert.True(HeadlessPlayer.RunUntil(() => Keys(tenantId, projectGuid).Any(k => k.EndsWith($"/object/{model}/set")), 1000, 10), string.Join(",", Keys(tenantId, projectGuid)));
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.GetComponentsInChildren<Deets.LabelledFieldView>().Any(l => l.Text == "m13a Red Brick"), 1000, 10));
 

@@ -28,7 +28,7 @@ public class ProgramFlowTests : IDisposable
         Application.logMessageReceived -= log;
         Assert.Empty(exceptions);
         var menu = Object.FindObjectOfType<SelectableMenuDeets>();
-        string Rows() => string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.Data != null).Select(r => r.Data.Name));
+        string Rows() => string.Join(",", ProgramRun.Rows(menu));
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Test 0,Test 1,Test 2", 100, 10), Rows());
         menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Resource").Click();
         Assert.Equal("Test 3", menu.Model.Items.Last().Name);

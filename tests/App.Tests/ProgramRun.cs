@@ -86,6 +86,29 @@ static class ProgramRun
         Assert.True(output.ToString() == "", output.ToString());
     }
 
+    /// <summary>What the rows of a menu's list (a menu window, an object picker) show, in their order: their names, or
+    /// another of their labels.</summary>
+    public static string[] Rows(Component menu, string label = "Name") =>
+        menu.GetComponentsInChildren<SelectableMenuItemView>().Select(r => r.transform.Find(label).GetComponent<TMPro.TMP_Text>().text).ToArray();
+
+    /// <summary>Clicks the row of the menu's list that shows this name, once it shows, as the user does (twice: a double
+    /// click, its clicks a tenth of a second apart at 60 frames a second, so what the first click starts has its frames).</summary>
+    public static void ClickRow(Component menu, string name, int clicks = 1)
+    {
+        var n = 0;
+        Assert.True(HeadlessPlayer.RunUntil(() => (n = Array.IndexOf(Rows(menu), name) + 1) > 0, 1000, 10), string.Join(",", Rows(menu)));
+        HeadlessPlayer.FixedStep = 1 / 60f;
+        try
+        {
+            for (var i = 0; i < clicks; i++)
+            {
+                if (i > 0) Command($"frames 4");
+                Command($"click {menu.name}/ListView/Viewport/Content/ListViewItem(Clone)/ButtonToggle/Button#{n}");
+            }
+        }
+        finally { HeadlessPlayer.FixedStep = 0; }
+    }
+
     /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
     public static LoginView SignIn(string email)
     {

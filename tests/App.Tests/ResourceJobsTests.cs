@@ -67,7 +67,7 @@ public class ResourceJobsTests : IDisposable
         PublishLibrary();
         var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Resources", "k13b Yard");
 
-        Row(Menu("LibraryResourcesMenu"), "k13b Crane").DoubleClick();
+        ProgramRun.ClickRow(Menu("LibraryResourcesMenu"), "k13b Crane", 2);
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
@@ -243,9 +243,7 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));
         picker.ObjectSelectorButton.onClick.Invoke();
-        var mounts = Object.FindObjectOfType<ObjectSelectorMenu>();
-        Assert.True(HeadlessPlayer.RunUntil(() => mounts.Items.Count == 1, 1000, 10), string.Join(",", mounts.Items.Select(i => i.Name)));
-        mounts.Items[0].Click();
+        ProgramRun.ClickRow(Object.FindObjectOfType<ObjectSelectorMenu>(), "k13b Crane[0].DefaultMount");
 
         // Moving the timeline on asks to keep the change as a keyframe, which is sent.
         var timeline = Injector.Resolve<IProjectTimeline>();

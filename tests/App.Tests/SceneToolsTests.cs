@@ -200,7 +200,7 @@ public class SceneToolsTests : IDisposable
         AnnotationCreateData Note(string title, byte red) => new() { title = title, description = "", color = new VBColor32(red, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) };
         var (tenantId, projectGuid, tower) = OpenWithTower("k14c Notes", "k14c Quay", Note("Zinc", 0), Note("Apron", 255));
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AnnotationsMenu");
-        string Rows() => string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name));
+        string Rows() => string.Join(",", ProgramRun.Rows(menu));
         string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains("/annotation/")).Select(k => k.Split('/')[^1]).ToArray();
         // Listed by colour (blue before magenta), then by name.
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Zinc,Apron", 1000, 10), Rows());

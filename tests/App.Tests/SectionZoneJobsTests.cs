@@ -125,7 +125,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).StartsWith($"{projectGuid}/selectionSet/{set.Guid}")), 1000, 10));
         Assert.True(WinDocky.TabContentManager.Instance.TryGetExistingContentInstance("0093384e-d309-4c8b-8adb-1b58a4c930a1", out var tab));
         var menu = tab.GetComponentInChildren<SelectableMenuDeets>();
-        Assert.True(HeadlessPlayer.RunUntil(() => menu.GetComponentsInChildren<SelectableMenuItemView>().Any(r => r.gameObject.activeInHierarchy && r.Data?.Name == "Selection Set"), 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(menu).Contains("Selection Set"), 1000, 10));
     }
 
     /// <summary>Issue 14 job 6, issue 29: the paths window's Create Path starts the path tool, which draws a path on the

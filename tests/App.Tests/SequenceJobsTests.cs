@@ -62,7 +62,7 @@ public class SequenceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => window.Model.Items.Any(i => i.Name == "Approach"), 1000, 10));
 
         // Opened in its editor tab with a double click on its row, a click on the camera track adds a keyframe at the camera's place.
-        window.Model.Items.Single().DoubleClick();
+        ProgramRun.ClickRow(window, "Approach", 2);
         var view = Object.FindObjectOfType<SequencesView>();
         var camera = Object.FindObjectOfType<MainCamera>().transform;
         camera.position = new Vector3(1, 2, 3);

@@ -43,9 +43,7 @@ public class VideoExportTests : IDisposable
             var window = ViewStateTests.Window<SequencesMenuInstaller>();
             window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
             var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
-            SelectableMenuItemData row = null;
-            Assert.True(HeadlessPlayer.RunUntil(() => (row = window.Model.Items.SingleOrDefault()) != null, 1000, 10));
-            row.DoubleClick();
+            ProgramRun.ClickRow(window, "Sequence", 2);
             var view = Object.FindObjectOfType<SequencesView>();
             Assert.Same(view.TabContent, view.TabContent.Tab.Panel.ActiveTab.Content);
             var corners = new Vector3[4];

@@ -111,7 +111,7 @@ public class ViewStateTests : IDisposable
 
         // A double click on the window's row puts the camera back.
         camera.position = Vector3.zero;
-        window.Model.Items.Single().DoubleClick();
+        ProgramRun.ClickRow(window, "View State 1", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => camera.position == new Vector3(1, 2, 3), 1000, 10), camera.position.ToString());
 
         // With no cached copy, the next start fetches the screenshot from the cloud files and caches it as PNG.

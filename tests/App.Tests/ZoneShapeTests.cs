@@ -82,16 +82,14 @@ public class ZoneShapeTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(cylinder.GUID)), 1000, 10));
         Assert.Null(tools.CurrentTool);
         // Both listed in the window.
-        string Rows() => string.Join(",", menu.GetComponentsInChildren<SelectableMenuItemView>().Where(r => r.gameObject.activeInHierarchy && r.Data != null).Select(r => r.Data.Name).OrderBy(n => n));
+        string Rows() => string.Join(",", ProgramRun.Rows(menu).OrderBy(n => n));
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Box Zone 1,Cylinder Zone 1", 1000, 10), Rows());
 
         // The box's row double-clicked opens the selection inspector's tab on it; once it is open, a double click edits
         // the box's shape with its tool.
-        var row = menu.GetComponentsInChildren<SelectableMenuItemView>().Single(r => r.Data?.Name == "Box Zone 1").Data;
-        row.Click();
-        row.DoubleClick();
+        ProgramRun.ClickRow(menu, "Box Zone 1", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => SelectionInspectorController.IsOpen() && InspectorTests.SelectionInspector().GetComponentInChildren<ShapeFieldView>() != null, 100, 10));
-        row.DoubleClick();
+        ProgramRun.ClickRow(menu, "Box Zone 1", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool is BoxTool, 100, 10));
     }
 }
