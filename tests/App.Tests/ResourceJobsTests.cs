@@ -71,8 +71,9 @@ public class ResourceJobsTests : IDisposable
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
-        // The user makes the task active and drops the project resource onto the map's ground in front of the camera.
+        // The user makes the task active and, once the map is drawn, drops the project resource onto its ground in front of the camera.
         Injector.Resolve<IActiveTask>().Value = task;
+        ProgramRun.WaitForMap();
         Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(new Vector2(Screen.width / 2f, Screen.height / 2f)), out var ground, Camera.main.farClipPlane));
         PrefabMaterialJobsTests.Drop(row);
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
