@@ -67,12 +67,13 @@ public class ResourceJobsTests : IDisposable
         PublishLibrary();
         var (tenantId, projectGuid, task) = OpenWithProgramme("k13b Resources", "k13b Yard");
 
-        Row(Menu("LibraryResourcesMenu"), "k13b Crane").DoubleClick();
+        ProgramRun.ClickRow(Menu("LibraryResourcesMenu"), "k13b Crane", 2);
         var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
         Assert.Contains("resource/new", Sent(tenantId, projectGuid));
 
-        // The user makes the task active and drops the project resource onto the map's ground in front of the camera.
+        // The user makes the task active and, once the map is drawn, drops the project resource onto its ground in front of the camera.
         Injector.Resolve<IActiveTask>().Value = task;
+        ProgramRun.WaitForMap();
         Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(new Vector2(Screen.width / 2f, Screen.height / 2f)), out var ground, Camera.main.farClipPlane));
         PrefabMaterialJobsTests.Drop(row);
         var assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task);
@@ -243,9 +244,7 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
             .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));
         picker.ObjectSelectorButton.onClick.Invoke();
-        var mounts = Object.FindObjectOfType<ObjectSelectorMenu>();
-        Assert.True(HeadlessPlayer.RunUntil(() => mounts.Items.Count == 1, 1000, 10), string.Join(",", mounts.Items.Select(i => i.Name)));
-        mounts.Items[0].Click();
+        ProgramRun.ClickRow(Object.FindObjectOfType<ObjectSelectorMenu>(), "k13b Crane[0].DefaultMount");
 
         // Moving the timeline on asks to keep the change as a keyframe, which is sent.
         var timeline = Injector.Resolve<IProjectTimeline>();
