@@ -104,7 +104,10 @@ namespace Player
             SetProperty(view, "FirstButton", Button(view.transform, "FirstButton"));
             SetProperty(view, "OtherButtonTemplate", Button(view.transform, "OtherButtonTemplate"));
             var fields = ScriptableObject.CreateInstance<FieldViewList>();
-            SetProperty(fields, "LabelledFieldView", Prefab<LabelledFieldView>("Label"));
+            // A row's field lies in a container of its own, which a label-only row hides.
+            var label = Prefab<LabelledFieldView>("Label");
+            SetProperty(label, "FieldParent", View<RectTransform>(View<RectTransform>(label.gameObject, "Field").gameObject, "FieldParent"));
+            SetProperty(fields, "LabelledFieldView", label);
             SetProperty(fields, "FieldViews", new System.Collections.Generic.List<FieldView>
             {
                 Prefab<TextFieldView>("Text"), Prefab<MultiLineTextFieldView>("MultiLineText"), Prefab<InputFieldView>("Input"),

@@ -206,6 +206,7 @@ public class SequenceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Publish k15a Pier View?") != null, 1000, 10));
         var confirm = ProgramRun.Popup("Publish k15a Pier View?");
         var buttons = confirm.OtherButtons.Prepend(confirm.AcceptButton).Select(b => b.Text).ToArray();
+        Assert.Contains(confirm.GetComponentsInChildren<Deets.LabelledFieldView>(), row => row.Text == "There are no models to Publish");
         Assert.Contains("Cancel", buttons);
         Assert.DoesNotContain("Publish", buttons);
         ProgramRun.Click(confirm, "Cancel");
