@@ -131,9 +131,16 @@ namespace Player
         {
             var go = new GameObject(name, typeof(RectTransform));
             go.transform.SetParent(parent, false);
-            ((IPlaceholderParts)go.AddComponent<ScrollRect>()).MakePlaceholderParts();
+            // Its rows lie across the content from its top; its viewport holds ten of them (sized before its parts are laid in it)
+            // and a wheel notch scrolls it by one.
+            var row = (RectTransform)Prefab<TItem>(name + "Item").transform;
+            (row.anchorMin, row.anchorMax, row.pivot, row.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), new Vector2(0, row.sizeDelta.y));
+            ((RectTransform)go.transform).sizeDelta = new Vector2(100, 10 * row.sizeDelta.y);
+            var scroll = go.AddComponent<ScrollRect>();
+            scroll.scrollSensitivity = row.sizeDelta.y;
+            ((IPlaceholderParts)scroll).MakePlaceholderParts();
             var list = go.AddComponent<RecyclingListView>();
-            list.ChildPrefab = Prefab<TItem>(name + "Item");
+            list.ChildPrefab = row.GetComponent<TItem>();
             return list;
         }
 

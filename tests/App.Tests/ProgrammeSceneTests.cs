@@ -95,25 +95,25 @@ public class ProgrammeSceneTests : IDisposable
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "j12a Jetty");
         ProgramRun.OpenProject(Email, tenantId, "j12a Jetty");
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
-        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Tree.mpp", "j12a tree", 3)}\"");
+        ProgramRun.Command($"answer \"{ScheduleFile(tenantId, projectGuid, "Tree.mpp", "j12a tree", 12)}\"");
         Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
-        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 12, 1000, 10));
         // The tree's rows: the programme's sections and, once the user opens the task section, a row per task.
         var tree = Object.FindObjectOfType<ProgrammeView>();
         var names = programmes.IncludedTasks.Select(t => t.Name).ToArray();
         var section = tree.Items.FindIndex(i => i.Name == "Tasks");
-        tree.ListView.ScrollToRow(section);
         Assert.True(HeadlessPlayer.RunUntil(() => Row(section)?.NameInput.text == "Tasks", 1000, 10));
         Row(section).ExpansionToggle.isOn = true;
         Assert.True(HeadlessPlayer.RunUntil(() => names.All(n => tree.Items.Any(i => i.Name == n)), 1000, 10), string.Join(",", tree.Items.Select(i => i.Name)));
 
-        // Once the tree has redrawn, the user scrolls to the second task's row and clicks it.
+        // Once the tree has redrawn, the user turns the wheel down by three rows and clicks the eighth task's row, out of view
+        // before (the rows' buttons counted from the first row in view).
         HeadlessPlayer.Frames(2);
-        var task = programmes.IncludedTasks[1];
+        var task = programmes.IncludedTasks[7];
         var row = tree.Items.FindIndex(i => i.Name == task.Name);
-        tree.ListView.ScrollToRow(row);
-        Assert.True(HeadlessPlayer.RunUntil(() => Row(row)?.NameInput.text == task.Name, 1000, 10));
-        Row(row).SelectionButton.onClick.Invoke();
+        ProgramRun.Command($"scroll ProgrammeView/List -3");
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(row)?.NameInput.text == task.Name && Row(2) == null, 1000, 10));
+        ProgramRun.Command($"click SelectionButton#{row - 2}");
         Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
     }
 }

@@ -49,15 +49,19 @@ public class ProjectMenuProjectsTests : IDisposable
     {
         const string email = "i11a.list@example.com";
         var tenantId = ProgramRun.CreateTenant(email, "i11a Harbour");
-        ProgramRun.CreateProject(email, tenantId, "Quay Wall");
+        var quay = ProgramRun.CreateProject(email, tenantId, "Quay Wall");
         ProgramRun.CreateProject(email, tenantId, "Apron Slab");
         ProgramRun.CreateProject(email, tenantId, "Berth Piles");
+        ProgramRun.CreateProject(email, tenantId, "Dock Gate");
         Archive(email, tenantId, ProgramRun.CreateProject(email, tenantId, "Old Jetty"));
         var menu = ProgramRun.OpenProjectMenu(email, tenantId);
 
         menu.AZFilterToggle.isOn = true;
         HeadlessPlayer.Frames(2);
-        Assert.Equal(new[] { "Apron Slab", "Berth Piles", "Quay Wall" }, Rows(menu));
+        // All rows show at once: a click on the fourth selects its project.
+        Assert.Equal(new[] { "Apron Slab", "Berth Piles", "Dock Gate", "Quay Wall" }, menu.ProjectItemsList.GetComponentsInChildren<ProjectMenuProjectItem>().Select(r => r.MainLabel.text));
+        ProgramRun.Command($"click MainToggle#4");
+        Assert.Equal(quay, ProjectMenuControllerPC.SelectedProjectGuid.Value);
 
         menu.SearchProjectInputField.text = "PILE";
         HeadlessPlayer.Frames(2);
