@@ -252,8 +252,9 @@ namespace Deets
             to.Value.BindTo(SetValue);
         }
 
-        void SetMin(float min) => Slider.minValue = min;
-        void SetMax(float max) => Slider.maxValue = max;
+        // The slider's range clamps its own value: that is no value the data set, so it is not sent on.
+        void SetMin(float min) { _ignoreEvents++; Slider.minValue = min; _ignoreEvents--; }
+        void SetMax(float max) { _ignoreEvents++; Slider.maxValue = max; _ignoreEvents--; }
 
         void SetWrap(SliderWrapMode wrap)
         {
