@@ -66,8 +66,10 @@ namespace Player
             var named = View<NamedResources>(canvas, "NamedResources");
             typeof(NamedResources).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(named, null);
             View<ProjectLocationMapController>(canvas, "ProjectLocationMarker");
-            // The full-screen pointer receiver that hands clicks on the map to the pointer manager.
-            View<PointerManagerView>(canvas, "PointerManagerView");
+            // The full-screen pointer receiver that hands clicks on the map to the pointer manager, behind the menu's views.
+            var pointerReceiver = View<PointerManagerView>(canvas, "PointerManagerView").rectTransform;
+            pointerReceiver.SetStretched();
+            pointerReceiver.SetAsFirstSibling();
             View<ProjectMenuLoadingPanel>(canvas, "LoadingPanel");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TenantDropdown>(canvas, "TenantDropdown");
@@ -112,7 +114,10 @@ namespace Player
             SetProperty(view, "FirstButton", Button(view.transform, "FirstButton"));
             SetProperty(view, "OtherButtonTemplate", Button(view.transform, "OtherButtonTemplate"));
             var fields = ScriptableObject.CreateInstance<FieldViewList>();
-            SetProperty(fields, "LabelledFieldView", Prefab<LabelledFieldView>("Label"));
+            // A row's field lies in a container of its own, which a label-only row hides.
+            var label = Prefab<LabelledFieldView>("Label");
+            SetProperty(label, "FieldParent", View<RectTransform>(View<RectTransform>(label.gameObject, "Field").gameObject, "FieldParent"));
+            SetProperty(fields, "LabelledFieldView", label);
             SetProperty(fields, "FieldViews", new System.Collections.Generic.List<FieldView>
             {
                 Prefab<TextFieldView>("Text"), Prefab<MultiLineTextFieldView>("MultiLineText"), Prefab<InputFieldView>("Input"),
@@ -136,9 +141,16 @@ namespace Player
         {
             var go = new GameObject(name, typeof(RectTransform));
             go.transform.SetParent(parent, false);
-            ((IPlaceholderParts)go.AddComponent<ScrollRect>()).MakePlaceholderParts();
+            // Its rows lie across the content from its top; its viewport holds ten of them (sized before its parts are laid in it)
+            // and a wheel notch scrolls it by one.
+            var row = (RectTransform)Prefab<TItem>(name + "Item").transform;
+            (row.anchorMin, row.anchorMax, row.pivot, row.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), new Vector2(0, row.sizeDelta.y));
+            ((RectTransform)go.transform).sizeDelta = new Vector2(100, 10 * row.sizeDelta.y);
+            var scroll = go.AddComponent<ScrollRect>();
+            scroll.scrollSensitivity = row.sizeDelta.y;
+            ((IPlaceholderParts)scroll).MakePlaceholderParts();
             var list = go.AddComponent<RecyclingListView>();
-            list.ChildPrefab = Prefab<TItem>(name + "Item");
+            list.ChildPrefab = row.GetComponent<TItem>();
             return list;
         }
 
