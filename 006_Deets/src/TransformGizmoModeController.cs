@@ -16,6 +16,7 @@ public partial class TransformGizmoModeController : IDisposable
 		TransformGizmoMode.Type.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetTransformType);
 		TransformGizmoMode.Pivot.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetPivot);
 		TransformGizmoMode.Space.InvokeAndRegisterOnValueChangedTo(TransformGizmo.SetSpace);
+		PointerManager.Instance.AddHandler(PointerPriority.TransformGizmo, TransformGizmo);
 	}
 
 	public void Dispose()
@@ -23,5 +24,6 @@ public partial class TransformGizmoModeController : IDisposable
 		TransformGizmoMode.Type.OnValueChangedTo -= TransformGizmo.SetTransformType;
 		TransformGizmoMode.Pivot.OnValueChangedTo -= TransformGizmo.SetPivot;
 		TransformGizmoMode.Space.OnValueChangedTo -= TransformGizmo.SetSpace;
+		PointerManager.Instance.RemoveHandler(PointerPriority.TransformGizmo, TransformGizmo);
 	}
 }

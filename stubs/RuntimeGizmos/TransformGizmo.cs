@@ -1,16 +1,18 @@
 // Stand-in for the RuntimeGizmos TransformGizmo component: keeps its targets and mode, and moves
 // the targets when asked, raising the begin/translated/changed/end events around the move. While
 // locked, the locked mode applies and a move keeps only the allowed axes (of the locked space).
-// A left mouse press near one of its axis handles (drawn from the targets' pivot or centre, along
-// the world's or the first target's axes, seen by the main camera) drags the targets along that
-// axis, or rotates them about it in Rotate mode, in steps of movementSnap / rotationSnap.
+// A left press handed to it as a pointer handler (at the app's gizmo pointer priority) near one of
+// its axis handles (drawn from the targets' pivot or centre, along the world's or the first target's
+// axes, seen by the main camera) takes the pointer and, while the button is held, drags the targets
+// along that axis, or rotates them about it in Rotate mode, in steps of movementSnap / rotationSnap.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace RuntimeGizmos
 {
-    public class TransformGizmo : MonoBehaviour, ITransformGizmo
+    public class TransformGizmo : MonoBehaviour, ITransformGizmo, IPointerDownHandler
     {
         readonly List<Transform> _targets = new List<Transform>();
         TransformType _type;
@@ -97,7 +99,16 @@ namespace RuntimeGizmos
             var camera = Camera.main;
             if (_dragged != null && (!Input.GetMouseButton(0) || camera == null)) EndDrag();
             else if (_dragged != null) Drag(camera);
-            else if (Input.GetMouseButtonDown(0) && _targets.Count > 0 && camera != null && TransformType != TransformType.Pan) BeginDrag(camera);
+        }
+
+        /// <summary>A left press on a handle starts its drag and is used, so no handler below the gizmo's takes the pointer.</summary>
+        public void OnPointerDown(PointerEventData pointer)
+        {
+            _targets.RemoveAll(t => t == null);
+            var camera = Camera.main;
+            if (pointer.button != PointerEventData.InputButton.Left || _targets.Count == 0 || camera == null || TransformType == TransformType.Pan) return;
+            BeginDrag(camera);
+            if (_dragged != null) pointer.Use();
         }
 
         /// <summary>The handles' origin: the targets' mean pivot, or the mean centre of their renderers.</summary>

@@ -12,15 +12,10 @@ public class GizmoDragTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>The user's left-button drag from one world point to another as the main camera shows them.</summary>
+    /// <summary>The user's left-button drag (the start's command) from one world point to another as the main camera shows them.</summary>
     internal static void Drag(Vector3 from, Vector3 to)
     {
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(from));
-        Input.PressKey(KeyCode.Mouse0);
-        HeadlessPlayer.Frame();
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(to));
-        HeadlessPlayer.Frame();
-        Input.ReleaseKey(KeyCode.Mouse0);
+        SceneToolsTests.Pointer(Camera.main.WorldToScreenPoint(from), Camera.main.WorldToScreenPoint(to));
         HeadlessPlayer.Frame();
     }
 
