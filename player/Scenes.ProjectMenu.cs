@@ -56,8 +56,10 @@ namespace Player
             var named = View<NamedResources>(canvas, "NamedResources");
             typeof(NamedResources).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(named, null);
             View<ProjectLocationMapController>(canvas, "ProjectLocationMarker");
-            // The full-screen pointer receiver that hands clicks on the map to the pointer manager.
-            View<PointerManagerView>(canvas, "PointerManagerView");
+            // The full-screen pointer receiver that hands clicks on the map to the pointer manager, behind the menu's views.
+            var pointerReceiver = View<PointerManagerView>(canvas, "PointerManagerView").rectTransform;
+            pointerReceiver.SetStretched();
+            pointerReceiver.SetAsFirstSibling();
             View<ProjectMenuLoadingPanel>(canvas, "LoadingPanel");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TenantDropdown>(canvas, "TenantDropdown");

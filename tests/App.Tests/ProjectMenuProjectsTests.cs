@@ -81,6 +81,9 @@ public class ProjectMenuProjectsTests : IDisposable
         // The create panel shows the map's project location.
         menu.CreateContentToggle.isOn = true;
         Assert.Equal("-25.3471011", menu.LatitudeInputField.text);
+        // A click on the map far from the menu's views sets the location there.
+        ProgramRun.Command($"click 1700 200");
+        Assert.NotEqual(("-25.3471011", "131.0368291"), (menu.LatitudeInputField.text, menu.LongitudeInputField.text));
         menu.CreateProjectButton.onClick.Invoke();
         Assert.True(menu.ProjectNameErrorImage.activeSelf);
         Assert.False(menu.CreateProjectButton.interactable);
