@@ -115,13 +115,7 @@ public class SceneToolGapsTests : IDisposable
             camera.position = centre + new Vector3(30, 25, -50);
             camera.LookAt(centre);
             var onHandle = 0.2f * Vector3.Distance(camera.position, centre);
-            Input.SetMousePosition(Camera.main.WorldToScreenPoint(centre + Vector3.right * onHandle));
-            Input.PressKey(KeyCode.Mouse0);
-            HeadlessPlayer.Frame();
-            Input.SetMousePosition(Camera.main.WorldToScreenPoint(centre + Vector3.right * (onHandle + 4.6f)));
-            HeadlessPlayer.Frame();
-            Input.ReleaseKey(KeyCode.Mouse0);
-            HeadlessPlayer.Frame();
+            GizmoDragTests.Drag(centre + Vector3.right * onHandle, centre + Vector3.right * (onHandle + 4.6f));
             Assert.True((model.position - (start + new Vector3(4, 0, 0))).magnitude < 1e-3f, model.position + " from " + start);
             Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{tower.Data.GUID}/transform"), 1000, 10));
         }
