@@ -111,6 +111,33 @@ public class ProjectMenuProjectsTests : IDisposable
             ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"]));
     }
 
+    /// <summary>Issue 35 item 4: the location map is a globe. Moved to Auckland (typed), a click where the camera sees the
+    /// earth there sets the place under the pointer: the pointer's ray met with the WGS84 ellipsoid in universe space.</summary>
+    [Fact]
+    public void AClickOnTheGlobeFarFromTheMapsOriginSetsThePlaceUnderThePointer()
+    {
+        const string email = "h35b.globe@example.com";
+        var menu = ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h35b Globe"));
+        ProgramRun.Command($"click CreateContentToggle");
+        ProgramRun.Command($"type LatitudeInputField -36.8485");
+        ProgramRun.Command($"type LongitudeInputField 174.7633");
+        HeadlessPlayer.Frames(2);
+        var map = Object.FindObjectOfType<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
+        var root = map.GetComponent<Esri.HPFramework.HPRoot>();
+        var ray = Camera.main.ScreenPointToRay(new Vector2(1700, 300));
+        Unity.Mathematics.double3 from = root.InverseTransformPoint(Esri.HPFramework.HPMath.ToDouble3(ray.origin)),
+            along = root.InverseTransformPoint(Esri.HPFramework.HPMath.ToDouble3(ray.origin + ray.direction)) - from;
+        // The ellipsoid scaled to the unit sphere (universe Y is the polar axis): the nearer root of |from + t along| = 1.
+        var scale = new Unity.Mathematics.double3(1, 1 / (1 - 1 / 298.257223563), 1) / 6378137.0;
+        var (o, d) = (from * scale, along * scale);
+        double a = Unity.Mathematics.math.dot(d, d), b = Unity.Mathematics.math.dot(o, d), c = Unity.Mathematics.math.dot(o, o) - 1;
+        var place = map.View.WorldToGeographic(from + along * ((-b - Math.Sqrt(b * b - a * c)) / a));
+
+        ProgramRun.Command($"click 1700 300");
+        Assert.True(Math.Abs(double.Parse(menu.LatitudeInputField.text) - place.Y) < 1e-3 && Math.Abs(double.Parse(menu.LongitudeInputField.text) - place.X) < 1e-3,
+            $"{menu.LatitudeInputField.text} {menu.LongitudeInputField.text} / {place.Y} {place.X}");
+    }
+
     [Fact]
     public void TheSelectedProjectIsRenamedClonedArchivedAndRestored()
     {
