@@ -394,7 +394,7 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
 
         var sortedList = displayedRows.OrderBy(row => reverseLookup[row]).ToList();
 
-        TaskTimelineRows.AllRows.SetContents(sortedList);
+        TaskTimelineRows.AllRows.SetContents(sortedList, inOrder: true);
 
         if (TaskTimeline.Mode.Value == TaskTimelineMode.Gantt)
         {

@@ -53,6 +53,11 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { "Drive piles Piling 02 08:00-06 16:00", "Cut piles Piling 09 08:00-10 16:00", "Pour deck Deck 11 08:00-13 16:00", "Piling  02 08:00-10 16:00", "Deck  11 08:00-13 16:00" },
             programmes.IncludedTasks.Select(t => $"{t.Name} {t.ParentTask?.Name} {t.StartDateTime.ToString("dd HH:mm")}-{t.FinishDateTime.ToString("dd HH:mm")}"));
         Assert.Equal("Cut piles", programmes.IncludedTasks[2].Predecessors.Single().Name);
+        // In the Gantt the user opens the Piling node: its tasks show under it, above the Deck node.
+        ProgramRun.Command($"click LayoutModeToggle");
+        ProgramRun.Command($"click ChevronToggle");
+        Assert.True(HeadlessPlayer.RunUntil(() => GanttLabels().Length == 4, 1000, 10));
+        Assert.Equal(new[] { "Piling", "Drive piles", "Cut piles", "Deck" }, GanttLabels().Select(l => l.Label.text));
 
         // A Project file is binary, which the conversion cannot read: the refresh fails and the programme stays.
         ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Quay.mpp", "k12a binary")}\"");
