@@ -15,17 +15,13 @@ public class AutomationGenerationTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>The user's left click at a screen point, through the scene's pointer receiver.</summary>
-    static void Click(Vector2 at) => SceneToolsTests.Pointer(at);
-
     [Fact]
-    public void AnAutomationDrawnOnTheModelIsGeneratedFromItsDefinitionsPanelAndItsIfcIsPlacedInTheProject()
+    public void AnAutomationDrawnOnTheGroundIsGeneratedFromItsDefinitionsPanelAndItsIfcIsPlacedInTheProject()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "h13gen Automations");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h13gen Kerb");
-        var towerGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Tower.trb");
         ProgramRun.OpenProject(Email, tenantId, "h13gen Kerb");
-        var tower = ProgramRun.WaitForModel(towerGuid);
+        ProgramRun.WaitForMap();
 
         // A line definition (the form's first shape), made through the automations menu.
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AutomationsMenu");
@@ -41,23 +37,14 @@ public class AutomationGenerationTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => (row = menu.Model.Items.FirstOrDefault(i => i.Name == "h13gen Kerb")) != null, 1000, 10));
         row.Click();
 
-        // The panel's shape field starts the line tool; two clicks on the model's face and Enter draw the line.
+        // The panel's shape field starts the line tool; two typed clicks on the ground (further apart than the tool's pick
+        // radius of a placed point, which takes a nearer click as that point) and Return draw the line.
         var inspector = InspectorTests.SelectionInspector();
         ShapeFieldView shape = null;
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Automation Settings") && (shape = inspector.GetComponentInChildren<ShapeFieldView>()) != null, 1000, 10));
         shape.EditShapeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool<IPathToolView>, 1000, 10));
-        var collider = tower.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
-        var (v, t) = (collider.sharedMesh.vertices, collider.sharedMesh.triangles);
-        Vector3 a = collider.transform.TransformPoint(v[t[0]]), b = collider.transform.TransformPoint(v[t[1]]), c = collider.transform.TransformPoint(v[t[2]]);
-        var middle = (a + b + c) / 3;
-        foreach (var corner in new[] { a, b })
-        {
-            Camera.main.transform.position = middle + Vector3.Cross(b - a, c - a).normalized * 10;
-            Camera.main.transform.LookAt(middle);
-            Click(Vector2.Lerp(Camera.main.WorldToScreenPoint(corner), Camera.main.WorldToScreenPoint(middle), 0.25f));
-        }
-        Input.TapKey(KeyCode.Return);
+        foreach (var line in new[] { "click 900 500", "click 1100 500", "key return" }) ProgramRun.Command($"{line}");
         Deets.LabelledButton generate = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (generate = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(l => l.Text == "Generate" && l.IsInteractable)) != null, 1000, 10));
         generate.Click();
