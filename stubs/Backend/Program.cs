@@ -327,8 +327,8 @@ app.MapPut("/{lib:regex(^(materials|resources)$)}/vb_get_file", async (string li
 });
 
 // ---- Model conversion (SVF to GLB): the GLB made from the translated upload that the request's urn names (see
-// ConvertBim360ToSvf), written to the bucket "{bucketPrefix}_glb" as "{its SHA-1}.glb", else the output stored for the
-// urn (a PUT with ?urn=). With an output the job is answered Pending and its stored status is Completed with that
+// ConvertBim360ToSvf) with its mapping and properties (Objects below), written to the bucket "{bucketPrefix}_glb" as
+// "{its SHA-1}.glb", ".mapping.json" and ".properties.json.gz", else the output stored for the urn (a PUT with ?urn=). With an output the job is answered Pending and its stored status is Completed with that
 // output; with none it reports Failed. Its status URL answers the stored job, and a PUT there stores another.
 app.MapPost("/convert/ConvertSvfToGlb", async (HttpRequest r) =>
 {
@@ -337,11 +337,14 @@ app.MapPost("/convert/ConvertSvfToGlb", async (HttpRequest r) =>
     Keep("ConvertSvfToGlb", body);
     var request = JsonNode.Parse(body);
     var output = store.Node("answers/convert/" + Esc(request?["urn"]?.ToString()));
-    if (output == null && Glb(Upload(r, request?["urn"]?.ToString())) is { } glb)
+    if (output == null && Glb(Upload(r, request?["urn"]?.ToString())) is { } upload)
     {
-        var (bucket, key) = ($"{request["bucketPrefix"]}_glb", Sha1(glb) + ".glb");
-        PutBlob(OssKey(bucket, key), glb, "model/gltf-binary");
-        output = new JsonObject { ["status"] = "success", ["bucketKey"] = bucket, ["glbKey"] = key };
+        var (glb, mapping, properties) = Objects(upload, Encoding.UTF8.GetString(Tokens.UnB64(request["urn"].ToString())).Split('/').Last());
+        var (bucket, key) = ($"{request["bucketPrefix"]}_glb", Sha1(glb));
+        PutBlob(OssKey(bucket, key + ".glb"), glb, "model/gltf-binary");
+        PutBlob(OssKey(bucket, key + ".mapping.json"), mapping, "application/json");
+        PutBlob(OssKey(bucket, key + ".properties.json.gz"), properties, "application/gzip");
+        output = new JsonObject { ["status"] = "success", ["bucketKey"] = bucket, ["glbKey"] = key + ".glb", ["mappingKey"] = key + ".mapping.json", ["propertiesKey"] = key + ".properties.json.gz" };
     }
     object Status(string runtimeStatus) => new { instanceId = id, runtimeStatus, output, httpManagement = new { statusQueryGetUri = $"{Base(r)}/convert/status/{id}" } };
     store.Write("jobs/convert/" + id, Status(output == null ? "Failed" : "Completed"));
@@ -422,6 +425,52 @@ byte[] Glb(byte[] data)
     catch (Exception) { return null; }
     var json = data.Concat(Enumerable.Repeat((byte)' ', (4 - data.Length % 4) % 4)).ToArray();
     return new[] { 0x46546C67u, 2u, (uint)(20 + json.Length), (uint)json.Length, 0x4E4F534Au }.SelectMany(u => BitConverter.GetBytes(u)).Concat(json).ToArray();
+}
+
+// The objects of a GLB as the conversion hands them over: each node with a mesh is an object (entity 1, 2, ... in node
+// order, named by the node; entity 0 is the model, named by its file). The GLB gives each such node its own copy of its
+// mesh whose TEXCOORD_1 holds the object's id (the bits of u) at every vertex, which the app's mapping reads; the mapping
+// lists each node's id, and the properties (gzip JSON) name the objects (value i, and the attribute Item.Name) and nest them
+// under the model.
+(byte[] glb, byte[] mapping, byte[] properties) Objects(byte[] glb, string model)
+{
+    var jsonLength = BitConverter.ToInt32(glb, 12);
+    var gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength)).AsObject();
+    var (meshes, accessors, views) = (gltf["meshes"]?.AsArray(), (gltf["accessors"] ??= new JsonArray()).AsArray(), (gltf["bufferViews"] ??= new JsonArray()).AsArray());
+    var buffer = (gltf["buffers"] ??= new JsonArray()).AsArray();
+    var (values, entities, children, mapping, ids) = (new JsonArray(model), new JsonArray(), new JsonArray(), new JsonArray(), new MemoryStream());
+    JsonObject Entity(int parent) => new() { ["nameId"] = entities.Count, ["parentId"] = parent, ["attributeIds"] = new JsonArray(0), ["valueIds"] = new JsonArray(entities.Count) };
+    entities.Add(Entity(-1));
+    foreach (var (node, i) in (gltf["nodes"]?.AsArray() ?? new JsonArray()).Select((n, i) => (n, i)).Where(n => n.n?["mesh"] != null))
+    {
+        var (id, name, mesh) = (entities.Count, node["name"]?.ToString() ?? $"Node-{i}", meshes[node["mesh"].GetValue<int>()].DeepClone());
+        values.Add(name);
+        entities.Add(Entity(0));
+        children.Add(new JsonObject { ["objectid"] = id, ["name"] = name });
+        mapping.Add(new JsonArray(new JsonObject { ["name"] = id }));
+        foreach (var primitive in mesh["primitives"].AsArray())
+        {
+            var count = accessors[primitive["attributes"]["POSITION"].GetValue<int>()]["count"].GetValue<int>();
+            views.Add(new JsonObject { ["buffer"] = buffer.Count, ["byteOffset"] = ids.Length, ["byteLength"] = count * 8 });
+            accessors.Add(new JsonObject { ["bufferView"] = views.Count - 1, ["componentType"] = 5126, ["count"] = count, ["type"] = "VEC2" });
+            primitive["attributes"]["TEXCOORD_1"] = accessors.Count - 1;
+            for (var v = 0; v < count; v++) ids.Write(BitConverter.GetBytes(id).Concat(new byte[4]).ToArray());
+        }
+        meshes.Add(mesh);
+        node["mesh"] = meshes.Count - 1;
+    }
+    buffer.Add(new JsonObject { ["byteLength"] = ids.Length, ["uri"] = "data:application/octet-stream;base64," + Convert.ToBase64String(ids.ToArray()) });
+    var json = Encoding.UTF8.GetBytes(gltf.ToJsonString());
+    json = json.Concat(Enumerable.Repeat((byte)' ', (4 - json.Length % 4) % 4)).ToArray();
+    var bin = glb[(20 + jsonLength)..];
+    var header = new[] { 0x46546C67u, 2u, (uint)(20 + json.Length + bin.Length), (uint)json.Length, 0x4E4F534Au }.SelectMany(u => BitConverter.GetBytes(u));
+    var all = Enumerable.Range(0, entities.Count).Select(e => (JsonNode)e);
+    var nameAttribute = new JsonObject { ["category"] = "Item", ["name"] = "Name", ["displayName"] = "Name", ["valid"] = true, ["entitieIds"] = new JsonArray(all.ToArray()), ["valueIds"] = new JsonArray(all.ToArray()) };
+    var properties = new JsonObject { ["values"] = values, ["attributes"] = new JsonArray(nameAttribute), ["entities"] = entities,
+        ["hierarchy"] = new JsonObject { ["objectid"] = 0, ["name"] = model, ["objects"] = children } };
+    using var zipped = new MemoryStream();
+    using (var gz = new GZipStream(zipped, CompressionLevel.Fastest, true)) gz.Write(Encoding.UTF8.GetBytes(properties.ToJsonString()));
+    return (header.Concat(json).Concat(bin).ToArray(), Encoding.UTF8.GetBytes(new JsonObject { ["Offset"] = new JsonArray(0, 0, 0), ["Mapping"] = mapping }.ToJsonString()), zipped.ToArray());
 }
 
 // ---- Other consumption routes: analytics, TrimBim upload trigger, CRS look-up, map key service,

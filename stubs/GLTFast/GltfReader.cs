@@ -187,9 +187,10 @@ namespace GLTFast
             var vertices = new List<Vector3>();
             var normals = new List<Vector3>();
             var uvs = new List<Vector2>();
+            var uvs1 = new List<Vector2>();
             var submeshes = new List<(int[] indices, MeshTopology topology)>();
             var materials = new List<int>();
-            bool allNormals = true, allUvs = true;
+            bool allNormals = true, allUvs = true, allUvs1 = true;
 
             foreach (var primitive in meshJson.GetProperty("primitives").EnumerateArray())
             {
@@ -212,6 +213,13 @@ namespace GLTFast
                     for (int i = 0; i < count; i++) uvs.Add(new Vector2((float)uv[i * 2], 1f - (float)uv[i * 2 + 1]));
                 }
                 else allUvs = false;
+
+                if (attributes.TryGetProperty("TEXCOORD_1", out var uv1Accessor))
+                {
+                    var uv = ReadAccessor(uv1Accessor.GetInt32());
+                    for (int i = 0; i < count; i++) uvs1.Add(new Vector2((float)uv[i * 2], 1f - (float)uv[i * 2 + 1]));
+                }
+                else allUvs1 = false;
 
                 int[] indices;
                 if (primitive.TryGetProperty("indices", out var indexAccessor))
@@ -250,6 +258,7 @@ namespace GLTFast
             mesh.SetVertices(vertices);
             if (allNormals && normals.Count == vertices.Count) mesh.SetNormals(normals);
             if (allUvs && uvs.Count == vertices.Count) mesh.SetUVs(0, uvs);
+            if (allUvs1 && uvs1.Count == vertices.Count) mesh.SetUVs(1, uvs1);
             mesh.subMeshCount = submeshes.Count;
             for (int i = 0; i < submeshes.Count; i++) mesh.SetIndices(submeshes[i].indices, submeshes[i].topology, i);
             if (!allNormals) mesh.RecalculateNormals();

@@ -53,6 +53,19 @@ public class ModelGapsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => (culvert = Object.FindObjectsOfType<ProjectObjectPC>().FirstOrDefault(o => o.Data?.GUID == (string)sent["GUID"] && o.GetComponentInChildren<MeshFilter>() != null)) != null, 2000, 10),
             string.Join(",", Notifications.All.SelectMany(n => n.SubNotifications).Select(s => s.Text)));
         Assert.Equal(3, culvert.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+
+        // Selected with the inspector open, its pipe picked by a click: the conversion's properties name the glTF's node.
+        Assert.True(HeadlessPlayer.RunUntil(() => culvert.BimPropertiesHandler != null, 1000, 10));
+        var inspector = Inspector();
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, culvert);
+        var pipe = culvert.GetComponentInChildren<MeshCollider>();
+        var hit = Injector.Resolve<VALVIDEX.Placement.ISceneRaycaster>().RayCast(new Ray(pipe.bounds.center + Vector3.forward, Vector3.back));
+        Injector.Resolve<ISubSelection>().SetSelection(culvert, new() { hit.InstanceId });
+        Assert.True(HeadlessPlayer.RunUntil(() => Shown(inspector).Contains("Selected Entities [1]=,Item="), 1000, 10), Shown(inspector));
+        var item = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().Single(h => h.Label.Text == "Item").CollapsableToggle;
+        item.isOn = true;
+        try { Assert.True(HeadlessPlayer.RunUntil(() => Shown(inspector).Contains("Name=Pipe"), 1000, 10), Shown(inspector)); }
+        finally { item.isOn = false; }
     }
 
     static InspectorView Inspector() => InspectorTests.SelectionInspector();
@@ -187,7 +200,7 @@ public class ModelGapsTests : IDisposable
     }
 
     /// <summary>A glTF model of one triangle.</summary>
-    const string Triangle = @"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
+    const string Triangle = @"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""name"":""Pipe"",""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
 ""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
 ""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}";
 }
