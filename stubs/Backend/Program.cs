@@ -423,8 +423,13 @@ byte[] Glb(byte[] data)
         if (gltf["asset"] == null || gltf["buffers"]?.AsArray().Any(b => b?["uri"]?.GetValue<string>()?.StartsWith("data:") != true) == true) return null;
     }
     catch (Exception) { return null; }
-    var json = data.Concat(Enumerable.Repeat((byte)' ', (4 - data.Length % 4) % 4)).ToArray();
-    return new[] { 0x46546C67u, 2u, (uint)(20 + json.Length), (uint)json.Length, 0x4E4F534Au }.SelectMany(u => BitConverter.GetBytes(u)).Concat(json).ToArray();
+    return GlbOf(data, Array.Empty<byte>());
+}
+// A GLB of this JSON chunk (padded with spaces) followed by the chunks after it (a GLB's binary chunk, or none).
+byte[] GlbOf(byte[] json, byte[] chunks)
+{
+    json = json.Concat(Enumerable.Repeat((byte)' ', (4 - json.Length % 4) % 4)).ToArray();
+    return new[] { 0x46546C67u, 2u, (uint)(20 + json.Length + chunks.Length), (uint)json.Length, 0x4E4F534Au }.SelectMany(u => BitConverter.GetBytes(u)).Concat(json).Concat(chunks).ToArray();
 }
 
 // The objects of a GLB as the conversion hands them over: each node with a mesh is an object (entity 1, 2, ... in node
@@ -460,17 +465,13 @@ byte[] Glb(byte[] data)
         node["mesh"] = meshes.Count - 1;
     }
     buffer.Add(new JsonObject { ["byteLength"] = ids.Length, ["uri"] = "data:application/octet-stream;base64," + Convert.ToBase64String(ids.ToArray()) });
-    var json = Encoding.UTF8.GetBytes(gltf.ToJsonString());
-    json = json.Concat(Enumerable.Repeat((byte)' ', (4 - json.Length % 4) % 4)).ToArray();
-    var bin = glb[(20 + jsonLength)..];
-    var header = new[] { 0x46546C67u, 2u, (uint)(20 + json.Length + bin.Length), (uint)json.Length, 0x4E4F534Au }.SelectMany(u => BitConverter.GetBytes(u));
     var all = Enumerable.Range(0, entities.Count).Select(e => (JsonNode)e);
     var nameAttribute = new JsonObject { ["category"] = "Item", ["name"] = "Name", ["displayName"] = "Name", ["valid"] = true, ["entitieIds"] = new JsonArray(all.ToArray()), ["valueIds"] = new JsonArray(all.ToArray()) };
     var properties = new JsonObject { ["values"] = values, ["attributes"] = new JsonArray(nameAttribute), ["entities"] = entities,
         ["hierarchy"] = new JsonObject { ["objectid"] = 0, ["name"] = model, ["objects"] = children } };
     using var zipped = new MemoryStream();
     using (var gz = new GZipStream(zipped, CompressionLevel.Fastest, true)) gz.Write(Encoding.UTF8.GetBytes(properties.ToJsonString()));
-    return (header.Concat(json).Concat(bin).ToArray(), Encoding.UTF8.GetBytes(new JsonObject { ["Offset"] = new JsonArray(0, 0, 0), ["Mapping"] = mapping }.ToJsonString()), zipped.ToArray());
+    return (GlbOf(Encoding.UTF8.GetBytes(gltf.ToJsonString()), glb[(20 + jsonLength)..]), Encoding.UTF8.GetBytes(new JsonObject { ["Offset"] = new JsonArray(0, 0, 0), ["Mapping"] = mapping }.ToJsonString()), zipped.ToArray());
 }
 
 // ---- Other consumption routes: analytics, TrimBim upload trigger, CRS look-up, map key service,

@@ -186,11 +186,11 @@ namespace GLTFast
             var meshJson = _root.GetProperty("meshes")[index];
             var vertices = new List<Vector3>();
             var normals = new List<Vector3>();
-            var uvs = new List<Vector2>();
-            var uvs1 = new List<Vector2>();
+            var uvs = new[] { new List<Vector2>(), new List<Vector2>() };
             var submeshes = new List<(int[] indices, MeshTopology topology)>();
             var materials = new List<int>();
-            bool allNormals = true, allUvs = true, allUvs1 = true;
+            bool allNormals = true;
+            var allUvs = new[] { true, true };
 
             foreach (var primitive in meshJson.GetProperty("primitives").EnumerateArray())
             {
@@ -207,19 +207,15 @@ namespace GLTFast
                 }
                 else allNormals = false;
 
-                if (attributes.TryGetProperty("TEXCOORD_0", out var uvAccessor))
+                for (int channel = 0; channel < uvs.Length; channel++)
                 {
-                    var uv = ReadAccessor(uvAccessor.GetInt32());
-                    for (int i = 0; i < count; i++) uvs.Add(new Vector2((float)uv[i * 2], 1f - (float)uv[i * 2 + 1]));
+                    if (attributes.TryGetProperty("TEXCOORD_" + channel, out var uvAccessor))
+                    {
+                        var uv = ReadAccessor(uvAccessor.GetInt32());
+                        for (int i = 0; i < count; i++) uvs[channel].Add(new Vector2((float)uv[i * 2], 1f - (float)uv[i * 2 + 1]));
+                    }
+                    else allUvs[channel] = false;
                 }
-                else allUvs = false;
-
-                if (attributes.TryGetProperty("TEXCOORD_1", out var uv1Accessor))
-                {
-                    var uv = ReadAccessor(uv1Accessor.GetInt32());
-                    for (int i = 0; i < count; i++) uvs1.Add(new Vector2((float)uv[i * 2], 1f - (float)uv[i * 2 + 1]));
-                }
-                else allUvs1 = false;
 
                 int[] indices;
                 if (primitive.TryGetProperty("indices", out var indexAccessor))
@@ -257,8 +253,8 @@ namespace GLTFast
             if (vertices.Count > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             mesh.SetVertices(vertices);
             if (allNormals && normals.Count == vertices.Count) mesh.SetNormals(normals);
-            if (allUvs && uvs.Count == vertices.Count) mesh.SetUVs(0, uvs);
-            if (allUvs1 && uvs1.Count == vertices.Count) mesh.SetUVs(1, uvs1);
+            for (int channel = 0; channel < uvs.Length; channel++)
+                if (allUvs[channel] && uvs[channel].Count == vertices.Count) mesh.SetUVs(channel, uvs[channel]);
             mesh.subMeshCount = submeshes.Count;
             for (int i = 0; i < submeshes.Count; i++) mesh.SetIndices(submeshes[i].indices, submeshes[i].topology, i);
             if (!allNormals) mesh.RecalculateNormals();
