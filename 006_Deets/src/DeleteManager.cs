@@ -130,7 +130,7 @@ public class DeleteManager : IDeleteManager, IKeyInputHandler, IDisposable
         var didDelete = new Reference<bool>();
         // didDelete is shared with the handler, which is expected to set it before the dialog
         // closes; the close callback reads it then.
-        handler.ConfigureDialog(_userInputView, filteredItems, didDelete);
+        handler.ConfigureDialog(_userInputView, items, didDelete);
         _userInputView.OnClose += () =>
         {
             // Clearing the field on close is what lets CanDelete and later Delete presses succeed

@@ -55,4 +55,35 @@ public class LocationMarkerDropTests : IDisposable
         Assert.Empty(markers);
         Assert.Empty(labels);
     }
+
+    /// <summary>Issue 40 item 1: an image target selected by a click and deleted with the Delete key comes back at its
+    /// place with Ctrl+Z and goes again with Ctrl+Y; the other one stays.</summary>
+    [Fact]
+    public void AnImageTargetDeletedWithTheDeleteKeyIsUndoneAndRedone()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "i40a Targets");
+        ProgramRun.CreateProject(Email, tenantId, "i40a Wharf");
+        ProgramRun.OpenProject(Email, tenantId, "i40a Wharf");
+        ProgramRun.WaitForMap();
+        ProgramRun.Command($"click XRViewsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
+        foreach (var at in new[] { "1100 500", "700 500" })
+        {
+            ProgramRun.Command($"click LocationMarkersMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#2");
+            ProgramRun.Command($"click {at}");
+        }
+        var markers = Injector.Resolve<ILocationMarkers>().AllMarkers;
+        var (first, second) = (markers.Single(m => m.Name == "Image Target 1"), markers.Single(m => m.Name == "Image Target 2"));
+        var place = first.Transform.Position;
+        ProgramRun.Command($"click 1100 500");
+        ProgramRun.Command($"key Delete");
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Delete Image Target 1?")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Delete");
+        Assert.Same(second, markers.Single());
+        ProgramRun.Command($"key ctrl+z");
+        Assert.True(HeadlessPlayer.RunUntil(() => markers.SequenceEqual(new[] { second, first }), 1000, 10));
+        Assert.Equal(place, first.Transform.Position);
+        ProgramRun.Command($"key ctrl+y");
+        Assert.True(HeadlessPlayer.RunUntil(() => markers.SequenceEqual(new[] { second }), 1000, 10));
+    }
 }
