@@ -57,7 +57,7 @@ public class LocationMarkerDropTests : IDisposable
     }
 
     /// <summary>Issue 40 item 1: an image target selected by a click and deleted with the Delete key comes back at its
-    /// place with Ctrl+Z and goes again with Ctrl+Y; the other one stays.</summary>
+    /// place with Ctrl+Z, where a click selects it, and goes again with Ctrl+Y; the other one stays.</summary>
     [Fact]
     public void AnImageTargetDeletedWithTheDeleteKeyIsUndoneAndRedone()
     {
@@ -83,6 +83,15 @@ public class LocationMarkerDropTests : IDisposable
         ProgramRun.Command($"key ctrl+z");
         Assert.True(HeadlessPlayer.RunUntil(() => markers.SequenceEqual(new[] { second, first }), 1000, 10));
         Assert.Equal(place, first.Transform.Position);
+        // A click there selects it again (its pooled view once left a stale gizmo entry that threw).
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Application.logMessageReceived += log;
+        ProgramRun.Command($"click 600 700");
+        ProgramRun.Command($"click 1100 500");
+        Application.logMessageReceived -= log;
+        Assert.Empty(exceptions);
+        Assert.Same(first, Injector.Resolve<ILocationMarkerSelection>().Single());
         ProgramRun.Command($"key ctrl+y");
         Assert.True(HeadlessPlayer.RunUntil(() => markers.SequenceEqual(new[] { second }), 1000, 10));
     }

@@ -128,7 +128,7 @@ namespace VALVIDEX.Placement
             // Only recorded when the gizmo accepts the target, so duplicate selections are never
             // added twice.
             if (TransformGizmo.AddTarget(selectedTransform, transformable.Feature))
-                TransformToTransformable.Add(selectedTransform, transformable);
+                TransformToTransformable[selectedTransform] = transformable;
         }
 
         private void OnDeselected(ITransformableObject transformable)
