@@ -26,7 +26,7 @@ namespace UnityEngine
         // The level is kept in PlayerPrefs under Unity's key and read at start, as Unity keeps it for the next start.
         const string LevelKey = "UnityGraphicsQuality";
         static int s_Level = 0;
-        public static string[] names { get; set; } = { "Low", "Medium", "High" };
+        public static string[] names { get; set; } = { "Low", "Medium", "High", "Ultra" };
         public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => PlayerPrefs.SetInt(LevelKey, s_Level = Mathf.Clamp(index, 0, names.Length - 1));

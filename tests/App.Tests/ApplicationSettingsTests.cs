@@ -77,6 +77,22 @@ public class ApplicationSettingsTests : IDisposable
         }
     }
 
+    /// <summary>Issue 40 item 5: Ultra chosen on the login menu is Ultra after a restart.</summary>
+    [Fact]
+    public void UltraQualityIsKeptForTheNextStart()
+    {
+        try
+        {
+            ProgramRun.SignIn(Email);
+            ProgramRun.Command($"click UltraGraphicsToggle");
+            ProgramRun.Close();
+            ProgramRun.SignIn(Email);
+            Assert.Equal((int)GraphicsMode.Ultra, QualitySettings.GetQualityLevel());
+            Assert.True(Object.FindObjectOfType<ApplicationSettingsView>().UltraGraphicsToggle.isOn);
+        }
+        finally { QualitySettings.SetQualityLevel(0); }
+    }
+
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
     /// it; the testing panel.</summary>
     static OfflineTestingController OpenTestingPanel(string email)
