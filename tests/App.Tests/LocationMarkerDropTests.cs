@@ -83,7 +83,7 @@ public class LocationMarkerDropTests : IDisposable
         ProgramRun.Command($"key ctrl+z");
         Assert.True(HeadlessPlayer.RunUntil(() => markers.SequenceEqual(new[] { second, first }), 1000, 10));
         Assert.Equal(place, first.Transform.Position);
-        // A click there selects it again (its pooled view once left a stale gizmo entry that threw).
+        // A click there selects it again.
         var exceptions = new System.Collections.Generic.List<string>();
         Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
         Application.logMessageReceived += log;
