@@ -21,10 +21,12 @@ public class UnityViewService : IViewService
 
     public ulong MostRecentEventId { get; private set; }
 
-    public UnityViewService(ICurrentTenantIdProvider tenantId, IMainToken authApi)
+    public UnityViewService(ICurrentTenantIdProvider tenantId, IMainToken authApi, IEventService eventService)
     {
         TenantId = tenantId;
         AuthApi = authApi;
+        // The events received since the view loaded update it, as the backend's view does.
+        eventService.OnEventReceived += @event => Keep(new[] { @event });
     }
 
     public Task Startup() => Task.CompletedTask;

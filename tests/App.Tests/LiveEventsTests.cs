@@ -100,7 +100,7 @@ public class LiveEventsTests : IDisposable
             Events = new UnityEventService(Tenant, Token, offline, Runner, tooltipHub, tenantHub);
             // The hubs close before the test's server stops, so no dropped connection logs into later tests.
             test.m_Disposables.Add(new Closer(() => { var closed = System.Threading.Tasks.Task.WhenAll(tooltipHub.Reset(), tenantHub.Reset()); HeadlessPlayer.RunUntil(() => closed.IsCompleted, 1000, 10); }));
-            EventSourcing = new EventSourcingApiController(Events, new UnityViewService(Tenant, Token), new EventCallbacks(), new ProjectStringGuid(Project), offline, Token);
+            EventSourcing = new EventSourcingApiController(Events, new UnityViewService(Tenant, Token, Events), new EventCallbacks(), new ProjectStringGuid(Project), offline, Token);
             ViewStates = new ViewStateDataController(EventSourcing.CurrentApi);
         }
 

@@ -66,10 +66,20 @@ public class ProgrammeSceneTests : IDisposable
         ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.xer", ProgrammeFixtures.Xer("j12a plan, first issue", 2))}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
+        // Issue 40: a task the user drags in the Gantt is kept by the refresh in the same session, and its delete after it.
+        var mode = Object.FindObjectOfType<TaskTimelineModeView>();
+        (mode.LayoutModeToggle.isOn, mode.EditTasksToggle.isOn) = (false, true);
+        ProgramRun.Command($"drag CreationTrack {((RectTransform)Object.FindObjectOfType<TaskCreationTrack>().transform).GetWorldRect().width / 4} 0");
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
         ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.xer", ProgrammeFixtures.Xer("j12a plan, second issue", 4))}\"");
         menu.RefreshProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 5, 1000, 10));
+        Assert.Equal(new[] { "new", "new", "refresh" }, SentPaths(tenantId, projectGuid));
+        TaskTimelineLabelView task = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (task = Object.FindObjectsOfType<TaskTimelineLabelView>().FirstOrDefault(l => l.Label.text == "New Task" && l.DeleteButton.gameObject.activeInHierarchy)) != null, 1000, 10));
+        task.DeleteButton.onClick.Invoke();
+        ProgramRun.Click(ProgramRun.Popup("Delete New Task?"), "Delete");
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
-        Assert.Equal(new[] { "new", "refresh" }, SentPaths(tenantId, projectGuid));
 
         ProgramRun.Close();
         ProgramRun.OpenProject(Email, tenantId, "j12a Mole");
