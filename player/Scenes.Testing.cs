@@ -20,6 +20,12 @@ namespace Player
             Placeholders.FillHierarchy(panel.gameObject);
             foreach (var control in new[] { "_currentProjectName", "_projectNameInput", "_createButton", "_dropdown", "_cloneButton", "_loadButton" })
                 panel.transform.Find(control).SetParent(projects.transform, false);
+            // The licence check's refusal opens its popup here, as on the login menu.
+            PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
+            // No login menu comes before it, so the start loads the region list and hosts for its sign-in as the login menu does.
+            if (Injector.Resolve<IRegions>().Auths == null) Injector.Resolve<IConfigApi>().StartLoadRegionAuths();
+            // Its projects are the testing ones (EventSourcingApiController.IsTesting), as the login menu's Offline leaves the app.
+            Injector.Resolve<IOfflineMode>().Value = true;
             return Wake(context, canvas);
         }
     }

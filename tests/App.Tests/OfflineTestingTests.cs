@@ -76,6 +76,24 @@ public class OfflineTestingTests : IDisposable
         Assert.Equal("", Field<TMPro.TMP_InputField>(Object.FindObjectOfType<OfflineTestingController>(), "_projectNameInput").text);
     }
 
+    /// <summary>Issue 40 item 4: opened by name at the start, the panel's Login signs in (behind the licence check, with the
+    /// test's licensed sign-in host), which unlocks it, and Create makes the typed project and opens it.</summary>
+    [Fact]
+    public void OpenedByNameAtTheStartThePanelSignsInAndCreateOpensTheProject()
+    {
+        ProgramRun.Start(Player.Scenes.Testing);
+        using var signIn = LicensedSignIn.Host(LicensedSignIn.Token("t40d.testing@example.com"));
+        // The user clicks Login once the start has loaded the regions.
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
+        ProgramRun.Command($"click _loginButton");
+        var panel = Object.FindObjectOfType<OfflineTestingController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => Field<CanvasGroup>(panel, "_canvasGroup").interactable, 1000, 10));
+        ProgramRun.Command($"type _projectNameInput t40d Yard");
+        ProgramRun.Command($"click _createButton");
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "t40d Yard" && !projects.IsLoadingScene, 1000, 10));
+    }
+
     [Fact]
     public void AClickOnTheMapOfTheCreatePanelPutsTheNewProjectWhereTheGroundWasHit()
     {
