@@ -3,6 +3,7 @@
 // locations popup, named resources, location map and its controller, loading panel, tooltip system) and the views that
 // are injected from the scene (tenant dropdown, connection error, exit); the main camera the location map moves; the
 // popup factories with their prefabs (the user input form with its field templates, the CRS look-up).
+using System.Linq;
 using Deets;
 using Lorsania.Builder;
 using TMPro;
@@ -152,6 +153,22 @@ namespace Player
             var list = go.AddComponent<RecyclingListView>();
             list.ChildPrefab = row.GetComponent<TItem>();
             return list;
+        }
+
+        /// <summary>Lays the row's parts (its children of these names) side by side from its left (the list is 100 wide), each of its
+        /// width and the row's height with its own parts over it, as the row prefab's layout places them: a click at a point lands on
+        /// the part there.</summary>
+        static void SideBySide(RecyclingListViewItem row, params (string part, float width)[] parts)
+        {
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(row.gameObject);
+            var (x, height) = (-50f, row.RectTransform.sizeDelta.y);
+            foreach (var (name, width) in parts)
+            {
+                var part = (RectTransform)row.transform.Find(name);
+                (part.sizeDelta, part.localPosition, x) = (new Vector2(width, height), new Vector3(x + width / 2, -height / 2), x + width);
+                foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1))
+                    (child.anchorMin, child.anchorMax, child.sizeDelta, child.localPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector3.zero);
+            }
         }
 
         /// <summary>A labelled button: under the parent, or a prefab of its own without one.</summary>

@@ -106,6 +106,11 @@ namespace Player
             // The programme tree with its installer: its list's rows are programme items.
             var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
+            // A row's selection button lies behind it; over it its arrow, eye, name, rename button, ID and dates.
+            var programmeRow = (ProgrammeViewItem)programmeTree.ListView.ChildPrefab;
+            SideBySide(programmeRow, ("SelectionButton", 100));
+            programmeRow.SelectionButton.transform.SetAsFirstSibling();
+            SideBySide(programmeRow, ("ExpansionToggle", 10), ("VisibilityToggle", 10), ("NameInput", 40), ("EditNameButton", 10), ("Id", 15), ("Date", 15));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput"));
             // The active task's budget, PDS fields, BIM links and relationships panels, each installed on its own object as its

@@ -107,4 +107,37 @@ public class ProgrammeSceneTests : IDisposable
         ProgramRun.Command($"click SelectionButton#{row - 2}");
         Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
     }
+
+    /// <summary>Issue 40 item 3: a task's row is clicked at screen points, as a user does: at its name it selects the task (its
+    /// eye untouched), at its eye it hides it.</summary>
+    [Fact]
+    public void AClickAtATaskRowsNameSelectsItsTaskAndAtItsEyeHidesIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "t40c Rows");
+        ProgramRun.CreateProject(Email, tenantId, "t40c Quay");
+        ProgramRun.OpenProject(Email, tenantId, "t40c Quay");
+        var programmes = ProgramRun.CreateProgramme(4);
+        var tree = Object.FindObjectOfType<ProgrammeView>();
+        var task = programmes.IncludedTasks[2];
+        // The Tasks row (the fifth) opens to show the created tasks' row under it, which opens to show them.
+        foreach (var section in new[] { 4, 5 })
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => Row(section) != null, 1000, 10));
+            Row(section).ExpansionToggle.isOn = true;
+        }
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(tree.Items.FindIndex(i => i.Name == task.Name))?.NameInput.text == task.Name, 1000, 10));
+        var row = Row(tree.Items.FindIndex(i => i.Name == task.Name));
+
+        ClickAt(row.NameInput);
+        Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
+        Assert.Contains(task, programmes.IncludedTasks);
+        ClickAt(row.VisibilityToggle);
+        Assert.True(HeadlessPlayer.RunUntil(() => !programmes.IncludedTasks.Contains(task), 1000, 10));
+    }
+
+    static void ClickAt(Component part)
+    {
+        var at = ((RectTransform)part.transform).GetWorldRect().center;
+        ProgramRun.Command($"click {at.x} {at.y}");
+    }
 }
