@@ -51,6 +51,8 @@ namespace Player
             permissions.gameObject.AddComponent<LayoutElement>();
             permissions.transform.SetParent(userRows.ChildPrefab.transform, false);
             SetProperty(userRows.ChildPrefab, "PermissionsDropdown", permissions);
+            // A user row's name, permission dropdown and delete button lie side by side (so do a tenant user row's name and button).
+            SideBySide(userRows.ChildPrefab, ("Label", 50), ("PermissionsDropdown", 35), ("DeleteButton", 15));
             View<AddProjectUserField>(canvas, "AddProjectUserField");
             // Popups open in windows made by the popup manager.
             var popupManager = View<PopupManager>(canvas, "PopupManager");
@@ -79,6 +81,7 @@ namespace Player
             // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
             var tenantUsers = View<TenantUsersView>(canvas, "TenantUsersView");
             SetProperty(tenantUsers, "ListView", List<TenantUserViewItem>(tenantUsers.transform, "ListView"));
+            SideBySide(tenantUsers.ListView.ChildPrefab, ("Label", 85), ("DeleteButton", 15));
             var tenantAdd = View<TogglePopupContent>(canvas, "TenantAddPopup");
             SetProperty(tenantAdd, "Toggle", tenantAdd.gameObject.AddComponent<Toggle>());
             SetProperty(tenantAdd, "Prefab", Popup<TenantAddView>("TenantAdd").gameObject.AddComponent<InstallOnAwake>().GetComponent<PopupContent>());

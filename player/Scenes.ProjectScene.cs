@@ -92,6 +92,15 @@ namespace Player
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
+            // A row's name lies on its selection toggle, beside its arrow and eye and its buttons; its drop zones are the row's and
+            // take the pointer only while a row is dragged.
+            var hierarchyRow = (HierarchyViewItemPC)hierarchy.ListView.ChildPrefab;
+            PlaceholderFill.LeaveUnset(typeof(ItemDropZoneHandler<HierarchyViewItemPC>), "_item");
+            Placeholders.FillHierarchy(hierarchyRow.gameObject);
+            hierarchyRow.Name.transform.SetParent(hierarchyRow.SelectionToggle.transform, false);
+            SideBySide(hierarchyRow, ("ExpansionToggle", 10), ("VisibilityToggle", 10), ("SelectionToggle", 40), ("CustomHierarchyToggle", 10), ("OpacityToggle", 10),
+                ("TerrainCuttingToggle", 10), ("DeleteButton", 5), ("ReloadButton", 5));
+            foreach (var zone in new[] { hierarchyRow.UpperDropzone, hierarchyRow.LowerDropzone }) { Set(zone, "_item", hierarchyRow); zone.IsEnabled = false; }
             PopupFactory<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups", Popup<CustomHierarchyView>("CustomHierarchyView"));
             View<ExitProjectView>(canvas, "ExitProject");
             PopupFactories(canvas);
