@@ -92,6 +92,15 @@ namespace Player
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
+            // A row's name lies on its selection toggle, beside its arrow and eye and its buttons; its drop zones are the row's and
+            // take the pointer only while a row is dragged.
+            var hierarchyRow = (HierarchyViewItemPC)hierarchy.ListView.ChildPrefab;
+            PlaceholderFill.LeaveUnset(typeof(ItemDropZoneHandler<HierarchyViewItemPC>), "_item");
+            Placeholders.FillHierarchy(hierarchyRow.gameObject);
+            hierarchyRow.Name.transform.SetParent(hierarchyRow.SelectionToggle.transform, false);
+            SideBySide(hierarchyRow, ("ExpansionToggle", 10), ("VisibilityToggle", 10), ("SelectionToggle", 40), ("CustomHierarchyToggle", 10), ("OpacityToggle", 10),
+                ("TerrainCuttingToggle", 10), ("DeleteButton", 5), ("ReloadButton", 5));
+            foreach (var zone in new[] { hierarchyRow.UpperDropzone, hierarchyRow.LowerDropzone }) { Set(zone, "_item", hierarchyRow); zone.IsEnabled = false; }
             PopupFactory<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups", Popup<CustomHierarchyView>("CustomHierarchyView"));
             View<ExitProjectView>(canvas, "ExitProject");
             PopupFactories(canvas);
@@ -106,6 +115,11 @@ namespace Player
             // The programme tree with its installer: its list's rows are programme items.
             var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
+            // A row's selection button lies behind it; over it its arrow, eye, name, rename button, ID and dates.
+            var programmeRow = (ProgrammeViewItem)programmeTree.ListView.ChildPrefab;
+            SideBySide(programmeRow, ("SelectionButton", 100));
+            programmeRow.SelectionButton.transform.SetAsFirstSibling();
+            SideBySide(programmeRow, ("ExpansionToggle", 10), ("VisibilityToggle", 10), ("NameInput", 40), ("EditNameButton", 10), ("Id", 15), ("Date", 15));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
             PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput"));
             // The active task's budget, PDS fields, BIM links and relationships panels, each installed on its own object as its
