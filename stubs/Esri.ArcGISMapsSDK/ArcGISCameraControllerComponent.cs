@@ -159,13 +159,16 @@ namespace Esri.ArcGISMapsSDK.Samples.Components
             cartesianPosition += new double3(move.x, 0, move.z);
         }
 
-        /// <summary>Turns the globe about its centre so the point grabbed first stays under the mouse.</summary>
+        /// <summary>Turns the globe about its centre so the point grabbed first (on the ellipsoid: the equatorial radius's sphere
+        /// in a space with the polar axis stretched) stays under the mouse.</summary>
         protected virtual void GlobalDragging(ref double3 cartesianPosition, ref quaternion cartesianRotation)
         {
             var direction = GetMouseRayCastDirection();
             var radius = firstDragStep ? Utils.GeoCoord.Geodesy.A : System.Math.Sqrt(math.dot(_dragStartPoint, _dragStartPoint));
-            if (!IntersectSphere(cartesianPosition, direction, radius, out var hit))
+            var stretch = new double3(1, firstDragStep ? 1 / (1 - Utils.GeoCoord.Geodesy.F) : 1, 1);
+            if (!IntersectSphere(cartesianPosition * stretch, HPMath.Normalize(direction * stretch), radius, out var hit))
                 return;
+            hit.y /= stretch.y;
             if (firstDragStep)
             {
                 _dragStartPoint = hit;

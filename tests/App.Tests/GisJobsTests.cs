@@ -55,6 +55,27 @@ public class GisJobsTests : IDisposable
         Assert.Contains(GisMapLoadTimeoutController.ButtonReturnToMenu, buttons);
     }
 
+    /// <summary>Issue 41 item 1: a left drag of the ground pans the globe by the pointer's ground travel: the point grabbed
+    /// stays under the pointer, at latitude -25 and at 52, and the camera stays at its height.</summary>
+    [Theory]
+    [InlineData(-25, 131, "Outback")]
+    [InlineData(52, 5, "Polder")]
+    public void ALeftDragOfTheGroundKeepsThePointGrabbedUnderThePointer(double latitude, double longitude, string name)
+    {
+        const string email = "t41a.pan@example.com";
+        var tenantId = CreateTenant(email, "t41a Pan " + name);
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { new ProjectCreateData { guid = guid, name = name, createUserId = email, latitude = latitude, longitude = longitude }.BuildEvent(guid, guid) });
+        OpenProject(email, tenantId, name);
+        WaitForMap();
+        var map = GisExtensions.ArcGISMapComponent;
+        var grabbed = ProjectMenuProjectsTests.Ground(map, 900, 500);
+        Command($"drag 900 500 20 -30");
+        var under = ProjectMenuProjectsTests.Ground(map, 920, 470);
+        Assert.InRange(Unity.Mathematics.math.length(grabbed - under), 0, 0.5);
+        Assert.InRange(map.View.WorldToGeographic(Camera.main.GetComponent<Esri.HPFramework.HPTransform>().UniversePosition).Z, 999, 1001);
+    }
+
     [Fact]
     public void LayersAddedByUrlAndFileGoToTheMapAndAreReorderedFadedHiddenAndRemovedThroughGisEvents()
     {

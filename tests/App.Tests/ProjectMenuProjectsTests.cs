@@ -127,19 +127,25 @@ public class ProjectMenuProjectsTests : IDisposable
         ProgramRun.Command($"type LongitudeInputField 174.7633");
         HeadlessPlayer.Frames(2);
         var map = Object.FindObjectOfType<Esri.ArcGISMapsSDK.Components.ArcGISMapComponent>();
+        var place = map.View.WorldToGeographic(Ground(map, 1700, 300));
+
+        ProgramRun.Command($"click 1700 300");
+        Assert.True(Math.Abs(double.Parse(menu.LatitudeInputField.text) - place.Y) < 1e-3 && Math.Abs(double.Parse(menu.LongitudeInputField.text) - place.X) < 1e-3,
+            $"{menu.LatitudeInputField.text} {menu.LongitudeInputField.text} / {place.Y} {place.X}");
+    }
+
+    /// <summary>The universe point where the main camera's ray through the screen point meets the WGS84 ellipsoid.</summary>
+    internal static Unity.Mathematics.double3 Ground(Esri.ArcGISMapsSDK.Components.ArcGISMapComponent map, float x, float y)
+    {
         var root = map.GetComponent<Esri.HPFramework.HPRoot>();
-        var ray = Camera.main.ScreenPointToRay(new Vector2(1700, 300));
+        var ray = Camera.main.ScreenPointToRay(new Vector2(x, y));
         Unity.Mathematics.double3 from = root.InverseTransformPoint(Esri.HPFramework.HPMath.ToDouble3(ray.origin)),
             along = root.InverseTransformPoint(Esri.HPFramework.HPMath.ToDouble3(ray.origin + ray.direction)) - from;
         // The ellipsoid scaled to the unit sphere (universe Y is the polar axis): the nearer root of |from + t along| = 1.
         var scale = new Unity.Mathematics.double3(1, 1 / (1 - 1 / 298.257223563), 1) / 6378137.0;
         var (o, d) = (from * scale, along * scale);
         double a = Unity.Mathematics.math.dot(d, d), b = Unity.Mathematics.math.dot(o, d), c = Unity.Mathematics.math.dot(o, o) - 1;
-        var place = map.View.WorldToGeographic(from + along * ((-b - Math.Sqrt(b * b - a * c)) / a));
-
-        ProgramRun.Command($"click 1700 300");
-        Assert.True(Math.Abs(double.Parse(menu.LatitudeInputField.text) - place.Y) < 1e-3 && Math.Abs(double.Parse(menu.LongitudeInputField.text) - place.X) < 1e-3,
-            $"{menu.LatitudeInputField.text} {menu.LongitudeInputField.text} / {place.Y} {place.X}");
+        return from + along * ((-b - Math.Sqrt(b * b - a * c)) / a);
     }
 
     [Fact]
