@@ -1,6 +1,7 @@
 // Stand-in for the app's backend and the outside services it calls: the storage behind it. Everything
 // the server is sent lives here under a path-like key, in memory, and also as files under the data
-// folder when the DataDir setting names one (loaded back at start).
+// folder when the DataDir setting names one (loaded back at start): a key's parts are folders and its
+// file, the file's name ending in '!', which no escaped part does, so a key can lie under another.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,13 +25,13 @@ public class Store
         if (Dir == null || !Directory.Exists(Dir)) return;
         foreach (var file in Directory.EnumerateFiles(Dir, "*", SearchOption.AllDirectories))
         {
-            var key = string.Join('/', Path.GetRelativePath(Dir, file).Split(Path.DirectorySeparatorChar).Select(Uri.UnescapeDataString));
+            var key = string.Join('/', Path.GetRelativePath(Dir, file).TrimEnd('!').Split(Path.DirectorySeparatorChar).Select(Uri.UnescapeDataString));
             Items[key] = File.ReadAllBytes(file);
         }
     }
 
     string FileOf(string key) => Path.Combine(new[] { Dir }.Concat(key.Split('/').Select(s =>
-        s.Trim('.').Length == 0 ? s.Replace(".", "%2E") : Uri.EscapeDataString(s))).ToArray());
+        s.Trim('.').Length == 0 ? s.Replace(".", "%2E") : Uri.EscapeDataString(s))).ToArray()) + "!";
 
     public byte[] Get(string key) { lock (Lock) return Items.TryGetValue(key, out var v) ? v : null; }
 

@@ -169,10 +169,10 @@ public class ModelJobsTests : IDisposable
         }.ToString());
     }
 
-    internal static void Put(string path, string json)
+    internal static void Put(string path, string json, Player.BackendServer backend = null)
     {
         using var client = new HttpClient();
-        client.PutAsync(ProgramRun.Backend.Url + path, new StringContent(json)).Result.EnsureSuccessStatusCode();
+        client.PutAsync((backend ?? ProgramRun.Backend).Url + path, new StringContent(json)).Result.EnsureSuccessStatusCode();
     }
 
     [Fact]
@@ -210,19 +210,26 @@ public class ModelJobsTests : IDisposable
         ["storage"] = new JObject { ["data"] = new JObject { ["id"] = $"urn:adsk.objects:os.object:wip.dm/{id}.rvt" } },
     });
 
-    static void Listed(string path, params JObject[] items) => Put("/forge/" + path, new JObject { ["data"] = new JArray(items) }.ToString());
+    static void Listed(Player.BackendServer backend, string path, params JObject[] items) => Put("/forge/" + path, new JObject { ["data"] = new JArray(items) }.ToString(), backend);
 
+    /// <summary>The listings are put to a backend stand-in started with a data folder, one under another (a hub's projects under
+    /// the hubs): the browser lists them from its next start (issue 41 item 2).</summary>
     [Fact]
     public void TheBim360BrowserListsHubsProjectsFoldersAndVersionsAndImportsTheChosenOnesInOneUndoStep()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "k13a Bim360");
         var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k13a Mole");
-        Listed("project/v1/hubs", Forge("hubs", "b.k13a", "k13a Hub"));
-        Listed("project/v1/hubs/b.k13a/projects", Forge("projects", "b.mole", "Mole works"));
-        Listed("project/v1/hubs/b.k13a/projects/b.mole/topFolders", Forge("folders", "f.plans", "Plans"));
-        Listed("data/v1/projects/b.mole/folders/f.plans/contents", Forge("items", "i.pier", "Pier.rvt"), Forge("items", "i.deck", "Deck.rvt"));
-        Listed("data/v1/projects/b.mole/items/i.pier/versions", Version("v.pier", "Pier.rvt"));
-        Listed("data/v1/projects/b.mole/items/i.deck/versions", Version("v.deck", "Deck.rvt"));
+        var data = System.IO.Directory.CreateTempSubdirectory().FullName;
+        using (var kept = Player.BackendServer.Start("--DataDir=" + data))
+        {
+            Listed(kept, "project/v1/hubs", Forge("hubs", "b.k13a", "k13a Hub"));
+            Listed(kept, "project/v1/hubs/b.k13a/projects", Forge("projects", "b.mole", "Mole works"));
+            Listed(kept, "project/v1/hubs/b.k13a/projects/b.mole/topFolders", Forge("folders", "f.plans", "Plans"));
+            Listed(kept, "data/v1/projects/b.mole/folders/f.plans/contents", Forge("items", "i.pier", "Pier.rvt"), Forge("items", "i.deck", "Deck.rvt"));
+            Listed(kept, "data/v1/projects/b.mole/items/i.pier/versions", Version("v.pier", "Pier.rvt"));
+            Listed(kept, "data/v1/projects/b.mole/items/i.deck/versions", Version("v.deck", "Deck.rvt"));
+        }
+        using var restarted = Player.BackendServer.Start("--DataDir=" + data);
         ProgramRun.OpenProject(Email, tenantId, "k13a Mole");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BimImportMenu");
         // Signed out, the window shows its Sign In (its bread crumb is switched off): the browser opens the sign-in page, where
@@ -230,6 +237,8 @@ public class ModelJobsTests : IDisposable
         Assert.True(menu.gameObject.activeInHierarchy);
         menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Sign In").Click();
         using (var browser = new HttpClient(new HttpClientHandler { MaxAutomaticRedirections = 1 })) browser.GetAsync(StandInHosts.Map(new Uri(Application.LastOpenedURL + "&login_hint=" + Email))).Wait();
+        // Signed in, the program lists from the restarted stand-in.
+        StandInHosts.Set("developer.api.autodesk.com", restarted.Url + "/forge");
 
         foreach (var (folder, next) in new[] { ("k13a Hub", "Mole works"), ("Mole works", "Plans"), ("Plans", "Deck.rvt,Pier.rvt") })
         {
