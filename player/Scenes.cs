@@ -127,6 +127,16 @@ namespace Player
             return go.AddComponent<T>();
         }
 
+        /// <summary>Gives a window its own place on the canvas, as the scene lays it out: its rect's bottom left at (x, y) from the
+        /// canvas's bottom left, of that width and height, so that a click at a point lands on the window shown there.</summary>
+        static T Place<T>(T view, float x, float y, float width, float height) where T : Component
+        {
+            var rect = (RectTransform)view.transform;
+            (rect.anchorMin, rect.anchorMax, rect.pivot) = (Vector2.zero, Vector2.zero, Vector2.zero);
+            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x, y));
+            return view;
+        }
+
         /// <summary>Mutually exclusive toggles: one group, on its own object beside them, turns the others off.</summary>
         static void Group(string name, params Toggle[] toggles)
         {
