@@ -120,8 +120,10 @@ public class ProjectControllerPC : ProjectController, IProjectControllerPC
 			//Close Main Menu
 			SceneManager.CreateScene("LoadProject");
 			await SceneManager.UnloadScene(IScenes.ProjectMenu);
-			// A project loaded over an open one (from the offline testing panel) closes that one first.
+			// A project loaded over an open one (from the offline testing panel) closes that one first, with its map and the
+			// camera parented to it: made while the testing scene was active, they lie in that scene, not the project scene.
 			Injector.TryResolve<IProjectObjectManager>()?.RemoveAll();
+			if (GisExtensions.ArcGISMapComponent != null) UnityEngine.Object.Destroy(GisExtensions.ArcGISMapComponent.gameObject);
 			await SceneManager.UnloadScene(IScenes.ProjectScene);
 			// Set after the menu unloads and before logging, because the log metadata reads
 			// ProjectData.

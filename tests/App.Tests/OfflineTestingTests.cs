@@ -79,19 +79,46 @@ public class OfflineTestingTests : IDisposable
     /// <summary>Issue 40 item 4: opened by name at the start, the panel's Login signs in (behind the licence check, with the
     /// test's licensed sign-in host), which unlocks it, and Create makes the typed project and opens it.</summary>
     [Fact]
-    public void OpenedByNameAtTheStartThePanelSignsInAndCreateOpensTheProject()
+    public void OpenedByNameAtTheStartThePanelSignsInAndCreateOpensTheProject() => SignInAndCreate("t40d.testing@example.com", "t40d Yard");
+
+    static ProjectControllerPC SignInAndCreate(string email, string name)
     {
         ProgramRun.Start(Player.Scenes.Testing);
-        using var signIn = LicensedSignIn.Host(LicensedSignIn.Token("t40d.testing@example.com"));
+        using var signIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
         // The user clicks Login once the start has loaded the regions.
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
         ProgramRun.Command($"click _loginButton");
         var panel = Object.FindObjectOfType<OfflineTestingController>();
         Assert.True(HeadlessPlayer.RunUntil(() => Field<CanvasGroup>(panel, "_canvasGroup").interactable, 1000, 10));
-        ProgramRun.Command($"type _projectNameInput t40d Yard");
+        ProgramRun.Command($"type _projectNameInput {name}");
         ProgramRun.Command($"click _createButton");
         var projects = Injector.Resolve<ProjectControllerPC>();
-        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "t40d Yard" && !projects.IsLoadingScene, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == name && !projects.IsLoadingScene, 1000, 10));
+        return projects;
+    }
+
+    /// <summary>Issue 44 item 3: the project chosen in the panel and loaded over the open one gets a map and a camera of its
+    /// own (the open one's were made while the testing scene was active, so they lay in that scene): the load logs no
+    /// exception, and a left drag of the ground pans the camera by the pointer's ground travel.</summary>
+    [Fact]
+    public void LoadedFromThePanelOverTheOpenProjectAProjectHasItsOwnMapAndCameraThatADragPans()
+    {
+        var projects = SignInAndCreate("t44c.testing@example.com", "t44c Pier");
+        ProgramRun.WaitForMap();
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (message.Contains("Exception")) exceptions.Add(message); };
+        Application.logMessageReceived += log;
+        ProgramRun.Command($"choose _dropdown 1");
+        ProgramRun.Command($"click _loadButton");
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.IsLoadingScene, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => !projects.IsLoadingScene, 1000, 10));
+        ProgramRun.WaitForMap();
+        Application.logMessageReceived -= log;
+        Assert.Empty(exceptions);
+        var map = GisExtensions.ArcGISMapComponent;
+        var grabbed = ProjectMenuProjectsTests.Ground(map, 900, 500);
+        ProgramRun.Command($"drag 900 500 20 -30");
+        Assert.InRange(Unity.Mathematics.math.length(grabbed - ProjectMenuProjectsTests.Ground(map, 920, 470)), 0, 0.5);
     }
 
     [Fact]
