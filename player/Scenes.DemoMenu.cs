@@ -19,6 +19,8 @@ namespace Player
             SetProperty(data, "Selectables", new System.Collections.Generic.List<DemoSelectable>());
             for (var i = 0; i < 3; i++) data.Selectables.Add(new DemoSelectable { SelectableName = $"Test {i}", GroupName = $"Newpy{i % 3}", SubGroupName = $"SubNewpy{i % 3}", IsAvailable = i % 2 == 0 });
             View<TooltipSystemView>(canvas, "TooltipSystem");
+            // The menu's fields have no label, as the project menu's field templates have none (a field's label is made when it is added).
+            PlaceholderFill.LeaveUnset(typeof(Deets.FieldView), "Label");
             MenuWindow(canvas, "DemoMenu", typeof(DemoMenuInstaller));
             return Wake(context, canvas);
         }

@@ -36,6 +36,22 @@ public class ProgramFlowTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Test 0,Test 2", 100, 10), Rows());
     }
 
+    /// <summary>Issue 44 item 4: the demo menu, the first scene as the start opens it by name, logs no error (its fields' labels were
+    /// filled with placeholders, the fields themselves, which each field then tried to make a child of itself).</summary>
+    [Fact]
+    public void TheDemoMenuOpenedFirstLogsNoError()
+    {
+        // A new process: no scene built before has left a field's label unset (the login menu's popups do).
+        ((System.Collections.Generic.HashSet<(Type, string)>)typeof(PlaceholderFill).GetField("s_Unset", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Remove((typeof(Deets.FieldView), "Label"));
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (message, _, type) => { if (type is LogType.Error or LogType.Exception) errors.Add(message); };
+        Application.logMessageReceived += log;
+        ProgramRun.Start(Player.Scenes.DemoMenu);
+        HeadlessPlayer.Frames(2);
+        Application.logMessageReceived -= log;
+        Assert.Empty(errors);
+    }
+
     [Fact]
     public void OpeningAProjectReplaysItsEventsAndLeavingItReturnsToTheMenuAndThenToLogin()
     {
