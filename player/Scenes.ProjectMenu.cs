@@ -30,7 +30,10 @@ namespace Player
 
             // A toggle's popup instance is made when the toggle opens it.
             PlaceholderFill.LeaveUnset(typeof(ViewToggle<PopupContent>), "Instance");
-            var menu = NumberFields(View<ProjectMenuView>(canvas, "ProjectMenuView"), TMP_InputField.ContentType.DecimalNumber, "LatitudeInputField", "LongitudeInputField", "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField");
+            // Each window has a place of its own, around the location map that fills the screen behind them: the menu on the left,
+            // the project's users beside it under the add-user field, the tenant's users beside those under its dropdown, the
+            // exit and the connection error at the top right.
+            var menu = NumberFields(Place(View<ProjectMenuView>(canvas, "ProjectMenuView"), 0, 0, 400, 1080), TMP_InputField.ContentType.DecimalNumber, "LatitudeInputField", "LongitudeInputField", "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField");
             SetProperty(menu, "ProjectItemsList", List<ProjectMenuProjectItem>(menu.transform, "ProjectItemsList"));
             // The project's tabs are one row (one open at a time); a form's error images lie in its tab's content root, shown
             // only while the tab is open, so a closed tab's error disables no other tab's button (the view counts those shown).
@@ -42,7 +45,7 @@ namespace Player
                 root.SetActive(false);
                 foreach (var image in images) image.transform.SetParent(root.transform, false);
             }
-            var users = View<ProjectUsersView>(canvas, "ProjectUsersView");
+            var users = Place(View<ProjectUsersView>(canvas, "ProjectUsersView"), 400, 0, 300, 960);
             var userRows = List<ProjectUsersViewItem>(users.transform, "ListView");
             SetProperty(users, "ListView", userRows);
             // A user row's permission dropdown widens (through its layout element) to show "Creator".
@@ -53,7 +56,7 @@ namespace Player
             SetProperty(userRows.ChildPrefab, "PermissionsDropdown", permissions);
             // A user row's name, permission dropdown and delete button lie side by side (so do a tenant user row's name and button).
             SideBySide(userRows.ChildPrefab, ("Label", 50), ("PermissionsDropdown", 35), ("DeleteButton", 15));
-            View<AddProjectUserField>(canvas, "AddProjectUserField");
+            Place(View<AddProjectUserField>(canvas, "AddProjectUserField"), 400, 980, 300, 100);
             // Popups open in windows made by the popup manager.
             var popupManager = View<PopupManager>(canvas, "PopupManager");
             SetProperty(popupManager, "WindowPrefab", Prefab<PopupWindow>("PopupWindow"));
@@ -75,11 +78,11 @@ namespace Player
             pointerReceiver.SetAsFirstSibling();
             View<ProjectMenuLoadingPanel>(canvas, "LoadingPanel");
             View<TooltipSystemView>(canvas, "TooltipSystem");
-            View<TenantDropdown>(canvas, "TenantDropdown");
-            View<ConnectionErrorView>(canvas, "ConnectionError");
-            View<ProjectMenuExitView>(canvas, "ProjectMenuExit");
+            Place(View<TenantDropdown>(canvas, "TenantDropdown"), 700, 980, 200, 100);
+            Place(View<ConnectionErrorView>(canvas, "ConnectionError"), 1620, 860, 300, 100);
+            Place(View<ProjectMenuExitView>(canvas, "ProjectMenuExit"), 1620, 980, 300, 100);
             // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
-            var tenantUsers = View<TenantUsersView>(canvas, "TenantUsersView");
+            var tenantUsers = Place(View<TenantUsersView>(canvas, "TenantUsersView"), 700, 0, 200, 960);
             SetProperty(tenantUsers, "ListView", List<TenantUserViewItem>(tenantUsers.transform, "ListView"));
             SideBySide(tenantUsers.ListView.ChildPrefab, ("Label", 85), ("DeleteButton", 15));
             var tenantAdd = View<TogglePopupContent>(canvas, "TenantAddPopup");

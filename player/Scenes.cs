@@ -88,9 +88,9 @@ namespace Player
             View<LoginView>(canvas, "LoginView");
             View<ApplicationLatestVersionView>(canvas, "ApplicationLatestVersion");
             PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
-            // The canvas scales with the UI scale preference; the application settings panel has its own context.
+            // The canvas scales with the UI scale preference; the application settings panel, beside the login view, has its own context.
             canvas.AddComponent<ConstantPixelScaler>();
-            var settings = View<ApplicationSettingsView>(canvas, "ApplicationSettings");
+            var settings = Place(View<ApplicationSettingsView>(canvas, "ApplicationSettings"), 1520, 340, 400, 400);
             settings.gameObject.AddComponent<GameObjectContext>();
             settings.gameObject.AddComponent<ApplicationSettingsViewInstaller>();
             // The volume slider runs over the stored volume's range, 0 to 100.
@@ -128,12 +128,14 @@ namespace Player
         }
 
         /// <summary>Gives a window its own place on the canvas, as the scene lays it out: its rect's bottom left at (x, y) from the
-        /// canvas's bottom left, of that width and height, so that a click at a point lands on the window shown there.</summary>
+        /// canvas's bottom left, of that width and height, so that a click at a point lands on the window shown there. Its pivot
+        /// stays at its middle, where its parts lie (the stand-in places a part by its local position from the pivot, which no change
+        /// of the window's rect moves).</summary>
         static T Place<T>(T view, float x, float y, float width, float height) where T : Component
         {
             var rect = (RectTransform)view.transform;
-            (rect.anchorMin, rect.anchorMax, rect.pivot) = (Vector2.zero, Vector2.zero, Vector2.zero);
-            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x, y));
+            (rect.anchorMin, rect.anchorMax) = (Vector2.zero, Vector2.zero);
+            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x + width / 2, y + height / 2));
             return view;
         }
 

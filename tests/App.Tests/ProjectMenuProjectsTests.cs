@@ -134,6 +134,19 @@ public class ProjectMenuProjectsTests : IDisposable
             $"{menu.LatitudeInputField.text} {menu.LongitudeInputField.text} / {place.Y} {place.X}");
     }
 
+    /// <summary>Issue 44 item 1: no window lies over the map's middle (the exit view's Exit did): a click there leaves the program
+    /// running, and the wheel there zooms the map. (The map's camera looks level from 10 km up, so the ground, where a click sets
+    /// the location, lies below the middle.)</summary>
+    [Fact]
+    public void AClickAtTheMapsMiddleLeavesTheProgramRunningAndTheWheelThereZoomsTheMap()
+    {
+        const string email = "h44a.middle@example.com";
+        ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h44a Middle"));
+        foreach (var line in new[] { "click CreateContentToggle", "click 960 560", "scroll 960 560 1", "frames 2" }) ProgramRun.Command($"{line}");
+        Assert.False(Application.IsQuitting);
+        Assert.Equal(20000, Object.FindObjectOfType<GlobeMapCameraController>().cameraLocation.Position.Z, 0);
+    }
+
     /// <summary>The universe point where the main camera's ray through the screen point meets the WGS84 ellipsoid.</summary>
     internal static Unity.Mathematics.double3 Ground(Esri.ArcGISMapsSDK.Components.ArcGISMapComponent map, float x, float y)
     {

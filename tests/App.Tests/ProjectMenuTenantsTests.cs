@@ -49,6 +49,33 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Null(UserOf(tenantId, guid, other));
     }
 
+    /// <summary>Issue 44 item 1: the project's users and the tenant's users lie apart, so clicks at a project user row's permission
+    /// dropdown and delete button reach that row: the user leaves the project only, the tenant keeps them.</summary>
+    [Fact]
+    public void ClicksAtAProjectUserRowsDropdownAndDeleteButtonReachThatRow()
+    {
+        const string email = "h44a.users@example.com", bob = "h44a.bob@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "h44a Harbour");
+        var guid = ProgramRun.CreateProject(email, tenantId, "h44a Quay");
+        ProgramRun.OpenProjectMenu(email, tenantId);
+        Command($"click MainToggle");
+        var (users, tenant) = (Object.FindObjectOfType<ProjectUsersView>().ListView, Object.FindObjectOfType<TenantUsersView>().ListView);
+        foreach (var (other, rows) in new[] { ("h44a.ann@example.com", 1), (bob, 2) })
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == rows, 1000, 10));
+            foreach (var line in new[] { $"type AddUserInput {other}", "click AddUserButton" }) Command($"{line}");
+        }
+        // Bob's row is the third: a click at its dropdown opens it, one at its delete button asks to remove him.
+        Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3 && tenant.RowCount == 3, 1000, 10));
+        foreach (var line in new[] { "click 517 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
+        Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == "Read", 1000, 10));
+        Command($"click 542 730");
+        Click(Popup($"Remove User: {bob}?"), "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == null, 1000, 10));
+        Assert.Equal("ReadAndWrite", UserOf(tenantId, guid, "h44a.ann@example.com"));
+        Assert.Equal(3, Injector.Resolve<ITenantSettings>().TenantUsers.Count);
+    }
+
     [Fact]
     public void InTheProjectSceneProjectUsersAreAddedAndRemovedThroughTheUsersWindow()
     {
