@@ -22,6 +22,8 @@ namespace Player
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
             camera.SetActive(false);
             camera.AddComponent<Camera>();
+            // The location map's camera looks straight down at the map, north up.
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
             var map = new GameObject("ProjectLocationMap");
             map.SetActive(false);
             // The map component is made by the location map as it wakes (a placeholder map would be a second map).

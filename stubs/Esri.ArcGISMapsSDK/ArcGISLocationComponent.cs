@@ -74,9 +74,10 @@ namespace Esri.ArcGISMapsSDK.Components
             if (!_positionPending || position == null)
                 position = map.View.WorldToGeographic(hp.UniversePosition);
             var rotation = _rotationPending ? _rotation : Rotation;
-            // An object never placed stands at the universe's origin, where no local frame reads its rotation: it takes its own.
+            // An object never placed stands at the universe's origin, where no local frame reads its rotation: its own is read
+            // in the map's frame (east, up, north), as it lay before the map was drawn.
             if (double.IsNaN(rotation.Heading + rotation.Pitch + rotation.Roll))
-                rotation = _rotation;
+                rotation = Geodesy.FromLocalRotation(hp.UniverseRotation.ToQuaterniond());
             var universePosition = map.View.GeographicToWorld(position);
             hp.UniversePosition = universePosition;
             hp.UniverseRotation = GeoUtils.ToCartesianRotation(universePosition, rotation, map.View.SpatialReference, map.View.Map.MapType).ToQuaternion();

@@ -134,17 +134,20 @@ public class ProjectMenuProjectsTests : IDisposable
             $"{menu.LatitudeInputField.text} {menu.LongitudeInputField.text} / {place.Y} {place.X}");
     }
 
-    /// <summary>Issue 44 item 1: no window lies over the map's middle (the exit view's Exit did): a click there leaves the program
-    /// running, and the wheel there zooms the map. (The map's camera looks level from 10 km up, so the ground, where a click sets
-    /// the location, lies below the middle.)</summary>
+    /// <summary>Issue 44 item 1: no window lies over the map's middle (the exit view's Exit did), and the map's camera looks down
+    /// from 10 km (it looked level, at the sky): a click 20 px above the middle sets the place about 210 m north of the camera's
+    /// and leaves the program running, and the wheel there zooms the map.</summary>
     [Fact]
-    public void AClickAtTheMapsMiddleLeavesTheProgramRunningAndTheWheelThereZoomsTheMap()
+    public void AClickAtTheMapsMiddleSetsThePlaceThereAndTheWheelThereZoomsTheMap()
     {
         const string email = "h44a.middle@example.com";
-        ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h44a Middle"));
+        var menu = ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h44a Middle"));
         foreach (var line in new[] { "click CreateContentToggle", "click 960 560", "scroll 960 560 1", "frames 2" }) ProgramRun.Command($"{line}");
         Assert.False(Application.IsQuitting);
-        Assert.Equal(20000, Object.FindObjectOfType<GlobeMapCameraController>().cameraLocation.Position.Z, 0);
+        var camera = Object.FindObjectOfType<GlobeMapCameraController>().cameraLocation.Position;
+        Assert.InRange(double.Parse(menu.LatitudeInputField.text) - camera.Y, 1.5e-3, 2.5e-3);
+        Assert.Equal(camera.X, double.Parse(menu.LongitudeInputField.text), 4);
+        Assert.Equal(20000, camera.Z, 0);
     }
 
     /// <summary>The universe point where the main camera's ray through the screen point meets the WGS84 ellipsoid.</summary>
