@@ -88,7 +88,10 @@ namespace Player
             pointerReceiver.gameObject.AddComponent<PointerManagerView>();
             (pointerReceiver.anchorMin, pointerReceiver.anchorMax, pointerReceiver.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
             pointerReceiver.SetAsFirstSibling();
-            SetProperty(canvas.AddComponent<MarqueeSelectorView>(), "MarqueeImages", new[] { View<UnityEngine.UI.Image>(canvas, "MarqueeImage") });
+            // The marquee's image lies in its selection box, shown only while a marquee is drawn.
+            var marquee = canvas.AddComponent<MarqueeSelectorView>();
+            SetProperty(marquee, "SelectionBox", View<RectTransform>(canvas, "SelectionBox"));
+            SetProperty(marquee, "MarqueeImages", new[] { View<UnityEngine.UI.Image>(marquee.SelectionBox.gameObject, "MarqueeImage") });
             // The hierarchy panel: its list's rows are hierarchy items.
             var hierarchy = View<HierarchyViewPC>(canvas, "Hierarchy");
             Set(hierarchy, "<ListView>k__BackingField", List<HierarchyViewItemPC>(hierarchy.transform, "List"));
@@ -204,7 +207,9 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelinePopup>(gantt.gameObject, "Popup");
             var ganttLabels = View<TaskTimelineLabelsView>(gantt.gameObject, "Labels");
             SetProperty(ganttLabels, "RecyclingList", List<TaskTimelineLabelView>(ganttLabels.transform, "List"));
+            // The bars' list lies beside the labels' list, to its right.
             var ganttBars = View<TaskTimelineBarsView>(gantt.gameObject, "Bars");
+            ganttBars.transform.localPosition = new Vector3(100, 0);
             SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
@@ -376,11 +381,12 @@ namespace Player
             SetProperty(sectioningItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(sectioningItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)sectioningItem.transform });
             SetProperty(sectioning, "ItemView", sectioningItem);
-            // The nav cube in the scene view's top right corner: its pick points lie in its own rect's space.
+            // The nav cube in the top right corner of the scene view (left of the windows docked on the right): its pick points lie in
+            // its own rect's space.
             var navCube = View<NavCube>(canvas, "NavCube");
             SetProperty(navCube, "Transform", navCube.transform);
             ((RectTransform)navCube.transform).anchorMin = ((RectTransform)navCube.transform).anchorMax = Vector2.one;
-            ((RectTransform)navCube.transform).anchoredPosition = new Vector2(-80, -80);
+            ((RectTransform)navCube.transform).anchoredPosition = new Vector2(-510, -80);
             // The orbit camera (which the cube turns in orbit mode) moves the main camera it sits on, about a target it makes itself.
             camera.GetComponent<OrbitCamera>().camera = camera;
             PlaceholderFill.LeaveUnset(typeof(OrbitCamera), "target");
@@ -402,11 +408,30 @@ namespace Player
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
-            // The windows lie docked along the screen's left edge; the scene view fills the screen behind them (the pointer receiver,
-            // the drop zone in its middle), where popups open.
+            // The scene view fills the screen behind the windows (the pointer receiver, the drop zone in its middle, where popups open);
+            // each window has a place of its own around it. The hierarchy and the local import menu are docked along the left edge, the
+            // programme tree and the task timeline along the right edge, each a column as high as its list; the toolbar's toggles and
+            // the small panels lie in cells along the top and bottom of the scene view and down the right edge.
+            foreach (var (name, x) in new[] { ("Hierarchy", 50), ("LocalImportMenu", 200), ("ProgrammeView", 1510), ("TaskTimeline", 1660) })
+                Place(canvas.transform.Find(name), x, 40, 100, 1000);
+            // The notifications list lies in the bottom left corner of the scene view, its jobs tab reaching down from its toggles.
+            Place(canvas.transform.Find("Notifications"), 570, 250, 100, 100);
+            foreach (var (cells, x, y, dx, dy) in new[] {
+                (new[] { "UndoRedoButtons", "ExitProject", "ProjectMenuBar", "XRModeToggle", "InteractiveCharacterToggle", "InteractiveCarToggle",
+                    "SectioningPlaneToggle", "TransformGizmoMode" }, 470, 950, 100, 0),
+                (new[] { "CameraScreenshot", "DefaultCameraLocationGoTo", "DefaultCameraLocationSet", "LayoutSelector", "License", "TimelineSyncToggle",
+                    "DoubleSidedMaterialsToggle", "ExportTimeline", "ProgrammeMenu" }, 470, 850, 100, 0),
+                (new[] { "TaskRelationships", "BudgetView", "PdsView", "BimLinksView" }, 670, 50, 100, 0),
+                (new[] { "SunSettings", "SectioningSettings", "VisibilitySettings", "SelectionVisibility", "GisLayers", "History", "DeviceVitals",
+                    "SnapSettings", "TaskInspector" }, 1820, 950, 0, -100) })
+                for (var i = 0; i < cells.Length; i++) Place(canvas.transform.Find(cells[i]), x + dx * i, y + dy * i, 100, 100);
+            // The other windows with lists (the project users, resources, automations, materials, view states, sequences, XR views,
+            // image targets, BIM 360 and Brimeto imports, resource and stream timelines, annotations, measurements, paths, visibility
+            // sets, work zones and live as built windows) lie docked together in the left edge's third column, the last built in front,
+            // as the tabs of one dock: beside the scene view the screen has room for no more columns as high as their lists.
             foreach (RectTransform window in canvas.transform)
                 if (window.anchorMin == new Vector2(0.5f, 0.5f) && window.anchorMax == window.anchorMin && !window.GetComponent<WinDocky.PopupManager>() && !window.GetComponent<SceneDropZone>())
-                    (window.anchorMin, window.anchorMax, window.anchoredPosition) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(200, 0));
+                    (window.anchorMin, window.anchorMax, window.anchoredPosition) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(410, 0));
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -132,8 +132,8 @@ namespace Player
         static T Place<T>(T view, float x, float y, float width, float height) where T : Component
         {
             var rect = (RectTransform)view.transform;
-            (rect.anchorMin, rect.anchorMax, rect.pivot) = (Vector2.zero, Vector2.zero, Vector2.zero);
-            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x, y));
+            (rect.anchorMin, rect.anchorMax) = (Vector2.zero, Vector2.zero);
+            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x + width / 2, y + height / 2));
             return view;
         }
 

@@ -145,6 +145,27 @@ public class ProgrammeSceneTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => !programmes.IncludedTasks.Contains(task), 1000, 10));
     }
 
+    /// <summary>Issue 44 item 1: with the local import menu listing the model and a programme open, a click at the first hierarchy
+    /// row's name selects the model (the import menu's and the task timeline's rows lay over it).</summary>
+    [Fact]
+    public void AClickAtTheFirstHierarchyRowsNameSelectsItsModelWithTheImportMenuAndAProgrammeOpen()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h44b Windows");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h44b Quay");
+        var guid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Quay.trb");
+        var file = new ProjectFileUploadData("Quay.trb", ProjectFileUploader.BucketKey, "Quay.trb", Email, DateTime.UtcNow, 3, Guid.NewGuid());
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)file).BuildEvent(projectGuid, file.Guid) });
+        ProgramRun.OpenProject(Email, tenantId, "h44b Quay");
+        var model = ProgramRun.WaitForModel(guid);
+        ProgramRun.CreateProgramme(4);
+        var import = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LocalImportMenu");
+        HierarchyViewItemPC row = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(import).SequenceEqual(new[] { "Quay.trb" })
+            && (row = Object.FindObjectsOfType<HierarchyViewItemPC>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.Node != null && r.CurrentRow == 0)) != null, 1000, 10));
+        ClickAt(row.Name);
+        Assert.Equal(new ISelectable[] { (ISelectable)model }, Injector.Resolve<ISelection>().ToArray());
+    }
+
     static void ClickAt(Component part)
     {
         var at = ((RectTransform)part.transform).GetWorldRect().center;
