@@ -60,7 +60,9 @@ public class EventfulValue<T> : IEventfulValue<T>
 		if (EqualityComparer<T>.Default.Equals(_value, value))
 			return false;
 
-		Invoke(_value, value);
+		var from = _value;
+		_value = value;
+		Invoke(from, value);
 		return true;
 	}
 
@@ -72,7 +74,9 @@ public class EventfulValue<T> : IEventfulValue<T>
 	public void ForceSetValue(T value)
 	{
 		value = RefFuncExtensions.Invoke(OnValueChanging, value);
-		Invoke(_value, value);
+		var from = _value;
+		_value = value;
+		Invoke(from, value);
 	}
 
 	public void SetValueWithoutNotify(T value)
@@ -124,14 +128,10 @@ public class EventfulValue<T> : IEventfulValue<T>
 
 	public void UnBindTo(Action<T> onValueChangedTo) => OnValueChangedTo -= onValueChangedTo;
 
-	/// <summary>
-	/// The "from" handlers run while the value is still the one being left, then it is set and the others run.
-	/// </summary>
 	private void Invoke(T from, T to)
 	{
-		OnValueChangedFrom?.Invoke(from);
-		_value = to;
 		OnValueChanged?.Invoke();
+		OnValueChangedFrom?.Invoke(from);
 		OnValueChangedTo?.Invoke(to);
 		OnValueChangedFromTo?.Invoke(from, to);
 	}
