@@ -60,9 +60,7 @@ public class EventfulValue<T> : IEventfulValue<T>
 		if (EqualityComparer<T>.Default.Equals(_value, value))
 			return false;
 
-		var from = _value;
-		_value = value;
-		Invoke(from, value);
+		Invoke(_value, value);
 		return true;
 	}
 
@@ -74,9 +72,7 @@ public class EventfulValue<T> : IEventfulValue<T>
 	public void ForceSetValue(T value)
 	{
 		value = RefFuncExtensions.Invoke(OnValueChanging, value);
-		var from = _value;
-		_value = value;
-		Invoke(from, value);
+		Invoke(_value, value);
 	}
 
 	public void SetValueWithoutNotify(T value)
@@ -128,10 +124,14 @@ public class EventfulValue<T> : IEventfulValue<T>
 
 	public void UnBindTo(Action<T> onValueChangedTo) => OnValueChangedTo -= onValueChangedTo;
 
+	/// <summary>
+	/// The "from" handlers run while the value is still the one being left, then it is set and the others run.
+	/// </summary>
 	private void Invoke(T from, T to)
 	{
-		OnValueChanged?.Invoke();
 		OnValueChangedFrom?.Invoke(from);
+		_value = to;
+		OnValueChanged?.Invoke();
 		OnValueChangedTo?.Invoke(to);
 		OnValueChangedFromTo?.Invoke(from, to);
 	}

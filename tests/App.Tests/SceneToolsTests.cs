@@ -301,6 +301,37 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 0, 1000, 10));
     }
 
+    /// <summary>Issue 44 item 2: after an unfinished area measurement, refused at Return, is discarded (Escape, Exit), the
+    /// distance, path and polygon zone tools each draw their shape on the map.</summary>
+    [Fact]
+    public void AfterADiscardedMeasurementTheDistancePathAndZoneToolsDraw()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h44 Discard");
+        ProgramRun.CreateProject(Email, tenantId, "h44 Slip");
+        ProgramRun.OpenProject(Email, tenantId, "h44 Slip");
+        ProgramRun.WaitForMap();
+        // A window's action button, then clicks at screen points and the Return key, with frames for the tool to start and end.
+        void Use(string menu, string button, params string[] steps)
+        {
+            ProgramRun.Command($"click {menu}/Actions/ContentRoot/ButtonTemplate(Clone)/Button{button}");
+            HeadlessPlayer.Frames(5);
+            foreach (var step in steps) ProgramRun.Command($"{(step == "return" ? "key" : "click")} {step}");
+            HeadlessPlayer.Frames(10);
+        }
+        Use("MeasurementsMenu", "#2", "1250 650", "1450 650", "return");
+        ProgramRun.Command($"key escape");
+        UserInputView dialog = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Exit Current Tool?")) != null, 1000, 10));
+        ProgramRun.Click(dialog, "Exit");
+        Use("MeasurementsMenu", "", "1250 650", "1450 650");
+        Use("PathsMenu", "", "1250 650", "1450 650", "1350 800", "return");
+        Use("WorkZonesMenu", "#3", "1250 650", "1450 650", "1350 800", "return", "1353 802");
+        var measurements = (VALVIDEX.MeasurementDataController)Injector.Resolve<IMeasurementDataController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => measurements.Distances.Count == 1 && Injector.Resolve<IPathDataController>().AllPaths.Count == 1
+            && Injector.Resolve<IWorkZoneDataController>().PolygonZones.Count == 1, 1000, 10));
+        Assert.Empty(measurements.SurfaceAreas);
+    }
+
     /// <summary>Issue 14 job 6: the box zone's toggle starts the box tool with its controls shown; Escape cancels it, which
     /// turns the toggle off.</summary>
     [Fact]
