@@ -189,14 +189,23 @@ namespace UnityEngine
         }
         public override SynchronizationContext CreateCopy() => this;
         public int Pending => m_Queue.Count;
+        /// <summary>Runs the work queued so far. A frame run on a thread with no context of its own (a test's clean-up)
+        /// runs it with this one current, as Unity's main thread always has it, so what the work awaits next comes back
+        /// here rather than to the thread pool (where a loop that yields until a sign-in would spin).</summary>
         public void RunPending()
         {
-            int n = m_Queue.Count;
-            while (n-- > 0 && m_Queue.TryDequeue(out var w))
+            var outer = Current;
+            if (outer == null) SetSynchronizationContext(this);
+            try
             {
-                try { w.Item1(w.Item2); }
-                catch (Exception e) { Debug.LogException(e); }
+                int n = m_Queue.Count;
+                while (n-- > 0 && m_Queue.TryDequeue(out var w))
+                {
+                    try { w.Item1(w.Item2); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             }
+            finally { SetSynchronizationContext(outer); }
         }
     }
 }
