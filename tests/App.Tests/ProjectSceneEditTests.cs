@@ -69,6 +69,7 @@ public class ProjectSceneEditTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "i14a Markers");
         ProgramRun.CreateProject(Email, tenantId, "i14a Quay");
         ProgramRun.OpenProject(Email, tenantId, "i14a Quay");
+        ProgramRun.WaitForMap();
         // The XR view's editor hands the scene the view's markers and keeps the copy it saves.
         List<LocationMarker> saved = null;
         var coordinator = Injector.Resolve<ILocationMarkerCoordinator>();
