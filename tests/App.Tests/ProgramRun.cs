@@ -236,5 +236,8 @@ static class ProgramRun
         s_SignIn?.Close();
         s_SignIn = null;
         HeadlessPlayer.Frames(2);
+        // Work the run left queued for the main thread (a loop that yields until a sign-in that the cleared tokens never
+        // give) goes with it, as a new process starts with none: a later test's frames would run it on the thread pool.
+        HeadlessPlayer.Context.DropPending();
     }
 }
