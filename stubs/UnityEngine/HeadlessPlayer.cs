@@ -190,7 +190,7 @@ namespace UnityEngine
         public override SynchronizationContext CreateCopy() => this;
         public int Pending => m_Queue.Count;
         /// <summary>Drops the work queued so far unrun, as the work of a process that ends goes with it.</summary>
-        public void DropPending() { while (m_Queue.TryDequeue(out _)) { } }
+        public void DropPending() => m_Queue.Clear();
         /// <summary>Runs the work queued so far. A frame run on a thread with no context of its own (a test's clean-up)
         /// runs it with this one current, as Unity's main thread always has it, so what the work awaits next comes back
         /// here rather than to the thread pool (where a loop that yields until a sign-in would spin).</summary>
