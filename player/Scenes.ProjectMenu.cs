@@ -59,10 +59,7 @@ namespace Player
             // A user row's name, permission dropdown and delete button lie side by side (so do a tenant user row's name and button).
             SideBySide(userRows.ChildPrefab, ("Label", 50), ("PermissionsDropdown", 35), ("DeleteButton", 15));
             Place(View<AddProjectUserField>(canvas, "AddProjectUserField"), 400, 980, 300, 100);
-            // Popups open in windows made by the popup manager.
-            var popupManager = View<PopupManager>(canvas, "PopupManager");
-            SetProperty(popupManager, "WindowPrefab", Prefab<PopupWindow>("PopupWindow"));
-            SetProperty(popupManager, "WindowParent", canvas.transform);
+            PopupWindows(canvas);
             // The folder locations popup: a toggle that opens its content prefab.
             var folders = View<TogglePopupContent>(canvas, "FolderLocationPopup");
             SetProperty(folders, "Toggle", folders.gameObject.AddComponent<Toggle>());
@@ -103,6 +100,14 @@ namespace Player
             var lookup = popups.gameObject.AddComponent<CRSLookupViewFactory>();
             SetProperty(lookup, "Prefab", CRSLookupViewPrefab());
             SetProperty(lookup, "ContentRoot", popups.transform);
+        }
+
+        /// <summary>Popups open in windows made by the popup manager.</summary>
+        static void PopupWindows(GameObject canvas)
+        {
+            var popupManager = View<PopupManager>(canvas, "PopupManager");
+            SetProperty(popupManager, "WindowPrefab", Prefab<PopupWindow>("PopupWindow"));
+            SetProperty(popupManager, "WindowParent", canvas.transform);
         }
 
         /// <summary>A popup factory on its own object under the canvas: the copies of its prefab open there.</summary>

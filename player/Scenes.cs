@@ -81,13 +81,14 @@ namespace Player
             UnityEngine.SceneManagement.SceneManager.RegisterBuilder(DemoMenu, _ => DemoMenuScene());
         }
 
-        /// <summary>The login menu: its installer, the login view and the popup factory on a canvas.</summary>
+        /// <summary>The login menu: its installer, the login view and the popup factory with its windows on a canvas.</summary>
         public static SceneContext LoginMenu()
         {
             var (context, canvas) = Scene<LoginMenuSceneInstallerPC>();
             View<LoginView>(canvas, "LoginView");
             View<ApplicationLatestVersionView>(canvas, "ApplicationLatestVersion");
             PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
+            PopupWindows(canvas);
             // The canvas scales with the UI scale preference; the application settings panel, beside the login view, has its own context.
             canvas.AddComponent<ConstantPixelScaler>();
             var settings = Place(View<ApplicationSettingsView>(canvas, "ApplicationSettings"), 1520, 340, 400, 400);

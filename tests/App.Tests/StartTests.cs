@@ -118,8 +118,11 @@ public class StartTests : IDisposable
     public void TheLoginMenuShowsTheDeprecationNoticeForAListedVersion()
     {
         LoadLoginMenu();
+        var title = $"Lorsania Builder v{Application.version} has been deprecated";
 
-        Assert.True(HeadlessPlayer.RunUntil(() => Popup($"Lorsania Builder v{Application.version} has been deprecated") != null, 500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => Popup(title) != null, 500, 10));
+        // The title shows in the popup's window.
+        Assert.Equal(title, Popup(title).PopupContent.Window.Label.text);
     }
 
     /// <summary>Started from another folder, the start works in its own, where the new programme's calendar lies.</summary>
