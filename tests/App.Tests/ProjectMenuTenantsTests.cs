@@ -76,6 +76,31 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Equal(3, Injector.Resolve<ITenantSettings>().TenantUsers.Count);
     }
 
+    /// <summary>Issue 47 item 2: an open dropdown's options lie one below another under it, over what lies there, so clicks at
+    /// a project user row's second option and at its first pick each.</summary>
+    [Fact]
+    public void ClicksAtAnOpenPermissionDropdownsOptionsPickThem()
+    {
+        const string email = "h47b.users@example.com", ann = "h47b.ann@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "h47b Harbour");
+        var guid = ProgramRun.CreateProject(email, tenantId, "h47b Quay");
+        ProgramRun.OpenProjectMenu(email, tenantId);
+        Command($"click MainToggle");
+        var users = Object.FindObjectOfType<ProjectUsersView>().ListView;
+        foreach (var (other, rows) in new[] { (ann, 1), ("h47b.bob@example.com", 2) })
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == rows, 1000, 10));
+            foreach (var line in new[] { $"type AddUserInput {other}", "click AddUserButton" }) Command($"{line}");
+        }
+        // Ann's row is the second, its dropdown at 517 830 in a row 100 high: its options lie at 730 (over Bob's row) and 630.
+        Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3, 1000, 10));
+        foreach (var (option, permission) in new[] { ("click 517 630", "Read"), ("click 517 730", "ReadAndWrite") })
+        {
+            foreach (var line in new[] { "click 517 830", option }) Command($"{line}");
+            Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, ann) == permission, 1000, 10));
+        }
+    }
+
     [Fact]
     public void InTheProjectSceneProjectUsersAreAddedAndRemovedThroughTheUsersWindow()
     {
