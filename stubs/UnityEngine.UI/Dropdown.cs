@@ -79,19 +79,13 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable() || m_List != null) return;
             m_List = new GameObject("Dropdown List", typeof(RectTransform));
             m_List.transform.SetParent(transform, false);
-            // as in Unity, the list is a canvas sorted over the others, its options one below another under the dropdown
-            var (canvas, rect) = (m_List.AddComponent<Canvas>(), ((RectTransform)transform).rect);
-            (canvas.overrideSorting, canvas.sortingOrder) = (true, 30000);
-            m_List.AddComponent<GraphicRaycaster>();
             for (int i = 0; i < options.Count; i++)
             {
                 var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform));
                 item.transform.SetParent(m_List.transform, false);
-                (((RectTransform)item.transform).sizeDelta, item.transform.localPosition) = (rect.size, rect.center - new Vector2(0, (i + 1) * rect.height));
                 var toggle = item.AddComponent<Toggle>();
                 var label = new GameObject("Item Label", typeof(RectTransform));
                 label.transform.SetParent(item.transform, false);
-                ((RectTransform)label.transform).sizeDelta = rect.size;
                 label.AddComponent<Text>().text = options[i].text;
                 toggle.SetIsOnWithoutNotify(i == value);
                 int index = i;
