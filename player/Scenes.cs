@@ -130,9 +130,10 @@ namespace Player
         /// <summary>Gives a window its own place on the canvas, as the scene lays it out: its rect's bottom left at (x, y) from the
         /// canvas's bottom left, of that width and height, so that a click at a point lands on the window shown there. Its pivot
         /// stays at its middle, where its parts lie (the stand-in places a part by its local position from the pivot, which no change
-        /// of the window's rect moves).</summary>
+        /// of the window's rect moves). Its background takes the pointer where it has no part, so a click on it stops there.</summary>
         static T Place<T>(T view, float x, float y, float width, float height) where T : Component
         {
+            view.gameObject.AddComponent<Image>();
             var rect = (RectTransform)view.transform;
             (rect.anchorMin, rect.anchorMax) = (Vector2.zero, Vector2.zero);
             (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x + width / 2, y + height / 2));

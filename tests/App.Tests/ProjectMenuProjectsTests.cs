@@ -150,6 +150,19 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.Equal(20000, camera.Z, 0);
     }
 
+    [Fact]
+    public void AClickOnAnEmptyPartOfAWindowLeavesThePlaceOnTheMap()
+    {
+        const string email = "h47d.window@example.com";
+        var menu = ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h47d Window"));
+        ProgramRun.Command($"click CreateContentToggle");
+        var place = (menu.LatitudeInputField.text, menu.LongitudeInputField.text);
+        foreach (var line in new[] { "click 200 400", "click 550 300", "click 800 300", "frames 2" }) ProgramRun.Command($"{line}");
+        Assert.Equal(place, (menu.LatitudeInputField.text, menu.LongitudeInputField.text));
+        ProgramRun.Command($"click 1300 560");
+        Assert.NotEqual(place, (menu.LatitudeInputField.text, menu.LongitudeInputField.text));
+    }
+
     /// <summary>The universe point where the main camera's ray through the screen point meets the WGS84 ellipsoid.</summary>
     internal static Unity.Mathematics.double3 Ground(Esri.ArcGISMapsSDK.Components.ArcGISMapComponent map, float x, float y)
     {
