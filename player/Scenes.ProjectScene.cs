@@ -314,6 +314,11 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.SliderFieldView>("Slider"));
             // The inspector's shape fields (an automation's outline), whose button starts the shape tool.
             inspectorFields.FieldViews.Add(Prefab<ShapeFieldView>("Shape"));
+            // The inspector's distance fields in the user's units (an automation's parameter in metres), its thumbnails and videos (a
+            // view state's, an alert's), its date pickers (a project time keyframe's) and its resource animation sliders.
+            inspectorFields.FieldViews.Add(Prefab<Deets.InputMetresFieldView>("InputMetres"));
+            inspectorFields.FieldViews.AddRange(new Deets.FieldView[] { Prefab<Deets.ImageFieldView>("Image"), Prefab<Deets.VideoFieldView>("Video"), Prefab<Deets.PickerFieldDataView>("PickerData"),
+                Prefab<Deets.AnimationFieldView>("Animation") });
             // The inspector's collapsible headers (a BIM property category): the chevron shows the child container, whose rows are
             // copies of the same field templates.
             var header = Prefab<Deets.HeaderFieldView>("Header");

@@ -40,6 +40,8 @@ namespace Player
             var inspectorFields = canvas.GetComponentInChildren<TaskInspectorInstaller>(true).GetComponent<InspectorView>().FieldViewList.FieldViews;
             inspectorFields.Insert(inspectorFields.Count - 1, Prefab<ColorPickerFieldView>("ColourPicker"));
             PopupFactory<ColourPickerViewFactory>(canvas, "ColourPickerPopup", Popup<ColourPickerView>("ColourPickerView"));
+            // The media viewer popup, which an inspector's image or video field opens to show its content whole.
+            PopupFactory<MediaViewerFactory>(canvas, "MediaViewerPopup", Popup<MediaViewer>("MediaViewer"));
             // The hierarchy's opacity slider popup (a model row's opacity button opens it).
             PopupFactory<OpacitySliderViewFactory>(canvas, "OpacitySliderPopup", Popup<OpacitySliderView>("OpacitySliderView"));
             // The toggle popups' titles; the folder locations popup's content.

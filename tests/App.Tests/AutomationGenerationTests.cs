@@ -45,6 +45,10 @@ public class AutomationGenerationTests : IDisposable
         shape.EditShapeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool<IPathToolView>, 1000, 10));
         foreach (var line in new[] { "click 900 500", "click 1100 500", "key return" }) ProgramRun.Command($"{line}");
+        // The definition's default parameter, a distance in metres, has its field; what is typed in it is sent.
+        var metres = inspector.GetComponentInChildren<Deets.InputMetresFieldView>();
+        Assert.Equal("New Parameter (ln m)", metres?.Label.Text);
+        metres.InputField.Input.text = "2.5";
         Deets.LabelledButton generate = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (generate = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(l => l.Text == "Generate" && l.IsInteractable)) != null, 1000, 10));
         generate.Click();
@@ -53,7 +57,7 @@ public class AutomationGenerationTests : IDisposable
         var data = Injector.Resolve<IProjectObjectDataController>();
         Automation.AutomationObjectData placed = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (placed = data.ProjectObjects?.Values.OfType<Automation.AutomationObjectData>().FirstOrDefault()) != null, 2000, 10));
-        Assert.Equal(("h13gen_Kerb", "h13gen_Kerb", placed.GUID + ".ifc", 2), (placed.GeneratorName, placed.JobName, placed.ModelFileName, placed.Positions.Count));
+        Assert.Equal(("h13gen_Kerb", "h13gen_Kerb", placed.GUID + ".ifc", 2, "2.5"), (placed.GeneratorName, placed.JobName, placed.ModelFileName, placed.Positions.Count, placed.Parameters["New Parameter"]));
         Assert.Contains(ProgramRun.Events(Email, tenantId, projectGuid), e => (string)e["Key"] == $"{projectGuid}/automation/{placed.GUID}/new");
         // The IFC is in the placed object's bucket (the stand-in answers 404 for a missing object, which Post throws on).
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), "consumption/TwoLeggedApi",
