@@ -35,16 +35,18 @@ namespace Player
             foreach (var unset in new[] { "Move", "Bounds" }) PlaceholderFill.LeaveUnset(typeof(DraggableRect), unset);
             panel.gameObject.AddComponent<DropZone>();
             SetProperty(factory, "PanelPrefab", panel);
-            // A tab is dragged by its header and dropped on the panel under the pointer; its buttons focus, maximise and
-            // close it.
-            var tab = PrefabAsset.Create("Tab", typeof(RectTransform)).AddComponent<Tab>();
+            // A tab is dragged by its header (100 by 24 in the tab bar, its graphic takes the pointer) and dropped on the
+            // panel under the pointer; its buttons, each with its graphic at its place on the header, focus (its left part),
+            // maximise and close (20 square at its right end) it.
+            var tab = PrefabAsset.Create("Tab", typeof(RectTransform), typeof(Image)).AddComponent<Tab>();
+            tab.Transform.sizeDelta = new Vector2(100, 24);
             tab.gameObject.AddComponent<DraggableObject>();
             SetProperty(tab.gameObject.AddComponent<TabDrop>(), "Tab", tab);
-            View<Button>(tab.gameObject, "Focus").onClick.AddPersistentListener(new UnityAction(tab.Focus));
-            var maximise = View<MaximiseTabButton>(tab.gameObject, "Maximise");
+            TabButton(tab, "Focus", -20, 56).AddComponent<Button>().onClick.AddPersistentListener(new UnityAction(tab.Focus));
+            var maximise = TabButton(tab, "Maximise", 18, 20).AddComponent<MaximiseTabButton>();
             SetProperty(maximise, "Button", maximise.gameObject.AddComponent<Button>());
             SetProperty(maximise, "Tab", tab);
-            View<Button>(tab.gameObject, "Close").onClick.AddPersistentListener(new UnityAction(tab.Close));
+            TabButton(tab, "Close", 39, 20).AddComponent<Button>().onClick.AddPersistentListener(new UnityAction(tab.Close));
             SetProperty(factory, "TabPrefab", tab);
 
             var database = ScriptableObject.CreateInstance<TabContentDatabase>();
@@ -147,7 +149,17 @@ namespace Player
             var content = Stretched(go, "Content");
             content.offsetMax = new Vector2(0, -24);
             SetProperty(panel, "ContentRoot", content);
+            // The tab bar lies over the content, so that content reaching under it takes no pointer from its tabs.
+            tabs.SetAsLastSibling();
             return panel;
+        }
+
+        /// <summary>A tab's button part: its graphic, width by 20, at x from the tab's middle.</summary>
+        static GameObject TabButton(Tab tab, string name, float x, float width)
+        {
+            var graphic = View<Image>(tab.gameObject, name);
+            (graphic.rectTransform.sizeDelta, graphic.rectTransform.anchoredPosition) = (new Vector2(width, 20), new Vector2(x, 0));
+            return graphic.gameObject;
         }
 
         static RectTransform Stretched(GameObject parent, string name)

@@ -202,6 +202,34 @@ public class WinDockyLayoutTests : IDisposable
     }
 
     [Fact]
+    public void ATabDraggedAtItsPointFloatsAndJoinsAPanelDroppedOnItsTabBarAndClosesByItsButtonsPoint()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h47 Tabs");
+        ProgramRun.CreateProject(Email, tenantId, "h47 Wharf");
+        ProgramRun.OpenProject(Email, tenantId, "h47 Wharf");
+        var layout = Object.FindObjectOfType<LayoutManager>();
+        var sceneView = Assert.IsType<Panel>(layout.RootWindow.Child);
+        SequenceEditorTab.Open();
+        var tab = Object.FindObjectOfType<SequencesView>().TabContent.Tab;
+        HeadlessPlayer.Frame();
+        void Drag(Vector2 from, Vector2 to) => ProgramRun.Command($"drag {from.x} {from.y} {to.x - from.x} {to.y - from.y} 2");
+
+        // Dragged by a user at its point into the middle of the scene view, it floats in a window of its own.
+        Drag(tab.Transform.GetWorldRect().center, sceneView.Transform.GetWorldRect().center);
+        Assert.False(tab.Panel.Window.IsRoot);
+        // Dragged back onto the scene view's tab bar, it joins the scene view's panel.
+        var bar = sceneView.ChildContentRoot.GetWorldRect();
+        Drag(tab.Transform.GetWorldRect().center, new Vector2(bar.xMax - 50, bar.center.y));
+        Assert.Same(sceneView, tab.Panel);
+        Assert.True(tab.Panel.Window.IsRoot);
+
+        // A click at its Close button's point closes it.
+        var close = ((RectTransform)tab.transform.Find("Close")).GetWorldRect().center;
+        ProgramRun.Command($"click {close.x} {close.y}");
+        Assert.True(HeadlessPlayer.RunUntil(() => tab == null, 100, 10));
+    }
+
+    [Fact]
     public void ALayoutIsSavedByNameAndPickedAgainAndTheLastLayoutComesBackAtTheNextStart()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "h28 Layouts");
