@@ -187,9 +187,10 @@ namespace Player
             var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
             taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
             var inspectorView = taskInspector.gameObject.AddComponent<InspectorView>();
-            // The docking layout (Scenes.Docking.cs); the task inspector's tab content sits in a panel of its own there.
+            // The docking layout (Scenes.Docking.cs); the task inspector's tab content sits in a panel of its own there, in the
+            // bottom right corner below the task inspector's cell, clear of the scene view.
             var docking = Docking(canvas, new WinDocky.TabContent[0]);
-            SetProperty(inspectorView, "TabContent", View<WinDocky.TabContent>(View<WinDocky.Panel>(docking.gameObject, "Panel").gameObject, "TaskInspectorTab"));
+            SetProperty(inspectorView, "TabContent", View<WinDocky.TabContent>(Place(View<WinDocky.Panel>(docking.gameObject, "Panel"), 1820, 50, 100, 100).gameObject, "TaskInspectorTab"));
             // The panel template sits under a hidden parent; the task panel is the inspector's one object inspector.
             SetProperty(inspectorView, "PanelTemplate", View<InspectorViewPanel>(View<RectTransform>(taskInspector.gameObject, "Templates").gameObject, "PanelTemplate"));
             var taskPanel = View<TaskInspectorPanel>(taskInspector.gameObject, "TaskPanel");
