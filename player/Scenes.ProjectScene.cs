@@ -456,7 +456,8 @@ namespace Player
         }
 
         /// <summary>A menu list's row, as the menu windows and the object picker have it: its item view fills its name and details
-        /// labels, its selectable item view takes its clicks.</summary>
+        /// labels, its selectable item view takes its clicks; its parts lie over it, as the row prefab's layout has them, its
+        /// toggle's button on top: a click at the row lands on its button.</summary>
         static SelectableMenuItemView MenuRow(RecyclingListView list)
         {
             var row = list.ChildPrefab.gameObject;
@@ -468,7 +469,11 @@ namespace Player
                 fields.Add(field);
             }
             SetProperty(row.AddComponent<Deets.ItemView>(), "FixedFields", fields);
-            return row.AddComponent<SelectableMenuItemView>();
+            var view = row.AddComponent<SelectableMenuItemView>();
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(row);
+            foreach (var part in row.GetComponentsInChildren<RectTransform>(true))
+                if (part.gameObject != row) (part.anchorMin, part.anchorMax, part.pivot, part.sizeDelta, part.anchoredPosition) = (Vector2.zero, Vector2.one, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero);
+            return view;
         }
 
         /// <summary>A sub-installer on one of the scene's objects, run by the scene's context after those it has.</summary>

@@ -113,8 +113,16 @@ namespace UnityEngine.UI
 
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract class Graphic : UIBehaviour, ICanvasElement, IPlaceholderParts
     {
+        /// <summary>Stand-in only: a graphic made for a script that takes no pointer itself, beside a selectable made for it (a
+        /// toggle's on and off graphics beside its button, on its rect), is the selectable's look, as a prefab's state graphics
+        /// are: it takes no pointer from it.</summary>
+        public void MakePlaceholderParts()
+        {
+            if (this is IEventSystemHandler || transform.parent == null || transform.parent.GetComponent<IEventSystemHandler>() != null) return;
+            foreach (Transform part in transform.parent) if (part.GetComponent<Selectable>() != null) raycastTarget = false;
+        }
         static Material s_DefaultUI;
         public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material(Shader.Find("UI/Default"));
         protected static Mesh s_Mesh;

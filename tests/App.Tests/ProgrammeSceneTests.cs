@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Quanovia.Runtime.Common;
 using UnityEngine;
 using VALVIDEX.Controller;
 using Xunit;
@@ -164,6 +165,38 @@ public class ProgrammeSceneTests : IDisposable
             && (row = Object.FindObjectsOfType<HierarchyViewItemPC>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.Node != null && r.CurrentRow == 0)) != null, 1000, 10));
         ClickAt(row.Name);
         Assert.Equal(new ISelectable[] { (ISelectable)model }, Injector.Resolve<ISelection>().ToArray());
+    }
+
+    /// <summary>Issue 47 item 3: a click at the first local import row's point, then at the scene, places that row's model, and a
+    /// click at the first note row selects that note (the rows' toggle graphics lay over their buttons, the next row's parts over them).</summary>
+    [Fact]
+    public void AClickAtALocalImportRowThenAtTheSceneImportsItsModelAndAClickAtANoteRowSelectsTheNote()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h47c Rows");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h47c Wharf");
+        var files = new[] { "Pier.trb", "Wharf.trb" }.Select(f => new ProjectFileUploadData(f, ProjectFileUploader.BucketKey, f, Email, DateTime.UtcNow, 3, Guid.NewGuid()));
+        var notes = new[] { "Apron", "Crane" }.Select(t => new AnnotationCreateData { title = t, description = "", color = new VBColor32(0, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) });
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", files.Select(f => ((IEventData)f).BuildEvent(projectGuid, f.Guid))
+            .Concat(notes.Select(n => ((IEventData)n).BuildEvent(projectGuid, Guid.NewGuid().ToString()))));
+        ProgramRun.OpenProject(Email, tenantId, "h47c Wharf");
+        ProgramRun.WaitForMap();
+        string ClickFirstRow(string menu)
+        {
+            var list = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == menu);
+            Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(list).Length == 2, 1000, 10), menu);
+            var name = ProgramRun.Rows(list)[0];
+            ClickAt(list.GetComponentsInChildren<SelectableMenuItemView>().Single(r => r.transform.Find("Name").GetComponent<TMPro.TMP_Text>().text == name));
+            return name;
+        }
+
+        var model = ClickFirstRow("LocalImportMenu");
+        ClickAt(Object.FindObjectOfType<SceneDropZone>());
+        string[] Placed() => ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/project-file-object/"))
+            .Select(e => (string)JObject.Parse((string)e["DataJson"])["ModelFileName"]).ToArray();
+        Assert.True(HeadlessPlayer.RunUntil(() => Placed().Length > 0, 1000, 10));
+        Assert.Equal(new[] { model }, Placed());
+        var note = ClickFirstRow("AnnotationsMenu");
+        Assert.Equal(note, Assert.IsType<AnnotationPC>(Injector.Resolve<ISelection>().SingleOrDefault()).title);
     }
 
     static void ClickAt(Component part)
