@@ -319,6 +319,13 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<Deets.InputMetresFieldView>("InputMetres"));
             inspectorFields.FieldViews.AddRange(new Deets.FieldView[] { Prefab<Deets.ImageFieldView>("Image"), Prefab<Deets.VideoFieldView>("Video"), Prefab<Deets.PickerFieldDataView>("PickerData"),
                 Prefab<Deets.AnimationFieldView>("Animation") });
+            // Its searchable dropdowns (a resource deployment's work zone), whose list's rows are copies of a dropdown item; its other
+            // parts are in the template, as a copy under a closed header gets its options before it wakes.
+            var searchable = Prefab<Deets.SearchableDropdownFieldView>("SearchableDropdown");
+            SetProperty(searchable, "DropdownField", View<SearchableDropdown>(searchable.gameObject, "Dropdown"));
+            Set(searchable.DropdownField, "_listView", List<SearchableDropdownItem>(searchable.DropdownField.transform, "List"));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(searchable.gameObject);
+            inspectorFields.FieldViews.Add(searchable);
             // The inspector's collapsible headers (a BIM property category): the chevron shows the child container, whose rows are
             // copies of the same field templates.
             var header = Prefab<Deets.HeaderFieldView>("Header");

@@ -214,6 +214,53 @@ public class ResourceJobsTests : IDisposable
         Assert.Equal(2, Sent(tenantId, projectGuid).Count(k => k == "task/assign"));
     }
 
+    /// <summary>Issue 47 item 1: a deployed resource's panel shows its Work Zone field with the project's zones; the zone picked in
+    /// its list is the task assignment's, which is sent. In a task the resource is not in, the field has no zones.</summary>
+    [Fact]
+    public void ADeployedResourcesWorkZoneFieldListsTheProjectsZonesAndThePickedOneIsSent()
+    {
+        PublishLibrary();
+        var tenantId = ProgramRun.CreateTenant(Email, "h47g Zones");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h47g Yard");
+        ProgramRun.OpenProject(Email, tenantId, "h47g Yard");
+        var programmes = ProgramRun.CreateProgramme(2);
+        var task = programmes.IncludedTasks[0];
+        Injector.Resolve<IActiveTask>().Value = task;
+        ProgramRun.WaitForMap();
+        // Two polygon zones drawn with the work zones window's tool: three corners, Return, a height click.
+        foreach (var y in new[] { 650, 350 })
+        {
+            ProgramRun.Command($"click WorkZonesMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#3");
+            HeadlessPlayer.Frames(5);
+            foreach (var at in new[] { $"1250 {y}", $"1450 {y}", $"1350 {y + 150}", "return", $"1353 {y + 152}" }) ProgramRun.Command($"{(at == "return" ? "key" : "click")} {at}");
+            HeadlessPlayer.Frames(10);
+        }
+        var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 2, 1000, 10), string.Join(",", zones.Values.Select(z => z.Name)));
+        Row(Menu("LibraryResourcesMenu"), "k13b Crane").Click();
+        ContextAction("Mobilize Resource to Task").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 1, 1000, 10));
+
+        // Selected, the resource's deployment panel's Zones header opens on its Work Zone field; its list's second row is picked.
+        var assignment = task.ResourceAssignments.Single();
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Resource);
+        var inspector = InspectorTests.SelectionInspector();
+        Deets.HeaderFieldView header = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (header = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().FirstOrDefault(h => h.Label?.Text == "Zones")) != null, 1000, 10));
+        header.CollapsableToggle.isOn = true;
+        Deets.SearchableDropdownFieldView field = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
+        Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);
+        ProgramRun.Command($"click SearchableDropdown(Clone)/Dropdown/_input");
+        ProgramRun.Command($"click Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle#2");
+        var zone = zones.Values.Single(z => z.Name == "Polygon Zone 2").GUID;
+        Assert.True(HeadlessPlayer.RunUntil(() => assignment.WorkZoneGUID == zone && ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith("/assign") && ((string)e["DataJson"]).Contains(zone)), 1000, 10));
+
+        // In the other task, which the resource is not in, the field is emptied and disabled.
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
+        Assert.True(HeadlessPlayer.RunUntil(() => field.DropdownField.AllValues.Count == 0 && !field.DropdownField.IsInteractable, 1000, 10));
+    }
+
     const string MountEmail = "k13c.mount@example.com";
 
     [Fact]
