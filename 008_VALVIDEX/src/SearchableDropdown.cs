@@ -68,7 +68,7 @@ public class SearchableDropdown : MonoBehaviour
     {
         _input.text = string.Empty;
         // Takes its own list, so later changes to the caller's collection do not affect filtering.
-        _allValues = new List<string>(values ?? Array.Empty<string>());
+        _allValues = values.ToListNew();
         ResetFilter();
         if (placeHolder != null) _inputPlaceholder.text = placeHolder;
         SelectedValueIndex = -1;

@@ -258,7 +258,7 @@ public class ResourceJobsTests : IDisposable
 
         // In the other task, which the resource is not in, the field is emptied and disabled.
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
-        Assert.True(HeadlessPlayer.RunUntil(() => field.DropdownField.AllValues.Count == 0 && !field.DropdownField.IsInteractable, 1000, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => (field.DropdownField.AllValues?.Count ?? 0) == 0 && !field.DropdownField.IsInteractable, 1000, 10));
     }
 
     const string MountEmail = "k13c.mount@example.com";
