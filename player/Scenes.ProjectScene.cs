@@ -317,8 +317,7 @@ namespace Player
             inspectorFields.FieldViews.Add(Prefab<ShapeFieldView>("Shape"));
             // The inspector's distance fields in the user's units (an automation's parameter in metres), its thumbnails and videos (a
             // view state's, an alert's), its date pickers (a project time keyframe's) and its resource animation sliders.
-            inspectorFields.FieldViews.Add(Prefab<Deets.InputMetresFieldView>("InputMetres"));
-            inspectorFields.FieldViews.AddRange(new Deets.FieldView[] { Prefab<Deets.ImageFieldView>("Image"), Prefab<Deets.VideoFieldView>("Video"), Prefab<Deets.PickerFieldDataView>("PickerData"),
+            inspectorFields.FieldViews.AddRange(new Deets.FieldView[] { Prefab<Deets.InputMetresFieldView>("InputMetres"), Prefab<Deets.ImageFieldView>("Image"), Prefab<Deets.VideoFieldView>("Video"), Prefab<Deets.PickerFieldDataView>("PickerData"),
                 Prefab<Deets.AnimationFieldView>("Animation") });
             // Its searchable dropdowns (a resource deployment's work zone), whose list's rows are copies of a dropdown item; its other
             // parts are in the template, as a copy under a closed header gets its options before it wakes.
