@@ -16,7 +16,7 @@ public class LiveAsBuiltTests : IDisposable
     public void Dispose() => ProgramRun.Close();
 
     /// <summary>The SensGrid service holds this answer for the route (its stand-in stores what is put).</summary>
-    static void SensGrid(string route, object answer)
+    internal static void SensGrid(string route, object answer)
     {
         using var client = new HttpClient();
         client.PutAsync($"{ProgramRun.Backend.Url}/sensgrid/lab/api/{route}", new StringContent(JsonConvert.SerializeObject(answer))).Result.EnsureSuccessStatusCode();
