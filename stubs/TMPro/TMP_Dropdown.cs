@@ -87,19 +87,25 @@ namespace TMPro
         {
             if (!IsActive() || !IsInteractable() || m_List != null) return;
             m_List = CreateDropdownList(null);
-            // as in Unity, the list is a canvas sorted over the others, its options one below another under the dropdown
-            var (canvas, rect) = (m_List.AddComponent<Canvas>(), ((RectTransform)transform).rect);
+            // as in Unity, the list is a canvas sorted over the others, its options one below another under the dropdown, or
+            // above it where they fit there only; where they fit neither way they keep to the screen on the roomier side, in
+            // rows shrunk to its room (Unity's list is no taller than its template and scrolls)
+            var (canvas, rect, corners) = (m_List.AddComponent<Canvas>(), ((RectTransform)transform).rect, new Vector3[4]);
             (canvas.overrideSorting, canvas.sortingOrder) = (true, 30000);
+            ((RectTransform)transform).GetWorldCorners(corners);
+            float scale = transform.lossyScale.y, below = corners[0].y / scale, above = (Screen.height - corners[1].y) / scale;
+            float row = Mathf.Min(rect.height, Mathf.Max(below, above) / options.Count);
+            float top = options.Count * rect.height <= below || below >= above ? rect.yMin : rect.yMax + options.Count * row;
             m_List.AddComponent<GraphicRaycaster>();
             for (int i = 0; i < options.Count; i++)
             {
                 var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform));
                 item.transform.SetParent(m_List.transform, false);
-                (((RectTransform)item.transform).sizeDelta, item.transform.localPosition) = (rect.size, rect.center - new Vector2(0, (i + 1) * rect.height));
+                (((RectTransform)item.transform).sizeDelta, item.transform.localPosition) = (new Vector2(rect.width, row), new Vector2(rect.center.x, top - (i + 0.5f) * row));
                 var toggle = item.AddComponent<Toggle>();
                 var label = new GameObject("Item Label", typeof(RectTransform));
                 label.transform.SetParent(item.transform, false);
-                ((RectTransform)label.transform).sizeDelta = rect.size;
+                ((RectTransform)label.transform).sizeDelta = new Vector2(rect.width, row);
                 label.AddComponent<TextMeshProUGUI>().text = options[i].text;
                 toggle.SetIsOnWithoutNotify(i == value);
                 int index = i;

@@ -93,6 +93,25 @@ public class ApplicationSettingsTests : IDisposable
         finally { QualitySettings.SetQualityLevel(0); }
     }
 
+    /// <summary>Issue 50 item 4: the UI scale's twelve options, too many for the room below its dropdown or above it, open
+    /// on the screen, and a click at the last one's point picks it.</summary>
+    [Fact]
+    public void TheUiScalesTwelveOptionsOpenOnTheScreenAndTakeAClickAtTheirPoint()
+    {
+        try
+        {
+            ProgramRun.Start();
+            ProgramRun.Command($"click UiScaleDropdown/Dropdown");
+            var corners = new Vector3[4];
+            var items = Object.FindObjectOfType<UiScaleDropdown>().GetComponentsInChildren<Toggle>().Select(t => { ((RectTransform)t.transform).GetWorldCorners(corners); return (low: corners[0], high: corners[2]); }).ToArray();
+            Assert.Equal(12, items.Length);
+            Assert.All(items, r => Assert.True(r.low.y >= 0 && r.high.y <= Screen.height, r.ToString()));
+            ProgramRun.Command($"click {(items[^1].low.x + items[^1].high.x) / 2} {(items[^1].low.y + items[^1].high.y) / 2}");
+            Assert.Equal("350%", UiScaleDropdown.Labels[Object.FindObjectOfType<UiScaleDropdown>().Dropdown.value]);
+        }
+        finally { var prefs = Injector.TryResolve<IApplicationPreferences>(); if (prefs != null) prefs.GUIScaling.Value = 1; }
+    }
+
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
     /// it; the testing panel.</summary>
     static OfflineTestingController OpenTestingPanel(string email)
