@@ -62,8 +62,8 @@ public class LorsaniaFolders
   {
     if (Directory.Exists(folder))
     {
-      // Opening relies on the OS shell handling a folder path.
-      Process.Start(folder);
+      // Opening relies on the OS shell handling a folder path, so the shell is asked for.
+      Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
     }
   }
 }

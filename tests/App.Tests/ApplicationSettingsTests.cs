@@ -112,6 +112,26 @@ public class ApplicationSettingsTests : IDisposable
         finally { var prefs = Injector.TryResolve<IApplicationPreferences>(); if (prefs != null) prefs.GUIScaling.Value = 1; }
     }
 
+    /// <summary>Issue 50 item 8: the Clear Data popup's Open AppData Folder asks the shell to open the folder, which here
+    /// runs the desktop's opener found on the PATH (a script standing in for one, which notes what it was given).</summary>
+    [Fact]
+    public void OpenAppDataFolderAsksTheShellToOpenIt()
+    {
+        var (path, bin) = (Environment.GetEnvironmentVariable("PATH"), System.IO.Directory.CreateTempSubdirectory().FullName);
+        var (opener, opened) = (System.IO.Path.Combine(bin, "xdg-open"), System.IO.Path.Combine(bin, "opened"));
+        System.IO.File.WriteAllText(opener, $"#!/bin/sh\necho \"$1\" > {opened}\n");
+        System.IO.File.SetUnixFileMode(opener, System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            ProgramRun.Start();
+            ProgramRun.Command($"click ClearDataButton");
+            ProgramRun.Click(ProgramRun.Popup("Clear Data"), "Open AppData Folder");
+            Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(opened) && System.IO.File.ReadAllText(opened) == LorsaniaFolders.LorsaniaCacheFolder + "\n", 1000, 10));
+        }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
+    }
+
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
     /// it; the testing panel.</summary>
     static OfflineTestingController OpenTestingPanel(string email)
