@@ -23,6 +23,7 @@ namespace Player
                 panel.transform.Find(control).SetParent(projects.transform, false);
             // The licence check's refusal opens its popup here, as on the login menu.
             PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
+            PopupWindows(canvas);
             // No login menu comes before it, so the start loads the region list and hosts for its sign-in as the login menu does.
             if (Injector.Resolve<IRegions>().Auths == null) Injector.Resolve<IConfigApi>().StartLoadRegionAuths();
             // Its projects are the testing ones (EventSourcingApiController.IsTesting), as the login menu's Offline leaves the app.

@@ -81,6 +81,21 @@ public class OfflineTestingTests : IDisposable
     [Fact]
     public void OpenedByNameAtTheStartThePanelSignsInAndCreateOpensTheProject() => SignInAndCreate("t40d.testing@example.com", "t40d Yard");
 
+    /// <summary>Issue 50 item 5: opened by name at the start, the panel's Login with a token holding no licence is refused
+    /// in a popup window that shows its title.</summary>
+    [Fact]
+    public void OpenedByNameAtTheStartThePanelsLoginIsRefusedInAPopupWindowWithItsTitle()
+    {
+        ProgramRun.Start(Player.Scenes.Testing);
+        using var signIn = LicensedSignIn.Host(new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(
+            new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(claims: new[] { new System.Security.Claims.Claim("email", "t50e@example.com") })));
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
+        ProgramRun.Command($"click _loginButton");
+        const string title = "Invalid License: t50e@example.com";
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup(title)?.PopupContent.Window?.Label.text == title, 1000, 10));
+        Assert.False(Injector.Resolve<IMainToken>().IsAuthenticated());
+    }
+
     static ProjectControllerPC SignInAndCreate(string email, string name)
     {
         ProgramRun.Start(Player.Scenes.Testing);
