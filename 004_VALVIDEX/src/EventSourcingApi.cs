@@ -133,10 +133,12 @@ public class EventSourcingApi : IEventSourcingApi
 	private bool TryHandleEvent(IEvent eventToReceive)
 	{
 		// With no current project every parsed event passes. Tooltips pass whatever project is
-		// current.
+		// current, and so do the projects this program creates itself (the offline testing panel's,
+		// made while another is open).
 		bool shouldCallback = eventToReceive.TrySetTypeAndIdsFromKey()
 					//Tooltips are project neutral, so they will always pass to callbacks
-					&& (eventToReceive.ObjectType == "tooltip" || !HasCurrentProject || CurrentProjectId == eventToReceive.ProjectId);
+					&& (eventToReceive.ObjectType == "tooltip" || !HasCurrentProject || CurrentProjectId == eventToReceive.ProjectId
+						|| eventToReceive.IsLocal && eventToReceive.ObjectType == ProjectEventData.Type);
 
 		if (!shouldCallback)
 		{

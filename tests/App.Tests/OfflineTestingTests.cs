@@ -35,9 +35,7 @@ public class OfflineTestingTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "m11a Quarry" && !projects.IsLoadingScene, 1000, 10));
         HeadlessPlayer.Frames(5);
 
-        // Chosen in the dropdown, it is cloned under the typed name: the clone's create event names its parent. (With a
-        // project open, the event sourcing drops other projects' events, so the dropdown lists the clone no sooner than
-        // the project menu does.)
+        // Chosen in the dropdown, it is cloned under the typed name: the clone's create event names its parent.
         dropdown.value = dropdown.options.FindIndex(o => o.text == "m11a Quarry");
         var parent = projects.ProjectData.guid;
         var events = Injector.Resolve<IEventSourcingApiController>().CurrentOrTestAPI.EventService;
@@ -94,6 +92,17 @@ public class OfflineTestingTests : IDisposable
         const string title = "Invalid License: t50e@example.com";
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup(title)?.PopupContent.Window?.Label.text == title, 1000, 10));
         Assert.False(Injector.Resolve<IMainToken>().IsAuthenticated());
+    }
+
+    /// <summary>Issue 50 item 6: with the project it created open, the panel's Create makes a second one, lists and opens it.</summary>
+    [Fact]
+    public void WithTheProjectItCreatedOpenThePanelsCreateListsAndOpensASecondProject()
+    {
+        var projects = SignInAndCreate("t50f.testing@example.com", "t50f Caisson");
+        ProgramRun.Command($"type _projectNameInput t50f Dredge");
+        ProgramRun.Command($"click _createButton");
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "t50f Dredge" && !projects.IsLoadingScene, 1000, 10));
+        Assert.Contains(Field<TMPro.TMP_Dropdown>(Object.FindObjectOfType<OfflineTestingController>(), "_dropdown").options, o => o.text == "t50f Dredge");
     }
 
     static ProjectControllerPC SignInAndCreate(string email, string name)
