@@ -78,7 +78,14 @@ namespace Player
             View<ProjectMenuLoadingPanel>(canvas, "LoadingPanel");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             Place(View<TenantDropdown>(canvas, "TenantDropdown"), 700, 980, 200, 100);
-            Place(View<ConnectionErrorView>(canvas, "ConnectionError"), 1620, 860, 300, 100);
+            // The connection error's background is its error panel's, which holds its text and shows only with an error: while
+            // none shows, the window shows nothing and a click there reaches the map.
+            var connectionError = Place(View<ConnectionErrorView>(canvas, "ConnectionError"), 1620, 860, 300, 100);
+            Object.DestroyImmediate(connectionError.GetComponent<Image>());
+            var errorPanel = View<Image>(connectionError.gameObject, "ShowOnError");
+            errorPanel.rectTransform.SetStretched();
+            SetProperty(connectionError, "ShowOnError", errorPanel.gameObject);
+            SetProperty(connectionError, "Text", View<TextMeshProUGUI>(errorPanel.gameObject, "Text"));
             Place(View<ProjectMenuExitView>(canvas, "ProjectMenuExit"), 1620, 980, 300, 100);
             // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
             var tenantUsers = Place(View<TenantUsersView>(canvas, "TenantUsersView"), 700, 0, 200, 960);

@@ -163,6 +163,23 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.NotEqual(place, (menu.LatitudeInputField.text, menu.LongitudeInputField.text));
     }
 
+    /// <summary>Issue 50 item 2: the connection error window shows nothing while there is no error, and a click there sets the
+    /// place on the map; once an error shows, its panel takes the click.</summary>
+    [Fact]
+    public void AClickWhereTheConnectionErrorShowsNothingSetsThePlace()
+    {
+        const string email = "h50b.error@example.com";
+        var menu = ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h50b Error"));
+        (string, string) Place() => (menu.LatitudeInputField.text, menu.LongitudeInputField.text);
+        ProgramRun.Command($"click CreateContentToggle");
+        var place = Place();
+        ProgramRun.Command($"click 1700 900");
+        Assert.NotEqual(place, place = Place());
+        Injector.Resolve<IConnectionError>().Error.Value = "h50b offline";
+        ProgramRun.Command($"click 1700 900");
+        Assert.Equal(place, Place());
+    }
+
     /// <summary>The universe point where the main camera's ray through the screen point meets the WGS84 ellipsoid.</summary>
     internal static Unity.Mathematics.double3 Ground(Esri.ArcGISMapsSDK.Components.ArcGISMapComponent map, float x, float y)
     {
