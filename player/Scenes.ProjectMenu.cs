@@ -113,7 +113,13 @@ namespace Player
         static void PopupWindows(GameObject canvas)
         {
             var popupManager = View<PopupManager>(canvas, "PopupManager");
-            SetProperty(popupManager, "WindowPrefab", Prefab<PopupWindow>("PopupWindow"));
+            // A window is 400 by 200, its title and close button side by side along its top, its content below them.
+            var window = Prefab<PopupWindow>("PopupWindow");
+            ((RectTransform)window.transform).sizeDelta = new Vector2(400, 200);
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+            foreach (var (part, place) in new[] { (window.Label.transform, new Rect(0, 0.8f, 0.9f, 0.2f)), (window.CloseButton.transform, new Rect(0.9f, 0.8f, 0.1f, 0.2f)), (window.ContentRoot, new Rect(0, 0, 1, 0.8f)) })
+                foreach (var rect in part.GetComponentsInChildren<RectTransform>(true)) rect.SetAnchorRect(rect == part ? place : new Rect(0, 0, 1, 1));
+            SetProperty(popupManager, "WindowPrefab", window);
             SetProperty(popupManager, "WindowParent", canvas.transform);
         }
 
@@ -146,6 +152,14 @@ namespace Player
             });
             fields.FieldViews.AddRange(new FieldView[] { Prefab<PickerFieldView>("Picker"), Prefab<Automation.AutomationParameterFieldView>("AutomationParameters") });
             SetProperty(view, "FieldPrefabs", fields);
+            // It is the size of its window's content; its fields lie above its buttons, which lie side by side in a row (the
+            // first, the others, then the stretcher), as the row's layout group places them.
+            var buttons = View<HorizontalLayoutGroup>(view.gameObject, "OtherButtonRoot");
+            view.FirstButton.transform.SetParent(buttons.transform, false);
+            SetProperty(view, "OtherButtonRoot", buttons.transform);
+            SetProperty(view, "ButtonStretcher", View<RectTransform>(buttons.gameObject, "ButtonStretcher"));
+            ((RectTransform)view.transform).sizeDelta = new Vector2(400, 160);
+            Rows(view, new[] { "InputFieldRoot" }, new[] { "OtherButtonRoot" });
             return view;
         }
 
@@ -188,6 +202,27 @@ namespace Player
                 (part.sizeDelta, part.localPosition, x) = (new Vector2(width, height), new Vector3(x + width / 2, -height / 2), x + width);
                 foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1))
                     (child.anchorMin, child.anchorMax, child.sizeDelta, child.localPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector3.zero);
+            }
+        }
+
+        /// <summary>Lays the view's parts (its children of these names) out in rows one below another from its top, the rows of
+        /// equal height, each as Row lays it.</summary>
+        static void Rows(Component view, params string[][] rows)
+        {
+            for (var i = 0; i < rows.Length; i++) Row(view, 1 - (i + 1f) / rows.Length, 1 - (float)i / rows.Length, rows[i]);
+        }
+
+        /// <summary>Lays the view's parts (its children of these names) side by side in equal widths across the band of its rect
+        /// from bottom to top (fractions of its height), held there by their anchors with their own parts over them, as the view's
+        /// layout places them: a click at a point lands on the part there.</summary>
+        static void Row(Component view, float bottom, float top, params string[] parts)
+        {
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(view.gameObject);
+            for (var i = 0; i < parts.Length; i++)
+            {
+                var part = (RectTransform)view.transform.Find(parts[i]);
+                part.SetAnchorRect(new Rect((float)i / parts.Length, bottom, 1f / parts.Length, top - bottom));
+                foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1)) child.SetStretched();
             }
         }
 

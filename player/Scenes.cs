@@ -85,7 +85,9 @@ namespace Player
         public static SceneContext LoginMenu()
         {
             var (context, canvas) = Scene<LoginMenuSceneInstallerPC>();
-            View<LoginView>(canvas, "LoginView");
+            // The login view in the middle, its parts in rows one below another.
+            Rows(Place(View<LoginView>(canvas, "LoginView"), 760, 340, 400, 400), new[] { "ProfilePicture", "UserText" }, new[] { "StatusText" },
+                new[] { "RegionDropdown" }, new[] { "SigninButton", "SignoutButton" }, new[] { "ContinueButton", "OfflineButton" }, new[] { "AdminToggle" }, new[] { "LinkButton" });
             View<ApplicationLatestVersionView>(canvas, "ApplicationLatestVersion");
             PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
             PopupWindows(canvas);
@@ -104,6 +106,10 @@ namespace Player
             Group("ScreenModes", settings.FullScreenToggle, settings.WindowedFullScreenToggle, settings.WindowedToggle);
             Group("GraphicsModes", settings.LowGraphicsToggle, settings.MedGraphicsToggle, settings.HighGraphicsToggle, settings.UltraGraphicsToggle);
             View<ThemeToggle>(settings.gameObject, "ThemeToggle");
+            // Its parts in rows one below another, the toggles of a group side by side.
+            Rows(settings, new[] { "ResolutionDropdown" }, new[] { "FullScreenToggle", "WindowedFullScreenToggle", "WindowedToggle" },
+                new[] { "LowGraphicsToggle", "MedGraphicsToggle", "HighGraphicsToggle", "UltraGraphicsToggle" }, new[] { "UiScaleDropdown", "ThemeToggle" },
+                new[] { "MasterVolumeSlider", "MasterVolumeInput", "MasterVolumeMuteToggle" }, new[] { "OSKToggle", "ClearDataButton" });
             return Wake(context, canvas);
         }
 

@@ -93,6 +93,23 @@ public class ApplicationSettingsTests : IDisposable
         finally { QualitySettings.SetQualityLevel(0); }
     }
 
+    /// <summary>Issue 50 item 3: the login view's and the settings panel's parts lie one beside or below another: clicks at the
+    /// region dropdown, its option and Sign in reach them (the user signs in), and the UI scale's and resolution's headers open
+    /// their lists.</summary>
+    [Fact]
+    public void ClicksAtTheLoginViewsAndTheSettingsPanelsPartsReachThem()
+    {
+        ProgramRun.SignIn(Email, login =>
+        {
+            ProgramRun.Command($"click 960 597");
+            Assert.True(login.RegionDropdown.IsExpanded);
+            foreach (var line in new[] { "click 960 540", "frames 1", "click 860 540" }) ProgramRun.Command($"{line}");
+        });
+        var (scale, resolution) = (Object.FindObjectOfType<UiScaleDropdown>().Dropdown, Object.FindObjectOfType<ApplicationSettingsView>().ResolutionDropdown);
+        foreach (var line in new[] { "click 1620 506", "click 1720 706" }) ProgramRun.Command($"{line}");
+        Assert.True(scale.IsExpanded && resolution.IsExpanded);
+    }
+
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
     /// it; the testing panel.</summary>
     static OfflineTestingController OpenTestingPanel(string email)

@@ -138,8 +138,9 @@ static class ProgramRun
         HeadlessPlayer.Frame();
     }
 
-    /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token.</summary>
-    public static LoginView SignIn(string email)
+    /// <summary>Starts the program as the start does and signs in on the login menu with the user's licensed token (through
+    /// Sign in, or as signIn does on the login view).</summary>
+    public static LoginView SignIn(string email, Action<LoginView> signIn = null)
     {
         bool hostsSet = false;
         Action onHostsSet = () => hostsSet = true;
@@ -148,7 +149,7 @@ static class ProgramRun
         s_SignIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
         var login = Object.FindObjectOfType<LoginView>();
         Assert.True(HeadlessPlayer.RunUntil(() => login.RegionDropdown.options.Count > 0, 500, 10));
-        login.SigninButton.onClick.Invoke();
+        (signIn ?? (view => view.SigninButton.onClick.Invoke()))(login);
         Assert.True(HeadlessPlayer.RunUntil(() => hostsSet && Injector.Resolve<IMainToken>().IsAuthenticated(), 1000, 10));
         LorsaniaCloud.OnHostsSet -= onHostsSet;
         return login;

@@ -50,7 +50,8 @@ public class ProjectMenuTenantsTests : IDisposable
     }
 
     /// <summary>Issue 44 item 1: the project's users and the tenant's users lie apart, so clicks at a project user row's permission
-    /// dropdown and delete button reach that row: the user leaves the project only, the tenant keeps them.</summary>
+    /// dropdown and delete button reach that row, and (issue 50 item 3) at its popup's Cancel and Remove: the user leaves the
+    /// project only, the tenant keeps them.</summary>
     [Fact]
     public void ClicksAtAProjectUserRowsDropdownAndDeleteButtonReachThatRow()
     {
@@ -69,8 +70,10 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3 && tenant.RowCount == 3, 1000, 10));
         foreach (var line in new[] { "click 517 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == "Read", 1000, 10));
-        Command($"click 542 730");
-        Click(Popup($"Remove User: {bob}?"), "Remove");
+        // Issue 50 item 3: the popup's Remove and Cancel lie side by side: a click at Cancel keeps him, one at Remove removes him.
+        foreach (var line in new[] { "click 542 730", "frames 1", "click 1020 480", "frames 5" }) Command($"{line}");
+        Assert.Equal(("Read", null), (UserOf(tenantId, guid, bob), Popup($"Remove User: {bob}?")));
+        foreach (var line in new[] { "click 542 730", "frames 1", "click 850 480" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == null, 1000, 10));
         Assert.Equal("ReadAndWrite", UserOf(tenantId, guid, "h44a.ann@example.com"));
         Assert.Equal(3, Injector.Resolve<ITenantSettings>().TenantUsers.Count);
