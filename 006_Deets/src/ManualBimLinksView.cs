@@ -25,13 +25,13 @@ public class ManualBimLinksView : MonoBehaviour, IManualBimLinksView
     public TaskIfcBehaviourType BehaviourType
     {
         get => _behaviourType;
-        // Setting the type updates the dropdown text and also shows the dropdown, even outside
-        // edit mode.
+        // Setting the type shows the dropdown, even outside edit mode, and then updates its text
+        // (a dropdown hidden before it woke binds its value when first shown).
         set
         {
             _behaviourType = value;
-            BehaviorTypeDropdown.DropdownField.SetValueText(value.ToString());
             BehaviorTypeDropdown.gameObject.SetActive(true);
+            BehaviorTypeDropdown.DropdownField.SetValueText(value.ToString());
         }
     }
 

@@ -132,6 +132,33 @@ public class TimelineJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks == null, 1000, 10));
     }
 
+    /// <summary>Issue 50 item 7: after Add the behaviour dropdown shows the new link's own LinkOnly; Construction picked there
+    /// is what Save sends, and with it the task inspector's Visualisation Edit starts edit mode.</summary>
+    [Fact]
+    public void ANewManualLinksDropdownShowsItsBehaviourAndTheOnePickedThereIsSavedSoVisualisationEditStarts()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h50f Links");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h50f Jetty");
+        var plan = Plan();
+        var (programmes, tower) = LoadWithTower(tenantId, projectGuid, "h50f Jetty", plan);
+        Injector.Resolve<IActiveTask>().Value = Task(programmes, plan.Tasks[0].UniqueId);
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower).SelectedIds.ApplySelection(SelectionType.Set, new[] { 0 });
+        ProgramRun.Command($"click ManualLinksEditor/AddButton");
+        Assert.Equal("LinkOnly", Panel<BimLinksView>("BimLinksView").ManualLinksEditor.BehaviorTypeDropdown.DropdownField.captionText.text);
+
+        ProgramRun.Command($"choose ManualLinksEditor/BehaviorTypeDropdown 0");
+        ProgramRun.Command($"click ManualLinksEditor/AcceptButton");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Save BIM Links?") != null, 1000, 10));
+        ProgramRun.Click(ProgramRun.Popup("Save BIM Links?"), "Save");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["DataJson"]).Contains("\"BehaviourType\":1")), 1000, 10));
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        Deets.LabelledButton edit = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (edit = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Edit" && b.IsInteractable)) != null, 1000, 10));
+        edit.Click();
+        Assert.True(Injector.Resolve<IBimCvsPrefs>().IsEditing.Value);
+    }
+
     [Fact]
     public void SyncedTimelinesShareTheUnionOfTheirRangesAndOneTimeTillTheSyncIsOffAndTheHistogramHasABarPerDay()
     {
