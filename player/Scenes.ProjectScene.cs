@@ -1,6 +1,7 @@
 // The project scene's builder: the SceneContext with ProjectSceneInstallerPC and ProjectSceneInstallerAll, the XR and
 // interactive modes' installers on their objects, the cameras, the scene's world objects and, on a canvas, the views
 // that the installers bind from the hierarchy.
+using System.Linq;
 using UnityEngine;
 using Zenject;
 
@@ -192,7 +193,8 @@ namespace Player
             var docking = Docking(canvas, new WinDocky.TabContent[0]);
             SetProperty(inspectorView, "TabContent", View<WinDocky.TabContent>(Place(View<WinDocky.Panel>(docking.gameObject, "Panel"), 1820, 50, 100, 100).gameObject, "TaskInspectorTab"));
             // The panel template sits under a hidden parent; the task panel is the inspector's one object inspector.
-            SetProperty(inspectorView, "PanelTemplate", View<InspectorViewPanel>(View<RectTransform>(taskInspector.gameObject, "Templates").gameObject, "PanelTemplate"));
+            InspectorColumn(inspectorView);
+            SetProperty(inspectorView, "PanelTemplate", InspectorPanel(View<InspectorViewPanel>(View<RectTransform>(taskInspector.gameObject, "Templates").gameObject, "PanelTemplate")));
             var taskPanel = View<TaskInspectorPanel>(taskInspector.gameObject, "TaskPanel");
             Set(taskPanel, "_name", "Task");
             SetProperty(taskPanel, "Transform", taskPanel.transform);
@@ -288,6 +290,7 @@ namespace Player
             var inspector = inspectorWindow.gameObject.AddComponent<InspectorView>();
             // Its tab content is the docking layout's tab it sits in.
             SetProperty(inspector, "TabContent", inspectorWindow.transform.parent.GetComponent<WinDocky.TabContent>());
+            SetProperty(inspector, "PanelTemplate", InspectorPanel(Prefab<InspectorViewPanel>("PanelTemplate")));
             // Its panels' fields are copies of the field templates of its list.
             var inspectorFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
             SetProperty(inspectorFields, "LabelledFieldView", Prefab<Deets.LabelledFieldView>("Label"));
@@ -295,7 +298,9 @@ namespace Player
                 Prefab<Deets.VectorFieldView>("Vector"), Prefab<Deets.ButtonListFieldView>("ButtonList"), Prefab<Deets.ToggleFieldView>("Toggle"),
                 Prefab<Deets.DropdownFieldView>("Dropdown"), Prefab<Deets.ButtonFieldView>("Button") });
             SetProperty(inspector, "FieldViewList", inspectorFields);
-            var inspectorItem = Prefab<Deets.ItemView>("InspectorItem");
+            // An item's fields lie one below another in it, the content its panel shows.
+            var inspectorItem = Column(Prefab<Deets.ItemView>("InspectorItem"));
+            SetProperty(inspectorItem, "Transform", inspectorItem.transform);
             SetProperty(inspectorItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(inspectorItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)inspectorItem.transform });
             SetProperty(inspector, "ItemViewTemplate", inspectorItem);
@@ -347,8 +352,10 @@ namespace Player
             MenuRow(objectSelector.RecyclingListView);
             PopupFactory<ObjectSelectorMenuFactory>(canvas, "ObjectSelectorPopup", objectSelector);
             View<TELSANIA.Resources.ResourceMountPointPickerView>(inspectorWindow.gameObject, "ResourceMountPointPicker");
-            View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced");
-            View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced");
+            // They lie over the inspector, under its header and panels, out of their column.
+            foreach (var resources in new Component[] { View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced"),
+                View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced") }) resources.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().ignoreLayout = true;
+            InspectorColumn(inspector);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(inspectorWindow.gameObject);
             // The history of object events: its rows are copies of a button row with the object's type, id and event path,
             // its filter chips copies of a toggle with a remove button.
@@ -420,6 +427,12 @@ namespace Player
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
+            // The inspectors' fields each fill their row, its label's parts over it; a button list's buttons lie side by side in it.
+            foreach (var field in inspectorFields.FieldViews) if (field != searchable && field != header) InspectorRow(field);
+            InspectorRow(inspectorFields.LabelledFieldView);
+            var buttonList = inspectorFields.FieldViews.OfType<Deets.ButtonListFieldView>().Single();
+            buttonList.ButtonParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            InspectorRow(buttonList.ButtonTemplate);
             // The scene view fills the screen behind the windows (the pointer receiver, the drop zone in its middle, where popups open);
             // each window has a place of its own around it. The hierarchy and the local import menu are docked along the left edge, the
             // programme tree and the task timeline along the right edge, each a column as high as its list; the toolbar's toggles and
@@ -486,6 +499,51 @@ namespace Player
             foreach (var part in row.GetComponentsInChildren<RectTransform>(true))
                 if (part.gameObject != row) (part.anchorMin, part.anchorMax, part.pivot, part.sizeDelta, part.anchoredPosition) = (Vector2.zero, Vector2.one, new Vector2(0.5f, 1), Vector2.zero, Vector2.zero);
             return view;
+        }
+
+        /// <summary>The height of an inspector's rows: its header, a panel's header and a field's row.</summary>
+        const float InspectorRowHeight = 10;
+
+        /// <summary>Lays the part's active children one below another from its top, across its width, each as high as its rows, as
+        /// the inspector prefab's vertical layout groups do.</summary>
+        static T Column<T>(T part) where T : Component
+        {
+            part.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>().childForceExpandHeight = false;
+            return part;
+        }
+
+        /// <summary>An inspector's row of the row height, its parts (filled now) stretched over it, as a list row's are.</summary>
+        static T InspectorRow<T>(T row) where T : Component
+        {
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(row.gameObject);
+            foreach (var part in row.GetComponentsInChildren<RectTransform>(true))
+                if (part.gameObject != row.gameObject) (part.anchorMin, part.anchorMax, part.sizeDelta, part.anchoredPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = InspectorRowHeight;
+            return row;
+        }
+
+        /// <summary>An inspector's header row above its panels, one below another. The header's name input, name and type lie in
+        /// their roots, which it shows or hides.</summary>
+        static void InspectorColumn(InspectorView inspector)
+        {
+            var header = InspectorRow(View<InspectorViewHeader>(inspector.gameObject, "Header"));
+            foreach (var (part, root) in new (Component, GameObject)[] { (header.NameInputField, header.NameInputRoot), (header.NameDisplayField, header.NameDisplayRoot), (header.TypeText, header.TypeRoot) })
+                part.transform.SetParent(root.transform, false);
+            SetProperty(inspector, "Header", header);
+            SetProperty(inspector, "ContentRoot", Column(View<RectTransform>(inspector.gameObject, "ContentRoot")));
+            Column(inspector);
+        }
+
+        /// <summary>An inspector's panel: its header row (its name, its expand toggle and its context button side by side) above
+        /// its content.</summary>
+        static InspectorViewPanel InspectorPanel(InspectorViewPanel panel)
+        {
+            var header = View<UnityEngine.UI.HorizontalLayoutGroup>(panel.gameObject, "HeaderRow");
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
+            foreach (var part in new Component[] { panel.Header, panel.ToggleDropdown, panel.ContextButton }) part.transform.SetParent(header.transform, false);
+            InspectorRow(header);
+            Column(panel.ContentRoot);
+            return Column(panel);
         }
 
         /// <summary>A sub-installer on one of the scene's objects, run by the scene's context after those it has.</summary>

@@ -160,6 +160,26 @@ public class ProgrammeGapsTests : IDisposable
             string.Join(",", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"])));
     }
 
+    /// <summary>Issue 50: the task inspector's fields lie one below another under its header, each taking a click at its point.</summary>
+    [Fact]
+    public void TheTaskInspectorsEditButtonAndStyleDropdownEachTakeAClickAtTheirPoints()
+    {
+        var (_, _, _, task) = OpenWithLinkedTask("h50c Rows", "h50c Wharf", TaskIfcBehaviourType.Construction);
+        Injector.Resolve<IActiveTask>().Value = task;
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        Deets.LabelledButton edit = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (edit = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Edit" && b.IsInteractable)) != null, 1000, 10));
+        static string At(Component part) => $"{((RectTransform)part.transform).GetWorldRect().center.x} {((RectTransform)part.transform).GetWorldRect().center.y}";
+
+        ProgramRun.Command($"click {At(edit.Button)}");
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IBimCvsPrefs>().IsEditing.Value, 1000, 10));
+        // Edit refreshes the inspector, a panel a frame; then the style dropdown below the buttons opens at its point.
+        HeadlessPlayer.Frames(10);
+        var style = inspector.GetComponentInChildren<Deets.DropdownFieldDataView>().DropdownField;
+        ProgramRun.Command($"click {At(style)}");
+        Assert.True(style.IsExpanded && style.interactable);
+    }
+
     [Fact]
     public void TheTaskFiltersBimLinkButtonCyclesTheGanttThroughTheLinkedTasksTheUnlinkedOnesAndAll()
     {
