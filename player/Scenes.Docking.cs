@@ -137,7 +137,7 @@ namespace Player
             return view;
         }
 
-        /// <summary>A panel: its tab bar along its top, 24 high, its content below.</summary>
+        /// <summary>A panel: its tab bar along its top, 24 high, its tabs side by side from its left, its content below.</summary>
         static Panel DockPanel(GameObject go)
         {
             var panel = go.AddComponent<Panel>();
@@ -145,6 +145,8 @@ namespace Player
             tabs.anchorMin = new Vector2(0, 1);
             tabs.pivot = new Vector2(0.5f, 1);
             tabs.sizeDelta = new Vector2(0, 24);
+            var row = tabs.gameObject.AddComponent<HorizontalLayoutGroup>();
+            row.childControlWidth = row.childControlHeight = row.childForceExpandWidth = row.childForceExpandHeight = false;
             SetProperty(panel, "ChildContentRoot", tabs);
             var content = Stretched(go, "Content");
             content.offsetMax = new Vector2(0, -24);

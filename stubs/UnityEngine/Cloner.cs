@@ -51,7 +51,7 @@ namespace UnityEngine
             var t = go.transform;
             t.localPosition = src.transform.localPosition; t.localRotation = src.transform.localRotation; t.localScale = src.transform.localScale;
             if (src.transform is RectTransform sr && t is RectTransform dr)
-            { dr.anchorMin = sr.anchorMin; dr.anchorMax = sr.anchorMax; dr.pivot = sr.pivot; dr.sizeDelta = sr.sizeDelta; }
+            { dr.anchorMin = sr.anchorMin; dr.anchorMax = sr.anchorMax; dr.pivot = sr.pivot; dr.sizeDelta = sr.sizeDelta; dr.anchoredPosition = sr.anchoredPosition; }
             map[src.transform] = t;
             if (parent != null) { parent.ChildList.Add(t); t.SetParentQuiet(parent); }
             foreach (var c in src.ComponentsList.ToArray())

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: RectTransform (anchors, pivot, size; the rect is worked out from the parent's).
+// Stand-in for the Unity engine: RectTransform (anchors, pivot, size, anchored position; the rect and the local position
+// are worked out from the parent's rect).
 using System;
 
 namespace UnityEngine
@@ -9,7 +10,7 @@ namespace UnityEngine
         public enum Axis { Horizontal, Vertical }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
-        Vector2 m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
+        Vector2 m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f), m_AnchoredPosition;
 
         public delegate void ReapplyDrivenProperties(RectTransform driven);
         public static event ReapplyDrivenProperties reapplyDrivenProperties;
@@ -17,7 +18,8 @@ namespace UnityEngine
         internal override void CopyFrom(Transform o)
         {
             base.CopyFrom(o);
-            if (o is RectTransform r) { m_AnchorMin = r.m_AnchorMin; m_AnchorMax = r.m_AnchorMax; m_SizeDelta = r.m_SizeDelta; m_Pivot = r.m_Pivot; }
+            if (o is RectTransform r) { m_AnchorMin = r.m_AnchorMin; m_AnchorMax = r.m_AnchorMax; m_SizeDelta = r.m_SizeDelta; m_Pivot = r.m_Pivot; m_AnchoredPosition = r.m_AnchoredPosition; }
+            else LocalPosition = o.localPosition;
         }
 
         void Changed() { hasChanged = true; foreach (var c in gameObject.Live) if (c is MonoBehaviour mb && mb.m_Awoken) Lifecycle.Invoke(mb, "OnRectTransformDimensionsChange", null); }
@@ -51,8 +53,14 @@ namespace UnityEngine
         }
         public Vector2 anchoredPosition
         {
-            get { var r = AnchorReference(); return new Vector2(localPosition.x - r.x, localPosition.y - r.y); }
-            set { var r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); Changed(); }
+            get => m_AnchoredPosition;
+            set { m_AnchoredPosition = value; Changed(); }
+        }
+        // as in Unity, the anchored position is what a rect keeps when its parent is resized or it is parented anew
+        internal override Vector3 LocalPosition
+        {
+            get { var r = AnchorReference(); return new Vector3(m_AnchoredPosition.x + r.x, m_AnchoredPosition.y + r.y, base.LocalPosition.z); }
+            set { var r = AnchorReference(); m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); base.LocalPosition = value; }
         }
         public Vector3 anchoredPosition3D
         {

@@ -35,14 +35,16 @@ namespace UnityEngine
         public int hierarchyCount => root.gameObject.SelfAndDescendants(true).Count();
         public int hierarchyCapacity { get; set; }
 
-        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
+        public Vector3 localPosition { get => LocalPosition; set { LocalPosition = value; hasChanged = true; } }
+        // a RectTransform works its local position out of its anchored position
+        internal virtual Vector3 LocalPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value.normalized; hasChanged = true; } }
         public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
-            get => m_Parent == null ? m_LocalPosition : m_Parent.localToWorldMatrix.MultiplyPoint3x4(m_LocalPosition);
+            get => m_Parent == null ? LocalPosition : m_Parent.localToWorldMatrix.MultiplyPoint3x4(LocalPosition);
             set => localPosition = m_Parent == null ? value : m_Parent.worldToLocalMatrix.MultiplyPoint3x4(value);
         }
         public Quaternion rotation
@@ -57,7 +59,7 @@ namespace UnityEngine
         {
             get
             {
-                var m = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
+                var m = Matrix4x4.TRS(LocalPosition, m_LocalRotation, m_LocalScale);
                 return m_Parent == null ? m : m_Parent.localToWorldMatrix * m;
             }
         }
@@ -70,7 +72,7 @@ namespace UnityEngine
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
         public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
         public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
-        public void GetLocalPositionAndRotation(out Vector3 localPosition, out Quaternion localRotation) { localPosition = m_LocalPosition; localRotation = m_LocalRotation; }
+        public void GetLocalPositionAndRotation(out Vector3 localPosition, out Quaternion localRotation) { localPosition = LocalPosition; localRotation = m_LocalRotation; }
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));

@@ -67,9 +67,9 @@ public class ProjectMenuTenantsTests : IDisposable
         }
         // Bob's row is the third: a click at its dropdown opens it, one at its delete button asks to remove him.
         Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3 && tenant.RowCount == 3, 1000, 10));
-        foreach (var line in new[] { "click 517 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
+        foreach (var line in new[] { "click 567 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == "Read", 1000, 10));
-        Command($"click 542 730");
+        Command($"click 592 730");
         Click(Popup($"Remove User: {bob}?"), "Remove");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == null, 1000, 10));
         Assert.Equal("ReadAndWrite", UserOf(tenantId, guid, "h44a.ann@example.com"));
@@ -92,11 +92,11 @@ public class ProjectMenuTenantsTests : IDisposable
             Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == rows, 1000, 10));
             foreach (var line in new[] { $"type AddUserInput {other}", "click AddUserButton" }) Command($"{line}");
         }
-        // Ann's row is the second, its dropdown at 517 830 in a row 100 high: its options lie at 730 (over Bob's row) and 630.
+        // Ann's row is the second, its dropdown at 567 830 in a row 100 high: its options lie at 730 (over Bob's row) and 630.
         Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3, 1000, 10));
-        foreach (var (option, permission) in new[] { ("click 517 630", "Read"), ("click 517 730", "ReadAndWrite") })
+        foreach (var (option, permission) in new[] { ("click 567 630", "Read"), ("click 567 730", "ReadAndWrite") })
         {
-            foreach (var line in new[] { "click 517 830", option }) Command($"{line}");
+            foreach (var line in new[] { "click 567 830", option }) Command($"{line}");
             Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, ann) == permission, 1000, 10));
         }
     }
