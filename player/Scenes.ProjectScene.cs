@@ -285,6 +285,8 @@ namespace Player
             // inspector's controller), with the resource views its installer binds from its hierarchy.
             var inspectorWindow = View<InstallOnAwake>(TabPrefab(docking, "SelectionInspectorTab", "457a44dd-1a92-41f9-abc6-1c044a991eeb").gameObject, "SelectionInspector");
             inspectorWindow.Installers = new MonoInstaller[] { inspectorWindow.gameObject.AddComponent<SelectionInspectorInstaller>() };
+            // It fills its tab.
+            WinDocky.UIExtensions.SetStretched((RectTransform)inspectorWindow.transform);
             var inspector = inspectorWindow.gameObject.AddComponent<InspectorView>();
             // Its tab content is the docking layout's tab it sits in.
             SetProperty(inspector, "TabContent", inspectorWindow.transform.parent.GetComponent<WinDocky.TabContent>());
@@ -444,6 +446,9 @@ namespace Player
             foreach (RectTransform window in canvas.transform)
                 if (window.anchorMin == new Vector2(0.5f, 0.5f) && window.anchorMax == window.anchorMin && !window.GetComponent<WinDocky.PopupManager>() && !window.GetComponent<SceneDropZone>())
                     (window.anchorMin, window.anchorMax, window.anchoredPosition) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(410, 0));
+            // The docking layout's panels (those opened later beside the scene view) and floating windows lie in front of the
+            // windows; its scene view's panel takes the pointer only at its tabs.
+            docking.transform.SetAsLastSibling();
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }

@@ -201,6 +201,8 @@ public class WinDockyLayoutTests : IDisposable
         Assert.Equal(new[] { sceneView, inspector.Tab.Panel }, split.Children.OfType<Panel>());
     }
 
+    /// <summary>Issue 50 item 1: a panel's tab bar lies along its top whatever size the layout gives it, its tabs side by side; a
+    /// drag at the screen's middle reaches the scene; a panel opened later by a row's double click takes its clicks.</summary>
     [Fact]
     public void ATabDraggedAtItsPointFloatsAndJoinsAPanelDroppedOnItsTabBarAndClosesByItsButtonsPoint()
     {
@@ -209,6 +211,12 @@ public class WinDockyLayoutTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "h47 Wharf");
         var layout = Object.FindObjectOfType<LayoutManager>();
         var sceneView = Assert.IsType<Panel>(layout.RootWindow.Child);
+        Assert.Equal(Screen.height, sceneView.ChildContentRoot.GetWorldRect().yMax);
+        ProgramRun.WaitForMap();
+        var camera = Camera.main.transform.position;
+        ProgramRun.Command($"drag 960 590 40 0 2");
+        Assert.NotEqual(camera, Camera.main.transform.position);
+        Assert.Same(sceneView, layout.RootWindow.Child);
         SequenceEditorTab.Open();
         var tab = Object.FindObjectOfType<SequencesView>().TabContent.Tab;
         HeadlessPlayer.Frame();
@@ -222,11 +230,22 @@ public class WinDockyLayoutTests : IDisposable
         Drag(tab.Transform.GetWorldRect().center, new Vector2(bar.xMax - 50, bar.center.y));
         Assert.Same(sceneView, tab.Panel);
         Assert.True(tab.Panel.Window.IsRoot);
+        HeadlessPlayer.Frame();
+        Assert.Equal(sceneView.Tabs[0].Transform.GetWorldRect().xMax, tab.Transform.GetWorldRect().xMin);
 
         // A click at its Close button's point closes it.
         var close = ((RectTransform)tab.transform.Find("Close")).GetWorldRect().center;
         ProgramRun.Command($"click {close.x} {close.y}");
         Assert.True(HeadlessPlayer.RunUntil(() => tab == null, 100, 10));
+
+        // A view state row's double click opens the selection inspector beside the scene view, where a click at its part reaches it.
+        var views = ViewStateTests.Window<ViewStatesMenuInstaller>();
+        views.Actions.NamedActions.Single(a => a.Name == "Create New View State").Action.Invoke();
+        ProgramRun.ClickRow(views, "View State 1", 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => TabContentManager.Instance.TryGetExistingContentInstance(InspectorId, out _), 100, 10));
+        TabContentManager.Instance.TryGetExistingContentInstance(InspectorId, out var inspector);
+        var part = inspector.GetComponentsInChildren<UnityEngine.UI.Graphic>().Last().rectTransform.GetWorldRect().center;
+        Assert.True(EventSystem.Ensure().ObjectAt(part).transform.IsChildOf(inspector.transform));
     }
 
     [Fact]
