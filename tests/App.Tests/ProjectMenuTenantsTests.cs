@@ -68,12 +68,12 @@ public class ProjectMenuTenantsTests : IDisposable
         }
         // Bob's row is the third: a click at its dropdown opens it, one at its delete button asks to remove him.
         Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3 && tenant.RowCount == 3, 1000, 10));
-        foreach (var line in new[] { "click 517 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
+        foreach (var line in new[] { "click 567 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == "Read", 1000, 10));
         // Issue 50 item 3: the popup's Remove and Cancel lie side by side: a click at Cancel keeps him, one at Remove removes him.
-        foreach (var line in new[] { "click 542 730", "frames 1", "click 1020 480", "frames 5" }) Command($"{line}");
+        foreach (var line in new[] { "click 592 730", "frames 1", "click 1020 480", "frames 5" }) Command($"{line}");
         Assert.Equal(("Read", null), (UserOf(tenantId, guid, bob), Popup($"Remove User: {bob}?")));
-        foreach (var line in new[] { "click 542 730", "frames 1", "click 850 480" }) Command($"{line}");
+        foreach (var line in new[] { "click 592 730", "frames 1", "click 850 480" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == null, 1000, 10));
         Assert.Equal("ReadAndWrite", UserOf(tenantId, guid, "h44a.ann@example.com"));
         Assert.Equal(3, Injector.Resolve<ITenantSettings>().TenantUsers.Count);
@@ -95,11 +95,11 @@ public class ProjectMenuTenantsTests : IDisposable
             Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == rows, 1000, 10));
             foreach (var line in new[] { $"type AddUserInput {other}", "click AddUserButton" }) Command($"{line}");
         }
-        // Ann's row is the second, its dropdown at 517 830 in a row 100 high: its options lie at 730 (over Bob's row) and 630.
+        // Ann's row is the second, its dropdown at 567 830 in a row 100 high: its options lie at 730 (over Bob's row) and 630.
         Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3, 1000, 10));
-        foreach (var (option, permission) in new[] { ("click 517 630", "Read"), ("click 517 730", "ReadAndWrite") })
+        foreach (var (option, permission) in new[] { ("click 567 630", "Read"), ("click 567 730", "ReadAndWrite") })
         {
-            foreach (var line in new[] { "click 517 830", option }) Command($"{line}");
+            foreach (var line in new[] { "click 567 830", option }) Command($"{line}");
             Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, ann) == permission, 1000, 10));
         }
     }
