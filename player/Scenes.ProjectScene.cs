@@ -521,8 +521,7 @@ namespace Player
         static T InspectorRow<T>(T row) where T : Component
         {
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(row.gameObject);
-            foreach (var part in row.GetComponentsInChildren<RectTransform>(true))
-                if (part.gameObject != row.gameObject) (part.anchorMin, part.anchorMax, part.sizeDelta, part.anchoredPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            foreach (var part in row.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
             row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = InspectorRowHeight;
             return row;
         }

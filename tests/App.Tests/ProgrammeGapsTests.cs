@@ -166,9 +166,7 @@ public class ProgrammeGapsTests : IDisposable
     {
         var (_, _, _, task) = OpenWithLinkedTask("h50c Rows", "h50c Wharf", TaskIfcBehaviourType.Construction);
         Injector.Resolve<IActiveTask>().Value = task;
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
-        Deets.LabelledButton edit = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (edit = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Edit" && b.IsInteractable)) != null, 1000, 10));
+        var (inspector, edit) = TaskInspectorEdit();
         static string At(Component part) => $"{((RectTransform)part.transform).GetWorldRect().center.x} {((RectTransform)part.transform).GetWorldRect().center.y}";
 
         ProgramRun.Command($"click {At(edit.Button)}");
@@ -178,6 +176,15 @@ public class ProgrammeGapsTests : IDisposable
         var style = inspector.GetComponentInChildren<Deets.DropdownFieldDataView>().DropdownField;
         ProgramRun.Command($"click {At(style)}");
         Assert.True(style.IsExpanded && style.interactable);
+    }
+
+    /// <summary>The task inspector and its Visualisation Edit button, once the button takes clicks.</summary>
+    internal static (InspectorView, Deets.LabelledButton) TaskInspectorEdit()
+    {
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        Deets.LabelledButton edit = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (edit = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Edit" && b.IsInteractable)) != null, 1000, 10));
+        return (inspector, edit);
     }
 
     [Fact]

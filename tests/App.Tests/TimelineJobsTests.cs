@@ -152,10 +152,7 @@ public class TimelineJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Save BIM Links?") != null, 1000, 10));
         ProgramRun.Click(ProgramRun.Popup("Save BIM Links?"), "Save");
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["DataJson"]).Contains("\"BehaviourType\":1")), 1000, 10));
-        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
-        Deets.LabelledButton edit = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (edit = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(b => b.Text == "Edit" && b.IsInteractable)) != null, 1000, 10));
-        edit.Click();
+        ProgrammeGapsTests.TaskInspectorEdit().Item2.Click();
         Assert.True(Injector.Resolve<IBimCvsPrefs>().IsEditing.Value);
     }
 
