@@ -135,15 +135,18 @@ namespace Player
         }
 
         /// <summary>Gives a window its own place on the canvas, as the scene lays it out: its rect's bottom left at (x, y) from the
-        /// canvas's bottom left, of that width and height, so that a click at a point lands on the window shown there. Its pivot
-        /// stays at its middle, where its parts lie (the stand-in places a part by its local position from the pivot, which no change
-        /// of the window's rect moves). Its background takes the pointer where it has no part, so a click on it stops there.</summary>
+        /// bottom left of the 1920x1080 screen, of that width and height, so that a click at a point lands on the window shown there.
+        /// It is anchored at the side of the canvas it lies nearest on each axis (the middle where it is centred), so that a scaled
+        /// canvas keeps it on its side of the screen. Its pivot stays at its middle, where its parts lie (the stand-in places a part
+        /// by its local position from the pivot, which no change of the window's rect moves). Its background takes the pointer where
+        /// it has no part, so a click on it stops there.</summary>
         static T Place<T>(T view, float x, float y, float width, float height) where T : Component
         {
             view.gameObject.AddComponent<Image>();
             var rect = (RectTransform)view.transform;
-            (rect.anchorMin, rect.anchorMax) = (Vector2.zero, Vector2.zero);
-            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), new Vector2(x + width / 2, y + height / 2));
+            var (middle, anchor) = (new Vector2(x + width / 2, y + height / 2), new Vector2(Math.Sign(x + width / 2 - 960) / 2f + 0.5f, Math.Sign(y + height / 2 - 540) / 2f + 0.5f));
+            (rect.anchorMin, rect.anchorMax) = (anchor, anchor);
+            (rect.sizeDelta, rect.anchoredPosition) = (new Vector2(width, height), middle - Vector2.Scale(anchor, new Vector2(1920, 1080)));
             return view;
         }
 

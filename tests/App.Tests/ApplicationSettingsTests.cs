@@ -112,6 +112,25 @@ public class ApplicationSettingsTests : IDisposable
         finally { var prefs = Injector.TryResolve<IApplicationPreferences>(); if (prefs != null) prefs.GUIScaling.Value = 1; }
     }
 
+    /// <summary>Issue 53 item 5: at a UI scale of 150% the login view lies on the screen and the settings panel against its
+    /// right edge, where clicks at the UI scale's header and its 100% option set the scale back.</summary>
+    [Fact]
+    public void AtAUiScaleOf150TheWindowsLieOnTheScreenAndClicksThereSetItBack()
+    {
+        try
+        {
+            ProgramRun.Start();
+            foreach (var line in new[] { "click 1620 506", "click 1620 877", "frames 2" }) ProgramRun.Command($"{line}");
+            Assert.Equal(1.5f, Object.FindObjectOfType<CanvasScaler>().scaleFactor);
+            var corners = new Vector3[4];
+            ((RectTransform)Object.FindObjectOfType<LoginView>().transform).GetWorldCorners(corners);
+            Assert.True(corners[0].x >= 0 && corners[0].y >= 0 && corners[2].x <= 1920 && corners[2].y <= 1080, $"{corners[0]} {corners[2]}");
+            foreach (var line in new[] { "click 1470 490", "click 1470 967", "frames 2" }) ProgramRun.Command($"{line}");
+            Assert.Equal(1f, Object.FindObjectOfType<CanvasScaler>().scaleFactor);
+        }
+        finally { var prefs = Injector.TryResolve<IApplicationPreferences>(); if (prefs != null) prefs.GUIScaling.Value = 1; }
+    }
+
     /// <summary>Issue 50 item 8: the Clear Data popup's Open AppData Folder asks the shell to open the folder, which here
     /// runs the desktop's opener found on the PATH (a script standing in for one, which notes what it was given).</summary>
     [Fact]
