@@ -93,7 +93,10 @@ namespace Player
             SideBySide(tenantUsers.ListView.ChildPrefab, ("Label", 85), ("DeleteButton", 15));
             var tenantAdd = View<TogglePopupContent>(canvas, "TenantAddPopup");
             SetProperty(tenantAdd, "Toggle", tenantAdd.gameObject.AddComponent<Toggle>());
-            SetProperty(tenantAdd, "Prefab", Popup<TenantAddView>("TenantAdd").gameObject.AddComponent<InstallOnAwake>().GetComponent<PopupContent>());
+            // Its name field lies above its Add button.
+            var tenantAddView = Popup<TenantAddView>("TenantAdd");
+            Rows(tenantAddView, new[] { "TenantNameInput" }, new[] { "AddTenantButton" });
+            SetProperty(tenantAdd, "Prefab", tenantAddView.gameObject.AddComponent<InstallOnAwake>().GetComponent<PopupContent>());
             SetProperty(tenantAdd, "Parent", canvas.transform);
 
             PopupFactories(canvas);
@@ -144,6 +147,10 @@ namespace Player
             // A row's field lies in a container of its own, which a label-only row hides.
             var label = Prefab<LabelledFieldView>("Label");
             SetProperty(label, "FieldParent", View<RectTransform>(View<RectTransform>(label.gameObject, "Field").gameObject, "FieldParent"));
+            // Its label's text and button lie in the label's root, beside the field's container.
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(label.gameObject);
+            foreach (var part in new Component[] { label.LabelText, label.Button }) part.transform.SetParent(label.LabelRoot.transform, false);
+            Row(label, 0, 1, "LabelRoot", "Field");
             SetProperty(fields, "LabelledFieldView", label);
             SetProperty(fields, "FieldViews", new System.Collections.Generic.List<FieldView>
             {
@@ -151,9 +158,19 @@ namespace Player
                 Prefab<DropdownFieldView>("Dropdown"), Prefab<ToggleFieldView>("Toggle"), Prefab<ButtonFieldView>("Button"), Prefab<SpaceFieldView>("Space"),
             });
             fields.FieldViews.AddRange(new FieldView[] { Prefab<PickerFieldView>("Picker"), Prefab<Automation.AutomationParameterFieldView>("AutomationParameters") });
+            // A field fills its container, its parts over it, as an inspector row's do.
+            foreach (var field in fields.FieldViews) InspectorRow(field);
             SetProperty(view, "FieldPrefabs", fields);
-            // It is the size of its window's content; its fields lie above its buttons, which lie side by side in a row (the
-            // first, the others, then the stretcher), as the row's layout group places them.
+            // A field's tooltip lies over its label, its description in a box that shows while the pointer is over it.
+            var tooltip = Prefab<TooltipFieldView>("TooltipTemplate");
+            SetProperty(tooltip, "Header", View<TextMeshProUGUI>(tooltip.gameObject, "Header"));
+            SetProperty(tooltip, "Description", View<TextMeshProUGUI>(View<RectTransform>(tooltip.gameObject, "DescriptionBox").gameObject, "Description"));
+            SetProperty(tooltip, "DescriptionBox", tooltip.Description.transform.parent.gameObject);
+            foreach (var part in tooltip.GetComponentsInChildren<RectTransform>(true)) part.SetAnchorRect(part == tooltip.transform ? new Rect(0, 0, 0.5f, 1) : new Rect(0, 0, 1, 1));
+            SetProperty(view, "TooltipTemplate", tooltip);
+            // It is the size of its window's content; its fields lie one below another above its buttons, which lie side by side in
+            // a row (the first, the others, then the stretcher), as the layout groups of the two place them.
+            SetProperty(view, "InputFieldRoot", View<VerticalLayoutGroup>(view.gameObject, "InputFieldRoot").transform);
             var buttons = View<HorizontalLayoutGroup>(view.gameObject, "OtherButtonRoot");
             view.FirstButton.transform.SetParent(buttons.transform, false);
             SetProperty(view, "OtherButtonRoot", buttons.transform);

@@ -114,11 +114,15 @@ namespace UnityEngine.UI
             float preferredTotal = kids.Sum(k => (control ? Preferred(k, axis) : k.sizeDelta[axis]) + spacing) - (kids.Count > 0 ? spacing : 0f);
             float flexibleTotal = kids.Sum(Flexible);
             float perFlexible = flexibleTotal > 0f ? Math.Max(0f, inner - preferredTotal) / flexibleTotal : 0f;
+            // with less room than the preferred sizes, the controlled children get sizes between their minimum and preferred ones
+            float Min(RectTransform k) => control ? LayoutUtility.GetMinSize(k, axis) : k.sizeDelta[axis];
+            float minTotal = kids.Sum(k => Min(k) + spacing) - (kids.Count > 0 ? spacing : 0f);
+            float lerp = preferredTotal > minTotal ? Mathf.Clamp01((inner - minTotal) / (preferredTotal - minTotal)) : 0f;
             foreach (var k in kids)
             {
                 float s = control ? Preferred(k, axis) : k.sizeDelta[axis];
                 if (!along) { if (control && Flexible(k) > 0f) s = inner; SetChildAlongAxis(k, axis, pos, s); continue; }
-                s += Flexible(k) * perFlexible;
+                s = Mathf.Lerp(Min(k), s, lerp) + Flexible(k) * perFlexible;
                 SetChildAlongAxis(k, axis, pos, s);
                 pos += s + spacing;
             }

@@ -149,6 +149,43 @@ public class ApplicationSettingsTests : IDisposable
         Assert.True(scale.IsExpanded && resolution.IsExpanded);
     }
 
+    /// <summary>Issue 53 item 4: a user input popup's fields lie one below another and its buttons within its window, and the
+    /// add-tenant popup's name field above its Add button: clicks at their points (from the window's bottom left) reach them.</summary>
+    [Fact]
+    public void ClicksAtTheUserInputPopupsFieldsAndButtonsReachThem()
+    {
+        ProgramRun.Start();
+        System.IO.Directory.CreateDirectory(LorsaniaFolders.LayoutsFolder);
+        var login = Object.FindObjectOfType<LoginView>();
+        var corners = new Vector3[4];
+        void Click(WinDocky.PopupContent content, float x, float y) { ((RectTransform)content.Window.transform).GetWorldCorners(corners); ProgramRun.Command($"click {corners[0].x + x} {corners[0].y + y}"); }
+        foreach (var line in new[] { "click ClearDataButton", "frames 1" }) ProgramRun.Command($"{line}");
+        var popup = ProgramRun.Popup("Clear Data");
+        // The camera snaps' and custom layouts' toggles, then Cancel.
+        foreach (var y in new[] { 108, 97 }) Click(popup.PopupContent, 300, y);
+        Assert.Equal(new[] { false, false, false, false, true, true, false }, popup.Fields.OfType<Deets.IToggleFieldView>().Select(t => t.Value.Value));
+        Click(popup.PopupContent, 360, 40);
+        Assert.False(popup.isActiveAndEnabled);
+        foreach (var line in new[] { "click ClearDataButton", "frames 1" }) ProgramRun.Command($"{line}");
+        Click(ProgramRun.Popup("Clear Data").PopupContent, 300, 97);
+        Click(ProgramRun.Popup("Clear Data").PopupContent, 40, 40);
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<LoginView>() is { } reloaded && reloaded != login, 1000, 10));
+        Assert.False(System.IO.Directory.Exists(LorsaniaFolders.LayoutsFolder));
+
+        ProgramRun.Close();
+        ProgramRun.OpenProjectMenu("i53d.tenant@example.com", ProgramRun.CreateTenant("i53d.tenant@example.com", "i53d Docks"));
+        ProgramRun.Command($"click TenantAddPopup");
+        TenantAddView add = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (add = Object.FindObjectOfType<TenantAddView>()) != null, 1000, 10));
+        // Add with no name is refused; the name field takes a click, then Add makes the tenant.
+        Click(add.PopupContent, 200, 40);
+        Click(add.PopupContent, 200, 120);
+        Assert.True(add.TenantNameInput.Input.isFocused);
+        ProgramRun.Command($"type TenantNameInput i53d Pier");
+        Click(add.PopupContent, 200, 40);
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName == "i53d Pier", 1000, 10));
+    }
+
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
     /// it; the testing panel.</summary>
     static OfflineTestingController OpenTestingPanel(string email)
