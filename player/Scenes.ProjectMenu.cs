@@ -47,6 +47,18 @@ namespace Player
                 root.SetActive(false);
                 foreach (var image in images) image.transform.SetParent(root.transform, false);
             }
+            // Its parts in rows one below another from its top (the user, the tabs, the create tab's form, the projects tab's
+            // search, sort toggles, project tabs and buttons), each a twentieth of its height, above the project list in its lower part
+            // (100 wide in its middle, the width its rows are laid for).
+            var rows = new[] { new[] { "ProfilePicture", "UserLabel", "LogoButton" }, new[] { "LoadContentToggle", "CreateContentToggle" },
+                new[] { "ProjectNameInputField", "AddressInputField", "AddressCandidatesDropdown" }, new[] { "LatitudeInputField", "LatitudeDDText", "LongitudeInputField", "LongitudeDDText" },
+                new[] { "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField" }, new[] { "CRSInputField", "CRSButton", "BaseMapLayerDropdown" },
+                new[] { "BaseMapInputField", "ElevationInputField", "CreateProjectButton" }, new[] { "SearchProjectInputField", "AZFilterToggle", "LastAccessedFilterToggle", "TrashedProjectsFilterToggle" },
+                new[] { "UsersContentToggle", "DeleteContentToggle", "RenameContentToggle", "CloneContentToggle" }, new[] { "LoadProjectButton", "DeleteProjectButton" },
+                new[] { "RenameProjectInputField", "RenameProjectButton", "CloneProjectNameInputField", "CloneProjectButton" },
+                new[] { "SelectAllArchivedButton", "DeselectAllArchivedButton", "RestoreAllArchivedButton", "DeleteAllArchivedButton" } };
+            for (var i = 0; i < rows.Length; i++) Row(menu, 1 - (i + 1) / 20f, 1 - i / 20f, rows[i]);
+            ((RectTransform)menu.ProjectItemsList.transform).SetAnchorRect(new Rect(0.375f, 0, 0.25f, 1 - rows.Length / 20f));
             var users = Place(View<ProjectUsersView>(canvas, "ProjectUsersView"), 400, 0, 300, 960);
             var userRows = List<ProjectUsersViewItem>(users.transform, "ListView");
             SetProperty(users, "ListView", userRows);
@@ -58,7 +70,8 @@ namespace Player
             SetProperty(userRows.ChildPrefab, "PermissionsDropdown", permissions);
             // A user row's name, permission dropdown and delete button lie side by side (so do a tenant user row's name and button).
             SideBySide(userRows.ChildPrefab, ("Label", 50), ("PermissionsDropdown", 35), ("DeleteButton", 15));
-            Place(View<AddProjectUserField>(canvas, "AddProjectUserField"), 400, 980, 300, 100);
+            // The add-user field above them: its input, permission dropdown and Add button side by side.
+            Row(Place(View<AddProjectUserField>(canvas, "AddProjectUserField"), 400, 980, 300, 100), 0, 1, "AddUserInput", "PermissionDropdown", "AddUserButton");
             PopupWindows(canvas);
             // The folder locations popup: a toggle that opens its content prefab.
             var folders = View<TogglePopupContent>(canvas, "FolderLocationPopup");
@@ -86,7 +99,8 @@ namespace Player
             errorPanel.rectTransform.SetStretched();
             SetProperty(connectionError, "ShowOnError", errorPanel.gameObject);
             SetProperty(connectionError, "Text", View<TextMeshProUGUI>(errorPanel.gameObject, "Text"));
-            Place(View<ProjectMenuExitView>(canvas, "ProjectMenuExit"), 1620, 980, 300, 100);
+            // The exit view's Back to login and Exit side by side.
+            Row(Place(View<ProjectMenuExitView>(canvas, "ProjectMenuExit"), 1620, 980, 300, 100), 0, 1, "BackToMainLoginButton", "ExitButton");
             // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
             var tenantUsers = Place(View<TenantUsersView>(canvas, "TenantUsersView"), 700, 0, 200, 960);
             SetProperty(tenantUsers, "ListView", List<TenantUserViewItem>(tenantUsers.transform, "ListView"));

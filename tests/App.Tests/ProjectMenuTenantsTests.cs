@@ -104,6 +104,33 @@ public class ProjectMenuTenantsTests : IDisposable
         }
     }
 
+    /// <summary>Issue 53 item 6: the project menu's parts, the add-user field's and the exit view's lie apart, each taking a click at
+    /// its point: Back to login leaves for the login menu; a project's row, the field's input, its dropdown's Viewer and Add add a
+    /// viewer to that project; Load opens it.</summary>
+    [Fact]
+    public void ClicksAtTheMenusPartsGoBackToLoginAddAUserAndLoadAProject()
+    {
+        const string email = "h53d.points@example.com", other = "h53d.pat@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "h53d Harbour");
+        var guid = ProgramRun.CreateProject(email, tenantId, "h53d Quay");
+        ProgramRun.OpenProjectMenu(email, tenantId);
+        Command($"click 1695 1030");
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<LoginView>() != null, 1000, 10));
+        Command($"click ContinueButton");
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuProjectItem>() != null, 3000, 10));
+        Command($"click 200 382");
+        var field = Object.FindObjectOfType<AddProjectUserField>();
+        Assert.True(HeadlessPlayer.RunUntil(() => field.AddUserButton.interactable, 1000, 10));
+        Command($"click 450 1030");
+        Assert.True(field.AddUserInput.isFocused);
+        foreach (var line in new[] { $"type AddUserInput {other}", "click 550 1030", "click 550 830", "click 650 1030" }) Command($"{line}");
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<ProjectUsersViewItem>().Any(r => r.Label.text == other), 1000, 10));
+        Assert.Equal("Read", UserOf(tenantId, guid, other));
+        Command($"click 100 567");
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "h53d Quay" && !projects.IsLoadingScene, 3000, 10));
+    }
+
     [Fact]
     public void InTheProjectSceneProjectUsersAreAddedAndRemovedThroughTheUsersWindow()
     {
