@@ -81,10 +81,11 @@ namespace Player
             return layout;
         }
 
-        /// <summary>A tab content prefab with its id, in the docking layout's content database.</summary>
+        /// <summary>A tab content prefab with its id, in the docking layout's content database. Its background fills its panel
+        /// below the tab bar and takes the pointer where it has no part, so a click on it stops there.</summary>
         static TabContent TabPrefab(LayoutManager docking, string name, string id)
         {
-            var tab = PrefabAsset.Create(name, typeof(RectTransform)).AddComponent<TabContent>();
+            var tab = PrefabAsset.Create(name, typeof(RectTransform), typeof(Image)).AddComponent<TabContent>();
             SetProperty(tab, "ID", id);
             SetProperty(tab, "Transform", tab.transform);
             docking.GetComponent<DirectTabContentManager>().Prefabs.Prefabs.Add(tab);
@@ -95,8 +96,9 @@ namespace Player
         /// creation, the sequence editor and the XR view editor.</summary>
         static void TabContents(LayoutManager docking)
         {
-            // The scene view is a tab of the docking layout, made in its panel from the content database by its id.
-            TabPrefab(docking, "SceneView", "32a22be7-0e43-4644-9f26-a4777cc3c986");
+            // The scene view is a tab of the docking layout, made in its panel from the content database by its id; its background
+            // lets the pointer through to the scene behind the windows.
+            TabPrefab(docking, "SceneView", "32a22be7-0e43-4644-9f26-a4777cc3c986").GetComponent<Image>().raycastTarget = false;
             // The search set editor is a tab made from the content database by its id, installed on its own object (its
             // copies are injected when they wake).
             var searchSetTab = TabPrefab(docking, "SearchSetEditor", "6b6c05a4-555c-45a9-8c3f-a44e3ed88463");

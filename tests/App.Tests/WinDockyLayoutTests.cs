@@ -202,7 +202,8 @@ public class WinDockyLayoutTests : IDisposable
     }
 
     /// <summary>Issue 50 item 1: a panel's tab bar lies along its top whatever size the layout gives it, its tabs side by side; a
-    /// drag at the screen's middle reaches the scene; a panel opened later by a row's double click takes its clicks.</summary>
+    /// drag at the screen's middle reaches the scene; a panel opened later by a row's double click takes its clicks (issue 53
+    /// item 7: at its empty part too).</summary>
     [Fact]
     public void ATabDraggedAtItsPointFloatsAndJoinsAPanelDroppedOnItsTabBarAndClosesByItsButtonsPoint()
     {
@@ -238,14 +239,15 @@ public class WinDockyLayoutTests : IDisposable
         ProgramRun.Command($"click {close.x} {close.y}");
         Assert.True(HeadlessPlayer.RunUntil(() => tab == null, 100, 10));
 
-        // A view state row's double click opens the selection inspector beside the scene view, where a click at its part reaches it.
+        // A view state row's double click opens the selection inspector beside the scene view, where a click at its part, or at
+        // its empty part below, reaches it and nothing behind it.
         var views = ViewStateTests.Window<ViewStatesMenuInstaller>();
         views.Actions.NamedActions.Single(a => a.Name == "Create New View State").Action.Invoke();
         ProgramRun.ClickRow(views, "View State 1", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => TabContentManager.Instance.TryGetExistingContentInstance(InspectorId, out _), 100, 10));
         TabContentManager.Instance.TryGetExistingContentInstance(InspectorId, out var inspector);
         var part = inspector.GetComponentsInChildren<UnityEngine.UI.Graphic>().Last().rectTransform.GetWorldRect().center;
-        Assert.True(EventSystem.Ensure().ObjectAt(part).transform.IsChildOf(inspector.transform));
+        foreach (var point in new[] { part, new Vector2(1700, 800) }) Assert.True(EventSystem.Ensure().ObjectAt(point).transform.IsChildOf(inspector.transform));
     }
 
     [Fact]
