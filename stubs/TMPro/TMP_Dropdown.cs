@@ -43,7 +43,7 @@ namespace TMPro
         [SerializeField] OptionDataList m_Options = new OptionDataList();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
         [SerializeField] float m_AlphaFadeSpeed = 0.15f;
-        GameObject m_List;
+        GameObject m_List, m_Blocker;
 
         public RectTransform template { get => m_Template; set => m_Template = value; }
         public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
@@ -82,7 +82,8 @@ namespace TMPro
         public virtual void OnSubmit(BaseEventData eventData) => Show();
         public virtual void OnCancel(BaseEventData eventData) => Hide();
 
-        /// <summary>Opens the list: a "Dropdown List" child with one toggle item per option; picking one sets the value.</summary>
+        /// <summary>Opens the list: a "Dropdown List" child with one toggle item per option; picking one sets the value,
+        /// a click beside the list closes it.</summary>
         public void Show()
         {
             if (!IsActive() || !IsInteractable() || m_List != null) return;
@@ -97,6 +98,9 @@ namespace TMPro
             float row = Mathf.Min(rect.height, Mathf.Max(below, above) / options.Count);
             float top = options.Count * rect.height <= below || below >= above ? rect.yMin : rect.yMax + options.Count * row;
             m_List.AddComponent<GraphicRaycaster>();
+            // as in Unity, a blocker under the list and in front of the rest takes a click beside it and closes it
+            var root = GetComponentInParent<Canvas>()?.rootCanvas;
+            if (root != null) m_Blocker = CreateBlocker(root);
             for (int i = 0; i < options.Count; i++)
             {
                 var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform));
@@ -117,9 +121,11 @@ namespace TMPro
             if (m_List == null) return;
             DestroyDropdownList(m_List);
             m_List = null;
+            if (m_Blocker != null) DestroyBlocker(m_Blocker);
+            m_Blocker = null;
             if (IsActive()) Select();
         }
-        void ImmediateDestroyDropdownList() { if (m_List != null) { DestroyImmediate(m_List); m_List = null; } }
+        void ImmediateDestroyDropdownList() { if (m_List != null) { DestroyImmediate(m_List); m_List = null; } if (m_Blocker != null) { DestroyImmediate(m_Blocker); m_Blocker = null; } }
         protected virtual GameObject CreateDropdownList(GameObject template)
         {
             var list = template != null ? Instantiate(template) : new GameObject("Dropdown List", typeof(RectTransform));
@@ -127,7 +133,20 @@ namespace TMPro
             return list;
         }
         protected virtual void DestroyDropdownList(GameObject dropdownList) => Destroy(dropdownList);
-        protected virtual GameObject CreateBlocker(Canvas rootCanvas) => new GameObject("Blocker", typeof(RectTransform));
+        /// <summary>A full-screen object on the root canvas, sorted just under the list: its clear image takes the pointer, its button hides the list.</summary>
+        protected virtual GameObject CreateBlocker(Canvas rootCanvas)
+        {
+            var blocker = new GameObject("Blocker", typeof(RectTransform));
+            var rect = (RectTransform)blocker.transform;
+            rect.SetParent(rootCanvas.transform, false);
+            (rect.anchorMin, rect.anchorMax, rect.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+            var canvas = blocker.AddComponent<Canvas>();
+            (canvas.overrideSorting, canvas.sortingOrder) = (true, m_List.GetComponent<Canvas>().sortingOrder - 1);
+            blocker.AddComponent<GraphicRaycaster>();
+            blocker.AddComponent<Image>().color = Color.clear;
+            blocker.AddComponent<Button>().onClick.AddListener(Hide);
+            return blocker;
+        }
         protected virtual void DestroyBlocker(GameObject blocker) => Destroy(blocker);
         protected virtual TMP_Dropdown.DropdownItem CreateItem(TMP_Dropdown.DropdownItem itemTemplate) => Instantiate(itemTemplate);
         protected virtual void DestroyItem(TMP_Dropdown.DropdownItem item) { }

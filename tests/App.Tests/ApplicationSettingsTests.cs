@@ -134,7 +134,7 @@ public class ApplicationSettingsTests : IDisposable
 
     /// <summary>Issue 50 item 3: the login view's and the settings panel's parts lie one beside or below another: clicks at the
     /// region dropdown, its option and Sign in reach them (the user signs in), and the UI scale's and resolution's headers open
-    /// their lists.</summary>
+    /// their lists. Issue 53 item 8: a click beside an open list closes it and reaches nothing else.</summary>
     [Fact]
     public void ClicksAtTheLoginViewsAndTheSettingsPanelsPartsReachThem()
     {
@@ -145,8 +145,12 @@ public class ApplicationSettingsTests : IDisposable
             foreach (var line in new[] { "click 960 540", "frames 1", "click 860 540" }) ProgramRun.Command($"{line}");
         });
         var (scale, resolution) = (Object.FindObjectOfType<UiScaleDropdown>().Dropdown, Object.FindObjectOfType<ApplicationSettingsView>().ResolutionDropdown);
-        foreach (var line in new[] { "click 1620 506", "click 1720 706" }) ProgramRun.Command($"{line}");
-        Assert.True(scale.IsExpanded && resolution.IsExpanded);
+        ProgramRun.Command($"click 1620 506");
+        Assert.True(scale.IsExpanded);
+        ProgramRun.Command($"click 1720 706");
+        Assert.False(scale.IsExpanded || resolution.IsExpanded);
+        foreach (var line in new[] { "frames 1", "click 1720 706" }) ProgramRun.Command($"{line}");
+        Assert.True(resolution.IsExpanded);
     }
 
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
