@@ -77,6 +77,9 @@ namespace Player
             SetProperty(dialogue, "NameField", View<TMPro.TMP_InputField>(dialogue.gameObject, "Name"));
             SetProperty(dialogue, "SaveButton", View<Button>(dialogue.gameObject, "Save"));
             SetProperty(dialogue, "CancelButton", View<Button>(dialogue.gameObject, "Cancel"));
+            // Its name field above its Save and Cancel buttons, each with its graphic.
+            foreach (var part in new Component[] { dialogue.NameField, dialogue.SaveButton, dialogue.CancelButton }) part.gameObject.AddComponent<Image>();
+            Rows(dialogue, new[] { "Name" }, new[] { "Save", "Cancel" });
             SetProperty(picker, "SaveDialoguePrefab", dialogue);
             return layout;
         }
@@ -122,6 +125,9 @@ namespace Player
             });
             // The keyframe tracks are 900 wide.
             foreach (var bar in new[] { sequences.CameraBar, sequences.DateTimeBar }) bar.Content.sizeDelta = new Vector2(900, 20);
+            // Its buttons and speed controls lie side by side along its top, the speed controls' parts side by side in theirs.
+            Row(sequences, 0.9f, 1, "PreviousKeyFrameButton", "PlaybackToggle", "StopPlaybackButton", "NextKeyFrameButton", "SettingsButton", "ExportButton", "PlaybackSpeedControls");
+            Row(sequences.PlaybackSpeedControls, 0, 1, "SpeedDownButton", "Dropdown", "SpeedUpButton");
             EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
         }
 

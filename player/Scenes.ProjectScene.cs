@@ -106,7 +106,8 @@ namespace Player
                 ("TerrainCuttingToggle", 10), ("DeleteButton", 5), ("ReloadButton", 5));
             foreach (var zone in new[] { hierarchyRow.UpperDropzone, hierarchyRow.LowerDropzone }) { Set(zone, "_item", hierarchyRow); zone.IsEnabled = false; }
             PopupFactory<CustomHierarchyViewFactory>(canvas, "CustomHierarchyPopups", Popup<CustomHierarchyView>("CustomHierarchyView"));
-            View<ExitProjectView>(canvas, "ExitProject");
+            // The exit menu: its reload, back-to-menu and exit buttons side by side in its cell.
+            Row(View<ExitProjectView>(canvas, "ExitProject"), 0, 1, "ReloadProjectButton", "BackToMainMenuButton", "ExitButton");
             PopupFactories(canvas);
             // The project menu bar with its installer (the bar and the update-project controller), and the update-project popup.
             var menuBar = View<ProjectMenuBarView>(canvas, "ProjectMenuBar");
@@ -441,6 +442,10 @@ namespace Player
             // the small panels lie in cells along the top and bottom of the scene view and down the right edge.
             foreach (var (name, x) in new[] { ("Hierarchy", 50), ("LocalImportMenu", 200), ("ProgrammeView", 1510), ("TaskTimeline", 1660) })
                 Place(canvas.transform.Find(name), x, 40, 100, 1000);
+            // The hierarchy's and the local import menu's own parts lie side by side along their top, their lists below them.
+            Row(hierarchy, 0.9f, 1, "SearchInput", "OpacitySlider", "CollapseAllButton");
+            Row(canvas.transform.Find("LocalImportMenu"), 0.9f, 1, "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "SortComparers");
+            foreach (var list in new[] { "Hierarchy/List", "LocalImportMenu/ListView" }) WinDocky.UIExtensions.SetAnchorRect((RectTransform)canvas.transform.Find(list), new Rect(0, 0, 1, 0.9f));
             // The notifications list lies in the bottom left corner of the scene view, its jobs tab reaching down from its toggles.
             Place(canvas.transform.Find("Notifications"), 570, 250, 100, 100);
             foreach (var (cells, x, y, dx, dy) in new[] {
@@ -481,6 +486,15 @@ namespace Player
             SetProperty(list, "TemplateItem", MenuRow(list.RecyclingListView));
             // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
+            // The action buttons and the filter and sort tabs, copies of their templates, share their part side by side, each with its
+            // own parts over it.
+            foreach (var (parent, template) in new (Component, Component)[] { (list.Actions.ContentRoot, list.Actions.ButtonTemplate),
+                (list.ToggleFilters.ToggleFilter, list.ToggleFilters.ToggleFilter.TemplateToggle), (list.SortComparers.ToggleFilter, list.SortComparers.ToggleFilter.TemplateToggle) })
+            {
+                parent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(template.gameObject);
+                foreach (var part in template.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
+            }
             foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
             return window;
         }
