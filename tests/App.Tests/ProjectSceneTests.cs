@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 10 job 5, the project scene: behind the licence check (the test's own licensed token, handed in by the test's
@@ -41,5 +42,56 @@ public class ProjectSceneTests : IDisposable
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
         finally { Application.logMessageReceived -= log; }
+    }
+
+    /// <summary>Issue 53 item 6: parts that lay on one rect each take a click at their own point (a click lands on what the raycast
+    /// hits there): the hierarchy's eye and Collapse All, the local import menu's Import BIM and sort tab, the sequence editor's
+    /// Export and speed dropdown, the save-layout dialogue's Name and Save, the exit menu's Reload, Exit and Back to menu.</summary>
+    [Fact]
+    public void PartsThatSharedARectEachTakeAClickAtTheirOwnPoint()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h53e Parts");
+        var guid = ProgramRun.PlaceModel(Email, tenantId, ProgramRun.CreateProject(Email, tenantId, "h53e Quay"), "Tower.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h53e Quay");
+        ProgramRun.WaitForModel(guid);
+        void Click(Component part, bool click = true)
+        {
+            var at = ((RectTransform)part.transform).GetWorldRect().center;
+            Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(at).transform.IsChildOf(part.transform), part.name);
+            if (click) ProgramRun.Command($"click {at.x} {at.y}");
+        }
+        var row = Object.FindObjectOfType<HierarchyViewItemPC>();
+        Click(row.VisibilityToggle);
+        Assert.True(HeadlessPlayer.RunUntil(() => row.Node.isObjectHidden, 100, 10));
+        var imports = ViewStateTests.Window<LocalImportMenuInstaller>();
+        foreach (var part in new Component[] { Object.FindObjectOfType<HierarchyViewPC>().CollapseAllButton, imports.Actions.GetComponentInChildren<Deets.LabelledButton>().Button,
+            imports.SortComparers.GetComponentInChildren<UnityEngine.UI.Button>() }) Click(part, false);
+
+        // A sequence with a keyframe: its Export warns of the empty camera track.
+        var sequences = ViewStateTests.Window<SequencesMenuInstaller>();
+        sequences.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        ProgramRun.ClickRow(sequences, "Sequence", 2);
+        var editor = Object.FindObjectOfType<SequencesView>();
+        editor.DateTimeBar.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { position = editor.DateTimeBar.Content.GetWorldRect().center });
+        Assert.True(HeadlessPlayer.RunUntil(() => editor.DateTimeBar.Keyframes.Count == 1, 100, 10));
+        Click(editor.ExportButton);
+        Assert.NotNull(ProgramRun.Popup("Warning"));
+        ProgramRun.Click(ProgramRun.Popup("Warning"), "Cancel");
+        Click(editor.PlaybackSpeedControls.Dropdown);
+        Assert.True(editor.PlaybackSpeedControls.Dropdown.IsExpanded);
+
+        var picker = Object.FindObjectOfType<WinDocky.LayoutSelectorView>();
+        picker.Dropdown.value = picker.Dropdown.options.FindIndex(o => o.text == "Save Layout");
+        var dialogue = picker.GetComponentInChildren<WinDocky.SaveLayoutDialogue>();
+        Click(dialogue.NameField);
+        ProgramRun.Command($"type SaveLayoutDialogue(Clone)/Name h53e Mine");
+        Click(dialogue.SaveButton);
+        Assert.True(HeadlessPlayer.RunUntil(() => picker.Dropdown.options.Any(o => o.text == "h53e Mine"), 100, 10));
+
+        var exit = Object.FindObjectOfType<ExitProjectView>();
+        Click(exit.ReloadProjectButton, false);
+        Click(exit.ExitButton, false);
+        Click(exit.BackToMainMenuButton);
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !Injector.Resolve<ProjectControllerPC>().IsLoadingScene, 1000, 10));
     }
 }
