@@ -429,9 +429,19 @@ namespace Player
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
-            // The inspectors' fields each fill their row, its label's parts over it; a button list's buttons lie side by side in it.
+            // The inspectors' fields each fill their row, its label's text and its field side by side over its button; a button list's
+            // buttons lie side by side in it, as do a picker's toggle, selector and detail buttons, a binary toggle's halves, a slider
+            // and its input, and a vector's inputs, each a copy of the input field in a copy of the label's row.
             foreach (var field in inspectorFields.FieldViews) if (field != searchable && field != header) InspectorRow(field);
             InspectorRow(inspectorFields.LabelledFieldView);
+            Row(inspectorFields.LabelledFieldView, 0, 1, "LabelText", "FieldParent");
+            Row(inspectorFields.FieldViews.OfType<Deets.ObjectSelectorFieldView>().Single(), 0, 1, "SelectorToggle", "ObjectSelectorButton", "DetailButton");
+            Row(inspectorFields.FieldViews.OfType<Deets.BinaryToggleField>().Single(), 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
+            Row(inspectorFields.FieldViews.OfType<Deets.SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
+            var vector = inspectorFields.FieldViews.OfType<Deets.VectorFieldView>().Single();
+            vector.ChildContentRoot.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            SetProperty(vector, "LabelledFieldViewTemplate", inspectorFields.LabelledFieldView);
+            SetProperty(vector, "InputFieldViewTemplate", inspectorFields.FieldViews.OfType<Deets.InputFieldView>().First());
             var buttonList = inspectorFields.FieldViews.OfType<Deets.ButtonListFieldView>().Single();
             buttonList.ButtonParent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
             InspectorRow(buttonList.ButtonTemplate);
@@ -527,12 +537,13 @@ namespace Player
         }
 
         /// <summary>An inspector's header row above its panels, one below another. The header's name input, name and type lie in
-        /// their roots, which it shows or hides.</summary>
+        /// their roots, which it shows or hides, its name (input or display) and its type side by side.</summary>
         static void InspectorColumn(InspectorView inspector)
         {
             var header = InspectorRow(View<InspectorViewHeader>(inspector.gameObject, "Header"));
             foreach (var (part, root) in new (Component, GameObject)[] { (header.NameInputField, header.NameInputRoot), (header.NameDisplayField, header.NameDisplayRoot), (header.TypeText, header.TypeRoot) })
                 part.transform.SetParent(root.transform, false);
+            foreach (var name in new[] { "NameInputRoot", "NameDisplayRoot" }) Row(header, 0, 1, name, "TypeRoot");
             SetProperty(inspector, "Header", header);
             SetProperty(inspector, "ContentRoot", Column(View<RectTransform>(inspector.gameObject, "ContentRoot")));
             Column(inspector);

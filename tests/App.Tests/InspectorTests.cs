@@ -47,4 +47,42 @@ public class InspectorTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{modelGuid}/transform"), 1000, 10));
         Assert.Equal(12, tower.transform.position.x, 3);
     }
+
+    /// <summary>Issue 53 item 6: each part of a selected model's inspector fields takes a click at its own point; the task
+    /// inspector shows a task's type beside its name.</summary>
+    [Fact]
+    public void EachPartOfTheInspectorsFieldsTakesAClickAtItsOwnPoint()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h53f Parts");
+        var modelGuid = ProgramRun.PlaceModel(Email, tenantId, ProgramRun.CreateProject(Email, tenantId, "h53f Yard"), "Shed.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h53f Yard");
+        var shed = ProgramRun.WaitForModel(modelGuid);
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, shed);
+        var inspector = SelectionInspector();
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Rendering Materials") && inspector.GetComponentInChildren<Deets.SliderFieldView>() != null, 1000, 10));
+        static Vector2 At(Component part) => ((RectTransform)part.transform).GetWorldRect().center;
+        static GameObject Click(Component part) { ProgramRun.Command($"click {At(part).x} {At(part).y}"); return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject; }
+
+        // Latitude, longitude and altitude each take a click at their points and a typed value, which moves the shed.
+        foreach (var input in inspector.GetComponentInChildren<Deets.VectorFieldView>().GetComponentsInChildren<Deets.InputFieldView>().Select(f => f.InputField))
+        {
+            var was = shed.transform.position;
+            Assert.Same(input.gameObject, Click(input));
+            input.SimulateTyping("1");
+            Assert.NotEqual(was, shed.transform.position);
+        }
+        // The opacity slider and its input each take a click; the material picker opens; Grid turns on.
+        var opacity = inspector.GetComponentInChildren<Deets.SliderFieldView>();
+        Assert.Equal((opacity.Slider.gameObject, opacity.InputField.gameObject), (Click(opacity.Slider), Click(opacity.InputField)));
+        Click(inspector.GetComponentInChildren<Deets.ObjectSelectorFieldView>().ObjectSelectorButton);
+        Assert.NotNull(Object.FindObjectOfType<ObjectSelectorMenu>());
+        var space = inspector.GetComponentInChildren<Deets.BinaryToggleField>();
+        Click(space.Toggle.transform.Find("_onToggle"));
+        Assert.True(space.Toggle.isOn);
+
+        Injector.Resolve<IActiveTask>().Value = ProgramRun.CreateProgramme(1).IncludedTasks[0];
+        var header = Object.FindObjectsOfType<InspectorViewHeader>().Single(h => h.GetComponentInParent<TaskInspectorInstaller>() != null);
+        Assert.True(HeadlessPlayer.RunUntil(() => header.TypeText.gameObject.activeInHierarchy, 1000, 10));
+        Assert.True(((RectTransform)header.TypeText.transform).GetWorldRect().xMin >= ((RectTransform)header.NameDisplayField.transform).GetWorldRect().xMax);
+    }
 }
