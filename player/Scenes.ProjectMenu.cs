@@ -116,6 +116,13 @@ namespace Player
             // A window is 400 by 200, its title and close button side by side along its top, its content below them.
             var window = Prefab<PopupWindow>("PopupWindow");
             ((RectTransform)window.transform).sizeDelta = new Vector2(400, 200);
+            // The window and its blocker (the full-screen backdrop, stretched over the canvas when it opens) each draw on a canvas
+            // of their own, sorted above the scene's windows, the blocker just under the window: their backgrounds take a click
+            // on the window where it has no part, and beside it.
+            var blocker = Prefab<PopupBlocker>("PopupBlocker");
+            SetProperty(blocker, "Transform", blocker.transform);
+            SetProperty(window, "BlockerPrefab", blocker);
+            foreach (var part in new Component[] { window, blocker }) { SetProperty(part, "Canvas", part.gameObject.AddComponent<Canvas>()); part.gameObject.AddComponent<GraphicRaycaster>(); part.gameObject.AddComponent<Image>(); }
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
             foreach (var (part, place) in new[] { (window.Label.transform, new Rect(0, 0.8f, 0.9f, 0.2f)), (window.CloseButton.transform, new Rect(0.9f, 0.8f, 0.1f, 0.2f)), (window.ContentRoot, new Rect(0, 0, 1, 0.8f)) })
                 foreach (var rect in part.GetComponentsInChildren<RectTransform>(true)) rect.SetAnchorRect(rect == part ? place : new Rect(0, 0, 1, 1));
@@ -123,10 +130,11 @@ namespace Player
             SetProperty(popupManager, "WindowParent", canvas.transform);
         }
 
-        /// <summary>A popup factory on its own object under the canvas: the copies of its prefab open there.</summary>
+        /// <summary>A popup factory on its own object over the canvas: the copies of its prefab open there, in its middle.</summary>
         static TFactory PopupFactory<TFactory>(GameObject canvas, string name, Component prefab) where TFactory : Component
         {
             var factory = View<TFactory>(canvas, name);
+            ((RectTransform)factory.transform).SetStretched();
             SetProperty(factory, "Prefab", prefab);
             SetProperty(factory, "ContentRoot", factory.transform);
             return factory;
@@ -136,6 +144,8 @@ namespace Player
         public static UserInputView UserInputViewPrefab()
         {
             var view = Popup<UserInputView>("UserInputView");
+            // It is answered by its own buttons: a click beside it does not close it, and its window shows no close button.
+            SetProperty(view.PopupContent, "CloseOnBlockerClick", false);
             // A field template has no label: FieldViewList.InstantiateLabel makes one when the field is added.
             PlaceholderFill.LeaveUnset(typeof(FieldView), "Label");
             SetProperty(view, "FirstButton", Button(view.transform, "FirstButton"));

@@ -65,7 +65,7 @@ namespace Player
             foreach (var zoneView in world.GetComponentsInChildren<BasePolygonToolView>(true)) for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(zoneView.gameObject);
 
             canvas.AddComponent<MainCanvas>();
-            View<WinDocky.PopupManager>(canvas, "PopupManager");
+            PopupWindows(canvas);
             View<SceneOverlayCanvas>(canvas, "SceneOverlay");
             View<MeasurementReferences>(canvas, "MeasurementReferences");
             // The typed-distance box that follows the pointer lets the pointer's clicks through to the scene.

@@ -90,6 +90,14 @@ static class ProgramRun
     /// <summary>Clicks the popup's button with this text.</summary>
     public static void Click(UserInputView popup, string button) => popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button).Click();
 
+    /// <summary>Clicks at the middle of the popup's button with this text, once the popup is laid out, as the user does.</summary>
+    public static void ClickAt(UserInputView popup, string button)
+    {
+        Command($"frames 1");
+        var at = ((RectTransform)((Component)popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button)).transform).GetWorldRect().center;
+        Command($"click {at.x} {at.y}");
+    }
+
     /// <summary>Types one of the start's commands (player/Commands.cs) as the user does; it reports nothing when it went.</summary>
     public static void Command(FormattableString line)
     {

@@ -95,7 +95,8 @@ public class ProgrammeGapsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => editor.CanAccept, 1000, 10));
         editor.AcceptButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Save BIM Links?") != null, 1000, 10));
-        ProgramRun.Click(ProgramRun.Popup("Save BIM Links?"), "Save");
+        // Issue 53 item 1: the popup opens in front of the scene's windows, its Save taking a click at its point.
+        ProgramRun.ClickAt(ProgramRun.Popup("Save BIM Links?"), "Save");
         Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks.GetLinkedInstances(tower).OrderBy(i => i).SequenceEqual(new[] { 2, 3 }), 1000, 10));
         Assert.Equal(TaskIfcBehaviourType.ContractModelDisplay, task.ManualBimLinks.BehaviourType);
 

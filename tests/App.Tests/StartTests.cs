@@ -25,7 +25,7 @@ public class StartTests : IDisposable
             s_Backend = BackendServer.Start("--SignInEmail=" + Email);
             AppDomain.CurrentDomain.ProcessExit += (_, _) => s_Backend.Dispose();
             Put("config/regions.json", "[" + Region("local", "Local") + "," + Region("second", "Second") + "]");
-            Put("config/versions.json", "{\"DeprecatedVersions\":[{\"Version\":\"" + Application.version + "\",\"IsBlocked\":true}]}");
+            Put("config/versions.json", "{\"LatestVersion\":{\"Version\":\"9.0.0\",\"URL\":\"https://example.com/download\"},\"DeprecatedVersions\":[{\"Version\":\"" + Application.version + "\",\"IsBlocked\":true}]}");
             LocalPrefs.String.Get("Regions.RegionName").Value = "";
         }
         s_Backend.Use();
@@ -122,7 +122,22 @@ public class StartTests : IDisposable
 
         Assert.True(HeadlessPlayer.RunUntil(() => Popup(title) != null, 500, 10));
         // The title shows in the popup's window.
-        Assert.Equal(title, Popup(title).PopupContent.Window.Label.text);
+        var window = Popup(title).PopupContent.Window;
+        Assert.Equal(title, window.Label.text);
+        // Issue 53 item 3: the release is blocked: its window shows no ×, a click where the × would be leaves it open, and
+        // only its Exit leaves it, quitting.
+        Assert.False(window.CloseButton.gameObject.activeSelf);
+        var (quits, close) = (0, ((RectTransform)window.CloseButton.transform).GetWorldRect().center);
+        Func<bool> veto = () => { quits++; return false; };
+        Application.wantsToQuit += veto;
+        try
+        {
+            ProgramRun.Command($"click {close.x} {close.y}");
+            Assert.Equal((0, true), (quits, Popup(title) != null));
+            ProgramRun.ClickAt(Popup(title), "Exit Application");
+            Assert.Equal(1, quits);
+        }
+        finally { Application.wantsToQuit -= veto; }
     }
 
     /// <summary>Started from another folder, the start works in its own, where the new programme's calendar lies.</summary>
