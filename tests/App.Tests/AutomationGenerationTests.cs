@@ -35,6 +35,8 @@ public class AutomationGenerationTests : IDisposable
         ProgramRun.Click(popup, "Submit");
         SelectableMenuItemData row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (row = menu.Model.Items.FirstOrDefault(i => i.Name == "h13gen Kerb")) != null, 1000, 10));
+        // Submit leaves the form open (over the scene's middle): Cancel closes it.
+        ProgramRun.Click(popup, "Cancel");
         row.Click();
 
         // The panel's shape field starts the line tool; two typed clicks on the ground (further apart than the tool's pick
