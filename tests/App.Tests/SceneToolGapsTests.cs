@@ -94,6 +94,8 @@ public class SceneToolGapsTests : IDisposable
             Assert.Equal(2f, preferences.Step.Value);
             view.CameraFov.value = 55;
             Assert.Equal(55f, Camera.main.fieldOfView);
+            // A click beside the preferences lands on their blocker, which closes them.
+            ProgramRun.Command($"click 1 1");
 
             var toggles = Object.FindObjectOfType<TransformGizmoModeView>();
             toggles.WorldOrLocalSpaceToggle.isOn = false;
@@ -231,6 +233,7 @@ public class SceneToolGapsTests : IDisposable
             Assert.True(HeadlessPlayer.RunUntil(() => (settings = Object.FindObjectOfType<PreferencesView>()) != null, 1000, 10));
             settings.ZoomSensitivity.value = 0.05f;
             Assert.Equal(0.05f, preferences.Zoom.Value);
+            ProgramRun.Command($"click 1 1");
             mode.ControlMode.Value = CameraControlMode.Orbit;
             var orbit = Camera.main.GetComponent<OrbitCamera>();
             var corners = AimAtBroadestFace(tower);
