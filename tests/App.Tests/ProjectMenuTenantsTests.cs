@@ -123,7 +123,7 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => field.AddUserButton.interactable, 1000, 10));
         Command($"click 450 1030");
         Assert.True(field.AddUserInput.isFocused);
-        foreach (var line in new[] { $"type AddUserInput {other}", "click 550 1030", "click 550 830", "click 650 1030" }) Command($"{line}");
+        foreach (var line in new[] { $"type AddUserInput {other}", "click 550 1030", "click 550 830", "frames 1", "click 650 1030" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<ProjectUsersViewItem>().Any(r => r.Label.text == other), 1000, 10));
         Assert.Equal("Read", UserOf(tenantId, guid, other));
         Command($"click 100 567");

@@ -77,8 +77,11 @@ public class ProjectSceneTests : IDisposable
         Click(editor.ExportButton);
         Assert.NotNull(ProgramRun.Popup("Warning"));
         ProgramRun.Click(ProgramRun.Popup("Warning"), "Cancel");
+        HeadlessPlayer.Frames(1);
         Click(editor.PlaybackSpeedControls.Dropdown);
         Assert.True(editor.PlaybackSpeedControls.Dropdown.IsExpanded);
+        ProgramRun.Command($"click 1 1");
+        HeadlessPlayer.Frames(1);
 
         var picker = Object.FindObjectOfType<WinDocky.LayoutSelectorView>();
         picker.Dropdown.value = picker.Dropdown.options.FindIndex(o => o.text == "Save Layout");
