@@ -57,28 +57,30 @@ public class InspectorTests : IDisposable
         var modelGuid = ProgramRun.PlaceModel(Email, tenantId, ProgramRun.CreateProject(Email, tenantId, "h53f Yard"), "Shed.trb");
         ProgramRun.OpenProject(Email, tenantId, "h53f Yard");
         var shed = ProgramRun.WaitForModel(modelGuid);
+        TransformInspectorData.Space.Value = CoordinateSpaces.Coordinates; // the panel's choice is the process's: lat/long here
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, shed);
         var inspector = SelectionInspector();
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Rendering Materials") && inspector.GetComponentInChildren<Deets.SliderFieldView>() != null, 1000, 10));
         static Vector2 At(Component part) => ((RectTransform)part.transform).GetWorldRect().center;
         static GameObject Click(Component part) { ProgramRun.Command($"click {At(part).x} {At(part).y}"); return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject; }
 
-        // Latitude, longitude and altitude each take a click at their points and a typed value, which moves the shed.
-        foreach (var input in inspector.GetComponentInChildren<Deets.VectorFieldView>().GetComponentsInChildren<Deets.InputFieldView>().Select(f => f.InputField))
+        // Latitude, longitude and altitude each take a click at their points and a typed value, which moves the shed there.
+        foreach (var (input, n) in inspector.GetComponentInChildren<Deets.VectorFieldView>().GetComponentsInChildren<Deets.InputFieldView>().Select((f, i) => (f.InputField, i + 1)))
         {
-            var was = shed.transform.position;
             Assert.Same(input.gameObject, Click(input));
-            input.SimulateTyping("1");
-            Assert.NotEqual(was, shed.transform.position);
+            ProgramRun.Command($"type Vector(Clone)/ChildContentRoot/Label(Clone)/FieldParent/Input(Clone)/InputField#{n} 12.5");
         }
-        // The opacity slider and its input each take a click; the material picker opens; Grid turns on.
+        TransformManipulation.GetPositionAndRotation(shed.transform, CoordinateSpaces.Coordinates, out var at, out _);
+        Assert.Equal((12.5, 12.5, 12.5), (Math.Round(at.x, 5), Math.Round(at.y, 5), Math.Round(at.z, 2)));
+        // The opacity slider and its input each take a click; Grid turns on; the material picker opens (its blocker then
+        // takes the next click).
         var opacity = inspector.GetComponentInChildren<Deets.SliderFieldView>();
         Assert.Equal((opacity.Slider.gameObject, opacity.InputField.gameObject), (Click(opacity.Slider), Click(opacity.InputField)));
-        Click(inspector.GetComponentInChildren<Deets.ObjectSelectorFieldView>().ObjectSelectorButton);
-        Assert.NotNull(Object.FindObjectOfType<ObjectSelectorMenu>());
         var space = inspector.GetComponentInChildren<Deets.BinaryToggleField>();
         Click(space.Toggle.transform.Find("_onToggle"));
         Assert.True(space.Toggle.isOn);
+        Click(inspector.GetComponentInChildren<Deets.ObjectSelectorFieldView>().ObjectSelectorButton);
+        Assert.NotNull(Object.FindObjectOfType<ObjectSelectorMenu>());
 
         Injector.Resolve<IActiveTask>().Value = ProgramRun.CreateProgramme(1).IncludedTasks[0];
         var header = Object.FindObjectsOfType<InspectorViewHeader>().Single(h => h.GetComponentInParent<TaskInspectorInstaller>() != null);

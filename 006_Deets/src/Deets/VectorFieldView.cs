@@ -125,7 +125,7 @@ namespace Deets
             while (ChildFields.Count < values.Count)
             {
                 var fieldView = Instantiate(InputFieldViewTemplate, ChildContentRoot);
-                fieldView.Value = new InputFieldData();
+                fieldView.Value = new InputFieldData(useOnEndEdit: true);
                 ChildFields.Add(fieldView);
                 
                 Instantiate(LabelledFieldViewTemplate, ChildContentRoot).SetField(fieldView);
