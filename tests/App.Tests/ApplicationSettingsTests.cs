@@ -147,8 +147,8 @@ public class ApplicationSettingsTests : IDisposable
             ProgramRun.Command($"click ClearDataButton");
             // Issue 53 item 2: clicks on the window's empty corner (no × shows there) and beside it reach nothing behind, neither
             // the region dropdown under the window nor the resolution dropdown beside it.
-            var corner = ((RectTransform)ProgramRun.Popup("Clear Data").PopupContent.Window.CloseButton.transform).GetWorldRect().center;
-            foreach (var line in new[] { $"click {corner.x} {corner.y}", "click 1720 706" }) ProgramRun.Command($"{line}");
+            ProgramRun.ClickAt(ProgramRun.Popup("Clear Data").PopupContent.Window.CloseButton);
+            ProgramRun.Command($"click 1720 706");
             Assert.False(Object.FindObjectOfType<LoginView>().RegionDropdown.IsExpanded || Object.FindObjectOfType<ApplicationSettingsView>().ResolutionDropdown.IsExpanded);
             ProgramRun.Click(ProgramRun.Popup("Clear Data"), "Open AppData Folder");
             Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(opened) && System.IO.File.ReadAllText(opened) == LorsaniaFolders.LorsaniaCacheFolder + "\n", 1000, 10));

@@ -61,8 +61,7 @@ public class InspectorTests : IDisposable
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, shed);
         var inspector = SelectionInspector();
         Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Rendering Materials") && inspector.GetComponentInChildren<Deets.SliderFieldView>() != null, 1000, 10));
-        static Vector2 At(Component part) => ((RectTransform)part.transform).GetWorldRect().center;
-        static GameObject Click(Component part) { ProgramRun.Command($"click {At(part).x} {At(part).y}"); return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject; }
+        static GameObject Click(Component part) { ProgramRun.ClickAt(part); return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject; }
 
         // Latitude, longitude and altitude each take a click at their points and a typed value, which moves the shed there.
         foreach (var (input, n) in inspector.GetComponentInChildren<Deets.VectorFieldView>().GetComponentsInChildren<Deets.InputFieldView>().Select((f, i) => (f.InputField, i + 1)))

@@ -94,7 +94,13 @@ static class ProgramRun
     public static void ClickAt(UserInputView popup, string button)
     {
         Command($"frames 1");
-        var at = ((RectTransform)((Component)popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button)).transform).GetWorldRect().center;
+        ClickAt((Component)popup.OtherButtons.Prepend(popup.AcceptButton).First(b => b.Text == button));
+    }
+
+    /// <summary>Clicks at the middle of the part's rect, as the user does: what the UI's raycast hits there gets it.</summary>
+    public static void ClickAt(Component part)
+    {
+        var at = ((RectTransform)part.transform).GetWorldRect().center;
         Command($"click {at.x} {at.y}");
     }
 

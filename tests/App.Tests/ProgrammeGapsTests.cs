@@ -168,14 +168,13 @@ public class ProgrammeGapsTests : IDisposable
         var (_, _, _, task) = OpenWithLinkedTask("h50c Rows", "h50c Wharf", TaskIfcBehaviourType.Construction);
         Injector.Resolve<IActiveTask>().Value = task;
         var (inspector, edit) = TaskInspectorEdit();
-        static string At(Component part) => $"{((RectTransform)part.transform).GetWorldRect().center.x} {((RectTransform)part.transform).GetWorldRect().center.y}";
 
-        ProgramRun.Command($"click {At(edit.Button)}");
+        ProgramRun.ClickAt(edit.Button);
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IBimCvsPrefs>().IsEditing.Value, 1000, 10));
         // Edit refreshes the inspector, a panel a frame; then the style dropdown below the buttons opens at its point.
         HeadlessPlayer.Frames(10);
         var style = inspector.GetComponentInChildren<Deets.DropdownFieldDataView>().DropdownField;
-        ProgramRun.Command($"click {At(style)}");
+        ProgramRun.ClickAt(style);
         Assert.True(style.IsExpanded && style.interactable);
     }
 

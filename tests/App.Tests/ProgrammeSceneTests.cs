@@ -139,10 +139,10 @@ public class ProgrammeSceneTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Row(tree.Items.FindIndex(i => i.Name == task.Name))?.NameInput.text == task.Name, 1000, 10));
         var row = Row(tree.Items.FindIndex(i => i.Name == task.Name));
 
-        ClickAt(row.NameInput);
+        ProgramRun.ClickAt(row.NameInput);
         Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
         Assert.Contains(task, programmes.IncludedTasks);
-        ClickAt(row.VisibilityToggle);
+        ProgramRun.ClickAt(row.VisibilityToggle);
         Assert.True(HeadlessPlayer.RunUntil(() => !programmes.IncludedTasks.Contains(task), 1000, 10));
     }
 
@@ -163,7 +163,7 @@ public class ProgrammeSceneTests : IDisposable
         HierarchyViewItemPC row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(import).SequenceEqual(new[] { "Quay.trb" })
             && (row = Object.FindObjectsOfType<HierarchyViewItemPC>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.Node != null && r.CurrentRow == 0)) != null, 1000, 10));
-        ClickAt(row.Name);
+        ProgramRun.ClickAt(row.Name);
         Assert.Equal(new ISelectable[] { (ISelectable)model }, Injector.Resolve<ISelection>().ToArray());
     }
 
@@ -187,23 +187,17 @@ public class ProgrammeSceneTests : IDisposable
             var list = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == menu);
             Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(list).Length == 2, 1000, 10), menu);
             var name = ProgramRun.Rows(list)[0];
-            ClickAt(list.GetComponentsInChildren<SelectableMenuItemView>().Single(r => r.transform.Find("Name").GetComponent<TMPro.TMP_Text>().text == name));
+            ProgramRun.ClickAt(list.GetComponentsInChildren<SelectableMenuItemView>().Single(r => r.transform.Find("Name").GetComponent<TMPro.TMP_Text>().text == name));
             return name;
         }
 
         var model = ClickFirstRow("LocalImportMenu");
-        ClickAt(Object.FindObjectOfType<SceneDropZone>());
+        ProgramRun.ClickAt(Object.FindObjectOfType<SceneDropZone>());
         string[] Placed() => ProgramRun.Events(Email, tenantId, projectGuid).Where(e => ((string)e["Key"]).Contains("/project-file-object/"))
             .Select(e => (string)JObject.Parse((string)e["DataJson"])["ModelFileName"]).ToArray();
         Assert.True(HeadlessPlayer.RunUntil(() => Placed().Length > 0, 1000, 10));
         Assert.Equal(new[] { model }, Placed());
         var note = ClickFirstRow("AnnotationsMenu");
         Assert.Equal(note, Assert.IsType<AnnotationPC>(Injector.Resolve<ISelection>().SingleOrDefault()).title);
-    }
-
-    static void ClickAt(Component part)
-    {
-        var at = ((RectTransform)part.transform).GetWorldRect().center;
-        ProgramRun.Command($"click {at.x} {at.y}");
     }
 }

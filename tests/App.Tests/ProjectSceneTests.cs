@@ -58,7 +58,7 @@ public class ProjectSceneTests : IDisposable
         {
             var at = ((RectTransform)part.transform).GetWorldRect().center;
             Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(at).transform.IsChildOf(part.transform), part.name);
-            if (click) ProgramRun.Command($"click {at.x} {at.y}");
+            if (click) ProgramRun.ClickAt(part);
         }
         var row = Object.FindObjectOfType<HierarchyViewItemPC>();
         Click(row.VisibilityToggle);

@@ -127,12 +127,12 @@ public class StartTests : IDisposable
         // Issue 53 item 3: the release is blocked: its window shows no ×, a click where the × would be leaves it open, and
         // only its Exit leaves it, quitting.
         Assert.False(window.CloseButton.gameObject.activeSelf);
-        var (quits, close) = (0, ((RectTransform)window.CloseButton.transform).GetWorldRect().center);
+        var quits = 0;
         Func<bool> veto = () => { quits++; return false; };
         Application.wantsToQuit += veto;
         try
         {
-            ProgramRun.Command($"click {close.x} {close.y}");
+            ProgramRun.ClickAt(window.CloseButton);
             Assert.Equal((0, true), (quits, Popup(title) != null));
             ProgramRun.ClickAt(Popup(title), "Exit Application");
             Assert.Equal(1, quits);
