@@ -21,7 +21,8 @@ namespace Player
             View<TooltipSystemView>(canvas, "TooltipSystem");
             // The menu's fields have no label, as the project menu's field templates have none (a field's label is made when it is added).
             PlaceholderFill.LeaveUnset(typeof(Deets.FieldView), "Label");
-            MenuWindow(canvas, "DemoMenu", typeof(DemoMenuInstaller));
+            // The menu window lies in the middle of the screen, a column as high as its list.
+            Place(MenuWindow(canvas, "DemoMenu", typeof(DemoMenuInstaller)), 810, 40, 300, 1000);
             return Wake(context, canvas);
         }
     }

@@ -78,8 +78,10 @@ namespace Player
             View<BimLinkVisualisationViewItem>(canvas, "BimLinkVisualisation");
             View<TooltipSystemView>(canvas, "TooltipSystem");
             View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
-            // The project users window: its menu, installed on its own object as the window prefab is, and the add-user field.
-            MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"));
+            // The project users window: its menu, installed on its own object as the window prefab is, and the add-user field (a row
+            // of the window's top: the user's name, permission and Add side by side).
+            Row(MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"))
+                .GetComponentInChildren<Lorsania.Builder.AddProjectUserField>(true), 0, 1, "AddUserInput", "PermissionDropdown", "AddUserButton");
             View<UndoRedoButtons>(canvas, "UndoRedoButtons");
             // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager (behind the windows), and the marquee box (on the canvas, whose rect it measures).
             // It is the scene's drop zone, whose click-drop (which hands the selection to the drop zone on a left click: a new marker, a
@@ -452,10 +454,10 @@ namespace Player
             // the small panels lie in cells along the top and bottom of the scene view and down the right edge.
             foreach (var (name, x) in new[] { ("Hierarchy", 50), ("LocalImportMenu", 200), ("ProgrammeView", 1510), ("TaskTimeline", 1660) })
                 Place(canvas.transform.Find(name), x, 40, 100, 1000);
-            // The hierarchy's and the local import menu's own parts lie side by side along their top, their lists below them.
+            // The hierarchy's own parts lie side by side along its top, its list below them (the local import menu's lie as each menu
+            // window's do).
             Row(hierarchy, 0.9f, 1, "SearchInput", "OpacitySlider", "CollapseAllButton");
-            Row(canvas.transform.Find("LocalImportMenu"), 0.9f, 1, "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "SortComparers");
-            foreach (var list in new[] { "Hierarchy/List", "LocalImportMenu/ListView" }) WinDocky.UIExtensions.SetAnchorRect((RectTransform)canvas.transform.Find(list), new Rect(0, 0, 1, 0.9f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)hierarchy.ListView.transform, new Rect(0, 0, 1, 0.9f));
             // The notifications list lies in the bottom left corner of the scene view, its jobs tab reaching down from its toggles.
             Place(canvas.transform.Find("Notifications"), 570, 250, 100, 100);
             foreach (var (cells, x, y, dx, dy) in new[] {
@@ -469,8 +471,26 @@ namespace Player
                 for (var i = 0; i < cells.Length; i++) Place(canvas.transform.Find(cells[i]), x + dx * i, y + dy * i, 100, 100);
             // The other windows with lists (the project users, resources, automations, materials, view states, sequences, XR views,
             // image targets, BIM 360 and Brimeto imports, resource and stream timelines, annotations, measurements, paths, visibility
-            // sets, work zones and live as built windows) lie docked together in the left edge's third column, the last built in front,
-            // as the tabs of one dock: beside the scene view the screen has room for no more columns as high as their lists.
+            // sets, work zones and live as built windows) lie docked together in the left edge's third column, a column as high as
+            // their lists, as the tabs of one dock: beside the scene view the screen has room for no more columns. One is shown at a
+            // time, by its toggle (its label naming it) in the row of toggles down beside the column, one on at a time; the library
+            // resources are shown at the start.
+            var listWindows = new[] { "ProjectUsersMenu", "LibraryResourcesMenu", "ProjectResourcesMenu", "AutomationsMenu", "MaterialsMenu", "ViewStatesMenu",
+                "SequencesMenu", "XRViewsMenu", "LocationMarkersMenu", "BimImportMenu", "BrimetoImportMenu", "ResourceTimeline", "StreamTimeline", "AnnotationsMenu",
+                "MeasurementsMenu", "PathsMenu", "VisibilitySetsMenu", "WorkZonesMenu", "LabProjectsMenu", "LabDevicesMenu", "LabAlertsMenu" };
+            var listToggles = Place(View<RectTransform>(canvas, "ListWindowToggles"), 460, 40, 100, 800);
+            foreach (var name in listWindows)
+            {
+                var toggle = View<UnityEngine.UI.Toggle>(listToggles.gameObject, name + "Toggle");
+                toggle.MakePlaceholderParts();
+                toggle.GetComponentInChildren<UnityEngine.UI.Text>(true).text = name;
+                SetProperty(toggle.gameObject.AddComponent<TabbedWindowToggle>(), "WindowToTab", Place(canvas.transform.Find(name), 360, 40, 100, 1000).gameObject);
+                toggle.isOn = name == "LibraryResourcesMenu";
+                canvas.transform.Find(name).gameObject.SetActive(toggle.isOn);
+            }
+            Group("ListWindows", listToggles.GetComponentsInChildren<UnityEngine.UI.Toggle>(true));
+            Rows(listToggles, listWindows.Select(name => new[] { name + "Toggle" }).ToArray());
+            // The views with no place of their own lie in the same column.
             foreach (RectTransform window in canvas.transform)
                 if (window.anchorMin == new Vector2(0.5f, 0.5f) && window.anchorMax == window.anchorMin && !window.GetComponent<WinDocky.PopupManager>() && !window.GetComponent<SceneDropZone>())
                     (window.anchorMin, window.anchorMax, window.anchoredPosition) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(410, 0));
@@ -491,23 +511,38 @@ namespace Player
             var window = View<InstallOnAwake>(canvas, name);
             window.Installers = new MonoInstaller[] { (MonoInstaller)window.gameObject.AddComponent(installer) };
             parts?.Invoke(window.gameObject);
+            var ownParts = window.transform.Cast<Transform>().Select(part => part.name).ToArray();
             var list = window.gameObject.AddComponent<SelectableMenuDeets>();
             SetProperty(list, "RecyclingListView", List<RecyclingListViewItem>(window.transform, "ListView"));
             SetProperty(list, "TemplateItem", MenuRow(list.RecyclingListView));
             // The window's parts hold parts of their own (the sort tabs' toggles, the list's rows): filled a level deeper each pass.
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
-            // The action buttons and the filter and sort tabs, copies of their templates, share their part side by side, each with its
-            // own parts over it.
+            list.DropdownFilters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(list.DropdownFilters.DropdownTemplate.gameObject, "Placeholder");
+            // The action buttons, the filter and sort tabs and the filter dropdowns, copies of their templates, share their part side by
+            // side, each with its own parts over it (but a sort tab's toggle and button, laid side by side below); the tabs' row takes
+            // a click between its tabs.
             foreach (var (parent, template) in new (Component, Component)[] { (list.Actions.ContentRoot, list.Actions.ButtonTemplate),
-                (list.ToggleFilters.ToggleFilter, list.ToggleFilters.ToggleFilter.TemplateToggle), (list.SortComparers.ToggleFilter, list.SortComparers.ToggleFilter.TemplateToggle) })
+                (list.ToggleFilters.ToggleFilter, list.ToggleFilters.ToggleFilter.TemplateToggle), (list.SortComparers.ToggleFilter, list.SortComparers.ToggleFilter.TemplateToggle),
+                (list.DropdownFilters.ContentRoot, list.DropdownFilters.DropdownTemplate) })
             {
                 parent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(template.gameObject);
                 foreach (var part in template.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
             }
-            foreach (var filters in window.GetComponentsInChildren<MenuDropdownFilters>(true)) filters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(filters.DropdownTemplate.gameObject, "Placeholder");
+            foreach (var tabs in new Component[] { list.ToggleFilters.ToggleFilter, list.SortComparers.ToggleFilter }) tabs.gameObject.AddComponent<UnityEngine.UI.Image>();
+            // Its own parts (and those the window adds) lie in rows one below another along its top, its list and the message it shows
+            // when empty below them: the dropdown filters' Clear beside their dropdowns, a sort tab's toggle beside its button.
+            var rows = new[] { "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "DropdownFilters", "SortComparers" }.Concat(ownParts).ToArray();
+            for (var i = 0; i < rows.Length; i++) Row(window, 1 - (i + 1) * MenuPartHeight, 1 - i * MenuPartHeight, rows[i]);
+            Row(list.DropdownFilters, 0, 1, "ClearButton", "ContentRoot");
+            Row(list.SortComparers.ToggleFilter.TemplateToggle, 0, 1, "_toggle", "_button");
+            foreach (var part in new Component[] { list.RecyclingListView, list.NoContentMessage })
+                WinDocky.UIExtensions.SetAnchorRect((RectTransform)part.transform, new Rect(0, 0, 1, 1 - rows.Length * MenuPartHeight));
             return window;
         }
+
+        /// <summary>The height of a menu window's rows of its own parts along its top, a fraction of its height.</summary>
+        const float MenuPartHeight = 0.025f;
 
         /// <summary>A menu list's row, as the menu windows and the object picker have it: its item view fills its name and details
         /// labels, its selectable item view takes its clicks; its parts lie over it, as the row prefab's layout has them, its
