@@ -473,12 +473,12 @@ namespace Player
             // image targets, BIM 360 and Brimeto imports, resource and stream timelines, annotations, measurements, paths, visibility
             // sets, work zones and live as built windows) lie docked together in the left edge's third column, a column as high as
             // their lists, as the tabs of one dock: beside the scene view the screen has room for no more columns. One is shown at a
-            // time, by its toggle (its label naming it) in the row of toggles down beside the column, one on at a time; the library
-            // resources are shown at the start.
+            // time, by its toggle (its label naming it) in the row of toggles down the column's left side, between it and the local
+            // import menu, one on at a time; the library resources are shown at the start.
             var listWindows = new[] { "ProjectUsersMenu", "LibraryResourcesMenu", "ProjectResourcesMenu", "AutomationsMenu", "MaterialsMenu", "ViewStatesMenu",
                 "SequencesMenu", "XRViewsMenu", "LocationMarkersMenu", "BimImportMenu", "BrimetoImportMenu", "ResourceTimeline", "StreamTimeline", "AnnotationsMenu",
                 "MeasurementsMenu", "PathsMenu", "VisibilitySetsMenu", "WorkZonesMenu", "LabProjectsMenu", "LabDevicesMenu", "LabAlertsMenu" };
-            var listToggles = Place(View<RectTransform>(canvas, "ListWindowToggles"), 460, 40, 100, 800);
+            var listToggles = Place(View<RectTransform>(canvas, "ListWindowToggles"), 300, 40, 60, 1000);
             foreach (var name in listWindows)
             {
                 var toggle = View<UnityEngine.UI.Toggle>(listToggles.gameObject, name + "Toggle");
@@ -486,7 +486,6 @@ namespace Player
                 toggle.GetComponentInChildren<UnityEngine.UI.Text>(true).text = name;
                 SetProperty(toggle.gameObject.AddComponent<TabbedWindowToggle>(), "WindowToTab", Place(canvas.transform.Find(name), 360, 40, 100, 1000).gameObject);
                 toggle.isOn = name == "LibraryResourcesMenu";
-                canvas.transform.Find(name).gameObject.SetActive(toggle.isOn);
             }
             Group("ListWindows", listToggles.GetComponentsInChildren<UnityEngine.UI.Toggle>(true));
             Rows(listToggles, listWindows.Select(name => new[] { name + "Toggle" }).ToArray());
@@ -500,7 +499,11 @@ namespace Player
             // The world and the canvas sit under the context's object, so they are active, as a loaded scene's objects
             // are, while the context installs.
             foreach (var root in new[] { world, canvas }) { root.transform.SetParent(context.transform, false); root.SetActive(true); }
-            return Wake(context, context.gameObject);
+            Wake(context, context.gameObject);
+            // The list windows wake with the scene, their views bound and set up as the scene's other views are, then show as their
+            // toggles are.
+            foreach (var tab in listToggles.GetComponentsInChildren<TabbedWindowToggle>()) tab.WindowToTab.SetActive(tab.GetComponent<UnityEngine.UI.Toggle>().isOn);
+            return context;
         }
 
         /// <summary>A selectable menu window installed on its own object, as the window prefab is, with its parts: its list's

@@ -51,6 +51,7 @@ public class ArPublishTests : IDisposable
 
         // Issue 29: the visibility sets window lists the model's set. The model hidden with the selection's visibility toggle
         // leaves the view; Show All brings it back.
+        ProgramRun.Show("VisibilitySetsMenu");
         var sets = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "VisibilitySetsMenu").Model.Items;
         string Listed() => string.Join(",", sets.Select(i => $"{i.Name}: {i.Details.Value}"));
         Assert.True(HeadlessPlayer.RunUntil(() => Listed() == name + ".ifc: Full Quality | All Elements", 1000, 10), Listed());

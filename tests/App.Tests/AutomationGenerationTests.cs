@@ -24,6 +24,7 @@ public class AutomationGenerationTests : IDisposable
         ProgramRun.WaitForMap();
 
         // A line definition (the form's first shape), made through the automations menu.
+        ProgramRun.Show("AutomationsMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AutomationsMenu");
         menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
         var popup = ProgramRun.Popup("New Automation Definition");

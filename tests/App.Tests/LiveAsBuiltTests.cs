@@ -32,7 +32,11 @@ public class LiveAsBuiltTests : IDisposable
         SensGrid($"dx/prjalert/{sgTenant}/{sgProject}", new { data = new[] { new { PrjInstruId = device, PrjAlertTypeId = 3, TriggeredOn = "2026-12-01T08:00:00Z", TriggeredBy = "m16a sensor", Message = "Tilt over amber" } } });
     }
 
-    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    static SelectableMenuDeets Menu(string name)
+    {
+        ProgramRun.Show(name);
+        return Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    }
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
     {

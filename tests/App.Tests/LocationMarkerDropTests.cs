@@ -65,9 +65,11 @@ public class LocationMarkerDropTests : IDisposable
         ProgramRun.CreateProject(Email, tenantId, "i40a Wharf");
         ProgramRun.OpenProject(Email, tenantId, "i40a Wharf");
         ProgramRun.WaitForMap();
+        ProgramRun.Show("XRViewsMenu");
         ProgramRun.Command($"click XRViewsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
         foreach (var at in new[] { "1100 500", "700 500" })
         {
+            ProgramRun.Show("LocationMarkersMenu");
             ProgramRun.Command($"click LocationMarkersMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#2");
             ProgramRun.Command($"click {at}");
         }

@@ -19,7 +19,11 @@ public class ModelGapsTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    static SelectableMenuDeets Menu(string name)
+    {
+        ProgramRun.Show(name);
+        return Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    }
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
     {
@@ -133,6 +137,7 @@ public class ModelGapsTests : IDisposable
         // Selected, the crane's place is kept as a keyframe; dragged 3.4 m along the gizmo's right handle it moves 3 m (1 m steps),
         // which the apply button updates the keyframe with.
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, scattered.AllObjects.Single().Resource);
+        ProgramRun.Show("ResourceTimeline");
         var apply = Object.FindObjectOfType<ResourceKeyframeApplyButtonView>();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<RuntimeGizmos.ITransformGizmo>().HasSelection && apply.ApplyButton.IsInteractable && apply.ApplyButtonLabel.text == "Create Keyframe", 1000, 10));
         var inspector = Inspector();

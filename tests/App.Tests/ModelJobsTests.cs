@@ -231,6 +231,7 @@ public class ModelJobsTests : IDisposable
         }
         using var restarted = Player.BackendServer.Start("--DataDir=" + data);
         ProgramRun.OpenProject(Email, tenantId, "k13a Mole");
+        ProgramRun.Show("BimImportMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BimImportMenu");
         // Signed out, the window shows its Sign In (its bread crumb is switched off): the browser opens the sign-in page, where
         // the user signs in, and the code comes back to the program's listener.
@@ -274,6 +275,7 @@ public class ModelJobsTests : IDisposable
         Put("/brimeto/api/folders/root.groyne/items", "[{\"id\":\"f.plans\",\"name\":\"Plans\",\"type\":\"FOLDER\"},{\"id\":\"file.tower\",\"name\":\"Tower.trb\",\"type\":\"FILE\",\"versionId\":\"v1\"}]");
         ProgramRun.PutFile(tenantId, projectGuid, "vb_brimeto/Tower.trb", new ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
         ProgramRun.OpenProject(Email, tenantId, "k13a Groyne");
+        ProgramRun.Show("BrimetoImportMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BrimetoImportMenu");
 
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Groyne works", 1000, 10), Rows(menu));

@@ -37,7 +37,11 @@ public class PrefabMaterialJobsTests : IDisposable
         Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/m13a-crane"",""Name"":""m13a Crane"",""Guid"":""m13a-crane"",""ModelFileName"":""crane.gltf"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
     }
 
-    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    static SelectableMenuDeets Menu(string name)
+    {
+        ProgramRun.Show(name);
+        return Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    }
 
     static InspectorView Inspector() => InspectorTests.SelectionInspector();
 

@@ -112,6 +112,7 @@ public class PrefabStreamingTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => models.FilteredObjects.Count == 1 && models.FilteredObjects.Single().Current.Value != null, 1500, 10));
 
         // Chosen in the devices menu, the inspector shows its info and its latest reading (the visible column under its heading).
+        ProgramRun.Show("LabDevicesMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LabDevicesMenu");
         SelectableMenuItemData row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (row = menu.Model.Items.FirstOrDefault(i => i.Name == "h13pre Piezometer")) != null, 1000, 10));

@@ -255,4 +255,16 @@ static class ProgramRun
         // give) goes with it, as a new process starts with none: a later test's frames would run it on the thread pool.
         HeadlessPlayer.Context.DropPending();
     }
+
+    /// <summary>Shows the project scene's list window of this name, as the user does: a click at its toggle beside the column
+    /// (none when it is shown, or when it is a window with a place of its own), and a frame in which the shown window is laid out.</summary>
+    public static void Show(string window)
+    {
+        foreach (var toggle in Object.FindObjectsOfType<TabbedWindowToggle>().Where(t => t.WindowToTab.name == window && !t.WindowToTab.activeSelf))
+        {
+            ClickAt(toggle);
+            Assert.True(toggle.WindowToTab.activeSelf, window);
+            Command($"frames 1");
+        }
+    }
 }

@@ -178,12 +178,11 @@ public class ProgrammeSceneTests : IDisposable
         var notes = new[] { "Apron", "Crane" }.Select(t => new AnnotationCreateData { title = t, description = "", color = new VBColor32(0, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) });
         LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", files.Select(f => ((IEventData)f).BuildEvent(projectGuid, f.Guid))
             .Concat(notes.Select(n => ((IEventData)n).BuildEvent(projectGuid, Guid.NewGuid().ToString()))));
-        // SensGrid lists no projects, so the SensGrid projects menu, in front in the notes' column, has no rows over the notes'.
-        LiveAsBuiltTests.SensGrid("projects", Array.Empty<object>());
         ProgramRun.OpenProject(Email, tenantId, "h47c Wharf");
         ProgramRun.WaitForMap();
         string ClickFirstRow(string menu)
         {
+            ProgramRun.Show(menu);
             var list = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == menu);
             Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(list).Length == 2, 1000, 10), menu);
             var name = ProgramRun.Rows(list)[0];

@@ -97,4 +97,50 @@ public class ProjectSceneTests : IDisposable
         Click(exit.BackToMainMenuButton);
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !Injector.Resolve<ProjectControllerPC>().IsLoadingScene, 1000, 10));
     }
+
+    /// <summary>Issue 56 item 4: each list window of the third column is shown by a click at its toggle, the others hidden, and a
+    /// menu window's own parts (UI size, actions, filters, search, dropdown filters with Clear, each sort tab's toggle and button)
+    /// each take a click at their point; a sequence, a view state and a note are made by a click at their Create action, and a
+    /// search typed after a click at its field keeps the rows it names.</summary>
+    [Fact]
+    public void EachListWindowIsShownByAClickAtItsToggleAndItsPartsTakeClicksAtTheirPoints()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h56b Windows");
+        ProgramRun.CreateProject(Email, tenantId, "h56b Dock");
+        ProgramRun.OpenProject(Email, tenantId, "h56b Dock");
+        ProgramRun.WaitForMap();
+        var toggles = Object.FindObjectsOfType<TabbedWindowToggle>();
+        Assert.Equal(21, toggles.Length);
+        foreach (var toggle in toggles)
+        {
+            ProgramRun.ClickAt(toggle);
+            ProgramRun.Command($"frames 1");
+            Assert.Equal(new[] { toggle.WindowToTab }, toggles.Select(t => t.WindowToTab).Where(w => w.activeSelf));
+            foreach (var part in toggle.WindowToTab.GetComponent<SelectableMenuDeets>() is { } menu ? menu.GetComponentsInChildren<UnityEngine.UI.Selectable>() : new UnityEngine.UI.Selectable[0])
+                Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(((RectTransform)part.transform).GetWorldRect().center).transform.IsChildOf(part.transform), part.name);
+        }
+
+        SelectableMenuDeets Create(string window, string action)
+        {
+            var menu = toggles.Single(t => t.WindowToTab.name == window).WindowToTab.GetComponent<SelectableMenuDeets>();
+            ProgramRun.Show(window);
+            ProgramRun.ClickAt(menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == action).Button);
+            return menu;
+        }
+        foreach (var (window, action) in new[] { ("SequencesMenu", "Create New Sequence"), ("ViewStatesMenu", "Create New View State") })
+        {
+            var menu = Create(window, action);
+            Assert.True(HeadlessPlayer.RunUntil(() => menu.Model.Items.Count == 1, 1000, 10), window);
+        }
+        var notes = Create("AnnotationsMenu", "Create Annotation");
+        ProgramRun.Command($"click 800 400");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(notes).Length == 1, 1000, 10));
+        var search = notes.SearchFilter.GetComponentInChildren<TMPro.TMP_InputField>();
+        foreach (var (text, rows) in new[] { ("zz", 0), ("", 1) })
+        {
+            ProgramRun.ClickAt(search);
+            ProgramRun.Command($"type AnnotationsMenu/SearchFilter/InputField {text}");
+            Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(notes).Length == rows, 100, 10), text);
+        }
+    }
 }

@@ -42,7 +42,11 @@ public class ResourceJobsTests : IDisposable
         Input.ReleaseKey(KeyCode.Delete);
     }
 
-    static SelectableMenuDeets Menu(string name) => Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    static SelectableMenuDeets Menu(string name)
+    {
+        ProgramRun.Show(name);
+        return Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == name);
+    }
 
     static SelectableMenuItemData Row(SelectableMenuDeets menu, string name)
     {
@@ -230,6 +234,7 @@ public class ResourceJobsTests : IDisposable
         // Two polygon zones drawn with the work zones window's tool: three corners, Return, a height click.
         foreach (var y in new[] { 650, 350 })
         {
+            ProgramRun.Show("WorkZonesMenu");
             ProgramRun.Command($"click WorkZonesMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#3");
             HeadlessPlayer.Frames(5);
             foreach (var at in new[] { $"1250 {y}", $"1450 {y}", $"1350 {y + 150}", "return", $"1353 {y + 152}" }) ProgramRun.Command($"{(at == "return" ? "key" : "click")} {at}");

@@ -48,20 +48,25 @@ public class ResourceTimelineTests : IDisposable
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
         Injector.Resolve<IProjectTimeline>().CurrentDateTime.Value = task.StartDateTime.Value.AddDays(1);
+        // The warning that the time moved with 4D off goes, as the user dismisses it, before the windows' toggles are clicked.
+        ProgramRun.Click(ProgramRun.Popup("4D Bim Linked is Disabled"), "Dismiss");
+        HeadlessPlayer.Frames(1);
 
         return (tenantId, projectGuid, Drop("m12a Digger", 1));
     }
 
     /// <summary>The library's resource dragged onto the ground in front of the camera; its assignment to the active task, once
-    /// its instance is the scene's nth scattered object.</summary>
+    /// its instance is the scene's nth scattered object, with the resource timeline shown again.</summary>
     static ResourceTaskAssignment Drop(string name, int n)
     {
+        ProgramRun.Show("LibraryResourcesMenu");
         var library = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LibraryResourcesMenu");
         SelectableMenuItemData row = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (row = library.Model.Items.FirstOrDefault(i => i.Name == name)) != null, 1000, 10));
         PrefabMaterialJobsTests.Drop(row);
         var scattered = Injector.Resolve<IDistributableObjects>();
         Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == n, 1000, 10));
+        ProgramRun.Show("ResourceTimeline");
         return Injector.Resolve<IActiveTask>().Value.ResourceAssignments.Single(a => a.Resource.Name == name);
     }
 

@@ -145,6 +145,7 @@ public class SceneToolGapsTests : IDisposable
         string Label(string guid, int item) => string.Join("", ((Component)shown[guid].UIItems[item]).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text));
         string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).ToArray();
 
+        ProgramRun.Show("MeasurementsMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "MeasurementsMenu");
         void Create(string action) => menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == action).Click();
         Create("Create Distance");

@@ -199,6 +199,7 @@ public class SceneToolsTests : IDisposable
     {
         AnnotationCreateData Note(string title, byte red) => new() { title = title, description = "", color = new VBColor32(red, 0, 255, 255), fontSize = 12, taskId = int.MinValue, vbPosition = new VbPosition(0, 0, 0) };
         var (tenantId, projectGuid, tower) = OpenWithTower("k14c Notes", "k14c Quay", Note("Zinc", 0), Note("Apron", 255));
+        ProgramRun.Show("AnnotationsMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AnnotationsMenu");
         string Rows() => string.Join(",", ProgramRun.Rows(menu));
         string[] Sent() => ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"]).Where(k => k.Contains("/annotation/")).Select(k => k.Split('/')[^1]).ToArray();
@@ -270,13 +271,17 @@ public class SceneToolsTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "h36 Pier");
         ProgramRun.WaitForMap();
         var selection = Injector.Resolve<ISelection>();
+        ProgramRun.Show("XRViewsMenu");
         ProgramRun.Command($"click XRViewsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
+        ProgramRun.Show("LocationMarkersMenu");
         ProgramRun.Command($"click LocationMarkersMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#2");
         ProgramRun.Command($"click 1100 500");
+        ProgramRun.Show("AnnotationsMenu");
         ProgramRun.Command($"click AnnotationsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
         ProgramRun.Command($"click 800 400");
         Assert.True(HeadlessPlayer.RunUntil(() => selection.OfType<AnnotationPC>().Any(), 1000, 10));
         // The zone's tool (it starts in a few frames), its corners, Return, and a height click just beyond the last corner.
+        ProgramRun.Show("WorkZonesMenu");
         ProgramRun.Command($"click WorkZonesMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#3");
         HeadlessPlayer.Frames(5);
         foreach (var at in new[] { "1250 650", "1450 650", "1350 800", "1353 802" })
@@ -313,6 +318,7 @@ public class SceneToolsTests : IDisposable
         // A window's action button, then clicks at screen points and the Return key, with frames for the tool to start and end.
         void Use(string menu, string button, params string[] steps)
         {
+            ProgramRun.Show(menu);
             ProgramRun.Command($"click {menu}/Actions/ContentRoot/ButtonTemplate(Clone)/Button{button}");
             HeadlessPlayer.Frames(5);
             foreach (var step in steps) ProgramRun.Command($"{(step == "return" ? "key" : "click")} {step}");

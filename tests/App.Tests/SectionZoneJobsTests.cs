@@ -144,6 +144,7 @@ public class SectionZoneJobsTests : IDisposable
         var middle = (corners[0] + corners[1] + collider.transform.TransformPoint(v[t[2]])) / 3;
         var snap = Injector.Resolve<ISnapSettings>();
         (snap.Enabled.Value, snap.Vertex.Value, snap.Edge.Value) = (false, true, false);
+        ProgramRun.Show("PathsMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "PathsMenu");
         menu.Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Create Path").Click();
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IToolController>().CurrentTool is PathTool, 1000, 10));

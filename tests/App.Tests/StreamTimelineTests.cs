@@ -43,6 +43,7 @@ public class StreamTimelineTests : IDisposable
             ((IEventData)new LaBInstrumentData { TenantId = SgTenant, ProjectId = SgProject, InstrumentId = Instrument, IsActive = true }).BuildEvent(projectGuid, LaBInstrumentData.ObjectIdFor(SgTenant, SgProject, Instrument)),
         });
         OpenProject(email, tenantId, "m16b Shaft");
+        Show("StreamTimeline");
         var models = Injector.Resolve<ISensGridModels>();
         Assert.True(HeadlessPlayer.RunUntil(() => models.FilteredObjects.Count == 1 && models.FilteredObjects.Single().Item.Data.Count == 3, 1500, 10));
         return (tenantId, projectGuid, models.FilteredObjects.Single());

@@ -120,6 +120,7 @@ public class TimelineScaleTests : IDisposable
         var tenantId = ProgramRun.CreateTenant(Email, "h12nw Gauge");
         ProgramRun.CreateProject(Email, tenantId, "h12nw Weir");
         ProgramRun.OpenProject(Email, tenantId, "h12nw Weir");
+        ProgramRun.Show("StreamTimeline");
         var ruler = Object.FindObjectOfType<TimelineBoundsView>();
         foreach (var rect in new[] { ruler.rectTransform, ruler.ContentRect }) rect.sizeDelta = new Vector2(900, 30);
 

@@ -89,9 +89,13 @@ public class ViewStateTests : IDisposable
             SentKeys(tenantId, projectGuid).Where(k => k.Contains("/viewstate/")).Select(k => k.Split('/')[3]));
     }
 
-    /// <summary>The project scene's selectable menu window installed with this installer.</summary>
-    internal static SelectableMenuDeets Window<TInstaller>() where TInstaller : Zenject.MonoInstaller =>
-        Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.GetComponent<TInstaller>() != null);
+    /// <summary>The project scene's selectable menu window installed with this installer, shown by its toggle.</summary>
+    internal static SelectableMenuDeets Window<TInstaller>() where TInstaller : Zenject.MonoInstaller
+    {
+        var window = Object.FindObjectsOfType<SelectableMenuDeets>(true).Single(m => m.GetComponent<TInstaller>() != null);
+        ProgramRun.Show(window.name);
+        return window;
+    }
 
     [Fact]
     public void TheViewStatesWindowMakesAndChoosesAViewStateWhoseScreenshotIsFetchedFromTheCloudAtTheNextStart()

@@ -46,6 +46,7 @@ public class ZoneShapeTests : IDisposable
             Camera.main.transform.position = face.center + new Vector3(1, 6, -2);
             Camera.main.transform.LookAt(face.center);
         }
+        ProgramRun.Show("WorkZonesMenu");
         var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "WorkZonesMenu");
         var tools = Injector.Resolve<IToolController>();
         var zones = Injector.Resolve<IWorkZoneDataController>();
