@@ -167,12 +167,19 @@ namespace Player
                 MenuWindow(canvas, name, installer);
             // The XR editor's image targets window (its Add Image Target action puts a new marker in the selection).
             MenuWindow(canvas, "LocationMarkersMenu", typeof(LocationMarkerMenuInstaller));
+            // The crumb's items, copies of its item template, lie side by side in its row; the template has its label and button
+            // (a copy made while its window is hidden does not wake to make them).
             foreach (var (name, installer) in new[] { ("BimImportMenu", typeof(BimImportMenuInstaller)), ("BrimetoImportMenu", typeof(BrimetoImportMenuInstaller)) })
-                MenuWindow(canvas, name, installer, window =>
+            {
+                var crumb = MenuWindow(canvas, name, installer, window =>
                 {
                     SetProperty(window.GetComponent(installer), "ImportMenuIcons", new ImportMenuIcons { Folder = new Deets.TextureFieldData(), File = new Deets.TextureFieldData() });
                     View<ImportBreadCrumb>(window, "BreadCrumb");
-                });
+                }).GetComponentInChildren<ImportBreadCrumb>(true);
+                crumb.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(crumb.TemplateItem.gameObject);
+                foreach (var part in crumb.TemplateItem.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
+            }
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
             Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));
