@@ -269,6 +269,12 @@ namespace Player
             // The apply button's dropdown of other actions shows no option chosen (its placeholder), so picking one changes it.
             var applyActions = resourceTimeline.GetComponentInChildren<ResourceKeyframeApplyButtonView>(true).Dropdown;
             applyActions.placeholder = View<TMPro.TextMeshProUGUI>(applyActions.gameObject, "Placeholder");
+            // Its parts lie in rows along its top (its scrollbar; the searches, filters and PDS toggle; the mode's toggles and
+            // scrollbar; the keyframe's apply label, button and dropdown, delete and interpolation), its labels and rows below.
+            TimelineRows(resourceTimeline, new[] { "Scrollbar" }, new[] { "FilterSettings" }, new[] { "Mode" }, new[] { "ApplyKeyframe", "DeleteKeyframe", "InterpolateKeyframes" });
+            Row(resourceTimeline.GetComponentInChildren<TaskFilterSettingsView>(true), 0, 1, "TaskSearchInput", "ResourceSearchInput", "ResourceFilter", "BimLinkFilter", "LeafTaskFilter", "PDSFilterToggle");
+            Row(resourceTimeline.GetComponentInChildren<ResourceTimelineModeView>(true), 0, 1, "ResourceIsolationToggle", "AnimationModeToggle", "VerticalScrollbar");
+            Row(resourceTimeline.GetComponentInChildren<ResourceKeyframeApplyButtonView>(true), 0, 1, "ApplyButtonLabel", "ApplyButton", "Dropdown");
             // The stream (device) timeline window, installed on its own object as its prefab is: the timeline's installer set
             // for a stream timeline and the stream timeline's, its scrollbar, settings and popup, the label and row lists and the
             // playback controls.
@@ -293,6 +299,14 @@ namespace Player
             // The focus camera (which follows a device) moves the main camera.
             SetProperty(camera.GetComponent<FocusCamera>(), "Camera", camera);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(streamTimeline.gameObject);
+            // Its parts lie in rows along its top (its scrollbar, the stream's ruler, the playback controls), its labels and rows
+            // below; the ruler's day labels stand on its foot, as high as its row.
+            TimelineRows(streamTimeline, new[] { "Scrollbar" }, new[] { "Bounds" }, new[] { "PlaybackControls" });
+            var rulerLabel = streamTimeline.GetComponentInChildren<VALVIDEX.Programme.UI.TimelineBoundsView>(true).TemplateLabel.rectTransform;
+            (rulerLabel.pivot, rulerLabel.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(rulerLabel.sizeDelta.x, 2 * MenuPartHeight * 1000));
+            var playback = streamTimeline.GetComponentInChildren<StreamTimelinePlaybackControlsView>(true);
+            Row(playback, 0.5f, 1, "DateButton", "DateButtonText", "LiveToggle", "PlayToggle", "RepeatToggle", "ReversePlaybackToggle");
+            Row(playback, 0, 0.5f, "StartTimelineButton", "EndTimelineButton", "PreviousKeyframeButton", "NextKeyframeButton", "PlaybackSpeedText", "DecreaseSpeedButton", "IncreaseSpeedButton");
             // The selection inspector, installed on its own object as the window prefab is (the data providers and the
             // inspector's controller), with the resource views its installer binds from its hierarchy.
             var inspectorWindow = View<InstallOnAwake>(TabPrefab(docking, "SelectionInspectorTab", "457a44dd-1a92-41f9-abc6-1c044a991eeb").gameObject, "SelectionInspector");
@@ -549,6 +563,20 @@ namespace Player
             foreach (var part in new Component[] { list.RecyclingListView, list.NoContentMessage })
                 WinDocky.UIExtensions.SetAnchorRect((RectTransform)part.transform, new Rect(0, 0, 1, 1 - rows.Length * MenuPartHeight));
             return window;
+        }
+
+        /// <summary>Lays a timeline window's parts (its children of these names) in rows one below another from its top, each two
+        /// of a menu window's rows high, as Row lays them; its labels' and rows' lists side by side below them, each filling its half.</summary>
+        static void TimelineRows(Component timeline, params string[][] rows)
+        {
+            const float height = 2 * MenuPartHeight;
+            for (var i = 0; i < rows.Length; i++) Row(timeline, 1 - (i + 1) * height, 1 - i * height, rows[i]);
+            foreach (var (lists, x) in new[] { ("Labels", 0f), ("Rows", 0.5f) })
+            {
+                var view = (RectTransform)timeline.transform.Find(lists);
+                WinDocky.UIExtensions.SetAnchorRect(view, new Rect(x, 0, 0.5f, 1 - rows.Length * height));
+                WinDocky.UIExtensions.SetStretched((RectTransform)view.Find("List"));
+            }
         }
 
         /// <summary>The height of a menu window's rows of its own parts along its top, a fraction of its height.</summary>

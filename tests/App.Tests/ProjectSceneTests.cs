@@ -98,9 +98,9 @@ public class ProjectSceneTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !Injector.Resolve<ProjectControllerPC>().IsLoadingScene, 1000, 10));
     }
 
-    /// <summary>Issue 56 item 4: each list window of the third column is shown by a click at its toggle, the others hidden, and a
-    /// menu window's own parts (UI size, actions, filters, search, dropdown filters with Clear, each sort tab's toggle and button)
-    /// each take a click at their point; a sequence, a view state and a note are made by a click at their Create action, and a
+    /// <summary>Issue 56 item 4: each list window of the third column is shown by a click at its toggle, the others hidden, and its
+    /// parts (a menu's UI size, actions, filters, search, dropdown filters with Clear, each sort tab's toggle and button; a timeline's
+    /// searches, filters, toggles, buttons and scrollbars) each take a click at their point; a sequence, a view state and a note are made by a click at their Create action, and a
     /// search typed after a click at its field keeps the rows it names.</summary>
     [Fact]
     public void EachListWindowIsShownByAClickAtItsToggleAndItsPartsTakeClicksAtTheirPoints()
@@ -116,7 +116,7 @@ public class ProjectSceneTests : IDisposable
             ProgramRun.ClickAt(toggle);
             ProgramRun.Command($"frames 1");
             Assert.Equal(new[] { toggle.WindowToTab }, toggles.Select(t => t.WindowToTab).Where(w => w.activeSelf));
-            foreach (var part in toggle.WindowToTab.GetComponent<SelectableMenuDeets>() is { } menu ? menu.GetComponentsInChildren<UnityEngine.UI.Selectable>() : new UnityEngine.UI.Selectable[0])
+            foreach (var part in toggle.WindowToTab.GetComponentsInChildren<UnityEngine.UI.Selectable>())
                 Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(((RectTransform)part.transform).GetWorldRect().center).transform.IsChildOf(part.transform), part.name);
         }
 
