@@ -160,7 +160,8 @@ namespace Player
         /// <summary>The user input popup: its window content and the field templates its forms are made of.</summary>
         public static UserInputView UserInputViewPrefab()
         {
-            var view = Popup<UserInputView>("UserInputView");
+            // Its copies are injected as they wake, the injecter waking first: their key input manager hands them Return and Escape.
+            var view = Popup<UserInputView>("UserInputView", typeof(ZenAutoInjecter));
             // It is answered by its own buttons: a click beside it does not close it, and its window shows no close button.
             SetProperty(view.PopupContent, "CloseOnBlockerClick", false);
             // A field template has no label: FieldViewList.InstantiateLabel makes one when the field is added.
@@ -278,10 +279,10 @@ namespace Player
         }
 
         /// <summary>A popup's prefab: its content opens in a popup window (the manager's own, as no custom one is set).</summary>
-        static T Popup<T>(string name) where T : Component
+        static T Popup<T>(string name, params System.Type[] first) where T : Component
         {
             PlaceholderFill.LeaveUnset(typeof(PopupContent), "CustomWindow");
-            var view = Prefab<T>(name);
+            var view = Prefab<T>(name, first);
             var content = view.gameObject.AddComponent<PopupContent>();
             SetProperty(content, "Transform", view.transform);
             SetProperty(content, "ID", name);
@@ -289,9 +290,9 @@ namespace Player
             return view;
         }
 
-        static T Prefab<T>(string name) where T : Component
+        static T Prefab<T>(string name, params System.Type[] first) where T : Component
         {
-            var go = PrefabAsset.Create(name, typeof(RectTransform));
+            var go = PrefabAsset.Create(name, first.Prepend(typeof(RectTransform)).ToArray());
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 

@@ -214,6 +214,23 @@ public class ApplicationSettingsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName == "i53d Pier", 1000, 10));
     }
 
+    /// <summary>Issue 56 item 3: keys reach a user input popup: Escape presses the Clear Data popup's Cancel, which closes it, and
+    /// Return its Accept, which clears the custom layouts chosen and reloads.</summary>
+    [Fact]
+    public void EscapeCancelsTheClearDataPopupAndReturnAcceptsIt()
+    {
+        ProgramRun.Start();
+        System.IO.Directory.CreateDirectory(LorsaniaFolders.LayoutsFolder);
+        var login = Object.FindObjectOfType<LoginView>();
+        foreach (var line in new[] { "click ClearDataButton", "frames 1" }) ProgramRun.Command($"{line}");
+        var popup = ProgramRun.Popup("Clear Data");
+        foreach (var line in new[] { "key Escape", "frames 2" }) ProgramRun.Command($"{line}");
+        Assert.False(popup.isActiveAndEnabled);
+        foreach (var line in new[] { "click ClearDataButton", "frames 1", "choose Toggle#6 1", "key Return", "frames 2" }) ProgramRun.Command($"{line}");
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<LoginView>() is { } reloaded && reloaded != login, 1000, 10));
+        Assert.False(System.IO.Directory.Exists(LorsaniaFolders.LayoutsFolder));
+    }
+
     /// <summary>Signs in, goes offline from the login menu to the project menu and opens the offline testing scene over
     /// it; the testing panel.</summary>
     static OfflineTestingController OpenTestingPanel(string email)
