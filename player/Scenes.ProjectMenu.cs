@@ -49,16 +49,28 @@ namespace Player
             }
             // Its parts in rows one below another from its top (the user, the tabs, the create tab's form, the projects tab's
             // search, sort toggles, project tabs and buttons), each a twentieth of its height, above the project list in its lower part
-            // (100 wide in its middle, the width its rows are laid for).
-            var rows = new[] { new[] { "ProfilePicture", "UserLabel", "LogoButton" }, new[] { "LoadContentToggle", "CreateContentToggle" },
+            // (100 wide in its middle, the width its rows are laid for). The two rows of tabs are their tab groups, each holding its tabs
+            // side by side.
+            var tabs = new[] { (menu.CreateLoadToggleGroup, new[] { "LoadContentToggle", "CreateContentToggle" }), (menu.UserCloneDeleteToggleGroup, new[] { "UsersContentToggle", "DeleteContentToggle", "RenameContentToggle", "CloneContentToggle" }) };
+            var rows = new[] { new[] { "ProfilePicture", "UserLabel", "LogoButton" }, new[] { "CreateLoadToggleGroup" },
                 new[] { "ProjectNameInputField", "AddressInputField", "AddressCandidatesDropdown" }, new[] { "LatitudeInputField", "LatitudeDDText", "LongitudeInputField", "LongitudeDDText" },
                 new[] { "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField" }, new[] { "CRSInputField", "CRSButton", "BaseMapLayerDropdown" },
                 new[] { "BaseMapInputField", "ElevationInputField", "CreateProjectButton" }, new[] { "SearchProjectInputField", "AZFilterToggle", "LastAccessedFilterToggle", "TrashedProjectsFilterToggle" },
-                new[] { "UsersContentToggle", "DeleteContentToggle", "RenameContentToggle", "CloneContentToggle" }, new[] { "LoadProjectButton", "DeleteProjectButton" },
+                new[] { "UserCloneDeleteToggleGroup" }, new[] { "LoadProjectButton", "DeleteProjectButton" },
                 new[] { "RenameProjectInputField", "RenameProjectButton", "CloneProjectNameInputField", "CloneProjectButton" },
                 new[] { "SelectAllArchivedButton", "DeselectAllArchivedButton", "RestoreAllArchivedButton", "DeleteAllArchivedButton" } };
             for (var i = 0; i < rows.Length; i++) Row(menu, 1 - (i + 1) / 20f, 1 - i / 20f, rows[i]);
+            foreach (var (group, names) in tabs)
+            {
+                foreach (var name in names) menu.transform.Find(name).SetParent(group.transform, false);
+                Row(group, 0, 1, names);
+            }
             ((RectTransform)menu.ProjectItemsList.transform).SetAnchorRect(new Rect(0.375f, 0, 0.25f, 1 - rows.Length / 20f));
+            // A project row's archive toggle, its toggle, its name and its badge (the badge's text in it) side by side.
+            var project = (ProjectMenuProjectItem)menu.ProjectItemsList.ChildPrefab;
+            SideBySide(project, ("SelectedToggle", 10), ("MainToggle", 15), ("MainLabel", 50), ("Label", 25));
+            project.LabelText.transform.SetParent(project.Label.transform, false);
+            ((RectTransform)project.LabelText.transform).SetStretched();
             var users = Place(View<ProjectUsersView>(canvas, "ProjectUsersView"), 400, 0, 300, 960);
             var userRows = List<ProjectUsersViewItem>(users.transform, "ListView");
             SetProperty(users, "ListView", userRows);
@@ -73,8 +85,8 @@ namespace Player
             // The add-user field above them: its input, permission dropdown and Add button side by side.
             Row(Place(View<AddProjectUserField>(canvas, "AddProjectUserField"), 400, 980, 300, 100), 0, 1, "AddUserInput", "PermissionDropdown", "AddUserButton");
             PopupWindows(canvas);
-            // The folder locations popup: a toggle that opens its content prefab.
-            var folders = View<TogglePopupContent>(canvas, "FolderLocationPopup");
+            // The folder locations popup: a toggle that opens its content prefab, at the top beside the add-tenant toggle.
+            var folders = Place(View<TogglePopupContent>(canvas, "FolderLocationPopup"), 1000, 980, 100, 100);
             SetProperty(folders, "Toggle", folders.gameObject.AddComponent<Toggle>());
             SetProperty(folders, "Prefab", Popup<RectTransform>("FolderLocations").GetComponent<PopupContent>());
             SetProperty(folders, "Parent", canvas.transform);
@@ -101,11 +113,12 @@ namespace Player
             SetProperty(connectionError, "Text", View<TextMeshProUGUI>(errorPanel.gameObject, "Text"));
             // The exit view's Back to login and Exit side by side.
             Row(Place(View<ProjectMenuExitView>(canvas, "ProjectMenuExit"), 1620, 980, 300, 100), 0, 1, "BackToMainLoginButton", "ExitButton");
-            // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
+            // The tenant settings: the tenant's users and the add-tenant popup that its toggle, beside the tenant dropdown, opens
+            // (injected as it wakes).
             var tenantUsers = Place(View<TenantUsersView>(canvas, "TenantUsersView"), 700, 0, 200, 960);
             SetProperty(tenantUsers, "ListView", List<TenantUserViewItem>(tenantUsers.transform, "ListView"));
             SideBySide(tenantUsers.ListView.ChildPrefab, ("Label", 85), ("DeleteButton", 15));
-            var tenantAdd = View<TogglePopupContent>(canvas, "TenantAddPopup");
+            var tenantAdd = Place(View<TogglePopupContent>(canvas, "TenantAddPopup"), 900, 980, 100, 100);
             SetProperty(tenantAdd, "Toggle", tenantAdd.gameObject.AddComponent<Toggle>());
             // Its name field lies above its Add button.
             var tenantAddView = Popup<TenantAddView>("TenantAdd");

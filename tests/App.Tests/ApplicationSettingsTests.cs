@@ -202,7 +202,8 @@ public class ApplicationSettingsTests : IDisposable
 
         ProgramRun.Close();
         ProgramRun.OpenProjectMenu("i53d.tenant@example.com", ProgramRun.CreateTenant("i53d.tenant@example.com", "i53d Docks"));
-        ProgramRun.Command($"click TenantAddPopup");
+        // Issue 56: the add-tenant toggle has its own place, where a click opens its popup: a second tenant is added by point.
+        ProgramRun.ClickAt(GameObject.Find("TenantAddPopup").transform);
         TenantAddView add = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (add = Object.FindObjectOfType<TenantAddView>()) != null, 1000, 10));
         // Add with no name is refused; the name field takes a click, then Add makes the tenant.
