@@ -189,6 +189,8 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(label.gameObject);
             foreach (var part in new Component[] { label.LabelText, label.Button }) part.transform.SetParent(label.LabelRoot.transform, false);
             Row(label, 0, 1, "LabelRoot", "Field");
+            // Within its root the label's text and its button lie side by side, its right end left to the field's tooltip.
+            foreach (var (part, x) in new[] { (label.LabelText.transform, 0f), (label.Button.transform, 0.4f) }) ((RectTransform)part).SetAnchorRect(new Rect(x, 0, 0.4f, 1));
             SetProperty(fields, "LabelledFieldView", label);
             SetProperty(fields, "FieldViews", new System.Collections.Generic.List<FieldView>
             {
@@ -198,13 +200,23 @@ namespace Player
             fields.FieldViews.AddRange(new FieldView[] { Prefab<PickerFieldView>("Picker"), Prefab<Automation.AutomationParameterFieldView>("AutomationParameters") });
             // A field fills its container, its parts over it, as an inspector row's do.
             foreach (var field in fields.FieldViews) InspectorRow(field);
+            // An input field's styled text and panel follow its input's state.
+            var input = fields.FieldViews.OfType<InputFieldView>().Single();
+            foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
+            // The automation parameters' rows lie one below another beside their Add button, a row's parts side by side (its
+            // options input in the options part, which shows for the Options type).
+            var parameters = fields.FieldViews.OfType<Automation.AutomationParameterFieldView>().Single();
+            foreach (var (part, place) in new[] { (parameters.ItemContentRoot, new Rect(0, 0, 0.9f, 1)), ((RectTransform)parameters.AddItemButton.transform, new Rect(0.9f, 0, 0.1f, 1)) }) part.SetAnchorRect(place);
+            parameters.ItemContentRoot.gameObject.AddComponent<VerticalLayoutGroup>();
+            InspectorRow(parameters.ItemTemplate).OptionInputField.transform.SetParent(parameters.ItemTemplate.OptionsGameObject.transform, false);
+            Row(parameters.ItemTemplate, 0, 1, "NameInputField", "DisplayNameInputField", "TypeDropdown", "UnitDropdown", "DescriptionInputField", "OptionsGameObject", "RemoveItemButton");
             SetProperty(view, "FieldPrefabs", fields);
-            // A field's tooltip lies over its label, its description in a box that shows while the pointer is over it.
+            // A field's tooltip lies at its label's right end, its description in a box that shows while the pointer is over it.
             var tooltip = Prefab<TooltipFieldView>("TooltipTemplate");
             SetProperty(tooltip, "Header", View<TextMeshProUGUI>(tooltip.gameObject, "Header"));
             SetProperty(tooltip, "Description", View<TextMeshProUGUI>(View<RectTransform>(tooltip.gameObject, "DescriptionBox").gameObject, "Description"));
             SetProperty(tooltip, "DescriptionBox", tooltip.Description.transform.parent.gameObject);
-            foreach (var part in tooltip.GetComponentsInChildren<RectTransform>(true)) part.SetAnchorRect(part == tooltip.transform ? new Rect(0, 0, 0.5f, 1) : new Rect(0, 0, 1, 1));
+            foreach (var part in tooltip.GetComponentsInChildren<RectTransform>(true)) part.SetAnchorRect(part == tooltip.transform ? new Rect(0.4f, 0, 0.1f, 1) : new Rect(0, 0, 1, 1));
             SetProperty(view, "TooltipTemplate", tooltip);
             // It is the size of its window's content; its fields lie one below another above its buttons, which lie side by side in
             // a row (the first, the others, then the stretcher), as the layout groups of the two place them.

@@ -96,8 +96,9 @@ namespace Player
             var settings = Place(View<ApplicationSettingsView>(canvas, "ApplicationSettings"), 1520, 340, 400, 400);
             settings.gameObject.AddComponent<GameObjectContext>();
             settings.gameObject.AddComponent<ApplicationSettingsViewInstaller>();
-            // The volume slider runs over the stored volume's range, 0 to 100.
+            // The volume slider runs over the stored volume's range, 0 to 100; its background takes the pointer.
             var volume = View<Slider>(settings.gameObject, "MasterVolumeSlider");
+            volume.gameObject.AddComponent<Image>();
             volume.maxValue = 100;
             SetProperty(settings, "MasterVolumeSlider", volume);
             View<UiScaleDropdown>(settings.gameObject, "UiScaleDropdown");

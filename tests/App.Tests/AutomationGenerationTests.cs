@@ -77,6 +77,27 @@ public class AutomationGenerationTests : IDisposable
         Assert.Matches(@"IFCPROJECT\('.{22}',\$,'h13gen_Kerb'", ifc);
         Assert.Contains("IFCPOLYLINE((#12,#13))", ifc);
     }
+
+    /// <summary>Issue 56 item 5: the definition form's parameter rows lie beside their Add button, a row's parts side by side:
+    /// Add, a row's name field and Remove each take a click at their point.</summary>
+    [Fact]
+    public void TheDefinitionFormsParameterRowsAddButtonAndRemoveTakeClicksAtTheirPoints()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h56g Automations");
+        ProgramRun.CreateProject(Email, tenantId, "h56g Kerb");
+        ProgramRun.OpenProject(Email, tenantId, "h56g Kerb");
+        Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AutomationsMenu").Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
+        var parameters = ProgramRun.Popup("New Automation Definition").GetComponentInChildren<Automation.AutomationParameterFieldView>();
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(parameters.AddItemButton);
+        Assert.Equal(2, parameters.Items.Count);
+        ProgramRun.ClickAt(parameters.Items[1].NameInputField);
+        Assert.True(parameters.Items[1].NameInputField.isFocused);
+        ProgramRun.Command($"type NameInputField#2 Depth");
+        ProgramRun.ClickAt(parameters.Items[0].RemoveItemButton);
+        Assert.Equal("Depth", parameters.Items.Single().Name);
+    }
+
     [Fact]
     public void AnAutomationObjectJoinsTheInstancesWhenItsModelLoadsAndLeavesWhenTheUserRemovesIt()
     {
