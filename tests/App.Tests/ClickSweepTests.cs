@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Issue 56: every active, interactable part of each scene the start builds takes a click at its own point: what the event
+/// system's raycast hits at the centre of its rect (as `click X Y` finds it) is the part or its child. One case per scene;
+/// one scene alone: --filter "DisplayName~ClickSweepTests&amp;DisplayName~ProjectScene".
+/// </summary>
+public class ClickSweepTests : IDisposable
+{
+    public void Dispose() => ProgramRun.Close();
+
+    [Theory]
+    [InlineData("LoginMenu"), InlineData("ProjectMenu"), InlineData("ProjectScene"), InlineData("TestingScene"), InlineData("DemoMenu")]
+    public void EveryPartTakesAClickAtItsOwnPoint(string scene)
+    {
+        var sweeps = new List<(string view, string missed)>();
+        void Sweep(string view, Transform within = null) => sweeps.Add((view, ClickSweep.Sweep(within)));
+        var email = $"h56.sweep.{scene.ToLowerInvariant()}@example.com";
+        switch (scene)
+        {
+            case "LoginMenu":
+                ProgramRun.Start();
+                Sweep("Login menu");
+                foreach (var line in new[] { "click ClearDataButton", "frames 1" }) ProgramRun.Command($"{line}");
+                Sweep("Login menu, Clear Data popup open", ClickSweep.Window(ProgramRun.Popup("Clear Data")));
+                break;
+            case "ProjectMenu":
+                // A new user's first start: the menu asks for a tenant, then lists the tenant's project.
+                ProgramRun.CreateProject(email, ProgramRun.CreateTenant(email, $"h56 {scene}"), "h56 Quay");
+                ProgramRun.SignIn(email).ContinueButton.onClick.Invoke();
+                UserInputView popup = null;
+                Assert.True(HeadlessPlayer.RunUntil(() => (popup = ProgramRun.Popup("No active tenant")) != null, 1000, 10));
+                Sweep("Project menu, \"No active tenant\" popup", ClickSweep.Window(popup));
+                popup.Fields.OfType<Deets.IDropdownFieldView>().Single().Value = 0;
+                popup.AcceptButton.Click();
+                var menu = Object.FindObjectOfType<ProjectMenuView>();
+                Assert.True(HeadlessPlayer.RunUntil(() => menu.ProjectItemsList.RowCount == 1, 1000, 10));
+                foreach (var tab in new[] { "CreateContentToggle", "LoadContentToggle", "UsersContentToggle", "DeleteContentToggle", "RenameContentToggle", "CloneContentToggle" })
+                {
+                    ProgramRun.Command($"choose {tab} 1");
+                    Sweep($"Project menu, {tab.Replace("ContentToggle", "")} tab");
+                }
+                break;
+            case "ProjectScene":
+                var tenantId = ProgramRun.CreateTenant(email, $"h56 {scene}");
+                ProgramRun.CreateProject(email, tenantId, "h56 Pier");
+                ProgramRun.OpenProject(email, tenantId, "h56 Pier");
+                Sweep("Project scene, a project opened");
+                // Each list window shown by a click at its toggle.
+                foreach (var toggle in Object.FindObjectsOfType<TabbedWindowToggle>())
+                {
+                    if (!toggle.GetComponent<Toggle>().isOn) ProgramRun.Command($"click {ClickSweep.Path(toggle.transform)}");
+                    Sweep($"Project scene, {toggle.WindowToTab.name} shown by its toggle", toggle.WindowToTab.transform);
+                }
+                ProgramRun.Command($"click CreateProgrammeButton");
+                CreateProgrammeView create = null;
+                Assert.True(HeadlessPlayer.RunUntil(() => (create = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
+                Sweep("Project scene, create-programme popup open", ClickSweep.Window(create));
+                break;
+            case "TestingScene":
+                // Signed in by its Login, which unlocks its project controls.
+                ProgramRun.Start(Player.Scenes.Testing);
+                using (LicensedSignIn.Host(LicensedSignIn.Token(email)))
+                {
+                    Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
+                    ProgramRun.Command($"click _loginButton");
+                    Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<OfflineTestingController>().GetComponentInChildren<CanvasGroup>().interactable, 1000, 10));
+                }
+                Sweep("Testing panel (TestingScene), signed in");
+                break;
+            case "DemoMenu":
+                ProgramRun.Start(Player.Scenes.DemoMenu);
+                Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(Object.FindObjectOfType<SelectableMenuDeets>()).Length > 0, 100, 10));
+                Sweep("DemoMenu");
+                break;
+        }
+        // Views that miss the same parts share one heading.
+        var report = string.Concat(sweeps.Where(s => s.missed != "").GroupBy(s => s.missed).Select(g => $"## {string.Join(" | ", g.Select(s => s.view))}\n{g.Key}"));
+        Assert.True(report == "", "Parts that a click at their own point does not reach: the part (its type) [its rect, x..x, y..y from the bottom left] <- what the click reached {why}, under each window [its rect]\n" + report);
+    }
+}
+
+/// <summary>The sweep: each active, interactable part (a Selectable, or a raycast graphic with a click, press or drag handler) of the
+/// loaded scenes (or under <c>within</c>) that a click at its rect's centre does not reach, per window (the part's ancestor right
+/// under its top canvas); empty when each is reached. Callable from any test: ClickSweep.Sweep() after the scene is up.</summary>
+public static class ClickSweep
+{
+    public static Transform Window(Component part)
+    {
+        var window = part.transform;
+        for (var t = part.transform; t.parent != null; t = t.parent) if (t.parent.GetComponent<Canvas>() != null) window = t;
+        return window;
+    }
+
+    public static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+
+    /// <summary>The last two names of the path from the window (".": the window itself).</summary>
+    static string Label(Transform t, Transform window)
+    {
+        if (t == window) return ".";
+        var names = new List<string>();
+        for (var p = t; p != null && p != window && names.Count < 2; p = p.parent) names.Insert(0, p.name);
+        return string.Join("/", names);
+    }
+
+    static string Span(Rect r) => FormattableString.Invariant($"[{r.xMin:0}..{r.xMax:0},{r.yMin:0}..{r.yMax:0}]");
+
+    public static string Sweep(Transform within = null)
+    {
+        HeadlessPlayer.Frames(1);
+        var events = EventSystem.Ensure();
+        bool TakesRaycasts(Component part)
+        {
+            foreach (var group in part.GetComponentsInParent<CanvasGroup>()) { if (!group.blocksRaycasts) return false; if (group.ignoreParentGroups) break; }
+            return true;
+        }
+        var parts = Object.FindObjectsOfType<Selectable>().Where(s => s.IsActive() && s.IsInteractable()).Cast<Component>()
+            .Concat(Object.FindObjectsOfType<Graphic>().Where(g => g.raycastTarget && g.IsActive() && g.GetComponent<Selectable>() == null
+                && g.GetComponents<Component>().Any(c => c is IPointerClickHandler or IPointerDownHandler or IDragHandler)))
+            .Where(p => (within == null || p.transform.IsChildOf(within)) && TakesRaycasts(p));
+        var missed = new List<(Transform window, string part, string reached, string hit)>();
+        var counted = new Dictionary<Transform, int>();
+        foreach (var part in parts)
+        {
+            var rect = ((RectTransform)part.transform).GetWorldRect();
+            // Screen-wide parts (a popup's blocker, the scene's pointer receiver) take the clicks where nothing lies over them.
+            if (rect.xMin <= 0 && rect.yMin <= 0 && rect.xMax >= Screen.width && rect.yMax >= Screen.height) continue;
+            var window = Window(part);
+            counted[window] = counted.GetValueOrDefault(window) + 1;
+            var hit = events.ObjectAt(rect.center)?.transform;
+            var offScreen = !new Rect(0, 0, Screen.width, Screen.height).Contains(rect.center);
+            var zeroSize = rect.width < 1 || rect.height < 1;
+            if (hit != null && hit.IsChildOf(part.transform) && !offScreen && !zeroSize) continue;
+            var why = new List<string>();
+            if (!part.GetComponentsInChildren<Graphic>().Any(g => g.raycastTarget && g.IsActive())) why.Add("nographic");
+            if (hit != null && part.transform.IsChildOf(hit)) why.Add("own-ancestor");
+            if (hit is RectTransform hitRect && Span(hitRect.GetWorldRect()) == Span(rect)) why.Add("same-rect");
+            if (offScreen) why.Add("off-screen");
+            if (zeroSize) why.Add("zero-size");
+            var hitWindow = hit == null ? null : Window(hit);
+            var reached = hit == null ? "nothing" : (hitWindow != window ? hitWindow.name + ":" : "") + Label(hit, hitWindow);
+            missed.Add((window, $"{Label(part.transform, window)} ({part.GetType().Name})", reached, $"{Span(rect)} <- {reached} {{{string.Join(",", why)}}}"));
+        }
+        var text = new System.Text.StringBuilder();
+        foreach (var window in missed.GroupBy(m => m.window).OrderBy(w => w.Key.name, StringComparer.Ordinal))
+        {
+            var header = $"  {window.Key.name} {Span(((RectTransform)window.Key).GetWorldRect())}";
+            // A window under another, none of whose parts takes a click, in one line.
+            if (window.Count() == counted[window.Key] && window.Count() > 3 && window.All(m => m.reached.Contains(':')))
+            {
+                text.AppendLine($"{header}: none of its {window.Count()} parts takes a click at its point; they reach {string.Join(", ", window.Select(m => m.reached).Distinct().Take(3))}");
+                continue;
+            }
+            text.AppendLine(header + ":");
+            foreach (var same in window.GroupBy(m => (m.part, m.hit)))
+                text.AppendLine($"    {same.Key.part}{(same.Count() > 1 ? $" x{same.Count()}" : "")} {same.Key.hit}");
+        }
+        return text.ToString();
+    }
+}
