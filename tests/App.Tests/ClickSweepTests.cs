@@ -58,6 +58,7 @@ public class ClickSweepTests : IDisposable
                 {
                     if (!toggle.GetComponent<Toggle>().isOn) ProgramRun.Command($"click {ClickSweep.Path(toggle.transform)}");
                     Sweep($"Project scene, {toggle.WindowToTab.name} shown by its toggle", toggle.WindowToTab.transform);
+                    if (!toggle.WindowToTab.activeInHierarchy) sweeps.Add(($"Project scene, {toggle.name} clicked", $"  {toggle.WindowToTab.name} is not shown\n"));
                 }
                 ProgramRun.Command($"click CreateProgrammeButton");
                 CreateProgrammeView create = null;
