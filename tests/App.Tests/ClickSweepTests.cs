@@ -126,7 +126,7 @@ public static class ClickSweep
             .Concat(Object.FindObjectsOfType<Graphic>().Where(g => g.raycastTarget && g.IsActive() && g.GetComponent<Selectable>() == null
                 && g.GetComponents<Component>().Any(c => c is IPointerClickHandler or IPointerDownHandler or IDragHandler)))
             .Where(p => (within == null || p.transform.IsChildOf(within)) && TakesRaycasts(p));
-        var missed = new List<(Transform window, string part, string reached, string hit)>();
+        var missed = new List<(Transform window, string part, string reached, bool behind, string hit)>();
         var counted = new Dictionary<Transform, int>();
         foreach (var part in parts)
         {
@@ -147,14 +147,14 @@ public static class ClickSweep
             if (zeroSize) why.Add("zero-size");
             var hitWindow = hit == null ? null : Window(hit);
             var reached = hit == null ? "nothing" : (hitWindow != window ? hitWindow.name + ":" : "") + Label(hit, hitWindow);
-            missed.Add((window, $"{Label(part.transform, window)} ({part.GetType().Name})", reached, $"{Span(rect)} <- {reached} {{{string.Join(",", why)}}}"));
+            missed.Add((window, $"{Label(part.transform, window)} ({part.GetType().Name})", reached, hitWindow != null && hitWindow != window, $"{Span(rect)} <- {reached} {{{string.Join(",", why)}}}"));
         }
         var text = new System.Text.StringBuilder();
         foreach (var window in missed.GroupBy(m => m.window).OrderBy(w => w.Key.name, StringComparer.Ordinal))
         {
             var header = $"  {window.Key.name} {Span(((RectTransform)window.Key).GetWorldRect())}";
             // A window under another, none of whose parts takes a click, in one line.
-            if (window.Count() == counted[window.Key] && window.Count() > 3 && window.All(m => m.reached.Contains(':')))
+            if (window.Count() == counted[window.Key] && window.Count() > 3 && window.All(m => m.behind))
             {
                 text.AppendLine($"{header}: none of its {window.Count()} parts takes a click at its point; they reach {string.Join(", ", window.Select(m => m.reached).Distinct().Take(3))}");
                 continue;
