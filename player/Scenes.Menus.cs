@@ -17,8 +17,12 @@ namespace Player
             MenuWindow(canvas, "MeasurementsMenu", typeof(MeasurementsMenuInstaller), window => SetProperty(window.GetComponent<MeasurementsMenuInstaller>(), "Icons", measurementIcons));
             MenuWindow(canvas, "PathsMenu", typeof(PathsMenuInstaller));
             MenuWindow(canvas, "VisibilitySetsMenu", typeof(VisibilitySetMenuInstaller));
-            // Each view with its installer (the view and its controller), run by the scene's context.
-            AddInstaller(context, View<VisibilitySettingsView>(canvas, "VisibilitySettings").gameObject.AddComponent<VisibilitySettingsViewsInstaller>());
+            // Each view with its installer (the view and its controller), run by the scene's context. The visibility settings' toggles
+            // lie in rows two by two, the path range dropdown beside the last.
+            var visibility = View<VisibilitySettingsView>(canvas, "VisibilitySettings");
+            AddInstaller(context, visibility.gameObject.AddComponent<VisibilitySettingsViewsInstaller>());
+            Rows(visibility, new[] { "MeasurementsToggle", "WorkzonesToggle" }, new[] { "PathsToggle", "AnnotationsToggle" }, new[] { "DashboardToggle", "SectioningToggle" },
+                new[] { "BIMVisualisationToggle", "ObjectStreamIconToggle" }, new[] { "ObjectStreamLabelToggle", "ObjectStreamAlarmToggle" }, new[] { "ObjectStreamPathToggle", "PathRangeDropdown" });
             var selectionVisibility = View<SelectionVisibilityView>(canvas, "SelectionVisibility");
             AddInstaller(context, selectionVisibility.gameObject.AddComponent<SelectionVisibilityViewInstaller>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(selectionVisibility.gameObject);

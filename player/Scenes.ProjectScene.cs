@@ -185,6 +185,13 @@ namespace Player
             var gisLayers = View<GisLayerView>(canvas, "GisLayers");
             AddInstaller(context, gisLayers.gameObject.AddComponent<GisLayerViewInstaller>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gisLayers.gameObject);
+            // Its parts lie in rows one below another, its layers' list at the bottom: a slider beside its input, the quality's label
+            // between its arrows, a binary toggle's halves side by side.
+            Rows(gisLayers, new[] { "BaseMapImage", "BaseMapLayerDropdown" }, new[] { "GlobalImageryOpacitySlider" }, new[] { "BaseMapOpacitySlider" }, new[] { "QualityToggle" },
+                new[] { "OsmBuildingsToggle", "Google3dTilesToggle" }, new[] { "HeightToggle", "NormalToggle" }, new[] { "PickFileButton", "PickUrlButton" }, new[] { "ContentRoot" });
+            foreach (var slider in new Component[] { gisLayers.GlobalImageryOpacitySlider, gisLayers.BaseMapOpacitySlider }) Row(slider, 0, 1, "Slider", "InputField");
+            Row(gisLayers.QualityToggle, 0, 1, "LeftButton", "Label", "RightButton");
+            foreach (var toggle in new Component[] { gisLayers.OsmBuildingsToggle, gisLayers.Google3dTilesToggle, gisLayers.HeightToggle, gisLayers.NormalToggle }) Row(toggle, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             // The task inspector, installed on its own object as its window prefab is.
             var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
             taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
@@ -217,8 +224,8 @@ namespace Player
             SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
-            // The button that brings the active task into the task timeline's view.
-            View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
+            // The button that brings the active task into the task timeline's view, its image taking the pointer.
+            View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask").gameObject.AddComponent<UnityEngine.UI.Image>();
             // The dropdown of the tasks the timeline shows: all, those of the scene filter or those of the BIM selection.
             View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
             // The toggle of the timeline's non-working mode.
@@ -232,6 +239,23 @@ namespace Player
             SetProperty(ganttRowScroll, "Scrollbar", gantt.GetComponentInChildren<HorizontalMinMaxScrollbar>(true));
             SetProperty(gantt.GetComponentInChildren<TaskTimelineModeView>(true), "RowScrollRect", ganttRowScroll);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
+            // Its parts lie in bands along its top, above its labels' list: the span's scrollbar, the searches, the filter buttons side
+            // by side, the filter mode dropdown beside the non-working toggle and the focus button, the mode toggles (the layout toggle
+            // where the create/move toggle shows while editing; a binary toggle's halves side by side) and the time scale (its labels as
+            // high as it). The mode view spans the window, its vertical scrollbar along the labels' right edge.
+            Row(gantt, 0.98f, 1, "Scrollbar");
+            Row(gantt, 0.94f, 0.98f, "FilterSettings");
+            Rows(gantt.GetComponentInChildren<TaskFilterSettingsView>(true), new[] { "TaskSearchInput", "ResourceSearchInput" }, new[] { "ResourceFilter", "BimLinkFilter", "LeafTaskFilter", "PDSFilterToggle" });
+            Row(gantt, 0.92f, 0.94f, "TimelineFilterMode", "NonWorkingMode", "FocusActiveTask");
+            Row(gantt, 0, 1, "Mode");
+            var ganttMode = gantt.GetComponentInChildren<TaskTimelineModeView>(true);
+            foreach (var toggle in new[] { "LayoutModeToggle", "CreateMoveToggle" }) Row(ganttMode, 0.9f, 0.92f, "EditTasksToggle", toggle, "TrimNormalizeToggle");
+            foreach (var toggle in new Component[] { ganttMode.EditTasksToggle, ganttMode.LayoutModeToggle, ganttMode.CreateMoveToggle, ganttMode.TrimNormalizeToggle }) Row(toggle, 0, 1, "_onToggle", "_offToggle");
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.88f));
+            Row(gantt, 0.88f, 0.9f, "TimeScale");
+            (ganttScale.TemplateLabel.rectTransform.anchorMin, ganttScale.TemplateLabel.rectTransform.anchorMax, ganttScale.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
+            WinDocky.UIExtensions.SetStretched((RectTransform)ganttLabels.transform);
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.88f));
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
             // keyframe diamonds and the preview diamond over them), the mode view and the keyframe apply, delete and
@@ -371,12 +395,20 @@ namespace Player
             historyFilter.gameObject.AddComponent<UnityEngine.UI.Image>();
             Set(history, "_historyFilterItemTemplate", historyFilter);
             for (var i = 0; i < 3; i++) foreach (var part in new[] { history.gameObject, historyItem.gameObject, historyFilter.gameObject }) Placeholders.FillHierarchy(part);
+            // Its parts lie in rows one below another: the filter input, the sort buttons side by side (each its arrow beside it), the
+            // filter chips, the rows and the description.
+            Rows(history, new[] { "_inputField" }, new[] { "_sortObjectType", "sortObjectTypeImage", "_sortObjectId", "sortObjectIdImage", "_sortEventPath", "sortEventPathImage" },
+                new[] { "_historyFilterRootContent" }, new[] { "_historyRootContent" }, new[] { "_descriptionText" });
             // The device and build vitals panel, installed on its own object as its window prefab is: its rows are copies of an
             // attribute row under the device, vitals and build groups.
             var vitals = View<InstallOnAwake>(canvas, "DeviceVitals");
             vitals.Installers = new MonoInstaller[] { vitals.gameObject.AddComponent<DeviceVitalsInstaller>() };
             vitals.gameObject.AddComponent<DeviceVitalsView>();
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(vitals.gameObject);
+            // The groups lie one below another, each its expand toggle, toggle and label side by side above its rows' container.
+            var vitalsGroups = new[] { "_deviceContentRoot", "_vitalsContentRoot", "_buildContentRoot" };
+            Rows(vitals, vitalsGroups.Select(group => new[] { group }).ToArray());
+            foreach (var group in vitalsGroups) { Row(vitals.transform.Find(group), 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(vitals.transform.Find(group), 0, 0.5f, "ChildContainer"); }
             // The licence view: the licence's product code and, for a trial or a licence near its end, the days left.
             View<LicenseView>(canvas, "License");
             // The annotations window.
@@ -392,7 +424,8 @@ namespace Player
                 MenuWindow(canvas, name, installer);
             // The docking layout's other tab contents (Scenes.Docking.cs).
             TabContents(docking);
-            // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
+            // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its
+            // list, in rows one below another.
             View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");
             var sectioning = View<SectioningSettingsView>(canvas, "SectioningSettings");
             var sectioningFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
@@ -403,6 +436,7 @@ namespace Player
             SetProperty(sectioningItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(sectioningItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)sectioningItem.transform });
             SetProperty(sectioning, "ItemView", sectioningItem);
+            FieldRows(sectioningItem, sectioningFields);
             // The nav cube in the top right corner of the scene view (left of the windows docked on the right): its pick points lie in
             // its own rect's space.
             var navCube = View<NavCube>(canvas, "NavCube");

@@ -3,6 +3,7 @@
 // their picker popup, the hierarchy's opacity slider popup, the toggle popups' titles and the folder locations popup's
 // content; the rows of the PDS filter's dropdowns.
 using System.Collections.Generic;
+using System.Linq;
 using Deets;
 using UnityEngine;
 using WinDocky;
@@ -16,7 +17,9 @@ namespace Player
         {
             // The task timeline's histogram of the tasks under way each day of the project, behind its scrollbar (which spans the project).
             var ganttScrollbar = canvas.GetComponentInChildren<TaskTimelineInstaller>(true).GetComponentInChildren<HorizontalMinMaxScrollbar>(true);
-            View<HistogramView>(ganttScrollbar.gameObject, "Histogram");
+            var histogram = View<HistogramView>(ganttScrollbar.gameObject, "Histogram");
+            histogram.rectTransform.SetStretched();
+            histogram.transform.SetAsFirstSibling();
             // The PDS filter's searchable dropdowns list their values in rows.
             var pdsFilter = canvas.GetComponentInChildren<PDSFilterViewFactory>(true).Prefab.gameObject;
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(pdsFilter);
@@ -35,6 +38,9 @@ namespace Player
             SetProperty(sunItem, "DynamicFieldParents", new List<RectTransform> { (RectTransform)sunItem.transform });
             SetProperty(sun, "ItemView", sunItem);
             for (var i = 0; i < 3; i++) foreach (var part in new Component[] { snap, screenshot, sun }) Placeholders.FillHierarchy(part.gameObject);
+            // Its rows lie one below another in its cell, each its label's text, button and field side by side, a slider beside its input.
+            FieldRows(sunItem, sunFields);
+            Row(sunFields.FieldViews.OfType<SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
             // The inspectors' colour fields (in the field list they share: a zone's, a material's colour, before the binary toggle
             // that comes last) and the colour picker popup they open.
             var inspectorFields = canvas.GetComponentInChildren<TaskInspectorInstaller>(true).GetComponent<InspectorView>().FieldViewList.FieldViews;
@@ -63,6 +69,15 @@ namespace Player
                 SetProperty(view, name, picker);
             }
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(content.gameObject);
+        }
+
+        /// <summary>A settings panel's item: its fields' rows (copies of the list's label row) share its height one below another, each
+        /// its label's text, button and field side by side, the field's parts over it.</summary>
+        static void FieldRows(ItemView item, FieldViewList fields)
+        {
+            item.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            Row(InspectorRow(fields.LabelledFieldView), 0, 1, "LabelText", "Button", "FieldParent");
+            foreach (var field in fields.FieldViews) InspectorRow(field);
         }
     }
 }
