@@ -60,7 +60,9 @@ public class ProjectSceneTests : IDisposable
             Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(at).transform.IsChildOf(part.transform), part.name);
             if (click) ProgramRun.ClickAt(part);
         }
-        var row = Object.FindObjectOfType<HierarchyViewItemPC>();
+        // The model's row shows its eye once its hierarchy is generated (on a worker thread, after the model loads) and the list refreshed.
+        HierarchyViewItemPC row = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (row = Object.FindObjectOfType<HierarchyViewItemPC>())?.VisibilityToggle.gameObject.activeInHierarchy == true, 1000, 10));
         Click(row.VisibilityToggle);
         Assert.True(HeadlessPlayer.RunUntil(() => row.Node.isObjectHidden, 100, 10));
         var imports = ViewStateTests.Window<LocalImportMenuInstaller>();
