@@ -30,8 +30,6 @@ namespace Player
             PlaceholderFill.LeaveUnset(typeof(ProjectLocationMapArcGIS), "_arcGISMapComponent");
             map.AddComponent<ProjectLocationMapArcGIS>();
 
-            // A toggle's popup instance is made when the toggle opens it.
-            PlaceholderFill.LeaveUnset(typeof(ViewToggle<PopupContent>), "Instance");
             // Each window has a place of its own, around the location map that fills the screen behind them: the menu on the left,
             // the project's users beside it under the add-user field, the tenant's users beside those under its dropdown, the
             // exit and the connection error at the top right.

@@ -39,6 +39,8 @@ namespace Player
             SetProperty(annotationItem, "PanelCollider", View<BoxCollider>(annotationItem.PanelTransform.gameObject, "PanelCollider"));
             SetProperty(assets.LocationMarkerPrefab, "Collider", assets.LocationMarkerPrefab.gameObject.AddComponent<SphereCollider>());
             PlaceholderFill.LeaveUnset(typeof(Quanovia.Runtime.Features.Annotations.AnnotationObjectBase), "PanelTransform");
+            // A toggle's popup instance is made when the toggle opens it (in every scene: the project menu's, the project scene's).
+            PlaceholderFill.LeaveUnset(typeof(WinDocky.ViewToggle<WinDocky.PopupContent>), "Instance");
             Set(assets, "<AnnotationItemPrefab>k__BackingField", annotationItem);
             // The measurement bar prefab is a mesh with its renderer.
             assets.MeasurementPrefab.AddComponent<MeshFilter>();

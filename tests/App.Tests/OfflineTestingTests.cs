@@ -105,6 +105,18 @@ public class OfflineTestingTests : IDisposable
         Assert.Contains(Field<TMPro.TMP_Dropdown>(Object.FindObjectOfType<OfflineTestingController>(), "_dropdown").options, o => o.text == "t50f Dredge");
     }
 
+    /// <summary>Issue 56 item 1: the project the panel creates opens under no popup, so a click at the screen's middle reaches
+    /// the scene's pointer receiver and one at Login's point reaches Login.</summary>
+    [Fact]
+    public void AProjectOpenedFromThePanelTakesClicksAtTheSceneAndAtLogin()
+    {
+        SignInAndCreate("h56a.testing@example.com", "h56a Wharf");
+        var login = Field<Button>(Object.FindObjectOfType<OfflineTestingController>(), "_loginButton");
+        var events = EventSystem.Ensure();
+        Assert.NotNull(events.ObjectAt(new Vector2(960, 540)).GetComponent<PointerManagerView>());
+        Assert.True(events.ObjectAt(((RectTransform)login.transform).GetWorldRect().center).transform.IsChildOf(login.transform));
+    }
+
     static ProjectControllerPC SignInAndCreate(string email, string name)
     {
         ProgramRun.Start(Player.Scenes.Testing);
