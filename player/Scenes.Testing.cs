@@ -21,6 +21,11 @@ namespace Player
             Placeholders.FillHierarchy(panel.gameObject);
             foreach (var control in new[] { "_currentProjectName", "_projectNameInput", "_createButton", "_dropdown", "_cloneButton", "_loadButton" })
                 panel.transform.Find(control).SetParent(projects.transform, false);
+            // The user's name and Login side by side along its top, the lock's controls in rows below them (the current project;
+            // the name and Create; the dropdown, Clone and Load), so a click at each part's point lands on it.
+            Row(panel, 0.75f, 1, "_userText", "_loginButton");
+            Row(panel, 0, 0.75f, "Projects");
+            Rows(projects, new[] { "_currentProjectName" }, new[] { "_projectNameInput", "_createButton" }, new[] { "_dropdown", "_cloneButton", "_loadButton" });
             // The licence check's refusal opens its popup here, as on the login menu.
             PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
             PopupWindows(canvas);

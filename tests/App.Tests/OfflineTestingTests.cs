@@ -121,13 +121,13 @@ public class OfflineTestingTests : IDisposable
     {
         ProgramRun.Start(Player.Scenes.Testing);
         using var signIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
-        // The user clicks Login once the start has loaded the regions.
+        // The user clicks Login once the start has loaded the regions, then Create, each at its point.
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
-        ProgramRun.Command($"click _loginButton");
         var panel = Object.FindObjectOfType<OfflineTestingController>();
+        ProgramRun.ClickAt(Field<Button>(panel, "_loginButton"));
         Assert.True(HeadlessPlayer.RunUntil(() => Field<CanvasGroup>(panel, "_canvasGroup").interactable, 1000, 10));
         ProgramRun.Command($"type _projectNameInput {name}");
-        ProgramRun.Command($"click _createButton");
+        ProgramRun.ClickAt(Field<Button>(panel, "_createButton"));
         var projects = Injector.Resolve<ProjectControllerPC>();
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == name && !projects.IsLoadingScene, 1000, 10));
         return projects;
