@@ -159,7 +159,9 @@ public class XRModeController : IDisposable
         else
         {
             Log.Message("No XR detected");
-            // Without a device, clears the toggled and active flags so the toggle returns to off.
+            // Without a device, clears the toggled and active flags so the toggle returns to off; the active flag first, as
+            // nothing was entered, so the reset's toggle change exits nothing (no camera mode was saved to restore).
+            Data.XRModeActive.Value = false;
             Data.Reset();
         }
     }

@@ -269,6 +269,29 @@ public class SequenceJobsTests : IDisposable
         finally { loaders.Remove(headset); }
     }
 
+    /// <summary>Issue 56 item 6: with no headset, the XR toggle dropped at the scene's middle ends its try ("No XR detected"); the
+    /// camera keeps its mode and a scroll there still zooms it.</summary>
+    [Fact]
+    public void WithNoHeadsetTheDroppedXrToggleLeavesTheCameraItsModeAndAScrollMovesIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h56a Desk");
+        ProgramRun.CreateProject(Email, tenantId, "h56a Bench");
+        ProgramRun.OpenProject(Email, tenantId, "h56a Bench");
+        ProgramRun.WaitForMap();
+        var mode = Injector.Resolve<ICameraMode>().ControlMode.Value;
+        var xr = Injector.Resolve<IXRModeData>();
+        var dropped = false;
+        xr.OnXRModeDropped += _ => dropped = true;
+        ProgramRun.Command($"click XRModeToggle");
+        ProgramRun.Command($"click 960 540");
+        Assert.True(HeadlessPlayer.RunUntil(() => dropped && !xr.XRModeActive.Value, 1000, 10));
+        Assert.Equal(mode, Injector.Resolve<ICameraMode>().ControlMode.Value);
+        var camera = Camera.main.transform.position;
+        ProgramRun.Command($"scroll 960 540 5");
+        HeadlessPlayer.Frames(30);
+        Assert.NotEqual(camera, Camera.main.transform.position);
+    }
+
     static void Hold(KeyCode key)
     {
         Input.PressKey(key);
