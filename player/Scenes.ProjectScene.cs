@@ -80,7 +80,8 @@ namespace Player
             View<TooltipUserInputPanel>(canvas, "TooltipUserInputPanel");
             // The project users window: its menu, installed on its own object as the window prefab is, and the add-user field.
             MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"));
-            View<UndoRedoButtons>(canvas, "UndoRedoButtons");
+            // The undo and redo buttons side by side in their cell.
+            Row(View<UndoRedoButtons>(canvas, "UndoRedoButtons"), 0, 1, "UndoButton", "RedoButton");
             // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager (behind the windows), and the marquee box (on the canvas, whose rect it measures).
             // It is the scene's drop zone, whose click-drop (which hands the selection to the drop zone on a left click: a new marker, a
             // resource or an interactive is placed where it lands) takes the click first, before the pointer manager sees it.
@@ -117,6 +118,9 @@ namespace Player
             // The programme menu with its installer (the menu and its controller), and the create-programme popup.
             var programmeMenu = View<ProgrammeMenuView>(canvas, "ProgrammeMenu");
             AddInstaller(context, programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>());
+            // Its Create and Load side by side in its cell (no programme open), or its Remove, Refresh, Export and Import (one open).
+            Row(programmeMenu, 0, 1, "CreateProgrammeButton", "LoadProgrammeButton");
+            Row(programmeMenu, 0, 1, "RemoveProgrammeButton", "RefreshProgrammeButton", "ExportProgrammeButton", "ImportProgrammeButton");
             // The programme tree with its installer: its list's rows are programme items.
             var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
@@ -126,7 +130,12 @@ namespace Player
             programmeRow.SelectionButton.transform.SetAsFirstSibling();
             SideBySide(programmeRow, ("ExpansionToggle", 10), ("VisibilityToggle", 10), ("NameInput", 40), ("EditNameButton", 10), ("Id", 15), ("Date", 15));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
-            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput"));
+            // The create-programme popup is the size of its window's content: its name and task count, its start and end dates with
+            // their calendar buttons, and its Accept and Cancel, each pair side by side in a row, one row below another.
+            var createProgramme = NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput");
+            ((RectTransform)createProgramme.transform).sizeDelta = new Vector2(400, 160);
+            Rows(createProgramme, new[] { "ProgrammeNameInput", "TasksInput" }, new[] { "StartDateText", "StartDateCalendarButton", "EndDateText", "EndDateCalendarButton" }, new[] { "AcceptButton", "CancelButton" });
+            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", createProgramme);
             // The active task's budget, PDS fields, BIM links and relationships panels, each installed on its own object as its
             // window prefab is; their rows are copies of a multi-value row whose values are input labels. The PDS filter popup.
             // A row's parent row is set when it is added under one (the three link groups are rows without one).
@@ -141,6 +150,15 @@ namespace Player
                 SetProperty(panelInstaller == typeof(BimLinksViewInstaller) ? (Component)panel.gameObject.AddComponent<BimLinksView>() : panel.gameObject.AddComponent<DynamicInfoView>(), "TemplateItem", taskInfoRow);
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
             }
+            // The BIM links panel's three groups one below another, each its dropdown (its arrow, toggle and name side by side) beside
+            // its editor (its buttons side by side, the add/edit icon on its button).
+            var bimLinks = canvas.GetComponentInChildren<BimLinksView>(true);
+            bimLinks.SearchSetLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.SearchSetLinksEditor.EditorButton.transform, false);
+            bimLinks.ManualLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.ManualLinksEditor.AddButton.transform, false);
+            Rows(bimLinks, new[] { "SearchSetDropdown", "SearchSetLinksEditor" }, new[] { "ManualDropdown", "ManualLinksEditor" }, new[] { "IFCDropdown", "IFCLinksEditor" });
+            foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown }) Row(dropdown, 0, 1, "CollapsableToggle", "Toggle", "LabelField");
+            Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
+            Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The sequence export's progress popup.
             PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", Popup<SequenceRecordingView>("SequenceRecordingView"));
@@ -156,6 +174,8 @@ namespace Player
             var doubleSided = View<DoubleSidedMaterialsToggle>(canvas, "DoubleSidedMaterialsToggle");
             Set(doubleSided, "<UseTwoSidedBimMaterials>k__BackingField", View<Deets.BinaryToggleField>(doubleSided.gameObject, "UseTwoSidedBimMaterials"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(doubleSided.gameObject);
+            // Its binary toggle's halves side by side, as an inspector's are.
+            Row(doubleSided.UseTwoSidedBimMaterials, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
             // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb (on a child: signed out,
             // the crumb is switched off, not the window with its Sign In).
@@ -409,8 +429,12 @@ namespace Player
             var vitalsGroups = new[] { "_deviceContentRoot", "_vitalsContentRoot", "_buildContentRoot" };
             Rows(vitals, vitalsGroups.Select(group => new[] { group }).ToArray());
             foreach (var group in vitalsGroups) { Row(vitals.transform.Find(group), 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(vitals.transform.Find(group), 0, 0.5f, "ChildContainer"); }
-            // The licence view: the licence's product code and, for a trial or a licence near its end, the days left.
-            View<LicenseView>(canvas, "License");
+            // The licence view: the licence's product code above, for a trial or a licence near its end, the days left, each label in
+            // the content that shows it.
+            var license = View<LicenseView>(canvas, "License");
+            Placeholders.FillHierarchy(license.gameObject);
+            foreach (var (label, content) in new[] { (license.LicenseFieldLabel, license.LicenseContent), (license.ExpiryFieldLabel, license.ExpiryContent) }) label.transform.SetParent(content.transform, false);
+            Rows(license, new[] { "LicenseContent" }, new[] { "ExpiryContent" });
             // The annotations window.
             MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
             // The measurements, paths and visibility sets windows and the views with installers of their own (player/Scenes.Menus.cs).
@@ -451,6 +475,8 @@ namespace Player
             var gizmoMode = View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
             Placeholders.FillHierarchy(gizmoMode.gameObject);
             Group("GizmoTypes", gizmoMode.MoveToggle, gizmoMode.RotateToggle, gizmoMode.PanToggle);
+            // Its type toggles side by side in its cell's upper half, its pivot, each/all and world/local toggles in its lower half.
+            Rows(gizmoMode, new[] { "MoveToggle", "RotateToggle", "PanToggle" }, new[] { "PivotOrCentreToggle", "EachOrAllPivotToggle", "WorldOrLocalSpaceToggle" });
             foreach (var function in new[] { DefaultCameraLocationButton.DefaultCameraLocationFunction.GoTo, DefaultCameraLocationButton.DefaultCameraLocationFunction.Set })
                 Set(View<DefaultCameraLocationButton>(canvas, "DefaultCameraLocation" + function), "<Function>k__BackingField", function);
             var preferences = canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab.gameObject;
