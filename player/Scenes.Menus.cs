@@ -32,9 +32,27 @@ namespace Player
             var jobs = View<UnityEngine.UI.ScrollRect>(notifications.gameObject, "Jobs");
             ((IPlaceholderParts)jobs).MakePlaceholderParts();
             jobs.verticalScrollbar = View<UnityEngine.UI.Scrollbar>(jobs.gameObject, "Scrollbar");
+            // The all-jobs toggle lies along its top, the jobs tab below it: its scrollbar (its image takes the pointer) along its right
+            // edge, beside the rows, which lie one below another from its top: a job's arrow, name and button side by side above its
+            // steps, a row each.
+            Row(notifications, 0.9f, 1, "AllJobsToggle");
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)jobs.transform, new Rect(0, 0, 1, 0.9f));
+            jobs.verticalScrollbar.gameObject.AddComponent<UnityEngine.UI.Image>();
+            WinDocky.UIExtensions.SetAnchorRect(jobs.viewport, new Rect(0, 0, 0.9f, 1));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)jobs.verticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 1));
+            Column(jobs.content);
+            var jobRow = Column(Prefab<NotificationsViewJobItem>("JobsItemTemplate"));
+            SetProperty(jobRow, "SubItemTemplate", InspectorRow(Prefab<NotificationsViewJobSubItem>("SubItemTemplate")));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(jobRow.gameObject);
+            var jobHeader = InspectorRow(View<RectTransform>(jobRow.gameObject, "Header"));
+            jobHeader.SetAsFirstSibling();
+            foreach (var part in new Component[] { jobRow.ToggleDropdown, jobRow.Text, jobRow.Button }) part.transform.SetParent(jobHeader, false);
+            Row(jobHeader, 0, 1, "ToggleDropdown", "Text", "Button");
+            Column(jobRow.ContentRoot);
             var jobsTab = new NotificationsView.JobsTab();
             SetProperty(jobsTab, "ScrollRect", jobs);
             SetProperty(jobsTab, "ContentRoot", jobs.content);
+            SetProperty(jobsTab, "ItemTemplate", jobRow);
             SetProperty(notifications, "Jobs", jobsTab);
             // The location markers' labels follow the main camera (none is set).
             PlaceholderFill.LeaveUnset(typeof(LocationMarkerLabelsView), "Camera");

@@ -516,7 +516,7 @@ namespace Player
             Row(hierarchy, 0.9f, 1, "SearchInput", "OpacitySlider", "CollapseAllButton");
             Row(canvas.transform.Find("LocalImportMenu"), 0.9f, 1, "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "SortComparers");
             foreach (var list in new[] { "Hierarchy/List", "LocalImportMenu/ListView" }) WinDocky.UIExtensions.SetAnchorRect((RectTransform)canvas.transform.Find(list), new Rect(0, 0, 1, 0.9f));
-            // The notifications list lies in the bottom left corner of the scene view, its jobs tab reaching down from its toggles.
+            // The notifications list lies in the bottom left corner of the scene view, its jobs tab below its toggle.
             Place(canvas.transform.Find("Notifications"), 570, 250, 100, 100);
             foreach (var (cells, x, y, dx, dy) in new[] {
                 (new[] { "UndoRedoButtons", "ExitProject", "ProjectMenuBar", "XRModeToggle", "InteractiveCharacterToggle", "InteractiveCarToggle",
