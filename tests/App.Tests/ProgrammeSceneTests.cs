@@ -33,17 +33,24 @@ public class ProgrammeSceneTests : IDisposable
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
         Assert.True(menu.CreateProgrammeButton.gameObject.activeSelf);
 
-        menu.CreateProgrammeButton.onClick.Invoke();
+        // Issue 56: by point, Create Programme, the popup's name and task count, and Accept.
+        ProgramRun.ClickAt(menu.CreateProgrammeButton);
         CreateProgrammeView popup = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
         Assert.Equal("j12a Dock", popup.ProgrammeNameInput.text);
+        HeadlessPlayer.Frames(1);
+        ProgramRun.ClickAt(popup.ProgrammeNameInput);
+        ProgramRun.Command($"type ProgrammeNameInput j12a Works");
         // Letters typed as the task count: its number field takes none, and Accept shows the count's error.
+        ProgramRun.ClickAt(popup.TasksInput);
         ProgramRun.Command($"type TasksInput abc\\n");
-        popup.AcceptButton.onClick.Invoke();
+        ProgramRun.ClickAt(popup.AcceptButton);
         Assert.True(popup.TasksError.activeSelf);
-        popup.TasksInput.text = "3";
-        popup.AcceptButton.onClick.Invoke();
+        ProgramRun.ClickAt(popup.TasksInput);
+        ProgramRun.Command($"type TasksInput 3");
+        ProgramRun.ClickAt(popup.AcceptButton);
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        Assert.Equal("j12a Works", Injector.Resolve<IProgrammeTasks>().CurrentProgramme.Value.Name);
         Assert.True(menu.RemoveProgrammeButton.gameObject.activeSelf);
         Assert.False(menu.CreateProgrammeButton.gameObject.activeSelf);
 

@@ -53,9 +53,10 @@ public class ProjectSceneEditTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
         PressWithControl(KeyCode.Z);
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles", 1000, 10));
-        buttons.RedoButton.onClick.Invoke();
+        // The buttons by point (issue 56: Undo lay under Redo).
+        ProgramRun.ClickAt(buttons.RedoButton);
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
-        buttons.UndoButton.onClick.Invoke();
+        ProgramRun.ClickAt(buttons.UndoButton);
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles", 1000, 10));
         PressWithControl(KeyCode.Y);
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));

@@ -101,10 +101,12 @@ public class SceneToolGapsTests : IDisposable
             toggles.WorldOrLocalSpaceToggle.isOn = false;
             toggles.PivotOrCentreToggle.isOn = false;
             Assert.Equal((TransformSpace.World, TransformPivot.Center), (mode.Space.Value, mode.Pivot.Value));
-            // One gizmo type at a time: Rotate turns Move off, and Move Rotate.
-            toggles.RotateToggle.isOn = true;
+            // One gizmo type at a time: Rotate turns Move off, and Move Rotate, each clicked at its point (issue 56: they lay under
+            // the world/local toggle), once the closed preferences' blocker has gone at the end of its frame.
+            HeadlessPlayer.Frames(1);
+            ProgramRun.ClickAt(toggles.RotateToggle);
             Assert.Equal((TransformType.Rotate, false), (mode.Type.Value, toggles.MoveToggle.isOn));
-            toggles.MoveToggle.isOn = true;
+            ProgramRun.ClickAt(toggles.MoveToggle);
             Assert.False(toggles.RotateToggle.isOn);
 
             var model = tower.transform;
