@@ -353,12 +353,38 @@ namespace Player
             var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
             SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
             MenuRow(objectSelector.RecyclingListView);
+            // Its search lies along the top of its window's content, its list below it, rows 20 high, those past its viewport masked,
+            // as a scroll view's are.
+            ((RectTransform)objectSelector.RecyclingListView.ChildPrefab.transform).sizeDelta = new Vector2(0, 20);
+            objectSelector.RecyclingListView.GetComponent<UnityEngine.UI.ScrollRect>().scrollSensitivity = 20;
+            objectSelector.RecyclingListView.GetComponent<UnityEngine.UI.ScrollRect>().viewport.gameObject.AddComponent<UnityEngine.UI.RectMask2D>();
+            Row(objectSelector, 0.8f, 1, "SearchFilter");
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)objectSelector.RecyclingListView.transform, new Rect(0, 0, 1, 0.8f));
             PopupFactory<ObjectSelectorMenuFactory>(canvas, "ObjectSelectorPopup", objectSelector);
             View<TELSANIA.Resources.ResourceMountPointPickerView>(inspectorWindow.gameObject, "ResourceMountPointPicker");
-            // They lie over the inspector, under its header and panels, out of their column.
-            foreach (var resources in new Component[] { View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced"),
-                View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced") }) resources.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().ignoreLayout = true;
+            // Its resource views, a project resource's and a library template's, both shown, lie below its panels in its column, their
+            // fields in rows; a combo box's input beside its button; the project resource's Edit in its read-only group, Accept,
+            // Reset and Paste in its edit mode group (which it shows by its mode), Copy beside them; the template's Delete on top.
+            var resourceViews = new ResourcesDataView[] { View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced"),
+                View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced") };
             InspectorColumn(inspector);
+            foreach (var resources in resourceViews)
+            {
+                resources.transform.SetAsLastSibling();
+                resources.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = 8 * InspectorRowHeight;
+                Rows(resources, resources is ResourcesTemplateAdvancedView ? new[] { "DeleteButton" } : new[] { "ReadOnlyButtons", "EditModeButtons", "CopyButton" },
+                    new[] { "NameInput", "GroupDropdown", "ImageField" }, new[] { "CostRateInput", "CostSellRateInput", "CostDayRateInput" },
+                    new[] { "CostPerUnitOfMeasureInput", "CostUnitOfTimeDropdown" }, new[] { "FuelTypeDropdown", "FuelBurnRateInput", "FuelUnitOfTimeDropdown" },
+                    new[] { "PlantIdInput", "PlantMakeModelInput" }, new[] { "ProductionRateInput", "ProductionUnitOfMeasureDropdown", "ProductionUnitOfTimeDropdown" },
+                    new[] { "InfoDisiplineComboBox", "DisiplineError", "InfoTypeComboBox", "TypeError" });
+                foreach (var combo in new Component[] { resources.InfoDisiplineComboBox, resources.InfoTypeComboBox }) Row(combo, 0, 1, "MainInput", "DropdownButton");
+            }
+            var advanced = (TELSANIA.Resources.ResourcesAdvancedView)resourceViews[0];
+            foreach (var (group, buttons) in new[] { (advanced.ReadOnlyButtons, new[] { "EditButton" }), (advanced.EditModeButtons, new[] { "AcceptButton", "ResetButton", "PasteButton" }) })
+            {
+                foreach (var button in buttons) advanced.transform.Find(button).SetParent(group.transform, false);
+                Row(group.transform, 0, 1, buttons);
+            }
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(inspectorWindow.gameObject);
             // The history of object events: its rows are copies of a button row with the object's type, id and event path,
             // its filter chips copies of a toggle with a remove button.

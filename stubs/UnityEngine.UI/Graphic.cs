@@ -193,6 +193,8 @@ namespace UnityEngine.UI
         {
             if (!isActiveAndEnabled) return false;
             foreach (var g in GetComponentsInParent<CanvasGroup>()) { if (!g.blocksRaycasts) return false; if (g.ignoreParentGroups) break; }
+            // A mask (a scroll view's viewport) over it passes the pointer only within its rect, as Unity's filters do.
+            foreach (var f in GetComponentsInParent<ICanvasRaycastFilter>()) if (!(f is CanvasGroup) && !f.IsRaycastLocationValid(sp, eventCamera)) return false;
             return true;
         }
         public Vector2 PixelAdjustPoint(Vector2 point) => point;

@@ -86,4 +86,29 @@ public class InspectorTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => header.TypeText.gameObject.activeInHierarchy, 1000, 10));
         Assert.True(((RectTransform)header.TypeText.transform).GetWorldRect().xMin >= ((RectTransform)header.NameDisplayField.transform).GetWorldRect().xMax);
     }
+
+    /// <summary>Issue 56 item 5: a selected model's resource views each take a click at their parts' own points; the material
+    /// picker's rows lie in its window, a row picking its material by a click at its point.</summary>
+    [Fact]
+    public void TheResourceViewsPartsAndAMaterialPickersRowEachTakeAClickAtTheirOwnPoint()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h56f Picker");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h56f Yard");
+        var modelGuid = ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Shed.trb");
+        ProgramRun.OpenProject(Email, tenantId, "h56f Yard");
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, ProgramRun.WaitForModel(modelGuid));
+        var inspector = SelectionInspector();
+        Deets.ObjectSelectorFieldView field = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Rendering Materials") && (field = inspector.GetComponentInChildren<Deets.ObjectSelectorFieldView>()) != null, 1000, 10));
+        foreach (var part in inspector.GetComponentsInChildren<ResourcesDataView>().SelectMany(v => v.GetComponentsInChildren<UnityEngine.UI.Selectable>()))
+            Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(((RectTransform)part.transform).GetWorldRect().center).transform.IsChildOf(part.transform), part.name);
+
+        ProgramRun.ClickAt(field.ObjectSelectorButton);
+        ProgramRun.Command($"frames 1");
+        var picker = Object.FindObjectOfType<ObjectSelectorMenu>();
+        var row = picker.GetComponentsInChildren<SelectableMenuItemView>().Single(r => r.transform.Find("Name").GetComponent<TMPro.TMP_Text>().text == "Material 2 - Shed.trb");
+        Assert.True(((RectTransform)picker.PopupContent.Window.transform).GetWorldRect().Contains(((RectTransform)row.transform).GetWorldRect().center));
+        ProgramRun.ClickAt(row);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith($"/object/{modelGuid}/set")), 1000, 10));
+    }
 }
