@@ -465,6 +465,8 @@ namespace Player
             Row(inspectorFields.FieldViews.OfType<Deets.ObjectSelectorFieldView>().Single(), 0, 1, "SelectorToggle", "ObjectSelectorButton", "DetailButton");
             Row(inspectorFields.FieldViews.OfType<Deets.BinaryToggleField>().Single(), 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             Row(inspectorFields.FieldViews.OfType<Deets.SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
+            // A metres field's error text lies over its input and takes no pointer, as a text over a field does.
+            inspectorFields.FieldViews.OfType<Deets.InputMetresFieldView>().Single().Error.Text.raycastTarget = false;
             var vector = inspectorFields.FieldViews.OfType<Deets.VectorFieldView>().Single();
             vector.ChildContentRoot.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
             SetProperty(vector, "LabelledFieldViewTemplate", inspectorFields.LabelledFieldView);

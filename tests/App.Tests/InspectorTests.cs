@@ -111,4 +111,30 @@ public class InspectorTests : IDisposable
         ProgramRun.ClickAt(row);
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith($"/object/{modelGuid}/set")), 1000, 10));
     }
+
+    /// <summary>Issue 56 item 5: an automation's parameter in metres takes a click at its input's point and a typed value.</summary>
+    [Fact]
+    public void AMetresFieldsInputTakesAClickAtItsPoint()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h56f Metres");
+        ProgramRun.CreateProject(Email, tenantId, "h56f Kerb");
+        ProgramRun.OpenProject(Email, tenantId, "h56f Kerb");
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "AutomationsMenu");
+        menu.Model.Actions.Single(a => a.Name == "Create Automation Definition").Action();
+        var popup = ProgramRun.Popup("New Automation Definition");
+        popup.GetComponentsInChildren<Deets.InputFieldView>().First().Text = "h56f_Kerb";
+        var ghx = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ghx");
+        System.IO.File.WriteAllText(ghx, "<h56f definition/>");
+        ProgramRun.Command($"answer \"{ghx}\"");
+        popup.GetComponentInChildren<Deets.PickerFieldView>().OpenPickerButton.onClick.Invoke();
+        ProgramRun.Click(popup, "Submit");
+        ProgramRun.Click(popup, "Cancel");
+        ProgramRun.ClickRow(menu, "h56f Kerb");
+        var inspector = SelectionInspector();
+        Deets.InputMetresFieldView metres = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (metres = inspector.GetComponentInChildren<Deets.InputMetresFieldView>()) != null, 1000, 10));
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(metres.InputField.Input);
+        Assert.Same(metres.InputField.Input.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+    }
 }
