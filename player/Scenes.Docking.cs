@@ -123,14 +123,28 @@ namespace Player
             {
                 var tracks = View<ScrollRect>(view.gameObject, "Tracks");
                 ((IPlaceholderParts)tracks).MakePlaceholderParts();
-                SetProperty(view, "TimePick", View<TimePick>(tracks.content.gameObject, "TimePick"));
+                var pick = View<TimePick>(tracks.content.gameObject, "TimePick");
+                SetProperty(view, "TimePick", pick);
+                // Its snap buttons bring the pick into the editor's own scrollbar's view.
+                SetProperty(view, "Scrollbar", pick.Scrollbar = View<HorizontalMinMaxScrollbar>(view.gameObject, "Scrollbar"));
             });
-            // The keyframe tracks are 900 wide.
-            foreach (var bar in new[] { sequences.CameraBar, sequences.DateTimeBar }) bar.Content.sizeDelta = new Vector2(900, 20);
             // Its buttons and speed controls lie side by side along its top, the speed controls' parts side by side in theirs.
             Row(sequences, 0.9f, 1, "PreviousKeyFrameButton", "PlaybackToggle", "StopPlaybackButton", "NextKeyFrameButton", "SettingsButton", "ExportButton", "PlaybackSpeedControls");
             Row(sequences.PlaybackSpeedControls, 0, 1, "SpeedDownButton", "Dropdown", "SpeedUpButton");
-            EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
+            // Below them its name, time and the camera-track and timeline toggles lie down its left half, beside them the time scale,
+            // the time pick and the camera and date tracks (each with its graphic: a click on a track adds a keyframe there), its
+            // scrollbar along its bottom; a click on the time pick's content sets the time.
+            foreach (var part in new Component[] { sequences.CameraBar, sequences.DateTimeBar, sequences.TimePick.ContentPointerHandler }) part.gameObject.AddComponent<Image>();
+            var body = new[] { ("SequenceLabel", "TimeScaleView"), ("DurationText", "Tracks"), ("CameraTrackToggle", "CameraBar"), ("EnableTimelineToggle", "DateTimeBar") };
+            for (var i = 0; i < body.Length; i++) Row(sequences, 0.72f - 0.18f * i, 0.9f - 0.18f * i, body[i].Item1, body[i].Item2);
+            Row(sequences, 0, 0.18f, "Scrollbar");
+            // The XR view editor's parts in rows one below another, the date range toggle's halves and a date field's button, value and
+            // error side by side.
+            var arEditor = EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
+            Rows(arEditor, new[] { "EditName" }, new[] { "ViewSizeText", "QualityDropDown" }, new[] { "HasDateRangeToggle" }, new[] { "StartDateField", "EndDateField" },
+                new[] { "SaveButton", "PublishButton" }, new[] { "SelectGroundButton", "DownloadImageTargetButton" });
+            Row(arEditor.HasDateRangeToggle, 0, 1, "_onToggle", "_offToggle");
+            foreach (var field in new[] { arEditor.StartDateField, arEditor.EndDateField }) Row(field, 0, 1, "OpenPickerButton", "ValueText", "ErrorText");
         }
 
         static TView EditorTab<TView, TInstaller>(TabContent tab, System.Action<TView> parts = null) where TView : Component where TInstaller : MonoInstaller
