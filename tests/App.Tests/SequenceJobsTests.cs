@@ -106,6 +106,28 @@ public class SequenceJobsTests : IDisposable
             SentKeys(tenantId, projectGuid, "sequence"));
     }
 
+    /// <summary>Issue 56: clicks at two points of the sequence editor's date track add a keyframe at each point's time.</summary>
+    [Fact]
+    public void ClicksAtTwoPointsOfADateTrackAddAKeyframeAtEachPointsTime()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h56e Tracks");
+        ProgramRun.CreateProject(Email, tenantId, "h56e Reel");
+        ProgramRun.OpenProject(Email, tenantId, "h56e Reel");
+        ProgramRun.WaitForMap();
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        ProgramRun.ClickRow(window, "Sequence", 2);
+        var view = Object.FindObjectOfType<SequencesView>();
+        // The editor's panel is laid out at the end of the frame that opens it: then its date track lies at the track's point.
+        ProgramRun.Command($"frames 1");
+        var track = view.DateTimeBar.Content.GetWorldRect();
+        Assert.Equal(view.DateTimeBar.gameObject, EventSystem.Ensure().ObjectAt(track.center));
+        foreach (var at in new[] { 0.25f, 0.75f }) ProgramRun.Command($"click {track.x + track.width * at} {track.center.y}");
+        var times = Injector.Resolve<ISequencesDataController>().Sequences.Values.Single().ProjectTimes;
+        Assert.True(HeadlessPlayer.RunUntil(() => times.Count == 2 && view.DateTimeBar.Keyframes.Count == 2, 1000, 10));
+        for (var i = 0; i < 2; i++) Assert.True(Math.Abs(((DateTime)times[i].DateTime - SequencesView.GetDateTimeFromViewPos(0.25f + 0.5f * i)).TotalSeconds) <= 1, times[i].DateTime.ToString());
+    }
+
     [Fact]
     public void TheSunStandsWhereThePlaceAndDatePutItTheSkyboxIsChosenInItsViewAndTheVolumeReachesTheListener()
     {
