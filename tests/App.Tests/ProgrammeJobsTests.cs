@@ -53,9 +53,11 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { "Drive piles Piling 02 08:00-06 16:00", "Cut piles Piling 09 08:00-10 16:00", "Pour deck Deck 11 08:00-13 16:00", "Piling  02 08:00-10 16:00", "Deck  11 08:00-13 16:00" },
             programmes.IncludedTasks.Select(t => $"{t.Name} {t.ParentTask?.Name} {t.StartDateTime.ToString("dd HH:mm")}-{t.FinishDateTime.ToString("dd HH:mm")}"));
         Assert.Equal("Cut piles", programmes.IncludedTasks[2].Predecessors.Single().Name);
-        // In the Gantt the user opens the Piling node: its tasks show under it, above the Deck node.
+        // In the Gantt the user opens the Piling node with a click at its arrow: its tasks show under it, above the Deck node.
         ProgramRun.Command($"click LayoutModeToggle");
-        ProgramRun.Command($"click ChevronToggle");
+        TaskTimelineLabelView piling = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (piling = GanttLabels().FirstOrDefault(l => l.Label.text == "Piling")) != null, 1000, 10));
+        ProgramRun.ClickAt(piling.ChevronToggle);
         Assert.True(HeadlessPlayer.RunUntil(() => GanttLabels().Length == 4, 1000, 10));
         Assert.Equal(new[] { "Piling", "Drive piles", "Cut piles", "Deck" }, GanttLabels().Select(l => l.Label.text));
 
