@@ -30,8 +30,6 @@ namespace Player
             PlaceholderFill.LeaveUnset(typeof(ProjectLocationMapArcGIS), "_arcGISMapComponent");
             map.AddComponent<ProjectLocationMapArcGIS>();
 
-            // A toggle's popup instance is made when the toggle opens it.
-            PlaceholderFill.LeaveUnset(typeof(ViewToggle<PopupContent>), "Instance");
             // Each window has a place of its own, around the location map that fills the screen behind them: the menu on the left,
             // the project's users beside it under the add-user field, the tenant's users beside those under its dropdown, the
             // exit and the connection error at the top right.
@@ -49,16 +47,28 @@ namespace Player
             }
             // Its parts in rows one below another from its top (the user, the tabs, the create tab's form, the projects tab's
             // search, sort toggles, project tabs and buttons), each a twentieth of its height, above the project list in its lower part
-            // (100 wide in its middle, the width its rows are laid for).
-            var rows = new[] { new[] { "ProfilePicture", "UserLabel", "LogoButton" }, new[] { "LoadContentToggle", "CreateContentToggle" },
+            // (100 wide in its middle, the width its rows are laid for). The two rows of tabs are their tab groups, each holding its tabs
+            // side by side.
+            var tabs = new[] { (menu.CreateLoadToggleGroup, new[] { "LoadContentToggle", "CreateContentToggle" }), (menu.UserCloneDeleteToggleGroup, new[] { "UsersContentToggle", "DeleteContentToggle", "RenameContentToggle", "CloneContentToggle" }) };
+            var rows = new[] { new[] { "ProfilePicture", "UserLabel", "LogoButton" }, new[] { "CreateLoadToggleGroup" },
                 new[] { "ProjectNameInputField", "AddressInputField", "AddressCandidatesDropdown" }, new[] { "LatitudeInputField", "LatitudeDDText", "LongitudeInputField", "LongitudeDDText" },
                 new[] { "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField" }, new[] { "CRSInputField", "CRSButton", "BaseMapLayerDropdown" },
                 new[] { "BaseMapInputField", "ElevationInputField", "CreateProjectButton" }, new[] { "SearchProjectInputField", "AZFilterToggle", "LastAccessedFilterToggle", "TrashedProjectsFilterToggle" },
-                new[] { "UsersContentToggle", "DeleteContentToggle", "RenameContentToggle", "CloneContentToggle" }, new[] { "LoadProjectButton", "DeleteProjectButton" },
+                new[] { "UserCloneDeleteToggleGroup" }, new[] { "LoadProjectButton", "DeleteProjectButton" },
                 new[] { "RenameProjectInputField", "RenameProjectButton", "CloneProjectNameInputField", "CloneProjectButton" },
                 new[] { "SelectAllArchivedButton", "DeselectAllArchivedButton", "RestoreAllArchivedButton", "DeleteAllArchivedButton" } };
             for (var i = 0; i < rows.Length; i++) Row(menu, 1 - (i + 1) / 20f, 1 - i / 20f, rows[i]);
+            foreach (var (group, names) in tabs)
+            {
+                foreach (var name in names) menu.transform.Find(name).SetParent(group.transform, false);
+                Row(group, 0, 1, names);
+            }
             ((RectTransform)menu.ProjectItemsList.transform).SetAnchorRect(new Rect(0.375f, 0, 0.25f, 1 - rows.Length / 20f));
+            // A project row's archive toggle, its toggle, its name and its badge (the badge's text in it) side by side.
+            var project = (ProjectMenuProjectItem)menu.ProjectItemsList.ChildPrefab;
+            SideBySide(project, ("SelectedToggle", 10), ("MainToggle", 15), ("MainLabel", 50), ("Label", 25));
+            project.LabelText.transform.SetParent(project.Label.transform, false);
+            ((RectTransform)project.LabelText.transform).SetStretched();
             var users = Place(View<ProjectUsersView>(canvas, "ProjectUsersView"), 400, 0, 300, 960);
             var userRows = List<ProjectUsersViewItem>(users.transform, "ListView");
             SetProperty(users, "ListView", userRows);
@@ -73,8 +83,8 @@ namespace Player
             // The add-user field above them: its input, permission dropdown and Add button side by side.
             Row(Place(View<AddProjectUserField>(canvas, "AddProjectUserField"), 400, 980, 300, 100), 0, 1, "AddUserInput", "PermissionDropdown", "AddUserButton");
             PopupWindows(canvas);
-            // The folder locations popup: a toggle that opens its content prefab.
-            var folders = View<TogglePopupContent>(canvas, "FolderLocationPopup");
+            // The folder locations popup: a toggle that opens its content prefab, at the top beside the add-tenant toggle.
+            var folders = Place(View<TogglePopupContent>(canvas, "FolderLocationPopup"), 1000, 980, 100, 100);
             SetProperty(folders, "Toggle", folders.gameObject.AddComponent<Toggle>());
             SetProperty(folders, "Prefab", Popup<RectTransform>("FolderLocations").GetComponent<PopupContent>());
             SetProperty(folders, "Parent", canvas.transform);
@@ -101,11 +111,12 @@ namespace Player
             SetProperty(connectionError, "Text", View<TextMeshProUGUI>(errorPanel.gameObject, "Text"));
             // The exit view's Back to login and Exit side by side.
             Row(Place(View<ProjectMenuExitView>(canvas, "ProjectMenuExit"), 1620, 980, 300, 100), 0, 1, "BackToMainLoginButton", "ExitButton");
-            // The tenant settings: the tenant's users and the add-tenant popup that its toggle opens (injected as it wakes).
+            // The tenant settings: the tenant's users and the add-tenant popup that its toggle, beside the tenant dropdown, opens
+            // (injected as it wakes).
             var tenantUsers = Place(View<TenantUsersView>(canvas, "TenantUsersView"), 700, 0, 200, 960);
             SetProperty(tenantUsers, "ListView", List<TenantUserViewItem>(tenantUsers.transform, "ListView"));
             SideBySide(tenantUsers.ListView.ChildPrefab, ("Label", 85), ("DeleteButton", 15));
-            var tenantAdd = View<TogglePopupContent>(canvas, "TenantAddPopup");
+            var tenantAdd = Place(View<TogglePopupContent>(canvas, "TenantAddPopup"), 900, 980, 100, 100);
             SetProperty(tenantAdd, "Toggle", tenantAdd.gameObject.AddComponent<Toggle>());
             // Its name field lies above its Add button.
             var tenantAddView = Popup<TenantAddView>("TenantAdd");
@@ -160,7 +171,8 @@ namespace Player
         /// <summary>The user input popup: its window content and the field templates its forms are made of.</summary>
         public static UserInputView UserInputViewPrefab()
         {
-            var view = Popup<UserInputView>("UserInputView");
+            // Its copies are injected as they wake, the injecter waking first: their key input manager hands them Return and Escape.
+            var view = Popup<UserInputView>("UserInputView", typeof(ZenAutoInjecter));
             // It is answered by its own buttons: a click beside it does not close it, and its window shows no close button.
             SetProperty(view.PopupContent, "CloseOnBlockerClick", false);
             // A field template has no label: FieldViewList.InstantiateLabel makes one when the field is added.
@@ -175,6 +187,8 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(label.gameObject);
             foreach (var part in new Component[] { label.LabelText, label.Button }) part.transform.SetParent(label.LabelRoot.transform, false);
             Row(label, 0, 1, "LabelRoot", "Field");
+            // Within its root the label's text and its button lie side by side, its right end left to the field's tooltip.
+            foreach (var (part, x) in new[] { (label.LabelText.transform, 0f), (label.Button.transform, 0.4f) }) ((RectTransform)part).SetAnchorRect(new Rect(x, 0, 0.4f, 1));
             SetProperty(fields, "LabelledFieldView", label);
             SetProperty(fields, "FieldViews", new System.Collections.Generic.List<FieldView>
             {
@@ -184,13 +198,23 @@ namespace Player
             fields.FieldViews.AddRange(new FieldView[] { Prefab<PickerFieldView>("Picker"), Prefab<Automation.AutomationParameterFieldView>("AutomationParameters") });
             // A field fills its container, its parts over it, as an inspector row's do.
             foreach (var field in fields.FieldViews) InspectorRow(field);
+            // An input field's styled text and panel follow its input's state.
+            var input = fields.FieldViews.OfType<InputFieldView>().Single();
+            foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
+            // The automation parameters' rows lie one below another beside their Add button, a row's parts side by side (its
+            // options input in the options part, which shows for the Options type).
+            var parameters = fields.FieldViews.OfType<Automation.AutomationParameterFieldView>().Single();
+            foreach (var (part, place) in new[] { (parameters.ItemContentRoot, new Rect(0, 0, 0.9f, 1)), ((RectTransform)parameters.AddItemButton.transform, new Rect(0.9f, 0, 0.1f, 1)) }) part.SetAnchorRect(place);
+            parameters.ItemContentRoot.gameObject.AddComponent<VerticalLayoutGroup>();
+            InspectorRow(parameters.ItemTemplate).OptionInputField.transform.SetParent(parameters.ItemTemplate.OptionsGameObject.transform, false);
+            Row(parameters.ItemTemplate, 0, 1, "NameInputField", "DisplayNameInputField", "TypeDropdown", "UnitDropdown", "DescriptionInputField", "OptionsGameObject", "RemoveItemButton");
             SetProperty(view, "FieldPrefabs", fields);
-            // A field's tooltip lies over its label, its description in a box that shows while the pointer is over it.
+            // A field's tooltip lies at its label's right end, its description in a box that shows while the pointer is over it.
             var tooltip = Prefab<TooltipFieldView>("TooltipTemplate");
             SetProperty(tooltip, "Header", View<TextMeshProUGUI>(tooltip.gameObject, "Header"));
             SetProperty(tooltip, "Description", View<TextMeshProUGUI>(View<RectTransform>(tooltip.gameObject, "DescriptionBox").gameObject, "Description"));
             SetProperty(tooltip, "DescriptionBox", tooltip.Description.transform.parent.gameObject);
-            foreach (var part in tooltip.GetComponentsInChildren<RectTransform>(true)) part.SetAnchorRect(part == tooltip.transform ? new Rect(0, 0, 0.5f, 1) : new Rect(0, 0, 1, 1));
+            foreach (var part in tooltip.GetComponentsInChildren<RectTransform>(true)) part.SetAnchorRect(part == tooltip.transform ? new Rect(0.4f, 0, 0.1f, 1) : new Rect(0, 0, 1, 1));
             SetProperty(view, "TooltipTemplate", tooltip);
             // It is the size of its window's content; its fields lie one below another above its buttons, which lie side by side in
             // a row (the first, the others, then the stretcher), as the layout groups of the two place them.
@@ -278,10 +302,10 @@ namespace Player
         }
 
         /// <summary>A popup's prefab: its content opens in a popup window (the manager's own, as no custom one is set).</summary>
-        static T Popup<T>(string name) where T : Component
+        static T Popup<T>(string name, params System.Type[] first) where T : Component
         {
             PlaceholderFill.LeaveUnset(typeof(PopupContent), "CustomWindow");
-            var view = Prefab<T>(name);
+            var view = Prefab<T>(name, first);
             var content = view.gameObject.AddComponent<PopupContent>();
             SetProperty(content, "Transform", view.transform);
             SetProperty(content, "ID", name);
@@ -289,9 +313,9 @@ namespace Player
             return view;
         }
 
-        static T Prefab<T>(string name) where T : Component
+        static T Prefab<T>(string name, params System.Type[] first) where T : Component
         {
-            var go = PrefabAsset.Create(name, typeof(RectTransform));
+            var go = PrefabAsset.Create(name, first.Prepend(typeof(RectTransform)).ToArray());
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 

@@ -82,7 +82,8 @@ namespace Player
             // of the window's top: the user's name, permission and Add side by side).
             Row(MenuWindow(canvas, "ProjectUsersMenu", typeof(ProjectUsersMenuInstaller), window => View<Lorsania.Builder.AddProjectUserField>(window, "AddProjectUserField"))
                 .GetComponentInChildren<Lorsania.Builder.AddProjectUserField>(true), 0, 1, "AddUserInput", "PermissionDropdown", "AddUserButton");
-            View<UndoRedoButtons>(canvas, "UndoRedoButtons");
+            // The undo and redo buttons side by side in their cell.
+            Row(View<UndoRedoButtons>(canvas, "UndoRedoButtons"), 0, 1, "UndoButton", "RedoButton");
             // The full-screen pointer receiver that hands the scene's clicks and drags to the pointer manager (behind the windows), and the marquee box (on the canvas, whose rect it measures).
             // It is the scene's drop zone, whose click-drop (which hands the selection to the drop zone on a left click: a new marker, a
             // resource or an interactive is placed where it lands) takes the click first, before the pointer manager sees it.
@@ -119,6 +120,9 @@ namespace Player
             // The programme menu with its installer (the menu and its controller), and the create-programme popup.
             var programmeMenu = View<ProgrammeMenuView>(canvas, "ProgrammeMenu");
             AddInstaller(context, programmeMenu.gameObject.AddComponent<ProgrammeMenuViewInstaller>());
+            // Its Create and Load side by side in its cell (no programme open), or its Remove, Refresh, Export and Import (one open).
+            Row(programmeMenu, 0, 1, "CreateProgrammeButton", "LoadProgrammeButton");
+            Row(programmeMenu, 0, 1, "RemoveProgrammeButton", "RefreshProgrammeButton", "ExportProgrammeButton", "ImportProgrammeButton");
             // The programme tree with its installer: its list's rows are programme items.
             var programmeTree = View<ProgrammeView>(canvas, "ProgrammeView");
             Set(programmeTree, "<ListView>k__BackingField", List<ProgrammeViewItem>(programmeTree.transform, "List"));
@@ -128,7 +132,12 @@ namespace Player
             programmeRow.SelectionButton.transform.SetAsFirstSibling();
             SideBySide(programmeRow, ("ExpansionToggle", 10), ("VisibilityToggle", 10), ("NameInput", 40), ("EditNameButton", 10), ("Id", 15), ("Date", 15));
             AddInstaller(context, programmeTree.gameObject.AddComponent<ProgrammeViewInstaller>());
-            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput"));
+            // The create-programme popup is the size of its window's content: its name and task count, its start and end dates with
+            // their calendar buttons, and its Accept and Cancel, each pair side by side in a row, one row below another.
+            var createProgramme = NumberFields(Popup<CreateProgrammeView>("CreateProgrammeView"), TMPro.TMP_InputField.ContentType.IntegerNumber, "TasksInput");
+            ((RectTransform)createProgramme.transform).sizeDelta = new Vector2(400, 160);
+            Rows(createProgramme, new[] { "ProgrammeNameInput", "TasksInput" }, new[] { "StartDateText", "StartDateCalendarButton", "EndDateText", "EndDateCalendarButton" }, new[] { "AcceptButton", "CancelButton" });
+            PopupFactory<CreateProgrammeViewFactory>(canvas, "CreateProgrammePopup", createProgramme);
             // The active task's budget, PDS fields, BIM links and relationships panels, each installed on its own object as its
             // window prefab is; their rows are copies of a multi-value row whose values are input labels. The PDS filter popup.
             // A row's parent row is set when it is added under one (the three link groups are rows without one).
@@ -143,6 +152,15 @@ namespace Player
                 SetProperty(panelInstaller == typeof(BimLinksViewInstaller) ? (Component)panel.gameObject.AddComponent<BimLinksView>() : panel.gameObject.AddComponent<DynamicInfoView>(), "TemplateItem", taskInfoRow);
                 for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
             }
+            // The BIM links panel's three groups one below another, each its dropdown (its arrow, toggle and name side by side) beside
+            // its editor (its buttons side by side, the add/edit icon on its button).
+            var bimLinks = canvas.GetComponentInChildren<BimLinksView>(true);
+            bimLinks.SearchSetLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.SearchSetLinksEditor.EditorButton.transform, false);
+            bimLinks.ManualLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.ManualLinksEditor.AddButton.transform, false);
+            Rows(bimLinks, new[] { "SearchSetDropdown", "SearchSetLinksEditor" }, new[] { "ManualDropdown", "ManualLinksEditor" }, new[] { "IFCDropdown", "IFCLinksEditor" });
+            foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown }) Row(dropdown, 0, 1, "CollapsableToggle", "Toggle", "LabelField");
+            Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
+            Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
             // The sequence export's progress popup.
             PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", Popup<SequenceRecordingView>("SequenceRecordingView"));
@@ -158,6 +176,8 @@ namespace Player
             var doubleSided = View<DoubleSidedMaterialsToggle>(canvas, "DoubleSidedMaterialsToggle");
             Set(doubleSided, "<UseTwoSidedBimMaterials>k__BackingField", View<Deets.BinaryToggleField>(doubleSided.gameObject, "UseTwoSidedBimMaterials"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(doubleSided.gameObject);
+            // Its binary toggle's halves side by side, as an inspector's are.
+            Row(doubleSided.UseTwoSidedBimMaterials, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             // The library and project resources, automations, materials, local import, view states, sequences and XR views
             // windows; the BIM 360 and Brimeto import windows with their import icons and bread crumb (on a child: signed out,
             // the crumb is switched off, not the window with its Sign In).
@@ -194,6 +214,13 @@ namespace Player
             var gisLayers = View<GisLayerView>(canvas, "GisLayers");
             AddInstaller(context, gisLayers.gameObject.AddComponent<GisLayerViewInstaller>());
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gisLayers.gameObject);
+            // Its parts lie in rows one below another, its layers' list at the bottom: a slider beside its input, the quality's label
+            // between its arrows, a binary toggle's halves side by side.
+            Rows(gisLayers, new[] { "BaseMapImage", "BaseMapLayerDropdown" }, new[] { "GlobalImageryOpacitySlider" }, new[] { "BaseMapOpacitySlider" }, new[] { "QualityToggle" },
+                new[] { "OsmBuildingsToggle", "Google3dTilesToggle" }, new[] { "HeightToggle", "NormalToggle" }, new[] { "PickFileButton", "PickUrlButton" }, new[] { "ContentRoot" });
+            foreach (var slider in new Component[] { gisLayers.GlobalImageryOpacitySlider, gisLayers.BaseMapOpacitySlider }) Row(slider, 0, 1, "Slider", "InputField");
+            Row(gisLayers.QualityToggle, 0, 1, "LeftButton", "Label", "RightButton");
+            foreach (var toggle in new Component[] { gisLayers.OsmBuildingsToggle, gisLayers.Google3dTilesToggle, gisLayers.HeightToggle, gisLayers.NormalToggle }) Row(toggle, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             // The task inspector, installed on its own object as its window prefab is.
             var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
             taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
@@ -220,14 +247,21 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelinePopup>(gantt.gameObject, "Popup");
             var ganttLabels = View<TaskTimelineLabelsView>(gantt.gameObject, "Labels");
             SetProperty(ganttLabels, "RecyclingList", List<TaskTimelineLabelView>(ganttLabels.transform, "List"));
+            // A label row's main button lies behind it; over it its expand arrow, child count, name, rename and delete buttons side by
+            // side. Its border and indent graphics take no pointer.
+            var ganttRow = (TaskTimelineLabelView)ganttLabels.RecyclingList.ChildPrefab;
+            SideBySide(ganttRow, ("MainButton", 100));
+            ganttRow.MainButton.transform.SetAsFirstSibling();
+            SideBySide(ganttRow, ("ChevronToggle", 10), ("ChildCountLabel", 10), ("Label", 50), ("RenameButton", 15), ("DeleteButton", 15));
+            foreach (var graphic in new UnityEngine.UI.Graphic[] { ganttRow.BorderGraphic, ganttRow.IndentVisualMask }) graphic.raycastTarget = false;
             // The bars' list lies beside the labels' list, to its right.
             var ganttBars = View<TaskTimelineBarsView>(gantt.gameObject, "Bars");
             ganttBars.transform.localPosition = new Vector3(100, 0);
             SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
-            // The button that brings the active task into the task timeline's view.
-            View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask");
+            // The button that brings the active task into the task timeline's view, its image taking the pointer.
+            View<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>(gantt.gameObject, "FocusActiveTask").gameObject.AddComponent<UnityEngine.UI.Image>();
             // The dropdown of the tasks the timeline shows: all, those of the scene filter or those of the BIM selection.
             View<VALVIDEX.Programme.UI.TimelineFilterModeView>(gantt.gameObject, "TimelineFilterMode");
             // The toggle of the timeline's non-working mode.
@@ -241,6 +275,23 @@ namespace Player
             SetProperty(ganttRowScroll, "Scrollbar", gantt.GetComponentInChildren<HorizontalMinMaxScrollbar>(true));
             SetProperty(gantt.GetComponentInChildren<TaskTimelineModeView>(true), "RowScrollRect", ganttRowScroll);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
+            // Its parts lie in bands along its top, above its labels' list: the span's scrollbar, the searches, the filter buttons side
+            // by side, the filter mode dropdown beside the non-working toggle and the focus button, the mode toggles (the layout toggle
+            // where the create/move toggle shows while editing; a binary toggle's halves side by side) and the time scale (its labels as
+            // high as it). The mode view spans the window, its vertical scrollbar along the labels' right edge.
+            Row(gantt, 0.98f, 1, "Scrollbar");
+            Row(gantt, 0.94f, 0.98f, "FilterSettings");
+            Rows(gantt.GetComponentInChildren<TaskFilterSettingsView>(true), new[] { "TaskSearchInput", "ResourceSearchInput" }, new[] { "ResourceFilter", "BimLinkFilter", "LeafTaskFilter", "PDSFilterToggle" });
+            Row(gantt, 0.92f, 0.94f, "TimelineFilterMode", "NonWorkingMode", "FocusActiveTask");
+            Row(gantt, 0, 1, "Mode");
+            var ganttMode = gantt.GetComponentInChildren<TaskTimelineModeView>(true);
+            foreach (var toggle in new[] { "LayoutModeToggle", "CreateMoveToggle" }) Row(ganttMode, 0.9f, 0.92f, "EditTasksToggle", toggle, "TrimNormalizeToggle");
+            foreach (var toggle in new Component[] { ganttMode.EditTasksToggle, ganttMode.LayoutModeToggle, ganttMode.CreateMoveToggle, ganttMode.TrimNormalizeToggle }) Row(toggle, 0, 1, "_onToggle", "_offToggle");
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.88f));
+            Row(gantt, 0.88f, 0.9f, "TimeScale");
+            (ganttScale.TemplateLabel.rectTransform.anchorMin, ganttScale.TemplateLabel.rectTransform.anchorMax, ganttScale.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
+            WinDocky.UIExtensions.SetStretched((RectTransform)ganttLabels.transform);
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.88f));
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
             // keyframe diamonds and the preview diamond over them), the mode view and the keyframe apply, delete and
@@ -376,12 +427,38 @@ namespace Player
             var objectSelector = Popup<ObjectSelectorMenu>("ObjectSelectorMenu");
             SetProperty(objectSelector, "RecyclingListView", List<RecyclingListViewItem>(objectSelector.transform, "ListView"));
             MenuRow(objectSelector.RecyclingListView);
+            // Its search lies along the top of its window's content, its list below it, rows 20 high, those past its viewport masked,
+            // as a scroll view's are.
+            ((RectTransform)objectSelector.RecyclingListView.ChildPrefab.transform).sizeDelta = new Vector2(0, 20);
+            objectSelector.RecyclingListView.GetComponent<UnityEngine.UI.ScrollRect>().scrollSensitivity = 20;
+            objectSelector.RecyclingListView.GetComponent<UnityEngine.UI.ScrollRect>().viewport.gameObject.AddComponent<UnityEngine.UI.RectMask2D>();
+            Row(objectSelector, 0.8f, 1, "SearchFilter");
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)objectSelector.RecyclingListView.transform, new Rect(0, 0, 1, 0.8f));
             PopupFactory<ObjectSelectorMenuFactory>(canvas, "ObjectSelectorPopup", objectSelector);
             View<TELSANIA.Resources.ResourceMountPointPickerView>(inspectorWindow.gameObject, "ResourceMountPointPicker");
-            // They lie over the inspector, under its header and panels, out of their column.
-            foreach (var resources in new Component[] { View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced"),
-                View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced") }) resources.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().ignoreLayout = true;
+            // Its resource views, a project resource's and a library template's, both shown, lie below its panels in its column, their
+            // fields in rows; a combo box's input beside its button; the project resource's Edit in its read-only group, Accept,
+            // Reset and Paste in its edit mode group (which it shows by its mode), Copy beside them; the template's Delete on top.
+            var resourceViews = new ResourcesDataView[] { View<TELSANIA.Resources.ResourcesAdvancedView>(inspectorWindow.gameObject, "ResourcesAdvanced"),
+                View<ResourcesTemplateAdvancedView>(inspectorWindow.gameObject, "ResourcesTemplateAdvanced") };
             InspectorColumn(inspector);
+            foreach (var resources in resourceViews)
+            {
+                resources.transform.SetAsLastSibling();
+                resources.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = 8 * InspectorRowHeight;
+                Rows(resources, resources is ResourcesTemplateAdvancedView ? new[] { "DeleteButton" } : new[] { "ReadOnlyButtons", "EditModeButtons", "CopyButton" },
+                    new[] { "NameInput", "GroupDropdown", "ImageField" }, new[] { "CostRateInput", "CostSellRateInput", "CostDayRateInput" },
+                    new[] { "CostPerUnitOfMeasureInput", "CostUnitOfTimeDropdown" }, new[] { "FuelTypeDropdown", "FuelBurnRateInput", "FuelUnitOfTimeDropdown" },
+                    new[] { "PlantIdInput", "PlantMakeModelInput" }, new[] { "ProductionRateInput", "ProductionUnitOfMeasureDropdown", "ProductionUnitOfTimeDropdown" },
+                    new[] { "InfoDisiplineComboBox", "DisiplineError", "InfoTypeComboBox", "TypeError" });
+                foreach (var combo in new Component[] { resources.InfoDisiplineComboBox, resources.InfoTypeComboBox }) Row(combo, 0, 1, "MainInput", "DropdownButton");
+            }
+            var advanced = (TELSANIA.Resources.ResourcesAdvancedView)resourceViews[0];
+            foreach (var (group, buttons) in new[] { (advanced.ReadOnlyButtons, new[] { "EditButton" }), (advanced.EditModeButtons, new[] { "AcceptButton", "ResetButton", "PasteButton" }) })
+            {
+                foreach (var button in buttons) advanced.transform.Find(button).SetParent(group.transform, false);
+                Row(group.transform, 0, 1, buttons);
+            }
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(inspectorWindow.gameObject);
             // The history of object events: its rows are copies of a button row with the object's type, id and event path,
             // its filter chips copies of a toggle with a remove button.
@@ -394,14 +471,26 @@ namespace Player
             historyFilter.gameObject.AddComponent<UnityEngine.UI.Image>();
             Set(history, "_historyFilterItemTemplate", historyFilter);
             for (var i = 0; i < 3; i++) foreach (var part in new[] { history.gameObject, historyItem.gameObject, historyFilter.gameObject }) Placeholders.FillHierarchy(part);
+            // Its parts lie in rows one below another: the filter input, the sort buttons side by side (each its arrow beside it), the
+            // filter chips, the rows and the description.
+            Rows(history, new[] { "_inputField" }, new[] { "_sortObjectType", "sortObjectTypeImage", "_sortObjectId", "sortObjectIdImage", "_sortEventPath", "sortEventPathImage" },
+                new[] { "_historyFilterRootContent" }, new[] { "_historyRootContent" }, new[] { "_descriptionText" });
             // The device and build vitals panel, installed on its own object as its window prefab is: its rows are copies of an
             // attribute row under the device, vitals and build groups.
             var vitals = View<InstallOnAwake>(canvas, "DeviceVitals");
             vitals.Installers = new MonoInstaller[] { vitals.gameObject.AddComponent<DeviceVitalsInstaller>() };
             vitals.gameObject.AddComponent<DeviceVitalsView>();
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(vitals.gameObject);
-            // The licence view: the licence's product code and, for a trial or a licence near its end, the days left.
-            View<LicenseView>(canvas, "License");
+            // The groups lie one below another, each its expand toggle, toggle and label side by side above its rows' container.
+            var vitalsGroups = new[] { "_deviceContentRoot", "_vitalsContentRoot", "_buildContentRoot" };
+            Rows(vitals, vitalsGroups.Select(group => new[] { group }).ToArray());
+            foreach (var group in vitalsGroups) { Row(vitals.transform.Find(group), 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(vitals.transform.Find(group), 0, 0.5f, "ChildContainer"); }
+            // The licence view: the licence's product code above, for a trial or a licence near its end, the days left, each label in
+            // the content that shows it.
+            var license = View<LicenseView>(canvas, "License");
+            Placeholders.FillHierarchy(license.gameObject);
+            foreach (var (label, content) in new[] { (license.LicenseFieldLabel, license.LicenseContent), (license.ExpiryFieldLabel, license.ExpiryContent) }) label.transform.SetParent(content.transform, false);
+            Rows(license, new[] { "LicenseContent" }, new[] { "ExpiryContent" });
             // The annotations window.
             MenuWindow(canvas, "AnnotationsMenu", typeof(AnnotationsMenuInstaller));
             // The measurements, paths and visibility sets windows and the views with installers of their own (player/Scenes.Menus.cs).
@@ -415,7 +504,8 @@ namespace Player
                 MenuWindow(canvas, name, installer);
             // The docking layout's other tab contents (Scenes.Docking.cs).
             TabContents(docking);
-            // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its list.
+            // The toolbar's section plane toggle and the sectioning settings panel: its item's fields are copies of the field templates of its
+            // list, in rows one below another.
             View<SectioningPlaneToggle>(canvas, "SectioningPlaneToggle");
             var sectioning = View<SectioningSettingsView>(canvas, "SectioningSettings");
             var sectioningFields = ScriptableObject.CreateInstance<Deets.FieldViewList>();
@@ -426,6 +516,7 @@ namespace Player
             SetProperty(sectioningItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(sectioningItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)sectioningItem.transform });
             SetProperty(sectioning, "ItemView", sectioningItem);
+            FieldRows(sectioningItem, sectioningFields);
             // The nav cube in the top right corner of the scene view (left of the windows docked on the right): its pick points lie in
             // its own rect's space.
             var navCube = View<NavCube>(canvas, "NavCube");
@@ -440,6 +531,8 @@ namespace Player
             var gizmoMode = View<TransformGizmoModeView>(canvas, "TransformGizmoMode");
             Placeholders.FillHierarchy(gizmoMode.gameObject);
             Group("GizmoTypes", gizmoMode.MoveToggle, gizmoMode.RotateToggle, gizmoMode.PanToggle);
+            // Its type toggles side by side in its cell's upper half, its pivot, each/all and world/local toggles in its lower half.
+            Rows(gizmoMode, new[] { "MoveToggle", "RotateToggle", "PanToggle" }, new[] { "PivotOrCentreToggle", "EachOrAllPivotToggle", "WorldOrLocalSpaceToggle" });
             foreach (var function in new[] { DefaultCameraLocationButton.DefaultCameraLocationFunction.GoTo, DefaultCameraLocationButton.DefaultCameraLocationFunction.Set })
                 Set(View<DefaultCameraLocationButton>(canvas, "DefaultCameraLocation" + function), "<Function>k__BackingField", function);
             var preferences = canvas.GetComponentInChildren<PreferencesPopup>(true).Target.Prefab.gameObject;
@@ -462,6 +555,8 @@ namespace Player
             Row(inspectorFields.FieldViews.OfType<Deets.ObjectSelectorFieldView>().Single(), 0, 1, "SelectorToggle", "ObjectSelectorButton", "DetailButton");
             Row(inspectorFields.FieldViews.OfType<Deets.BinaryToggleField>().Single(), 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             Row(inspectorFields.FieldViews.OfType<Deets.SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
+            // A metres field's error text lies over its input and takes no pointer, as a text over a field does.
+            inspectorFields.FieldViews.OfType<Deets.InputMetresFieldView>().Single().Error.Text.raycastTarget = false;
             var vector = inspectorFields.FieldViews.OfType<Deets.VectorFieldView>().Single();
             vector.ChildContentRoot.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
             SetProperty(vector, "LabelledFieldViewTemplate", inspectorFields.LabelledFieldView);
@@ -479,7 +574,7 @@ namespace Player
             // window's do).
             Row(hierarchy, 0.9f, 1, "SearchInput", "OpacitySlider", "CollapseAllButton");
             WinDocky.UIExtensions.SetAnchorRect((RectTransform)hierarchy.ListView.transform, new Rect(0, 0, 1, 0.9f));
-            // The notifications list lies in the bottom left corner of the scene view, its jobs tab reaching down from its toggles.
+            // The notifications list lies in the bottom left corner of the scene view, its jobs tab below its toggle.
             Place(canvas.transform.Find("Notifications"), 570, 250, 100, 100);
             foreach (var (cells, x, y, dx, dy) in new[] {
                 (new[] { "UndoRedoButtons", "ExitProject", "ProjectMenuBar", "XRModeToggle", "InteractiveCharacterToggle", "InteractiveCarToggle",

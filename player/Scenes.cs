@@ -39,6 +39,8 @@ namespace Player
             SetProperty(annotationItem, "PanelCollider", View<BoxCollider>(annotationItem.PanelTransform.gameObject, "PanelCollider"));
             SetProperty(assets.LocationMarkerPrefab, "Collider", assets.LocationMarkerPrefab.gameObject.AddComponent<SphereCollider>());
             PlaceholderFill.LeaveUnset(typeof(Quanovia.Runtime.Features.Annotations.AnnotationObjectBase), "PanelTransform");
+            // A toggle's popup instance is made when the toggle opens it (in every scene: the project menu's, the project scene's).
+            PlaceholderFill.LeaveUnset(typeof(WinDocky.ViewToggle<WinDocky.PopupContent>), "Instance");
             Set(assets, "<AnnotationItemPrefab>k__BackingField", annotationItem);
             // The measurement bar prefab is a mesh with its renderer.
             assets.MeasurementPrefab.AddComponent<MeshFilter>();
@@ -96,8 +98,9 @@ namespace Player
             var settings = Place(View<ApplicationSettingsView>(canvas, "ApplicationSettings"), 1520, 340, 400, 400);
             settings.gameObject.AddComponent<GameObjectContext>();
             settings.gameObject.AddComponent<ApplicationSettingsViewInstaller>();
-            // The volume slider runs over the stored volume's range, 0 to 100.
+            // The volume slider runs over the stored volume's range, 0 to 100; its background takes the pointer.
             var volume = View<Slider>(settings.gameObject, "MasterVolumeSlider");
+            volume.gameObject.AddComponent<Image>();
             volume.maxValue = 100;
             SetProperty(settings, "MasterVolumeSlider", volume);
             View<UiScaleDropdown>(settings.gameObject, "UiScaleDropdown");

@@ -105,17 +105,29 @@ public class OfflineTestingTests : IDisposable
         Assert.Contains(Field<TMPro.TMP_Dropdown>(Object.FindObjectOfType<OfflineTestingController>(), "_dropdown").options, o => o.text == "t50f Dredge");
     }
 
+    /// <summary>Issue 56 item 1: the project the panel creates opens under no popup, so a click at the screen's middle reaches
+    /// the scene's pointer receiver and one at Login's point reaches Login.</summary>
+    [Fact]
+    public void AProjectOpenedFromThePanelTakesClicksAtTheSceneAndAtLogin()
+    {
+        SignInAndCreate("h56a.testing@example.com", "h56a Wharf");
+        var login = Field<Button>(Object.FindObjectOfType<OfflineTestingController>(), "_loginButton");
+        var events = EventSystem.Ensure();
+        Assert.NotNull(events.ObjectAt(new Vector2(960, 540)).GetComponent<PointerManagerView>());
+        Assert.True(events.ObjectAt(((RectTransform)login.transform).GetWorldRect().center).transform.IsChildOf(login.transform));
+    }
+
     static ProjectControllerPC SignInAndCreate(string email, string name)
     {
         ProgramRun.Start(Player.Scenes.Testing);
         using var signIn = LicensedSignIn.Host(LicensedSignIn.Token(email));
-        // The user clicks Login once the start has loaded the regions.
+        // The user clicks Login once the start has loaded the regions, then Create, each at its point.
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
-        ProgramRun.Command($"click _loginButton");
         var panel = Object.FindObjectOfType<OfflineTestingController>();
+        ProgramRun.ClickAt(Field<Button>(panel, "_loginButton"));
         Assert.True(HeadlessPlayer.RunUntil(() => Field<CanvasGroup>(panel, "_canvasGroup").interactable, 1000, 10));
         ProgramRun.Command($"type _projectNameInput {name}");
-        ProgramRun.Command($"click _createButton");
+        ProgramRun.ClickAt(Field<Button>(panel, "_createButton"));
         var projects = Injector.Resolve<ProjectControllerPC>();
         Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == name && !projects.IsLoadingScene, 1000, 10));
         return projects;
