@@ -605,6 +605,12 @@ namespace Player
             }
             Group("ListWindows", listToggles.GetComponentsInChildren<UnityEngine.UI.Toggle>(true));
             Rows(listToggles, listWindows.Select(name => new[] { name + "Toggle" }).ToArray());
+            // The preferences' and folder locations' popup toggles, the sky's toggle and the scene view state's All, 4D and scene
+            // filter toggles lie in small cells in a row above the bottom cells' right end, each toggle with its graphic.
+            var small = new[] { "FolderLocationPopup", "PreferencesPopup", "SkyboxViewToggle", "SceneViewStateAll", "SceneViewState4D", "SceneViewStateSceneFilter" };
+            for (var i = 0; i < small.Length; i++)
+                foreach (var toggle in Place(canvas.transform.Find(small[i]), 1070 + 50 * i, 150, 50, 50).GetComponentsInChildren<UnityEngine.UI.Toggle>(true))
+                    if (!toggle.GetComponent<UnityEngine.UI.Graphic>()) { toggle.gameObject.AddComponent<UnityEngine.UI.Image>(); WinDocky.UIExtensions.SetStretched((RectTransform)toggle.transform); }
             // The views with no place of their own lie in the same column.
             foreach (RectTransform window in canvas.transform)
                 if (window.anchorMin == new Vector2(0.5f, 0.5f) && window.anchorMax == window.anchorMin && !window.GetComponent<WinDocky.PopupManager>() && !window.GetComponent<SceneDropZone>())
