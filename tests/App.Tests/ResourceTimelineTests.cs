@@ -48,8 +48,9 @@ public class ResourceTimelineTests : IDisposable
         var task = programmes.IncludedTasks[0];
         Injector.Resolve<IActiveTask>().Value = task;
         Injector.Resolve<IProjectTimeline>().CurrentDateTime.Value = task.StartDateTime.Value.AddDays(1);
-        // The warning that the time moved with 4D off goes, as the user dismisses it, before the windows' toggles are clicked.
-        ProgramRun.Click(ProgramRun.Popup("4D Bim Linked is Disabled"), "Dismiss");
+        // The warning that the time moved with 4D off (unless an earlier test muted it) goes, as the user dismisses it, before the
+        // windows' toggles are clicked.
+        if (ProgramRun.Popup("4D Bim Linked is Disabled") is { } warning) ProgramRun.Click(warning, "Dismiss");
         HeadlessPlayer.Frames(1);
 
         return (tenantId, projectGuid, Drop("m12a Digger", 1));
