@@ -257,9 +257,11 @@ static class ProgramRun
     }
 
     /// <summary>Shows the project scene's list window of this name, as the user does: a click at its toggle beside the column
-    /// (none when it is shown, or when it is a window with a place of its own), and a frame in which the shown window is laid out.</summary>
+    /// (none when it is shown, or when it is a window with a place of its own), after a frame in which a popup closed before
+    /// goes with its blocker (as between the user's lines), and a frame in which the shown window is laid out.</summary>
     public static void Show(string window)
     {
+        Command($"frames 1");
         foreach (var toggle in Object.FindObjectsOfType<TabbedWindowToggle>().Where(t => t.WindowToTab.name == window && !t.WindowToTab.activeSelf))
         {
             ClickAt(toggle);

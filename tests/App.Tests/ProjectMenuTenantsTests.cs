@@ -139,6 +139,7 @@ public class ProjectMenuTenantsTests : IDisposable
         var guid = ProgramRun.CreateProject(email, tenantId, "i11b Lock");
         ProgramRun.OpenProject(email, tenantId, "i11b Lock");
 
+        ProgramRun.Show("ProjectUsersMenu");
         var menu = Object.FindObjectOfType<SelectableMenuDeets>();
         var field = Object.FindObjectOfType<AddProjectUserField>();
         field.AddUserInput.text = other;

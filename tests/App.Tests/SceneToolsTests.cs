@@ -373,11 +373,16 @@ public class SceneToolsTests : IDisposable
         Assert.True(settings.TryGetActiveField("Sun Auto Rotation", out var auto));
         Assert.True(settings.TryGetActiveField("Sun Manual Rotation", out var manual));
         EventSystem.Ensure().Click(((Deets.ToggleFieldView)auto).Toggle.gameObject);
-        Assert.False(manual.FieldIsInteractable);
-        var sun = Object.FindObjectOfType<Sun>();
-        Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude > 0 && (sun.Position.Azimuth < 20 || sun.Position.Azimuth > 340), 1000, 10), $"{sun.Position.Altitude} {sun.Position.Azimuth}");
-        // At eight in the morning it stands low in the east.
-        timeline.CurrentDateTime.Value = day.AddHours(8);
-        Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude is > 0 and < 45 && sun.Position.Azimuth is > 45 and < 120, 1000, 10), $"{sun.Position.Altitude} {sun.Position.Azimuth}");
+        // The setting is the process's preference: it goes back off for the next test.
+        try
+        {
+            Assert.False(manual.FieldIsInteractable);
+            var sun = Object.FindObjectOfType<Sun>();
+            Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude > 0 && (sun.Position.Azimuth < 20 || sun.Position.Azimuth > 340), 1000, 10), $"{sun.Position.Altitude} {sun.Position.Azimuth}");
+            // At eight in the morning it stands low in the east.
+            timeline.CurrentDateTime.Value = day.AddHours(8);
+            Assert.True(HeadlessPlayer.RunUntil(() => sun.Position.Altitude is > 0 and < 45 && sun.Position.Azimuth is > 45 and < 120, 1000, 10), $"{sun.Position.Altitude} {sun.Position.Azimuth}");
+        }
+        finally { Injector.Resolve<ISunSettings>().Auto.Value = false; }
     }
 }
