@@ -165,6 +165,22 @@ namespace Player
             // The calendar popup that picks a date (the timelines' view range); its copies are injected when they wake.
             var calendar = Popup<Lorsania.CalendarView>("CalendarView");
             calendar.gameObject.AddComponent<ZenAutoInjecter>();
+            // Its year and month, each between its arrows, along its top; below them the date picked (the range's start and end, each
+            // its button beside its date, in its place for a range); the days in a grid of weeks; Accept and Cancel along its bottom.
+            // It is the size of its window's content. A toggle button's on and off graphics lie on its button, as its tint's target does.
+            ((RectTransform)calendar.transform).sizeDelta = new Vector2(400, 160);
+            Row(calendar, 0.9f, 1, "PrevYearButton", "CurrentCalendarYearText", "NextYearButton", "PrevMonthButton", "CurrentCalendarMonthText", "NextMonthButton");
+            calendar.CurrentSelectedDateText.transform.SetParent(calendar.NonRangeContentRoot.transform, false);
+            foreach (var part in new Component[] { calendar.StartDateButton, calendar.StartDateText, calendar.EndDateButton, calendar.EndDateText }) part.transform.SetParent(calendar.RangeContentRoot.transform, false);
+            Row(calendar, 0.8f, 0.9f, "NonRangeContentRoot"); Row(calendar, 0.8f, 0.9f, "RangeContentRoot");
+            Row(calendar.RangeContentRoot.transform, 0, 1, "StartDateButton", "StartDateText", "EndDateButton", "EndDateText");
+            Row(calendar, 0.1f, 0.8f, "ContentRoot"); Row(calendar, 0, 0.1f, "AcceptButton", "CancelButton");
+            var days = calendar.ContentRoot.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+            (days.constraint, days.constraintCount, days.cellSize) = (UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount, 7, new Vector2(400 / 7f, 160 * 0.7f / 6));
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(calendar.CalendarViewItemTemplate.gameObject);
+            foreach (var part in calendar.CalendarViewItemTemplate.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
+            foreach (var toggle in new[] { calendar.StartDateButton, calendar.EndDateButton, calendar.CalendarViewItemTemplate.Button })
+                foreach (var graphic in new[] { toggle.OnGraphic, toggle.OffGraphic }) graphic.transform.SetParent(toggle.Button.transform, false);
             PopupFactory<Lorsania.CalendarViewFactory>(canvas, "CalendarPopup", calendar);
             // The toggle that keeps the task and stream timelines in step.
             View<TimelineSyncToggle>(canvas, "TimelineSyncToggle");
