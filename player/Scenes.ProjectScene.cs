@@ -156,7 +156,17 @@ namespace Player
             bimLinks.SearchSetLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.SearchSetLinksEditor.EditorButton.transform, false);
             bimLinks.ManualLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.ManualLinksEditor.AddButton.transform, false);
             Rows(bimLinks, new[] { "SearchSetDropdown", "SearchSetLinksEditor" }, new[] { "ManualDropdown", "ManualLinksEditor" }, new[] { "IFCDropdown", "IFCLinksEditor" });
-            foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown }) Row(dropdown, 0, 1, "CollapsableToggle", "Toggle", "LabelField");
+            // A group's rows lie one below another in its container, below its own row; a row's toggle, label and values side by side.
+            foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown })
+            {
+                Row(dropdown, 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(dropdown, 0, 0.5f, "ChildContainer");
+                dropdown.ChildContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            }
+            taskInfoRow.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            taskInfoRow.LabelTemplate.GetComponent<TBInputLabel>().MakePlaceholderParts();
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(taskInfoRow.gameObject);
+            foreach (var part in new[] { taskInfoRow.gameObject, taskInfoRow.LabelTemplate })
+                foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(child);
             Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
             Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
@@ -228,6 +238,9 @@ namespace Player
             foreach (var slider in new Component[] { gisLayers.GlobalImageryOpacitySlider, gisLayers.BaseMapOpacitySlider }) Row(slider, 0, 1, "Slider", "InputField");
             Row(gisLayers.QualityToggle, 0, 1, "LeftButton", "Label", "RightButton");
             foreach (var toggle in new Component[] { gisLayers.OsmBuildingsToggle, gisLayers.Google3dTilesToggle, gisLayers.HeightToggle, gisLayers.NormalToggle }) Row(toggle, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
+            // The layers' rows lie one below another in their list, a row's name, arrows, edit and delete buttons, eye and opacity side by side.
+            gisLayers.ContentRoot.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            Row(gisLayers.ItemTemplate, 0, 1, "NameInput", "UpButton", "DownButton", "EditButton", "DeleteButton", "VisibilityToggle", "OpacitySlider");
             // The task inspector, installed on its own object as its window prefab is.
             var taskInspector = View<InstallOnAwake>(canvas, "TaskInspector");
             taskInspector.Installers = new MonoInstaller[] { taskInspector.gameObject.AddComponent<TaskInspectorInstaller>() };
@@ -468,6 +481,9 @@ namespace Player
             // filter chips, the rows and the description.
             Rows(history, new[] { "_inputField" }, new[] { "_sortObjectType", "sortObjectTypeImage", "_sortObjectId", "sortObjectIdImage", "_sortEventPath", "sortEventPathImage" },
                 new[] { "_historyFilterRootContent" }, new[] { "_historyRootContent" }, new[] { "_descriptionText" });
+            // Its rows lie one below another, a row's type, id and event path side by side.
+            history.transform.Find("_historyRootContent").gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            Row(historyItem, 0, 1, "objectTypeText", "objectIdText", "eventPathText");
             // The device and build vitals panel, installed on its own object as its window prefab is: its rows are copies of an
             // attribute row under the device, vitals and build groups.
             var vitals = View<InstallOnAwake>(canvas, "DeviceVitals");
@@ -478,6 +494,9 @@ namespace Player
             var vitalsGroups = new[] { "_deviceContentRoot", "_vitalsContentRoot", "_buildContentRoot" };
             Rows(vitals, vitalsGroups.Select(group => new[] { group }).ToArray());
             foreach (var group in vitalsGroups) { Row(vitals.transform.Find(group), 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(vitals.transform.Find(group), 0, 0.5f, "ChildContainer"); }
+            // A group's rows lie one below another in its container, a row's toggle, label and value side by side.
+            foreach (var group in vitalsGroups) vitals.transform.Find(group + "/ChildContainer").gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            Row(vitals.GetComponent<DeviceVitalsView>().TemplateItem, 0, 1, "Toggle", "LabelField", "ValueField");
             // The licence view: the licence's product code above, for a trial or a licence near its end, the days left, each label in
             // the content that shows it.
             var license = View<LicenseView>(canvas, "License");
