@@ -156,7 +156,8 @@ namespace Player
             bimLinks.SearchSetLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.SearchSetLinksEditor.EditorButton.transform, false);
             bimLinks.ManualLinksEditor.AddEditLinkIcon.transform.SetParent(bimLinks.ManualLinksEditor.AddButton.transform, false);
             Rows(bimLinks, new[] { "SearchSetDropdown", "SearchSetLinksEditor" }, new[] { "ManualDropdown", "ManualLinksEditor" }, new[] { "IFCDropdown", "IFCLinksEditor" });
-            // A group's rows lie one below another in its container, below its own row; a row's toggle, label and values side by side.
+            // A group's rows lie one below another in its container, below its own row; a row's toggle, label and values side by side in
+            // equal widths, whatever their texts.
             foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown })
             {
                 Row(dropdown, 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(dropdown, 0, 0.5f, "ChildContainer");
@@ -167,6 +168,8 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(taskInfoRow.gameObject);
             foreach (var part in new[] { taskInfoRow.gameObject, taskInfoRow.LabelTemplate })
                 foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(child);
+            foreach (var part in new[] { taskInfoRow.Toggle.gameObject, taskInfoRow.LabelField.gameObject, taskInfoRow.LabelTemplate })
+                (part.AddComponent<UnityEngine.UI.LayoutElement>().layoutPriority, part.GetComponent<UnityEngine.UI.LayoutElement>().preferredWidth, part.GetComponent<UnityEngine.UI.LayoutElement>().flexibleWidth) = (2, 0, 1);
             Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
             Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
