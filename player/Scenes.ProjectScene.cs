@@ -169,7 +169,10 @@ namespace Player
             foreach (var part in new[] { taskInfoRow.gameObject, taskInfoRow.LabelTemplate })
                 foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(child);
             foreach (var part in new[] { taskInfoRow.Toggle.gameObject, taskInfoRow.LabelField.gameObject, taskInfoRow.LabelTemplate })
-                (part.AddComponent<UnityEngine.UI.LayoutElement>().layoutPriority, part.GetComponent<UnityEngine.UI.LayoutElement>().preferredWidth, part.GetComponent<UnityEngine.UI.LayoutElement>().flexibleWidth) = (2, 0, 1);
+            {
+                var share = part.AddComponent<UnityEngine.UI.LayoutElement>();
+                (share.layoutPriority, share.preferredWidth, share.flexibleWidth) = (2, 0, 1);
+            }
             Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
             Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
