@@ -57,7 +57,7 @@ namespace Player
                 new[] { "UserCloneDeleteToggleGroup" }, new[] { "LoadProjectButton", "DeleteProjectButton" },
                 new[] { "RenameProjectInputField", "RenameProjectButton", "CloneProjectNameInputField", "CloneProjectButton" },
                 new[] { "SelectAllArchivedButton", "DeselectAllArchivedButton", "RestoreAllArchivedButton", "DeleteAllArchivedButton" } };
-            for (var i = 0; i < rows.Length; i++) Row(menu, 1 - (i + 1) / 20f, 1 - i / 20f, rows[i]);
+            Rows(menu, 1 / 20f, rows);
             foreach (var (group, names) in tabs)
             {
                 foreach (var name in names) menu.transform.Find(name).SetParent(group.transform, false);
@@ -268,6 +268,13 @@ namespace Player
                 foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1))
                     (child.anchorMin, child.anchorMax, child.sizeDelta, child.localPosition) = (Vector2.zero, Vector2.one, Vector2.zero, Vector3.zero);
             }
+        }
+
+        /// <summary>Lays the view's parts (its children of these names) out in rows of this height (a fraction of its height) one
+        /// below another from its top, each as Row lays it.</summary>
+        static void Rows(Component view, float height, params string[][] rows)
+        {
+            for (var i = 0; i < rows.Length; i++) Row(view, 1 - (i + 1) * height, 1 - i * height, rows[i]);
         }
 
         /// <summary>Lays the view's parts (its children of these names) out in rows one below another from its top, the rows of

@@ -160,16 +160,11 @@ namespace Player
             Rows(bimLinks, new[] { "SearchSetDropdown", "SearchSetLinksEditor" }, new[] { "ManualDropdown", "ManualLinksEditor" }, new[] { "IFCDropdown", "IFCLinksEditor" });
             // A group's rows lie one below another in its container, below its own row; a row's toggle, label and values side by side in
             // equal widths, whatever their texts.
-            foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown })
-            {
-                Row(dropdown, 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(dropdown, 0, 0.5f, "ChildContainer");
-                dropdown.ChildContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
-            }
+            foreach (var dropdown in new[] { bimLinks.SearchSetDropdown, bimLinks.ManualDropdown, bimLinks.IFCDropdown }) GroupRows(dropdown);
             taskInfoRow.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
             taskInfoRow.LabelTemplate.GetComponent<TBInputLabel>().MakePlaceholderParts();
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(taskInfoRow.gameObject);
-            foreach (var part in new[] { taskInfoRow.gameObject, taskInfoRow.LabelTemplate })
-                foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(child);
+            Stretched(taskInfoRow);
+            foreach (var child in taskInfoRow.LabelTemplate.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(child);
             foreach (var part in new[] { taskInfoRow.Toggle.gameObject, taskInfoRow.LabelField.gameObject, taskInfoRow.LabelTemplate })
             {
                 var share = part.AddComponent<UnityEngine.UI.LayoutElement>();
@@ -195,8 +190,7 @@ namespace Player
             Row(calendar, 0.1f, 0.8f, "ContentRoot"); Row(calendar, 0, 0.1f, "AcceptButton", "CancelButton");
             var days = calendar.ContentRoot.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
             (days.constraint, days.constraintCount, days.cellSize) = (UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount, 7, new Vector2(400 / 7f, 160 * 0.7f / 6));
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(calendar.CalendarViewItemTemplate.gameObject);
-            foreach (var part in calendar.CalendarViewItemTemplate.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
+            Stretched(calendar.CalendarViewItemTemplate);
             foreach (var toggle in new[] { calendar.StartDateButton, calendar.EndDateButton, calendar.CalendarViewItemTemplate.Button })
                 foreach (var graphic in new[] { toggle.OnGraphic, toggle.OffGraphic }) graphic.transform.SetParent(toggle.Button.transform, false);
             PopupFactory<Lorsania.CalendarViewFactory>(canvas, "CalendarPopup", calendar);
@@ -229,8 +223,7 @@ namespace Player
                     View<ImportBreadCrumb>(window, "BreadCrumb");
                 }).GetComponentInChildren<ImportBreadCrumb>(true);
                 crumb.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
-                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(crumb.TemplateItem.gameObject);
-                foreach (var part in crumb.TemplateItem.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
+                Stretched(crumb.TemplateItem);
             }
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
@@ -522,9 +515,8 @@ namespace Player
             // The groups lie one below another, each its expand toggle, toggle and label side by side above its rows' container.
             var vitalsGroups = new[] { "_deviceContentRoot", "_vitalsContentRoot", "_buildContentRoot" };
             Rows(vitals, vitalsGroups.Select(group => new[] { group }).ToArray());
-            foreach (var group in vitalsGroups) { Row(vitals.transform.Find(group), 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField"); Row(vitals.transform.Find(group), 0, 0.5f, "ChildContainer"); }
             // A group's rows lie one below another in its container, a row's toggle, label and value side by side.
-            foreach (var group in vitalsGroups) vitals.transform.Find(group + "/ChildContainer").gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            foreach (var group in vitalsGroups) GroupRows(vitals.transform.Find(group).GetComponent<TBNodeItemParent>());
             Row(vitals.GetComponent<DeviceVitalsView>().TemplateItem, 0, 1, "Toggle", "LabelField", "ValueField");
             // The licence view: the licence's product code above, for a trial or a licence near its end, the days left, each label in
             // the content that shows it.
@@ -692,14 +684,13 @@ namespace Player
                 (list.DropdownFilters.ContentRoot, list.DropdownFilters.DropdownTemplate) })
             {
                 parent.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
-                for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(template.gameObject);
-                foreach (var part in template.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
+                Stretched(template);
             }
             foreach (var tabs in new Component[] { list.ToggleFilters.ToggleFilter, list.SortComparers.ToggleFilter }) tabs.gameObject.AddComponent<UnityEngine.UI.Image>();
             // Its own parts (and those the window adds) lie in rows one below another along its top, its list and the message it shows
             // when empty below them: the dropdown filters' Clear beside their dropdowns, a sort tab's toggle beside its button.
             var rows = new[] { "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "DropdownFilters", "SortComparers" }.Concat(ownParts).ToArray();
-            for (var i = 0; i < rows.Length; i++) Row(window, 1 - (i + 1) * MenuPartHeight, 1 - i * MenuPartHeight, rows[i]);
+            Rows(window, MenuPartHeight, rows.Select(row => new[] { row }).ToArray());
             Row(list.DropdownFilters, 0, 1, "ClearButton", "ContentRoot");
             Row(list.SortComparers.ToggleFilter.TemplateToggle, 0, 1, "_toggle", "_button");
             foreach (var part in new Component[] { list.RecyclingListView, list.NoContentMessage })
@@ -712,7 +703,7 @@ namespace Player
         static void TimelineRows(Component timeline, params string[][] rows)
         {
             const float height = 2 * MenuPartHeight;
-            for (var i = 0; i < rows.Length; i++) Row(timeline, 1 - (i + 1) * height, 1 - i * height, rows[i]);
+            Rows(timeline, height, rows);
             foreach (var (lists, x) in new[] { ("Labels", 0f), ("Rows", 0.5f) })
             {
                 var view = (RectTransform)timeline.transform.Find(lists);
@@ -756,13 +747,28 @@ namespace Player
             return part;
         }
 
+        /// <summary>A part with its own parts (filled now) stretched over it, as a list row's are.</summary>
+        static T Stretched<T>(T part) where T : Component
+        {
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(part.gameObject);
+            foreach (var child in part.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(child);
+            return part;
+        }
+
         /// <summary>An inspector's row of the row height, its parts (filled now) stretched over it, as a list row's are.</summary>
         static T InspectorRow<T>(T row) where T : Component
         {
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(row.gameObject);
-            foreach (var part in row.GetComponentsInChildren<RectTransform>(true).Skip(1)) WinDocky.UIExtensions.SetStretched(part);
-            row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = InspectorRowHeight;
+            Stretched(row).gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = InspectorRowHeight;
             return row;
+        }
+
+        /// <summary>A collapsable group (a BIM links group, a vitals group): its expand toggle, toggle and name side by side in its
+        /// upper half, its rows' container in its lower half, the rows one below another in it.</summary>
+        static void GroupRows(TBNodeItemParent group)
+        {
+            Row(group, 0.5f, 1, "CollapsableToggle", "Toggle", "LabelField");
+            Row(group, 0, 0.5f, "ChildContainer");
+            group.ChildContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         }
 
         /// <summary>An inspector's header row above its panels, one below another. The header's name input, name and type lie in
