@@ -23,9 +23,10 @@ namespace Player
             AddInstaller(context, visibility.gameObject.AddComponent<VisibilitySettingsViewsInstaller>());
             Rows(visibility, new[] { "MeasurementsToggle", "WorkzonesToggle" }, new[] { "PathsToggle", "AnnotationsToggle" }, new[] { "DashboardToggle", "SectioningToggle" },
                 new[] { "BIMVisualisationToggle", "ObjectStreamIconToggle" }, new[] { "ObjectStreamLabelToggle", "ObjectStreamAlarmToggle" }, new[] { "ObjectStreamPathToggle", "PathRangeDropdown" });
+            // The selection visibility's hide toggles lie side by side above its button for all objects.
             var selectionVisibility = View<SelectionVisibilityView>(canvas, "SelectionVisibility");
             AddInstaller(context, selectionVisibility.gameObject.AddComponent<SelectionVisibilityViewInstaller>());
-            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(selectionVisibility.gameObject);
+            Rows(selectionVisibility, new[] { "HideSelectedObjectsToggle", "HideUnselectedObjectsToggle" }, new[] { "HideAllObjectsButton" });
             // The notifications list: its jobs tab scrolls (to the top when shown) over the rows, copies of its item template.
             var notifications = View<NotificationsView>(canvas, "Notifications");
             AddInstaller(context, notifications.gameObject.AddComponent<NotificationsViewInstaller>());

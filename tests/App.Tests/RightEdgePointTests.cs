@@ -45,4 +45,24 @@ public class RightEdgePointTests : IDisposable
         ProgramRun.ClickAt(Object.FindObjectOfType<VisibilitySettingsView>().MeasurementsToggle);
         Assert.False(Injector.Resolve<IMeasurementController>().MeasurementsVisible);
     }
+
+    /// <summary>Issue 59 item 5: the selection's hide toggles (under its button for all objects before) each take a click at
+    /// their point: the selected model is hidden, then the unselected one.</summary>
+    [Fact]
+    public void TheSelectionsHideTogglesByPointHideTheSelectedThenTheUnselectedModel()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h59g Hide");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h59g Hide");
+        var (pierGuid, quayGuid) = (ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Pier.trb"), ProgramRun.PlaceModel(Email, tenantId, projectGuid, "Quay.trb"));
+        ProgramRun.OpenProject(Email, tenantId, "h59g Hide");
+        var (pier, quay) = (ProgramRun.WaitForModel(pierGuid), ProgramRun.WaitForModel(quayGuid));
+        Injector.Resolve<IProjectObjectSelection>().ApplySelection(SelectionType.Set, pier);
+        var view = Object.FindObjectOfType<SelectionVisibilityView>();
+        Assert.True(HeadlessPlayer.RunUntil(() => view.HideSelectedObjectsToggle.gameObject.activeSelf, 1000, 10));
+        ProgramRun.ClickAt(view.HideSelectedObjectsToggle);
+        Assert.False(pier.ModelLinker.VisibilityMaskSet.HasOnInstances(1000));
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(view.HideUnselectedObjectsToggle);
+        Assert.False(quay.ModelLinker.VisibilityMaskSet.HasOnInstances(1000));
+    }
 }
