@@ -100,4 +100,33 @@ public class NotificationsTests
         }
         finally { ProgramRun.Close(); }
     }
+
+    /// <summary>Issue 59 item 5: with all jobs shown and one expanded, a click at a row's arrow below the jobs' viewport (below
+    /// the window, over the scene view) reaches the scene, which lets the selection go; scrolled in, the arrow takes its click.</summary>
+    [Fact]
+    public void ARowPastTheJobsViewportLeavesItsClickToTheSceneUntilScrolledIn()
+    {
+        const string email = "h59g.notifications@example.com";
+        try
+        {
+            var tenantId = ProgramRun.CreateTenant(email, "h59g Notifications");
+            var projectGuid = ProgramRun.CreateProject(email, tenantId, "h59g Weir");
+            var guids = new[] { "Pier.trb", "Quay.trb", "Weir.trb" }.Select(f => ProgramRun.PlaceModel(email, tenantId, projectGuid, f)).ToArray();
+            ProgramRun.OpenProject(email, tenantId, "h59g Weir");
+            var model = guids.Select(ProgramRun.WaitForModel).Last();
+            var view = Object.FindObjectOfType<NotificationsView>();
+            ProgramRun.ClickAt(view.AllJobsToggle);
+            ProgramRun.Command($"frames 1");
+            var arrows = view.Jobs.Items.Where(j => j.gameObject.activeInHierarchy && j.ToggleDropdown.IsToggleVisible).Select(j => j.ToggleDropdown.Toggle).ToArray();
+            ProgramRun.ClickAt(arrows[0]);
+            var below = arrows.First(a => ((RectTransform)a.transform).GetWorldRect().yMax < 240);
+            Injector.Resolve<IProjectObjectSelection>().ApplySelection(SelectionType.Set, model);
+            ProgramRun.ClickAt(below);
+            Assert.Equal((true, false, 0), (arrows[0].isOn, below.isOn, Injector.Resolve<ISelection>().Count()));
+            ProgramRun.Command($"scroll 665 300 -100");
+            ProgramRun.ClickAt(below);
+            Assert.True(below.isOn);
+        }
+        finally { ProgramRun.Close(); }
+    }
 }
