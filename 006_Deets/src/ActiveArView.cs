@@ -24,9 +24,9 @@ public class ActiveArView : EventfulValue<ArView>, IActiveArView
 
         // Snapshot used by MatchesOriginal to detect edits.
         OriginalArView = Value.Clone();
-        // The date range comes from the editor's own start and end values, so the snapshot holds
-        // the range being edited.
-        ArViewTimeInfo.SetDateRange(OriginalArView, new DateTimePeriod(StartDate.Value, EndDate.Value));
+        // The date range comes from the editor's own start and end values, none while its range is
+        // off (as the view's), so the snapshot holds the range being edited.
+        ArViewTimeInfo.SetDateRange(OriginalArView, HasDateRange ? new DateTimePeriod(StartDate.Value, EndDate.Value) : default);
     }
 
     public void CreateNewView()

@@ -247,6 +247,33 @@ public class SequenceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.All(v => v.guid != draft.guid || v.removed), 1000, 10));
     }
 
+    [Fact]
+    public void AnXrViewSavedWithItsDateRangeOffIsUnchangedSoCreateNewXrViewAsksNothingAndTheViewKeepsItsName()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k15a Haul");
+        ProgramRun.CreateProject(Email, tenantId, "k15a Quarry");
+        ProgramRun.OpenProject(Email, tenantId, "k15a Quarry");
+        ProgramRun.WaitForMap();
+        var views = Injector.Resolve<IProjectArViewDataController>();
+        ProgramRun.Show("XRViewsMenu");
+        var create = Player.Commands.Find("XRViewsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button").transform;
+        // The editor's tab opens on the new view, laid out in the next frame.
+        ProgramRun.ClickAt(create);
+        ProgramRun.Command($"frames 1");
+        var editor = Object.FindObjectOfType<ArEditorView>();
+        ProgramRun.Command($"type EditName Haul Road Overview");
+        ProgramRun.ClickAt(editor.SaveButton);
+        Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.Any(v => v.name == "Haul Road Overview"), 1000, 10));
+
+        // Nothing changed since the Save: the next view opens at once, named in the editor and saved as a view of its own.
+        ProgramRun.ClickAt(create);
+        ProgramRun.Command($"frames 1");
+        Assert.Null(ProgramRun.Popup("Unsaved Work"));
+        ProgramRun.Command($"type EditName Crusher Pad");
+        ProgramRun.ClickAt(editor.SaveButton);
+        Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.Select(v => v.name).Order().SequenceEqual(new[] { "Crusher Pad", "Haul Road Overview" }), 1000, 10));
+    }
+
     /// <summary>A headset's XR loader, as the project's XR settings list it: it finds its device and counts its runs.</summary>
     class HeadsetLoader : UnityEngine.XR.Management.XRLoader
     {
