@@ -305,8 +305,9 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // Its parts lie in bands along its top, above its labels' list: the span's scrollbar, the searches, the filter buttons side
             // by side, the filter mode dropdown beside the non-working toggle and the focus button, the mode toggles (the layout toggle
-            // where the create/move toggle shows while editing; a binary toggle's halves side by side) and the time scale (its labels as
-            // high as it). The mode view spans the window, its vertical scrollbar along the labels' right edge.
+            // where the create/move toggle shows while editing; a binary toggle's halves side by side), the time scale (its labels as
+            // high as it) and below it the creation track over the scale's span (shown while editing). The mode view spans the window, its
+            // vertical scrollbar along the labels' right edge.
             Row(gantt, 0.98f, 1, "Scrollbar");
             Row(gantt, 0.94f, 0.98f, "FilterSettings");
             Rows(gantt.GetComponentInChildren<TaskFilterSettingsView>(true), new[] { "TaskSearchInput", "ResourceSearchInput" }, new[] { "ResourceFilter", "BimLinkFilter", "LeafTaskFilter", "PDSFilterToggle" });
@@ -315,11 +316,12 @@ namespace Player
             var ganttMode = gantt.GetComponentInChildren<TaskTimelineModeView>(true);
             foreach (var toggle in new[] { "LayoutModeToggle", "CreateMoveToggle" }) Row(ganttMode, 0.9f, 0.92f, "EditTasksToggle", toggle, "TrimNormalizeToggle");
             foreach (var toggle in new Component[] { ganttMode.EditTasksToggle, ganttMode.LayoutModeToggle, ganttMode.CreateMoveToggle, ganttMode.TrimNormalizeToggle }) Row(toggle, 0, 1, "_onToggle", "_offToggle");
-            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.88f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.86f));
             Row(gantt, 0.88f, 0.9f, "TimeScale");
+            Row(gantt, 0.86f, 0.88f, "CreationTrack");
             (ganttScale.TemplateLabel.rectTransform.anchorMin, ganttScale.TemplateLabel.rectTransform.anchorMax, ganttScale.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
             WinDocky.UIExtensions.SetStretched((RectTransform)ganttLabels.transform);
-            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.88f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.86f));
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
             // keyframe diamonds and the preview diamond over them), the mode view and the keyframe apply, delete and

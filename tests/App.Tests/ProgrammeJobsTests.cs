@@ -170,6 +170,26 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { "new", "new" }, SentPaths(tenantId, projectGuid));
     }
 
+    /// <summary>Issue 59 item 3: with task editing on, a click at each task's label makes its task the active one and creates none
+    /// (the creation track lay over the labels); a drag from the creation track's own point, under the time scale, creates one.</summary>
+    [Fact]
+    public void WithTaskEditingOnAClickAtALabelCreatesNoTaskAndADragAtTheCreationTrackDoes()
+    {
+        var (_, _, programmes) = ProjectWithProgramme("h59c Gantt", "h59c Slipway", 5);
+        var mode = Object.FindObjectOfType<TaskTimelineModeView>();
+        mode.LayoutModeToggle.isOn = false;
+        Assert.True(HeadlessPlayer.RunUntil(() => GanttLabels().Length == 5, 1000, 10));
+        mode.EditTasksToggle.isOn = true;
+        foreach (var label in GanttLabels())
+        {
+            ProgramRun.ClickAt(label.Label);
+            Assert.Equal(label.Label.text, Injector.Resolve<IActiveTask>().Value?.Name);
+        }
+        var track = ((RectTransform)Object.FindObjectOfType<TaskCreationTrack>().transform).GetWorldRect();
+        ProgramRun.Command($"drag {track.center.x} {track.center.y} {track.width / 4} 0");
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 6, 1000, 10));
+    }
+
     static Deets.IFieldView Field(UserInputView popup, string label) => popup?.Fields.FirstOrDefault(f => f.Label?.Text == label);
 
     [Fact]
