@@ -438,8 +438,8 @@ namespace Player
             Set(searchable.DropdownField, "_listView", List<SearchableDropdownItem>(searchable.DropdownField.transform, "List"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(searchable.gameObject);
             inspectorFields.FieldViews.Add(searchable);
-            // The inspector's collapsible headers (a BIM property category): the chevron shows the child container, whose rows are
-            // copies of the same field templates.
+            // The inspector's collapsible headers (a BIM property category): the chevron (its image taking the pointer) shows the child
+            // container, whose rows are copies of the same field templates.
             var header = Prefab<Deets.HeaderFieldView>("Header");
             var headerRows = new GameObject("Rows", typeof(RectTransform));
             headerRows.transform.SetParent(header.transform, false);
@@ -448,6 +448,7 @@ namespace Player
             SetProperty(headerItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)headerRows.transform });
             var chevron = new GameObject("Chevron", typeof(RectTransform));
             chevron.transform.SetParent(header.transform, false);
+            chevron.AddComponent<UnityEngine.UI.Image>();
             foreach (var (property, value) in new (string, object)[] { ("ChildContainer", headerRows.transform), ("ItemView", headerItem), ("FieldViewList", inspectorFields),
                 ("CollapsableToggle", chevron.AddComponent<UnityEngine.UI.Toggle>()), ("HorizontalLayout", header.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>()) }) SetProperty(header, property, value);
             inspectorFields.FieldViews.Add(header);

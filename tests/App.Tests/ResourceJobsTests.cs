@@ -246,13 +246,15 @@ public class ResourceJobsTests : IDisposable
         ContextAction("Mobilize Resource to Task").Action();
         Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 1, 1000, 10));
 
-        // Selected, the resource's deployment panel's Zones header opens on its Work Zone field; its list's second row is picked.
+        // Selected, the resource's deployment panel's Zones header opens on its Work Zone field by a click at its point (issue 59 item 5);
+        // its list's second row is picked.
         var assignment = task.ResourceAssignments.Single();
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Resource);
         var inspector = InspectorTests.SelectionInspector();
         Deets.HeaderFieldView header = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (header = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().FirstOrDefault(h => h.Label?.Text == "Zones")) != null, 1000, 10));
-        header.CollapsableToggle.isOn = true;
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(header);
         Deets.SearchableDropdownFieldView field = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
         Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);
