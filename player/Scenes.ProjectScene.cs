@@ -680,8 +680,8 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
             list.DropdownFilters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(list.DropdownFilters.DropdownTemplate.gameObject, "Placeholder");
             // The action buttons, the filter and sort tabs and the filter dropdowns, copies of their templates, share their part side by
-            // side, each with its own parts over it (but a sort tab's toggle and button, laid side by side below); the tabs' row takes
-            // a click between its tabs.
+            // side, each with its own parts over it (a sort tab's button over its toggle, which shows the tab's state and takes no click);
+            // the tabs' row takes a click between its tabs.
             foreach (var (parent, template) in new (Component, Component)[] { (list.Actions.ContentRoot, list.Actions.ButtonTemplate),
                 (list.ToggleFilters.ToggleFilter, list.ToggleFilters.ToggleFilter.TemplateToggle), (list.SortComparers.ToggleFilter, list.SortComparers.ToggleFilter.TemplateToggle),
                 (list.DropdownFilters.ContentRoot, list.DropdownFilters.DropdownTemplate) })
@@ -690,12 +690,12 @@ namespace Player
                 Stretched(template);
             }
             foreach (var tabs in new Component[] { list.ToggleFilters.ToggleFilter, list.SortComparers.ToggleFilter }) tabs.gameObject.AddComponent<UnityEngine.UI.Image>();
+            list.SortComparers.ToggleFilter.TemplateToggle.transform.Find("_toggle").GetComponent<TBToggle>().interactable = false;
             // Its own parts (and those the window adds) lie in rows one below another along its top, its list and the message it shows
-            // when empty below them: the dropdown filters' Clear beside their dropdowns, a sort tab's toggle beside its button.
+            // when empty below them: the dropdown filters' Clear beside their dropdowns.
             var rows = new[] { "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "DropdownFilters", "SortComparers" }.Concat(ownParts).ToArray();
             Rows(window, MenuPartHeight, rows.Select(row => new[] { row }).ToArray());
             Row(list.DropdownFilters, 0, 1, "ClearButton", "ContentRoot");
-            Row(list.SortComparers.ToggleFilter.TemplateToggle, 0, 1, "_toggle", "_button");
             foreach (var part in new Component[] { list.RecyclingListView, list.NoContentMessage })
                 WinDocky.UIExtensions.SetAnchorRect((RectTransform)part.transform, new Rect(0, 0, 1, 1 - rows.Length * MenuPartHeight));
             return window;

@@ -101,9 +101,9 @@ public class ProjectSceneTests : IDisposable
     }
 
     /// <summary>Issue 56 item 4: each list window of the third column is shown by a click at its toggle, the others hidden, and its
-    /// parts (a menu's UI size, actions, filters, search, dropdown filters with Clear, each sort tab's toggle and button; a timeline's
+    /// parts (a menu's UI size, actions, filters, search, dropdown filters with Clear, each sort tab, its button over its toggle; a timeline's
     /// searches, filters, toggles, buttons and scrollbars) each take a click at their point; a sequence, a view state and a note are made by a click at their Create action, and a
-    /// search typed after a click at its field keeps the rows it names.</summary>
+    /// search typed after a click at its field keeps the rows it names. Issue 59 item 5: a click at a sort tab's toggle half sorts.</summary>
     [Fact]
     public void EachListWindowIsShownByAClickAtItsToggleAndItsPartsTakeClicksAtTheirPoints()
     {
@@ -119,7 +119,7 @@ public class ProjectSceneTests : IDisposable
             ProgramRun.Command($"frames 1");
             Assert.Equal(new[] { toggle.WindowToTab }, toggles.Select(t => t.WindowToTab).Where(w => w.activeSelf));
             foreach (var part in toggle.WindowToTab.GetComponentsInChildren<UnityEngine.UI.Selectable>())
-                Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(((RectTransform)part.transform).GetWorldRect().center).transform.IsChildOf(part.transform), part.name);
+                Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(((RectTransform)part.transform).GetWorldRect().center).transform.IsChildOf((part.GetComponentInParent<TBSortToggle>() ?? (Component)part).transform), part.name);
         }
 
         SelectableMenuDeets Create(string window, string action)
@@ -134,6 +134,11 @@ public class ProjectSceneTests : IDisposable
             var menu = Create(window, action);
             Assert.True(HeadlessPlayer.RunUntil(() => menu.Model.Items.Count == 1, 1000, 10), window);
         }
+        // A second view state (the list in date order); two clicks at the A-Z tab's toggle half sort it by name, then the other way.
+        var views = Create("ViewStatesMenu", "Create New View State");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(views).SequenceEqual(new[] { "View State 1", "View State 2" }), 1000, 10));
+        for (var i = 0; i < 2; i++) ProgramRun.ClickAt(views.SortComparers.GetComponentsInChildren<TBSortToggle>()[1].transform.Find("_toggle"));
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(views).SequenceEqual(new[] { "View State 2", "View State 1" }), 100, 10), string.Join(",", ProgramRun.Rows(views)));
         var notes = Create("AnnotationsMenu", "Create Annotation");
         ProgramRun.Command($"click 800 400");
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(notes).Length == 1, 1000, 10));
