@@ -305,8 +305,9 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(gantt.gameObject);
             // Its parts lie in bands along its top, above its labels' list: the span's scrollbar, the searches, the filter buttons side
             // by side, the filter mode dropdown beside the non-working toggle and the focus button, the mode toggles (the layout toggle
-            // where the create/move toggle shows while editing; a binary toggle's halves side by side) and the time scale (its labels as
-            // high as it). The mode view spans the window, its vertical scrollbar along the labels' right edge.
+            // where the create/move toggle shows while editing; a binary toggle's halves side by side), the time scale (its labels as
+            // high as it) and below it the creation track over the scale's span (shown while editing). The mode view spans the window, its
+            // vertical scrollbar along the labels' right edge.
             Row(gantt, 0.98f, 1, "Scrollbar");
             Row(gantt, 0.94f, 0.98f, "FilterSettings");
             Rows(gantt.GetComponentInChildren<TaskFilterSettingsView>(true), new[] { "TaskSearchInput", "ResourceSearchInput" }, new[] { "ResourceFilter", "BimLinkFilter", "LeafTaskFilter", "PDSFilterToggle" });
@@ -315,11 +316,12 @@ namespace Player
             var ganttMode = gantt.GetComponentInChildren<TaskTimelineModeView>(true);
             foreach (var toggle in new[] { "LayoutModeToggle", "CreateMoveToggle" }) Row(ganttMode, 0.9f, 0.92f, "EditTasksToggle", toggle, "TrimNormalizeToggle");
             foreach (var toggle in new Component[] { ganttMode.EditTasksToggle, ganttMode.LayoutModeToggle, ganttMode.CreateMoveToggle, ganttMode.TrimNormalizeToggle }) Row(toggle, 0, 1, "_onToggle", "_offToggle");
-            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.88f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.86f));
             Row(gantt, 0.88f, 0.9f, "TimeScale");
+            Row(gantt, 0.86f, 0.88f, "CreationTrack");
             (ganttScale.TemplateLabel.rectTransform.anchorMin, ganttScale.TemplateLabel.rectTransform.anchorMax, ganttScale.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
             WinDocky.UIExtensions.SetStretched((RectTransform)ganttLabels.transform);
-            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.88f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.86f));
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
             // keyframe diamonds and the preview diamond over them), the mode view and the keyframe apply, delete and
@@ -436,8 +438,8 @@ namespace Player
             Set(searchable.DropdownField, "_listView", List<SearchableDropdownItem>(searchable.DropdownField.transform, "List"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(searchable.gameObject);
             inspectorFields.FieldViews.Add(searchable);
-            // The inspector's collapsible headers (a BIM property category): the chevron shows the child container, whose rows are
-            // copies of the same field templates.
+            // The inspector's collapsible headers (a BIM property category): the chevron (its image taking the pointer) shows the child
+            // container, whose rows are copies of the same field templates.
             var header = Prefab<Deets.HeaderFieldView>("Header");
             var headerRows = new GameObject("Rows", typeof(RectTransform));
             headerRows.transform.SetParent(header.transform, false);
@@ -446,6 +448,7 @@ namespace Player
             SetProperty(headerItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)headerRows.transform });
             var chevron = new GameObject("Chevron", typeof(RectTransform));
             chevron.transform.SetParent(header.transform, false);
+            chevron.AddComponent<UnityEngine.UI.Image>();
             foreach (var (property, value) in new (string, object)[] { ("ChildContainer", headerRows.transform), ("ItemView", headerItem), ("FieldViewList", inspectorFields),
                 ("CollapsableToggle", chevron.AddComponent<UnityEngine.UI.Toggle>()), ("HorizontalLayout", header.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>()) }) SetProperty(header, property, value);
             inspectorFields.FieldViews.Add(header);
@@ -677,8 +680,8 @@ namespace Player
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(window.gameObject);
             list.DropdownFilters.DropdownTemplate.placeholder = View<TMPro.TextMeshProUGUI>(list.DropdownFilters.DropdownTemplate.gameObject, "Placeholder");
             // The action buttons, the filter and sort tabs and the filter dropdowns, copies of their templates, share their part side by
-            // side, each with its own parts over it (but a sort tab's toggle and button, laid side by side below); the tabs' row takes
-            // a click between its tabs.
+            // side, each with its own parts over it (a sort tab's button over its toggle, which shows the tab's state and takes no click);
+            // the tabs' row takes a click between its tabs.
             foreach (var (parent, template) in new (Component, Component)[] { (list.Actions.ContentRoot, list.Actions.ButtonTemplate),
                 (list.ToggleFilters.ToggleFilter, list.ToggleFilters.ToggleFilter.TemplateToggle), (list.SortComparers.ToggleFilter, list.SortComparers.ToggleFilter.TemplateToggle),
                 (list.DropdownFilters.ContentRoot, list.DropdownFilters.DropdownTemplate) })
@@ -687,12 +690,12 @@ namespace Player
                 Stretched(template);
             }
             foreach (var tabs in new Component[] { list.ToggleFilters.ToggleFilter, list.SortComparers.ToggleFilter }) tabs.gameObject.AddComponent<UnityEngine.UI.Image>();
+            list.SortComparers.ToggleFilter.TemplateToggle.transform.Find("_toggle").GetComponent<TBToggle>().interactable = false;
             // Its own parts (and those the window adds) lie in rows one below another along its top, its list and the message it shows
-            // when empty below them: the dropdown filters' Clear beside their dropdowns, a sort tab's toggle beside its button.
+            // when empty below them: the dropdown filters' Clear beside their dropdowns.
             var rows = new[] { "MenuUISize", "Actions", "ToggleFilters", "SearchFilter", "DropdownFilters", "SortComparers" }.Concat(ownParts).ToArray();
             Rows(window, MenuPartHeight, rows.Select(row => new[] { row }).ToArray());
             Row(list.DropdownFilters, 0, 1, "ClearButton", "ContentRoot");
-            Row(list.SortComparers.ToggleFilter.TemplateToggle, 0, 1, "_toggle", "_button");
             foreach (var part in new Component[] { list.RecyclingListView, list.NoContentMessage })
                 WinDocky.UIExtensions.SetAnchorRect((RectTransform)part.transform, new Rect(0, 0, 1, 1 - rows.Length * MenuPartHeight));
             return window;
