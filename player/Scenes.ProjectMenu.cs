@@ -67,6 +67,10 @@ namespace Player
             // A project row's archive toggle, its toggle, its name and its badge (the badge's text in it) side by side.
             var project = (ProjectMenuProjectItem)menu.ProjectItemsList.ChildPrefab;
             SideBySide(project, ("SelectedToggle", 10), ("MainToggle", 15), ("MainLabel", 50), ("Label", 25));
+            // Its toggle spans its name too and the name (an input label the row never listens to) lets the pointer through to
+            // it: a click anywhere on the name selects the row.
+            SideBySide(project, ("SelectedToggle", 10), ("MainToggle", 65));
+            project.MainLabel.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
             project.LabelText.transform.SetParent(project.Label.transform, false);
             ((RectTransform)project.LabelText.transform).SetStretched();
             var users = Place(View<ProjectUsersView>(canvas, "ProjectUsersView"), 400, 0, 300, 960);

@@ -245,6 +245,24 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).Length == 0 && Events(email, tenantId).All(e => e.Key.StartsWith(guid)), 1000, 10));
     }
 
+    /// <summary>Issue 59 item 1: a click at a project's name selects it (the other one was selected), so Clone copies it.</summary>
+    [Fact]
+    public void AClickAtAProjectsNameSelectsItForClone()
+    {
+        const string email = "h59a.name@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "h59a Quarry");
+        var alpha = ProgramRun.CreateProject(email, tenantId, "Alpha Pit");
+        ProgramRun.CreateProject(email, tenantId, "Bravo Cut");
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+        menu.AZFilterToggle.isOn = true;
+        HeadlessPlayer.Frames(2);
+        ProgramRun.ClickAt(Row(menu, 0).MainLabel);
+        foreach (var line in new[] { "click CloneContentToggle", "type CloneProjectNameInputField Alpha Copy", "click CloneProjectButton" })
+            ProgramRun.Command($"{line}");
+        Assert.True(HeadlessPlayer.RunUntil(() => Events(email, tenantId).Any(e => e.Key.EndsWith("/new") && (string)e.Data["name"] == "Alpha Copy"), 1000, 10));
+        Assert.Single(Events(email, tenantId), e => e.Key.EndsWith("/new") && (string)e.Data["parentProjectGuid"] == alpha);
+    }
+
     [Fact]
     public void TheOpenProjectsSettingsAreUpdatedThroughUpdateProjectView()
     {
