@@ -14,8 +14,8 @@ namespace Player
         {
             var (context, canvas) = Scene<TestingSceneInstaller>();
             // The controller's lock (its CanvasGroup) holds the project controls; the sign-in button and the user's name lie outside it.
-            // The panel lies in the bottom right corner, clear of the middle of the project scene that it loads beside it.
-            var panel = Place(View<OfflineTestingController>(canvas, "OfflineTesting"), 1620, 0, 300, 200);
+            // The panel lies right of the screen's middle, where no part of the project scene that it loads beside it lies.
+            var panel = Place(View<OfflineTestingController>(canvas, "OfflineTesting"), 1210, 350, 300, 200);
             var projects = View<CanvasGroup>(panel.gameObject, "Projects");
             Set(panel, "_canvasGroup", projects);
             Placeholders.FillHierarchy(panel.gameObject);

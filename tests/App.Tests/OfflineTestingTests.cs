@@ -106,7 +106,8 @@ public class OfflineTestingTests : IDisposable
     }
 
     /// <summary>Issue 56 item 1: the project the panel creates opens under no popup, so a click at the screen's middle reaches
-    /// the scene's pointer receiver and one at Login's point reaches Login.</summary>
+    /// the scene's pointer receiver and one at Login's point reaches Login. Issue 59 item 5: the panel lies over none of the
+    /// scene's parts; the task inspector's tab (Focus, Maximise, Close) takes a click at each part's point.</summary>
     [Fact]
     public void AProjectOpenedFromThePanelTakesClicksAtTheSceneAndAtLogin()
     {
@@ -115,6 +116,8 @@ public class OfflineTestingTests : IDisposable
         var events = EventSystem.Ensure();
         Assert.NotNull(events.ObjectAt(new Vector2(960, 540)).GetComponent<PointerManagerView>());
         Assert.True(events.ObjectAt(((RectTransform)login.transform).GetWorldRect().center).transform.IsChildOf(login.transform));
+        foreach (var part in Object.FindObjectsOfType<WinDocky.Tab>().Single(t => t.Content.name == "TaskInspectorTab").GetComponentsInChildren<Button>())
+            Assert.True(events.ObjectAt(((RectTransform)part.transform).GetWorldRect().center).transform.IsChildOf(part.transform), part.name);
     }
 
     static ProjectControllerPC SignInAndCreate(string email, string name)
