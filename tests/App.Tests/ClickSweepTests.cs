@@ -51,6 +51,7 @@ public class ClickSweepTests : IDisposable
             case "ProjectScene":
                 var tenantId = ProgramRun.CreateTenant(email, $"h56 {scene}");
                 ProgramRun.CreateProject(email, tenantId, "h56 Pier");
+                ResourceJobsTests.PublishLibrary();
                 ProgramRun.OpenProject(email, tenantId, "h56 Pier");
                 Sweep("Project scene, a project opened");
                 // Each list window shown by a click at its toggle.
@@ -60,10 +61,77 @@ public class ClickSweepTests : IDisposable
                     Sweep($"Project scene, {toggle.WindowToTab.name} shown by its toggle", toggle.WindowToTab.transform);
                     if (!toggle.WindowToTab.activeInHierarchy) sweeps.Add(($"Project scene, {toggle.name} clicked", $"  {toggle.WindowToTab.name} is not shown\n"));
                 }
+                // Issue 59: the preferences and folder locations popups, each opened by its toggle and closed at its blocker.
+                foreach (var (toggle, view) in new (string, Type)[] { ("PreferencesPopup", typeof(PreferencesView)), ("FolderLocationPopup", typeof(FolderLocationView)) })
+                {
+                    foreach (var line in new[] { $"click {toggle}/Toggle", "frames 1" }) ProgramRun.Command($"{line}");
+                    var open = Object.FindObjectOfType(view) as Component;
+                    Assert.True(open != null, toggle);
+                    Sweep($"Project scene, {toggle} open", ClickSweep.Window(open));
+                    foreach (var line in new[] { "click 1 1", "frames 1" }) ProgramRun.Command($"{line}");
+                }
                 ProgramRun.Command($"click CreateProgrammeButton");
                 CreateProgrammeView create = null;
                 Assert.True(HeadlessPlayer.RunUntil(() => (create = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
                 Sweep("Project scene, create-programme popup open", ClickSweep.Window(create));
+                // The programme of the popup, the Gantt laid out a row per task with task editing on.
+                create.TasksInput.text = "5";
+                create.AcceptButton.onClick.Invoke();
+                var mode = Object.FindObjectOfType<TaskTimelineModeView>();
+                Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProgrammeController>().IncludedTasks.Count == 5, 1000, 10));
+                mode.LayoutModeToggle.isOn = false;
+                Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows.AllRows.Count == 5, 1000, 10));
+                Sweep("Project scene, the Gantt a row per task");
+                mode.EditTasksToggle.isOn = true;
+                Assert.NotNull(Object.FindObjectOfType<TaskCreationTrack>());
+                Sweep("Project scene, the Gantt with task editing on");
+                mode.EditTasksToggle.isOn = false;
+                // A library resource double clicked into the project, its row clicked: the inspector shows it, its collapsible rows opened.
+                ProgramRun.ClickRow(ViewStateTests.Window<LibraryResourcesMenuInstaller>(), "k13b Crane", 2);
+                ProgramRun.ClickRow(ViewStateTests.Window<ProjectResourcesMenuInstaller>(), "k13b Crane");
+                var inspector = InspectorTests.SelectionInspector();
+                Deets.HeaderFieldView[] headers = null;
+                Assert.True(HeadlessPlayer.RunUntil(() => (headers = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().Where(h => h.Label?.Text is "Allocation" or "Zones" or "Mobilization Dates" or "Layout").ToArray()).Length == 4, 1000, 10),
+                    string.Join(",", inspector.GetComponentsInChildren<Deets.HeaderFieldView>().Select(h => h.Label?.Text)));
+                Sweep("Project scene, a project resource selected", inspector.transform);
+                foreach (var header in headers) header.CollapsableToggle.isOn = true;
+                Sweep("Project scene, a project resource selected, its collapsible rows open", inspector.transform);
+                // The notifications with all jobs shown and one with steps expanded.
+                var notifications = Object.FindObjectOfType<NotificationsView>();
+                ProgramRun.Command($"click AllJobsToggle");
+                NotificationsViewJobItem job = null;
+                Assert.True(HeadlessPlayer.RunUntil(() => (job = notifications.Jobs.Items.FirstOrDefault(j => j.gameObject.activeSelf && j.ActiveSubItems > 0)) != null, 1000, 10));
+                ProgramRun.ClickAt(job.ToggleDropdown);
+                ProgramRun.Command($"frames 1");
+                Assert.True(job.ToggleDropdown.IsContentActive);
+                Sweep("Project scene, the notifications with all jobs shown, one expanded", ClickSweep.Window(notifications));
+                // A sequence's editor docked, opened with a double click on its row; its export (as an image sequence: no FFmpeg needed)
+                // shows its progress popup, then is cancelled.
+                var sequences = ViewStateTests.Window<SequencesMenuInstaller>();
+                sequences.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+                ProgramRun.ClickRow(sequences, "Sequence", 2);
+                var editor = Object.FindObjectOfType<SequencesView>();
+                ProgramRun.Command($"frames 1");
+                Assert.Same(editor.TabContent, editor.TabContent.Tab.Panel.ActiveTab.Content);
+                // The selection inspector's panel, in front of the right column and the Gantt by design, is closed at its Close button.
+                if (WinDocky.TabContentManager.Instance.TryGetExistingContentInstance("457a44dd-1a92-41f9-abc6-1c044a991eeb", out var selection)) ProgramRun.ClickAt(selection.Tab.transform.Find("Close"));
+                var track = editor.DateTimeBar.Content.GetWorldRect();
+                ProgramRun.Command($"click {track.x + track.width / 4} {track.center.y}");
+                Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ISequencesDataController>().Sequences.Values.Single().ProjectTimes.Count == 1, 1000, 10));
+                // Its time scale shows the first half of the sequence, as the user's drag of its scrollbar's handle sets it.
+                editor.Scrollbar.SetTargetBounds(new Range<double>(0, 0.5), false);
+                ProgramRun.Command($"frames 5");
+                Sweep("Project scene, a sequence's editor docked, a keyframe on its date track, its scale's labels shown");
+                var (videoFolder, preferences) = (LorsaniaFoldersBuilder.VideoFolder.Value, Injector.Resolve<IPreferences>());
+                (LorsaniaFoldersBuilder.VideoFolder.Value, preferences.VideoImageSequence.Value) = (System.IO.Directory.CreateTempSubdirectory("h59").FullName, true);
+                editor.ExportButton.onClick.Invoke();
+                foreach (var warning in Object.FindObjectsOfType<UserInputView>().Where(p => p.Title == "Warning")) ProgramRun.Click(warning, "Export");
+                var progress = Object.FindObjectOfType<SequenceRecordingView>();
+                Assert.True(progress != null && Injector.Resolve<ISequenceRecordingController>().IsExporting);
+                Sweep("Project scene, a sequence's export progress popup", ClickSweep.Window(progress));
+                progress.CancelButton.onClick.Invoke();
+                System.IO.Directory.Delete(LorsaniaFoldersBuilder.VideoFolder.Value, true);
+                (LorsaniaFoldersBuilder.VideoFolder.Value, preferences.VideoImageSequence.Value) = (videoFolder, false);
                 break;
             case "TestingScene":
                 // Signed in by its Login, which unlocks its project controls.
@@ -73,8 +141,14 @@ public class ClickSweepTests : IDisposable
                     Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IRegions>().Auths != null, 1000, 10));
                     ProgramRun.Command($"click _loginButton");
                     Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<OfflineTestingController>().GetComponentInChildren<CanvasGroup>().interactable, 1000, 10));
+                    Sweep("Testing panel (TestingScene), signed in");
+                    // Issue 59: a project created from the panel opens under it.
+                    ProgramRun.Command($"type _projectNameInput h59 Slip");
+                    ProgramRun.Command($"click _createButton");
+                    var projects = Injector.Resolve<ProjectControllerPC>();
+                    Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "h59 Slip" && !projects.IsLoadingScene, 1000, 10));
+                    Sweep("Testing panel, a project opened from it");
                 }
-                Sweep("Testing panel (TestingScene), signed in");
                 break;
             case "DemoMenu":
                 ProgramRun.Start(Player.Scenes.DemoMenu);
@@ -133,18 +207,24 @@ public static class ClickSweep
             var rect = ((RectTransform)part.transform).GetWorldRect();
             // Screen-wide parts (a popup's blocker, the scene's pointer receiver) take the clicks where nothing lies over them.
             if (rect.xMin <= 0 && rect.yMin <= 0 && rect.xMax >= Screen.width && rect.yMax >= Screen.height) continue;
+            // A part scrolled out of its scroll view's masked viewport is out of reach as meant; out of an unmasked one, it takes the
+            // clicks beyond its window.
+            var viewport = part.GetComponentInParent<ScrollRect>()?.viewport;
+            var outside = viewport != null && part.transform.IsChildOf(viewport) && !viewport.GetWorldRect().Contains(rect.center);
+            if (outside && viewport.GetComponent<ICanvasRaycastFilter>() != null) continue;
             var window = Window(part);
             counted[window] = counted.GetValueOrDefault(window) + 1;
             var hit = events.ObjectAt(rect.center)?.transform;
             var offScreen = !new Rect(0, 0, Screen.width, Screen.height).Contains(rect.center);
             var zeroSize = rect.width < 1 || rect.height < 1;
-            if (hit != null && hit.IsChildOf(part.transform) && !offScreen && !zeroSize) continue;
+            if (hit != null && hit.IsChildOf(part.transform) && !offScreen && !zeroSize && !outside) continue;
             var why = new List<string>();
             if (!part.GetComponentsInChildren<Graphic>().Any(g => g.raycastTarget && g.IsActive())) why.Add("nographic");
             if (hit != null && part.transform.IsChildOf(hit)) why.Add("own-ancestor");
             if (hit is RectTransform hitRect && Span(hitRect.GetWorldRect()) == Span(rect)) why.Add("same-rect");
             if (offScreen) why.Add("off-screen");
             if (zeroSize) why.Add("zero-size");
+            if (outside) why.Add("outside-viewport");
             var hitWindow = hit == null ? null : Window(hit);
             var reached = hit == null ? "nothing" : (hitWindow != window ? hitWindow.name + ":" : "") + Label(hit, hitWindow);
             missed.Add((window, $"{Label(part.transform, window)} ({part.GetType().Name})", reached, hitWindow != null && hitWindow != window, $"{Span(rect)} <- {reached} {{{string.Join(",", why)}}}"));

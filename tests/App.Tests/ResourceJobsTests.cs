@@ -23,7 +23,7 @@ public class ResourceJobsTests : IDisposable
         .Select(e => ((string)e["Key"]).Split('/')).Where(k => k.Length > 3 && k[1] == "programme").Select(k => k[^3] + "/" + k[^1]).ToArray();
 
     /// <summary>The resource library's crane with its model and thumbnail, as the library's maintainers publish it.</summary>
-    static void PublishLibrary()
+    internal static void PublishLibrary()
     {
         using var client = new System.Net.Http.HttpClient();
         void Put(string path, System.Net.Http.HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
