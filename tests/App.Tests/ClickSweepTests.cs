@@ -207,11 +207,12 @@ public static class ClickSweep
             var rect = ((RectTransform)part.transform).GetWorldRect();
             // Screen-wide parts (a popup's blocker, the scene's pointer receiver) take the clicks where nothing lies over them.
             if (rect.xMin <= 0 && rect.yMin <= 0 && rect.xMax >= Screen.width && rect.yMax >= Screen.height) continue;
-            // A part scrolled out of its scroll view's masked viewport is out of reach as meant; out of an unmasked one, it takes the
+            // A part scrolled out of its scroll view's viewport, where a mask clips it, is out of reach as meant; unclipped, it takes the
             // clicks beyond its window.
             var viewport = part.GetComponentInParent<ScrollRect>()?.viewport;
             var outside = viewport != null && part.transform.IsChildOf(viewport) && !viewport.GetWorldRect().Contains(rect.center);
-            if (outside && viewport.GetComponent<ICanvasRaycastFilter>() != null) continue;
+            if (outside && part.GetComponentsInParent<RectMask2D>().Cast<UIBehaviour>().Concat(part.GetComponentsInParent<Mask>())
+                .Any(mask => mask.isActiveAndEnabled && !((RectTransform)mask.transform).GetWorldRect().Contains(rect.center))) continue;
             var window = Window(part);
             counted[window] = counted.GetValueOrDefault(window) + 1;
             var hit = events.ObjectAt(rect.center)?.transform;
