@@ -806,6 +806,9 @@ namespace Player
             var wrapper = View<T>(parent, name);
             var popup = View<WinDocky.TogglePopupContent>(wrapper.gameObject, "Toggle");
             Set(popup, "<Toggle>k__BackingField", popup.gameObject.AddComponent<UnityEngine.UI.Toggle>());
+            // Its popup opens on the canvas, as the project menu's toggle popups do: inside the toggle, a click at a part of it that
+            // takes no click itself (a slider, at the end of its drag) would reach the toggle round it, which closes it.
+            Set(popup, "<Parent>k__BackingField", parent.transform);
             var content = PrefabAsset.Create(name + "Content", typeof(RectTransform)).AddComponent<WinDocky.PopupContent>();
             Set(content, "<ID>k__BackingField", name);
             Set(content, "<Transform>k__BackingField", content.transform);
