@@ -173,8 +173,11 @@ namespace Player
             Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
             Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
-            // The sequence export's progress popup.
-            PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", Popup<SequenceRecordingView>("SequenceRecordingView"));
+            // The sequence export's progress popup: its header, its progress slider beside its percentage, its estimate and its Cancel
+            // in rows one below another.
+            var recording = Popup<SequenceRecordingView>("SequenceRecordingView");
+            Rows(recording, new[] { "HeaderLabel" }, new[] { "ProgressSlider", "ProgressLabel" }, new[] { "EstimateLabel" }, new[] { "CancelButton" });
+            PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", recording);
             // The calendar popup that picks a date (the timelines' view range); its copies are injected when they wake.
             var calendar = Popup<Lorsania.CalendarView>("CalendarView");
             calendar.gameObject.AddComponent<ZenAutoInjecter>();
@@ -576,6 +579,16 @@ namespace Player
             Placeholders.FillHierarchy(preferences);
             foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) SetProperty(field, "Label", View<Deets.LabelledFieldView>(field.transform.parent.gameObject, "Label"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(preferences);
+            // Its sliders and labelled rows lie one below another, as a settings panel's rows do: each label's text, button and field
+            // side by side, the field's parts over it, a binary toggle's halves side by side; an input field's styled text and panel
+            // follow its input's state.
+            preferences.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            foreach (var slider in preferences.GetComponentsInChildren<UnityEngine.UI.Slider>(true)) InspectorRow(slider);
+            foreach (var label in preferences.GetComponentsInChildren<Deets.LabelledFieldView>(true)) Row(InspectorRow(label), 0, 1, "LabelText", "Button", "FieldParent");
+            foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) Stretched(field);
+            foreach (var toggle in preferences.GetComponentsInChildren<Deets.BinaryToggleField>(true)) Row(toggle, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
+            foreach (var input in preferences.GetComponentsInChildren<Deets.InputFieldView>(true))
+                foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);

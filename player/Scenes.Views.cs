@@ -69,6 +69,11 @@ namespace Player
                 SetProperty(view, name, picker);
             }
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(content.gameObject);
+            // Its rows lie one below another, as a settings panel's do: each label's text, button and picker side by side, the picker's
+            // value, its picker button and its open-folder button side by side, its error over it.
+            content.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            foreach (var label in content.GetComponentsInChildren<LabelledFieldView>(true)) Row(InspectorRow(label), 0, 1, "LabelText", "Button", "FieldParent");
+            foreach (var picker in content.GetComponentsInChildren<PickerFieldView>(true)) Row(Stretched(picker), 0, 1, "ValueText", "OpenPickerButton", "OpenFolderButton");
         }
 
         /// <summary>A settings panel's item: its fields' rows (copies of the list's label row) share its height one below another, each

@@ -18,6 +18,24 @@ public class VideoExportTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
+    /// <summary>A sequence, opened in its editor tab with a double click on its row, given two camera keyframes 3 seconds apart;
+    /// its editor.</summary>
+    static SequencesView SequenceWithTwoKeyframes()
+    {
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
+        ProgramRun.ClickRow(window, "Sequence", 2);
+        var view = Object.FindObjectOfType<SequencesView>();
+        Assert.Same(view.TabContent, view.TabContent.Tab.Panel.ActiveTab.Content);
+        var corners = new Vector3[4];
+        view.CameraBar.Content.GetWorldCorners(corners);
+        foreach (var at in new[] { 0f, 3 / 900f })
+            view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Vector3.Lerp(corners[0], corners[2], at) });
+        Assert.True(HeadlessPlayer.RunUntil(() => sequences.Values.Single().Positions.Count == 2, 1000, 10));
+        return view;
+    }
+
     [Fact]
     public void ASequenceIsExportedAsAnImageSequenceAndAnMp4IntoTheVideoFolderAndAnH265ChoiceIsWarnedOf()
     {
@@ -39,18 +57,7 @@ public class VideoExportTests : IDisposable
             preferences.VideoCodec.Value = VideoCodec.H264;
             Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("H265 Codec Support") == null, 1000, 10));
 
-            // A sequence, opened in its editor tab with a double click on its row, given two camera keyframes 3 seconds apart.
-            var window = ViewStateTests.Window<SequencesMenuInstaller>();
-            window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
-            var sequences = Injector.Resolve<ISequencesDataController>().Sequences;
-            ProgramRun.ClickRow(window, "Sequence", 2);
-            var view = Object.FindObjectOfType<SequencesView>();
-            Assert.Same(view.TabContent, view.TabContent.Tab.Panel.ActiveTab.Content);
-            var corners = new Vector3[4];
-            view.CameraBar.Content.GetWorldCorners(corners);
-            foreach (var at in new[] { 0f, 3 / 900f })
-                view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Vector3.Lerp(corners[0], corners[2], at) });
-            Assert.True(HeadlessPlayer.RunUntil(() => sequences.Values.Single().Positions.Count == 2, 1000, 10));
+            var view = SequenceWithTwoKeyframes();
 
             // Exported as an image sequence of a small size into the chosen folder: numbered PNG frames in a folder named
             // after the sequence.
@@ -92,6 +99,54 @@ public class VideoExportTests : IDisposable
             preferences.VideoHeight.Value = 1080;
             preferences.VideoCodec.Value = VideoCodec.H264;
             VideoCodecWarning.Mute.Value = false;
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>Issue 59 item 4: the preferences, the folder locations and the export's progress popup lay their parts in rows, so
+    /// each takes a click at its point: the field of view slider dragged and Image Sequence turned on in the preferences, the
+    /// video folder picked in the folder locations (each shown by its toggle), and the export stopped by its popup's Cancel.</summary>
+    [Fact]
+    public void ThePreferencesFolderLocationsAndExportProgressPopupsTakeClicksAtTheirPartsPoints()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h59d Video");
+        ProgramRun.CreateProject(Email, tenantId, "h59d Reel");
+        ProgramRun.OpenProject(Email, tenantId, "h59d Reel");
+        ProgramRun.WaitForMap();
+        var preferences = Injector.Resolve<IPreferences>();
+        var folder = Directory.CreateTempSubdirectory("h59d").FullName;
+        var was = (folder: LorsaniaFoldersBuilder.VideoFolder.Value, fov: preferences.CameraFov.Value);
+        try
+        {
+            ProgramRun.ClickAt(Object.FindObjectOfType<PreferencesPopup>().Target.Toggle);
+            ProgramRun.Command($"frames 1");
+            var settings = Object.FindObjectOfType<PreferencesView>();
+            var at = ((RectTransform)settings.CameraFov.transform).GetWorldRect().center;
+            ProgramRun.Command($"drag {at.x} {at.y} 50 0");
+            Assert.True(preferences.CameraFov.Value > was.fov + 10, preferences.CameraFov.Value.ToString());
+            ProgramRun.ClickAt(settings.VideoImageSequence.transform.Find("Toggle/_onToggle"));
+            Assert.True(preferences.VideoImageSequence.Value);
+            foreach (var line in new[] { "click 1 1", "frames 1" }) ProgramRun.Command($"{line}");
+
+            ProgramRun.ClickAt(Object.FindObjectOfType<FolderLocationPopup>().Target.Toggle);
+            ProgramRun.Command($"frames 1");
+            UnityFileBrowser.FileBrowser.QueueAnswer(folder);
+            ProgramRun.ClickAt(Object.FindObjectOfType<FolderLocationView>().VideoFolder.OpenPickerButton);
+            Assert.Equal(folder, LorsaniaFoldersBuilder.VideoFolder.Value);
+            foreach (var line in new[] { "click 1 1", "frames 1" }) ProgramRun.Command($"{line}");
+
+            SequenceWithTwoKeyframes().ExportButton.onClick.Invoke();
+            var recording = Injector.Resolve<ISequenceRecordingController>();
+            Assert.True(recording.IsExporting);
+            ProgramRun.Command($"frames 1");
+            ProgramRun.ClickAt(Object.FindObjectOfType<SequenceRecordingView>().CancelButton);
+            Assert.False(recording.IsExporting);
+            Assert.False(Directory.Exists(Path.Combine(folder, "Sequence")));
+        }
+        finally
+        {
+            (LorsaniaFoldersBuilder.VideoFolder.Value, preferences.CameraFov.Value) = was;
+            preferences.VideoImageSequence.Value = false;
             Directory.Delete(folder, true);
         }
     }
