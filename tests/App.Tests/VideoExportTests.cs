@@ -130,8 +130,9 @@ public class VideoExportTests : IDisposable
 
             ProgramRun.ClickAt(Object.FindObjectOfType<FolderLocationPopup>().Target.Toggle);
             ProgramRun.Command($"frames 1");
+            var locations = Object.FindObjectOfType<FolderLocationView>();
             UnityFileBrowser.FileBrowser.QueueAnswer(folder);
-            ProgramRun.ClickAt(Object.FindObjectOfType<FolderLocationView>().VideoFolder.OpenPickerButton);
+            ProgramRun.ClickAt(locations.VideoFolder.OpenPickerButton);
             Assert.Equal(folder, LorsaniaFoldersBuilder.VideoFolder.Value);
             foreach (var line in new[] { "click 1 1", "frames 1" }) ProgramRun.Command($"{line}");
 
