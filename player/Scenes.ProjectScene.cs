@@ -173,8 +173,11 @@ namespace Player
             Row(bimLinks.SearchSetLinksEditor, 0, 1, "SelectButton", "EditorButton");
             Row(bimLinks.ManualLinksEditor, 0, 1, "AddButton", "CancelButton", "DeleteButton", "AcceptButton", "BehaviorTypeDropdown", "SelectButton");
             PopupFactory<PDSFilterViewFactory>(canvas, "PDSFilterPopup", Popup<PDSFilterView>("PDSFilterView"));
-            // The sequence export's progress popup.
-            PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", Popup<SequenceRecordingView>("SequenceRecordingView"));
+            // The sequence export's progress popup: its header, its progress slider beside its percentage, its estimate and its Cancel
+            // in rows one below another.
+            var recording = Popup<SequenceRecordingView>("SequenceRecordingView");
+            Rows(recording, new[] { "HeaderLabel" }, new[] { "ProgressSlider", "ProgressLabel" }, new[] { "EstimateLabel" }, new[] { "CancelButton" });
+            PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", recording);
             // The calendar popup that picks a date (the timelines' view range); its copies are injected when they wake.
             var calendar = Popup<Lorsania.CalendarView>("CalendarView");
             calendar.gameObject.AddComponent<ZenAutoInjecter>();
@@ -579,6 +582,16 @@ namespace Player
             Placeholders.FillHierarchy(preferences);
             foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) SetProperty(field, "Label", View<Deets.LabelledFieldView>(field.transform.parent.gameObject, "Label"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(preferences);
+            // Its sliders and labelled rows lie one below another, as a settings panel's rows do: each label's text, button and field
+            // side by side, the field's parts over it, a binary toggle's halves side by side; an input field's styled text and panel
+            // follow its input's state.
+            preferences.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            foreach (var slider in preferences.GetComponentsInChildren<UnityEngine.UI.Slider>(true)) InspectorRow(slider);
+            foreach (var label in preferences.GetComponentsInChildren<Deets.LabelledFieldView>(true)) Row(InspectorRow(label), 0, 1, "LabelText", "Button", "FieldParent");
+            foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) Stretched(field);
+            foreach (var toggle in preferences.GetComponentsInChildren<Deets.BinaryToggleField>(true)) Row(toggle, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
+            foreach (var input in preferences.GetComponentsInChildren<Deets.InputFieldView>(true))
+                foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
@@ -809,6 +822,9 @@ namespace Player
             var wrapper = View<T>(parent, name);
             var popup = View<WinDocky.TogglePopupContent>(wrapper.gameObject, "Toggle");
             Set(popup, "<Toggle>k__BackingField", popup.gameObject.AddComponent<UnityEngine.UI.Toggle>());
+            // Its popup opens on the canvas, as the project menu's toggle popups do: inside the toggle, a click at a part of it that
+            // takes no click itself (a slider, at the end of its drag) would reach the toggle round it, which closes it.
+            Set(popup, "<Parent>k__BackingField", parent.transform);
             var content = PrefabAsset.Create(name + "Content", typeof(RectTransform)).AddComponent<WinDocky.PopupContent>();
             Set(content, "<ID>k__BackingField", name);
             Set(content, "<Transform>k__BackingField", content.transform);
