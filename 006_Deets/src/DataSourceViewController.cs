@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 
 /// <summary>
@@ -161,7 +162,7 @@ public abstract class DataSourceViewController<T> : IDisposable, IDataSourceView
     
     protected bool HasMenuStateChanged(object token) { return token != _menuStateToken; }
     /// <summary>
-    /// Stack index 0 is the newest crumb, matching the order ConvertAllToArray yields. Clicking the
+    /// Index 0 is the oldest crumb (the root), as the bread crumb shows them, root first. Clicking the
     /// current crumb, or having one crumb or fewer, does nothing.
     /// </summary>
     protected void PopBreadCrumb(int toIndex)
@@ -203,6 +204,6 @@ public abstract class DataSourceViewController<T> : IDisposable, IDataSourceView
         
     protected void UpdateBreadCrumb()
     {
-        BreadCrumb.Set(BreadCrumbStack.ConvertAllToArray(x => x.Name));
+        BreadCrumb.Set(BreadCrumbStack.Reverse().ConvertAllToArray(x => x.Name));
     }
 }

@@ -289,4 +289,28 @@ public class ModelJobsTests : IDisposable
         Assert.Equal(("Tower.trb", "file.tower", "Brimeto.Connect"), ((string)sent["ModelFileName"], (string)sent["ModelUrn"], (string)sent["DataSourceName"]));
         Assert.True(HeadlessPlayer.RunUntil(() => Loaded((string)sent["GUID"]) != null, 1000, 10));
     }
+
+    /// <summary>Issue 59 item 6: two levels down in the Brimeto window, its bread crumb reads root first and a click at the root's
+    /// crumb goes back to the projects.</summary>
+    [Fact]
+    public void TheImportBreadCrumbReadsRootFirstAndAClickAtACrumbGoesToItsLevel()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h59e Crumb");
+        ProgramRun.CreateProject(Email, tenantId, "h59e Quay");
+        SignedInEarlier("/brimeto/oauth/authorize", "/consumption/BrimetoToken", "brimetoTokenStore");
+        Put("/brimeto/api/projects", "[{\"id\":\"p.quay\",\"name\":\"Ridgeline Connect\",\"rootId\":\"root.quay\"}]");
+        Put("/brimeto/api/folders/root.quay/items", "[{\"id\":\"f.benches\",\"name\":\"Benches\",\"type\":\"FOLDER\"}]");
+        ProgramRun.OpenProject(Email, tenantId, "h59e Quay");
+        ProgramRun.Show("BrimetoImportMenu");
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "BrimetoImportMenu");
+        ProgramRun.ClickRow(menu, "Ridgeline Connect");
+        HeadlessPlayer.RunUntil(() => false, 30, 10); // the user's next click comes later than a double click's
+        ProgramRun.ClickRow(menu, "Benches");
+        var crumb = menu.GetComponentInChildren<ImportBreadCrumb>();
+        string Crumbs() => string.Join(" > ", crumb.Items.Select(i => i.Text));
+        Assert.True(HeadlessPlayer.RunUntil(() => Crumbs() == "Projects > Ridgeline Connect > Benches", 1000, 10), Crumbs());
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(crumb.Items[0]);
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu) == "Ridgeline Connect" && Crumbs() == "Projects", 1000, 10), Crumbs());
+    }
 }

@@ -245,6 +245,9 @@ static class ProgramRun
         foreach (var list in new[] { pointers.DownHandlers.Select(h => ((object)h.Value, h.Key)), pointers.UpHandlers.Select(h => ((object)h.Value, h.Key)), pointers.DragHandlers.Select(h => ((object)h.Value, h.Key)) })
             foreach (var (handler, priority) in list.ToArray()) pointers.RemoveHandler(priority, handler);
         pointers.ClearPointers();
+        // The import windows' bread crumbs are one per process (a later project's window opens where the last one was left).
+        foreach (var browser in new[] { typeof(DataSourceViewController<IBrimetoApi>), typeof(DataSourceViewController<IBim360Api>) })
+            ((System.Collections.Generic.Stack<NamedAction>)browser.GetField("BreadCrumbStack", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         // A refused token's user identification waits for hosts that the next start sets.
         typeof(LorsaniaCloud).GetField(nameof(LorsaniaCloud.OnHostsSet), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, (Action)(() => { }));
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = int.MinValue;
