@@ -131,12 +131,13 @@ namespace Player
             // Its buttons and speed controls lie side by side along its top, the speed controls' parts side by side in theirs.
             Row(sequences, 0.9f, 1, "PreviousKeyFrameButton", "PlaybackToggle", "StopPlaybackButton", "NextKeyFrameButton", "SettingsButton", "ExportButton", "PlaybackSpeedControls");
             Row(sequences.PlaybackSpeedControls, 0, 1, "SpeedDownButton", "Dropdown", "SpeedUpButton");
-            // Below them its name, time and the camera-track and timeline toggles lie down its left half, beside them the time scale,
-            // the time pick and the camera and date tracks (each with its graphic: a click on a track adds a keyframe there), its
-            // scrollbar along its bottom; a click on the time pick's content sets the time.
+            // Below them its name, time and the camera-track and timeline toggles lie down its left half, beside them the time scale (its
+            // labels as high as it), the time pick and the camera and date tracks (each with its graphic: a click on a track adds a keyframe
+            // there), its scrollbar along its bottom; a click on the time pick's content sets the time.
             foreach (var part in new Component[] { sequences.CameraBar, sequences.DateTimeBar, sequences.TimePick.ContentPointerHandler }) part.gameObject.AddComponent<Image>();
             var body = new[] { ("SequenceLabel", "TimeScaleView"), ("DurationText", "Tracks"), ("CameraTrackToggle", "CameraBar"), ("EnableTimelineToggle", "DateTimeBar") };
             for (var i = 0; i < body.Length; i++) Row(sequences, 0.72f - 0.18f * i, 0.9f - 0.18f * i, body[i].Item1, body[i].Item2);
+            (sequences.TimeScaleView.TemplateLabel.rectTransform.anchorMin, sequences.TimeScaleView.TemplateLabel.rectTransform.anchorMax, sequences.TimeScaleView.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
             Row(sequences, 0, 0.18f, "Scrollbar");
             // The XR view editor's parts in rows one below another, the date range toggle's halves and a date field's button, value and
             // error side by side.

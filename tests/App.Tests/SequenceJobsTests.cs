@@ -128,6 +128,29 @@ public class SequenceJobsTests : IDisposable
         for (var i = 0; i < 2; i++) Assert.True(Math.Abs(((DateTime)times[i].DateTime - SequencesView.GetDateTimeFromViewPos(0.25f + 0.5f * i)).TotalSeconds) <= 1, times[i].DateTime.ToString());
     }
 
+    /// <summary>Issue 59: the time scale's labels, made once the editor's span changes, lie in the scale's band, below the buttons:
+    /// a click at Next keyframe's point moves the time to the keyframe.</summary>
+    [Fact]
+    public void WithTheTimeScaleLabelledAClickAtNextKeyframeGoesToTheKeyframe()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h59b Scale");
+        ProgramRun.CreateProject(Email, tenantId, "h59b Reel");
+        ProgramRun.OpenProject(Email, tenantId, "h59b Reel");
+        ProgramRun.WaitForMap();
+        var window = ViewStateTests.Window<SequencesMenuInstaller>();
+        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
+        ProgramRun.ClickRow(window, "Sequence", 2);
+        var view = Object.FindObjectOfType<SequencesView>();
+        ProgramRun.Command($"frames 1");
+        var track = view.CameraBar.Content.GetWorldRect();
+        ProgramRun.Command($"click {track.center.x} {track.center.y}");
+        var positions = Injector.Resolve<ISequencesDataController>().Sequences.Values.Single().Positions;
+        Assert.True(HeadlessPlayer.RunUntil(() => positions.Count == 1, 1000, 10));
+        ProgramRun.Command($"drag SequenceEditor/Scrollbar/MaxHandle -300 0 5");
+        ProgramRun.Command($"click 769 256");
+        Assert.True(HeadlessPlayer.RunUntil(() => view.CurrentDateTime.Value == positions[0].DateTime, 1000, 10), view.CurrentDateTime.Value.ToString());
+    }
+
     [Fact]
     public void TheSunStandsWhereThePlaceAndDatePutItTheSkyboxIsChosenInItsViewAndTheVolumeReachesTheListener()
     {
