@@ -623,11 +623,12 @@ namespace Player
             // sets, work zones and live as built windows) lie docked together in the left edge's third column, a column as high as
             // their lists, as the tabs of one dock: beside the scene view the screen has room for no more columns. One is shown at a
             // time, by its toggle (its label naming it) in the row of toggles down the column's left side, between it and the local
-            // import menu, one on at a time; the library resources are shown at the start.
+            // import menu (above the panel docked along the bottom, as the sequence editor is), one on at a time; the library resources
+            // are shown at the start.
             var listWindows = new[] { "ProjectUsersMenu", "LibraryResourcesMenu", "ProjectResourcesMenu", "AutomationsMenu", "MaterialsMenu", "ViewStatesMenu",
                 "SequencesMenu", "XRViewsMenu", "LocationMarkersMenu", "BimImportMenu", "BrimetoImportMenu", "ResourceTimeline", "StreamTimeline", "AnnotationsMenu",
                 "MeasurementsMenu", "PathsMenu", "VisibilitySetsMenu", "WorkZonesMenu", "LabProjectsMenu", "LabDevicesMenu", "LabAlertsMenu" };
-            var listToggles = Place(View<RectTransform>(canvas, "ListWindowToggles"), 300, 40, 60, 1000);
+            var listToggles = Place(View<RectTransform>(canvas, "ListWindowToggles"), 300, 300, 60, 740);
             foreach (var name in listWindows)
             {
                 var toggle = View<UnityEngine.UI.Toggle>(listToggles.gameObject, name + "Toggle");
@@ -639,10 +640,11 @@ namespace Player
             Group("ListWindows", listToggles.GetComponentsInChildren<UnityEngine.UI.Toggle>(true));
             Rows(listToggles, listWindows.Select(name => new[] { name + "Toggle" }).ToArray());
             // The preferences' and folder locations' popup toggles, the sky's toggle and the scene view state's All, 4D and scene
-            // filter toggles lie in small cells in a row above the bottom cells' right end, each toggle with its graphic.
+            // filter toggles lie in small cells in a row above the bottom cells' right end and the panel docked along the bottom, each
+            // toggle with its graphic.
             var small = new[] { "FolderLocationPopup", "PreferencesPopup", "SkyboxViewToggle", "SceneViewStateAll", "SceneViewState4D", "SceneViewStateSceneFilter" };
             for (var i = 0; i < small.Length; i++)
-                foreach (var toggle in Place(canvas.transform.Find(small[i]), 1070 + 50 * i, 150, 50, 50).GetComponentsInChildren<UnityEngine.UI.Toggle>(true))
+                foreach (var toggle in Place(canvas.transform.Find(small[i]), 1070 + 50 * i, 300, 50, 50).GetComponentsInChildren<UnityEngine.UI.Toggle>(true))
                     if (!toggle.GetComponent<UnityEngine.UI.Graphic>()) { toggle.gameObject.AddComponent<UnityEngine.UI.Image>(); WinDocky.UIExtensions.SetStretched((RectTransform)toggle.transform); }
             // The views with no place of their own lie in the same column.
             foreach (RectTransform window in canvas.transform)
