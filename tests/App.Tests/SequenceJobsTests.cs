@@ -148,7 +148,10 @@ public class SequenceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => positions.Count == 1, 1000, 10));
         ProgramRun.Command($"drag SequenceEditor/Scrollbar/MaxHandle -300 0 5");
         ProgramRun.Command($"click 769 256");
-        Assert.True(HeadlessPlayer.RunUntil(() => view.CurrentDateTime.Value == positions[0].DateTime, 1000, 10), view.CurrentDateTime.Value.ToString());
+        var moved = HeadlessPlayer.RunUntil(() => view.CurrentDateTime.Value == positions[0].DateTime, 1000, 10);
+        // The span goes back to the whole track: the view's bounds outlive the editor.
+        ProgramRun.Command($"drag SequenceEditor/Scrollbar/MaxHandle 1000 0 5");
+        Assert.True(moved, view.CurrentDateTime.Value.ToString());
     }
 
     [Fact]
