@@ -121,7 +121,10 @@ public class ClickSweepTests : IDisposable
                 // Its time scale shows the first half of the sequence, as the user's drag of its scrollbar's handle sets it.
                 editor.Scrollbar.SetTargetBounds(new Range<double>(0, 0.5), false);
                 ProgramRun.Command($"frames 5");
-                Sweep("Project scene, a sequence's editor docked, a keyframe on its date track, its scale's labels shown");
+                // The docked panel lies in front of the bottom cells by design; the editor and the toggles that show windows stay in reach.
+                var canvas = Object.FindObjectOfType<TabbedWindowToggle>().transform.parent.parent;
+                foreach (var within in new[] { ClickSweep.Window(editor), canvas.Find("ListWindowToggles") }.Concat(new[] { "FolderLocationPopup", "PreferencesPopup", "SkyboxViewToggle", "SceneViewStateAll", "SceneViewState4D", "SceneViewStateSceneFilter" }.Select(canvas.Find)))
+                    Sweep($"Project scene, a sequence's editor docked, its scale's labels shown: {within.name}", within);
                 var (videoFolder, preferences) = (LorsaniaFoldersBuilder.VideoFolder.Value, Injector.Resolve<IPreferences>());
                 (LorsaniaFoldersBuilder.VideoFolder.Value, preferences.VideoImageSequence.Value) = (System.IO.Directory.CreateTempSubdirectory("h59").FullName, true);
                 editor.ExportButton.onClick.Invoke();
