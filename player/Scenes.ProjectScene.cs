@@ -282,10 +282,11 @@ namespace Player
             ganttRow.MainButton.transform.SetAsFirstSibling();
             SideBySide(ganttRow, ("ChevronToggle", 10), ("ChildCountLabel", 10), ("Label", 50), ("RenameButton", 15), ("DeleteButton", 15));
             foreach (var graphic in new UnityEngine.UI.Graphic[] { ganttRow.BorderGraphic, ganttRow.IndentVisualMask }) graphic.raycastTarget = false;
-            // The bars' list lies beside the labels' list, to its right.
+            // The bars' list lies beside the labels' list, to its right (placed below); a bar row's parts (its bars, the edit preview
+            // and its date label) lie over it.
             var ganttBars = View<TaskTimelineBarsView>(gantt.gameObject, "Bars");
-            ganttBars.transform.localPosition = new Vector3(100, 0);
             SetProperty(ganttBars, "RecyclingList", List<TaskTimelineBarView>(ganttBars.transform, "List"));
+            Stretched(ganttBars.RecyclingList.ChildPrefab);
             View<TaskCreationTrack>(gantt.gameObject, "CreationTrack");
             View<TaskTimelineModeView>(gantt.gameObject, "Mode");
             // The button that brings the active task into the task timeline's view, its image taking the pointer.
@@ -307,7 +308,8 @@ namespace Player
             // by side, the filter mode dropdown beside the non-working toggle and the focus button, the mode toggles (the layout toggle
             // where the create/move toggle shows while editing; a binary toggle's halves side by side), the time scale (its labels as
             // high as it) and below it the creation track over the scale's span (shown while editing). The mode view spans the window, its
-            // vertical scrollbar along the labels' right edge.
+            // vertical scrollbar along its right edge. Below them the labels' list fills the left half, the bars' list the rest up to the
+            // scrollbar, a bar row beside its label row, under the time scale's and the creation track's span (the bars' dates).
             Row(gantt, 0.98f, 1, "Scrollbar");
             Row(gantt, 0.94f, 0.98f, "FilterSettings");
             Rows(gantt.GetComponentInChildren<TaskFilterSettingsView>(true), new[] { "TaskSearchInput", "ResourceSearchInput" }, new[] { "ResourceFilter", "BimLinkFilter", "LeafTaskFilter", "PDSFilterToggle" });
@@ -316,12 +318,15 @@ namespace Player
             var ganttMode = gantt.GetComponentInChildren<TaskTimelineModeView>(true);
             foreach (var toggle in new[] { "LayoutModeToggle", "CreateMoveToggle" }) Row(ganttMode, 0.9f, 0.92f, "EditTasksToggle", toggle, "TrimNormalizeToggle");
             foreach (var toggle in new Component[] { ganttMode.EditTasksToggle, ganttMode.LayoutModeToggle, ganttMode.CreateMoveToggle, ganttMode.TrimNormalizeToggle }) Row(toggle, 0, 1, "_onToggle", "_offToggle");
-            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 0.86f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttMode.VerticalScrollbar.transform, new Rect(0.95f, 0, 0.05f, 0.86f));
             Row(gantt, 0.88f, 0.9f, "TimeScale");
             Row(gantt, 0.86f, 0.88f, "CreationTrack");
+            foreach (RectTransform part in new[] { ganttScale.transform, gantt.transform.Find("CreationTrack") }) (part.anchorMin, part.anchorMax) = (new Vector2(0.5f, part.anchorMin.y), new Vector2(0.95f, part.anchorMax.y));
             (ganttScale.TemplateLabel.rectTransform.anchorMin, ganttScale.TemplateLabel.rectTransform.anchorMax, ganttScale.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
             WinDocky.UIExtensions.SetStretched((RectTransform)ganttLabels.transform);
-            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.9f, 0.86f));
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttLabels.RecyclingList.transform, new Rect(0, 0, 0.5f, 0.86f));
+            WinDocky.UIExtensions.SetStretched((RectTransform)ganttBars.transform);
+            WinDocky.UIExtensions.SetAnchorRect((RectTransform)ganttBars.RecyclingList.transform, new Rect(0.5f, 0, 0.45f, 0.86f));
             // The resource timeline window, installed on its own object as its prefab is: the timeline's and the resource
             // timeline's installers, its scrollbar, filter settings and popup, the label and row lists (a row's bars, its
             // keyframe diamonds and the preview diamond over them), the mode view and the keyframe apply, delete and
@@ -602,10 +607,11 @@ namespace Player
             InspectorRow(buttonList.ButtonTemplate);
             // The scene view fills the screen behind the windows (the pointer receiver, the drop zone in its middle, where popups open);
             // each window has a place of its own around it. The hierarchy and the local import menu are docked along the left edge, the
-            // programme tree and the task timeline along the right edge, each a column as high as its list; the toolbar's toggles and
-            // the small panels lie in cells along the top and bottom of the scene view and down the right edge.
-            foreach (var (name, x) in new[] { ("Hierarchy", 50), ("LocalImportMenu", 200), ("ProgrammeView", 1510), ("TaskTimeline", 1660) })
-                Place(canvas.transform.Find(name), x, 40, 100, 1000);
+            // programme tree and the task timeline (its labels and bars side by side, twice as wide) along the right edge, each a column as
+            // high as its list; the toolbar's toggles and the small panels lie in cells along the top and bottom of the scene view and down
+            // the right edge.
+            foreach (var (name, x, width) in new[] { ("Hierarchy", 50, 100), ("LocalImportMenu", 200, 100), ("ProgrammeView", 1510, 100), ("TaskTimeline", 1615, 200) })
+                Place(canvas.transform.Find(name), x, 40, width, 1000);
             // The hierarchy's own parts lie side by side along its top, its list below them (the local import menu's lie as each menu
             // window's do).
             Row(hierarchy, 0.9f, 1, "SearchInput", "OpacitySlider", "CollapseAllButton");

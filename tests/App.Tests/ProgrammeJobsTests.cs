@@ -171,7 +171,8 @@ public class ProgrammeJobsTests : IDisposable
     }
 
     /// <summary>Issue 59 item 3: with task editing on, a click at each task's label makes its task the active one and creates none
-    /// (the creation track lay over the labels); a drag from the creation track's own point, under the time scale, creates one.</summary>
+    /// (the creation track lay over the labels); a drag from the creation track's own point, under the time scale, creates one. A drag
+    /// at a task's bar, beside its label row, asks to move its dates.</summary>
     [Fact]
     public void WithTaskEditingOnAClickAtALabelCreatesNoTaskAndADragAtTheCreationTrackDoes()
     {
@@ -188,6 +189,11 @@ public class ProgrammeJobsTests : IDisposable
         var track = ((RectTransform)Object.FindObjectOfType<TaskCreationTrack>().transform).GetWorldRect();
         ProgramRun.Command($"drag {track.center.x} {track.center.y} {track.width / 4} 0");
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 6, 1000, 10));
+        // A drag at the new task's bar, beside its label under the time scale's span of its dates, asks to move them (the bars lay elsewhere).
+        var (created, scale) = (GanttLabels().Single(l => l.Label.text == "New Task"), ((RectTransform)mode.transform.parent.GetComponentInChildren<TimeScaleView>().transform).GetWorldRect());
+        var range = Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows.AllRows[created.CurrentRow].Bars.Single().TaskRange;
+        ProgramRun.Command($"drag {scale.x + scale.width * (float)(range.min + range.max) / 2} {created.RectTransform.GetWorldRect().center.y} {scale.width / 10} 0");
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Edit Task Dates?") != null, 1000, 10));
     }
 
     static Deets.IFieldView Field(UserInputView popup, string label) => popup?.Fields.FirstOrDefault(f => f.Label?.Text == label);
