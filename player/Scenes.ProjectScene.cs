@@ -275,11 +275,13 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelinePopup>(gantt.gameObject, "Popup");
             var ganttLabels = View<TaskTimelineLabelsView>(gantt.gameObject, "Labels");
             SetProperty(ganttLabels, "RecyclingList", List<TaskTimelineLabelView>(ganttLabels.transform, "List"));
-            // A label row's main button lies behind it; over it its expand arrow, child count, name, rename and delete buttons side by
+            // A label row's main button lies behind it, showing its selection (the name's click selects, the button has no click of
+            // its own), the pointer passing it; over it its expand arrow, child count, name, rename and delete buttons side by
             // side. Its border and indent graphics take no pointer.
             var ganttRow = (TaskTimelineLabelView)ganttLabels.RecyclingList.ChildPrefab;
             SideBySide(ganttRow, ("MainButton", 100));
             ganttRow.MainButton.transform.SetAsFirstSibling();
+            ganttRow.MainButton.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
             SideBySide(ganttRow, ("ChevronToggle", 10), ("ChildCountLabel", 10), ("Label", 50), ("RenameButton", 15), ("DeleteButton", 15));
             foreach (var graphic in new UnityEngine.UI.Graphic[] { ganttRow.BorderGraphic, ganttRow.IndentVisualMask }) graphic.raycastTarget = false;
             // The bars' list lies beside the labels' list, to its right (placed below); a bar row's parts (its bars, the edit preview
