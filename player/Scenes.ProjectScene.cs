@@ -582,12 +582,12 @@ namespace Player
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
-            // The inspectors' fields each fill their row, its label's text and its field side by side over its button; a button list's
+            // The inspectors' fields each fill their row, its label's text, its button and its field side by side; a button list's
             // buttons lie side by side in it, as do a picker's toggle, selector and detail buttons, a binary toggle's halves, a slider
             // and its input, and a vector's inputs, each a copy of the input field in a copy of the label's row.
             foreach (var field in inspectorFields.FieldViews) if (field != searchable && field != header) InspectorRow(field);
             InspectorRow(inspectorFields.LabelledFieldView);
-            Row(inspectorFields.LabelledFieldView, 0, 1, "LabelText", "FieldParent");
+            Row(inspectorFields.LabelledFieldView, 0, 1, "LabelText", "Button", "FieldParent");
             Row(inspectorFields.FieldViews.OfType<Deets.ObjectSelectorFieldView>().Single(), 0, 1, "SelectorToggle", "ObjectSelectorButton", "DetailButton");
             Row(inspectorFields.FieldViews.OfType<Deets.BinaryToggleField>().Single(), 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             Row(inspectorFields.FieldViews.OfType<Deets.SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
@@ -791,10 +791,10 @@ namespace Player
         /// its content.</summary>
         static InspectorViewPanel InspectorPanel(InspectorViewPanel panel)
         {
-            var header = View<UnityEngine.UI.HorizontalLayoutGroup>(panel.gameObject, "HeaderRow");
+            var header = View<RectTransform>(panel.gameObject, "HeaderRow");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(panel.gameObject);
             foreach (var part in new Component[] { panel.Header, panel.ToggleDropdown, panel.ContextButton }) part.transform.SetParent(header.transform, false);
-            InspectorRow(header);
+            Row(InspectorRow(header), 0, 1, "Header", "ToggleDropdown", "ContextButton");
             Column(panel.ContentRoot);
             return Column(panel);
         }
