@@ -437,20 +437,28 @@ namespace Player
             SetProperty(searchable, "DropdownField", View<SearchableDropdown>(searchable.gameObject, "Dropdown"));
             Set(searchable.DropdownField, "_listView", List<SearchableDropdownItem>(searchable.DropdownField.transform, "List"));
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(searchable.gameObject);
+            // Its dropdown fills the field, its input (with its parts) and the input's placeholder over it, its list and the list's canvas
+            // left on their own rects.
+            var searchableDropdown = searchable.DropdownField.transform;
+            foreach (var part in searchableDropdown.Find("_input").GetComponentsInChildren<RectTransform>(true).Append(searchableDropdown).Append(searchableDropdown.Find("_inputPlaceholder")))
+                WinDocky.UIExtensions.SetStretched((RectTransform)part);
             inspectorFields.FieldViews.Add(searchable);
             // The inspector's collapsible headers (a BIM property category): the chevron (its image taking the pointer) shows the child
-            // container, whose rows are copies of the same field templates.
-            var header = Prefab<Deets.HeaderFieldView>("Header");
+            // container, whose rows are copies of the same field templates; the chevron a row high on top, the open container's rows one
+            // below another under it, its labelled row as high as both (InspectorFieldRow).
+            var header = Column(Prefab<Deets.HeaderFieldView>("Header"));
             var headerRows = new GameObject("Rows", typeof(RectTransform));
             headerRows.transform.SetParent(header.transform, false);
-            var headerItem = headerRows.AddComponent<Deets.ItemView>();
+            var headerItem = Column(headerRows.AddComponent<Deets.ItemView>());
             SetProperty(headerItem, "FixedFields", new System.Collections.Generic.List<Deets.FieldView>());
             SetProperty(headerItem, "DynamicFieldParents", new System.Collections.Generic.List<RectTransform> { (RectTransform)headerRows.transform });
             var chevron = new GameObject("Chevron", typeof(RectTransform));
             chevron.transform.SetParent(header.transform, false);
             chevron.AddComponent<UnityEngine.UI.Image>();
+            chevron.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = InspectorRowHeight;
+            chevron.transform.SetAsFirstSibling();
             foreach (var (property, value) in new (string, object)[] { ("ChildContainer", headerRows.transform), ("ItemView", headerItem), ("FieldViewList", inspectorFields),
-                ("CollapsableToggle", chevron.AddComponent<UnityEngine.UI.Toggle>()), ("HorizontalLayout", header.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>()) }) SetProperty(header, property, value);
+                ("CollapsableToggle", chevron.AddComponent<UnityEngine.UI.Toggle>()), ("HorizontalLayout", chevron.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>()) }) SetProperty(header, property, value);
             inspectorFields.FieldViews.Add(header);
             // The binary toggle, which shows only its own data, comes last: plain bool fields (a material's double-sided flag)
             // take the toggle, which converts them.
@@ -586,11 +594,14 @@ namespace Player
             // buttons lie side by side in it, as do a picker's toggle, selector and detail buttons, a binary toggle's halves, a slider
             // and its input, and a vector's inputs, each a copy of the input field in a copy of the label's row.
             foreach (var field in inspectorFields.FieldViews) if (field != searchable && field != header) InspectorRow(field);
-            InspectorRow(inspectorFields.LabelledFieldView);
+            InspectorRow(inspectorFields.LabelledFieldView).gameObject.AddComponent<InspectorFieldRow>();
             Row(inspectorFields.LabelledFieldView, 0, 1, "LabelText", "Button", "FieldParent");
             Row(inspectorFields.FieldViews.OfType<Deets.ObjectSelectorFieldView>().Single(), 0, 1, "SelectorToggle", "ObjectSelectorButton", "DetailButton");
             Row(inspectorFields.FieldViews.OfType<Deets.BinaryToggleField>().Single(), 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             Row(inspectorFields.FieldViews.OfType<Deets.SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
+            // An input field's styled text and panel follow its input's state (a metres field's too), as the popups' do.
+            foreach (var input in inspectorFields.FieldViews.OfType<Deets.InputFieldView>())
+                foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
             // A metres field's error text lies over its input and takes no pointer, as a text over a field does.
             inspectorFields.FieldViews.OfType<Deets.InputMetresFieldView>().Single().Error.Text.raycastTarget = false;
             var vector = inspectorFields.FieldViews.OfType<Deets.VectorFieldView>().Single();
@@ -763,6 +774,12 @@ namespace Player
         {
             Stretched(row).gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = InspectorRowHeight;
             return row;
+        }
+
+        /// <summary>A labelled inspector row as high as its field, at least the row height: an open collapsable header's with its rows.</summary>
+        sealed class InspectorFieldRow : UnityEngine.UI.LayoutElement
+        {
+            public override void CalculateLayoutInputVertical() => preferredHeight = GetComponent<Deets.LabelledFieldView>().Field is Component field && field != null ? UnityEngine.UI.LayoutUtility.GetPreferredHeight((RectTransform)field.transform) : -1;
         }
 
         /// <summary>A collapsable group (a BIM links group, a vitals group): its expand toggle, toggle and name side by side in its

@@ -247,7 +247,7 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 1, 1000, 10));
 
         // Selected, the resource's deployment panel's Zones header opens on its Work Zone field by a click at its point (issue 59 item 5);
-        // its list's second row is picked.
+        // the field, laid below the header, takes a click at its point, and its list's second row is picked.
         var assignment = task.ResourceAssignments.Single();
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Resource);
         var inspector = InspectorTests.SelectionInspector();
@@ -258,7 +258,9 @@ public class ResourceJobsTests : IDisposable
         Deets.SearchableDropdownFieldView field = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
         Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);
-        ProgramRun.Command($"click SearchableDropdown(Clone)/Dropdown/_input");
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(field.DropdownField);
+        Assert.True(field.DropdownField.transform.Find("List").gameObject.activeInHierarchy);
         ProgramRun.Command($"click Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle#2");
         var zone = zones.Values.Single(z => z.Name == "Polygon Zone 2").GUID;
         Assert.True(HeadlessPlayer.RunUntil(() => assignment.WorkZoneGUID == zone && ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith("/assign") && ((string)e["DataJson"]).Contains(zone)), 1000, 10));
@@ -266,6 +268,9 @@ public class ResourceJobsTests : IDisposable
         // In the other task, which the resource is not in, the field is emptied and disabled.
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
         Assert.True(HeadlessPlayer.RunUntil(() => (field.DropdownField.AllValues?.Count ?? 0) == 0 && !field.DropdownField.IsInteractable, 1000, 10));
+        // A second click at the header's point closes it.
+        ProgramRun.ClickAt(header.CollapsableToggle);
+        Assert.False(field.isActiveAndEnabled);
     }
 
     const string MountEmail = "k13c.mount@example.com";
