@@ -253,8 +253,9 @@ public class ResourceJobsTests : IDisposable
         var inspector = InspectorTests.SelectionInspector();
         Deets.HeaderFieldView header = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (header = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().FirstOrDefault(h => h.Label?.Text == "Zones")) != null, 1000, 10));
-        ProgramRun.Command($"frames 1");
-        ProgramRun.ClickAt(header);
+        // The inspector may rebind its fields (its headers closed again) while the mobilization settles: the click waits a moment.
+        HeadlessPlayer.RunUntil(() => false, 100, 20);
+        ProgramRun.ClickAt(header.CollapsableToggle);
         Deets.SearchableDropdownFieldView field = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
         Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);

@@ -106,20 +106,26 @@ public class SequenceJobsTests : IDisposable
             SentKeys(tenantId, projectGuid, "sequence"));
     }
 
-    /// <summary>Issue 56: clicks at two points of the sequence editor's date track add a keyframe at each point's time.</summary>
-    [Fact]
-    public void ClicksAtTwoPointsOfADateTrackAddAKeyframeAtEachPointsTime()
+    /// <summary>A new project's new sequence, its editor opened by a double click at its row.</summary>
+    static SequencesView OpenSequenceEditor(string tenant)
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "h56e Tracks");
-        ProgramRun.CreateProject(Email, tenantId, "h56e Reel");
-        ProgramRun.OpenProject(Email, tenantId, "h56e Reel");
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        ProgramRun.CreateProject(Email, tenantId, "Reel");
+        ProgramRun.OpenProject(Email, tenantId, "Reel");
         ProgramRun.WaitForMap();
         var window = ViewStateTests.Window<SequencesMenuInstaller>();
         window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
         ProgramRun.ClickRow(window, "Sequence", 2);
-        var view = Object.FindObjectOfType<SequencesView>();
-        // The editor's panel is laid out at the end of the frame that opens it: then its date track lies at the track's point.
+        // The editor's panel is laid out at the end of the frame that opens it: then its parts lie at their points.
         ProgramRun.Command($"frames 1");
+        return Object.FindObjectOfType<SequencesView>();
+    }
+
+    /// <summary>Issue 56: clicks at two points of the sequence editor's date track add a keyframe at each point's time.</summary>
+    [Fact]
+    public void ClicksAtTwoPointsOfADateTrackAddAKeyframeAtEachPointsTime()
+    {
+        var view = OpenSequenceEditor("h56e Tracks");
         var track = view.DateTimeBar.Content.GetWorldRect();
         Assert.Equal(view.DateTimeBar.gameObject, EventSystem.Ensure().ObjectAt(track.center));
         foreach (var at in new[] { 0.25f, 0.75f }) ProgramRun.Command($"click {track.x + track.width * at} {track.center.y}");
@@ -133,15 +139,7 @@ public class SequenceJobsTests : IDisposable
     [Fact]
     public void WithTheTimeScaleLabelledAClickAtNextKeyframeGoesToTheKeyframe()
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "h59b Scale");
-        ProgramRun.CreateProject(Email, tenantId, "h59b Reel");
-        ProgramRun.OpenProject(Email, tenantId, "h59b Reel");
-        ProgramRun.WaitForMap();
-        var window = ViewStateTests.Window<SequencesMenuInstaller>();
-        window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
-        ProgramRun.ClickRow(window, "Sequence", 2);
-        var view = Object.FindObjectOfType<SequencesView>();
-        ProgramRun.Command($"frames 1");
+        var view = OpenSequenceEditor("h59b Scale");
         var track = view.CameraBar.Content.GetWorldRect();
         ProgramRun.Command($"click {track.center.x} {track.center.y}");
         var positions = Injector.Resolve<ISequencesDataController>().Sequences.Values.Single().Positions;
