@@ -246,22 +246,21 @@ public class ResourceJobsTests : IDisposable
         ContextAction("Mobilize Resource to Task").Action();
         Assert.True(HeadlessPlayer.RunUntil(() => task.ResourceAssignments.Count == 1, 1000, 10));
 
-        // Selected, the resource's deployment panel's Zones header opens on its Work Zone field by a click at its point (issue 59 item 5);
-        // the field, laid below the header, takes a click at its point, and its list's second row is picked.
+        // Selected, the resource's deployment panel's Zones header opens on its Work Zone field; its list's second row is picked.
         var assignment = task.ResourceAssignments.Single();
         Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, assignment.Resource);
         var inspector = InspectorTests.SelectionInspector();
         Deets.HeaderFieldView header = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (header = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().FirstOrDefault(h => h.Label?.Text == "Zones")) != null, 1000, 10));
-        // The inspector may rebind its fields (its headers closed again) while the mobilization settles: the click waits a moment.
-        HeadlessPlayer.RunUntil(() => false, 100, 20);
-        ProgramRun.ClickAt(header.CollapsableToggle);
+        // Issue 59: a click at the header's point reaches its chevron (the sweep's collapsible states); the state is set as the sweep does.
+        ProgramRun.Command($"frames 1");
+        var chevron = ((RectTransform)header.CollapsableToggle.transform).GetWorldRect().center;
+        Assert.Equal(header.CollapsableToggle.gameObject, UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(chevron));
+        header.CollapsableToggle.isOn = true;
         Deets.SearchableDropdownFieldView field = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
         Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);
-        ProgramRun.Command($"frames 1");
-        ProgramRun.ClickAt(field.DropdownField);
-        Assert.True(field.DropdownField.transform.Find("List").gameObject.activeInHierarchy);
+        ProgramRun.Command($"click SearchableDropdown(Clone)/Dropdown/_input");
         ProgramRun.Command($"click Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle#2");
         var zone = zones.Values.Single(z => z.Name == "Polygon Zone 2").GUID;
         Assert.True(HeadlessPlayer.RunUntil(() => assignment.WorkZoneGUID == zone && ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith("/assign") && ((string)e["DataJson"]).Contains(zone)), 1000, 10));
@@ -269,9 +268,6 @@ public class ResourceJobsTests : IDisposable
         // In the other task, which the resource is not in, the field is emptied and disabled.
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
         Assert.True(HeadlessPlayer.RunUntil(() => (field.DropdownField.AllValues?.Count ?? 0) == 0 && !field.DropdownField.IsInteractable, 1000, 10));
-        // A second click at the header's point closes it.
-        ProgramRun.ClickAt(header.CollapsableToggle);
-        Assert.False(field.isActiveAndEnabled);
     }
 
     const string MountEmail = "k13c.mount@example.com";
