@@ -445,13 +445,24 @@ namespace Player
             // parts are in the template, as a copy under a closed header gets its options before it wakes.
             var searchable = Prefab<Deets.SearchableDropdownFieldView>("SearchableDropdown");
             SetProperty(searchable, "DropdownField", View<SearchableDropdown>(searchable.gameObject, "Dropdown"));
-            Set(searchable.DropdownField, "_listView", List<SearchableDropdownItem>(searchable.DropdownField.transform, "List"));
+            var searchableList = List<SearchableDropdownItem>(searchable.DropdownField.transform, "List");
+            Set(searchable.DropdownField, "_listView", searchableList);
+            // The list is the on-top canvas, sorted over the dropdown's blocker while it shows, as a dropdown's list is.
+            Set(searchable.DropdownField, "_onTopCanvas", searchableList.gameObject.AddComponent<Canvas>());
+            searchableList.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(searchable.gameObject);
-            // Its dropdown fills the field, its input (with its parts) and the input's placeholder over it, its list and the list's canvas
-            // left on their own rects.
+            // Its dropdown fills the field, its input (with its parts) and the input's placeholder over it but for a row-high square at its
+            // right end, where its clear button lies; its list below it across its width, ten rows of the row height, as a dropdown's.
             var searchableDropdown = searchable.DropdownField.transform;
             foreach (var part in searchableDropdown.Find("_input").GetComponentsInChildren<RectTransform>(true).Append(searchableDropdown).Append(searchableDropdown.Find("_inputPlaceholder")))
                 WinDocky.UIExtensions.SetStretched((RectTransform)part);
+            foreach (var part in new[] { "_input", "_inputPlaceholder" }) ((RectTransform)searchableDropdown.Find(part)).offsetMax = new Vector2(-InspectorRowHeight, 0);
+            var clear = (RectTransform)Stretched(searchableDropdown.Find("_clearButton"));
+            (clear.anchorMin, clear.anchorMax, clear.pivot, clear.sizeDelta, clear.anchoredPosition) = (new Vector2(1, 0), Vector2.one, new Vector2(1, 0.5f), new Vector2(InspectorRowHeight, 0), Vector2.zero);
+            var listRect = (RectTransform)searchableList.transform;
+            (listRect.anchorMin, listRect.anchorMax, listRect.pivot, listRect.sizeDelta, listRect.anchoredPosition) = (Vector2.zero, Vector2.right, new Vector2(0.5f, 1), new Vector2(0, 10 * InspectorRowHeight), Vector2.zero);
+            ((RectTransform)Stretched(searchableList.ChildPrefab).transform).sizeDelta = new Vector2(0, InspectorRowHeight);
+            searchableList.GetComponent<UnityEngine.UI.ScrollRect>().scrollSensitivity = InspectorRowHeight;
             inspectorFields.FieldViews.Add(searchable);
             // The inspector's collapsible headers (a BIM property category): the chevron (its image taking the pointer) shows the child
             // container, whose rows are copies of the same field templates; the chevron a row high on top, the open container's rows one

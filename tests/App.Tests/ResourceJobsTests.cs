@@ -260,10 +260,16 @@ public class ResourceJobsTests : IDisposable
         Deets.SearchableDropdownFieldView field = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
         Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);
-        ProgramRun.Command($"click SearchableDropdown(Clone)/Dropdown/_input");
-        ProgramRun.Command($"click Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle#2");
+        // Issue 62 item 2: its list lies below it on the screen, a zone picked by a click at its row's point; its clear button lies
+        // beside its input, so a click at the Zones chevron closes the header and keeps the zone.
+        ProgramRun.ClickAt(field.DropdownField.Input);
+        var row = ((RectTransform)Player.Commands.Find("Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle#2").transform).GetWorldRect().center;
+        Assert.True(new Rect(0, 0, Screen.width, Screen.height).Contains(row), $"{row}");
+        ProgramRun.Command($"click {row.x} {row.y}");
         var zone = zones.Values.Single(z => z.Name == "Polygon Zone 2").GUID;
         Assert.True(HeadlessPlayer.RunUntil(() => assignment.WorkZoneGUID == zone && ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith("/assign") && ((string)e["DataJson"]).Contains(zone)), 1000, 10));
+        ProgramRun.Command($"click {chevron.x} {chevron.y}");
+        Assert.True(!header.CollapsableToggle.isOn && assignment.WorkZoneGUID == zone);
 
         // In the other task, which the resource is not in, the field is emptied and disabled.
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
