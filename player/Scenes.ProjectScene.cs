@@ -177,6 +177,10 @@ namespace Player
             // in rows one below another.
             var recording = Popup<SequenceRecordingView>("SequenceRecordingView");
             Rows(recording, new[] { "HeaderLabel" }, new[] { "ProgressSlider", "ProgressLabel" }, new[] { "EstimateLabel" }, new[] { "CancelButton" });
+            // Its slider's range is the percentage it is fed (0..100); only its Cancel stops the export, so a click beside it does not
+            // close it and its window shows no close button.
+            recording.ProgressSlider.maxValue = 100;
+            SetProperty(recording.PopupContent, "CloseOnBlockerClick", false);
             PopupFactory<SequenceRecordingViewFactory>(canvas, "SequenceRecordingPopup", recording);
             // The calendar popup that picks a date (the timelines' view range); its copies are injected when they wake.
             var calendar = Popup<Lorsania.CalendarView>("CalendarView");

@@ -103,6 +103,39 @@ public class VideoExportTests : IDisposable
         }
     }
 
+    /// <summary>Issue 62 item 5: the export's progress bar shows the percentage its label shows, and a click at the window's
+    /// close button's point or beside the popup leaves it showing while the export runs on.</summary>
+    [Fact]
+    public void TheExportProgressBarFollowsItsPercentageAndOnlyCancelStopsIt()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h62d Video");
+        ProgramRun.CreateProject(Email, tenantId, "h62d Reel");
+        ProgramRun.OpenProject(Email, tenantId, "h62d Reel");
+        ProgramRun.WaitForMap();
+        var preferences = Injector.Resolve<IPreferences>();
+        var folder = Directory.CreateTempSubdirectory("h62d").FullName;
+        var was = LorsaniaFoldersBuilder.VideoFolder.Value;
+        (LorsaniaFoldersBuilder.VideoFolder.Value, preferences.VideoImageSequence.Value) = (folder, true);
+        try
+        {
+            SequenceWithTwoKeyframes().ExportButton.onClick.Invoke();
+            var (recording, view) = (Injector.Resolve<ISequenceRecordingController>(), Object.FindObjectOfType<SequenceRecordingView>());
+            Assert.True(HeadlessPlayer.RunUntil(() => view.ProgressSlider.value >= 1, 1000, 1));
+            Assert.Equal(float.Parse(view.ProgressLabel.text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100, view.ProgressSlider.normalizedValue, 3);
+            foreach (var at in new[] { ((RectTransform)view.PopupContent.Window.CloseButton.transform).GetWorldRect().center, Vector2.one })
+                foreach (var line in new FormattableString[] { $"click {at.x} {at.y}", $"frames 1" }) ProgramRun.Command(line);
+            Assert.True(recording.IsExporting && view.isActiveAndEnabled);
+            ProgramRun.ClickAt(view.CancelButton);
+            Assert.False(recording.IsExporting);
+        }
+        finally
+        {
+            LorsaniaFoldersBuilder.VideoFolder.Value = was;
+            preferences.VideoImageSequence.Value = false;
+            Directory.Delete(folder, true);
+        }
+    }
+
     /// <summary>Issue 59 item 4: the preferences, the folder locations and the export's progress popup lay their parts in rows, so
     /// each takes a click at its point: the field of view slider dragged and Image Sequence turned on in the preferences, the
     /// video folder picked in the folder locations (each shown by its toggle), and the export stopped by its popup's Cancel.</summary>
