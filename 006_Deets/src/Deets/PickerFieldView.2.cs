@@ -144,7 +144,7 @@ namespace Deets
                     {
                         try
                         {
-                            System.Diagnostics.Process.Start(Value);
+                            LorsaniaFolders.OpenFolder(Value);
                         }
                         catch (Exception e)
                         {
@@ -161,7 +161,7 @@ namespace Deets
                     {
                         try
                         {
-                            System.Diagnostics.Process.Start(Value);
+                            LorsaniaFolders.OpenFolder(Value);
                         }
                         catch (Exception e)
                         {
