@@ -136,11 +136,7 @@ public class ApplicationSettingsTests : IDisposable
     [Fact]
     public void OpenAppDataFolderAsksTheShellToOpenIt()
     {
-        var (path, bin) = (Environment.GetEnvironmentVariable("PATH"), System.IO.Directory.CreateTempSubdirectory().FullName);
-        var (opener, opened) = (System.IO.Path.Combine(bin, "xdg-open"), System.IO.Path.Combine(bin, "opened"));
-        System.IO.File.WriteAllText(opener, $"#!/bin/sh\necho \"$1\" > {opened}\n");
-        System.IO.File.SetUnixFileMode(opener, System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserExecute);
-        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        var (path, opened) = Opener();
         try
         {
             ProgramRun.Start();
@@ -154,6 +150,34 @@ public class ApplicationSettingsTests : IDisposable
             Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(opened) && System.IO.File.ReadAllText(opened) == LorsaniaFolders.LorsaniaCacheFolder + "\n", 1000, 10));
         }
         finally { Environment.SetEnvironmentVariable("PATH", path); }
+    }
+
+    /// <summary>Issue 62 item 6: Folder Locations' Open Folder in the project menu asks the shell to open its folder too.</summary>
+    [Fact]
+    public void FolderLocationsOpenFolderAsksTheShellToOpenIt()
+    {
+        var (path, opened) = Opener();
+        try
+        {
+            ProgramRun.OpenProjectMenu(Email, ProgramRun.CreateTenant(Email, "h62d Folders"));
+            ProgramRun.ClickAt(Object.FindObjectOfType<FolderLocationPopup>().Target.Toggle);
+            ProgramRun.Command($"frames 1");
+            ProgramRun.ClickAt(Object.FindObjectOfType<FolderLocationView>().LorsaniaCacheFolder.OpenFolderButton);
+            Assert.True(HeadlessPlayer.RunUntil(() => System.IO.File.Exists(opened) && System.IO.File.ReadAllText(opened) == LorsaniaFoldersBuilder.CacheFolder.Value + "\n", 1000, 10));
+        }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
+    }
+
+    /// <summary>A script standing in for the desktop's opener, first on the PATH, which notes what it was given in the file
+    /// opened; the PATH before.</summary>
+    static (string path, string opened) Opener()
+    {
+        var (path, bin) = (Environment.GetEnvironmentVariable("PATH"), System.IO.Directory.CreateTempSubdirectory().FullName);
+        var (opener, opened) = (System.IO.Path.Combine(bin, "xdg-open"), System.IO.Path.Combine(bin, "opened"));
+        System.IO.File.WriteAllText(opener, $"#!/bin/sh\necho \"$1\" > {opened}\n");
+        System.IO.File.SetUnixFileMode(opener, System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        return (path, opened);
     }
 
     /// <summary>Issue 50 item 3: the login view's and the settings panel's parts lie one beside or below another: clicks at the
