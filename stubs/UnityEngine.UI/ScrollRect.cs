@@ -99,7 +99,8 @@ namespace UnityEngine.UI
                 for (int a = 0; a < 2; a++)
                 {
                     float min = vb.max[a] - cb.max[a], max = vb.min[a] - cb.min[a];
-                    if (cb.size[a] < vb.size[a]) { min = max = 0; }
+                    // content shorter than the view lies at its pivot's edge of the view
+                    if (cb.size[a] < vb.size[a]) min = max = Mathf.LerpUnclamped(max, min, m_Content.pivot[a]);
                     delta[a] = Mathf.Clamp(delta[a], Mathf.Min(min, max), Mathf.Max(min, max));
                 }
                 position = m_Content.anchoredPosition + delta;
@@ -136,6 +137,7 @@ namespace UnityEngine.UI
         protected void SetDirtyCaching() { }
         /// <summary>Stand-in: the bounds are worked out each time they are read, so there is nothing to refresh.</summary>
         protected void UpdateBounds() { }
-        protected virtual void LateUpdate() { }
+        /// <summary>Stand-in: content left outside its bounds (its size or the view's changed) is brought back at once.</summary>
+        protected virtual void LateUpdate() { if (!m_Dragging && m_Content != null) SetContentAnchoredPosition(m_Content.anchoredPosition); }
     }
 }
