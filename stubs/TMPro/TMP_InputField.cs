@@ -193,7 +193,8 @@ namespace TMPro
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void OnScroll(PointerEventData eventData) { }
+        /// <summary>A single-line field hands the wheel to the scroll view (or other scroll handler) it lies in.</summary>
+        public virtual void OnScroll(PointerEventData eventData) { if (!multiLine && transform.parent != null) ExecuteEvents.ExecuteHierarchy(transform.parent.gameObject, eventData, ExecuteEvents.scrollHandler); }
         protected override void OnEnable() { base.OnEnable(); UpdateLabel(); }
         protected override void OnDisable() { m_Focused = false; base.OnDisable(); }
         public virtual void Rebuild(CanvasUpdate update) { }
