@@ -126,6 +126,36 @@ public class ProgrammeSceneTests : IDisposable
         Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
     }
 
+    /// <summary>Issue 62 item 8: a wheel over a row's name scrolls the tree; the programme removed and a shorter one loaded, its
+    /// first row is back at the top of the view.</summary>
+    [Fact]
+    public void AWheelOverARowsNameScrollsTheTreeAndAShorterProgrammeShowsItsFirstRow()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "t62h Wheel");
+        ProgramRun.CreateProject(Email, tenantId, "t62h Pier");
+        ProgramRun.OpenProject(Email, tenantId, "t62h Pier");
+        var programmes = ProgramRun.CreateProgramme(12);
+        var tree = Object.FindObjectOfType<ProgrammeView>();
+        foreach (var section in new[] { 4, 5 })
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => Row(section) != null, 1000, 10));
+            Row(section).ExpansionToggle.isOn = true;
+        }
+        Assert.True(HeadlessPlayer.RunUntil(() => tree.Items.Count > 12 && Row(2) != null, 1000, 10));
+        var name = ((RectTransform)Row(2).NameInput.transform).GetWorldRect().center;
+        ProgramRun.Command($"scroll {name.x} {name.y} -3");
+        Assert.True(HeadlessPlayer.RunUntil(() => Row(0) == null && Row(12) != null, 1000, 10));
+
+        var menu = Object.FindObjectOfType<ProgrammeMenuView>();
+        ProgramRun.ClickAt(menu.RemoveProgrammeButton);
+        ProgramRun.ClickAt(ProgramRun.Popup("Remove Programme?"), "Remove");
+        Assert.True(HeadlessPlayer.RunUntil(() => menu.LoadProgrammeButton.gameObject.activeInHierarchy, 1000, 10));
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Short.xer", ProgrammeFixtures.Xer("t62h short", 2))}\"");
+        ProgramRun.ClickAt(menu.LoadProgrammeButton);
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && Row(0) != null, 1000, 10));
+        Assert.Equal(((RectTransform)tree.ListView.transform).GetWorldRect().yMax, ((RectTransform)Row(0).transform).GetWorldRect().yMax, 1);
+    }
+
     /// <summary>Issue 40 item 3: a task's row is clicked at screen points, as a user does: at its name it selects the task (its
     /// eye untouched), at its eye it hides it.</summary>
     [Fact]
