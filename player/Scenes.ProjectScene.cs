@@ -343,6 +343,12 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelinePopup>(resourceTimeline.gameObject, "Popup");
             var resourceLabels = View<ResourceTimelineLabelsView>(resourceTimeline.gameObject, "Labels");
             SetProperty(resourceLabels, "RecyclingList", List<ResourceTimelineLabelView>(resourceLabels.transform, "List"));
+            // A label row's main button (a click selects its resource) and over it its read-only name, the pointer passing it, fill the
+            // row's content root (hidden in a resource's blank rows).
+            var resourceLabel = (ResourceTimelineLabelView)resourceLabels.RecyclingList.ChildPrefab;
+            for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(resourceLabel.gameObject);
+            foreach (var part in new Component[] { resourceLabel.MainButton, resourceLabel.Label }) part.transform.SetParent(resourceLabel.MainContentRoot.transform, false);
+            Stretched(resourceLabel).Label.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
             var resourceRows = View<ResourceTimelineRowsView>(resourceTimeline.gameObject, "Rows");
             SetProperty(resourceRows, "RecyclingList", List<ResourceTimelineRowView>(resourceRows.transform, "List"));
             var resourceRow = (ResourceTimelineRowView)resourceRows.RecyclingList.ChildPrefab;
@@ -352,6 +358,8 @@ namespace Player
             SetProperty(resourceRow, "ResourceKeyframeView", rowKeyframes);
             SetProperty(resourceRow, "ResourceKeyframePreview", View<ResourceKeyframePreviewView>(resourceRow.gameObject, "Preview"));
             SetProperty(resourceRow.ResourceKeyframePreview, "KeyframeView", rowKeyframes);
+            // A row's parts (its bars' graphic, keyframes and preview) lie over it.
+            Stretched(resourceRow);
             View<ResourceTimelineModeView>(resourceTimeline.gameObject, "Mode");
             View<ResourceKeyframeApplyButtonView>(resourceTimeline.gameObject, "ApplyKeyframe");
             View<ResourceKeyframeDeleteButton>(resourceTimeline.gameObject, "DeleteKeyframe");
@@ -378,12 +386,17 @@ namespace Player
             View<VALVIDEX.Programme.UI.TimelinePopup>(streamTimeline.gameObject, "Popup");
             var streamLabels = View<StreamTimelineLabelsView>(streamTimeline.gameObject, "Labels");
             SetProperty(streamLabels, "RecyclingList", List<StreamTimelineLabelView>(streamLabels.transform, "List"));
+            // A label row's main button (a click selects its device) and over it its read-only name, the pointer passing it, fill the row.
+            Stretched((StreamTimelineLabelView)streamLabels.RecyclingList.ChildPrefab).Label.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;
             var streamRows = View<StreamTimelineRowsView>(streamTimeline.gameObject, "Rows");
             SetProperty(streamRows, "RecyclingList", List<StreamTimelineRowView>(streamRows.transform, "List"));
             // Its rows are injected when copied (the row prefab's auto injecter wakes first).
             var streamRow = PrefabAsset.Create("StreamRow", typeof(RectTransform));
             streamRow.AddComponent<ZenAutoInjecter>();
             streamRows.RecyclingList.ChildPrefab = streamRow.AddComponent<StreamTimelineRowView>();
+            // It spans the list from its top as the list's rows do, its parts (its bars' graphic and keyframes) over it.
+            var streamRowRect = (RectTransform)Stretched(streamRows.RecyclingList.ChildPrefab).transform;
+            (streamRowRect.anchorMin, streamRowRect.anchorMax, streamRowRect.pivot, streamRowRect.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), new Vector2(0, streamRowRect.sizeDelta.y));
             View<StreamTimelinePlaybackControlsView>(streamTimeline.gameObject, "PlaybackControls");
             // The ruler of the stream's date range, with the pick at the stream's time.
             View<VALVIDEX.Programme.UI.TimelineBoundsView>(streamTimeline.gameObject, "Bounds");

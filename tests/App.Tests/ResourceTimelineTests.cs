@@ -146,10 +146,16 @@ public class ResourceTimelineTests : IDisposable
         var roller = Drop("m12a Roller", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => Labels().OrderBy(l => l).SequenceEqual(new[] { "m12a Digger", "m12a Roller" }), 1000, 10), string.Join(",", Labels()));
 
-        var label = Object.FindObjectsOfType<ResourceTimelineLabelView>().Single(l => l.gameObject.activeInHierarchy && l.Label.text == "m12a Roller");
-        label.MainButton.OnClick.Invoke();
-        Assert.Equal(new object[] { roller.Instances[0] }, Injector.Resolve<IResourceInstanceSelection>().Cast<object>());
-        Assert.True(HeadlessPlayer.RunUntil(() => label.MainButton.IsOn, 1000, 10));
+        // A click at a label's name, in its row's left quarter, selects its resource (issue 62 item 9: the read-only name lay over the
+        // button that selects): the digger's, then the roller's.
+        foreach (var (name, assignment) in new[] { ("m12a Digger", digger), ("m12a Roller", roller) })
+        {
+            var label = Object.FindObjectsOfType<ResourceTimelineLabelView>().Single(l => l.gameObject.activeInHierarchy && l.Label.text == name);
+            var row = ((RectTransform)label.transform).GetWorldRect();
+            ProgramRun.Command($"click {row.xMin + row.width / 4} {row.center.y}");
+            Assert.Equal(new object[] { assignment.Instances[0] }, Injector.Resolve<IResourceInstanceSelection>().Cast<object>());
+            Assert.True(HeadlessPlayer.RunUntil(() => label.MainButton.IsOn, 1000, 10));
+        }
         Object.FindObjectOfType<ResourceTimelineModeView>().ResourceIsolationToggle.isOn = true;
         Assert.True(HeadlessPlayer.RunUntil(() => Labels().SequenceEqual(new[] { "m12a Roller" }), 1000, 10), string.Join(",", Labels()));
     }
