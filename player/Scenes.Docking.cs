@@ -132,18 +132,19 @@ namespace Player
             Row(sequences, 0.9f, 1, "PreviousKeyFrameButton", "PlaybackToggle", "StopPlaybackButton", "NextKeyFrameButton", "SettingsButton", "ExportButton", "PlaybackSpeedControls");
             Row(sequences.PlaybackSpeedControls, 0, 1, "SpeedDownButton", "Dropdown", "SpeedUpButton");
             // Below them its name, time and the camera-track and timeline toggles lie down its left half, beside them the time scale (its
-            // labels as high as it), the time pick and the camera and date tracks (each with its graphic: a click on a track adds a keyframe
+            // labels as high as it, taking no pointer: the first reaches over the name's right end), the time pick and the camera and date tracks (each with its graphic: a click on a track adds a keyframe
             // there), its scrollbar along its bottom; a click on the time pick's content sets the time.
             foreach (var part in new Component[] { sequences.CameraBar, sequences.DateTimeBar, sequences.TimePick.ContentPointerHandler }) part.gameObject.AddComponent<Image>();
             var body = new[] { ("SequenceLabel", "TimeScaleView"), ("DurationText", "Tracks"), ("CameraTrackToggle", "CameraBar"), ("EnableTimelineToggle", "DateTimeBar") };
             for (var i = 0; i < body.Length; i++) Row(sequences, 0.72f - 0.18f * i, 0.9f - 0.18f * i, body[i].Item1, body[i].Item2);
             (sequences.TimeScaleView.TemplateLabel.rectTransform.anchorMin, sequences.TimeScaleView.TemplateLabel.rectTransform.anchorMax, sequences.TimeScaleView.TemplateLabel.rectTransform.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(100, 0));
+            sequences.TimeScaleView.TemplateLabel.raycastTarget = false;
             Row(sequences, 0, 0.18f, "Scrollbar");
             // The XR view editor's parts in rows one below another, the date range toggle's halves and a date field's button, value and
-            // error side by side.
+            // error side by side; its bottom row is left free, under the task inspector's tab (in the right column's bottom right corner).
             var arEditor = EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
             Rows(arEditor, new[] { "EditName" }, new[] { "ViewSizeText", "QualityDropDown" }, new[] { "HasDateRangeToggle" }, new[] { "StartDateField", "EndDateField" },
-                new[] { "SaveButton", "PublishButton" }, new[] { "SelectGroundButton", "DownloadImageTargetButton" });
+                new[] { "SaveButton", "PublishButton" }, new[] { "SelectGroundButton", "DownloadImageTargetButton" }, new string[0]);
             Row(arEditor.HasDateRangeToggle, 0, 1, "_onToggle", "_offToggle");
             foreach (var field in new[] { arEditor.StartDateField, arEditor.EndDateField }) Row(field, 0, 1, "OpenPickerButton", "ValueText", "ErrorText");
         }

@@ -240,10 +240,11 @@ public class SequenceJobsTests : IDisposable
         editor.SaveButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.Any(v => v.name == "k15a Pier View" && v.status == ArViewStatus.Draft && v.timeInfo?.DateRange.IsValid == true && v.groundPosition?.IsValid() == true), 1000, 10));
 
-        // The image target is saved as PNG where the file dialog points.
+        // The image target is saved as PNG where the file dialog points, its button clicked at its point (issue 62 item 10: it lay under
+        // the task inspector's tab).
         var target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"k15a-{Guid.NewGuid():N}.png");
         ProgramRun.Command($"answer \"{target}\"");
-        editor.DownloadImageTargetButton.onClick.Invoke();
+        ProgramRun.ClickAt(editor.DownloadImageTargetButton);
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(target).Take(4));
         System.IO.File.Delete(target);
 
