@@ -13,7 +13,8 @@ public class ProgrammeResourceCreateData : ProgrammeResource, IEventData
     { }
 
     /// <summary>
-    /// Copies the catalogue resource data and dates the resource to the task's start and finish.
+    /// Copies the catalogue resource data and dates the resource to the task's start and finish;
+    /// with no task (none active) the dates are left unset.
     /// </summary>
     public ProgrammeResourceCreateData(ResourceData data, ProgrammeTask task)
     {
@@ -22,7 +23,7 @@ public class ProgrammeResourceCreateData : ProgrammeResource, IEventData
         Group = data.Group;
         Discipline = data.Discipline;
         Type = data.Type;
-        Dates = new ResourceDates(task.StartDateTime, task.FinishDateTime, ResourceDateMode.Task);
+        Dates = new ResourceDates(task?.StartDateTime, task?.FinishDateTime, ResourceDateMode.Task);
         // New resources start with an allocation of 1.
         Allocation = new ResourceAllocation(1);
         Plant = new ResourcePlant(data);

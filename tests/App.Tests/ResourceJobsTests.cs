@@ -218,6 +218,29 @@ public class ResourceJobsTests : IDisposable
         Assert.Equal(2, Sent(tenantId, projectGuid).Count(k => k == "task/assign"));
     }
 
+    /// <summary>Issue 62 item 7: with no active task (the project's programme has no tasks yet), a library resource double clicked
+    /// and one mobilized to the project are each sent as a new project resource.</summary>
+    [Fact]
+    public void WithNoActiveTaskALibraryResourceDoubleClickedOrMobilizedToTheProjectIsSent()
+    {
+        PublishLibrary();
+        var tenantId = ProgramRun.CreateTenant(Email, "h62e No Task");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h62e Field");
+        var plan = new Programme("Plan", null, ProgrammeFixtures.Monday, ProgrammeFixtures.Monday.AddDays(20), ProgrammeFixtures.Calendar(), 1) { Created = false };
+        plan.Tasks.Clear();
+        plan.TaskCalendars.Clear();
+        ProgramRun.PlaceProgramme(Email, tenantId, projectGuid, plan);
+        ProgramRun.OpenProject(Email, tenantId, "h62e Field");
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProgrammeDataEventController>().CurrentProgramme != null, 1000, 10));
+        Assert.Null(Injector.Resolve<IActiveTask>().Value);
+        var library = Menu("LibraryResourcesMenu");
+        ProgramRun.ClickRow(library, "k13b Crane", 2);
+        Row(library, "k13b Crane").Click();
+        ContextAction("Mobilize Resource to Project").Action();
+        Assert.True(HeadlessPlayer.RunUntil(() => Menu("ProjectResourcesMenu").Model.Items.Count == 2, 1000, 10));
+        Assert.Equal(new[] { "resource/new", "resource/new" }, Sent(tenantId, projectGuid).Where(k => k != "programme/new"));
+    }
+
     /// <summary>Issue 47 item 1: a deployed resource's panel shows its Work Zone field with the project's zones; the zone picked in
     /// its list is the task assignment's, which is sent. In a task the resource is not in, the field has no zones.</summary>
     [Fact]
