@@ -231,6 +231,8 @@ namespace Player
             // The sky's toggle opens the skybox view, the asset references' prefab (built with the project context).
             var sky = View<SkyboxViewToggle>(canvas, "SkyboxViewToggle");
             Set(sky, "<Toggle>k__BackingField", View<UnityEngine.UI.Toggle>(sky.gameObject, "Toggle"));
+            // Its popup opens on the canvas, as the other toggle popups do (inside its cell the toggle could not close it).
+            Set(sky, "<Parent>k__BackingField", canvas.transform);
             // The XR mode's toggle on the toolbar.
             View<TBToggle>(canvas, "XRModeToggle").gameObject.AddComponent<XRModeToggle>();
             // The interactive mode's character and car toggles.

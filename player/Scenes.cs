@@ -68,7 +68,17 @@ namespace Player
             Set(skybox, "<Transform>k__BackingField", skybox.transform);
             skybox.gameObject.AddComponent<InstallOnAwake>().Installers = new MonoInstaller[] { skybox.gameObject.AddComponent<SkyboxViewsInstaller>() };
             skybox.gameObject.AddComponent<VALVIDEX.SkyboxView>();
+            // It opens in the popup manager's window with its blocker, as the other popups do (a placeholder custom window left its close
+            // button under its label).
+            PlaceholderFill.LeaveUnset(typeof(WinDocky.PopupContent), "CustomWindow");
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(skybox.gameObject);
+            // Its choices lie one below another in its list, which fills it; a choice's toggle spans its row, its image and name side by
+            // side over it.
+            var skyboxView = skybox.GetComponent<VALVIDEX.SkyboxView>();
+            Row(skyboxView, 0, 1, "ContentRoot");
+            skyboxView.ContentRoot.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            Row(skyboxView.TemplateItem, 0, 1, "Toggle");
+            Row(skyboxView.TemplateItem, 0, 1, "MainImage", "Label");
             go.SetActive(true);
             return context;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -64,5 +65,23 @@ public class RightEdgePointTests : IDisposable
         ProgramRun.Command($"frames 1");
         ProgramRun.ClickAt(view.HideUnselectedObjectsToggle);
         Assert.False(quay.ModelLinker.VisibilityMaskSet.HasOnInstances(1000));
+    }
+
+    /// <summary>Issue 62 item 3: the sky popup opened by a click at its toggle lies on the canvas, its choices one below another:
+    /// a click at Day's point picks it, one at the toggle's point closes the popup.</summary>
+    [Fact]
+    public void TheSkyPopupOpenedAtItsTogglePicksDayAtItsPointAndClosesAtTheToggle()
+    {
+        Open("h62c Sky");
+        var toggle = Object.FindObjectOfType<SkyboxViewToggle>().Toggle;
+        ProgramRun.ClickAt(toggle);
+        SkyboxViewItem day = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (day = Object.FindObjectsOfType<SkyboxViewItem>().FirstOrDefault(i => i.Label.text == "Day")) != null, 1000, 10));
+        ProgramRun.Command($"frames 1");
+        ProgramRun.ClickAt(day);
+        Assert.Equal(Injector.Resolve<IAssetReferencesPC>().DaySkyboxMaterial, RenderSettings.skybox);
+        ProgramRun.ClickAt(toggle);
+        ProgramRun.Command($"frames 1");
+        Assert.Null(Object.FindObjectOfType<VALVIDEX.SkyboxView>());
     }
 }
