@@ -84,4 +84,14 @@ public class RightEdgePointTests : IDisposable
         ProgramRun.Command($"frames 1");
         Assert.Null(Object.FindObjectOfType<VALVIDEX.SkyboxView>());
     }
+
+    /// <summary>Issue 62 item 4: a click at the task inspector tab's Maximise shows the task inspector in the maximised panel.</summary>
+    [Fact]
+    public void TheTaskInspectorTabsMaximiseByPointShowsTheInspectorInTheMaximisedPanel()
+    {
+        Open("h62c Max");
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        ProgramRun.ClickAt(inspector.TabContent.Tab.transform.Find("Maximise"));
+        Assert.True(inspector.transform.IsChildOf(WinDocky.TabMaximiser.Instance.Panel.ContentRoot) && inspector.gameObject.activeInHierarchy);
+    }
 }
