@@ -54,7 +54,16 @@ namespace Player
             SetProperty(typeof(GlobalInstallerBuilder).GetField("_inbuiltModels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installer), "Models", new[] { new IInbuiltModels.Model { displayName = "Default", prefab = defaultDevice } });
             assets.StreamObjectPathRendererPrefab.gameObject.AddComponent<StreamObjectPathKeyframes>();
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
-            View<ProjectLoadingScreenView>(go, "ProjectLoadingScreen");
+            // The project loading screen lies over the whole screen on a canvas of its own, in front of the scenes' windows and
+            // their lists, under the popups (which open over it, as the map's time-out does); its names side by side, its status,
+            // progress and Continue in rows below them.
+            var loading = View<Canvas>(go, "ProjectLoadingCanvas");
+            loading.sortingOrder = 10000;
+            loading.gameObject.AddComponent<GraphicRaycaster>();
+            var screen = View<ProjectLoadingScreenView>(loading.gameObject, "ProjectLoadingScreen");
+            screen.gameObject.AddComponent<Image>();
+            WinDocky.UIExtensions.SetStretched((RectTransform)screen.transform);
+            Rows(screen, new[] { "_tenantName", "_projectName" }, new[] { "_status" }, new[] { "_progress" }, new[] { "_continueButton" });
             // The section plane's prefab holds the plane's thin box collider, on the Ignore Raycast layer that the scene's rays skip.
             var planeCollider = assets.SectioningPlanePrefab.gameObject.AddComponent<BoxCollider>();
             planeCollider.gameObject.layer = 2;

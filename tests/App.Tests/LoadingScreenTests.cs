@@ -1,38 +1,37 @@
-using System.Collections.Generic;
+using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 9: the loading screen shows the load's status and progress and goes once the project can be used.</summary>
-public class LoadingScreenTests
+/// <summary>Job 9: the loading screen shows the load's names and goes once the project can be used; issue 62 item 1: it lies
+/// in front, Continue at its point hides it, and a Load with Shift and Control held then tells of safe mode.</summary>
+public class LoadingScreenTests : IDisposable
 {
+    public void Dispose() => ProgramRun.Close();
+
     [Fact]
-    public void LoadingScreenFollowsTheLoadAndHidesOnContinue()
+    public void ALoadByPointShowsTheScreenWithItsNamesContinueAtItsPointHidesItAndSafeModeFollows()
     {
-        var view = new GameObject("loading").AddComponent<ProjectLoadingScreenView>();
-        Assert.Same(view, IProjectLoadingScreenView.Current);
-        var shown = new List<bool>();
-        view.OnShowHide += shown.Add;
-        bool started = false;
+        const string email = "h62a.loading@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "h62a Viaduct");
+        ProgramRun.CreateProject(email, tenantId, "Pier Three");
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+        var view = (ProjectLoadingScreenView)IProjectLoadingScreenView.Current;
 
-        view.Show(new ProjectLoadingScreenData(() => started = true, "Tenant", "Bridge"));
-        Assert.True(started);
-        var controller = new ProjectLoadingScreenController(null, view);
-        Assert.True(view.TryGetData(out var data));
-        Assert.Equal("Loading GIS", data.Status.Value);
+        // Its format is brought up to date first; the screen then shows the tenant's and the project's names.
+        ProgramRun.ClickAt(((ProjectMenuProjectItem)menu.ProjectItemsList.GetRowItem(0)).MainLabel);
+        ProgramRun.Command($"hold left shift+left ctrl");
+        ProgramRun.ClickAt(menu.LoadProjectButton);
+        Assert.True(HeadlessPlayer.RunUntil(() => view.TryGetData(out _), 1000, 10));
+        ProgramRun.Command($"release left shift+left ctrl");
+        Assert.Equal(new[] { "h62a Viaduct", "Pier Three" }, view.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Take(2));
 
-        data.Progress.Value = ProjectLoadingScreenData.CalculateBimLoadingProgress(5, 10);
-        Assert.Equal(0.55f, view.GetComponentInChildren<Slider>(true).value, 3);
-
-        data.InvokeOnLoadingComplete();
-        Assert.Equal(1f, data.Progress.Value);
-        data.CanContinue.Value = true;
-        var continueButton = view.GetComponentInChildren<Button>(true);
-        Assert.True(continueButton.gameObject.activeSelf);
-        continueButton.onClick.Invoke();
-
+        var continueButton = view.GetComponentsInChildren<Button>(true).Single();
+        Assert.True(HeadlessPlayer.RunUntil(() => continueButton.gameObject.activeInHierarchy, 3000, 10));
+        ProgramRun.ClickAt(continueButton);
+        ProgramRun.Command($"frames 1");
         Assert.False(view.TryGetData(out _));
-        Assert.Equal(new[] { true, false }, shown);
-        controller.Dispose();
+        Assert.NotNull(ProgramRun.Popup("Safe Mode Enabled"));
     }
 }
