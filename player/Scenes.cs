@@ -58,7 +58,7 @@ namespace Player
             // their lists, under the popups (which open over it, as the map's time-out does); its names side by side, its status,
             // progress and Continue in rows below them.
             var loading = View<Canvas>(go, "ProjectLoadingCanvas");
-            loading.sortingOrder = 10000;
+            (loading.renderMode, loading.sortingOrder) = (RenderMode.ScreenSpaceOverlay, 10000);
             loading.gameObject.AddComponent<GraphicRaycaster>();
             var screen = View<ProjectLoadingScreenView>(loading.gameObject, "ProjectLoadingScreen");
             screen.gameObject.AddComponent<Image>();

@@ -25,6 +25,7 @@ public class LoadingScreenTests : IDisposable
         ProgramRun.ClickAt(menu.LoadProjectButton);
         Assert.True(HeadlessPlayer.RunUntil(() => view.TryGetData(out _), 1000, 10));
         ProgramRun.Command($"release left shift+left ctrl");
+        Assert.Equal(new Rect(0, 0, 1920, 1080), ((RectTransform)view.transform).GetWorldRect());
         Assert.Equal(new[] { "h62a Viaduct", "Pier Three" }, view.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Take(2));
 
         var continueButton = view.GetComponentsInChildren<Button>(true).Single();
