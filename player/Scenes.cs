@@ -56,14 +56,16 @@ namespace Player
             Set(installer, "_projectSceneInstallerSource", go.AddComponent<ProjectSceneSourceInstallerPro>());
             // The project loading screen lies over the whole screen on a canvas of its own, in front of the scenes' windows and
             // their lists, under the popups (which open over it, as the map's time-out does); its names side by side, its status,
-            // progress and Continue in rows below them.
+            // progress and Continue in rows below them, each a twentieth of its height, across its middle (the GUI scale scales it
+            // about its middle: at 150 % a bottom row would lie off the screen).
             var loading = View<Canvas>(go, "ProjectLoadingCanvas");
             (loading.renderMode, loading.sortingOrder) = (RenderMode.ScreenSpaceOverlay, 10000);
             loading.gameObject.AddComponent<GraphicRaycaster>();
             var screen = View<ProjectLoadingScreenView>(loading.gameObject, "ProjectLoadingScreen");
             screen.gameObject.AddComponent<Image>();
             WinDocky.UIExtensions.SetStretched((RectTransform)screen.transform);
-            Rows(screen, new[] { "_tenantName", "_projectName" }, new[] { "_status" }, new[] { "_progress" }, new[] { "_continueButton" });
+            var rows = new[] { new[] { "_tenantName", "_projectName" }, new[] { "_status" }, new[] { "_progress" }, new[] { "_continueButton" } };
+            for (var i = 0; i < rows.Length; i++) Row(screen, 0.55f - i / 20f, 0.6f - i / 20f, rows[i]);
             // The section plane's prefab holds the plane's thin box collider, on the Ignore Raycast layer that the scene's rays skip.
             var planeCollider = assets.SectioningPlanePrefab.gameObject.AddComponent<BoxCollider>();
             planeCollider.gameObject.layer = 2;
