@@ -47,6 +47,11 @@ public class ClickSweepTests : IDisposable
                     ProgramRun.Command($"choose {tab} 1");
                     Sweep($"Project menu, {tab.Replace("ContentToggle", "")} tab");
                 }
+                // Issue 62: a Load from the menu shows the loading screen, swept once the project can be used.
+                foreach (var line in new[] { "choose LoadContentToggle 1", "click 200 382", "click LoadProjectButton" }) ProgramRun.Command($"{line}");
+                var screen = (ProjectLoadingScreenView)IProjectLoadingScreenView.Current;
+                Assert.True(HeadlessPlayer.RunUntil(() => screen.TryGetData(out var loading) && loading.CanContinue.Value, 3000, 10));
+                Sweep("Project menu, a Load's loading screen", screen.transform);
                 break;
             case "ProjectScene":
                 var tenantId = ProgramRun.CreateTenant(email, $"h56 {scene}");
@@ -61,8 +66,8 @@ public class ClickSweepTests : IDisposable
                     Sweep($"Project scene, {toggle.WindowToTab.name} shown by its toggle", toggle.WindowToTab.transform);
                     if (!toggle.WindowToTab.activeInHierarchy) sweeps.Add(($"Project scene, {toggle.name} clicked", $"  {toggle.WindowToTab.name} is not shown\n"));
                 }
-                // Issue 59: the preferences and folder locations popups, each opened by its toggle and closed at its blocker.
-                foreach (var (toggle, view) in new (string, Type)[] { ("PreferencesPopup", typeof(PreferencesView)), ("FolderLocationPopup", typeof(FolderLocationView)) })
+                // Issue 59: the preferences and folder locations popups (issue 62: the sky's), each opened by its toggle and closed at its blocker.
+                foreach (var (toggle, view) in new (string, Type)[] { ("PreferencesPopup", typeof(PreferencesView)), ("FolderLocationPopup", typeof(FolderLocationView)), ("SkyboxViewToggle", typeof(VALVIDEX.SkyboxView)) })
                 {
                     foreach (var line in new[] { $"click {toggle}/Toggle", "frames 1" }) ProgramRun.Command($"{line}");
                     var open = Object.FindObjectOfType(view) as Component;
@@ -96,6 +101,21 @@ public class ClickSweepTests : IDisposable
                 Sweep("Project scene, a project resource selected", inspector.transform);
                 foreach (var header in headers) header.CollapsableToggle.isOn = true;
                 Sweep("Project scene, a project resource selected, its collapsible rows open", inspector.transform);
+                // Issue 62: the resource assigned to the first task, two zones in it: its deployment's Work Zone list opened at its field's point (the
+                // inspector behind its blocker), a zone picked.
+                var (task, zones, actions) = (Injector.Resolve<IProgrammeController>().IncludedTasks[0], Injector.Resolve<IWorkZoneDataController>(), Injector.Resolve<ISelectionContextActions>());
+                Injector.Resolve<IActiveTask>().Value = task;
+                for (var i = 0; i < 2; i++) zones.CreateBoxFromBounds(task, inspector.transform, new Bounds(Vector3.zero, Vector3.one), out _);
+                Assert.True(HeadlessPlayer.RunUntil(() => zones.AllWorkZones.Count == 2 && actions.Any(a => a.Name == "Assign to Task"), 1000, 10));
+                actions.First(a => a.Name == "Assign to Task").Action();
+                Deets.SearchableDropdownFieldView workZone = null;
+                Assert.True(HeadlessPlayer.RunUntil(() => (workZone = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>())?.DropdownField.AllValues?.Count == 2, 1000, 10));
+                var list = workZone.DropdownField.transform.Find("List");
+                ProgramRun.ClickAt(workZone.DropdownField.transform.Find("_input"));
+                Assert.True(list.gameObject.activeInHierarchy, "the Work Zone list is not shown");
+                Sweep("Project scene, a deployment's Work Zone list open", list);
+                ProgramRun.Command($"click Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle");
+                Sweep("Project scene, a deployment's Work Zone picked", inspector.transform);
                 // The notifications with all jobs shown and one with steps expanded.
                 var notifications = Object.FindObjectOfType<NotificationsView>();
                 ProgramRun.Command($"click AllJobsToggle");
