@@ -203,8 +203,7 @@ namespace Player
             // A field fills its container, its parts over it, as an inspector row's do.
             foreach (var field in fields.FieldViews) InspectorRow(field);
             // An input field's styled text and panel follow its input's state.
-            var input = fields.FieldViews.OfType<InputFieldView>().Single();
-            foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
+            StyledByItsInput(fields.FieldViews.OfType<InputFieldView>().Single());
             // The automation parameters' rows lie one below another beside their Add button, a row's parts side by side (its
             // options input in the options part, which shows for the Options type).
             var parameters = fields.FieldViews.OfType<Automation.AutomationParameterFieldView>().Single();
@@ -240,6 +239,19 @@ namespace Player
             return view;
         }
 
+        /// <summary>A list's row: across the content, from its top, its own height.</summary>
+        static RectTransform FromTheTop(RectTransform row)
+        {
+            (row.anchorMin, row.anchorMax, row.pivot, row.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), new Vector2(0, row.sizeDelta.y));
+            return row;
+        }
+
+        /// <summary>An input field's styled text and panel follow its input's state (the placeholder selectables they had go).</summary>
+        static void StyledByItsInput(InputFieldView input)
+        {
+            foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
+        }
+
         /// <summary>A scrolling list whose rows are copies of the item prefab.</summary>
         static RecyclingListView List<TItem>(Transform parent, string name) where TItem : RecyclingListViewItem
         {
@@ -247,8 +259,7 @@ namespace Player
             go.transform.SetParent(parent, false);
             // Its rows lie across the content from its top; its viewport holds ten of them (sized before its parts are laid in it)
             // and a wheel notch scrolls it by one.
-            var row = (RectTransform)Prefab<TItem>(name + "Item").transform;
-            (row.anchorMin, row.anchorMax, row.pivot, row.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), new Vector2(0, row.sizeDelta.y));
+            var row = FromTheTop((RectTransform)Prefab<TItem>(name + "Item").transform);
             ((RectTransform)go.transform).sizeDelta = new Vector2(100, 10 * row.sizeDelta.y);
             var scroll = go.AddComponent<ScrollRect>();
             scroll.scrollSensitivity = row.sizeDelta.y;

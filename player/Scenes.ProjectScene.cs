@@ -402,8 +402,7 @@ namespace Player
             streamRow.AddComponent<ZenAutoInjecter>();
             streamRows.RecyclingList.ChildPrefab = streamRow.AddComponent<StreamTimelineRowView>();
             // It spans the list from its top as the list's rows do, its parts (its bars' graphic and keyframes) over it.
-            var streamRowRect = (RectTransform)Stretched(streamRows.RecyclingList.ChildPrefab).transform;
-            (streamRowRect.anchorMin, streamRowRect.anchorMax, streamRowRect.pivot, streamRowRect.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), new Vector2(0, streamRowRect.sizeDelta.y));
+            FromTheTop((RectTransform)Stretched(streamRows.RecyclingList.ChildPrefab).transform);
             View<StreamTimelinePlaybackControlsView>(streamTimeline.gameObject, "PlaybackControls");
             // The ruler of the stream's date range, with the pick at the stream's time.
             View<VALVIDEX.Programme.UI.TimelineBoundsView>(streamTimeline.gameObject, "Bounds");
@@ -636,8 +635,7 @@ namespace Player
             foreach (var label in preferences.GetComponentsInChildren<Deets.LabelledFieldView>(true)) Row(InspectorRow(label), 0, 1, "LabelText", "Button", "FieldParent");
             foreach (var field in preferences.GetComponentsInChildren<Deets.FieldView>(true)) Stretched(field);
             foreach (var toggle in preferences.GetComponentsInChildren<Deets.BinaryToggleField>(true)) Row(toggle, 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
-            foreach (var input in preferences.GetComponentsInChildren<Deets.InputFieldView>(true))
-                foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
+            foreach (var input in preferences.GetComponentsInChildren<Deets.InputFieldView>(true)) StyledByItsInput(input);
             // The field of view slider spans the camera's own range.
             (preferences.GetComponent<PreferencesView>().CameraFov.minValue, preferences.GetComponent<PreferencesView>().CameraFov.maxValue) = (1, 179);
             Views(canvas);
@@ -651,8 +649,7 @@ namespace Player
             Row(inspectorFields.FieldViews.OfType<Deets.BinaryToggleField>().Single(), 0, 1, "Toggle/_onToggle", "Toggle/_offToggle");
             Row(inspectorFields.FieldViews.OfType<Deets.SliderFieldView>().Single(), 0, 1, "Slider", "InputField");
             // An input field's styled text and panel follow its input's state (a metres field's too), as the popups' do.
-            foreach (var input in inspectorFields.FieldViews.OfType<Deets.InputFieldView>())
-                foreach (var element in new[] { input.TextElement, input.PanelElement }) { Object.DestroyImmediate(element.SelectableElement.gameObject); SetProperty(element, "SelectableElement", input.InputField); }
+            foreach (var input in inspectorFields.FieldViews.OfType<Deets.InputFieldView>()) StyledByItsInput(input);
             // A metres field's error text lies over its input and takes no pointer, as a text over a field does.
             inspectorFields.FieldViews.OfType<Deets.InputMetresFieldView>().Single().Error.Text.raycastTarget = false;
             var vector = inspectorFields.FieldViews.OfType<Deets.VectorFieldView>().Single();

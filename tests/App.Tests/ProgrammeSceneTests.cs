@@ -95,6 +95,16 @@ public class ProgrammeSceneTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 4, 1000, 10));
     }
 
+    /// <summary>The Tasks row (the fifth) opens to show the created tasks' row under it, which opens to show them.</summary>
+    static void OpenTasks()
+    {
+        foreach (var section in new[] { 4, 5 })
+        {
+            Assert.True(HeadlessPlayer.RunUntil(() => Row(section) != null, 1000, 10));
+            Row(section).ExpansionToggle.isOn = true;
+        }
+    }
+
     static ProgrammeViewItem Row(int index) => Object.FindObjectsOfType<ProgrammeViewItem>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.Node != null && r.CurrentRow == index);
 
     [Fact]
@@ -136,11 +146,7 @@ public class ProgrammeSceneTests : IDisposable
         ProgramRun.OpenProject(Email, tenantId, "t62h Pier");
         var programmes = ProgramRun.CreateProgramme(12);
         var tree = Object.FindObjectOfType<ProgrammeView>();
-        foreach (var section in new[] { 4, 5 })
-        {
-            Assert.True(HeadlessPlayer.RunUntil(() => Row(section) != null, 1000, 10));
-            Row(section).ExpansionToggle.isOn = true;
-        }
+        OpenTasks();
         Assert.True(HeadlessPlayer.RunUntil(() => tree.Items.Count > 12 && Row(2) != null, 1000, 10));
         var name = ((RectTransform)Row(2).NameInput.transform).GetWorldRect().center;
         ProgramRun.Command($"scroll {name.x} {name.y} -3");
@@ -167,12 +173,7 @@ public class ProgrammeSceneTests : IDisposable
         var programmes = ProgramRun.CreateProgramme(4);
         var tree = Object.FindObjectOfType<ProgrammeView>();
         var task = programmes.IncludedTasks[2];
-        // The Tasks row (the fifth) opens to show the created tasks' row under it, which opens to show them.
-        foreach (var section in new[] { 4, 5 })
-        {
-            Assert.True(HeadlessPlayer.RunUntil(() => Row(section) != null, 1000, 10));
-            Row(section).ExpansionToggle.isOn = true;
-        }
+        OpenTasks();
         Assert.True(HeadlessPlayer.RunUntil(() => Row(tree.Items.FindIndex(i => i.Name == task.Name))?.NameInput.text == task.Name, 1000, 10));
         var row = Row(tree.Items.FindIndex(i => i.Name == task.Name));
 
