@@ -18,9 +18,9 @@ public class VideoExportTests : IDisposable
 
     public void Dispose() => ProgramRun.Close();
 
-    /// <summary>A sequence, opened in its editor tab with a double click on its row, given two camera keyframes 3 seconds apart;
-    /// its editor.</summary>
-    static SequencesView SequenceWithTwoKeyframes()
+    /// <summary>A sequence, opened in its editor tab with a double click on its row, given two camera keyframes 3 seconds apart
+    /// (or the second at another share of its 900-second bar); its editor.</summary>
+    static SequencesView SequenceWithTwoKeyframes(float second = 3 / 900f)
     {
         var window = ViewStateTests.Window<SequencesMenuInstaller>();
         window.Actions.NamedActions.Single(a => a.Name == "Create New Sequence").Action.Invoke();
@@ -30,7 +30,7 @@ public class VideoExportTests : IDisposable
         Assert.Same(view.TabContent, view.TabContent.Tab.Panel.ActiveTab.Content);
         var corners = new Vector3[4];
         view.CameraBar.Content.GetWorldCorners(corners);
-        foreach (var at in new[] { 0f, 3 / 900f })
+        foreach (var at in new[] { 0f, second })
             view.CameraBar.OnPointerClick(new PointerEventData(EventSystem.current) { position = Vector3.Lerp(corners[0], corners[2], at) });
         Assert.True(HeadlessPlayer.RunUntil(() => sequences.Values.Single().Positions.Count == 2, 1000, 10));
         return view;
@@ -118,7 +118,8 @@ public class VideoExportTests : IDisposable
         (LorsaniaFoldersBuilder.VideoFolder.Value, preferences.VideoImageSequence.Value) = (folder, true);
         try
         {
-            SequenceWithTwoKeyframes().ExportButton.onClick.Invoke();
+            // A span ten times the other tests' keeps the export running through the clicks below.
+            SequenceWithTwoKeyframes(30 / 900f).ExportButton.onClick.Invoke();
             var (recording, view) = (Injector.Resolve<ISequenceRecordingController>(), Object.FindObjectOfType<SequenceRecordingView>());
             Assert.True(HeadlessPlayer.RunUntil(() => view.ProgressSlider.value >= 1, 1000, 1));
             Assert.Equal(float.Parse(view.ProgressLabel.text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100, view.ProgressSlider.normalizedValue, 3);
