@@ -35,9 +35,11 @@ namespace Player
             // exit and the connection error at the top right.
             var menu = NumberFields(Place(View<ProjectMenuView>(canvas, "ProjectMenuView"), 0, 0, 400, 1080), TMP_InputField.ContentType.DecimalNumber, "LatitudeInputField", "LongitudeInputField", "GridOffSetXInputField", "GridOffSetYInputField", "GridOffSetZInputField");
             SetProperty(menu, "ProjectItemsList", List<ProjectMenuProjectItem>(menu.transform, "ProjectItemsList"));
-            // The project's tabs are one row (one open at a time); a form's error images lie in its tab's content root, shown
-            // only while the tab is open, so a closed tab's error disables no other tab's button (the view counts those shown).
+            // The Load and Create tabs are one row, the project's tabs another (one open at a time in each, Load and Users at the
+            // start); a form's error images lie in its tab's content root, shown only while the tab is open, so a closed tab's error
+            // disables no other tab's button (the view counts those shown).
             Placeholders.FillHierarchy(menu.gameObject);
+            Group("LoadCreateTabs", menu.LoadContentToggle, menu.CreateContentToggle);
             Group("ProjectTabs", menu.UsersContentToggle, menu.DeleteContentToggle, menu.RenameContentToggle, menu.CloneContentToggle);
             foreach (var (root, images) in new[] { (menu.CreateContentRoot, new[] { menu.ProjectNameErrorImage, menu.LatitudeErrorImage, menu.LongitudeErrorImage }),
                 (menu.RenameProjectContentRoot, new[] { menu.RenameProjectErrorImage }), (menu.CloneProjectContentRoot, new[] { menu.CloneProjectNameErrorImage }) })

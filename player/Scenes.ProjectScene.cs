@@ -842,13 +842,14 @@ namespace Player
             group.ChildContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
         }
 
-        /// <summary>An inspector's header row above its panels, one below another. The header's name input, name and type lie in
-        /// their roots, which it shows or hides, its name (input or display) and its type side by side.</summary>
+        /// <summary>An inspector's header row above its panels, one below another. The header's name input, name (a display, read-only)
+        /// and type lie in their roots, which it shows or hides, its name (input or display) and its type side by side.</summary>
         static void InspectorColumn(InspectorView inspector)
         {
             var header = InspectorRow(View<InspectorViewHeader>(inspector.gameObject, "Header"));
             foreach (var (part, root) in new (Component, GameObject)[] { (header.NameInputField, header.NameInputRoot), (header.NameDisplayField, header.NameDisplayRoot), (header.TypeText, header.TypeRoot) })
                 part.transform.SetParent(root.transform, false);
+            header.NameDisplayField.readOnly = true;
             foreach (var name in new[] { "NameInputRoot", "NameDisplayRoot" }) Row(header, 0, 1, name, "TypeRoot");
             SetProperty(inspector, "Header", header);
             SetProperty(inspector, "ContentRoot", Column(View<RectTransform>(inspector.gameObject, "ContentRoot")));
