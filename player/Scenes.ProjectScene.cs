@@ -410,10 +410,11 @@ namespace Player
             SetProperty(camera.GetComponent<FocusCamera>(), "Camera", camera);
             for (var i = 0; i < 3; i++) Placeholders.FillHierarchy(streamTimeline.gameObject);
             // Its parts lie in rows along its top (its scrollbar, the stream's ruler, the playback controls), its labels and rows
-            // below; the ruler's day labels stand on its foot, as high as its row.
+            // below; the ruler's day labels stand on its foot, as high as its row, taking no pointer (they reach past its ends).
             TimelineRows(streamTimeline, new[] { "Scrollbar" }, new[] { "Bounds" }, new[] { "PlaybackControls" });
             var rulerLabel = streamTimeline.GetComponentInChildren<VALVIDEX.Programme.UI.TimelineBoundsView>(true).TemplateLabel.rectTransform;
             (rulerLabel.pivot, rulerLabel.sizeDelta) = (new Vector2(0.5f, 0), new Vector2(rulerLabel.sizeDelta.x, 2 * MenuPartHeight * 1000));
+            rulerLabel.GetComponent<TMPro.TMP_Text>().raycastTarget = false;
             var playback = streamTimeline.GetComponentInChildren<StreamTimelinePlaybackControlsView>(true);
             Row(playback, 0.5f, 1, "DateButton", "DateButtonText", "LiveToggle", "PlayToggle", "RepeatToggle", "ReversePlaybackToggle");
             Row(playback, 0, 0.5f, "StartTimelineButton", "EndTimelineButton", "PreviousKeyframeButton", "NextKeyframeButton", "PlaybackSpeedText", "DecreaseSpeedButton", "IncreaseSpeedButton");
