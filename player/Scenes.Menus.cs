@@ -34,14 +34,17 @@ namespace Player
             ((IPlaceholderParts)jobs).MakePlaceholderParts();
             jobs.verticalScrollbar = View<UnityEngine.UI.Scrollbar>(jobs.gameObject, "Scrollbar");
             // The all-jobs toggle lies along its top, the jobs tab below it: its scrollbar (its image takes the pointer) along its right
-            // edge, beside the rows, which lie one below another from its top, those past its viewport masked, as a scroll view's are: a
-            // job's arrow, name and button side by side above its steps, a row each.
+            // edge, beside its viewport (its image takes the wheel where no row lies), whose content is as high as its rows, which lie
+            // one below another from its top, those past the viewport masked, as a scroll view's are: a job's arrow, name and button
+            // side by side above its steps, a row each.
             Row(notifications, 0.9f, 1, "AllJobsToggle");
             WinDocky.UIExtensions.SetAnchorRect((RectTransform)jobs.transform, new Rect(0, 0, 1, 0.9f));
             jobs.verticalScrollbar.gameObject.AddComponent<UnityEngine.UI.Image>();
             WinDocky.UIExtensions.SetAnchorRect(jobs.viewport, new Rect(0, 0, 0.9f, 1));
             jobs.viewport.gameObject.AddComponent<UnityEngine.UI.RectMask2D>();
+            jobs.viewport.gameObject.AddComponent<UnityEngine.UI.Image>();
             WinDocky.UIExtensions.SetAnchorRect((RectTransform)jobs.verticalScrollbar.transform, new Rect(0.9f, 0, 0.1f, 1));
+            jobs.content.gameObject.AddComponent<UnityEngine.UI.ContentSizeFitter>().verticalFit = UnityEngine.UI.ContentSizeFitter.FitMode.PreferredSize;
             Column(jobs.content);
             var jobRow = Column(Prefab<NotificationsViewJobItem>("JobsItemTemplate"));
             SetProperty(jobRow, "SubItemTemplate", InspectorRow(Prefab<NotificationsViewJobSubItem>("SubItemTemplate")));

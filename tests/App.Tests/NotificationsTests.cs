@@ -129,4 +129,33 @@ public class NotificationsTests
         }
         finally { ProgramRun.Close(); }
     }
+
+    /// <summary>Issue 65 item 1: with more jobs than the jobs' placeholder content held (the user's files imported at once, an upload
+    /// each), each row keeps its height and a wheel over the list scrolls it to its last row.</summary>
+    [Fact]
+    public void ManyJobsKeepTheirRowsHeightAndAWheelOverTheListReachesTheLast()
+    {
+        const string email = "h65a.notifications@example.com";
+        try
+        {
+            var tenantId = ProgramRun.CreateTenant(email, "h65a Notifications");
+            ProgramRun.CreateProject(email, tenantId, "h65a Dock");
+            ProgramRun.OpenProject(email, tenantId, "h65a Dock");
+            var view = Object.FindObjectOfType<NotificationsView>();
+            ProgramRun.ClickAt(view.AllJobsToggle);
+            var folder = System.IO.Directory.CreateTempSubdirectory().FullName;
+            var paths = Enumerable.Range(10, 32).Select(i => System.IO.Path.Combine(folder, $"Part {i}.glb")).ToArray();
+            foreach (var path in paths) System.IO.File.WriteAllText(path, "glTF");
+            ProgramRun.Command($"answer \"{string.Join("\" \"", paths)}\"");
+            ProgramRun.ClickAt(Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LocalImportMenu").Actions.GetComponentsInChildren<Deets.LabelledButton>().Single(b => b.Text == "Import BIM").Button);
+            NotificationsViewJobItem[] rows = null;
+            Assert.True(HeadlessPlayer.RunUntil(() => (rows = view.Jobs.Items.Where(j => j.gameObject.activeInHierarchy && j.Text.text.StartsWith("Uploaded")).ToArray()).Length == 32, 1000, 10));
+            var viewport = view.Jobs.ScrollRect.viewport.GetWorldRect();
+            ProgramRun.Command($"scroll {viewport.center.x} {viewport.center.y} -1000");
+            Assert.All(rows, r => Assert.Equal(10, ((RectTransform)r.transform).rect.height, 1));
+            var last = ((RectTransform)rows.Last().transform).GetWorldRect();
+            Assert.True(viewport.Contains(last.min) && viewport.Contains(last.max - Vector2.one * 0.01f), $"{last} {viewport}");
+        }
+        finally { ProgramRun.Close(); }
+    }
 }
