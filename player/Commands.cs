@@ -148,11 +148,12 @@ namespace Player
         {
             bool submit = text.EndsWith("\n");
             text = text.TrimEnd('\n');
-            // the field on the object itself, else in its children, else above it
+            // the field on the object itself, else in its children, else above it; its text replaced, as by selecting it all
+            // and typing, unless it is read-only
             var found = (Component)go.GetComponent<TMP_InputField>() ?? go.GetComponent<InputField>() ?? (Component)go.GetComponentInChildren<TMP_InputField>()
                 ?? go.GetComponentInChildren<InputField>() ?? (Component)go.GetComponentInParent<TMP_InputField>() ?? go.GetComponentInParent<InputField>();
-            if (found is TMP_InputField tmp) { tmp.text = ""; tmp.SimulateTyping(text, submit); return; }
-            if (found is InputField field) { field.text = ""; field.SimulateTyping(text, submit); return; }
+            if (found is TMP_InputField tmp) { if (!tmp.readOnly) tmp.text = ""; tmp.SimulateTyping(text, submit); return; }
+            if (found is InputField field) { if (!field.readOnly) field.text = ""; field.SimulateTyping(text, submit); return; }
             throw new ArgumentException($"'{go.name}' has no input field");
         }
 
