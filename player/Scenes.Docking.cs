@@ -141,7 +141,7 @@ namespace Player
             sequences.TimeScaleView.TemplateLabel.raycastTarget = false;
             Row(sequences, 0, 0.18f, "Scrollbar");
             // The XR view editor's parts in rows one below another, the date range toggle's halves and a date field's button, value and
-            // error side by side; its bottom row is left free, under the task inspector's tab (in the right column's bottom right corner).
+            // error side by side; its bottom row is left free.
             var arEditor = EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
             Rows(arEditor, new[] { "EditName" }, new[] { "ViewSizeText", "QualityDropDown" }, new[] { "HasDateRangeToggle" }, new[] { "StartDateField", "EndDateField" },
                 new[] { "SaveButton", "PublishButton" }, new[] { "SelectGroundButton", "DownloadImageTargetButton" }, new string[0]);

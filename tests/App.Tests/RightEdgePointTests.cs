@@ -94,4 +94,16 @@ public class RightEdgePointTests : IDisposable
         ProgramRun.ClickAt(inspector.TabContent.Tab.transform.Find("Maximise"));
         Assert.True(inspector.transform.IsChildOf(WinDocky.TabMaximiser.Instance.Panel.ContentRoot) && inspector.gameObject.activeInHierarchy);
     }
+
+    /// <summary>Issue 65 item 2: with the task inspector maximised, a click where its tab's docking panel lies reaches the maximised
+    /// inspector (the emptied panel lay in front of the maximised panel).</summary>
+    [Fact]
+    public void WithTheTaskInspectorMaximisedAClickWhereItsPanelLiesReachesTheInspector()
+    {
+        Open("h65b Under");
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        var at = ((RectTransform)inspector.TabContent.Tab.Panel.transform).GetWorldRect().center;
+        ProgramRun.ClickAt(inspector.TabContent.Tab.transform.Find("Maximise"));
+        Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(at).transform.IsChildOf(inspector.transform));
+    }
 }
