@@ -141,10 +141,10 @@ namespace Player
             sequences.TimeScaleView.TemplateLabel.raycastTarget = false;
             Row(sequences, 0, 0.18f, "Scrollbar");
             // The XR view editor's parts in rows one below another, the date range toggle's halves and a date field's button, value and
-            // error side by side; its bottom row is left free.
+            // error side by side.
             var arEditor = EditorTab<ArEditorView, ArEditorInstaller>(TabPrefab(docking, "AREditor", "53066e4b-9e5e-4dec-bc35-ceb96b6b94bf"));
             Rows(arEditor, new[] { "EditName" }, new[] { "ViewSizeText", "QualityDropDown" }, new[] { "HasDateRangeToggle" }, new[] { "StartDateField", "EndDateField" },
-                new[] { "SaveButton", "PublishButton" }, new[] { "SelectGroundButton", "DownloadImageTargetButton" }, new string[0]);
+                new[] { "SaveButton", "PublishButton" }, new[] { "SelectGroundButton", "DownloadImageTargetButton" });
             Row(arEditor.HasDateRangeToggle, 0, 1, "_onToggle", "_offToggle");
             foreach (var field in new[] { arEditor.StartDateField, arEditor.EndDateField }) Row(field, 0, 1, "OpenPickerButton", "ValueText", "ErrorText");
         }
