@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the EventSystem; it sends pointer, drag, scroll, select and submit events to
-// the objects the start's (or a test's) input names, through the handler interfaces scripts implement.
+// the objects the start's (or a test's) input names, and cancel to the selected one when Escape goes down, through the
+// handler interfaces scripts implement.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -300,6 +301,8 @@ namespace UnityEngine.EventSystems
             if (current != this) return;
             if (m_Selected != null && !m_Selected) m_Selected = null;
             if (m_Selected != null) ExecuteEvents.Execute(m_Selected, new BaseEventData(this), ExecuteEvents.updateSelectedHandler);
+            // as Unity's input module: its cancel button (Escape) going down sends Cancel to the selected object
+            if (m_Selected != null && sendNavigationEvents && Input.GetButtonDown((currentInputModule as StandaloneInputModule)?.cancelButton ?? "Cancel")) Cancel();
         }
 
         // ---- input from the start (stand-in only) ----
