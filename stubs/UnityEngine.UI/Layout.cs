@@ -265,7 +265,7 @@ namespace UnityEngine.UI
             canvas.referencePixelsPerUnit = m_ReferencePixelsPerUnit;
             canvas.renderMode = canvas.renderMode;
         }
-        protected virtual void Update() { }
+        protected virtual void Update() => Handle();
     }
 
     [RequireComponent(typeof(Canvas))]
