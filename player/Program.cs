@@ -1,7 +1,7 @@
 // The start: plays Unity's part for the app. It runs the app assembly's [RuntimeInitializeOnLoadMethod]
 // methods in Unity's order, starts the backend stand-in (BackendServer) and points the program at it, builds
 // the project context and registers the scenes (Scenes), loads the login menu (or the scene named) and runs the frame loop, reading typed
-// commands from standard input between frames (see Commands).
+// commands from standard input between frames (see Commands); a click line written twice at once runs with no frame between.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -32,7 +32,8 @@ namespace Player
             HeadlessPlayer.Frame();
             RunInitializers(app, RuntimeInitializeLoadType.AfterSceneLoad);
 
-            var lines = new BlockingCollection<string>();
+            var waiting = new ConcurrentQueue<string>();
+            var lines = new BlockingCollection<string>(waiting);
             var reader = new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true };
             reader.Start();
             var commands = new Commands(Console.Out);
@@ -41,6 +42,8 @@ namespace Player
                 if (lines.TryTake(out var line, 15))
                 {
                     if (!commands.Run(line)) break;
+                    // the same click again in one write is a double click: its press follows with no frame between
+                    if (line.TrimStart().StartsWith("click ") && waiting.TryPeek(out var next) && next.Trim() == line.Trim()) continue;
                 }
                 else if (lines.IsCompleted) break;
                 HeadlessPlayer.Frame();
