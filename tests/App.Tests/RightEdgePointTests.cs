@@ -106,4 +106,19 @@ public class RightEdgePointTests : IDisposable
         ProgramRun.ClickAt(inspector.TabContent.Tab.transform.Find("Maximise"));
         Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(at).transform.IsChildOf(inspector.transform));
     }
+
+    /// <summary>Issue 68 item 1: with a sequence's editor docked along the bottom, the selection inspector on the right and the XR view
+    /// editor docked beside it, a click at the task inspector tab's Maximise shows the inspector in the maximised panel (the XR view
+    /// editor lay over the tab).</summary>
+    [Fact]
+    public void WithTheXrViewEditorDockedBesideTheSelectionInspectorTheTaskInspectorsMaximiseByPointMaximisesIt()
+    {
+        Open("h68a Front");
+        ProgramRun.CreateProgramme(3);
+        foreach (var line in new[] { "click 330 811", "frames 1", "click 410 1002" }) ProgramRun.Command($"{line}");
+        ProgramRun.ClickRow(ViewStateTests.Window<SequencesMenuInstaller>(), "Sequence", 2);
+        foreach (var line in new[] { "click 330 776", "frames 1", "click 410 1002", "frames 1", "click 538 838" }) ProgramRun.Command($"{line}");
+        var inspector = Object.FindObjectsOfType<InspectorView>().Single(v => v.GetComponent<TaskInspectorInstaller>() != null);
+        Assert.True(inspector.transform.IsChildOf(WinDocky.TabMaximiser.Instance.Panel.ContentRoot) && inspector.gameObject.activeInHierarchy);
+    }
 }
