@@ -113,7 +113,7 @@ public class RightEdgePointTests : IDisposable
     [Fact]
     public void WithTheXrViewEditorDockedBesideTheSelectionInspectorTheTaskInspectorsMaximiseByPointMaximisesIt()
     {
-        Open("h68a Front");
+        Open("Front Quay");
         ProgramRun.CreateProgramme(3);
         foreach (var line in new[] { "click 330 811", "frames 1", "click 410 1002" }) ProgramRun.Command($"{line}");
         ProgramRun.ClickRow(ViewStateTests.Window<SequencesMenuInstaller>(), "Sequence", 2);
