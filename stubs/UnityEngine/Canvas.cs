@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasRenderer, RectTransformUtility, RectOffset, Font and
 // text enums of the UI module. An overlay canvas covers the screen, so its world units are screen pixels; as in Unity, a
-// root screen-space canvas is fitted to the screen again at each canvas update (each frame), so it follows a resolution change.
+// root screen-space canvas is fitted to the screen again at the canvas update after the screen's size changes (a resolution change).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +44,12 @@ namespace UnityEngine
         public Canvas rootCanvas { get { Canvas root = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; } return root; } }
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public Vector2 renderingDisplaySize => new Vector2(Screen.width, Screen.height);
-        public static void ForceUpdateCanvases() { foreach (var c in Object.FindObjectsOfType<Canvas>()) c.FitScreen(); preWillRenderCanvases?.Invoke(); willRenderCanvases?.Invoke(); }
+        static Vector2Int s_FittedScreen;
+        public static void ForceUpdateCanvases()
+        {
+            if (s_FittedScreen != new Vector2Int(Screen.width, Screen.height)) { s_FittedScreen = new Vector2Int(Screen.width, Screen.height); foreach (var c in Object.FindObjectsOfType<Canvas>(true)) c.FitScreen(); }
+            preWillRenderCanvases?.Invoke(); willRenderCanvases?.Invoke();
+        }
         public static Material GetDefaultCanvasMaterial() => new Material(Shader.Find("UI/Default"));
         public static Material GetETC1SupportedCanvasMaterial() => GetDefaultCanvasMaterial();
 
