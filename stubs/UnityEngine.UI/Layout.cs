@@ -265,7 +265,7 @@ namespace UnityEngine.UI
             canvas.referencePixelsPerUnit = m_ReferencePixelsPerUnit;
             canvas.renderMode = canvas.renderMode;
         }
-        protected virtual void Update() => Handle();
+        protected virtual void Update() { }
     }
 
     [RequireComponent(typeof(Canvas))]
