@@ -264,12 +264,12 @@ namespace Player
             var inspectorView = taskInspector.gameObject.AddComponent<InspectorView>();
             // The docking layout (Scenes.Docking.cs); the task inspector's tab sits in a docking panel of its own there, in the scene
             // view's top left cell (below the toolbar's second row's first cell, right of the list windows' column), where no docked
-            // window reaches (the XR view editor docks right of x 1168, the sequence editor along the bottom below y 293), in front of
-            // the layout's windows (after its root window) and behind its maximised panel: the inspector is its content, which the
+            // window reaches (the XR view editor docks right of x 1168, the sequence editor along the bottom below y 293), behind the
+            // layout's windows (a floating window over it hides it) and its maximised panel: the inspector is its content, which the
             // panel and Maximise move.
             var docking = Docking(canvas, new WinDocky.TabContent[0]);
             SetProperty(inspectorView, "TabContent", View<WinDocky.TabContent>(DockPanel(Place(View<RectTransform>(docking.gameObject, "Panel"), 470, 750, 100, 100).gameObject).gameObject, "TaskInspectorTab"));
-            inspectorView.TabContent.transform.parent.SetSiblingIndex(docking.RootWindow.transform.GetSiblingIndex() + 1);
+            inspectorView.TabContent.transform.parent.SetAsFirstSibling();
             SetProperty(inspectorView.TabContent, "Transform", taskInspector.transform);
             // The panel template sits under a hidden parent; the task panel is the inspector's one object inspector.
             InspectorColumn(inspectorView);

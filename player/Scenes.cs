@@ -114,7 +114,9 @@ namespace Player
             View<ApplicationLatestVersionView>(canvas, "ApplicationLatestVersion");
             PopupFactory<UserInputViewFactory>(canvas, "Popups", UserInputViewPrefab());
             PopupWindows(canvas);
-            // The canvas scales with the UI scale preference; the application settings panel, beside the login view, has its own context.
+            // The canvas keeps a constant pixel size, scaled with the UI scale preference; the application settings panel, beside the
+            // login view, has its own context.
+            canvas.GetComponent<CanvasScaler>().uiScaleMode = CanvasScaler.ScaleMode.ConstantPixelSize;
             canvas.AddComponent<ConstantPixelScaler>();
             var settings = Place(View<ApplicationSettingsView>(canvas, "ApplicationSettings"), 1520, 340, 400, 400);
             settings.gameObject.AddComponent<GameObjectContext>();
@@ -146,7 +148,9 @@ namespace Player
             var canvas = new GameObject("Canvas", typeof(RectTransform));
             canvas.SetActive(false);
             canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
-            canvas.AddComponent<CanvasScaler>();
+            // The scene is laid out for 1920 x 1080 (Place): its canvas scales with the screen's size from there.
+            var scaler = canvas.AddComponent<CanvasScaler>();
+            (scaler.uiScaleMode, scaler.referenceResolution) = (CanvasScaler.ScaleMode.ScaleWithScreenSize, new Vector2(1920, 1080));
             canvas.AddComponent<GraphicRaycaster>();
             return (context, canvas);
         }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI package: layout components (they keep their settings; layout groups place their
-// children in a row, column or grid when rebuilt), CanvasScaler, GraphicRaycaster, Mask, RectMask2D, effects.
+// children in a row, column or grid when rebuilt), CanvasScaler (one that scales with the screen's size follows a change of it at the
+// canvas update), GraphicRaycaster, Mask, RectMask2D, effects.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -246,10 +247,15 @@ namespace UnityEngine.UI
         public float fallbackScreenDPI { get => m_FallbackScreenDPI; set => m_FallbackScreenDPI = value; }
         public float defaultSpriteDPI { get => m_DefaultSpriteDPI; set => m_DefaultSpriteDPI = value; }
         public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
-        protected override void OnEnable() { base.OnEnable(); Handle(); }
+        Vector2Int m_HandledScreen;
+        protected override void OnEnable() { base.OnEnable(); Canvas.preWillRenderCanvases += FollowScreen; Handle(); }
+        protected override void OnDisable() { Canvas.preWillRenderCanvases -= FollowScreen; base.OnDisable(); }
+        // A scaler that scales with the screen's size takes its factor again at the canvas update after the screen's size changed.
+        void FollowScreen() { if (m_UiScaleMode == ScaleMode.ScaleWithScreenSize && m_HandledScreen != new Vector2Int(Screen.width, Screen.height)) Handle(); }
         protected virtual void Handle()
         {
             var canvas = GetComponent<Canvas>(); if (canvas == null || !canvas.isRootCanvas) return;
+            m_HandledScreen = new Vector2Int(Screen.width, Screen.height);
             float s = m_ScaleFactor;
             if (m_UiScaleMode == ScaleMode.ScaleWithScreenSize)
             {
