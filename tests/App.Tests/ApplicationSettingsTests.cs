@@ -239,6 +239,28 @@ public class ApplicationSettingsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName == "i53d Pier", 1000, 10));
     }
 
+    /// <summary>Issue 71 item 2: at 1280 x 720, chosen on the login menu, the project menu is its 1920 x 1080 layout scaled by 2/3:
+    /// clicks at its Create tab's and Create button's points so scaled create the project typed, which opens in the project scene.</summary>
+    [Fact]
+    public void At1280x720AProjectIsCreatedAtTheProjectMenusScaledPoints()
+    {
+        const string email = "h71b.scaled@example.com";
+        try
+        {
+            ProgramRun.OpenProjectMenu(email, ProgramRun.CreateTenant(email, "h71b Yard"), login =>
+            {
+                ProgramRun.Command($"choose ResolutionDropdown 2");
+                Assert.Equal((1280, 720), (Screen.width, Screen.height));
+                login.SigninButton.onClick.Invoke();
+            });
+            foreach (var line in new[] { "click 200 666", "type ProjectNameInputField h71b Pier", "click 222 486" }) ProgramRun.Command($"{line}");
+            var projects = Injector.Resolve<ProjectControllerPC>();
+            Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectData?.name == "h71b Pier" && !projects.IsLoadingScene
+                && Object.FindObjectsOfType<Zenject.SceneContext>().Any(c => c.gameObject.scene.name == IScenes.ProjectScene), 3000, 10));
+        }
+        finally { Screen.SetResolution(1920, 1080, FullScreenMode.Windowed); }
+    }
+
     /// <summary>Issue 56 item 3: keys reach a user input popup: Escape presses the Clear Data popup's Cancel, which closes it, and
     /// Return its Accept, which clears the custom layouts chosen and reloads.</summary>
     [Fact]

@@ -169,12 +169,12 @@ static class ProgramRun
         return login;
     }
 
-    /// <summary>Signs in and continues to the project menu with the tenant chosen at an earlier start; returns once its
-    /// projects are listed.</summary>
-    public static ProjectMenuView OpenProjectMenu(string email, int tenantId)
+    /// <summary>Signs in (through Sign in, or as signIn does on the login view) and continues to the project menu with the
+    /// tenant chosen at an earlier start; returns once its projects are listed.</summary>
+    public static ProjectMenuView OpenProjectMenu(string email, int tenantId, Action<LoginView> signIn = null)
     {
         LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = tenantId;
-        SignIn(email).ContinueButton.onClick.Invoke();
+        SignIn(email, signIn).ContinueButton.onClick.Invoke();
         ProjectMenuView menu = null;
         var projects = Injector.Resolve<ProjectControllerPC>();
         bool connected = false;
