@@ -336,9 +336,9 @@ namespace WinDocky
                 parentArea.y /= lossyScale.y;
                 parentArea.width /= lossyScale.x;
                 parentArea.height /= lossyScale.y;
-                var appPos = parentArea.center - contentSize * 0.5f;
                 contentSize.x /= lossyScale.x;
                 contentSize.y /= lossyScale.y;
+                var appPos = parentArea.center - contentSize * 0.5f;
                 var rect = new Rect(appPos, contentSize);
                 rect = rect.ClampWithin(bounds, new Vector2(100, 100));
                 var position = new Vector3(rect.x, rect.y, RootWindow.Transform.position.z);
