@@ -155,8 +155,9 @@ namespace Brimeto.Technology.TrimBim
 
       while (true)
       {
-        // execute the task
-        q.target(q.parameter);
+        // execute the task; a job that throws still counts as completed and the worker keeps serving the queue
+        try { q.target(q.parameter); }
+        catch (Exception) { }
 
         // mark task as completed
         lock (locker)
