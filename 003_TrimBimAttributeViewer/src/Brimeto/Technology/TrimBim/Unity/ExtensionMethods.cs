@@ -97,7 +97,7 @@ namespace Brimeto.Technology.TrimBim.Unity
                     {
                         var c0 = outerWire[0];
                         var c1 = outerWire[1];
-                        var c2 = outerWire[3];
+                        var c2 = outerWire[2];
                         normalList.Add(normal);
                         normalList.Add(normal);
                         normalList.Add(normal);
@@ -105,9 +105,9 @@ namespace Brimeto.Technology.TrimBim.Unity
                         vertexIndexList.Add(c1);
                         vertexIndexList.Add(c2);
 
-                        c0 = outerWire[3];
-                        c1 = outerWire[1];
-                        c2 = outerWire[2];
+                        c0 = outerWire[0];
+                        c1 = outerWire[2];
+                        c2 = outerWire[3];
                         normalList.Add(normal);
                         normalList.Add(normal);
                         normalList.Add(normal);
@@ -397,7 +397,7 @@ namespace Brimeto.Technology.TrimBim.Unity
                     {
                         var c0 = outerWire[0];
                         var c1 = outerWire[1];
-                        var c2 = outerWire[3];
+                        var c2 = outerWire[2];
 
                         int i0 = GetCorner(normalIndex, c0, points);
                         int i1 = GetCorner(normalIndex, c1, points);
@@ -406,9 +406,9 @@ namespace Brimeto.Technology.TrimBim.Unity
 
                         triangleList.Add(new TriangleMesh.Triangle((ushort)i0, (ushort)i1, (ushort)i2));
 
-                        c0 = outerWire[3];
-                        c1 = outerWire[1];
-                        c2 = outerWire[2];
+                        c0 = outerWire[0];
+                        c1 = outerWire[2];
+                        c2 = outerWire[3];
                         i0 = GetCorner(normalIndex, c0, points);
                         i1 = GetCorner(normalIndex, c1, points);
                         i2 = GetCorner(normalIndex, c2, points);
