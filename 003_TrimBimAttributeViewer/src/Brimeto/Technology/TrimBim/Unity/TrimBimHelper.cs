@@ -623,17 +623,19 @@ namespace Brimeto.Technology.TrimBim.Unity
                         
                     // The UVs from the container are the ones converted below, not the raw input
                     // list.
-                    TriangleMeshes[i] = new TriangleMeshContainer(brep.CreateTriangleMeshFast(uvs), uvs, false);
+                    var container = new TriangleMeshContainer(brep.CreateTriangleMeshFast(uvs), uvs, false);
 
                     //convert UVs Tecla Vector2 ->  Unity Vector2
                     if (uvs != null)
                     {
-                        TriangleMeshUVs[i] = new List<UnityEngine.Vector2>(TriangleMeshes[i].UVs.Count);
-                        foreach (var uv in TriangleMeshes[i].UVs)
+                        var unityUvs = new List<UnityEngine.Vector2>(container.UVs.Count);
+                        foreach (var uv in container.UVs)
                         {
-                            TriangleMeshUVs[i].Add(new UnityEngine.Vector2((float)uv.X, (float)uv.Y));
+                            unityUvs.Add(new UnityEngine.Vector2((float)uv.X, (float)uv.Y));
                         }
+                        TriangleMeshUVs[i] = unityUvs;
                     }
+                    Volatile.Write(ref TriangleMeshes[i], container);
                 }
                 catch (Exception)
                 {
@@ -644,7 +646,7 @@ namespace Brimeto.Technology.TrimBim.Unity
 
         /// <summary>
         /// Swept disks are converted to faceted B-reps and then smooth-triangulated. A failure in
-        /// any one solid drops the whole container's mesh list to null.
+        /// any one solid leaves the whole container with an empty mesh list.
         /// </summary>
         internal void TriangulationWorkerSweptDisk(object state)
         {
@@ -654,17 +656,18 @@ namespace Brimeto.Technology.TrimBim.Unity
                 int i = data[e];
                 try
                 {
-                    SweptDiskSolidMeshes[i] = new List<TriangleMeshContainer>();
+                    var meshes = new List<TriangleMeshContainer>();
                     foreach (var sweptDiskSolid in Model.Geometry.SweptDiskSolidContainers[i].SweptDiskSolids)
                     {
                         var brep = sweptDiskSolid.ConvertToFacetedBRep(TessAngle, 0.1);
-                        SweptDiskSolidMeshes[i].Add(new TriangleMeshContainer(
+                        meshes.Add(new TriangleMeshContainer(
                                                     brep.CreateTriangleMeshSmooth(null), null, false));
                     }                    
+                    Volatile.Write(ref SweptDiskSolidMeshes[i], meshes);
                 }
                 catch (Exception)
                 {
-                    SweptDiskSolidMeshes[i] = null;
+                    SweptDiskSolidMeshes[i] = new List<TriangleMeshContainer>();
                 }
             }
         }
@@ -728,6 +731,8 @@ namespace Brimeto.Technology.TrimBim.Unity
                 {
                     int triangleMeshIndex = GetMeshIndex(definition.Type, definition.Index);
                     TriangleMeshContainer mesh = TriangleMeshes[triangleMeshIndex];
+                    if (mesh == null)
+                        continue;
                     TransformMesh(mesh, place, out List<UnityEngine.Vector3> vertices);
                     TransformedVertices[i] = vertices;
                 }
@@ -777,6 +782,8 @@ namespace Brimeto.Technology.TrimBim.Unity
             {
                 int triangleMeshIndex = GetMeshIndex(definition.Type, definition.Index);
                 TriangleMeshContainer mesh = TriangleMeshes[triangleMeshIndex];
+                if (mesh == null)
+                    return null;
                 TransformNormals(mesh, rotation, out List<UnityEngine.Vector3> res);
                 return res;
             }
@@ -925,6 +932,8 @@ namespace Brimeto.Technology.TrimBim.Unity
 
                 int meshIndex = GetMeshIndex(definition.Type, definition.Index);
                 TriangleMeshContainer mesh = TriangleMeshes[meshIndex];
+                if (mesh == null)
+                    continue;
                 var meshuvs = TriangleMeshUVs[meshIndex];
                 int curmaterial = GetRenderMaterialId(instance.EntityId, instance.SurfaceMaterialId);
                 var normals = TransformNormals(i);
@@ -1252,6 +1261,8 @@ namespace Brimeto.Technology.TrimBim.Unity
                 }
                 int triangleMeshIndex = GetMeshIndex(definition.Type, definition.Index);
                 TriangleMeshContainer mesh = TriangleMeshes[triangleMeshIndex];
+                if (mesh == null)
+                    return result;
                 result = new CombinedMesh((int)instance.SurfaceMaterialId, mesh.Corners.Count);
                 var normals = TransformNormals(i);
                 foreach (var edge in mesh.Corners)
