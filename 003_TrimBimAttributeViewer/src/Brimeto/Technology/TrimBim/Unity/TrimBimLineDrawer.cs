@@ -370,7 +370,13 @@ namespace Brimeto.Technology.TrimBim.Unity
 
                 if (GDefinition.Type == GeometryType.GC)
                 {
-                    foreach (Segment3 line in Model.Geometry.GraphicsContainers[(int)GDefinition.Index].Segments)
+                    GraphicsContainer pickGc = Model.Geometry.GraphicsContainers[(int)GDefinition.Index];
+                    List<Segment3> pickLines = new List<Segment3>(pickGc.Segments);
+                    foreach (Arc3 arc in pickGc.Arcs)
+                    {
+                        pickLines.AddRange(TesselateArc(arc, TessAngle));
+                    }
+                    foreach (Segment3 line in pickLines)
                     {
                         Vector3 start = Transform3ExtensionMethods.Transform(transform, line.PositiveEnd) + OffsetVector;
                         Vector3 end = Transform3ExtensionMethods.Transform(transform, line.NegativeEnd) + OffsetVector;
