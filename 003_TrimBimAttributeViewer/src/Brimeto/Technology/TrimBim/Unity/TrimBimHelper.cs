@@ -158,7 +158,7 @@ namespace Brimeto.Technology.TrimBim.Unity
             GeometryInstance instance = Model.Geometry.Instances[id];
             GeometryDefinition definition = Model.Geometry.Definitions[(int)instance.DefinitionId];
 
-            bool doubleSide = Model.Geometry.SurfaceMaterials.Materials[(int)instance.SurfaceMaterialId].Sidedness == Sidedness.DoubleSided;
+            bool doubleSide = (int)instance.SurfaceMaterialId >= 0 && Model.Geometry.SurfaceMaterials.Materials[(int)instance.SurfaceMaterialId].Sidedness == Sidedness.DoubleSided;
 
             // Instances that were never transformed have no cached vertices and cannot be picked.
             // This check has to come before any mesh lookup that indexes TransformedVertices.
@@ -1466,7 +1466,7 @@ namespace Brimeto.Technology.TrimBim.Unity
             {
                 triangleCount = Model.Geometry.TexturedTriangleMeshes[(int)definition.Index].Indices.Length / 3;
             }
-            if (Model.Geometry.SurfaceMaterials.Materials[(int)instance.SurfaceMaterialId].Sidedness == Sidedness.DoubleSided && supportdouble)
+            if ((int)instance.SurfaceMaterialId >= 0 && Model.Geometry.SurfaceMaterials.Materials[(int)instance.SurfaceMaterialId].Sidedness == Sidedness.DoubleSided && supportdouble)
                 return triangleCount * 2;
             return triangleCount;
         }

@@ -213,7 +213,7 @@ namespace Brimeto.Technology.TrimBim.Unity
                         foreach (CombinedMesh mesh in ReadyMeshes)
                         {
                             CreateUnityMaterial(mesh.Material);
-                            CreateObject(mesh, objects, Materials[mesh.Material]);
+                            CreateObject(mesh, objects, mesh.Material < 0 ? BaseMaterial : Materials[mesh.Material]);
                         }
                         ReadyMeshes.Clear();
                         progress = 50;
@@ -232,7 +232,7 @@ namespace Brimeto.Technology.TrimBim.Unity
                 foreach (CombinedMesh mesh in ReadyMeshes)
                 {
                     CreateUnityMaterial(mesh.Material);
-                    CreateObject(mesh, objects, Materials[mesh.Material]);
+                    CreateObject(mesh, objects, mesh.Material < 0 ? BaseMaterial : Materials[mesh.Material]);
                 }
                 Stage = LoadStage.STAGE_3;
                 progress = 75;
@@ -425,7 +425,7 @@ namespace Brimeto.Technology.TrimBim.Unity
         /// </summary>
         private void CreateUnityMaterial(int i)
         {
-            if (Materials[i] != null) return;
+            if (i < 0 || Materials[i] != null) return;
             SurfaceMaterial mtl = Model.Geometry.SurfaceMaterials.Materials[i];
             UnityEngine.Material n;
             if (mtl.Color.A == 255)

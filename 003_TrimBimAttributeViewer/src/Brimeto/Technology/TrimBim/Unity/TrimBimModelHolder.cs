@@ -590,6 +590,12 @@ namespace Brimeto.Technology.TrimBim.Unity
 
         private UnityEngine.Material CreateUnityMaterial(TrimBimHelper.CombinedMesh o)
         {
+            // Meshes with no surface material use the base material.
+            if (o.Material < 0)
+            {
+                return BaseMaterial;
+            }
+
             // One Unity material per surface material, shared by every mesh that uses it.
             if (Materials[o.Material] != null)
             {
