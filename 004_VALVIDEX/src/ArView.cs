@@ -272,7 +272,7 @@ public class ArView : ArViewUpdate.V1, ISelectable
         text.AppendLine().Append("  Deprecated: ").Append(deprecated);
         text.AppendLine().Append("  IsLegacy: ").Append(isLegacy);
         text.AppendLine().Append("  StatusMessage: ").Append(statusMessage);
-        text.AppendLine().Append("  GroundPosition: ").Append(groundPosition.position);
+        text.AppendLine().Append("  GroundPosition: ").Append(groundPosition == null ? "null" : groundPosition.position.ToString());
         text.AppendLine().Append("  LocationMarkers: ").Append(locationMarkers == null ? "null" : locationMarkers.Count.ToString());
         if (locationMarkers != null)
         {
