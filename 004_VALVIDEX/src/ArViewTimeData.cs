@@ -47,7 +47,7 @@ public class ArViewTimeData
             Tasks = Tasks.ToListNew(),
             Paths = Paths.ToListNew(),
             ResourcePrefabs = ResourcePrefabs.ToListNew(),
-            Annotations = Annotations.ToArray()
+            Annotations = Annotations?.ToArray()
         };
     }
 
