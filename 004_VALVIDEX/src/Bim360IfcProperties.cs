@@ -52,7 +52,7 @@ public class Bim360IfcProperties
     /// </summary>
     public void IfcGuidsToEntityIDs(HashSet<string> ifcGuids, ICollection<int> entitySet)
     {
-        if (ifcGuids is null || _ifcGuids is null || _ifcGuidEntities is null)
+        if (ifcGuids is null || _ifcGuids is null || _ifcGuidEntities is null || _ifcEntityIdLinksMap is null)
         {
             return;
         }
