@@ -283,7 +283,11 @@ public class Bim360PropertiesHandlerCommon : IBimPropertiesHandlerCommon
 
         for (int i = 0; i < attribute.count; ++i)
         {
-            attribute.TryGet(Bim360Properties, i, out var entityId, out _, out _, out var valueObject);
+            if (!attribute.TryGet(Bim360Properties, i, out var entityId, out _, out _, out var valueObject) || valueObject is null)
+            {
+                continue;
+            }
+
             var value = valueObject.ToString();
 
             if (valueTestFunc(value))
@@ -319,7 +323,7 @@ public class Bim360PropertiesHandlerCommon : IBimPropertiesHandlerCommon
 
         for (int i = 0; i < entity.count; ++i)
         {
-            if (entity.TryGet(Bim360Properties, i, out Bim360Attribute attribute, out var o))
+            if (entity.TryGet(Bim360Properties, i, out Bim360Attribute attribute, out var o) && !(o is null))
             {
                 var category = attribute.category;
 
@@ -443,14 +447,21 @@ public class Bim360PropertiesHandlerCommon : IBimPropertiesHandlerCommon
 
         var attribute = attributes[attributeId];
         var result    = new EntityAttributeValue[attribute.count];
+        var count     = 0;
 
         for (var position = 0; position < attribute.count; position++)
         {
-            attribute.TryGet(Bim360Properties, position, out var entityId, out _, out _, out var o);
-            result[position].EntityId = entityId;
-            result[position].Value    = o.ToString();
+            if (!attribute.TryGet(Bim360Properties, position, out var entityId, out _, out _, out var o) || o is null)
+            {
+                continue;
+            }
+
+            result[count].EntityId = entityId;
+            result[count].Value    = o.ToString();
+            count++;
         }
 
+        Array.Resize(ref result, count);
         return result;
     }
 
