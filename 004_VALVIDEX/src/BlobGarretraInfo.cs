@@ -83,10 +83,21 @@ public class BlobInfo
                ContentType == other.ContentType &&
                CreatedOn.Equals(other.CreatedOn) &&
                LastModified.Equals(other.LastModified) &&
-               EqualityComparer<byte[]>.Default.Equals(ContentHash, other.ContentHash);
+               (ContentHash == other.ContentHash ||
+                (ContentHash != null && other.ContentHash != null &&
+                 ContentHash.AsSpan().SequenceEqual(other.ContentHash)));
     }
     public override int GetHashCode()
     {
-        return HashCode.Combine(ContentLength, ContentType, CreatedOn, LastModified, ContentHash);
+        return HashCode.Combine(ContentLength, ContentType, CreatedOn, LastModified, HashBytes(ContentHash));
+    }
+    private static int HashBytes(byte[] bytes)
+    {
+        if (bytes == null)
+            return 0;
+        var hash = new HashCode();
+        foreach (var b in bytes)
+            hash.Add(b);
+        return hash.ToHashCode();
     }
 }
