@@ -670,7 +670,7 @@ public class KeyFrameSet
                 AddChange(next.BatchIndex);
 
                 var n2p = this.NewTransformerParameters(next);
-                var p2p = this.NewTransformerParameters(prev);
+                var p2p = new ParametersWithGUID(GetParentGuid(prev.ParentIndex), next.TransformAfter, next.DateTime, prev.Progress);
                 next.TransformBefore = Transformers.LocalToLocal(n2p, p2p);
                 _keyFrames[removedIndex] = next;
             }
@@ -735,6 +735,7 @@ public class KeyFrameSet
             if (oldIndex > newIndex)
                 oldIndex++;
 
+            AdjustNextTransformBefore(oldIndex, _keyFrames[newIndex].ParentIndex);
             AdjustNeighborInterpolation(oldIndex, oldKeyFrameIndex.Interpolate);
         }
     }
