@@ -177,7 +177,7 @@ namespace Lorsania
             }
 
             // Per item, removes it if present, otherwise adds it.
-            if (HasOnItemRemoved)
+            if (HasOnItemAdded || HasOnItemRemoved)
             {
                 bool modified = false;
                 foreach (T ele in other)
