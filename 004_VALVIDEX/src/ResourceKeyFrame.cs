@@ -187,7 +187,7 @@ public struct ResourceKeyFrame : IComparable<ResourceKeyFrame> {
     public override readonly int GetHashCode() => HashCode.Combine(
         DateTime, Interpolate,
         TransformAfter, TransformBefore,
-        AnimationKeys, _parentIndexPlusOne);
+        _parentIndexPlusOne);
 
     /// <summary>
     /// A default keyframe which holds no information and is not valid.
