@@ -115,5 +115,15 @@ public class VisibilitySet : System.IEquatable<VisibilitySet>, ISelectable
     }
 
     // ReSharper disable once NonReadonlyMemberInGetHashCode
-    public override int GetHashCode() => base.GetHashCode();
+    public override int GetHashCode()
+    {
+        unchecked
+        {
+            int hash = 17;
+            hash = hash * 31 + (projectObjectName?.GetHashCode() ?? 0);
+            hash = hash * 31 + (projectObjectGUID?.GetHashCode() ?? 0);
+            hash = hash * 31 + (projectObjectURN?.GetHashCode() ?? 0);
+            return hash;
+        }
+    }
 }
