@@ -51,7 +51,10 @@ namespace WinDocky
 
 			content.OnDestroyed += () =>
 			{
-				IdToInstance.Remove(content.ID);
+				if (IdToInstance.TryGetValue(content.ID, out var current) && ReferenceEquals(current, content))
+				{
+					IdToInstance.Remove(content.ID);
+				}
 				OnInstanceCreatedOrDestroyed?.Invoke(content, false);
 			};
 
@@ -95,6 +98,11 @@ namespace WinDocky
 
 			if (TryGetExistingContentInstance(id, out content))
 			{
+				if (layoutChangedEvents)
+				{
+					LayoutManager.AfterLayoutChanged();
+				}
+
 				return true;
 			}
 
