@@ -44,7 +44,7 @@ namespace WinDocky
 
             if (Instance == null)
             {
-                Toggle.isOn = false;
+                ToggleWithoutEvent(false);
             }
         }
 
