@@ -111,6 +111,7 @@ public class ArEditorView : DeferCallsUntilEnabledBehaviour, IArEditorView
 
         StartDateField.FieldIsInteractable = CanTime && ActiveArView.HasDateRange;
         EndDateField.FieldIsInteractable = CanTime && ActiveArView.HasDateRange;
+        OnDatesChanged();
         SetDateTimes();
     }
 
