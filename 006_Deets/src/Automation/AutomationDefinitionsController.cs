@@ -228,6 +228,9 @@ namespace Automation {
             var outputType = "ifc";
             var selectionType = shapeField.ValueString;
             var path = filePickerField.Value;
+            if (string.IsNullOrEmpty(path)) {
+                return;
+            }
                 
             var parameters = new List<AutomationParameter>();
             foreach (var view in parametersField.Items) {
