@@ -59,9 +59,9 @@ public class Bim360Api : BasicApi, IBim360Api
     /// </summary>
     private async Task<T> GetSortedData<T, Titem>(string url) where T : BaseGroup<T, Titem>, new() where Titem : BaseItem<Titem>, new()
     {
-        // This dereferences the group with no null check, so a failed download throws here instead
-        // of returning null.
+        // A failed download yields a null group, which is passed on as a null result.
         var group = await GetData<T, Titem>(url);
+        if (group == null) return null;
         var list = new List<Titem>(group.Count);
         list.AddRange(group);
         list.Sort((x, y) => x.GetName().CompareTo(y.GetName()));
@@ -71,6 +71,7 @@ public class Bim360Api : BasicApi, IBim360Api
     private async Task<Contents> GetSortedContents(string url)
     {
         var contents = await GetData<Contents, Content>(url);
+        if (contents == null) return null;
         var list = new List<Content>(contents.Count);
         list.AddRange(contents);
         // Folders always come before files; within each kind the order is by name, using

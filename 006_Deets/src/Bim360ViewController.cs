@@ -60,6 +60,7 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
 
     private static void SetHubs(Hubs hubs)
     {
+        if (hubs == null) return;
         foreach (var hub in hubs)
         {
             ImportableHub importableBimProject = new ImportableHub(hub.GetName(), hub.GetId());
@@ -74,6 +75,7 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
 
     private static void SetProjects(string hubId, Projects projects)
     {
+        if (projects == null) return;
         foreach (var project in projects)
         {
             ImportableProject importableBimProject = new ImportableProject(project.GetName(), project.GetId(), hubId);
@@ -88,6 +90,7 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
 
     private static void SetTopFolders(string projectId, Folders folders)
     {
+        if (folders == null) return;
         foreach (var folList in folders)
         {
             AddFolder(folList.GetName(), folList.GetId(), projectId);
@@ -111,6 +114,7 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
     /// </summary>
     private static void SetFolderContents(string projectId, Contents contents)
     {
+        if (contents == null) return;
         foreach (var item in contents)
         {
             if (item.IsFolder())
