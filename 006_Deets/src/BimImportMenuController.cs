@@ -115,10 +115,10 @@ public class BimImportMenuController : SelectableMenuController
             return;
         }
 
-        // The same comparison is passed twice, so both directions keep folders first.
+        // Both comparisons go through CompareFoldersFirst, so both directions keep folders first.
         var nameSortA_Z = new MenuComparer("A-Z"
                                          , CompareFoldersFirst((a, b) => NaturalComparer.Compare(a.Name, b.Name))
-                                         , CompareFoldersFirst((a, b) => NaturalComparer.Compare(a.Name, b.Name)));
+                                         , CompareFoldersFirst((a, b) => NaturalComparer.Compare(b.Name, a.Name)));
 
         Model.Sorters.SetContents(new[] { nameSortA_Z }, false);
     }
