@@ -105,11 +105,10 @@ public class BrimetoImportMenuController : SelectableMenuController
             return;
         }
 
-        // The comparison appears twice, so ascending and descending order both keep folders on
-        // top.
+        // Both the ascending and descending comparisons keep folders on top.
         var nameSortA_Z = new MenuComparer("A-Z",
                                            CompareFoldersFirst((a, b) => NaturalComparer.Compare(a.Name, b.Name)),
-                                           CompareFoldersFirst((a, b) => NaturalComparer.Compare(a.Name, b.Name)));
+                                           CompareFoldersFirst((a, b) => NaturalComparer.Compare(b.Name, a.Name)));
 
         Model.Sorters.SetContents(new[] { nameSortA_Z }, false);
     }
