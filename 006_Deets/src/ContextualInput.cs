@@ -138,6 +138,7 @@ public class ContextualInput : MonoBehaviour, IKeyInputHandler, IContextualInput
         if (InputField.Input.wasCanceled)
         {
             Clear();
+            _useCancelKeyEvent = true;
             UnFocus(true);
             return;
         }
@@ -224,7 +225,10 @@ public class ContextualInput : MonoBehaviour, IKeyInputHandler, IContextualInput
             case KeyCode.Backspace:
             case KeyCode.Delete:
                 if (_useCancelKeyEvent)
+                {
+                    _useCancelKeyEvent = false;
                     keyEvent.Use();
+                }
                 return;
             case KeyCode.Tab:
                 TryFocus(keyEvent, true);
