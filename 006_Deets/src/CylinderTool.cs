@@ -56,7 +56,7 @@ public class CylinderTool : PolygonTool
         base.ClampTarget(ref target);
     }
 
-    private Vector3 _firstWorldPosition;
+    private Vector3 _firstWorldPosition = new Vector3(float.NaN, float.NaN, float.NaN);
 
     /// <summary>
     /// 添加绘制点
