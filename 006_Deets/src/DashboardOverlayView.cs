@@ -160,7 +160,7 @@ public class DashboardOverlayView : MonoBehaviour
         // right offset.
         _parentRect.SetStretched();
         _parentRect.anchoredPosition3D = Vector3.zero;
-        _parentRect.localScale = Vector2.one;
+        _parentRect.localScale = Vector3.one;
         _overlayRectTransform.localScale = Vector3.one;
         _overlayRectTransform.offsetMax = new Vector2(
             0,
