@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -41,6 +42,8 @@ namespace Deets
         [field: SerializeField] public GameObject TonnesImage { get; private set; }
 
         [field: SerializeField, Header("Template")] public RectTransform StepBarTemplate { get; private set; }        
+
+        private readonly List<RectTransform> stepBars = new List<RectTransform>();
 
         public override bool FieldIsInteractable
         {
@@ -119,6 +122,7 @@ namespace Deets
         {
             MinValueText.text = minValue.ToString();
             MaxValueText.text = maxValue.ToString();
+            Slider.wholeNumbers = false;
             MinValue = minValue;
             MaxValue = maxValue;
             
@@ -126,7 +130,8 @@ namespace Deets
 
             
             CurrentValueInput.contentType = TMP_InputField.ContentType.DecimalNumber;
-            CurrentValueInput.text = Slider.value.ToString("f2");
+            if (Value.Slider.Value >= 0)
+                CurrentValueInput.text = Slider.value.ToString("f2");
 
             // Converts the slider position back to 0..1 before storing it. With a range of 0 to
             // 90, a slider value of 45 is stored as 0.5.
@@ -163,7 +168,8 @@ namespace Deets
             Value.Slider.InvokeAndRegisterOnValueChangedTo(SetSliderValue);                                                                                     
 
             CurrentValueInput.contentType = TMP_InputField.ContentType.Standard;
-            CurrentValueInput.text = steps.GetName(Slider.normalizedValue);
+            if (Value.Slider.Value >= 0)
+                CurrentValueInput.text = steps.GetName(Slider.normalizedValue);
 
             Slider.onValueChanged.AddListener(sliderValue =>
             {
@@ -193,9 +199,15 @@ namespace Deets
                     SetSliderValue(index, false);
             });
 
+            foreach (var oldBar in stepBars)
+                if (oldBar != null)
+                    Destroy(oldBar.gameObject);
+            stepBars.Clear();
+
             for (int i = 0; i < steps.Count; i++)
             {
                 var stepBar = Instantiate(StepBarTemplate, StepBarContentRoot);
+                stepBars.Add(stepBar);
                 // Places a tick at each step's fraction of the width. With 5 steps the ticks sit
                 // at 0, 0.25, 0.5, 0.75 and 1.
                 float t = i / ((float)(steps.Count - 1));
