@@ -26,7 +26,8 @@ namespace Deets
 		public static string Get<T>(T enumValue) where T : Enum
 		{
 			var name = enumValue.ToString();
-			return Get(enumValue.GetType().GetField(name)) ?? name;
+			var field = enumValue.GetType().GetField(name);
+			return (field == null ? null : Get(field)) ?? name;
 		}
 	}
 }
