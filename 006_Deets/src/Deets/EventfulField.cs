@@ -98,13 +98,13 @@ namespace Deets
 
                 var eventfulField = new EventfulField(fieldName, eventfulValue, isReadOnly, null, viewTypeHint);
                 var displayIndex = FieldDisplayIndexAttribute.Get(field);
-                // A negative display index appends. Otherwise Insert needs the index to be no
-                // greater than the number of fields added so far, because fields are inserted in
-                // sorted order.
+                // A negative display index appends. Otherwise the field is inserted at its index,
+                // or appended when the index is past the number of fields added so far, because
+                // fields are inserted in sorted order.
                 if (displayIndex < 0)
                     fields.Add(eventfulField);
                 else
-                    fields.Insert(displayIndex, eventfulField);
+                    fields.Insert(Math.Min(displayIndex, fields.Count), eventfulField);
             }
             return fields;
         }
