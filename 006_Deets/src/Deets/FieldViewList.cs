@@ -33,7 +33,7 @@ namespace Deets
                 for (var i = 0; i < FieldViews.Count; i++)
                 {
                     view = FieldViews[i];
-                    if (view.GetType() == field.ViewTypeHint && view.CanHandleField(field))
+                    if (view != null && view.GetType() == field.ViewTypeHint && view.CanHandleField(field))
                     {
                         return true;
                     }
