@@ -84,6 +84,7 @@ namespace Deets
 		[field: SerializeField] public RawImage Thumbnail { get; private set; }
 		[field: SerializeField] public LayoutElement LayoutElement { get; private set; }
 		public IObjectSelectorMenu ObjectSelectorMenu { get; private set; }
+		private ObjectSelectorFieldViewData closePickerSource;
 
 		public override bool FieldIsInteractable
 		{
@@ -138,10 +139,12 @@ namespace Deets
 					DetailActionObject.SetActive(false);
 				}
 
+				// Only the currently bound data object keeps TryCloseMenu subscribed.
+				if (closePickerSource != null)
+					closePickerSource.OnClosePicker -= TryCloseMenu;
+				closePickerSource = Eventful.Value;
 				if (Eventful.Value != null)
 				{
-					// Subscribed on every data change and never removed, so a data object bound
-					// more than once adds TryCloseMenu more than once.
 					Eventful.Value.OnClosePicker += TryCloseMenu;
 				}
 
