@@ -35,6 +35,11 @@ namespace Deets
         /// </summary>
         private readonly List<InputFieldView> ChildFields = new List<InputFieldView>();
 
+        /// <summary>
+        /// Index i holds the NamedNumber whose handler is attached to ChildFields[i].
+        /// </summary>
+        private readonly List<NamedNumber> BoundNumbers = new List<NamedNumber>();
+
         private static readonly ElevationColors[] CoordinateColors = new ElevationColors[]
         {
             ElevationColors.GridX,
@@ -58,6 +63,9 @@ namespace Deets
         /// </summary>
         private void OnLocalisationUnitsChanged()
         {
+            if (Value == null)
+                return;
+            
             foreach (var namedNumber in Value.Values)
             {
                 if (namedNumber.UnitsDecimalPlaces >= 0)
@@ -93,9 +101,12 @@ namespace Deets
             if (to == null)
                 return;
             
-            // A collection change only adds handlers again; the old text handlers are not removed
-            // first, so they can pile up.
-            _onCollectionModified = () => OnValuesChangedTo(to.Values);
+            // A collection change removes the old text handlers before adding handlers again.
+            _onCollectionModified = () =>
+            {
+                UnbindNumbers();
+                OnValuesChangedTo(to.Values);
+            };
             to.Values.OnCollectionModified += _onCollectionModified;
             
             OnValuesChangedTo(to.Values);
@@ -116,8 +127,16 @@ namespace Deets
             }
         }
         
+        private void UnbindNumbers()
+        {
+            for (var i = 0; i < BoundNumbers.Count && i < ChildFields.Count; i++)
+                ChildFields[i].Value.Text.OnValueChangedTo -= BoundNumbers[i].OnTextChanged;
+            BoundNumbers.Clear();
+        }
+        
         private void OnValuesChangedTo(EventfulList<NamedNumber> values)
         {
+            BoundNumbers.Clear();
             if (values.IsNullOrEmpty())
                 return;
             
@@ -145,14 +164,17 @@ namespace Deets
                     : TMP_InputField.ContentType.DecimalNumber;
                 
                 childField.Value.Text.OnValueChangedTo += namedNumber.OnTextChanged;
+                BoundNumbers.Add(namedNumber);
                 childField.FieldIsInteractable = FieldIsInteractable;
                 childField.gameObject.SetActive(true);
+                childField.Label.gameObject.SetActive(true);
             }
             
-            // Extra children keep their handlers, and only their labels are hidden.
+            // Extra children have no handlers, and both they and their labels are hidden.
             for (var i = values.Count; i < ChildFields.Count; i++)
             {
                 ChildFields[i].Label.gameObject.SetActive(false);
+                ChildFields[i].gameObject.SetActive(false);
             }
         }
 
