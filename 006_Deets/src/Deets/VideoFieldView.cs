@@ -25,6 +25,7 @@ namespace Deets
         private readonly Vector2 _defaultSize = new Vector2(64, 52);
         private Vector2 _nativeSize;
         private float _aspectRatio;
+        private Sprite _aspectSprite;
     
         
         [field: SerializeField] public Image AspectRatioImage { get; private set; }
@@ -59,6 +60,7 @@ namespace Deets
             base.OnDestroy();
             
             ThemeController.OnSheetChanged -= SetColor;
+            ReleaseAspectSprite();
         }
 
         protected override void OnValueChangedFrom(VideoFieldViewData from)
@@ -93,7 +95,9 @@ namespace Deets
             var width = (int) VideoPlayerController.VideoPlayer.width;
             var height = (int) VideoPlayerController.VideoPlayer.height;
             // A blank texture of the video's size gives the Image the video's shape for layout.
-            AspectRatioImage.sprite = CreateAspectSprite(width, height);
+            ReleaseAspectSprite();
+            _aspectSprite = CreateAspectSprite(width, height);
+            AspectRatioImage.sprite = _aspectSprite;
             _nativeSize = new Vector2(width, height);
             // For example 1920x1080 gives about 1.78.
             _aspectRatio = _nativeSize.x / _nativeSize.y;
@@ -103,6 +107,15 @@ namespace Deets
         
         private Sprite CreateAspectSprite(int width, int height) =>
             Sprite.Create(new Texture2D(width, height), new Rect(0.0f, 0.0f, width, height), new Vector2(0.5f, 0.5f));
+
+        private void ReleaseAspectSprite()
+        {
+            if (_aspectSprite == null)
+                return;
+            Destroy(_aspectSprite.texture);
+            Destroy(_aspectSprite);
+            _aspectSprite = null;
+        }
 
         private void ClearPlayer()
         {
