@@ -24,7 +24,7 @@ public class EsriLinkText : MonoBehaviour, IPointerClickHandler
         // Exactly one link is required; zero or several leave _link null and clicks do nothing.
         if (matches.Count == 1)
         {
-            _link = matches[0].Groups[1].Value;
+            _link = matches[0].Groups[1].Value.Trim('"');
         }
         else Log.Warning("Esri Attribution Link Missing");
     }
@@ -32,7 +32,7 @@ public class EsriLinkText : MonoBehaviour, IPointerClickHandler
     public void OnPointerClick(PointerEventData eventData)
     {
         if(_link.IsNullOrEmpty()) return;
-        // Only absolute http or https links are opened; quoted values fail here.
+        // Only absolute http or https links are opened; surrounding quotes are removed in Awake.
         if(Uri.TryCreate(_link, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
         {
             LinkOpener.OpenURL(_link);
