@@ -139,7 +139,7 @@ public class FocusCamera : MonoBehaviour, IKeyInputHandler, IFocusCamera
     {
         // Starts as a zero-size box at the rotated center, so that only the encapsulated corner
         // points grow it.
-        Bounds rotatedBounds = new Bounds(boundsCamQuat * bounds.center, Vector3.zero);
+        Bounds rotatedBounds = new Bounds(Quaternion.Inverse(boundsCamQuat) * bounds.center, Vector3.zero);
 
         // Calculate bounds in new rotation
         Vector3 vecCenter = bounds.center;
@@ -153,7 +153,7 @@ public class FocusCamera : MonoBehaviour, IKeyInputHandler, IFocusCamera
                 for (int k = -1; k <= 1; k++)
                 {
                     Vector3 worldPoint = vecCenter + new Vector3(i * vecExtents.x, j * vecExtents.y, k * vecExtents.z);
-                    rotatedBounds.Encapsulate(boundsCamQuat * worldPoint);
+                    rotatedBounds.Encapsulate(Quaternion.Inverse(boundsCamQuat) * worldPoint);
                 }
             }
         }
