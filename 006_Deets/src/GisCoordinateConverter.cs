@@ -180,9 +180,9 @@ public class GisCoordinateConverter : CoordinateConverter
         else if (to.TryGetComponent(out HPTransform hpTransform))
         {
             var position = transform.Position.ToUniversePosition();
-            // Rotation is computed at the old universe position because the new position has not
-            // been assigned yet.
-            var rotation = transform.Rotation.ToUniverseRotation(hpTransform.UniversePosition);
+            // Rotation is computed at the new universe position so it is relative to the surface
+            // at the destination.
+            var rotation = transform.Rotation.ToUniverseRotation(position);
 
             if (Approximately(hpTransform.UniversePosition, position) && Approximately(hpTransform.UniverseRotation, rotation))
                 return;
