@@ -65,8 +65,8 @@ public class GisDrawStatusIndicator : MonoBehaviour
 
     private void UpdateDrawStatus(ArcGISDrawStatus status)
     {
-        // The indicator is enabled only when drawing has completed; every other status disables
+        // The indicator is disabled only when drawing has completed; every other status enables
         // it.
-        Indicator.enabled = status == ArcGISDrawStatus.Completed;
+        Indicator.enabled = status != ArcGISDrawStatus.Completed;
     }
 }
