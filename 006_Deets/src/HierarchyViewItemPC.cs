@@ -202,6 +202,7 @@ public class HierarchyViewItemPC : RecyclingListViewItem
                 }
                 if (parent.IsRoot)
                 {
+                    DeleteButton.gameObject.SetActive(true);
                     OpacityToggle.gameObject.SetActive(true); // need to show it as its used to trigger the model opacity slider window
                     // Kept off because the toggle only opens the slider window; it stores no
                     // state.
