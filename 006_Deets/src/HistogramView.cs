@@ -70,13 +70,13 @@ public class HistogramView : MaskableGraphic
 
     protected override void OnPopulateMesh(VertexHelper vh)
     {
+        vh.Clear();
+
         if (_histogramData == null)
             return;
-        // Fewer than two values returns before vh.Clear, so the previous mesh is kept.
-        if (_histogramData.NormalisedList.IsNullOrEmpty() || _histogramData.NormalisedList.Count < 2)
+        // An empty list returns after vh.Clear, so nothing is drawn.
+        if (_histogramData.NormalisedList.IsNullOrEmpty())
             return;
-
-        vh.Clear();
 
         var width = rectTransform.rect.width;
         var height = rectTransform.rect.height;
