@@ -50,6 +50,8 @@ public class HistoryController : IHistoryController, System.IDisposable
         var historyItemView = HistoryView.AddHistoryItem(historyData);
         BindHistoryItemViewSelected(historyItemView);
         _historyItemViews.Add(historyItemView);
+        var description = historyData.Description.ToLower();
+        historyItemView.gameObject.SetActive(FilterTermList.All(term => description.Contains(term)));
     }
 
     public void AddFilterItem(string filter)
@@ -89,7 +91,7 @@ public class HistoryController : IHistoryController, System.IDisposable
 
     /// <summary>
     /// Destroys every current row and rebuilds one row per entry in the given order; rows rebuilt
-    /// this way are all active again until FilterHistories runs.
+    /// this way are shown or hidden according to the active filter terms.
     /// </summary>
     private void ClearAndRepopulate(List<HistoryData> historyDatas)
     {
@@ -300,8 +302,7 @@ public class HistoryController : IHistoryController, System.IDisposable
             }
         }
 
-        // Rebuilding creates new rows, so active filters are not reapplied here and previously
-        // hidden rows become visible again.
+        // Rebuilding creates new rows; each new row applies the active filters as it is added.
         ClearAndRepopulate(tmpHistoryDatas);
     }
 
