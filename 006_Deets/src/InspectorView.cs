@@ -41,6 +41,7 @@ public class InspectorView : MonoBehaviour, IInspectorView, IComponent, IHasTran
     private readonly ActivePrefabPool<InspectorViewPanel> Panels = new ActivePrefabPool<InspectorViewPanel>();
     private readonly ActivePrefabPool<ItemView> ItemViews = new ActivePrefabPool<ItemView>();
     private readonly List<object> Targets = new List<object>();
+    private readonly Dictionary<ObjectInspectorPanel, int> _inspectorPanelIndices = new Dictionary<ObjectInspectorPanel, int>();
 
     [Inject(Optional = true, Source = InjectSources.Local)]
     public readonly InspectorDataProviders InspectorDataProviders;
@@ -141,6 +142,7 @@ public class InspectorView : MonoBehaviour, IInspectorView, IComponent, IHasTran
 
         var dataIndex = 0;
         var panelIndex = 0;
+        _inspectorPanelIndices.Clear();
 
         _data = InspectorDataProviders?.ProvideData(Targets);
         if (_data != null)
@@ -159,7 +161,7 @@ public class InspectorView : MonoBehaviour, IInspectorView, IComponent, IHasTran
         {
             if (TryShow(panelIndex, inspector))
             {
-                panelIndex++;
+                _inspectorPanelIndices[inspector] = panelIndex++;
                 yield return null;
             }
         }
@@ -213,8 +215,8 @@ public class InspectorView : MonoBehaviour, IInspectorView, IComponent, IHasTran
 
     public void RefreshPanel(ObjectInspectorPanel panel)
     {
-        // Uses the inspector's position in the array as its panel index, which matches the refresh
-        // only when no data panels come first.
+        // Uses the panel index the inspector was given by the last refresh; an inspector without
+        // one needs a full refresh to find its place.
         var index = Array.IndexOf(ObjectInspectors, panel);
         if (index < 0)
         {
@@ -222,7 +224,13 @@ public class InspectorView : MonoBehaviour, IInspectorView, IComponent, IHasTran
             return;
         }
 
-        TryShow(index, panel);
+        if (!_inspectorPanelIndices.TryGetValue(panel, out var panelIndex))
+        {
+            RefreshDelayed();
+            return;
+        }
+
+        TryShow(panelIndex, panel);
     }
 
     /// <summary>
