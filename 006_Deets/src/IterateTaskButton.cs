@@ -59,6 +59,6 @@ public class IterateTaskButton : MonoBehaviour
         // IndexOf returns -1 when the active task is absent, so with direction 1 the target is 0
         // and the button stays enabled.
         int value = ProgrammeTasks.AllCakeTasks.IndexOf(ActiveTask.Value) + TaskDirection;
-        Button.SetInteractable(value >= 0 && value <= ProgrammeTasks.AllCakeTasks.Count);
+        Button.SetInteractable(value >= 0 && value < ProgrammeTasks.AllCakeTasks.Count);
     }
 }
