@@ -61,8 +61,14 @@ namespace Lorsania.Builder
         {
             base.OnFieldChangedWithActiveTool(toolShape);
 
-            // Only height is copied onto the tool shape here. Radius is not taken from the
-            // inspector while a tool is active.
+            // Radius and height are copied onto the tool shape here while a tool is active.
+            if (InspectorData.Radius.Value.TryGetValue(out float radius))
+            {
+                toolShape.Radius = radius;
+                // The outline depends on radius, so it is rebuilt once the base circle is drawn.
+                if (toolShape.Positions != null && toolShape.Positions.Count > 2)
+                    toolShape.GenerateCirclePositions();
+            }
             if (InspectorData.Height.Value.TryGetValue(out float height))
                 toolShape.Height = height;
         }
