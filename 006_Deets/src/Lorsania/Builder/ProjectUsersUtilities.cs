@@ -37,8 +37,10 @@ namespace Lorsania.Builder
 				// The copy is made lazily, only once the first real change is found.
 				if (newUsers == null)
 					newUsers = new List<ProjectUser>(previousUsers.Values);
-				// A user already present with other permissions is appended again rather than
-				// replaced in the list.
+				// A user already present with other permissions is removed and then
+				// added again with the new permissions.
+				if (previousUsers.ContainsKey(lower))
+					newUsers.Remove(user);
 				newUsers.Add(new ProjectUser(lower) { Permissions = addedPermissions });
 			}
 
