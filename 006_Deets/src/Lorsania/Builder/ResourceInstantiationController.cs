@@ -27,6 +27,11 @@ namespace Lorsania.Builder
 		/// </summary>
 		private string _autoSelectAssignmentGUID;
 
+		/// <summary>
+		/// Set when AssignToTask moved an existing instance, so no new instance is created.
+		/// </summary>
+		private bool _movedExistingInstance;
+
 		public static readonly FormattedLogger Logger = FormattedLogger.NamedWithTwoParameters(nameof(ResourceInstantiationController));
 
 		public ResourceInstantiationController(
@@ -86,6 +91,7 @@ namespace Lorsania.Builder
 			}
 
 			string assignmentGUID;
+			_movedExistingInstance = false;
 			if (resource.ProgrammeResource == null)
 			{
 				CreateProgrammeResource(resource, task, out assignmentGUID);
@@ -93,6 +99,8 @@ namespace Lorsania.Builder
 			else
 			{
 				AssignToTask(resource, task, worldPosition, workZoneGUID, out assignmentGUID);
+				if (_movedExistingInstance)
+					return;
 			}
 
 			// Instantiate ProjectObject
@@ -148,6 +156,7 @@ namespace Lorsania.Builder
 				if (ResourceProjectObjectController.TryMoveExistingInstance(assignmentGUID, worldPosition))
 				{
 					Logger.IfEnabled?.LogFormat(resource, "Moved existing instance");
+					_movedExistingInstance = true;
 					return;
 				}
 
