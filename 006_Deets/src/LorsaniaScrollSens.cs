@@ -17,7 +17,8 @@ public class LorsaniaScrollSens : MonoBehaviour
         if (TryGetComponent<UnityEngine.UI.ScrollRect>(out var scrollRect))
         {
             // Set the scroll full screen scroll for 20 clicks that is 5% per click and feels about right
-            scrollRect.scrollSensitivity = ScrollSensitivity;
+            var viewport = scrollRect.viewport != null ? scrollRect.viewport : (RectTransform)scrollRect.transform;
+            scrollRect.scrollSensitivity = ScrollSensitivity * viewport.rect.height;
         }
         else
         {
