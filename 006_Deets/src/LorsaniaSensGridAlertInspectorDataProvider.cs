@@ -15,6 +15,7 @@ public class LorsaniaSensGridAlertInspectorDataProvider : IInspectorDataProvider
     /// alert shown last.
     /// </summary>
     public NamedAction _goToAction = new NamedAction("Go to");
+    private LorsaniaSensGridAlert _shownAlert;
 
     public LorsaniaSensGridAlertInspectorDataProvider(IStreamObjectFollower follower, IStreamTimeline streamTimeline)
     {
@@ -52,6 +53,7 @@ public class LorsaniaSensGridAlertInspectorDataProvider : IInspectorDataProvider
         var settings = data.GetOrCreate<LorsaniaSensGridAlertInspectorData>();
 
         // A null alert clears every field and still raises the change event, so the panel empties.
+        _shownAlert = alert;
         if (alert == null)
         {
             settings.Value.AlertData = null;
@@ -65,6 +67,10 @@ public class LorsaniaSensGridAlertInspectorDataProvider : IInspectorDataProvider
         // raised below.
         alert.GetImage(image =>
         {
+            if (!ReferenceEquals(_shownAlert, alert))
+            {
+                return;
+            }
             settings.Value.Image.Value = image != null ? new ImageFieldViewData(alert.Name, image) : null;
         });
         settings.Value.Video.Value = alert.Alert.VideoUrl != null ? new VideoFieldViewData(alert.Name, alert.Alert.VideoUrl.ToString()) : null;
