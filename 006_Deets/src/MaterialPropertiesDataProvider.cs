@@ -128,11 +128,11 @@ public class MaterialPropertiesDataProvider : IInspectorDataProvider
             return;
         }
 
+        MaterialData materialToDelete = _currentMaterialData;
         IUserInputView userInput = IPopupFactory<IUserInputView>.Create();
-        userInput.Title = "Delete " + _currentMaterialData.Name + "?";
-        // The lambda reads the field when pressed, so it deletes whatever material is current at
-        // that moment, not necessarily the one shown in the title.
-        userInput.AddButton("Delete", () => MaterialsDeleteController.RequestDelete(_currentMaterialData), false, false, true);
+        userInput.Title = "Delete " + materialToDelete.Name + "?";
+        // The lambda uses the material captured when the popup opened, the one shown in the title.
+        userInput.AddButton("Delete", () => MaterialsDeleteController.RequestDelete(materialToDelete), false, false, true);
         userInput.AddCancelButton("Cancel");
     }
 

@@ -318,7 +318,7 @@ namespace TELSANIA.Resources
             inputView.AddMultiLineTextField(resource.DisplayName).Set(ObjectPool.ReleaseToString(builder));
             inputView.AddButton("Remove", () =>
             {
-                Assignments.RemoveResource(_resource);
+                Assignments.RemoveResource(resource);
                 Selection.Clear();
             });
             // Cancelling refreshes the view, restoring the fields the user had edited.
