@@ -408,7 +408,7 @@ public struct MeshWireframeQuery
             {
                 type = QueryType.Vertex,
                 localClosestPoint = _vertices[vMin],
-                actualPixelDistance = math.sqrt(vDmin2),
+                actualPixelDistance = eMin >= 0 ? vDmin2 * 4 : math.sqrt(vDmin2),
             };
         }
 
@@ -449,7 +449,7 @@ public struct MeshWireframeQuery
             localClosestPoint = localClosestPoint,
             localEdgePointA = vaA,
             localEdgePointB = vaB,
-            actualPixelDistance = math.sqrt(eDmin2),
+            actualPixelDistance = vMin >= 0 ? eDmin2 : math.sqrt(eDmin2),
         };
     }
 
