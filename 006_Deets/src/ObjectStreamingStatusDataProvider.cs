@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Deets;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -132,6 +133,10 @@ public class ObjectStreamingStatusDataProvider : IInspectorDataProvider
     {
         // Text with an offset is converted through UTC into the project zone; plain date text is
         // kept as parsed, without conversion.
+        if (DateTime.TryParse(input, null, DateTimeStyles.RoundtripKind, out localDateTime) && localDateTime.Kind == DateTimeKind.Unspecified)
+        {
+            return true;
+        }
         if (DateTimeOffset.TryParse(input, out DateTimeOffset offset))
         {
             localDateTime = TimeZoneInfo.ConvertTimeFromUtc(offset.UtcDateTime, timeZoneInfo);
