@@ -25,7 +25,7 @@ public class OpacitySliderView : MonoBehaviour, IOpacitySliderView
     {
         Label.text = label;
 
-        Slider.value = startingValue;
+        Slider.SetValueWithoutNotify(startingValue);
         // SetListener is used so each Show leaves only the latest callback attached.
         Slider.onValueChanged.SetListener(value => onValueChanged(value));
     }
