@@ -177,10 +177,10 @@ public class OrbitCamera : MonoBehaviour, IOrbitCamera,
 
         Vector3 newWorldVector = camera.ScreenToWorldPoint(cachedScreenVector);
 
-        _cameraPosition = transform.position + target.position - newWorldVector;
-        transform.position = _cameraPosition;
+        _cameraPosition = _transform.position + target.position - newWorldVector;
+        _transform.position = _cameraPosition;
 
-        _hpTransform.UniversePosition = transform.position.ToUniversePosition();
+        _hpTransform.UniversePosition = _transform.position.ToUniversePosition();
 
         OnTargetMoved();
     }
@@ -320,6 +320,7 @@ public class OrbitCamera : MonoBehaviour, IOrbitCamera,
     {
         // The step is proportional to the current distance, so zoom speed grows with distance.
         _desiredDistance -= pointerDelta.y / ScreenDPI.Value * zoomDragRate * Preferences.Zoom.Value * Mathf.Abs(_desiredDistance);
+        _desiredDistance = Mathf.Max(minDistance, _desiredDistance);
     }
 
     public void DragToOrbit(Vector2 pointerDelta)
