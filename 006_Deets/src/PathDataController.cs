@@ -21,6 +21,9 @@ public class PathDataController : IPathDataController, IDisposable
 
 	public Dictionary<string, PathData> AllPaths { get; } = new Dictionary<string, PathData>();
 
+	// Paths taken out of AllPaths by a remove event, kept so they can be restored.
+	private readonly Dictionary<string, PathData> RemovedPaths = new Dictionary<string, PathData>();
+
 	public event Action<PathData> OnCreate = delegate { };
 	public event Action<PathData> OnEditProperties = delegate { };
 	public event Action<PathData> OnEditShape = delegate { };
@@ -49,6 +52,7 @@ public class PathDataController : IPathDataController, IDisposable
 	public void Dispose()
 	{
 		AllPaths.Clear();
+		RemovedPaths.Clear();
 		EventSourcingApi.Callbacks.Remove<PathCreateData>();
 		EventSourcingApi.Callbacks.Remove<PathEditData>();
 		EventSourcingApi.Callbacks.Remove<PathEditShapeData>();
@@ -138,14 +142,28 @@ public class PathDataController : IPathDataController, IDisposable
 	{
 		var guid = iEvent.ObjectId;
 
+		var data = iEvent.Data;
+
+		if (!data.Removed)
+		{
+			// A path removed earlier is put back and announced again through OnCreate.
+			if (RemovedPaths.TryGetValue(guid, out var removedPath))
+			{
+				RemovedPaths.Remove(guid);
+				removedPath.Removed = false;
+				AllPaths[guid] = removedPath;
+				OnCreate?.Invoke(removedPath);
+			}
+			return;
+		}
+
 		if (!AllPaths.TryGetValue(guid, out var path))
 			return;
-
-		var data = iEvent.Data;
 
 		path.Removed = data.Removed;
 		// Removed from the map after the flag is set, so later edits to this GUID are ignored.
 		AllPaths.Remove(guid);
+		RemovedPaths[guid] = path;
 
 		OnRemove?.Invoke(path);
 	}
