@@ -50,9 +50,9 @@ public class PrefabMaterialController : IDisposable, IPrefabMaterialController
 		for (int rendererIndex = 0; rendererIndex < rendererCount; rendererIndex++)
 		{
 			var materialConfigData = materials.GetRendererInfo(rendererIndex);
-			// Any renderer with at most one material entry counts as modified; only objects with
+			// Any renderer with more than one material entry counts as modified; only objects with
 			// at least one such renderer are captured.
-			if (materialConfigData.Materials.Count <= 1)
+			if (materialConfigData.Materials.Count > 1)
 			{
 				hasModifiedMaterial = true;
 				break;
