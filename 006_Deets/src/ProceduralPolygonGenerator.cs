@@ -179,6 +179,7 @@ public static class ProceduralPolygonGenerator
 	{
 		component.IsTrigger = true;
 		component.IsConvex = true;
+		component.SeparateColliderObjects = false;
 
 		var colliderMeshes = ObjectPool.AcquireList<Mesh>();
 		component.GetColliderMeshes(colliderMeshes);
@@ -198,7 +199,10 @@ public static class ProceduralPolygonGenerator
 		// If there are no top or side faces, there is nothing to generate.
 
 		if (mesh.Indices.Count == bottomIndexCount)
+		{
+			meshes.RemoveAfter(0);
 			return;
+		}
 
 		// Generate a convex mesh out of each bottom face triangle and its matching top face triangle.
 
