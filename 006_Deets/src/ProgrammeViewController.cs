@@ -328,7 +328,7 @@ public class ProgrammeViewController : IDisposable
     /// </summary>
     void OnProgrammeTaskRemoved(ProgrammeTask task)
     {
-        var parentNode = GetTaskParentNode(task);
+        var parentNode = task.ParentTask == null && !task.IsCreatedByLorsaniaBuilder ? _taskRoot : GetTaskParentNode(task);
         if (parentNode == null)
         {
             return;
