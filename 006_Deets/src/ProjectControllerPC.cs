@@ -178,24 +178,32 @@ public class ProjectControllerPC : ProjectController, IProjectControllerPC
 
 	public async void CloneProject(string newProjectName, ProjectData projectData)
 	{
-		// The source project is loaded into the view service before its data is copied.
-		await EventSourcingApi.CurrentApi.ViewService.LoadProject(projectData.guid);
+		try
+		{
+			// The source project is loaded into the view service before its data is copied.
+			await EventSourcingApi.CurrentApi.ViewService.LoadProject(projectData.guid);
 
-		var newProjectData = new ProjectCreateData();
-		projectData.CopyTo(newProjectData);
-		newProjectData.name = newProjectName;
-		newProjectData.parentProjectGuid = projectData.guid;
-		newProjectData.createUserId = MainToken.GetUserId();
-		newProjectData.createTimestamp = DateTime.UtcNow.ToString("o");
+			var newProjectData = new ProjectCreateData();
+			projectData.CopyTo(newProjectData);
+			newProjectData.name = newProjectName;
+			newProjectData.parentProjectGuid = projectData.guid;
+			newProjectData.createUserId = MainToken.GetUserId();
+			newProjectData.createTimestamp = DateTime.UtcNow.ToString("o");
 
-		// The clone is created without setting _awaitingGuid, so it is not opened automatically.
-		string newProjectDataGuid = ProjectDataController.CreateNewProject(newProjectData);
+			// The clone is created without setting _awaitingGuid, so it is not opened automatically.
+			string newProjectDataGuid = ProjectDataController.CreateNewProject(newProjectData);
 
-		if (projectData.hasCameraTransform)
-			ProjectDataController.TransformProjectCamera(newProjectDataGuid, projectData.transform);
+			if (projectData.hasCameraTransform)
+				ProjectDataController.TransformProjectCamera(newProjectDataGuid, projectData.transform);
 
-		if (!await EventSourcingApi.CurrentApi.CloneProjectEventsAsync(projectData.guid, newProjectDataGuid))
+			if (!await EventSourcingApi.CurrentApi.CloneProjectEventsAsync(projectData.guid, newProjectDataGuid))
+				OnCloneFailed();
+		}
+		catch (Exception e)
+		{
+			Log.Exception(e);
 			OnCloneFailed();
+		}
 	}
 
 	protected override async Task ReloadProjectScene()
@@ -233,7 +241,15 @@ public class ProjectControllerPC : ProjectController, IProjectControllerPC
 			// Cleared so the LoadProject call below is not rejected by its own loading check.
 			IsLoadingScene = false;
 			// Not awaited; the temporary scene is unloaded while LoadProject runs on its own.
-			LoadProject(ProjectDataController.ProjectDatas.Find(x => x.guid == projectDataGuid));
+			var reloadedProjectData = ProjectDataController.ProjectDatas.Find(x => x.guid == projectDataGuid);
+			if (reloadedProjectData == null)
+			{
+				IProjectLoadingScreenView.Current?.Hide();
+				await ReturnToProjectMenu();
+				await SceneManager.UnloadScene("ReloadProjectScene");
+				return;
+			}
+			LoadProject(reloadedProjectData);
 			await SceneManager.UnloadScene("ReloadProjectScene");
 		}
 	}
