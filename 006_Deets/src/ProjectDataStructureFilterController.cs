@@ -42,8 +42,7 @@ public class ProjectDataStructureFilterController : IProjectDataStructureFilterC
 
     private void OnViewClosed()
     {
-        // The cancel callback runs on every close, including after Apply, unless the caller clears
-        // it.
+        // The cancel callback runs on close only when the dialog was not applied.
         _onCancel?.Invoke();
         _onCancel = null;
         _onApply = null;
@@ -72,6 +71,7 @@ public class ProjectDataStructureFilterController : IProjectDataStructureFilterC
         {
             // The caller gets a copy so further edits in the dialog cannot alter the applied
             // filter.
+            _onCancel = null;
             _onApply?.Invoke(Clone(_pdsFilter));
             Close();
         }
