@@ -196,7 +196,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
                 {
                     default:
                         return;
-                    case KeyInputPhase.Down or KeyInputPhase.Held:
+                    case KeyInputPhase.Down or KeyInputPhase.Held or KeyInputPhase.Up:
                     {
                         var shiftDown = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
                         var controlDown = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
@@ -390,11 +390,18 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
             _cloningProject = false;
             _cloningProjectGuid = null;
 
-            SetSelectedProject(createdProject);
             ProjectMenuView.ClearCloneInput();
             // The list was rebuilt just above, so the new clone has an entry in AllProjectItems if
             // it passed the filters.
-            ProjectMenuView.ScrollToRowItem(AllProjectItems[createdProject]);
+            if (AllProjectItems.TryGetValue(createdProject, out var createdItem))
+            {
+                SetSelectedProject(createdProject);
+                ProjectMenuView.ScrollToRowItem(createdItem);
+            }
+            else
+            {
+                RefreshButtonStates();
+            }
         }
     }
 
