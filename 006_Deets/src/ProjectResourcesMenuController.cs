@@ -137,6 +137,9 @@ public class ProjectResourcesMenuController : SelectableMenuController
     {
         if (Model.Toggles.Count > 0)
         {
+            _mobilized = Model.Toggles.ElementAt(0);
+            _available = Model.Toggles.ElementAt(1);
+            _inTask = Model.Toggles.ElementAt(2);
             return;
         }
 
