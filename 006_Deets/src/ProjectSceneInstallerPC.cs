@@ -27,7 +27,7 @@ public class ProjectSceneInstallerPC : VBSceneInstaller
 
 		// The source binds into this installer, so its services share this container with
 		// everything below.
-		_projectInstallerSource.InstallProjectScene(this);
+		_projectInstallerSource?.InstallProjectScene(this);
 
 		// Reference core interfaces, including interfaces driven by Project scene objects.
 		BindFromComponent<IApplicationEvents>();
