@@ -87,8 +87,8 @@ public class ProjectTimeSpanViewController : IDisposable, IEventSender
         var range = ProjectTimeline.ProjectDateRange.Value;
         var totalTicks = range.FinishDateTime.Ticks - range.StartDateTime.Ticks;
         // Fraction of the range that 30 minutes takes, e.g. a 10-day range gives 30 / 14400 ≈
-        // 0.0021. A zero-length range divides by zero.
-        Scrollbar.MinHandleSeparation = (double)_minTicks / totalTicks;
+        // 0.0021. A zero-length range uses the whole scrollbar as the minimum separation.
+        Scrollbar.MinHandleSeparation = totalTicks > 0 ? (double)_minTicks / totalTicks : 1.0;
         // The scrollbar's fractions stay fixed, so the view dates are recomputed against the new
         // range.
         OnNormalizedBoundsChanged();
