@@ -46,9 +46,9 @@ public class ProjectTimelineWarning : IDisposable
             return;
         }
 
-        // Skipped when a popup is open, the warning is muted, the timeline controls are visible or
-        // the interval is still running.
-        if (_userInputView != null || WarningPrefs.MuteTimelineWarning || ProjectTimeline.ControlsVisibility.Value || Time.realtimeSinceStartupAsDouble < _nextShowTime)
+        // Skipped when a popup is open, the warning is muted, 4D linking is on, the timeline controls
+        // are visible or the interval is still running.
+        if (_userInputView != null || WarningPrefs.MuteTimelineWarning || SceneViewState.FourDeeModeActive.Value || ProjectTimeline.ControlsVisibility.Value || Time.realtimeSinceStartupAsDouble < _nextShowTime)
         {
             return;
         }
