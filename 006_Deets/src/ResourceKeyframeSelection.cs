@@ -132,10 +132,10 @@ public class ResourceKeyframeSelection : TypedSelection<SelectableResourceKeyFra
                 firstIndex++;
             
             var lastIndex = keyframes.IndexAtOrBefore(lastDate);
-            // If no keyframe falls before lastDate relative to firstIndex, the range runs to the
-            // last keyframe.
+            // If no keyframe falls between firstDate and lastDate, this instance has nothing to
+            // change.
             if (lastIndex < firstIndex)
-                lastIndex = keyframes.Count - 1;
+                continue;
 
             for (var i = firstIndex; i <= lastIndex; i++)
             {
