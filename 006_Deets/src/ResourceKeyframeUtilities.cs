@@ -51,16 +51,23 @@ public static class ResourceKeyframeUtilities
 
     static void GatherParentRecursive(DateTime dateTime, IDistributableObject child, HashSet<ResourceTaskAssignment> parentAssignments)
     {
-        // Stops when the child's own assignment is already gathered, which also ends cycles.
+        // Stops when the child's own assignment is already gathered.
         if (parentAssignments.Contains(child.Resource.Assignment))
             return;
 
+        // A visited set ends cycles, so each assignment is walked once even if already gathered.
+        var visited = new HashSet<ResourceTaskAssignment> { child.Resource.Assignment };
+        GatherParentChain(dateTime, child, parentAssignments, visited);
+    }
+
+    private static void GatherParentChain(DateTime dateTime, IDistributableObject child, HashSet<ResourceTaskAssignment> parentAssignments, HashSet<ResourceTaskAssignment> visited)
+    {
         var parentPoint = DistributableObjects.FindParent(dateTime, child);
 
-        // Recursion continues only on a newly added parent, so each assignment is visited once.
-        if (parentPoint != null && parentAssignments.Add(parentPoint.Owner.Resource.Assignment))
+        if (parentPoint != null && visited.Add(parentPoint.Owner.Resource.Assignment))
         {
-            GatherParentRecursive(dateTime, parentPoint.Owner, parentAssignments);
+            parentAssignments.Add(parentPoint.Owner.Resource.Assignment);
+            GatherParentChain(dateTime, parentPoint.Owner, parentAssignments, visited);
         }
     }
 
