@@ -70,7 +70,7 @@ public class SceneFilterController : ISceneFilterController, IDisposable
         
         ProjectObjectController.AllProjectObjectsLoaded.OnValueChanged -= HandleAllProjectObjectsLoaded;
         ProjectObjectController.OnProjectObjectLoaded += HandleProjectObjectChanged;
-        ProjectObjectController.OnProjectObjectRemoved += HandleProjectObjectChanged;
+        ProjectObjectController.OnProjectObjectRemoved += HandleProjectObjectRemoved;
         
         SceneFilterSettings.OnConditionsChanged += RefreshBimLinksVisibility;
         SceneViewState.SceneFilterModeActive.OnValueChanged += RefreshBimLinksVisibility;
@@ -89,7 +89,7 @@ public class SceneFilterController : ISceneFilterController, IDisposable
     {
         ProjectObjectController.AllProjectObjectsLoaded.OnValueChanged -= HandleAllProjectObjectsLoaded;
         ProjectObjectController.OnProjectObjectLoaded -= HandleProjectObjectChanged;
-        ProjectObjectController.OnProjectObjectRemoved -= HandleProjectObjectChanged;
+        ProjectObjectController.OnProjectObjectRemoved -= HandleProjectObjectRemoved;
         
         SceneFilterSettings.OnConditionsChanged -= RefreshBimLinksVisibility;
         SceneViewState.SceneFilterModeActive.OnValueChanged -= RefreshBimLinksVisibility;
@@ -117,6 +117,16 @@ public class SceneFilterController : ISceneFilterController, IDisposable
 
     private void HandleProjectObjectChanged(IProjectObject _)
     {
+        HandleLinkedTasksChanged();
+    }
+
+    /// <summary>
+    /// Told before the manager drops the object, so a rebuild would still find it: its links are
+    /// dropped instead.
+    /// </summary>
+    private void HandleProjectObjectRemoved(IProjectObject projectObject)
+    {
+        InstanceElementLinks.Remove(projectObject);
         RefreshBimLinksVisibility();
     }
 
