@@ -40,6 +40,7 @@ public class SceneViewOverlayCanvasPointerInput : MonoBehaviour, IPointerDownHan
 
 	public void OnPointerDown(PointerEventData pointer)
 	{
+		_target = null;
 		var results = Raycast(pointer);
 		foreach(var result in results)
 		{
@@ -62,7 +63,7 @@ public class SceneViewOverlayCanvasPointerInput : MonoBehaviour, IPointerDownHan
 
 	public void OnPointerUp(PointerEventData pointer)
 	{
-		// The target is not cleared, so later events still go to the last pressed handler.
+		// The target is the handler pressed last; a press that hits none clears it.
 		if(_target is IPointerUpHandler handler)
 		{
 			TransformIntoSceneView(pointer);
