@@ -87,6 +87,7 @@ public class SceneViewState : ISceneViewState
 	{
 		if(isActive == false)
 		{
+			Refresh4DModeActive();
 			return;
 		}
 
