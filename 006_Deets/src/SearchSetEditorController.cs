@@ -254,7 +254,7 @@ public class SearchSetEditorController : ISearchSetEditorController
     {
       propertyName = _qualifiedProperties[index].Name;
     }
-    SetDataProperty(view, condition, (ref PropertySearchClause data) => data.PropertyName = propertyName);
+    SetDataProperty(view, condition, (ref PropertySearchClause data) => { data.PropertyName = propertyName; data.PropertyValue = null; });
 
     _propertyValues = GetPropertyValues(index);
     condition.SetValueOptions(_propertyValues, null);
