@@ -45,7 +45,10 @@ public class SelectableMenuItemView : MonoBehaviour
             // Sync immediately so the toggle shows the new entry's selection without waiting for a
             // change event.
             OnObjectSelected();
-            SetThumbnailSize();
+            if (ThumbnailLayout != null)
+            {
+                SetThumbnailSize();
+            }
         }
     }
 
