@@ -27,6 +27,7 @@ public class SelectionContextActionsDataProvider : IInspectorDataProvider, IDisp
 		// Cleared and unsubscribed first so an empty action set leaves no stale panel or handler.
 		_data = null;
 		SelectionContextActions.OnCollectionModified -= DelayedRefresh;
+		DelayCall.UniqueCalls.Remove(Refresh);
 
 		if (SelectionContextActions.Count <= 0)
 			return;
