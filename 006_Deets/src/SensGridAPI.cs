@@ -217,8 +217,8 @@ public class SensGridAPI : IDisposable, ISensGridAPI
 				
 		Texture2D texture2D = texture2DHandler.texture;
 		var imageRect = new Rect(0, 0, texture2D.width, texture2D.height);
-		// Pivot is the centre in pixels, e.g. a 64x32 icon gives (32,16).
-		var imageCenter = imageRect.size * 0.5f;
+		// Pivot is the normalized centre, (0.5,0.5) for any icon size.
+		var imageCenter = new Vector2(0.5f, 0.5f);
 		return Sprite.Create(texture2D, imageRect, imageCenter);
 	}
 	GameObject _models;
