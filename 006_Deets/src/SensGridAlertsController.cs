@@ -83,18 +83,18 @@ public class SensGridAlertsController : ISensGridAlertsController, IDisposable
     /// <param name="project">The added project.</param>
     private void OnActiveProjectAdded(LorsaniaSensGridProject project)
     {
-        // Adding a project replaces any instrument set already stored for it, removing instruments
-        // added before the project.
-        _activeInstrumentsByProject[project.Project.PrjId] = new HashSet<StreamObject>();
+        // Adding a project keeps any instrument set already stored for it, so instruments added
+        // before the project stay tracked.
+        _activeInstrumentsByProject.TryAdd(project.Project.PrjId, new HashSet<StreamObject>());
 
         // A project with no alert response still gets an empty instrument set.
         if (project.AlertsResponses == null || project.AlertsResponses.Data == null)
             return;
         
-        // Loaded alerts only go into AllAlerts here; they are joined to instruments when those
-        // instruments become active.
+        // Loaded alerts go into AllAlerts and are joined to instruments already active; others are
+        // joined when those instruments become active.
         foreach (var alert in project.AlertsResponses.Data)
-            AddAlertForProject(alert, project.Project.PrjId, project);
+            TryAddToActiveAlertsIfInstrumentActive(AddAlertForProject(alert, project.Project.PrjId, project), project.Project.PrjId);
     }
 
     /// <summary>
