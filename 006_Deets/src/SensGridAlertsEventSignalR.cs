@@ -58,7 +58,11 @@ public class SensGridAlertsEventSignalR : ISensGridAlertsEventSignalR
 
             // Cleanup runs on a pool thread so the closed callback returns without waiting for
             // disposal.
-            builder.Closed += exception => Task.Run(() => HubConnectionClosed(exception, project)); 
+            builder.Closed += exception => Task.Run(() =>
+            {
+                if (_hubConnections.TryGetValue(project, out var current) && ReferenceEquals(current, builder))
+                    HubConnectionClosed(exception, project);
+            }); 
 
             // The method name must match the hub's name exactly, space included.
             builder.On("Alert Received", (AlertDatum alertDatum) => { OnNewAlertReceived.Invoke(alertDatum, project); });
