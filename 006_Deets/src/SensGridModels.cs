@@ -130,6 +130,12 @@ public class SensGridModels : ISensGridModels, IDisposable
         if(isActive)
         {
             await project.Pull();
+
+            // The project may have been deactivated while its pull was in progress
+            if(!project.Active.Value)
+            {
+                return;
+            }
         }
 
         // Adding pulled active data to collection triggers filter, hence why we updated the models
