@@ -107,7 +107,7 @@ public class SequenceKeyframeSettingsDataProvider : IInspectorDataProvider, IDis
 
         var currentData = new EventfulValue<SequenceKeyframeSettingsData>(GetSettingsData());
 
-        PopulateView(currentData);
+        PopulateView(currentData.Value);
         currentData.InvokeOnValueChanged();
     }
 
