@@ -205,6 +205,13 @@ public class SequencesController
         {
             var sequenceIndex = 0;
 
+            // Before the first key the project time holds at the first key's value.
+            if (projectTimes.Count > 0 && dateTime < (DateTime)projectTimes[0].DateTime)
+            {
+                ProjectTimeline.CurrentDateTime.Value = projectTimes[0].ProjectTime;
+                return;
+            }
+
             // The loop checks each adjacent pair [A, B) in turn. A time at or after the last key
             // runs the loop to its end, and the edge check below then uses the last key.
             for (; sequenceIndex < projectTimes.Count - 1; sequenceIndex++)
