@@ -174,7 +174,7 @@ public class ShapeFieldView : FieldView<IShapeFieldData>
     protected virtual void OnDisable()
     {
         // Cancels only while the active tool is still editing this field's shape.
-        if (_toolController.CurrentTool?.Shape == _editingShape)
+        if (_toolController != null && _toolController.CurrentTool?.Shape == _editingShape)
         {
             CancelTool();
         }
