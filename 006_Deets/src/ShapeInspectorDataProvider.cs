@@ -271,7 +271,7 @@ public abstract class ShapeInspectorDataProvider<TInspectorData, TShape> : IInsp
         }
 
         Selection.InvokeCollectionModified();
-        CheckForDifferences();
+        if (InspectorData != null) CheckForDifferences();
 
         // With no pending changes and a tool not editing this shape, the refresh is enough and no
         // prompt is shown.
