@@ -249,7 +249,7 @@ public abstract class ShapeTool : IPointerTool, IKeyInputHandler, IPointerUpHand
 	/// Closing needs three placed points and a first point that differs from the last one; an
 	/// already closed outline ends where it began.
 	/// </summary>
-	public virtual bool CanCloseLoop => PlacedPointCount >= 3 && Shape.Positions[0] != Shape.Positions[^1];
+	public virtual bool CanCloseLoop => PlacedPointCount >= 3 && Shape.Positions[0] != Shape.Positions[PlacedPointCount - 1];
 
 	public virtual bool CanCompleteShape => PlacedPointCount >= 2;
 
