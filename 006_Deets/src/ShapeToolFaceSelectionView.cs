@@ -252,10 +252,12 @@ public class ShapeToolFaceSelectionView : ShapeToolSelectionView
             if (index == 0)
             {
                 positions[positions.Count - 1] = positions[0];
+                indices.Add(positions.Count - 1);
             }
             else if (index == positions.Count - 1)
             {
                 positions[0] = positions[positions.Count - 1];
+                indices.Add(0);
             }
         }
     }
