@@ -50,6 +50,10 @@ public class ShapeToolSelection : IShapeToolSelection
                     Faces.Clear();
                     _lastIndex = -1;
                 }
+                else if (IsTopOrBottomFace(_lastIndex))
+                {
+                    _lastIndex = -1;
+                }
 
                 ApplySelection(Faces, index, selectionType, targetType);
                 break;
