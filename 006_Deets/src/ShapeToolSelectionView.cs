@@ -20,12 +20,21 @@ public abstract class ShapeToolSelectionView : MonoBehaviour
     {
         // Done in Awake because OnEnable reads TransformGizmo through References.
         References = Injector.TryResolve<ShapeToolReferences>();
-        ShapeView.OnShapeChanged += OnSelectionChanged;
+        ShapeView.OnShapeChanged += HandleShapeChanged;
     }
 
     protected virtual void OnDestroy()
     {
-        ShapeView.OnShapeChanged -= OnSelectionChanged;
+        ShapeView.OnShapeChanged -= HandleShapeChanged;
+    }
+
+    private void HandleShapeChanged()
+    {
+        // OnEnable refreshes on its own, so changes while disabled need no handling here.
+        if (isActiveAndEnabled)
+        {
+            OnSelectionChanged();
+        }
     }
 
     protected virtual void OnEnable()
