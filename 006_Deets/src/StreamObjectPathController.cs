@@ -64,8 +64,19 @@ public class StreamObjectPathController : IDisposable
         StreamTimeline.CurrentDateTime.OnValueChanged -= OnCurrentTimeChanged;
         Settings.PathsVisible.OnValueChanged -= OnPathsVisibilityChanged;
         Settings.PathRange.OnValueChanged -= UpdateSelectedPaths;
+
+        foreach (var stream in new List<StreamObject>(ObjectToPath.Keys))
+        {
+            HidePath(stream);
+        }
             
         Paths.Dispose();
+
+        if (_pathParent != null)
+        {
+            UnityEngine.Object.Destroy(_pathParent.gameObject);
+            _pathParent = null;
+        }
     }
 
     private void OnPathsVisibilityChanged()
@@ -164,6 +175,10 @@ public class StreamObjectPathController : IDisposable
             // IndexOfDate returns the slot after an exact match, or the insertion point otherwise,
             // so it can equal Count and is clamped.
             var dataStartIndex = IndexOfDate(datums, start);
+            if (dataStartIndex > 0 && datums[dataStartIndex - 1].Timestamp == start)
+            {
+                dataStartIndex--;
+            }
                 
             if (dataStartIndex < 0)
             {
