@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,6 +44,7 @@ public class TBSliderAnimation : Selectable, ITBSliderAnimation
     /// Null in free mode. Non-null marks the slider as stepped.
     /// </summary>
     private ResourceAnimationSteps _steps;
+    private readonly List<RectTransform> _stepMarkers = new List<RectTransform>();
     public bool IsStepped => _steps != null;
     
     #region Backing fields
@@ -84,6 +86,10 @@ public class TBSliderAnimation : Selectable, ITBSliderAnimation
     {
         // Cleared first so IsStepped reports free mode before any handler runs.
         _steps = null;
+        Slider.wholeNumbers = false;
+        Slider.onValueChanged.RemoveAllListeners();
+        CurrentValueInput.onEndEdit.RemoveAllListeners();
+        ClearStepMarkers();
         
         MinValueText.text = minValue.ToString();
         MaxValueText.text = maxValue.ToString();
@@ -121,6 +127,9 @@ public class TBSliderAnimation : Selectable, ITBSliderAnimation
     public void SetItemStepped(ResourceAnimationSteps steps, float value, Action<float> onSliderChanged)
     {
         _steps = steps;
+        Slider.onValueChanged.RemoveAllListeners();
+        CurrentValueInput.onEndEdit.RemoveAllListeners();
+        ClearStepMarkers();
         
         MinValueText.text = _steps.GetName(0);
         MaxValueText.text = _steps.GetName(_steps.Count - 1);
@@ -174,6 +183,7 @@ public class TBSliderAnimation : Selectable, ITBSliderAnimation
         for (int i = 0; i < _steps.Count; i++)
         {
             RectTransform marker = Instantiate(StepBarTemplate, StepBarContentRoot);
+            _stepMarkers.Add(marker);
             // Markers spread evenly: with 5 steps they sit at 0, 0.25, 0.5, 0.75 and 1.
             float normalized = (float) i / (_steps.Count - 1);
             marker.anchorMin = new Vector2(normalized, 0);
@@ -181,6 +191,18 @@ public class TBSliderAnimation : Selectable, ITBSliderAnimation
         }
         
         SetSliderSteppedLayout();
+    }
+
+    private void ClearStepMarkers()
+    {
+        foreach (RectTransform marker in _stepMarkers)
+        {
+            if (marker != null)
+            {
+                Destroy(marker.gameObject);
+            }
+        }
+        _stepMarkers.Clear();
     }
 
     /// <summary>
