@@ -87,6 +87,11 @@ public class TBToggleBinary : Toggle
     {
         if (isMixed)
         {
+            // The group allows all-off while mixed, so neither child is forced back on.
+            if (_toggleGroup != null)
+            {
+                _toggleGroup.allowSwitchOff = true;
+            }
             _onToggle.SetIsOnWithoutNotify(false);
             _offToggle.SetIsOnWithoutNotify(false);
         }
