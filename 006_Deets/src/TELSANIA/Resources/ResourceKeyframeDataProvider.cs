@@ -246,7 +246,9 @@ namespace TELSANIA.Resources
             var objects = ObjectPool.AcquireList<IDistributableObject>();
             foreach (var objectInfo in keyFrameTarget.SelectedObjects)
             {
-                objectInfo.Object.AnimationController.SetClipNormalizedTime(key, normalizedTime);
+                var animationController = objectInfo?.Object?.AnimationController;
+                if (animationController == null) continue;
+                animationController.SetClipNormalizedTime(key, normalizedTime);
                 objects.Add(objectInfo.Object);
             }
             // Every clip change bumps the modification count, then reapplies animations at the
