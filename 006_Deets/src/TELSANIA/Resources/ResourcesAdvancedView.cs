@@ -93,6 +93,7 @@ namespace TELSANIA.Resources
             SetComboBox(InfoDisiplineComboBox, programmeResource.Discipline ?? "No Value");
             SetComboBox(InfoTypeComboBox, programmeResource.Type ?? "No Value");
 
+            _cachedResource?.Thumbnail?.Unregister(SetThumbnail);
             _cachedResource = ResourceCache.TryGetResource(programmeResource.Guid);
             // Unregisters first so the callback is never registered twice for the same thumbnail.
             if (_cachedResource?.Thumbnail != null)
