@@ -268,7 +268,10 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
         // the filter get no row.
         var roots = FilteredTasks.Where(t => t.IsRootTask);
         if (roots.IsNullOrEmpty())
+        {
+            TaskTimelineRows.AllRows.Clear();
             return;
+        }
 
         // activeRows holds the rows currently visible: roots, plus children whose parent is
         // expanded. Every task still gets a row in AllTimelineRows so that expanding it later can
@@ -355,7 +358,7 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
         {
             if (FilteredTasks.Contains(child))
             {
-                var childRow = AddRowWithSubtasks(child, ref index, activeRows, false, orderChildrenByDate);
+                var childRow = AddRowWithSubtasks(child, ref index, root.Label.IsExpanded ? activeRows : null, false, orderChildrenByDate);
 
                 if (childRow == null)
                     return null;
@@ -433,6 +436,8 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
         if (task == null)
             return;
 
+        ExpandParents(task.ParentTask);
+
         var item = TaskTimelineItems.GetItem(task);
         if (item != null)
         {
@@ -441,8 +446,6 @@ public class TaskTimelineRowsController : ITaskTimelineRowsController, IDisposab
             if (!item.Label.IsExpanded)
                 OnItemExpanded(task, true);
         }
-
-        ExpandParents(task.ParentTask);
     }
 
     private static HashSet<TaskTimelineRow> SetExpandedAndGatherChildRows(TaskTimelineRow row, bool isExpanded, bool recursive)
