@@ -165,7 +165,8 @@ public class TaskVisibilityController : ITaskVisibilityController {
 
 	/// <summary>
 	/// This tests whether the timeline move crossed any linked task's start or finish, which would
-	/// change its state. The interval is open at the low end and closed at the high end. For a move
+	/// change its state. For starts the interval is open at the low end and closed at the high end;
+	/// for finishes it is closed at the low end and open at the high end. For a move
 	/// from 1 May to 3 May, a task starting on 3 May counts and one starting on 1 May does not.
 	/// </summary>
 	private bool DetectAnyLinkedTaskStatusChange ( DateTime from , DateTime to ) {
@@ -177,7 +178,7 @@ public class TaskVisibilityController : ITaskVisibilityController {
 
 		foreach ( ProgrammeTask linkedTask in LinkedTasks ) {
 			bool startedWithinInterval = linkedTask.StartDateTime > from && linkedTask.StartDateTime <= to;
-			bool finishedWithinInterval = linkedTask.FinishDateTime > from && linkedTask.FinishDateTime <= to;
+			bool finishedWithinInterval = linkedTask.FinishDateTime >= from && linkedTask.FinishDateTime < to;
 
 			if ( startedWithinInterval || finishedWithinInterval ) {
 				return true;
