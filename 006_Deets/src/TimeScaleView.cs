@@ -118,6 +118,7 @@ public class TimeScaleView : MaskableGraphic
 
     protected override void OnEnable()
     {
+        base.OnEnable();
         OnRectTransformDimensionsChange();
     }
 
