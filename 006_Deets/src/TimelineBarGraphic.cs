@@ -49,11 +49,12 @@ public class TimelineBarGraphic : MaskableGraphic
 
     protected override void OnPopulateMesh(VertexHelper vh)
     {
-        if (_normalisedValues == null || _normalisedValues.Count < 2)
+        var values = _normalisedValues;
+        if (values == null || values.Count < 2)
         {
             // With fewer than two values there is nothing to span, so one segment covers the whole
             // width.
-            _normalisedValues = new List<float> { 0, 1 };
+            values = new List<float> { 0, 1 };
         }
 
         vh.Clear();
@@ -63,15 +64,15 @@ public class TimelineBarGraphic : MaskableGraphic
         bottomLeft.x *= width;
         bottomLeft.y *= height;
 
-        var listLength = _normalisedValues.Count;
+        var listLength = values.Count;
         var isStart = _startIsActive;
         for (var i = 0; i < listLength - 1; i++)
         {
-            var prevX = _normalisedValues[i];
+            var prevX = values[i];
             // Active segments fill the full height; inactive ones are a middle band from 40% to
             // 60%.
             var prevY = isStart ? 0f : 0.4f;
-            var nextX = _normalisedValues[i + 1];
+            var nextX = values[i + 1];
             var nextY = isStart ? 1f : 0.6f;
             var min = bottomLeft + new Vector2(prevX * width, prevY * height);
             var max = bottomLeft + new Vector2(nextX * width, nextY * height);
