@@ -19,7 +19,7 @@ public class TimelineBarMaskableGraphic : MaskableGraphic
     private float _pixelTolerance;
     [field: SerializeField] public float SelectedPadding { get; private set; } = 2;
     [field: SerializeField] public Sprite Sprite { get; private set; }
-    public override Texture mainTexture => Sprite.texture;
+    public override Texture mainTexture => Sprite != null ? Sprite.texture : Texture2D.whiteTexture;
 
     private readonly System.Collections.Generic.List<Bar> Bars = new();
     
@@ -107,13 +107,12 @@ public class TimelineBarMaskableGraphic : MaskableGraphic
     }
     
     /// <summary>
-    /// With no bars the early return skips vh.Clear, so the mesh from the last rebuild is left in
-    /// place.
+    /// The mesh is always cleared first, so with no bars the row is left empty.
     /// </summary>
     protected override void OnPopulateMesh(VertexHelper vh)
     {
-        if (Bars.IsNullOrEmpty()) return;
         vh.Clear();
+        if (Bars.IsNullOrEmpty()) return;
         
         float width = rectTransform.rect.width;
         float height = rectTransform.rect.height;
@@ -351,7 +350,7 @@ public class TimelineBarMaskableGraphic : MaskableGraphic
         vh.AddVert(new UIVertex { position = new Vector2(bottomRight.x - halfPoleWidth, bottomRight.y - poleHeight / 2), color = flagColor, uv0 = uv});
 
         var height = (bottomRight.y + (bottomRight.y - poleHeight/2)) / 2;
-        vh.AddVert(new UIVertex { position = new Vector2(bottomRight.x - bottomRight.y - poleHeight / 2, height), color = flagColor, uv0 = uv});
+        vh.AddVert(new UIVertex { position = new Vector2(bottomRight.x - poleHeight, height), color = flagColor, uv0 = uv});
         
         vh.AddTriangle(vi, vi + 1, vi + 2);
 
