@@ -25,9 +25,10 @@ public class Toast : IToast, IDisposable
 
     public void Dispose()
     {
-        // After this, any static Add...Toast call fails, because AddToast reads _instance without
-        // a null check.
-        _instance = null;
+        // If this is the current instance, any static Add...Toast call fails after this, because
+        // AddToast reads _instance without a null check.
+        if (_instance == this)
+            _instance = null;
     }
 
 
