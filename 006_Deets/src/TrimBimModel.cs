@@ -103,6 +103,7 @@ public class TrimBimModel : MonoBehaviour
 		if (ModelRoot != null)
         {
 			ShowModel();
+			Loading = false;
 			if (onProgress != null)
 			{
 				onProgress(100);
