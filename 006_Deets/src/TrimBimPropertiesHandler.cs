@@ -108,7 +108,8 @@ public class TrimBimPropertiesHandler : IBimPropertiesHandler, IBimPropertiesHan
 
                 // The offset is the number of entity values available for this property across all
                 // of its bindings.
-                _qualifiedProperties.Add(new TrimBimQualifiedProperty(propertySetDefinitionIndex, propertyIndex, propertySetDefinitionIdToOffsetIndices[propertySetDefinitionIndex][propertyIndex], psName + "." + propertyName));
+                var offset = propertySetDefinitionIdToOffsetIndices.TryGetValue(propertySetDefinitionIndex, out var offsets) && propertyIndex < offsets.Count ? offsets[propertyIndex] : 0;
+                _qualifiedProperties.Add(new TrimBimQualifiedProperty(propertySetDefinitionIndex, propertyIndex, offset, psName + "." + propertyName));
             }
         }
 
@@ -521,7 +522,10 @@ public class TrimBimPropertiesHandler : IBimPropertiesHandler, IBimPropertiesHan
         var output = new Dictionary<int, List<int>>();
 
         // Create nodes if they haven't been created
-        BuildHierarchy();
+        if (_hierarchyNodes != null)
+        {
+            BuildHierarchy();
+        }
 
         // Have to find a root item
         if (_rootChildEntityId != -1 && !_parentIdToChildIds.IsNullOrEmpty())
