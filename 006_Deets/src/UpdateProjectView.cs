@@ -324,14 +324,17 @@ public class UpdateProjectView : MonoBehaviour, IUpdateProjectView
         if (string.IsNullOrEmpty(GridOffsetXInput.text))
         {
             GridOffsetXInput.SetTextWithoutNotify("0");
+            CheckErrorList(GridOffsetXErrorImage, false);
         }
         if (string.IsNullOrEmpty(GridOffsetYInput.text))
         {
             GridOffsetYInput.SetTextWithoutNotify("0");
+            CheckErrorList(GridOffsetYErrorImage, false);
         }
         if (string.IsNullOrEmpty(GridOffsetZInput.text))
         {
             GridOffsetZInput.SetTextWithoutNotify("0");
+            CheckErrorList(GridOffsetZErrorImage, false);
         }
     }
 
