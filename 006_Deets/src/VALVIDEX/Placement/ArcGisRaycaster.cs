@@ -32,9 +32,11 @@ namespace VALVIDEX.Placement
                 {
                     // Not found; find the ArcGISMap
                     // and get the first child renderer
-                    rendererComp = Object.FindAnyObjectByType<ArcGISMapComponent>(
-                        FindObjectsInactive.Include)
-                        .GetComponentInChildren<ArcGISRendererComponent>(true);
+                    ArcGISMapComponent mapComp = Object.FindAnyObjectByType<ArcGISMapComponent>(
+                        FindObjectsInactive.Include);
+                    rendererComp = mapComp != null
+                        ? mapComp.GetComponentInChildren<ArcGISRendererComponent>(true)
+                        : null;
                     if (rendererComp != null)
                     {
                         _gisRendererTransform = rendererComp.transform;
