@@ -70,6 +70,7 @@ namespace VALVIDEX.Programme.UI
 
         protected override void OnEnable()
         {
+            base.OnEnable();
             // Recomputes the scale on re-enable, because dimension changes made while inactive
             // return early.
             OnRectTransformDimensionsChange();
