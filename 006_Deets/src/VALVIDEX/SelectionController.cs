@@ -105,6 +105,7 @@ namespace VALVIDEX
             // All check, so the first condition decides that case.
             bool canGeolocate = this.ProjectObjectSelection.ContainsEntireSelection
                 && this.ProjectObjectSelection.All( po => po.GetImportedGeoData( out _ ) );
+            this.ContextActions.Remove( this._geolocateAction );
             this._geolocateAction = new NamedAction( "Geolocate BIM Selection", this.GeolocateCurrentSelection );
             // The freshly built action is passed by ref, so the feature check may replace it
             // before it reaches the context list.
@@ -113,6 +114,7 @@ namespace VALVIDEX
             this.ContextActions.AddOrRemove( canGeolocate, this._geolocateAction );
             // Reload is offered only while model data alone makes up the selection.
             this.ContextActions.AddOrRemove( this.ProjectObjectDataSelection.ContainsEntireSelection, this.ReloadAction );
+            this.ContextActions.Remove( this._removeAction );
             this._removeAction = new NamedAction( "Remove Selection", this.RemoveSelection );
             FeatureEnforcer.Enforce( Features.BIM, ref this._removeAction );
 
