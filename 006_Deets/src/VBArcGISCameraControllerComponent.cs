@@ -92,9 +92,9 @@ public class VBArcGISCameraControllerComponent : ArcGISCameraControllerComponent
 
     void IKeyInputHandler.OnKeyEvent(KeyInputEvent keyEvent)
     {
-        // Held events are ignored, so each key press or release adds or removes the direction only
-        // once.
-        if (keyEvent.Phase == KeyInputPhase.Held)
+        // Press and held events add the direction, so movement continues each frame while the key
+        // stays down and stops once it is released.
+        if (keyEvent.Phase == KeyInputPhase.Up)
         {
             return;
         }
@@ -153,6 +153,8 @@ public class VBArcGISCameraControllerComponent : ArcGISCameraControllerComponent
         }
 
         base.UpdateImplementation();
+
+        _previousPosition = transform.position;
     }
 
     protected override void UpdateSpeed(double height)
