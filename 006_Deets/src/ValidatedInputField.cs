@@ -94,10 +94,15 @@ public class ValidatedInputField : MonoBehaviour, IValidatedInputField
     }
 
     /// <summary>
-    /// With several validators on the delegate, only the last one's result decides.
+    /// With several validators on the delegate, the text is valid only if every one accepts it.
     /// </summary>
     private void CheckError(string value)
     {
-        HasError = !_validate(value);
+        var hasError = false;
+        if (_validate != null)
+            foreach (Func<string, bool> validator in _validate.GetInvocationList())
+                if (!validator(value))
+                    hasError = true;
+        HasError = hasError;
     }
 }
