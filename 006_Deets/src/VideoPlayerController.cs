@@ -15,6 +15,7 @@ public class VideoPlayerController : MonoBehaviour
     private bool _isDraggingSlider;
     private bool _wasPlaying;
     private long _targetFrame;
+    private RenderTexture _renderTexture;
 
     [field: SerializeField]
     public RawImage VideoImage { get; private set; }
@@ -107,12 +108,19 @@ public class VideoPlayerController : MonoBehaviour
 
     private void PrepareRenderTexture(VideoPlayer source)
     {
+        if (_renderTexture != null)
+        {
+            _renderTexture.Release();
+            Destroy(_renderTexture);
+        }
+
         RenderTexture texture = new ((int)source.width, (int)source.height, 0)
         {
             useMipMap = true,
             autoGenerateMips = true
         };
 
+        _renderTexture = texture;
         VideoImage.texture = texture;
         source.targetTexture = texture;
     }
