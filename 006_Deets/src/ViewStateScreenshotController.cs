@@ -57,6 +57,12 @@ public class ViewStateScreenshotController : IViewStateScreenshotController
         // replaced by LoadImage.
         EnqueueEnumerator(guid, LoadScreenshotDataRoutine(guid, (imageData) =>
         {
+            if (imageData == null)
+            {
+                onSuccess?.Invoke(guid, null);
+                return;
+            }
+
             var texture2D = new Texture2D(2, 2, (TextureFormat)data.ScreenshotTextureFormat, false);
             texture2D.LoadImage(imageData, true);
 
