@@ -134,6 +134,7 @@ public class WorkZoneController : IWorkZoneController
 
         // Add throws if the GUID is already present.
         AllWorkZones.Add(zone.Data.GUID, zone);
+        SetWorkZonesVisible();
         OnCreated(zone);
     }
 
