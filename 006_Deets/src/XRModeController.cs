@@ -40,6 +40,8 @@ public class XRModeController : IDisposable
 
     private bool _previousScreenMode;
 
+    private bool _disposed;
+
     /// <summary>
     /// Controls the XR mode (VR play area) state.
     /// </summary>
@@ -67,6 +69,7 @@ public class XRModeController : IDisposable
 
     public void Dispose()
     {
+        _disposed = true;
         // Unsubscribe to teleport activation event.
         XRPlayer.OnTeleportActivated -= OnTeleportActived;
 
@@ -149,6 +152,13 @@ public class XRModeController : IDisposable
     {
         // Initializes XR.
         yield return XRGeneralSettings.Instance.Manager.InitializeLoader();
+
+        // Exit or dispose happened while the loader was initialising; release it instead of entering.
+        if (_disposed || !Data.XRModeActive)
+        {
+            StopXR();
+            yield break;
+        }
 
         // Check XR device.
         if (XRGeneralSettings.Instance.Manager.activeLoader != null)
