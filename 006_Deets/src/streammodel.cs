@@ -3,6 +3,7 @@ using Esri.ArcGISMapsSDK.Utils.GeoCoord;
 using Esri.HPFramework;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -105,7 +106,7 @@ public class StreamModel : MonoBehaviour, ISceneSelectable, IHasMesh
             if (currentEvent.RawDatum.TryGetValue("bearing", StringComparison.OrdinalIgnoreCase, out var token) ||
                 currentEvent.RawDatum.TryGetValue("degreesbearing", StringComparison.OrdinalIgnoreCase, out token))
             {
-                if (float.TryParse(token.Value<string>(), out var headingFloat))
+                if (float.TryParse(token.Value<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var headingFloat))
                 {
                     rotation.Heading = headingFloat;
                 }
