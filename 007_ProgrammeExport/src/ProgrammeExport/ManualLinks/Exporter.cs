@@ -49,7 +49,7 @@ namespace ProgrammeExport.ManualLinks
       codes.Add(TaskId);
       codes.Add(ModelName);
       codes.Add(BehaviourType);
-      codes.Add(EntityIds);
+      codes.Add(EntityIds?.Count ?? 0);
       return codes.ToHashCode();
     }
 
@@ -67,7 +67,7 @@ namespace ProgrammeExport.ManualLinks
     /// </summary>
     public TaskManualBimLinks CreateBimLinks(IReadOnlyList<int> saveInstanceIds) {
       if (!saveInstanceIds.IsNullOrEmpty()) {
-        return new TaskManualBimLinks(ModelName, Enum.Parse<TaskIfcBehaviourType>(BehaviourType), saveInstanceIds);
+        return new TaskManualBimLinks(ModelName, Enum.Parse<TaskIfcBehaviourType>(BehaviourType, true), saveInstanceIds);
       }
       return null;
     }

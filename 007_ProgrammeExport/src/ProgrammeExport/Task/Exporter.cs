@@ -70,17 +70,14 @@ namespace ProgrammeExport.Task
 
         public override int GetHashCode()
         {
-            // Includes ActionName and exact dates, unlike Equals.
+            // Only fields that Equals compares exactly, so equal rows hash alike.
             var hash = new HashCode();
-            hash.Add(ActionName);
             hash.Add(ParentTaskId);
             hash.Add(TaskId);
             hash.Add(TaskCode);
             hash.Add(IsCreatedTask);
             hash.Add(Name);
-            hash.Add(StartDateTime);
-            hash.Add(FinishDateTime);
-            hash.Add(PdsFields);
+            hash.Add(PdsFields?.Count ?? 0);
 
             return hash.ToHashCode();
         }
