@@ -49,7 +49,7 @@ namespace ProgrammeExport.SearchSetLinks
       var codes = new HashCode();
       codes.Add(TaskId);
       codes.Add(ModelName);
-      codes.Add(Exporters);
+      codes.Add(Exporters.Count);
       return codes.ToHashCode();
     }
 
@@ -63,10 +63,10 @@ namespace ProgrammeExport.SearchSetLinks
 
 
     /// <summary>
-    /// BehaviourType is parsed case-sensitively here, while Validate accepts any case.
+    /// BehaviourType is parsed ignoring case here, as Validate accepts any case.
     /// </summary>
     public TaskSearchSetBimLinks CreateBimLinks(IReadOnlyList<int> saveInstanceIds, PropertySearchSet propertySearchSet) =>
-      new TaskSearchSetBimLinks(ModelName, Enum.Parse<TaskIfcBehaviourType>(BehaviourType), saveInstanceIds, propertySearchSet);
+      new TaskSearchSetBimLinks(ModelName, Enum.Parse<TaskIfcBehaviourType>(BehaviourType, true), saveInstanceIds, propertySearchSet);
 
 
     /// <summary>
