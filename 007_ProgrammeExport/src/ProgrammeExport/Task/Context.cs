@@ -59,8 +59,8 @@ namespace ProgrammeExport.Task
 
         /// <summary>
         /// Orders changes so a task comes after any parent that is also being changed. A task is
-        /// moved out once its parent no longer remains in Changes. If parents form a loop this
-        /// never finishes, which is why cyclic parents are rejected during validation.
+        /// moved out once its parent no longer remains in Changes. If parents form a loop, the
+        /// tasks left in the loop keep their original order at the end.
         /// </summary>
         private void SortChanges()
         {
@@ -68,6 +68,7 @@ namespace ProgrammeExport.Task
 
             while (Changes.Count > 0)
             {
+                int remaining = Changes.Count;
                 for (int i = 0; i < Changes.Count; i++)
                 {
                     var task = Changes[i];
@@ -76,6 +77,11 @@ namespace ProgrammeExport.Task
                         sortedChanges.Add(task);
                         Changes.RemoveAt(i--);
                     }
+                }
+                if (Changes.Count == remaining)
+                {
+                    sortedChanges.AddRange(Changes);
+                    Changes.Clear();
                 }
             }
 
