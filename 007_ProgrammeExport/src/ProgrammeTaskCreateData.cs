@@ -92,6 +92,7 @@ public class ProgrammeTaskCreateData : ProgrammeTaskEventData
         {
             Log.Warning($"Task with UniqueId: {UniqueId} already exists with " +
                         $"Task: {programme.TaskMap[UniqueId].Name}. Task: {rtn.Name} skipped.");
+            parentTask?.ChildTasks.Remove(rtn);
             return null;
         }
 
