@@ -174,7 +174,7 @@ public struct PropertySearchSet : ICloneable, IEquatable<PropertySearchSet>
 
 			// Example: all-of matches {1,2,3} and any-of matches {2,5}. Or gives {1,2,3,5}, any
 			// other mode gives {2}.
-			if (anyOfTheseMode == AnyOfTheseMode.Or)
+			if (anyOfTheseMode == AnyOfTheseMode.Or || !(allOfThese?.Length > 0))
 				matchedKeywordEntityIds.UnionWith(matchedAnyEntityIds);
 			else
 				matchedKeywordEntityIds.IntersectWith(matchedAnyEntityIds);
