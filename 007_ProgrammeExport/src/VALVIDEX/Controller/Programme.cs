@@ -109,8 +109,8 @@ namespace VALVIDEX.Controller
             // 1.25, floored to 1.
             var totalWorkingDays = (int)Math.Floor(workDuration / (60 * defaultCalendar.MinutesPerDay));
             // At least one phase and no more than the working days; if totalWorkingDays is 0,
-            // Math.Clamp throws because max is below min.
-            phases = Math.Clamp(phases, 1, totalWorkingDays);
+            // a single phase is used.
+            phases = Math.Clamp(phases, 1, Math.Max(1, totalWorkingDays));
 
             // Integer division, so leftover days are not shared out, e.g. 10 days in 3 phases
             // gives 3 days each.
