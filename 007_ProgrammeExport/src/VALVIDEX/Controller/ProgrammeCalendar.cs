@@ -324,8 +324,8 @@ namespace VALVIDEX.Controller
                 
                 // Working time starts with a gap before the event start
                 var earliestStart = durationInfo.EarliestStart;
-                // Skips days whose work starts at or after the period end.
-                if (earliestStart >= endDateTime)
+                // Skips days whose work starts at or after the period end, or with no work in the period.
+                if (earliestStart >= endDateTime || earliestStart > durationInfo.LatestFinish)
                     continue;
                 
                 if (earliestStart <= startDateTime)
