@@ -227,7 +227,7 @@ namespace VALVIDEX.Controller
                 EventSourcingApi.Callbacks.Add<ProgrammeCreateData>(OnProgrammeCreate);
                 EventSourcingApi.Callbacks.Add<ProgrammeRefreshData>(OnProgrammeRefresh);
                 EventSourcingApi.Callbacks.Add<ProgrammeRemoveData>(OnProgrammeRemove);
-                var postLoad = PostLoadEvents;
+                var postLoad = PostLoadEvents ?? new List<IEvent>();
                 ClearLists();
                 PlayPostLoadActions(uniqueIdSet, postLoad);
                 // Programme UniqueID has changed, update it
