@@ -276,7 +276,7 @@ public class AADToken : AuthenticationApi, IMainToken
                         // The expiry clock starts on arrival. The clock never exists on a token
                         // that was only deserialized.
                         refreshedToken.StartExpiry();
-                        ScopeToToken.Add(scope, refreshedToken);
+                        ScopeToToken[scope] = refreshedToken;
                     }
                 });
             }
@@ -386,7 +386,11 @@ public class AADToken : AuthenticationApi, IMainToken
         var id = nameof(PostRefreshScopedToken) + ":" + scope;
         Coroutines.StartCoroutine(PostToken(
             id,
-            _getTokenUri, form, onComplete, null));
+            _getTokenUri, form, onComplete, () =>
+            {
+                if (PendingScopes.Remove(scope) && !ScopeToToken.ContainsKey(scope))
+                    ScopeToToken.Add(scope, null);
+            }));
     }
 
     /// <summary>
