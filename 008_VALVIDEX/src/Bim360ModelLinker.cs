@@ -17,8 +17,8 @@ public abstract class Bim360ModelLinker : ModelLinker
     public override IEnumerator Init(LoadPayload payload)
     {
         IRootNotification notification = payload.Notification;
-        // Without a matching properties handler, Bim360IfcData stays null, which
-        // IfcGuidsToInstanceIDs does not allow for.
+        // Without a matching properties handler, Bim360IfcData stays null, and
+        // IfcGuidsToInstanceIDs then returns no instance IDs.
         if (ProjectObject.BimPropertiesHandler is not Bim360PropertiesHandlerCommon propertiesHandler)
         {
             if (ProjectObject.BimPropertiesHandler is not null)
@@ -50,7 +50,7 @@ public abstract class Bim360ModelLinker : ModelLinker
     {
         // Cleared before each use because the set is shared.
         TempEntitySet.Clear();
-        Bim360IfcData.IfcGuidsToEntityIDs(ifcGuidSet, TempEntitySet);
+        Bim360IfcData?.IfcGuidsToEntityIDs(ifcGuidSet, TempEntitySet);
         if (TempEntitySet.IsNullOrEmpty())
         {
             return;
