@@ -141,6 +141,7 @@ public class BrimetoIdentityToken : AuthenticationApi, IBrimetoIdentityToken
 		if (request.result != UnityWebRequest.Result.Success)
 		{
 			Debug.LogError($"{uri}, {request.result}: {request.responseCode}: {request.error} {request.downloadHandler?.text}");
+			_postingRefreshToken = false;
 			yield break;
 		}
 

@@ -136,6 +136,7 @@ public class ThreeLeggedToken : AuthenticationApi, IThreeLeggedToken
 		if (request.result != UnityWebRequest.Result.Success)
 		{
 			Debug.LogError($"{uri}, {request.result}: {request.responseCode}: {request.error} {request.downloadHandler?.text}");
+			_postingRefreshToken = false;
 			yield break;
 		}
 
