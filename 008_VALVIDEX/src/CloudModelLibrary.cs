@@ -163,7 +163,7 @@ public abstract class CloudModelLibrary<TItem> : ICloudModelLibrary<TItem> where
 			{
 				notification.Text = $"Downloading {GetName(item)}";
 				filePath = await DownloadFile(item.Path);
-				status.ApplyDateModifiedToFile();
+				if (status.Item != null) status.ApplyDateModifiedToFile();
 			}
 			else filePath = status.AbsolutePath;
 
@@ -187,6 +187,10 @@ public abstract class CloudModelLibrary<TItem> : ICloudModelLibrary<TItem> where
 		{
 			Debug.LogException(e);
 			if (notification != null) notification.Status = NotificationStatus.Error;
+			Action<TItem> pending = null;
+			lock (CurrentlyLoading)
+				CurrentlyLoading.Remove(item, out pending);
+			pending?.Invoke(null);
 		}
 		finally
 		{
