@@ -64,7 +64,7 @@ public class CompressedIntArray
 	{
 		if (arrays.IsNullOrEmpty()) return false;
 		foreach (var array in arrays)
-			if (array != null && array.Values.Length > 0)
+			if (array != null && array.Values != null && array.Values.Length > 0)
 				return true;
 		return false;
 	}
