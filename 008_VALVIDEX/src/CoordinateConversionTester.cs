@@ -156,6 +156,10 @@ public class CoordinateConversionTester : MonoBehaviour
           throw;
         }
       }
+      else if (field.FieldType == typeof (float4))
+      {
+        AssertSimilarity((float4) field.GetValue(a), (float4) field.GetValue(b), wrapAt, callerName);
+      }
     }
   }
 }
