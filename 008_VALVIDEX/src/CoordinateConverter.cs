@@ -77,7 +77,7 @@ public abstract class CoordinateConverter : IDisposable
   public virtual void Apply(VbRotation rotation, Transform to, bool immediate = true)
   {
     var position = to.position.ToUniversePosition();
-    to.rotation = rotation.ToUniverseRotation(position);
+    to.rotation = rotation.ToWorldRotation(position);
   }
 
   public virtual void Apply(VbTransform transform, Transform to, bool immediate = true)
