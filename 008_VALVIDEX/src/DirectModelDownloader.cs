@@ -285,8 +285,8 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             onProgress: onProgress);
 
         var failed = false;
-        // Any error or empty response aborts the wait even if other files are still downloading;
-        // those keep running in the background.
+        // An error or empty response is recorded, and the wait continues until every file has
+        // finished writing.
         while (downloadingFlags[0] || downloadingFlags[1] || downloadingFlags[2])
         {
             yield return null;
@@ -304,12 +304,19 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
                 break;
             }
 
-            // Wait until all entries complete or one downloader fails.
+            // Wait until all entries complete, noting whether one downloader failed.
             if (apiError != null || apiEmptyResponse != null)
             {
                 failed = true;
-                break;
             }
+        }
+
+        if (apiError != null || apiEmptyResponse != null)
+        {
+            failed = true;
+            ClearFile(payload.ProjectObjectData.ModelFilePath);
+            ClearFile(payload.ProjectObjectData.MappingFilePath);
+            ClearFile(payload.ProjectObjectData.PropertiesFilePath);
         }
 
         // Removed before the callbacks run so a load triggered by onSuccess can queue this model
