@@ -9,6 +9,10 @@ public class DisableDuringProjectLoadingScreen : MonoBehaviour
 
 	protected virtual void Awake()
 	{
+		if (ProjectLoadingScreenView == null)
+		{
+			return;
+		}
 		ProjectLoadingScreenView.OnShowHide += OnShowHide;
 		// Applies the current state now, because the loading screen may already be up before this
 		// subscribes.
@@ -17,6 +21,10 @@ public class DisableDuringProjectLoadingScreen : MonoBehaviour
 
 	protected virtual void OnDestroy()
 	{
+		if (ProjectLoadingScreenView == null)
+		{
+			return;
+		}
 		ProjectLoadingScreenView.OnShowHide -= OnShowHide;
 	}
 
