@@ -51,7 +51,10 @@ public class DistributableObject : MonoBehaviour, IDistributableObject
     {
         // Detach the previous resource so it no longer points at this object once it is replaced.
         if (Resource != null) // Unset the old
+        {
             Resource.DistributableObject = null;
+            Resource.OnRemoved -= OnResourceRemoved;
+        }
 
         Resource = resource;
         if (Resource == null)
