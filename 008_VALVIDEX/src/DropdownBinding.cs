@@ -2,6 +2,7 @@ using System;
 using LocalisationUnits;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>
 /// Binds a drop down and eventful to automatically update values between each other.
@@ -25,6 +26,8 @@ public readonly struct DropdownBinding<T> : IDisposable
     /// Corresponding labels to the dropdown values.
     /// </summary>
     public readonly string[] Labels;
+    private readonly UnityAction<int> _onIndexChanged;
+    private readonly Action _onValueChanged;
 
     /// <summary>
     /// Binds the dropdown and eventful together using the values and labels.
@@ -44,6 +47,8 @@ public readonly struct DropdownBinding<T> : IDisposable
         Eventful = eventful;
         Values = values;
         Labels = labels;
+        _onIndexChanged = null;
+        _onValueChanged = null;
 
         // Option i shows labels[i] and stands for values[i], so both arrays must share length and
         // order.
@@ -57,16 +62,19 @@ public readonly struct DropdownBinding<T> : IDisposable
         // write back into Eventful.
         OnValueChanged();
 
-        Dropdown.onValueChanged.AddListener(OnIndexChanged);
-        eventful.OnValueChanged += OnValueChanged;
+        _onIndexChanged = OnIndexChanged;
+        _onValueChanged = OnValueChanged;
+        Dropdown.onValueChanged.AddListener(_onIndexChanged);
+        eventful.OnValueChanged += _onValueChanged.Invoke;
     }
 
     /// <summary>
-    /// Unbinds the dropdown listener.
+    /// Unbinds the dropdown and eventful listeners.
     /// </summary>
     public void Dispose()
     {
-        Dropdown.onValueChanged.RemoveListener(OnIndexChanged);
+        Dropdown.onValueChanged.RemoveListener(_onIndexChanged);
+        Eventful.OnValueChanged -= _onValueChanged.Invoke;
     }
 
     /// <summary>
