@@ -437,7 +437,14 @@ public static class Extensions
             }
 
             splitMesh.name = splitRenderer.name = $"{name}[{splitCount++}]";
-            filter.sharedMesh = splitMesh;
+            if (filter != null)
+            {
+                filter.sharedMesh = splitMesh;
+            }
+            else if (splitRenderer is SkinnedMeshRenderer skinned)
+            {
+                skinned.sharedMesh = splitMesh;
+            }
 
             startIndex = endIndex;
             
