@@ -76,6 +76,33 @@ public class GisJobsTests : IDisposable
         Assert.InRange(map.View.WorldToGeographic(Camera.main.GetComponent<Esri.HPFramework.HPTransform>().UniversePosition).Z, 999, 1001);
     }
 
+    /// <summary>Held W flies the map's camera forward on every frame the key is down, not on its press alone.</summary>
+    [Fact]
+    public void HoldingWMovesTheMapsCameraOnEveryFrameItIsHeld()
+    {
+        const string email = "m74f.fly@example.com";
+        var tenantId = CreateTenant(email, "m74f Fly");
+        CreateProject(email, tenantId, "m74f Field");
+        OpenProject(email, tenantId, "m74f Field");
+        WaitForMap();
+        var camera = Camera.main.GetComponent<Esri.HPFramework.HPTransform>();
+        Command($"hold w");
+        try
+        {
+            HeadlessPlayer.Frames(3);
+            for (var i = 0; i < 4; i++)
+            {
+                var before = camera.UniversePosition;
+                HeadlessPlayer.Frame();
+                Assert.NotEqual(before, camera.UniversePosition);
+            }
+        }
+        finally
+        {
+            Command($"release w");
+        }
+    }
+
     [Fact]
     public void LayersAddedByUrlAndFileGoToTheMapAndAreReorderedFadedHiddenAndRemovedThroughGisEvents()
     {
@@ -147,5 +174,17 @@ public class GisJobsTests : IDisposable
         Assert.True(Vector3.Distance(new Vector3(100, 50, 0), world) < 0.5f, world.ToString());
         var back = converter.ToVbPosition(converter.ToUniversePosition(world));
         Assert.Equal((Math.Round(east.Longitude, 6), east.Latitude, 50d), (Math.Round(back.Longitude, 6), Math.Round(back.Latitude, 6), Math.Round(back.Altitude, 1)));
+
+        // Issue 74: an object placed by its universe position alone, moved far along its parallel, is turned as its
+        // heading, pitch and roll say at the place it moved to.
+        var bare = new GameObject("k16a bare");
+        bare.transform.SetParent(GisExtensions.HPRootContainerTransform, false);
+        var hp = bare.AddComponent<Esri.HPFramework.HPTransform>();
+        converter.Apply(new VbTransform(east, VbRotation.Default), bare.transform);
+        var far = new VbPosition(29.88, 51.5, 50);
+        converter.Apply(new VbTransform(far, VbRotation.Default), bare.transform);
+        var turned = converter.ToUniverseRotation(VbRotation.Default, converter.ToUniversePosition(far));
+        Assert.True(Math.Abs(Unity.Mathematics.math.dot(hp.UniverseRotation.value, turned.value)) > 0.99999f, hp.UniverseRotation + " " + turned);
+        Object.Destroy(bare);
     }
 }

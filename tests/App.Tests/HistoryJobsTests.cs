@@ -45,6 +45,30 @@ public class HistoryJobsTests : IDisposable
         Assert.Equal(guids[1], Rows().Single().objectIdText.text);
     }
 
+    /// <summary>Issue 74: while a filter word is active, an event that comes in on another object joins the list hidden, and
+    /// one on the filtered object shows.</summary>
+    [Fact]
+    public void AnEventComingInWhileAFilterIsActiveShowsOnlyWhenItHoldsTheFilterWord()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k16c History");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k16c Quay");
+        var guids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
+        ProgramRun.OpenProject(Email, tenantId, "k16c Quay");
+        void Moved(string guid) => LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token("k16c.site@example.com"), $"api/tenants/{tenantId}/events",
+            new[] { ((IEventData)new ProjectObjectTransformData(new VbTransform(new VbPosition(1, 2, 3), VbRotation.Default))).BuildEvent(projectGuid, guid) });
+        Moved(guids[0]);
+        Assert.True(HeadlessPlayer.RunUntil(() => Rows().Length == 1, 1000, 10), Rows().Length.ToString());
+
+        var view = Object.FindObjectOfType<HistoryView>();
+        var input = (TMPro.TMP_InputField)typeof(HistoryView).GetField("_inputField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+        input.text = guids[0];
+        input.onEndEdit.Invoke(input.text);
+        Moved(guids[1]);
+        Moved(guids[0]);
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<HistoryItemView>(true).Length == 3, 1000, 10));
+        Assert.Equal(new[] { guids[0], guids[0] }, Rows().Select(r => r.objectIdText.text));
+    }
+
     [Fact]
     public void TheVitalsPanelShowsTheDeviceTheBuildAndTheFramesPerSecondAsTheyRun()
     {

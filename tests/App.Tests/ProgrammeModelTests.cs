@@ -54,5 +54,41 @@ public class ProgrammeModelTests
 
         var manualLinks = new TaskManualBimLinks("Tower.ifc", TaskIfcBehaviourType.LinkOnly, new[] { 2 });
         Assert.Equal(new[] { 2 }, manualLinks.GetLinkedInstances(model));
+
+        // Any-of clauses alone match on their own, whatever the any-of mode.
+        var slabs = new PropertySearchSet { anyOfThese = new[] { new PropertySearchClause("Identity.Type", "equals", "SLAB") } };
+        Assert.Equal(new[] { 1 }, slabs.GetMatchingEntityIds(model.BimPropertiesHandler));
+    }
+
+    [Fact]
+    public void ASearchSetPassesOverAPropertyWhoseValueIsMissing()
+    {
+        // Entity 2's value index points past the values: the search finds wall 0 (and its part) only.
+        var properties = new Bim360PropertiesHandlerCommon(new Bim360PropertiesCommon(
+            new object[] { "Wall", "Slab" },
+            new[] { new Bim360Attribute("Identity", "Type", "", true, new[] { 0, 1, 2 }, new[] { 0, 1, 2 }) },
+            null,
+            new Bim360HierarchyNode(-1, "root", new[] { new Bim360HierarchyNode(0, "W1", new[] { new Bim360HierarchyNode(3, "part", null) }) })));
+        var model = new TestModel("V02_Tower.ifc", properties, 0, 0, 1, 2, 3);
+
+        var walls = new PropertySearchSet { allOfThese = new[] { new PropertySearchClause("Identity.Type", "equals", "WALL") } };
+        var instanceIds = new List<int>();
+        model.ModelLinker.EntityIdsToInstanceIds(walls.GetMatchingEntityIds(model.BimPropertiesHandler), instanceIds);
+        Assert.Equal(new[] { 0, 1, 4 }, instanceIds.OrderBy(id => id));
+    }
+
+    [Fact]
+    public void AProgrammeOverAWeekendIsCreatedWithOnePhase()
+    {
+        var programme = new Programme("Weekend", null, Monday.AddDays(5), Monday.AddDays(6), ProgrammeFixtures.Calendar(), 2);
+        Assert.Equal("Phase 1", Assert.Single(programme.Tasks).Name);
+    }
+
+    [Fact]
+    public void ACreatedTaskWhoseIdIsTakenIsNotLeftUnderItsParent()
+    {
+        var programme = ProgrammeFixtures.Programme();
+        Assert.Null(new ProgrammeTaskCreateData(0, 1, "T1", "Copy", Monday, Monday.AddDays(1), null).CreateTask(programme));
+        Assert.Empty(programme.TaskMap[0].ChildTasks);
     }
 }

@@ -263,6 +263,29 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.Single(Events(email, tenantId), e => e.Key.EndsWith("/new") && (string)e.Data["parentProjectGuid"] == alpha);
     }
 
+    /// <summary>A clone whose name the text filter hides arrives without a row: the original stays selected.</summary>
+    [Fact]
+    public void ACloneHiddenByTheTextFilterLeavesTheOriginalSelected()
+    {
+        const string email = "i11a.hidden@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11a Lagoon");
+        var guid = ProgramRun.CreateProject(email, tenantId, "Quay");
+        var menu = ProgramRun.OpenProjectMenu(email, tenantId);
+        ProgramRun.Command($"click MainToggle#1");
+        Assert.Equal(guid, ProjectMenuControllerPC.SelectedProjectGuid.Value);
+        menu.SearchProjectInputField.text = "quay";
+        HeadlessPlayer.Frames(2);
+
+        foreach (var line in new[] { "click CloneContentToggle", "type CloneProjectNameInputField Pier Copy", "click CloneProjectButton" })
+            ProgramRun.Command($"{line}");
+        var projects = Injector.Resolve<IProjectDataController>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectDatas.Any(p => p.name == "Pier Copy"), 1000, 10));
+        HeadlessPlayer.Frames(2);
+        Assert.Equal(new[] { "Quay" }, Rows(menu));
+        Assert.Equal(guid, ProjectMenuControllerPC.SelectedProjectGuid.Value);
+        Assert.Equal("", menu.CloneProjectNameInputField.text);
+    }
+
     [Fact]
     public void TheOpenProjectsSettingsAreUpdatedThroughUpdateProjectView()
     {
@@ -290,5 +313,25 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.Equal(("Pontoon North", 51.5, -0.12, "EPSG:27700", 800200.5, "https://tiles.example/elevation", true),
             ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"],
              (string)data["customGisData"]["Elevation"], (bool)data["useCustomGisData"]));
+    }
+
+    /// <summary>A grid offset the user clears in UpdateProjectView reads 0 again, and Accept saves the project with it.</summary>
+    [Fact]
+    public void AGridOffsetClearedInUpdateProjectViewIsSavedAsZero()
+    {
+        const string email = "m74e.offset@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "m74e Marina");
+        var guid = ProgramRun.CreateProject(email, tenantId, "Slipway");
+        ProgramRun.OpenProject(email, tenantId, "Slipway");
+
+        Object.FindObjectOfType<ProjectMenuBarView>().OnUpdateProjectButton.onClick.Invoke();
+        UpdateProjectView view = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (view = Object.FindObjectOfType<UpdateProjectView>())?.ProjectNameInput.text == "Slipway", 1000, 10));
+        view.GridOffsetXInput.SimulateTyping(new string('\b', view.GridOffsetXInput.text.Length));
+        Assert.Equal("0", view.GridOffsetXInput.text);
+        view.AcceptButton.onClick.Invoke();
+
+        Assert.True(HeadlessPlayer.RunUntil(() => Events(email, tenantId).Any(e => e.Key == $"{guid}/project/{guid}/update"), 1000, 10));
+        Assert.Equal(0.0, (double)Events(email, tenantId).Last(e => e.Key == $"{guid}/project/{guid}/update").Data["gridOffset"]["x"]);
     }
 }

@@ -49,6 +49,33 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Null(UserOf(tenantId, guid, other));
     }
 
+    /// <summary>Issue 74: a project user added again through the add field with another permission is listed once, with the
+    /// new permission.</summary>
+    [Fact]
+    public void AProjectUserAddedAgainWithAnotherPermissionIsListedOnceWithIt()
+    {
+        const string email = "i11c.users@example.com", other = "i11c.other@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i11c Harbour");
+        var guid = ProgramRun.CreateProject(email, tenantId, "i11c Quay");
+        ProgramRun.OpenProjectMenu(email, tenantId);
+        Object.FindObjectsOfType<ProjectMenuProjectItem>().Single(r => r.MainLabel.text == "i11c Quay").MainToggle.isOn = true;
+        var users = Object.FindObjectOfType<ProjectUsersView>();
+        var field = Object.FindObjectOfType<AddProjectUserField>();
+        Assert.True(HeadlessPlayer.RunUntil(() => users.ListView.RowCount == 1 && field.AddUserButton.interactable, 1000, 10));
+        using var client = new HttpClient();
+        string[] Listed() => JArray.Parse(client.GetStringAsync($"{ProgramRun.Backend.Url}/api/tenants/{tenantId}/events?projectId={guid}").Result)
+            .Select(e => JObject.Parse((string)e["DataJson"])).LastOrDefault(d => d["userEmails"] != null)?["userEmails"].Select(e => (string)e).ToArray() ?? new string[0];
+        foreach (var (permission, sent) in new[] { (1, "Read"), (0, "ReadAndWrite") })
+        {
+            field.AddUserInput.text = other;
+            field.PermissionDropdown.value = permission;
+            field.AddUserButton.onClick.Invoke();
+            Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<ProjectUsersViewItem>().Any(r => r.Label.text == other)
+                && UserOf(tenantId, guid, other) == sent, 1000, 10), string.Join(",", Listed()));
+        }
+        Assert.Single(Listed(), other);
+    }
+
     /// <summary>Issue 44 item 1: the project's users and the tenant's users lie apart, so clicks at a project user row's permission
     /// dropdown and delete button reach that row, and (issue 50 item 3) at its popup's Cancel and Remove: the user leaves the
     /// project only, the tenant keeps them.</summary>

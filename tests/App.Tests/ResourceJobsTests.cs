@@ -103,6 +103,33 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any() && scattered.AllObjects.Count == 0, 1000, 10));
     }
 
+    /// <summary>Issue 74: the project resource dropped a second time while its task is active moves the task's instance to
+    /// the new point; no second instance of the same assignment is made.</summary>
+    [Fact]
+    public void AProjectResourceDroppedAgainOnItsTaskMovesItsInstanceAndMakesNoSecondOne()
+    {
+        PublishLibrary();
+        var (tenantId, projectGuid, task) = OpenWithProgramme("k13c Resources", "k13c Yard");
+        ProgramRun.ClickRow(Menu("LibraryResourcesMenu"), "k13b Crane", 2);
+        var row = Row(Menu("ProjectResourcesMenu"), "k13b Crane");
+        Injector.Resolve<IActiveTask>().Value = task;
+        ProgramRun.WaitForMap();
+        var objects = Injector.Resolve<IProjectObjectDataController>().ProjectObjects;
+        ResourceTaskAssignment assignment = null;
+        string instance = null;
+        PrefabMaterialJobsTests.Drop(row);
+        Assert.True(HeadlessPlayer.RunUntil(() => (assignment = ((ProgrammeResource)row.Selectable).GetTaskAssignment(task)) != null
+            && (instance = objects.Values.FirstOrDefault(o => o.ResourceTaskAssignmentGuid == assignment.GUID)?.GUID) != null, 1000, 10));
+        int Made() => ProgramRun.Events(Email, tenantId, projectGuid).Count(e => ((string)e["Key"]).StartsWith($"{projectGuid}/object/") && ((string)e["DataJson"]).Contains(assignment.GUID));
+        Assert.Equal(1, Made());
+
+        PrefabMaterialJobsTests.Drop(row);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => (string)e["Key"] == $"{projectGuid}/object/{instance}/transform"), 1000, 10));
+        HeadlessPlayer.RunUntil(() => false, 50, 10);
+        Assert.Equal(1, Made());
+        Assert.Single(objects.Values, o => o.ResourceTaskAssignmentGuid == assignment.GUID);
+    }
+
     static string TempFile(string name, string text)
     {
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);

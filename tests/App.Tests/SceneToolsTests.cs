@@ -338,6 +338,51 @@ public class SceneToolsTests : IDisposable
         Assert.Empty(measurements.SurfaceAreas);
     }
 
+    /// <summary>Issue 74: while a distance is drawn, Escape in the distance typed at the pointer cancels the typing only;
+    /// the next Escape asks whether to exit the tool.</summary>
+    [Fact]
+    public void EscapeInATypedDistanceCancelsOnlyTheTypingAndTheNextEscapeAsksToExitTheTool()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h74 Escape");
+        ProgramRun.CreateProject(Email, tenantId, "h74 Ness");
+        ProgramRun.OpenProject(Email, tenantId, "h74 Ness");
+        ProgramRun.WaitForMap();
+        ProgramRun.Show("MeasurementsMenu");
+        ProgramRun.Command($"click MeasurementsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
+        HeadlessPlayer.Frames(5);
+        ProgramRun.Command($"click 1250 650");
+        HeadlessPlayer.Frames(5);
+        var typed = Object.FindObjectOfType<ContextualInput>().InputField.Input;
+        Input.TapKey(KeyCode.Alpha2);
+        HeadlessPlayer.Frames(2);
+        Assert.True(typed.isFocused && typed.text == "2", typed.text);
+
+        Input.TapKey(KeyCode.Escape);
+        HeadlessPlayer.Frames(5);
+        Assert.False(typed.isFocused);
+        Assert.Null(ProgramRun.Popup("Exit Current Tool?"));
+        Input.TapKey(KeyCode.Escape);
+        Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Exit Current Tool?") != null, 100, 10));
+    }
+
+    /// <summary>Issue 74: a polygon zone's outline of three corners closes with a click back on its first corner, and the
+    /// height click after it makes the zone.</summary>
+    [Fact]
+    public void APolygonZonesOutlineClosesWithAClickOnItsFirstCorner()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h74 Close");
+        ProgramRun.CreateProject(Email, tenantId, "h74 Berth");
+        ProgramRun.OpenProject(Email, tenantId, "h74 Berth");
+        ProgramRun.WaitForMap();
+        ProgramRun.Show("WorkZonesMenu");
+        ProgramRun.Command($"click WorkZonesMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#3");
+        HeadlessPlayer.Frames(5);
+        foreach (var at in new[] { "1250 650", "1450 650", "1350 800", "1250 650", "1253 652" })
+            ProgramRun.Command($"click {at}");
+        var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
+        Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));
+    }
+
     /// <summary>Issue 14 job 6: the box zone's toggle starts the box tool with its controls shown; Escape cancels it, which
     /// turns the toggle off.</summary>
     [Fact]

@@ -134,6 +134,25 @@ public class SequenceJobsTests : IDisposable
         for (var i = 0; i < 2; i++) Assert.True(Math.Abs(((DateTime)times[i].DateTime - SequencesView.GetDateTimeFromViewPos(0.25f + 0.5f * i)).TotalSeconds) <= 1, times[i].DateTime.ToString());
     }
 
+    /// <summary>Issue 74: with the editor's time before a sequence's first date keyframe, as at the start of playback, the
+    /// project time is the first keyframe's.</summary>
+    [Fact]
+    public void BeforeTheFirstDateKeyframeTheProjectTimeIsTheFirstKeyframes()
+    {
+        var view = OpenSequenceEditor("h74 Start");
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        var sequences = Injector.Resolve<ISequencesDataController>();
+        var sequence = sequences.Sequences.Values.Single();
+        // Date keyframes at a quarter and three quarters of the track, as its clicks add them, at two project times.
+        var (early, late) = (timeline.ProjectDateRange.Value.StartDateTime.AddDays(10), timeline.ProjectDateRange.Value.StartDateTime.AddDays(50));
+        sequences.ProjectTime(sequence.guid, SequencesView.GetDateTimeFromViewPos(0.25f), early);
+        sequences.ProjectTime(sequence.guid, SequencesView.GetDateTimeFromViewPos(0.75f), late);
+        Assert.True(HeadlessPlayer.RunUntil(() => sequence.ProjectTimes.Count == 2, 1000, 10));
+
+        view.SetCurrentDateTime(SequencesView.GetDateTimeFromViewPos(0.1f));
+        Assert.Equal(early, timeline.CurrentDateTime.Value);
+    }
+
     /// <summary>Issue 59: the time scale's labels, made once the editor's span changes, lie in the scale's band, below the buttons:
     /// a click at Next keyframe's point moves the time to the keyframe.</summary>
     [Fact]

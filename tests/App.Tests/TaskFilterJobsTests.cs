@@ -92,6 +92,28 @@ public class TaskFilterJobsTests : IDisposable
         Toggle<SceneViewStateToggleAll>(true);
     }
 
+    /// <summary>In 4D mode a part of the proposed model shows while its task is under way, at its finish too, and goes
+    /// once the time moves on from that finish.</summary>
+    [Fact]
+    public void InFourDModeAProposedPartGoesWhenTheTimeMovesOnFromItsTasksFinish()
+    {
+        var (programmes, tower) = LoadWithTower("m74g Proposed", "m74g Pier", Plan());
+        var first = programmes.IncludedTasks[0];
+        Injector.Resolve<IProgrammeDataController>().TaskAssignManualBimLinks(first.UniqueId,
+            new TaskManualBimLinks(tower.name, TaskIfcBehaviourType.ProposedModelDisplay, tower.ModelLinker.GetSaveInstanceIds(new[] { 0 })));
+        var linker = tower.ModelLinker.VisibilityMaskSet;
+        Toggle<SceneViewStateToggle4D>(true);
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        timeline.CurrentDateTime.Value = first.StartDateTime.Value.AddHours(1);
+        Assert.True(HeadlessPlayer.RunUntil(() => linker.GetOnInstances().Contains(0), 1000, 10));
+        timeline.CurrentDateTime.Value = first.FinishDateTime.Value;
+        HeadlessPlayer.Frames(5);
+        Assert.Contains(0, linker.GetOnInstances());
+        timeline.CurrentDateTime.Value = first.FinishDateTime.Value.AddHours(1);
+        Assert.True(HeadlessPlayer.RunUntil(() => !linker.GetOnInstances().Contains(0), 1000, 10));
+        Toggle<SceneViewStateToggleAll>(true);
+    }
+
     [Fact]
     public void InBimSelectionModeTheGanttKeepsTheTasksLinkedToThePartsPickedInTheScene()
     {
@@ -250,5 +272,68 @@ public class TaskFilterJobsTests : IDisposable
         ProgramRun.Click(ProgramRun.Popup("Are you sure you want to apply search set?"), "Apply");
         Assert.True(HeadlessPlayer.RunUntil(() => task.HasSearchSetBimLinks, 1000, 10));
         Assert.Equal(new[] { 1, 4 }, task.SearchSetBimLinks.GetLinkedInstances(tower).OrderBy(i => i));
+    }
+
+    [Fact]
+    public void AClausesPropertyChangedAfterItsValueWasChosenLeavesItWithoutAValue()
+    {
+        var (programmes, tower) = LoadWithTower("m12b Clause", "m12b Slipway", Plan());
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower);
+        var links = Object.FindObjectOfType<BimLinksView>().SearchSetLinksEditor;
+        Assert.True(HeadlessPlayer.RunUntil(() => links.CanAdd, 1000, 10));
+        links.EditorButton.onClick.Invoke();
+        SearchSetEditor editor = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (editor = Object.FindObjectOfType<SearchSetEditor>()) != null, 1000, 10));
+
+        editor.TopFilterGroup.AddItemButton.onClick.Invoke();
+        var clause = editor.TopFilterGroup.ContentRect.GetComponentInChildren<SearchSetEditorItem>();
+        var properties = clause.PropertiesDropdown.AllValues.ToList();
+        clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => v.StartsWith("Pset_Slab.Length")));
+        clause.ValuesDropdown.DropdownChanged(clause.ValuesDropdown.AllValues.ToList().FindIndex(v => v.StartsWith("300")));
+        Assert.True(editor.Controller.BuiltSearchSet.Valid());
+
+        // Another property: the length's value no longer applies to it.
+        clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => !v.StartsWith("Pset_Slab.Length")));
+        Assert.Null(editor.Controller.BuiltSearchSet.allOfThese.Single().PropertyValue);
+        Assert.False(editor.Controller.BuiltSearchSet.Valid());
+    }
+
+    /// <summary>Issue 74: in a Primavera programme's WBS tree, a search that keeps only a task inside a node leaves no row of
+    /// the nodes it hides, and the focus button on a task two nodes deep opens both nodes above it.</summary>
+    [Fact]
+    public void TheSearchForANestedTaskLeavesNoRowsOfHiddenNodesAndTheFocusOnATaskTwoNodesDeepOpensBoth()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "m74 Tree");
+        ProgramRun.CreateProject(Email, tenantId, "m74 Wharf");
+        ProgramRun.OpenProject(Email, tenantId, "m74 Wharf");
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        // Drive piles lies in the Sheet node inside the Piling node, Cut piles in Piling, Pour deck in the Deck node.
+        var xer = ProgrammeFixtures.XerCalendar.Concat(new[] { "%T\tPROJWBS", "%F\twbs_id\tproj_node_flag\twbs_name\tparent_wbs_id", "%R\t10\tY\tWharf\t",
+            "%R\t11\tN\tPiling\t10", "%R\t13\tN\tSheet\t11", "%R\t12\tN\tDeck\t10", "%T\tTASK", "%F\ttask_id\twbs_id\tclndr_id\ttask_name\ttarget_start_date\ttarget_end_date",
+            "%R\t1\t13\t1\tDrive piles\t2026-03-02 08:00\t2026-03-06 16:00", "%R\t2\t11\t1\tCut piles\t2026-03-09 08:00\t2026-03-10 16:00",
+            "%R\t3\t12\t1\tPour deck\t2026-03-11 08:00\t2026-03-13 16:00" });
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Wharf.xer", string.Join("\r\n", xer))}\"");
+        Object.FindObjectOfType<ProgrammeMenuView>().LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 6, 1000, 10));
+        Object.FindObjectOfType<TaskTimelineModeView>().LayoutModeToggle.isOn = false;
+        var rows = Object.FindObjectOfType<TaskTimelineLabelsView>().TaskTimelineRows;
+        string[] Names() => rows.AllRows.Select(r => r.Label.LabelName).ToArray();
+        Assert.True(HeadlessPlayer.RunUntil(() => Names().SequenceEqual(new[] { "Piling", "Deck" }), 1000, 10));
+
+        // The search keeps Pour deck alone, without its node: the Gantt keeps no row of Piling or Deck.
+        var search = Object.FindObjectOfType<TaskFilterSettingsView>().TaskSearchInput;
+        search.text = "Pour";
+        Assert.True(HeadlessPlayer.RunUntil(() => Names().Length == 0, 1000, 10), string.Join(", ", Names()));
+        search.text = "";
+        Assert.True(HeadlessPlayer.RunUntil(() => Names().SequenceEqual(new[] { "Piling", "Deck" }), 1000, 10));
+
+        // With Drive piles the active task, the focus button opens Piling and then Sheet: its row shows under both.
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks.Single(t => t.Name == "Drive piles");
+        HeadlessPlayer.Frames(2);
+        Object.FindObjectOfType<VALVIDEX.Programme.UI.TimelineFocusActiveTaskButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Names().SequenceEqual(new[] { "Piling", "Sheet", "Drive piles", "Cut piles", "Deck" }), 1000, 10),
+            string.Join(", ", Names()));
     }
 }

@@ -211,4 +211,21 @@ public class TimelineJobsTests : IDisposable
         Assert.False(state.AllModeActive.Value);
         Assert.True(timeline.ControlsVisibilityToggle.Value);
     }
+
+    [Fact]
+    public void TurningThe4DModeOffWithItsToggleHidesTheTimelineControls()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Off");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "k12b Jetty");
+        Load(tenantId, projectGuid, "k12b Jetty", Plan());
+        var toggle = Object.FindObjectOfType<SceneViewStateToggle4D>().GetComponent<UnityEngine.UI.Toggle>();
+        var timeline = Injector.Resolve<IProjectTimeline>();
+        toggle.isOn = true;
+        Assert.True(timeline.ControlsVisibility.Value);
+
+        // Off again, no mode is active: the BIMs no longer follow the timeline.
+        toggle.isOn = false;
+        Assert.False(Injector.Resolve<ISceneViewState>().FourDeeModeActive.Value);
+        Assert.False(timeline.ControlsVisibility.Value);
+    }
 }

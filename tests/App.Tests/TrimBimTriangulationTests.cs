@@ -32,5 +32,23 @@ namespace App.Tests
                 Assert.All(mesh.Corners, c => Assert.Equal(1f, mesh.Normals[c.NormalIndex].Z, 5));
             }
         }
+
+        [Fact]
+        public void FourCornerFaceWithAReflexCorner0_TriangulatesSmoothAndFast_WithinItsOutline()
+        {
+            // An arrowhead of area 6 (counter-clockwise, so +Z): corner 0 at (2, 1) is its notch.
+            var brep = new FacetedBRep(new[] { new Vector3(2, 1, 0), new Vector3(4, 0, 0), new Vector3(2, 4, 0), new Vector3(0, 0, 0) },
+                new[] { new[] { 0, 1, 2, 3 } }, new Dictionary<int, int[][]>());
+
+            foreach (var mesh in new[] { brep.CreateTriangleMeshSmooth(null), brep.CreateTriangleMeshFast(null) })
+            {
+                Vector3 At(ushort corner) { var v = mesh.Vertices[mesh.Corners[corner].VertexIndex]; return new Vector3(v.X, v.Y, v.Z); }
+                var normals = mesh.Triangles.Select(t => (At(t.V1) - At(t.V0)).Cross(At(t.V2) - At(t.V0))).ToList();
+
+                Assert.Equal(2, mesh.Triangles.Count);
+                Assert.Equal(6.0, normals.Sum(n => n.Length) / 2, 5);
+                Assert.All(normals, n => Assert.True(n.Z > 0));
+            }
+        }
     }
 }

@@ -4,10 +4,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Brimeto.Technology.TrimBim;
+using Brimeto.Technology.TrimBim.Builder;
+using Brimeto.Technology.TrimBim.Builder.FlatBuffers;
 using UnityEngine;
 using UnityEngine.XR;
 using Viewer;
 using Xunit;
+using G = Tekla.Common.Geometry;
 
 namespace App.Tests
 {
@@ -112,6 +115,47 @@ namespace App.Tests
             }
             File.Delete(broken);
             File.Delete(sample);
+        }
+
+        [Fact]
+        public void AModelWithoutSurfaceMaterials_LoadsItsMeshAndLines_WithTheBaseMaterial()
+        {
+            var builder = new TrimBimModelBuilder();
+            var geometry = builder.GeometryBuilder;
+            var layer = geometry.LayerBuilder.Add("A");
+            var none = new SurfaceMaterialHandle(uint.MaxValue);
+            var entity = builder.EntityBuilder.Add(new EntityInformation(new GuidIdentifier(SampleModel.Id(1)), "IfcSlab", G.AffineTransform3.Identity));
+            var box = new G.Shapes.FacetedBRep(new[]
+                {
+                    new G.Vector3(0, 0, 0), new G.Vector3(4, 0, 0), new G.Vector3(4, 4, 0), new G.Vector3(0, 4, 0),
+                    new G.Vector3(0, 0, 1), new G.Vector3(4, 0, 1), new G.Vector3(4, 4, 1), new G.Vector3(0, 4, 1),
+                },
+                new[] { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 } },
+                new Dictionary<int, int[][]>());
+            geometry.GeometryInstanceBuilder.Add(entity, G.AffineTransform3.Identity, geometry.GeometryDefinitionBuilder.Add(box), none, layer);
+            geometry.GeometryInstanceBuilder.Add(entity, G.AffineTransform3.Identity, geometry.GeometryDefinitionBuilder.Add(new GraphicsContainer(
+                new List<G.Segment3> { new G.Segment3(new G.Vector3(-1, 2, 0), new G.Vector3(5, 2, 0)) },
+                new List<G.Arc3>())), none, layer);
+            var file = Path.Combine(Path.GetTempPath(), $"viewer-{Guid.NewGuid():N}.trb");
+            File.WriteAllBytes(file, new ModelSerializer(builder).Serialize());
+            using (var scene = ViewerScene.Build(file))
+            {
+                Assert.True(scene.RunUntilLoaded(2000));
+                var meshes = GameObject.Find("modelroot 0").GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh).ToList();
+                Assert.Equal(12, meshes.Where(m => m.GetTopology(0) == MeshTopology.Triangles).Sum(m => m.triangles.Length / 3));
+                Assert.Contains(meshes, m => m.GetTopology(0) == MeshTopology.Lines);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void LinePicking_HitsAnArcOfAGraphicsContainer()
+        {
+            // The test model's lines (instance 3): a vertical segment at the origin and a half circle of radius 2 through (0, 2, 0).
+            var drawer = new Brimeto.Technology.TrimBim.Unity.TrimBimLineDrawer(TrimBimTestModel.Read(TrimBimTestModel.Build()));
+            var hit = drawer.Pick(new List<int> { 3 }, new G.Ray3(new G.Vector3(0, 2, -10), G.UnitVector3.UnitZ), 0.5);
+            Assert.Equal(3, hit.InstanceID);
+            Assert.True(hit.HitPoint.DistanceTo(new G.Vector3(0, 2, 0)) < 1e-6);
         }
 
         [Fact]
