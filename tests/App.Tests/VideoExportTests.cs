@@ -122,7 +122,7 @@ public class VideoExportTests : IDisposable
             SequenceWithTwoKeyframes(30 / 900f).ExportButton.onClick.Invoke();
             var (recording, view) = (Injector.Resolve<ISequenceRecordingController>(), Object.FindObjectOfType<SequenceRecordingView>());
             Assert.True(HeadlessPlayer.RunUntil(() => view.ProgressSlider.value >= 1, 1000, 1));
-            Assert.Equal(float.Parse(view.ProgressLabel.text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100, view.ProgressSlider.normalizedValue, 3);
+            Assert.Equal(float.Parse(view.ProgressLabel.text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100, view.ProgressSlider.normalizedValue, 0.0001);
             foreach (var at in new[] { ((RectTransform)view.PopupContent.Window.CloseButton.transform).GetWorldRect().center, Vector2.one })
                 foreach (var line in new FormattableString[] { $"click {at.x} {at.y}", $"frames 1" }) ProgramRun.Command(line);
             Assert.True(recording.IsExporting && view.isActiveAndEnabled);
