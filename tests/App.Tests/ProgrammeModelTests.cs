@@ -36,18 +36,10 @@ public class ProgrammeModelTests
     [Fact]
     public void TaskBimLinksResolveToTheModelsInstanceIds()
     {
-        // Entities 0 and 2 are walls, 1 a slab, 3 a part of wall 0; instances 0..4 belong to
-        // entities 0, 0, 1, 2, 3.
-        var properties = new Bim360PropertiesHandlerCommon(new Bim360PropertiesCommon(
-            new object[] { "Wall", "Slab" },
-            new[] { new Bim360Attribute("Identity", "Type", "", true, new[] { 0, 1, 2 }, new[] { 0, 1, 0 }) },
-            null,
-            new Bim360HierarchyNode(-1, "root", new[] { new Bim360HierarchyNode(0, "W1", new[] { new Bim360HierarchyNode(3, "part", null) }) })));
-        var model = new TestModel("V02_Tower.ifc", properties, 0, 0, 1, 2, 3);
-
-        var walls = new PropertySearchSet { allOfThese = new[] { new PropertySearchClause("Identity.Type", "equals", "WALL") } };
-        var instanceIds = new List<int>();
-        model.ModelLinker.EntityIdsToInstanceIds(walls.GetMatchingEntityIds(model.BimPropertiesHandler), instanceIds);
+        // Entities 0 and 2 are walls, 1 a slab, 3 a part of wall 0.
+        var model = Tower(0, 1, 0);
+        var walls = Walls();
+        var instanceIds = InstanceIdsMatching(model, walls);
         var searchLinks = new TaskSearchSetBimLinks("V01_Tower.ifc", TaskIfcBehaviourType.Search, model.ModelLinker.GetSaveInstanceIds(instanceIds), walls);
         Assert.Equal(new[] { 0, 1, 3, 4 }, searchLinks.GetLinkedInstances(model).OrderBy(id => id));
         Assert.True(model.Data.ModelFileName.MatchesName(searchLinks.ManagedModelName));
@@ -64,17 +56,27 @@ public class ProgrammeModelTests
     public void ASearchSetPassesOverAPropertyWhoseValueIsMissing()
     {
         // Entity 2's value index points past the values: the search finds wall 0 (and its part) only.
-        var properties = new Bim360PropertiesHandlerCommon(new Bim360PropertiesCommon(
-            new object[] { "Wall", "Slab" },
-            new[] { new Bim360Attribute("Identity", "Type", "", true, new[] { 0, 1, 2 }, new[] { 0, 1, 2 }) },
-            null,
-            new Bim360HierarchyNode(-1, "root", new[] { new Bim360HierarchyNode(0, "W1", new[] { new Bim360HierarchyNode(3, "part", null) }) })));
-        var model = new TestModel("V02_Tower.ifc", properties, 0, 0, 1, 2, 3);
+        Assert.Equal(new[] { 0, 1, 4 }, InstanceIdsMatching(Tower(0, 1, 2), Walls()).OrderBy(id => id));
+    }
 
-        var walls = new PropertySearchSet { allOfThese = new[] { new PropertySearchClause("Identity.Type", "equals", "WALL") } };
+    /// <summary>Entities 0, 1 and 2 take the Identity.Type values "Wall" or "Slab" at the given indices, 3 is a part of
+    /// entity 0; instances 0..4 belong to entities 0, 0, 1, 2, 3.</summary>
+    private static TestModel Tower(params int[] typeValueIndices) => new TestModel("V02_Tower.ifc",
+        new Bim360PropertiesHandlerCommon(new Bim360PropertiesCommon(
+            new object[] { "Wall", "Slab" },
+            new[] { new Bim360Attribute("Identity", "Type", "", true, new[] { 0, 1, 2 }, typeValueIndices) },
+            null,
+            new Bim360HierarchyNode(-1, "root", new[] { new Bim360HierarchyNode(0, "W1", new[] { new Bim360HierarchyNode(3, "part", null) }) }))),
+        0, 0, 1, 2, 3);
+
+    private static PropertySearchSet Walls() =>
+        new PropertySearchSet { allOfThese = new[] { new PropertySearchClause("Identity.Type", "equals", "WALL") } };
+
+    private static List<int> InstanceIdsMatching(TestModel model, PropertySearchSet searchSet)
+    {
         var instanceIds = new List<int>();
-        model.ModelLinker.EntityIdsToInstanceIds(walls.GetMatchingEntityIds(model.BimPropertiesHandler), instanceIds);
-        Assert.Equal(new[] { 0, 1, 4 }, instanceIds.OrderBy(id => id));
+        model.ModelLinker.EntityIdsToInstanceIds(searchSet.GetMatchingEntityIds(model.BimPropertiesHandler), instanceIds);
+        return instanceIds;
     }
 
     [Fact]
