@@ -80,7 +80,7 @@ public class HierarchyParentNode : HierarchyNode
 	/// <summary>
 	/// Only roots can terrain cut, and only when the object has data.
 	/// </summary>
-	public virtual bool CanTerrainCut => IsRoot && ProjectObject.Data != null;
+	public virtual bool CanTerrainCut => IsRoot && ProjectObject?.Data != null;
 	public virtual bool IsTerrainCutting => IsRoot && TerrainCutting != null && TerrainCutting.Contains(ProjectObject);
 
 	public virtual void Reset()
