@@ -61,10 +61,13 @@ public class OAuthServerHttpListener : IOAuthServerBase
 
 	public string? Poll(string path)
 	{
-		if (Results.TryGetValue(path, out var result)) //if one of the listeners has a result
+		lock (Results)
 		{
-			Results.Remove(path); //remove it
-			return result; //return that result
+			if (Results.TryGetValue(path, out var result)) //if one of the listeners has a result
+			{
+				Results.Remove(path); //remove it
+				return result; //return that result
+			}
 		}
 		return null; //return no result
 	}
@@ -92,7 +95,7 @@ public class OAuthServerHttpListener : IOAuthServerBase
 		if(string.IsNullOrEmpty(responseOperation))
 			responseOperation = "Authentication";
 		if (responseError.IsNullOrEmpty() && !responseCode.IsNullOrEmpty())
-			Results[path] = responseCode;
+			lock (Results) Results[path] = responseCode;
 
 		var status = responseError.IsNullOrEmpty() ? "success" : "failed";
 
