@@ -101,7 +101,11 @@ public class LocationMarkerLabelsView : MonoBehaviour, ILocationMarkerLabelsView
     public void ClearLabels()
     {
         enabled = false;
-        // Only destroys the label objects; marker name subscriptions are not removed here.
+        // Removes the marker name subscriptions, then destroys the label objects.
+        foreach (var (marker, label) in MarkerToLabel)
+        {
+            marker.OnNameChanged -= label.SetLabel;
+        }
         MarkerToLabel.Values.ToList().DestroyAllAndClear();
         MarkerToLabel.Clear();
     }
