@@ -51,7 +51,6 @@ public class LorsaniaMaterialExport : GltfShaderGraphMaterialExporter
 			specularFactor.r,
 			specularFactor.g,
 			specularFactor.b,
-			specularFactor.a,
 		};
 
 		s.glossinessFactor = uMaterial.GetFloat(MaterialProperty.GlossinessFactor);
