@@ -68,6 +68,7 @@ public class MaterialCustomizationController : IDisposable, IMaterialCustomizati
     _isDisposed = true;
     ProjectObjectController.OnProjectObjectLoaded -= OnProjectObjectLoaded;
     MaterialDatasController.OnSendDelete -= OnSendDelete;
+    MaterialPreferences.MaterialsEnabled.OnValueChangedTo -= OnMaterialsEnabledChanged;
     EventSourcingApi.Callbacks.Remove<SetMaterialData>();
   }
 
@@ -117,9 +118,13 @@ public class MaterialCustomizationController : IDisposable, IMaterialCustomizati
 
   private void OnProjectObjectLoaded(IProjectObject projectObject)
   {
-    // While materials are disabled, queued events stay pending until materials are re-enabled and
-    // replayed.
-    if (!MaterialPreferences.MaterialsEnabled) return;
+    // While materials are disabled, queued events are dropped; re-enabling replays the current
+    // events.
+    if (!MaterialPreferences.MaterialsEnabled)
+    {
+      ObjectGuidToPendingEvents.Remove(projectObject.Data.GUID);
+      return;
+    }
 
     if (ObjectGuidToPendingEvents.TryGetValue(projectObject.Data.GUID, out Queue<IEvent<SetMaterialData>> pendingEvents))
     {
@@ -350,7 +355,7 @@ public class MaterialCustomizationController : IDisposable, IMaterialCustomizati
       {
         if (material?.Material != null)
         {
-          ApplySetMaterial(projectObject, materialData, entityIDsPerRenderer, isComplete);
+          ApplySetMaterial(projectObject, MaterialDatas.GetOrCreateData(MaterialLibrary, material), entityIDsPerRenderer, isComplete);
         }
         else
         {
@@ -700,6 +705,7 @@ public class MaterialData : ICollectionViewItemData, IHasTags, ISelectable
       Name           = Name,
       Color          = Color,
       IsTriplanar    = IsTriplanar,
+      IsTriplanarWorldSpace = IsTriplanarWorldSpace,
       IsDoubleSided  = IsDoubleSided
     };
   }
