@@ -97,10 +97,6 @@ public class MeshBuilder
 		{
 			mesh.SetNormals(Normals);
 		}
-		else
-		{
-			mesh.RecalculateNormals();
-		}
 
 		if (HasColors)
 		{
@@ -134,6 +130,10 @@ public class MeshBuilder
 		}
 
 		mesh.SetIndices(Indices, Topology, 0, true);
+		if (!HasNormals)
+		{
+			mesh.RecalculateNormals();
+		}
 		mesh.MarkModified();
 	}
 
