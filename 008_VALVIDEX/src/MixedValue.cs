@@ -109,6 +109,7 @@ public struct MixedValue<T> : IEquatable<MixedValue<T>>
 		if (!EqualityComparer<T>.Default.Equals(Value, value))
 		{
 			IsMixed = true;
+			Value = default;
 		}
 	}
 
