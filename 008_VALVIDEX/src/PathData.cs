@@ -323,6 +323,7 @@ using VALVIDEX;
             while (true)
             {
                 index += direction;
+                if (IsClosed) index = (index % count + count) % count;
                 // Coming back round to the start means every point equals current, so the search
                 // stops.
                 if (index == start) return current;
