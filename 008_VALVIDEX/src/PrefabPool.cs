@@ -21,6 +21,7 @@ public class ActivePrefabPool<T> : IDisposable where T : class
 				return;
 			}
 
+			ReleaseAllAndClear();
 			_pool = value != null ? PrefabPool.GetPool(value) : null;
 		}
 	}
@@ -148,6 +149,7 @@ public class PrefabPool<T> : IPrefabPool<T> where T : class
 	public void Dispose()
 	{
 		PrefabToPool.Remove(Prefab);
+		Items.Clear();
 		if (_itemContainer != null)
 		{
 			Object.Destroy(_itemContainer.gameObject);
