@@ -237,9 +237,15 @@ public class ProjectControllerPC : ProjectController, IProjectControllerPC
 			// The guid is kept before the tenant is reset, and the project is looked up again in
 			// the refreshed list.
 			var projectDataGuid = ProjectData.guid;
-			await SetCurrentTenant();
-			// Cleared so the LoadProject call below is not rejected by its own loading check.
-			IsLoadingScene = false;
+			try
+			{
+				await SetCurrentTenant();
+			}
+			finally
+			{
+				// Cleared so the LoadProject call below is not rejected by its own loading check.
+				IsLoadingScene = false;
+			}
 			// Not awaited; the temporary scene is unloaded while LoadProject runs on its own.
 			var reloadedProjectData = ProjectDataController.ProjectDatas.Find(x => x.guid == projectDataGuid);
 			if (reloadedProjectData == null)

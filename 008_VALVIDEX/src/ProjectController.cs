@@ -223,9 +223,14 @@ public abstract class ProjectController : IProjectController, IDisposable
         await SceneManager.UnloadScene("ReturnToProjectMenu");
 
         // Startup runs after the menu scene is loaded, so views for connection state exist.
-        await Startup();
-
-        IsLoadingScene = false;
+        try
+        {
+            await Startup();
+        }
+        finally
+        {
+            IsLoadingScene = false;
+        }
     }
 
     public async Task ReloadCurrentScene()
