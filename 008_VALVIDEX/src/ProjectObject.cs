@@ -438,9 +438,11 @@ public class ProjectObject : MonoBehaviour, IProjectObject
         if (_geoLocator == null)
             return;
         
+        var undoData = new ProjectObjectGeoLocationData(Data.GeoLocation);
+
         References.ProjectObjectDataController.SetGeoLocation(geoLocatorData, Data, result =>
         {
-            RegisterUndo(result, new ProjectObjectGeoLocationData(Data.GeoLocation));
+            RegisterUndo(result, undoData);
         }, null);
     }
 
