@@ -175,8 +175,8 @@ public class ProjectObjectLoader : IProjectObjectLoader, IInitializable, Zenject
             catch (Exception e)
             {
                 // A missing or malformed mapping file is only logged and loading continues;
-                // RemoveGlbCentreOffset later reads ModelMapping.Offset and needs it to be
-                // present.
+                // RemoveGlbCentreOffset later reads ModelMapping.Offset and skips the offset
+                // when it is absent.
                 Debug.LogException(e);
             }
         }
@@ -423,6 +423,11 @@ public class ProjectObjectLoader : IProjectObjectLoader, IInitializable, Zenject
 
     private void RemoveGlbCentreOffset(ProjectObjectData data, Renderer[] renderers)
     {
+        if (data.ModelMapping == null)
+        {
+            return;
+        }
+
         var mappingOffset = data.ModelMapping.Offset;
         // Only x is negated. Mapping (1,2,3) gives offset (-1,2,3), and the stored local pivot is
         // (1,-2,-3).
