@@ -29,6 +29,8 @@ public class ProjectObjectReferences
         // current.
         var undoRedoGroup = IUndoRedoGroup.Current;
 
+        TerrainCutting.AddOrRemove(isTerrainCutting, projectObject);
+
         ProjectObjectDataController.SetTerrainCutting(isTerrainCutting, projectObject.Data,
             result =>
             {
