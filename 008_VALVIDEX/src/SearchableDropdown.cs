@@ -161,7 +161,7 @@ public class SearchableDropdown : MonoBehaviour
                 // submit.
                 if (OverrideInput)
                 {
-                    SetSelectedValue(input, -1);
+                    SetSelectedValue(input, _allValues?.IndexOf(input) ?? -1);
                 }
                 else
                 {
