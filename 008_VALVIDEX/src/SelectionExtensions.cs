@@ -363,6 +363,11 @@ public static class SelectionExtensions
 		int lastIndex = allItems.IndexOf(lastSelected);
 		int thisIndex = allItems.IndexOf(select);
 		int step = Math.Sign(thisIndex - lastIndex);
+		if (lastIndex < 0)
+		{
+			return selection.Remove(select);
+		}
+
 		bool modified = false;
 
 		// Unlike AddRange, the anchor is removed and the target is not. For example, last 1 and
