@@ -60,9 +60,14 @@ public class SubMeshIndexModifier
 
 		if (movingToSubMesh >= 0)
 		{
-			// Null when the target sub-mesh was just appended and is beyond the mesh count.
+			// Created empty when the target sub-mesh was just appended and is beyond the mesh count.
 			_currentMoveToIndices = Indices[_currentMoveToSubMesh];
-			_toIndexCount = _currentMoveToIndices?.Count ?? 0;
+			if (_currentMoveToIndices is null)
+			{
+				_currentMoveToIndices = ObjectPool.AcquireList<int>(0);
+				Indices[_currentMoveToSubMesh] = _currentMoveToIndices;
+			}
+			_toIndexCount = _currentMoveToIndices.Count;
 		}
 		else
 		{
