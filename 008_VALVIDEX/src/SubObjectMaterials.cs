@@ -22,7 +22,7 @@ public class SubObjectMaterials
 		var renderers = ProjectObject.Renderers;
 		// The pad width is the digit count of the renderer count, e.g. 12 renderers give "00".
 		// Zero renderers gives a negative log, so no renderers cause no loop.
-		int padSize = (int)Math.Floor(Math.Log10(renderers.Length) + 1);
+		int padSize = (int)Math.Max(0, Math.Floor(Math.Log10(renderers.Length) + 1));
 		string zeroPad = new string('0', padSize);
 
 		for (int i = 0; i < renderers.Length; i++)
