@@ -456,7 +456,7 @@ public class SubObjectMeshes
 
 	public bool ContainsInstanceID(int instanceId)
 	{
-		return InstanceIdToDataIndices.ContainsKey(instanceId);
+		return InstanceIdToDataIndices is not null && InstanceIdToDataIndices.ContainsKey(instanceId);
 	}
 
 	public void GatherInstanceIDsWithMaterial(MaterialData material, HashSet<int> instanceIds)
@@ -478,7 +478,7 @@ public class SubObjectMeshes
 
 	public bool TryGetNonDefaultMaterial(int instanceID, out MaterialData material)
 	{
-		if (!InstanceIdToDataIndices.TryGetValue(instanceID, out var indices))
+		if (InstanceIdToDataIndices is null || !InstanceIdToDataIndices.TryGetValue(instanceID, out var indices))
 		{
 			material = null;
 			return false;
