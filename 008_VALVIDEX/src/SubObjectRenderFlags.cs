@@ -15,7 +15,7 @@ public sealed class SubObjectRenderFlags
 	public const byte Selected = 0b_0000_0100;
 	public const byte SubSelected = 0b_0000_1000;
 
-	private SubObjectRenderFlags() { }
+	private SubObjectRenderFlags() { InstancePickMask = Array.Empty<bool>(); }
 
 	public SubObjectRenderFlags(int instanceCount)
 	{
