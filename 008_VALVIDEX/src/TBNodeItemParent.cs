@@ -54,8 +54,8 @@ public class TBNodeItemParent : TBNodeItem
 
     private void SetCollapsableToggleState()
     {
-        // Compares against more than one, not zero: the container keeps one non-item child.
-        if (ChildContainer.childCount > 1)
+        // Counts the tracked items, not the container's transforms: destroyed children linger until frame end.
+        if (Children.Count > 0)
         {
             EnableCollapsableToggle();
         }
