@@ -131,7 +131,7 @@ public class MultiParentConstraint : MonoBehaviour, IResourceConstraint
     {
       // Each term is the parent's weighted rotation expressed relative to the rest rotation, and
       // these deltas are chained onto the rest rotation, so parent order can change the result.
-      result *= Quaternion.Slerp(parentRotation, parent.Parent.rotation, parent.Weight) * inverseParentRotation;
+      result = Quaternion.Slerp(parentRotation, parent.Parent.rotation, parent.Weight) * inverseParentRotation * result;
     }
     transform.rotation = result;
   }
