@@ -60,10 +60,10 @@ public class OrientationConstraint : MonoBehaviour, IResourceConstraint
   public virtual void Apply()
   {
     var transform = this.transform;
-    // Exact full weight copies Target1 even when Target2 is set.
+    // Exact full weight copies Target2 when it is set, otherwise Target1.
     if (Weight == 1f)
     {
-      transform.rotation = Target1.rotation;
+      transform.rotation = (Target2 != null ? Target2 : Target1).rotation;
       return;
     }
       
@@ -75,7 +75,7 @@ public class OrientationConstraint : MonoBehaviour, IResourceConstraint
       return;
     }
       
-    // Weight 0 gives Target1 and weight 1 would give Target2, but weight 1 is handled above.
+    // Weight 0 gives Target1 and weight 1 gives Target2; weight 1 is handled above.
     transform.rotation = Quaternion.Slerp(Target1.rotation, Target2.rotation, Weight);
   }
 }
