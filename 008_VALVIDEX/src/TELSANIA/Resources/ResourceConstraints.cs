@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace TELSANIA.Resources
@@ -73,7 +74,7 @@ public class ResourceConstraintSet : List<IResourceConstraint>
   #region Util
   public static bool TryParseNextFloat(ref StringSpliterator parameters, out float value, float defaultValue = 0)
   {
-    if (parameters.MoveNext() && float.TryParse(parameters.Current, out value))
+    if (parameters.MoveNext() && float.TryParse(parameters.Current, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
       return true;
     
     value = defaultValue; 
