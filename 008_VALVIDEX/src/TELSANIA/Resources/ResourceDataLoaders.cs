@@ -66,8 +66,9 @@ namespace TELSANIA.Resources
 
                 if (!BucketToLoader.TryGetValue(bucketKey, out ResourceDataLoader resourceDataLoader))
                 {
-                    // Buckets added here get no registry, so they never check for cloud changes.
-                    resourceDataLoader = new ResourceDataLoader(null, bucketKey);
+                    // Buckets added here share the registry used by the fixed buckets.
+                    resourceDataLoader = new ResourceDataLoader(ModificationRegistry, bucketKey);
+                    resourceDataLoader.ClearObjectKeys();
                     BucketToLoader.Add(bucketKey, resourceDataLoader);
                 }
 
