@@ -163,7 +163,7 @@ public abstract class CloudModelLibrary<TItem> : ICloudModelLibrary<TItem> where
 			{
 				notification.Text = $"Downloading {GetName(item)}";
 				filePath = await DownloadFile(item.Path);
-				if (status.Item != null) status.ApplyDateModifiedToFile();
+				if (filePath != null && status.Item != null) status.ApplyDateModifiedToFile();
 			}
 			else filePath = status.AbsolutePath;
 

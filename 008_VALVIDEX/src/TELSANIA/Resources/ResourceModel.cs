@@ -96,7 +96,7 @@ namespace TELSANIA.Resources
 				else
 				{
 					string relativePath = this.ResourceLibrary.GetModelPath( this.ModelData.ResourceData );
-					Delete( Path.Combine( this.ResourceLibrary.Directory, relativePath ) );
+					FileUtilities.TryDeleteFile( Path.Combine( this.ResourceLibrary.Directory, relativePath ) );
 				}
 			}
 			this.OnLoadingDone();
@@ -161,6 +161,11 @@ namespace TELSANIA.Resources
 				if( asyncOperation == null )
 					yield break;
 				yield return new WaitUntil( () => asyncOperation.IsCompleted );
+				if( asyncOperation.Status != TaskStatus.RanToCompletion || string.IsNullOrEmpty( asyncOperation.Result ) )
+				{
+					Debug.LogError( "Failed to Download Resource Model: " + relativePath );
+					yield break;
+				}
 				Logger.IfEnabled?.LogFormat( relativePath, "Downloaded Model" );
 				// Stamps the file with the library's modified date so the next check sees it as
 				// current.
@@ -379,7 +384,7 @@ namespace TELSANIA.Resources
 				{
 					// Only materials named "vbmaterial", any case, take the discipline colour;
 					// other materials keep their glTF colours.
-					if( !material.name.Equals( "vbmaterial", StringComparison.OrdinalIgnoreCase ) )
+					if( !material.name.Replace( " (Instance)", "" ).Equals( "vbmaterial", StringComparison.OrdinalIgnoreCase ) )
 						continue;
 					
 					MaterialData.SetColorGLTF( material, newDisciplineColor );
