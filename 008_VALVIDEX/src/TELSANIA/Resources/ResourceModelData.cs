@@ -77,8 +77,8 @@ namespace TELSANIA.Resources
 		} 
 		public static bool operator==(ResourceModelData modelData1, ResourceModelData modelData2)
 		{
-			// A null left side is never equal, even to null, so null == null gives false.
-			return (object)modelData1!=null && modelData1.Equals( modelData2 );
+			// Two null references are equal; a null side is never equal to a non-null one.
+			return (object)modelData1==null ? (object)modelData2==null : modelData1.Equals( modelData2 );
 		}
 		public static bool operator!=(ResourceModelData modelData1, ResourceModelData modelData2)
 		{
