@@ -778,9 +778,9 @@ public class ResourceDataModificationRegistry : IResourceDataModificationRegistr
 			yield return null;
 		}
 
-		string path = FileModificationRegistry.GetPath(BucketKey, LocalFileName);
-		_localModificationRegistry.Save(path);
 		_delayedSaveRoutine = null;
+		string path = FileModificationRegistry.GetPath(BucketKey, LocalFileName);
+		_localModificationRegistry?.Save(path);
 	}
 
 	/// <summary>
