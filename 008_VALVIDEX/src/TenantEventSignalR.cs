@@ -163,19 +163,20 @@ public abstract class TenantEventSignalR : IEventSignalR
     /// </summary>
     public void SubscribeTo(string eventName)
     {
-        _hubConnection.On<BaseEvent[]>(eventName, ReceiveEvents);
+        _hubConnection.On<BaseEvent[]>(eventName, events => ReceiveEvents(events));
     }
 
     public async Task Reset()
     {
-        // Returns early with nothing connected, and cached negotiate data is then kept.
+        _hubUrl = _hubAccessToken = null;
+
+        // Returns early with nothing connected, after the cached negotiate data is cleared.
         if (_hubConnection == null)
         {
             return;
         }
 
         _hasFailedNegotiate = false;
-        _hubUrl = _hubAccessToken = null;
 
         await _hubConnection.DisposeAsync();
         _hubConnection = null;
