@@ -59,11 +59,11 @@ public static class Triangulator
 			if (countdown-- <= 0) return;
 
 			int s = t;
-			if (s > nv) s = 0;
+			if (s >= nv) s = 0;
 			t = s + 1;
-			if (t > nv) t = 0;
+			if (t >= nv) t = 0;
 			int u = t + 1;
-			if (u > nv) u = 0;
+			if (u >= nv) u = 0;
 
 			if (Snip(points, s, t, u, nv, _cachedIndices))
 			{
