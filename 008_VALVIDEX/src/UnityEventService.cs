@@ -55,7 +55,9 @@ public class UnityEventService : IEventService, IDisposable
 
     public async Task Reset()
     {
+        var droppedEvents = SendEvents.ToArray();
         SendEvents.Clear();
+        foreach (var tuple in droppedEvents) tuple.OnFailure?.Invoke();
         SendingEvents.Clear();
         lock (ReceivedEventsLock)
         {
