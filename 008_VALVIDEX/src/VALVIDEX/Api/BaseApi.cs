@@ -231,9 +231,9 @@ namespace VALVIDEX.Api
                 }
 
                 string identity = $"Download_{url}";
-                // Static counter keeps temp names unique across concurrent downloads. Example:
-                // Temp0, Temp1, and so on.
-                string tempFilePath = $"{Application.temporaryCachePath}/Temp{_temporaryFileIndex++}";
+                // A new GUID keeps temp names unique across concurrent downloads. Example:
+                // Temp followed by 32 hex digits.
+                string tempFilePath = $"{Application.temporaryCachePath}/Temp{Guid.NewGuid():N}";
 
                 // 256 KiB scratch buffer (1024 * 256 = 262144 bytes) given to the download
                 // handler.
@@ -419,6 +419,5 @@ namespace VALVIDEX.Api
 
         protected abstract IEnumerator AddHeaders(UnityWebRequest operation);
         protected abstract IEnumerator Authenticate(UnityWebRequest operation);
-        private static volatile int _temporaryFileIndex;
     }
 }
