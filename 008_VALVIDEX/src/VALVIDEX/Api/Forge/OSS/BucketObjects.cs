@@ -55,7 +55,7 @@ namespace VALVIDEX.Api.Forge.OSS
             }
 
             // "&" assumes Url already holds a query string.
-            MakeRequest(Url + $"&startAt={startAt}");
+            MakeRequest(Url + $"&startAt={Uri.EscapeDataString(startAt)}");
         }
 
         public class Result
