@@ -101,10 +101,13 @@ namespace VALVIDEX.Api.Forge.OSS
 
             batch.MakeRequest(resultSet =>
             {
-                // An empty or missing result set returns without calling any callback for this
-                // batch.
+                // An empty or missing result set gives null to every callback for this batch.
                 if (resultSet == null || resultSet.results.IsNullOrEmpty())
                 {
+                    foreach (Action<string> action in resultActions)
+                    {
+                        action(null);
+                    }
                     return;
                 }
 
