@@ -148,14 +148,14 @@ namespace VALVIDEX
                 positions.Reverse();
 
             ShapeDataExtensions.SanitizeLoop(positions, isLooped);
+            if (!isCurved && isScreenSpaceWidth)
+                SampleStraights(positions);
             // Handles must be added before curve sampling, which needs a point before and after
             // each segment.
             AddEndHandles(positions, isLooped);
 
             if (isCurved)
                 SampleCurve(positions, isLooped, dampenCurve);
-            else if (isScreenSpaceWidth)
-                SampleStraights(positions);
 
             return true;
         }
@@ -310,8 +310,8 @@ namespace VALVIDEX
             var dirToNext = (current - next).normalized;
 
             // Calculate edge offets from the centre point
-            var edgeOffsetToPrevious = new Vector3(-dirToPrevious.z, dirToPrevious.y, dirToPrevious.x);
-            var edgeOffsetToNext = new Vector3(-dirToNext.z, dirToNext.y, dirToNext.x);
+            var edgeOffsetToPrevious = new Vector3(-dirToPrevious.z, 0f, dirToPrevious.x).normalized;
+            var edgeOffsetToNext = new Vector3(-dirToNext.z, 0f, dirToNext.x).normalized;
             edgeOffsetToPrevious *= width;
             edgeOffsetToNext *= width;
 
