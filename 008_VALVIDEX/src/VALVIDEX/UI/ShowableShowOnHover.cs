@@ -37,6 +37,10 @@ namespace VALVIDEX.UI
                     else
                     {
                         _timer = _hideDelay;
+                        if (_timer <= 0f)
+                        {
+                            _targetShowable.Hide();
+                        }
                     }
                     _hovering = value;
                 }
@@ -69,7 +73,7 @@ namespace VALVIDEX.UI
         /// </summary>
         private void LateUpdate()
         {
-            if (_hovering && _timer < _showDelay)
+            if (_hovering && (_timer < _showDelay || _timer == 0f))
             {
                 _timer += Time.deltaTime;
                 if (_timer >= _showDelay)
@@ -88,8 +92,8 @@ namespace VALVIDEX.UI
             if (_image)
             {
                 // Alpha is the timer divided by _showDelay. Holding for 0.25 s of a 0.5 s delay
-                // gives 0.5. A _showDelay of 0 divides by zero.
-                float t = Mathf.Max(_timer, 0f) / _showDelay;
+                // gives 0.5. A _showDelay of 0 gives 1 while the timer is above 0.
+                float t = _showDelay > 0f ? Mathf.Max(_timer, 0f) / _showDelay : (_timer > 0f ? 1f : 0f);
                 var color = _image.color;
                 color.a = t;
                 _image.color = color;
