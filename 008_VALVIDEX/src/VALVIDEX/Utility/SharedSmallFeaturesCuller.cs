@@ -109,7 +109,9 @@ namespace VALVIDEX.Utility {
                     // skipping destroyed renderers. Nothing is toggled while the stack is empty.
                     if (_maxSmallFeatures.Count > 0) {
                         for (int i = 0; i < smallFeatureCount; i++) {
-                            _smallFeatures[i].renderer.enabled = false;
+                            if (_smallFeatures[i].renderer) {
+                                _smallFeatures[i].renderer.enabled = false;
+                            }
                         }
                         
                         var prevStack = _maxSmallFeatures.mainStack;
@@ -134,16 +136,17 @@ namespace VALVIDEX.Utility {
                     // Threaded passes run on the thread pool, and their result is applied on a
                     // later frame. Otherwise the fill is spread across frames.
                     if (SmallFeaturesCullerSettings.Instance.threaded) {
+                        var snapshot = new List<SmallFeature>(_smallFeatures);
+                        _isUpdating = true;
                         Task.Run(() => {
-                            Update(_smallFeatures);
+                            Update(snapshot);
                         });
                     }
                     else {
                         var allowedMilliseconds = SmallFeaturesCullerSettings.Instance.frameSliceMilliseconds;
                         var i = 0;
-                        var n = _smallFeatures.Count;
                         var stopwatch = Stopwatch.StartNew();
-                        while (i < n) {
+                        while (i < _smallFeatures.Count) {
                             _maxSmallFeatures.Add(_smallFeatures[i++]);
 
                             // Yields once the slice is used up. Example: with the default 16 ms, a
@@ -205,11 +208,13 @@ namespace VALVIDEX.Utility {
     /// </summary>
     public class SmallFeaturesCuller {
         private MonoBehaviour monoBehaviour;
+        private int maxSmallFeatures;
         public List<SmallFeature> smallFeatures { get; private set; }
 
         public SmallFeaturesCuller(MonoBehaviour monoBehaviour, Renderer[] renderers, 
             float minSize, int maxSmallFeatures) {
             this.monoBehaviour = monoBehaviour;
+            this.maxSmallFeatures = maxSmallFeatures;
             var rendererLength = renderers.Length;
             smallFeatures = new List<SmallFeature>(rendererLength);
 
@@ -233,7 +238,7 @@ namespace VALVIDEX.Utility {
                 });
 
                 for (var i = 0; i < smallFeatures.Count; i++) {
-                    if (i < SmallFeaturesCullerSettings.Instance.maxSmallFeatures) {
+                    if (i < maxSmallFeatures) {
                         smallFeatures[i].renderer.enabled = true;
                     }
                     else {
