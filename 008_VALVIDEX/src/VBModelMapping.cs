@@ -469,7 +469,7 @@ public class VBModelMapping : ModelMapping
 		var timer = SimpleTimer.Start();
 
 		var lowestSameEntityFoundIndex = int.MaxValue;
-		var previousEntityId = mappings[0].instanceId;
+		var previousEntityId = mappings[firstCombineIndex - 1].instanceId;
 		var combinationCount = 0;
 		// Entries before firstCombineIndex are already strictly increasing, so the search starts
 		// there.
