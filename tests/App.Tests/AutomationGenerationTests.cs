@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -126,5 +127,28 @@ public class AutomationGenerationTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => (dialog = ProgramRun.Popup("Remove h13auto_Wall_1?")) != null, 1000, 10));
         ProgramRun.Click(dialog, "Remove");
         Assert.True(HeadlessPlayer.RunUntil(() => instances.Count == 0, 1000, 10));
+    }
+
+    /// <summary>Issue 76: an automation object whose converted model comes with a malformed mapping file still finishes
+    /// loading.</summary>
+    [Fact]
+    public void AnAutomationObjectWhoseMappingFileIsMalformedFinishesLoading()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h76auto Mapping");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h76auto Kerb");
+        // Forge translated the model; the conversion service turns it into a glb and a mapping file in the project's files.
+        var name = $"Kerb {Guid.NewGuid():N}";
+        ModelJobsTests.Put($"/forge/modelderivative/v2/designdata/urn-acc-{name}/manifest", new JObject { ["type"] = "manifest", ["urn"] = $"urn-svf-{name}", ["status"] = "success", ["progress"] = "complete" }.ToString());
+        ModelJobsTests.Put($"/convert/ConvertSvfToGlb?urn=urn-svf-{Uri.EscapeDataString(name)}", new JObject { ["status"] = "success", ["bucketKey"] = "vb_glb", ["glbKey"] = name + ".glb", ["mappingKey"] = name + ".json" }.ToString());
+        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.glb", new System.Net.Http.ByteArrayContent(ModelJobsTests.Triangle()));
+        ProgramRun.PutFile(tenantId, projectGuid, $"vb_glb/{Uri.EscapeDataString(name)}.json", new System.Net.Http.StringContent("not a mapping"));
+        var guid = Guid.NewGuid().ToString();
+        var create = new Automation.AutomationObjectCreateData(new ProjectObjectCreateData { GUID = guid, ModelFileName = name + ".ifc", ModelUrn = $"urn-acc-{name}",
+            Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }, new() { new VbVector3(0, 0, 0), new VbVector3(5, 0, 0) }, "h76auto_Kerb", "Line", new(), true, "h76auto_Kerb_1");
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)create).BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "h76auto Kerb");
+
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IProjectObjectController>().AllProjectObjectsLoaded.Value, 2000, 10));
+        Assert.Equal(3, Object.FindObjectsOfType<ProjectObjectPC>().Single(o => o.Data?.GUID == guid).GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
     }
 }

@@ -240,4 +240,23 @@ public class LiveEventsTests : IDisposable
             Object.DestroyImmediate(popups);
         }
     }
+
+    [Fact]
+    public void AnEventStillQueuedWhenTheProgramReconnectsIsReportedAsFailed()
+    {
+        var (a, _) = TwoPrograms();
+        var api = a.EventSourcing.CurrentApi;
+        // Sending waits while the service is paused, as it is during a sequence recording.
+        var recording = new object();
+        api.EventService.Pause(recording);
+        var failed = false;
+        api.SendEvent(Guid.NewGuid().ToString(), new ViewStateCreateData { Name = "North" }, null, () => failed = true);
+        HeadlessPlayer.Frames(5);
+        Assert.False(failed);
+
+        Run(api.Reconnect());
+        api.EventService.UnPause(recording);
+
+        Assert.True(failed);
+    }
 }

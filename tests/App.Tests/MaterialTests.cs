@@ -82,7 +82,7 @@ public class MaterialTests
         Assert.True(new LorsaniaMaterialExport().ConvertMaterial(metaData.Material, out var exported, null, null));
         var specularGlossiness = exported.extensions.KHR_materials_pbrSpecularGlossiness;
         Assert.Equal(new[] { 0.2, 0.4, 0.6, 1 }, specularGlossiness.diffuseFactor.Select(f => Math.Round(f, 3)));
-        Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 1f }, specularGlossiness.specularFactor);
+        Assert.Equal(new[] { 0.5f, 0.5f, 0.5f }, specularGlossiness.specularFactor);
         Assert.Equal(0.3f, specularGlossiness.glossinessFactor);
     }
 }

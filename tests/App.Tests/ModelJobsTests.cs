@@ -156,7 +156,7 @@ public class ModelJobsTests : IDisposable
     }
 
     /// <summary>A glTF file with one triangle, its buffer inline.</summary>
-    static byte[] Triangle()
+    internal static byte[] Triangle()
     {
         var buffer = new[] { 0f, 0, 0, 1, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).Concat(new ushort[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes)).ToArray();
         return System.Text.Encoding.UTF8.GetBytes(new JObject

@@ -121,6 +121,38 @@ public class ProgramFlowTests : IDisposable
         Assert.False(error.ShowOnFailure.activeSelf);
     }
 
+    /// <summary>Issue 76: leaving a project while the servers stop answering shows the connection error and leaves the
+    /// scene switch free, so the menu's way back to login works once they answer again.</summary>
+    [Fact]
+    public void LeavingAProjectWhileTheServersStopAnsweringLeavesTheWayBackToLoginOpen()
+    {
+        const string email = "i76.leave@example.com";
+        var tenantId = ProgramRun.CreateTenant(email, "i76 Heath");
+        ProgramRun.CreateProject(email, tenantId, "i76 Weir");
+        ProgramRun.OpenProject(email, tenantId, "i76 Weir");
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        // The region's hosts are a second backend's, which stops answering once it has listed the tenants.
+        using var other = Player.BackendServer.Start();
+        LocalPrefs.Int.Get("TenantSettings.LastTenantId", int.MinValue).Value = (int)LicensedSignIn.Post(other, LicensedSignIn.Token(email), "api/tenants", new { TenantName = "i76 Heath" })["tenantId"];
+        ConfigApi.Url.Value = other.Url + "/config";
+        LoadHosts();
+        Action stop = () => { other.Dispose(); WaitUntilDown(other.Url); };
+        projects.OnTenantsLoaded += stop;
+
+        Object.FindObjectOfType<ExitProjectView>().BackToMainMenuButton.onClick.Invoke();
+        ConnectionErrorView error = null;
+        var ok = HeadlessPlayer.RunUntil(() => (error = Object.FindObjectOfType<ConnectionErrorView>()) != null && error.ShowOnFailure.activeSelf, 1000, 10);
+        projects.OnTenantsLoaded -= stop;
+        Assert.True(ok);
+        Assert.StartsWith("Connection Failed\nCould not communicate with the servers", error.Text.text);
+
+        ConfigApi.Url.Value = ProgramRun.Backend.Url + "/config";
+        LoadHosts();
+        Object.FindObjectOfType<ProjectMenuExitView>().BackToMainLoginButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<LoginView>() != null && !projects.IsLoadingScene, 1000, 10));
+        Assert.Null(Scene(IScenes.ProjectMenu));
+    }
+
     [Fact]
     public void AtLoginOldDataIsOfferedForCleanUpAndANewerVersionIsNoticed()
     {

@@ -103,6 +103,29 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any() && scattered.AllObjects.Count == 0, 1000, 10));
     }
 
+    /// <summary>Issue 76: a library resource whose model fails to load has its downloaded copy removed, so the next load
+    /// fetches the model again instead of reusing the bad copy.</summary>
+    [Fact]
+    public void ALibraryResourceWhoseModelFailsToLoadHasItsDownloadedCopyRemoved()
+    {
+        using (var client = new System.Net.Http.HttpClient())
+        {
+            void Put(string path, string text) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", new System.Net.Http.StringContent(text)).Result.EnsureSuccessStatusCode();
+            Put("plant/k76-hoist/hoist.gltf", "not a model");
+            Put("manifest.json", @"{""files"":[{""path"":""plant/k76-hoist"",""Name"":""k76 Hoist"",""Guid"":""k76-hoist"",""ModelFileName"":""hoist.gltf"",""date"":""2026-01-01T00:00:00Z""}]}");
+        }
+        var (_, _, task) = OpenWithProgramme("k76 Resources", "k76 Yard");
+        ProgramRun.ClickRow(Menu("LibraryResourcesMenu"), "k76 Hoist", 2);
+        var row = Row(Menu("ProjectResourcesMenu"), "k76 Hoist");
+        Injector.Resolve<IActiveTask>().Value = task;
+        ProgramRun.WaitForMap();
+        PrefabMaterialJobsTests.Drop(row);
+
+        Assert.True(HeadlessPlayer.RunUntil(() => Notifications.All.Any(n => n.SubNotifications.Any(s => s.Text == "Failed to Load Resource Model, Please reload the Project")), 1000, 10),
+            string.Join(",", Notifications.All.SelectMany(n => n.SubNotifications).Select(s => s.Text)));
+        Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Injector.Resolve<IResourceLibrary>().Directory, "plant/k76-hoist/hoist.gltf")));
+    }
+
     /// <summary>Issue 74: the project resource dropped a second time while its task is active moves the task's instance to
     /// the new point; no second instance of the same assignment is made.</summary>
     [Fact]

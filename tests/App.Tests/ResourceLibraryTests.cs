@@ -82,4 +82,25 @@ public class ResourceLibraryTests
         Serve(2, "Crawler crane", (coroutines, _) =>
             Assert.Equal("Crawler crane", Load(new ResourceDataLoaders(new ResourceDataModificationRegistry(coroutines))).data.Name));
     }
+
+    /// <summary>Issue 76: the cache is cleared while the save after a download is still pending; the downloads that
+    /// follow are saved to the local manifest all the same.</summary>
+    [Fact]
+    public void DownloadsAfterTheCacheIsClearedDuringAPendingSaveAreSavedAgain()
+    {
+        var localManifest = FileModificationRegistry.GetPath(ResourceDataModificationRegistry.BucketKey, ResourceDataModificationRegistry.LocalFileName);
+        Serve(1, "Tower crane", (coroutines, _) =>
+        {
+            var registry = new ResourceDataModificationRegistry(coroutines);
+            var loaders = new ResourceDataLoaders(registry);
+            loaders.ClearCachedData();
+            Assert.Equal("Tower crane", Load(loaders).data.Name);
+            loaders.ClearCachedData();
+            HeadlessPlayer.RunUntil(() => false, 100, 10);
+            Assert.False(File.Exists(localManifest));
+
+            Assert.Equal("Tower crane", Load(new ResourceDataLoaders(registry)).data.Name);
+            Assert.True(HeadlessPlayer.RunUntil(() => File.Exists(localManifest), 500, 10));
+        });
+    }
 }

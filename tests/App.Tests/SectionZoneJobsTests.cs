@@ -181,6 +181,33 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => menu.Model.Items.SingleOrDefault()?.Name == "Path 1", 1000, 10));
     }
 
+    /// <summary>Issue 76: a path that another user's program made up a slope, 2 wide, is drawn as a ribbon that lies
+    /// level across the path, 2 wide, and whose normals face up out of the slope.</summary>
+    [Fact]
+    public void ASlopedPathIsDrawnAsALevelRibbonOfItsWidthFacingUp()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "m14a Slope");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "m14a Ramp");
+        var guid = Guid.NewGuid().ToString();
+        IEventData ramp = new Quanovia.Runtime.Common.PathCreateData("Ramp", new VBColor32(0, 0, 255, 255), new HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
+            new List<VbVector3> { Vector3.zero.ToVbVector3(), new Vector3(10, 5, 0).ToVbVector3() }, 2, false, false, false);
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ramp.BuildEvent(projectGuid, guid) });
+        ProgramRun.OpenProject(Email, tenantId, "m14a Ramp");
+
+        var pathObjects = Injector.Resolve<IPathController>().GuidToPath;
+        Mesh mesh = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => pathObjects.TryGetValue(guid, out var pathObject)
+            && (mesh = ((Component)pathObject).GetComponentInChildren<VALVIDEX.PathRenderer>(true)?.Filter.sharedMesh) != null, 1000, 10));
+        // One left and one right vertex at each of the two points.
+        var vertices = mesh.vertices;
+        Assert.Equal(4, vertices.Length);
+        for (int i = 0; i < 4; i += 2)
+        {
+            Assert.True(Mathf.Abs(vertices[i].y - vertices[i + 1].y) < 1e-4f && Mathf.Abs(Vector3.Distance(vertices[i], vertices[i + 1]) - 2) < 1e-4f, string.Join(" ", vertices));
+        }
+        Assert.True(mesh.normals.Length == 4 && mesh.normals.All(n => n.y > 0.5f), string.Join(" ", mesh.normals));
+    }
+
     /// <summary>Issue 14 job 6: the polygon zone's toggle starts the polygon tool; three clicks on the model's face, Enter
     /// closes the loop, the pointer raised draws the height and a click finishes the zone, which is made and sent.</summary>
     [Fact]
