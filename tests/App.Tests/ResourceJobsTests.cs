@@ -25,13 +25,18 @@ public class ResourceJobsTests : IDisposable
     /// <summary>The resource library's crane with its model and thumbnail, as the library's maintainers publish it.</summary>
     internal static void PublishLibrary()
     {
-        using var client = new System.Net.Http.HttpClient();
-        void Put(string path, System.Net.Http.HttpContent content) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
         Put("plant/k13b-crane/crane.gltf", new System.Net.Http.StringContent(@"{""asset"":{""version"":""2.0""},""scenes"":[{""nodes"":[0]}],""nodes"":[{""mesh"":0}],""meshes"":[{""primitives"":[{""attributes"":{""POSITION"":0}}]}],
 ""accessors"":[{""bufferView"":0,""componentType"":5126,""count"":3,""type"":""VEC3""}],""bufferViews"":[{""buffer"":0,""byteLength"":36}],
 ""buffers"":[{""byteLength"":36,""uri"":""data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA""}]}"));
         Put("plant/k13b-crane/crane.png", new System.Net.Http.ByteArrayContent(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")));
         Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k13b-crane"",""Name"":""k13b Crane"",""Guid"":""k13b-crane"",""ModelFileName"":""crane.gltf"",""ThumbnailFileName"":""crane.png"",""date"":""2026-01-01T00:00:00Z""}]}"));
+    }
+
+    /// <summary>Stores a file in the backend stand-in's resource library.</summary>
+    static void Put(string path, System.Net.Http.HttpContent content)
+    {
+        using var client = new System.Net.Http.HttpClient();
+        client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", content).Result.EnsureSuccessStatusCode();
     }
 
     /// <summary>The Delete key as the user presses it: the start's key input view reads the keys each frame.</summary>
@@ -108,12 +113,8 @@ public class ResourceJobsTests : IDisposable
     [Fact]
     public void ALibraryResourceWhoseModelFailsToLoadHasItsDownloadedCopyRemoved()
     {
-        using (var client = new System.Net.Http.HttpClient())
-        {
-            void Put(string path, string text) => client.PutAsync($"{ProgramRun.Backend.Url}/resources/vb_get_file?filePath={Uri.EscapeDataString(path)}", new System.Net.Http.StringContent(text)).Result.EnsureSuccessStatusCode();
-            Put("plant/k76-hoist/hoist.gltf", "not a model");
-            Put("manifest.json", @"{""files"":[{""path"":""plant/k76-hoist"",""Name"":""k76 Hoist"",""Guid"":""k76-hoist"",""ModelFileName"":""hoist.gltf"",""date"":""2026-01-01T00:00:00Z""}]}");
-        }
+        Put("plant/k76-hoist/hoist.gltf", new System.Net.Http.StringContent("not a model"));
+        Put("manifest.json", new System.Net.Http.StringContent(@"{""files"":[{""path"":""plant/k76-hoist"",""Name"":""k76 Hoist"",""Guid"":""k76-hoist"",""ModelFileName"":""hoist.gltf"",""date"":""2026-01-01T00:00:00Z""}]}"));
         var (_, _, task) = OpenWithProgramme("k76 Resources", "k76 Yard");
         ProgramRun.ClickRow(Menu("LibraryResourcesMenu"), "k76 Hoist", 2);
         var row = Row(Menu("ProjectResourcesMenu"), "k76 Hoist");

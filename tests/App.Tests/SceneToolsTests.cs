@@ -30,6 +30,25 @@ public class SceneToolsTests : IDisposable
     }
 
     /// <summary>A point on the model's first face, with the main camera turned to look at it from ten metres.</summary>
+    static void OpenEmptyProject(string tenant, string project)
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, tenant);
+        ProgramRun.CreateProject(Email, tenantId, project);
+        ProgramRun.OpenProject(Email, tenantId, project);
+        ProgramRun.WaitForMap();
+    }
+
+    /// <summary>A window's action button, then clicks at screen points and the Return key, with frames for the tool to
+    /// start and end.</summary>
+    static void Use(string menu, string button, params string[] steps)
+    {
+        ProgramRun.Show(menu);
+        ProgramRun.Command($"click {menu}/Actions/ContentRoot/ButtonTemplate(Clone)/Button{button}");
+        HeadlessPlayer.Frames(5);
+        foreach (var step in steps) ProgramRun.Command($"{(step == "return" ? "key" : "click")} {step}");
+        HeadlessPlayer.Frames(10);
+    }
+
     static Vector3 AimAt(IProjectObject model)
     {
         var collider = model.ColliderToRenderer.Keys.OfType<MeshCollider>().First(c => c.sharedMesh != null && c.sharedMesh.triangles.Length >= 3);
@@ -311,19 +330,7 @@ public class SceneToolsTests : IDisposable
     [Fact]
     public void AfterADiscardedMeasurementTheDistancePathAndZoneToolsDraw()
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "h44 Discard");
-        ProgramRun.CreateProject(Email, tenantId, "h44 Slip");
-        ProgramRun.OpenProject(Email, tenantId, "h44 Slip");
-        ProgramRun.WaitForMap();
-        // A window's action button, then clicks at screen points and the Return key, with frames for the tool to start and end.
-        void Use(string menu, string button, params string[] steps)
-        {
-            ProgramRun.Show(menu);
-            ProgramRun.Command($"click {menu}/Actions/ContentRoot/ButtonTemplate(Clone)/Button{button}");
-            HeadlessPlayer.Frames(5);
-            foreach (var step in steps) ProgramRun.Command($"{(step == "return" ? "key" : "click")} {step}");
-            HeadlessPlayer.Frames(10);
-        }
+        OpenEmptyProject("h44 Discard", "h44 Slip");
         Use("MeasurementsMenu", "#2", "1250 650", "1450 650", "return");
         ProgramRun.Command($"key escape");
         UserInputView dialog = null;
@@ -343,15 +350,8 @@ public class SceneToolsTests : IDisposable
     [Fact]
     public void EscapeInATypedDistanceCancelsOnlyTheTypingAndTheNextEscapeAsksToExitTheTool()
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "h74 Escape");
-        ProgramRun.CreateProject(Email, tenantId, "h74 Ness");
-        ProgramRun.OpenProject(Email, tenantId, "h74 Ness");
-        ProgramRun.WaitForMap();
-        ProgramRun.Show("MeasurementsMenu");
-        ProgramRun.Command($"click MeasurementsMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button");
-        HeadlessPlayer.Frames(5);
-        ProgramRun.Command($"click 1250 650");
-        HeadlessPlayer.Frames(5);
+        OpenEmptyProject("h74 Escape", "h74 Ness");
+        Use("MeasurementsMenu", "", "1250 650");
         var typed = Object.FindObjectOfType<ContextualInput>().InputField.Input;
         Input.TapKey(KeyCode.Alpha2);
         HeadlessPlayer.Frames(2);
@@ -370,15 +370,8 @@ public class SceneToolsTests : IDisposable
     [Fact]
     public void APolygonZonesOutlineClosesWithAClickOnItsFirstCorner()
     {
-        var tenantId = ProgramRun.CreateTenant(Email, "h74 Close");
-        ProgramRun.CreateProject(Email, tenantId, "h74 Berth");
-        ProgramRun.OpenProject(Email, tenantId, "h74 Berth");
-        ProgramRun.WaitForMap();
-        ProgramRun.Show("WorkZonesMenu");
-        ProgramRun.Command($"click WorkZonesMenu/Actions/ContentRoot/ButtonTemplate(Clone)/Button#3");
-        HeadlessPlayer.Frames(5);
-        foreach (var at in new[] { "1250 650", "1450 650", "1350 800", "1250 650", "1253 652" })
-            ProgramRun.Command($"click {at}");
+        OpenEmptyProject("h74 Close", "h74 Berth");
+        Use("WorkZonesMenu", "#3", "1250 650", "1450 650", "1350 800", "1250 650", "1253 652");
         var zones = Injector.Resolve<IWorkZoneDataController>().PolygonZones;
         Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));
     }

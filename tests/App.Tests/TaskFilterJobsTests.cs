@@ -42,6 +42,19 @@ public class TaskFilterJobsTests : IDisposable
     static void Link(ProgrammeTask task, IProjectObject tower, params int[] parts) => Injector.Resolve<IProgrammeDataController>().TaskAssignManualBimLinks(task.UniqueId,
         new TaskManualBimLinks(tower.name, TaskIfcBehaviourType.ContractModelDisplay, tower.ModelLinker.GetSaveInstanceIds(parts)));
 
+    /// <summary>Selects the model and opens the search set editor from the active task's BIM links view.</summary>
+    static SearchSetEditor OpenSearchSetEditor(IProjectObject tower)
+    {
+        Injector.Resolve<ISelection>().SetContents(tower);
+        Injector.Resolve<ISubSelection>().GetOrCreate(tower);
+        var links = Object.FindObjectOfType<BimLinksView>().SearchSetLinksEditor;
+        Assert.True(HeadlessPlayer.RunUntil(() => links.CanAdd, 1000, 10));
+        links.EditorButton.onClick.Invoke();
+        SearchSetEditor editor = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (editor = Object.FindObjectOfType<SearchSetEditor>()) != null, 1000, 10));
+        return editor;
+    }
+
     static void Toggle<T>(bool on) where T : Component => Object.FindObjectOfType<T>().GetComponent<UnityEngine.UI.Toggle>().isOn = on;
 
     [Fact]
@@ -254,13 +267,7 @@ public class TaskFilterJobsTests : IDisposable
         var (programmes, tower) = LoadWithTower("m12b Search", "m12b Wharf", plan);
         var task = programmes.IncludedTasks[1];
         Injector.Resolve<IActiveTask>().Value = task;
-        Injector.Resolve<ISelection>().SetContents(tower);
-        Injector.Resolve<ISubSelection>().GetOrCreate(tower);
-        var links = Object.FindObjectOfType<BimLinksView>().SearchSetLinksEditor;
-        Assert.True(HeadlessPlayer.RunUntil(() => links.CanAdd, 1000, 10));
-        links.EditorButton.onClick.Invoke();
-        SearchSetEditor editor = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (editor = Object.FindObjectOfType<SearchSetEditor>()) != null, 1000, 10));
+        var editor = OpenSearchSetEditor(tower);
 
         // The user adds a clause of all those that must match: the slab's length is 300.
         editor.TopFilterGroup.AddItemButton.onClick.Invoke();
@@ -279,13 +286,7 @@ public class TaskFilterJobsTests : IDisposable
     {
         var (programmes, tower) = LoadWithTower("m12b Clause", "m12b Slipway", Plan());
         Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
-        Injector.Resolve<ISelection>().SetContents(tower);
-        Injector.Resolve<ISubSelection>().GetOrCreate(tower);
-        var links = Object.FindObjectOfType<BimLinksView>().SearchSetLinksEditor;
-        Assert.True(HeadlessPlayer.RunUntil(() => links.CanAdd, 1000, 10));
-        links.EditorButton.onClick.Invoke();
-        SearchSetEditor editor = null;
-        Assert.True(HeadlessPlayer.RunUntil(() => (editor = Object.FindObjectOfType<SearchSetEditor>()) != null, 1000, 10));
+        var editor = OpenSearchSetEditor(tower);
 
         editor.TopFilterGroup.AddItemButton.onClick.Invoke();
         var clause = editor.TopFilterGroup.ContentRect.GetComponentInChildren<SearchSetEditorItem>();
