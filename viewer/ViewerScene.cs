@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Viewer
 {
     /// <summary>
-    /// The viewer scene of 003 as its scene file would hold it: "CameraRoot" (MouseOrbit,
+    /// The viewer scene as its scene file would hold it: "CameraRoot" (MouseOrbit,
     /// KeyboardController, XRManager) with a "CameraOffset" child holding the MainCamera and the HUD
     /// text, and the TrimBimViewer object whose hud is the HudController's object. Its materials are
     /// left for the engine's blank placeholders.

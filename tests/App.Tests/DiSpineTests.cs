@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 
-/// <summary>The program's DI spine from 008: installers, scene events, InstallOnAwake, Injector.</summary>
+/// <summary>The program's DI spine: installers, scene events, InstallOnAwake, Injector.</summary>
 public class DiSpineTests : IDisposable
 {
     // A failed test leaves no injector behind for the next one.

@@ -15,7 +15,7 @@ using G = Tekla.Common.Geometry;
 namespace App.Tests
 {
     /// <summary>
-    /// 003's viewer program as its start builds it (ViewerScene) on the sample model, driven by the
+    /// The viewer program as its start builds it (ViewerScene) on the sample model, driven by the
     /// start's typed commands (ViewerCommands).
     /// </summary>
     public class TrimBimViewerTests
