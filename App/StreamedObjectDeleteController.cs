@@ -11,7 +11,7 @@ public class StreamedObjectDeleteController : DeleteHandler<StreamObject>, IStre
     public override Feature Feature => Features.LiveAsBuilt;
     protected override string DeleteVerb => "Deactivate";
 
-    public StreamedObjectDeleteController(IDeleteManager deleteManager, IStreamedObjectSelection steamedObjectSelection, ISensGridModels models) : base(deleteManager, steamedObjectSelection)
+    public StreamedObjectDeleteController(IDeleteManager deleteManager, IStreamedObjectSelection streamedObjectSelection, ISensGridModels models) : base(deleteManager, streamedObjectSelection)
     {
         _models = models;
     }
@@ -21,11 +21,11 @@ public class StreamedObjectDeleteController : DeleteHandler<StreamObject>, IStre
     /// </summary>
     public override IEnumerable<StreamObject> FilterDeletableItems(IEnumerable<StreamObject> streamObjects)
     {
-        foreach (var streadObject in streamObjects)
+        foreach (var streamObject in streamObjects)
         {
-            if (streadObject.Active.Value)
+            if (streamObject.Active.Value)
             {
-                yield return streadObject;
+                yield return streamObject;
             }
         }
     }

@@ -105,12 +105,12 @@ namespace TELSANIA.Resources
 				return;
 			}
 			
-			if (!ResourceKeyframeEditor.TryGetTarget(out IResourceKeyframeTargetInfo keyframeTance))
+			if (!ResourceKeyframeEditor.TryGetTarget(out IResourceKeyframeTargetInfo target))
 			{
 				return;
 			}
 			
-			foreach (ResourceKeyFrameObjectInfo selected in keyframeTance.SelectedObjects)
+			foreach (ResourceKeyFrameObjectInfo selected in target.SelectedObjects)
 			{
 				selected.Progress = value;
 				selected.ApplyTransform();
