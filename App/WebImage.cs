@@ -7,14 +7,14 @@ using UnityEngine.Networking;
 /// </summary>
 public class WebImage : AsyncThumbnail
 {
-    private readonly Uri _webImage;
+    private readonly Uri _url;
 
     private bool _isDownloading;
     private bool _imageFailed;
 
     public WebImage(Uri thumbnailUrl)
     {
-        _webImage = thumbnailUrl;
+        _url = thumbnailUrl;
     }
 
     public override bool GetThumbnail(Action<Texture2D> onThumbnail)
@@ -31,14 +31,14 @@ public class WebImage : AsyncThumbnail
             return false;
         }
         _isDownloading = true;
-        if (_webImage == null)
+        if (_url == null)
         {
             _isDownloading = false;
             SetThumbnail(null);
             return true;
         }
 
-        var request = UnityWebRequestTexture.GetTexture(_webImage);
+        var request = UnityWebRequestTexture.GetTexture(_url);
         request.SendWebRequest().completed += (asyncOp) =>
         {
             // The flags are reset before SetThumbnail so that callbacks see the final state.
