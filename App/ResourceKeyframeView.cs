@@ -148,8 +148,7 @@ public class ResourceKeyframeView : MaskableGraphic, IResourceKeyframeView, IPoi
     {
         // Returning false outside diamonds and bars lets clicks in empty space pass through to
         // graphics below.
-        bool result = _raycaster.Raycast(target, camera).type != ResourceKeyframeItemType.None;
-        return result;
+        return _raycaster.Raycast(target, camera).type != ResourceKeyframeItemType.None;
     }
 
     public void OnPointerDown(PointerEventData pointer)

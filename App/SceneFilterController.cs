@@ -399,14 +399,13 @@ public class SceneFilterController : ISceneFilterController, IDisposable
                 list = new List<int>();
                 shownInstances[projectObject] = list; 
             }
-            List<int> shownIntances = list;
 
             foreach ((int key, ElementLink element) in instanceLinks)
             {
                 if (conditionMatch(element) == false)
                     continue;
 
-                shownIntances.Add(key);
+                list.Add(key);
             }
         }
     }

@@ -431,8 +431,6 @@ public class TrimBimModel : MonoBehaviour
 
 	IEnumerator GenerateGeometry(List<int> smallIds, Tekla.Common.Geometry.Vector3 cameraPos)
 	{
-		DateTime startTime = DateTime.Now;
-
 		// Old small objects stay visible until the new set is built, which keeps parts from
 		// vanishing during a rebuild.
 		var old = new List<GameObject>(SmallObjects);

@@ -434,8 +434,7 @@ namespace TELSANIA.Resources
             var assignmentGuid = distributableObject.Resource.Assignment.Resource.Guid;
             var fileData = ResourceCache.TryGetResource(assignmentGuid);
             // Null when the cache has no entry for the assignment's resource GUID.
-            var thumbnail = fileData?.Thumbnail;
-            return thumbnail;
+            return fileData?.Thumbnail;
         }
     }
 }
