@@ -164,7 +164,7 @@ public class TrimBimModelDownloader : ITrimBimModelDownloader, System.IDisposabl
 
         // The service needs the Brimeto access token to read the model from Brimeto Connect and
         // copy it into the bucket.
-        TrimBimUploaderRequest java = new()
+        TrimBimUploaderRequest uploaderRequest = new()
         {
             BucketKey = "vb_brimeto",
             TrimBimUrn = data.ModelUrn,
@@ -172,7 +172,7 @@ public class TrimBimModelDownloader : ITrimBimModelDownloader, System.IDisposabl
             TrimBimToken = BrimetoToken.GetAccessToken(),
         };
 
-        string json = JsonConvert.SerializeObject(java);
+        string json = JsonConvert.SerializeObject(uploaderRequest);
 
         using UnityWebRequest request = UnityWebRequest.Put(LorsaniaCloud.ConsumptionAPI.TrimBimUploader, json);
 
