@@ -40,11 +40,11 @@ namespace VALVIDEX.Model.Forge.DataManagement
 			Items.Clear();
 			foreach (object item in list)
 			{
-				Dictionary<string, object> dictionary2 = item as Dictionary<string, object>;
+				Dictionary<string, object> itemDictionary = item as Dictionary<string, object>;
 				try
 				{
-					Titem val = Activator.CreateInstance<Titem>().From(dictionary2);
-					Items.Add(val);
+					Titem parsedItem = Activator.CreateInstance<Titem>().From(itemDictionary);
+					Items.Add(parsedItem);
 				}
 				catch (Exception ex)
 				{

@@ -37,7 +37,7 @@ namespace VALVIDEX.Model.Forge.DataManagement
 		{
 			_data = dictionary;
 			_attributes = _data["attributes"] as Dictionary<string, object>;
-			Dictionary<string, object> dictionary2 = _attributes["extension"] as Dictionary<string, object>;
+			Dictionary<string, object> extension = _attributes["extension"] as Dictionary<string, object>;
 			_id = _data["id"] as string;
 			string displayName = null;
 			if (_attributes.TryGetValue("displayName", out var value))
@@ -59,7 +59,7 @@ namespace VALVIDEX.Model.Forge.DataManagement
 				_name = "No Name Found";
 			}
 			_basicType = _data["type"] as string;
-			_extendedType = dictionary2["type"] as string;
+			_extendedType = extension["type"] as string;
 			return (T)this;
 		}
 

@@ -67,36 +67,36 @@ namespace VALVIDEX.Model.Forge.DataManagement
 			// reads.
 			base.From(dictionary);
 			// relationships.derivatives.data.id is required. A missing key throws.
-			Dictionary<string, object> dictionary2 = _data["relationships"] as Dictionary<string, object>;
-			Dictionary<string, object> dictionary3 = dictionary2["derivatives"] as Dictionary<string, object>;
-			Dictionary<string, object> dictionary4 = dictionary3["data"] as Dictionary<string, object>;
-			_urn = dictionary4["id"] as string;
+			Dictionary<string, object> relationships = _data["relationships"] as Dictionary<string, object>;
+			Dictionary<string, object> derivatives = relationships["derivatives"] as Dictionary<string, object>;
+			Dictionary<string, object> derivativesData = derivatives["data"] as Dictionary<string, object>;
+			_urn = derivativesData["id"] as string;
 			int versionNumber = 0;
 			if (_attributes.TryGetValue("versionNumber", out var value))
 			{
 				versionNumber = Convert.ToInt32(value);
 			}
-			if (_attributes.TryGetValue("lastModifiedUserName", out var value2))
+			if (_attributes.TryGetValue("lastModifiedUserName", out var lastModifiedUserName))
 			{
-				_lastModifiedUser = value2 as string;
+				_lastModifiedUser = lastModifiedUserName as string;
 			}
-			if (_attributes.TryGetValue("lastModifiedTime", out var value3))
+			if (_attributes.TryGetValue("lastModifiedTime", out var lastModifiedTime))
 			{
-				_lastModifiedDate = Convert.ToDateTime(value3);
+				_lastModifiedDate = Convert.ToDateTime(lastModifiedTime);
 			}
-			if (_attributes.TryGetValue("storageSize", out var value4))
+			if (_attributes.TryGetValue("storageSize", out var storageSize))
 			{
-				_fileSize = Convert.ToInt64(value4);
+				_fileSize = Convert.ToInt64(storageSize);
 			}
 			// Runs after base.From so the versioned name uses the parsed name. A missing
 			// versionNumber gives "V00_".
 			SetVersionNumber(versionNumber);
 			// Each nested level may be null, but the "thumbnails" key itself must exist.
-			Dictionary<string, object> thumbnailLink = ((dictionary2["thumbnails"] as Dictionary<string, object>)?["meta"] as Dictionary<string, object>)?["link"] as Dictionary<string, object>;
+			Dictionary<string, object> thumbnailLink = ((relationships["thumbnails"] as Dictionary<string, object>)?["meta"] as Dictionary<string, object>)?["link"] as Dictionary<string, object>;
 			_thumbnailHref = thumbnailLink?["href"] as string;
-			if (dictionary2.TryGetValue("storage", out var value5))
+			if (relationships.TryGetValue("storage", out var storage))
 			{
-				Dictionary<string, object> storageData = (value5 as Dictionary<string, object>)["data"] as Dictionary<string, object>;
+				Dictionary<string, object> storageData = (storage as Dictionary<string, object>)["data"] as Dictionary<string, object>;
 				_objectId = storageData["id"] as string;
 				// Takes the fourth colon-separated part up to its first slash, so
 				// "a:b:c:bucket/obj" gives "bucket".
