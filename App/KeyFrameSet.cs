@@ -669,9 +669,9 @@ public class KeyFrameSet
                 var next = _keyFrames[removedIndex];
                 AddChange(next.BatchIndex);
 
-                var n2p = this.NewTransformerParameters(next);
-                var p2p = new ParametersWithGUID(GetParentGuid(prev.ParentIndex), next.TransformAfter, next.DateTime, prev.Progress);
-                next.TransformBefore = Transformers.LocalToLocal(n2p, p2p);
+                var fromParameters = this.NewTransformerParameters(next);
+                var toParameters = new ParametersWithGUID(GetParentGuid(prev.ParentIndex), next.TransformAfter, next.DateTime, prev.Progress);
+                next.TransformBefore = Transformers.LocalToLocal(fromParameters, toParameters);
                 _keyFrames[removedIndex] = next;
             }
         }

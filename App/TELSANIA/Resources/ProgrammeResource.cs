@@ -416,12 +416,12 @@ namespace TELSANIA.Resources
 
                     if (!string.IsNullOrEmpty(unitOfMeasure) && !string.IsNullOrEmpty(perTimeProduction))
                     {
-                        var saved_value = UnitsOfTime.UnitSeconds[perTimeProduction];
+                        var unitSeconds = UnitsOfTime.UnitSeconds[perTimeProduction];
                         // The work rate is scaled by the number of seconds in its time unit. For
                         // example, a workRate of 2 with a time unit of 3600 seconds gives a stored
                         // rate of 7200.
-                        var saved_value2 = perCount * saved_value;
-                        Production = new ResourceProduction((float)saved_value2, unitOfMeasure, perTimeProduction);
+                        var scaledWorkRate = perCount * unitSeconds;
+                        Production = new ResourceProduction((float)scaledWorkRate, unitOfMeasure, perTimeProduction);
                     }
                 }
             }
