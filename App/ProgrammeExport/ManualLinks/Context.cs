@@ -91,7 +91,7 @@ namespace ProgrammeExport.ManualLinks
       }
     }
 
-    static void Import(IExportReader reader, IList<Exporter> imports, Context conext) {
+    static void Import(IExportReader reader, IList<Exporter> imports, Context context) {
       imports.Clear();
       while (reader.ReadValues()) {
         imports.Add(new Exporter(reader));

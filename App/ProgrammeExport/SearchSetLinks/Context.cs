@@ -94,7 +94,7 @@ namespace ProgrammeExport.SearchSetLinks
                 exports[i].WriteFields(writer);
             }
         }
-        private static void Import(IExportReader reader, IList<ExporterGroup> imports, Context conext)
+        private static void Import(IExportReader reader, IList<ExporterGroup> imports, Context context)
         {
             imports.Clear();
             
