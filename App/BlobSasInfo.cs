@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 
 
-public class ContainerGarretraInfo
+public class ContainerSasInfo
 {
-    public string GarretraToken { get; }
+    public string SasToken { get; }
     public DateTimeOffset ExpiresOn { get; }
     public string BaseUrl { get; }
 
-    public ContainerGarretraInfo(string garretraToken, DateTimeOffset expiresOn, string baseUrl)
+    public ContainerSasInfo(string sasToken, DateTimeOffset expiresOn, string baseUrl)
     {
-        GarretraToken = garretraToken;
+        SasToken = sasToken;
         ExpiresOn = expiresOn;
         BaseUrl = baseUrl; // E.g., "https://account.blob.core.windows.net/container"
     }
@@ -18,7 +18,7 @@ public class ContainerGarretraInfo
     /// Checks only that the fields are present; expiry is checked by IsCurrent.
     /// </summary>
     public bool IsValid() =>
-    !string.IsNullOrEmpty(GarretraToken) &&
+    !string.IsNullOrEmpty(SasToken) &&
     ExpiresOn != default &&
     !string.IsNullOrEmpty(BaseUrl);
 
