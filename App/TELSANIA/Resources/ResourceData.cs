@@ -73,12 +73,12 @@ namespace TELSANIA.Resources
 				}
 				for (int i = 0; i < AnimationNames.Count; i++)
 				{
-					string text = AnimationNames[i];
-					if (!currentValues.TryGetValue(text, out var value))
+					string animationName = AnimationNames[i];
+					if (!currentValues.TryGetValue(animationName, out var value))
 					{
 						return false;
 					}
-					ResourceAnimationInfo animation = resource.GetAnimation(text);
+					ResourceAnimationInfo animation = resource.GetAnimation(animationName);
 					if (animation != null && animation.HasSteps)
 					{
 						// Stepped animations store a step index as the slider value, so normalized
@@ -96,8 +96,8 @@ namespace TELSANIA.Resources
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 			public static bool Approximately(float a, float b)
 			{
-				float num = b - a;
-				return ((num >= 0f) ? num : (0f - num)) < 0.0001f;
+				float difference = b - a;
+				return ((difference >= 0f) ? difference : (0f - difference)) < 0.0001f;
 			}
 
 			/// <summary>
@@ -110,21 +110,21 @@ namespace TELSANIA.Resources
 				{
 					return;
 				}
-				int num = Math.Min(AnimationNames.Count, SliderValues.Count);
-				for (int i = 0; i < num; i++)
+				int count = Math.Min(AnimationNames.Count, SliderValues.Count);
+				for (int i = 0; i < count; i++)
 				{
-					string text = AnimationNames[i];
-					float num2 = SliderValues[i];
+					string animationName = AnimationNames[i];
+					float normalizedTime = SliderValues[i];
 					if (resource != null)
 					{
-						ResourceAnimationInfo animation = resource.GetAnimation(text);
+						ResourceAnimationInfo animation = resource.GetAnimation(animationName);
 						if (animation != null && animation.HasSteps)
 						{
 							// The cast truncates, so a slider value of 2.7 is read as step 2.
-							num2 = animation.Steps.GetNormalizedTime((int)num2);
+							normalizedTime = animation.Steps.GetNormalizedTime((int)normalizedTime);
 						}
 					}
-					animationNameToNormalizedTime[text] = num2;
+					animationNameToNormalizedTime[animationName] = normalizedTime;
 				}
 			}
 		}
@@ -190,10 +190,10 @@ namespace TELSANIA.Resources
 				{
 					return index.ToString();
 				}
-				string text = stepNames[index];
-				if (!string.IsNullOrEmpty(text))
+				string name = stepNames[index];
+				if (!string.IsNullOrEmpty(name))
 				{
-					return text;
+					return name;
 				}
 				return index.ToString();
 			}
