@@ -83,7 +83,7 @@ namespace TELSANIA.Resources
 					{
 						// Stepped animations store a step index as the slider value, so normalized
 						// time is scaled back: 0.5 over 5 steps becomes 2.
-						value *= (float)(animation.Steps.Count - 1);
+						value *= animation.Steps.Count - 1;
 					}
 					if (!Approximately(SliderValues[i], value))
 					{
@@ -167,7 +167,7 @@ namespace TELSANIA.Resources
 			{
 				// Index 2 of 5 steps gives 2/4 = 0.5. This expects Count to be at least two, which
 				// Validate ensures.
-				return (float)index / (float)(Count - 1);
+				return (float)index / (Count - 1);
 			}
 
 			public string GetName(float normalizedTime)
@@ -235,7 +235,7 @@ namespace TELSANIA.Resources
 				{
 					// Rounds to the nearest step, with halves going away from zero: 0.3 over 3
 					// steps gives 0.6, which rounds to 1.
-					return (int)Math.Round(normalizedTime * (float)(stepCount - 1), 0, MidpointRounding.AwayFromZero);
+					return (int)Math.Round(normalizedTime * (stepCount - 1), 0, MidpointRounding.AwayFromZero);
 				}
 				return -1;
 			}
