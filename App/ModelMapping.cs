@@ -93,9 +93,9 @@ public class ModelMapping
             for (int i = 0; i < mapping.Length; i++)
             {
                 ModelMappingData[] subMesh = mapping[i];
-                for (int index1 = 0; index1 < subMesh.Length; index1++)
+                for (int instanceIndex = 0; instanceIndex < subMesh.Length; instanceIndex++)
                 {
-                    ModelMappingData instance = subMesh[index1];
+                    ModelMappingData instance = subMesh[instanceIndex];
                     var entityId = instance.entityId;
                     OldInstanceEntityIds[index++] = entityId;
                 }
