@@ -148,7 +148,7 @@ namespace VALVIDEX.Model.Forge.DataManagement
 			return _thumbnailHref;
 		}
 
-		public string Get()
+		public string GetUrn()
 		{
 			return _urn;
 		}
