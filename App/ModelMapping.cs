@@ -96,8 +96,7 @@ public class ModelMapping
                 for (int instanceIndex = 0; instanceIndex < subMesh.Length; instanceIndex++)
                 {
                     ModelMappingData instance = subMesh[instanceIndex];
-                    var entityId = instance.entityId;
-                    OldInstanceEntityIds[index++] = entityId;
+                    OldInstanceEntityIds[index++] = instance.entityId;
                 }
             }
         }
