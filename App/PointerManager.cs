@@ -195,7 +195,7 @@ public class PointerManager : IPointerManager,
         pointer.radiusVariance = new(touch.radiusVariance, touch.radiusVariance);
         // -1 is no defined InputButton, so handlers testing for Left, Right or Middle never match
         // a touch.
-        pointer.button = (PointerEventData.InputButton)(-1);
+        pointer.button = IPointerManager.TouchPointerButton;
 
         // Set the dragging flag by checking the touch delta from the start
         if (!pointer.dragging)
