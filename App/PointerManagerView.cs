@@ -51,27 +51,27 @@ public class PointerManagerView : Graphic,
 
     public void OnPointerDown(PointerEventData pointer)
     {
-        ((IPointerDownHandler)_pointerManager).OnPointerDown(pointer);
+        _pointerManager.OnPointerDown(pointer);
     }
 
     public void OnPointerUp(PointerEventData pointer)
     {
-        ((IPointerUpHandler)_pointerManager).OnPointerUp(pointer);
+        _pointerManager.OnPointerUp(pointer);
     }
 
     public void OnDrag(PointerEventData pointer)
     {
-        ((IDragHandler)_pointerManager).OnDrag(pointer);
+        _pointerManager.OnDrag(pointer);
     }
 
     public void OnPointerEnter(PointerEventData pointer)
     {
-        ((IPointerEnterHandler)_pointerManager).OnPointerEnter(pointer);
+        _pointerManager.OnPointerEnter(pointer);
     }
 
     public void OnPointerExit(PointerEventData pointer)
     {
-        ((IPointerExitHandler)_pointerManager).OnPointerExit(pointer);
+        _pointerManager.OnPointerExit(pointer);
     }
 
     #region Graphic
