@@ -486,7 +486,7 @@ namespace Brimeto.Technology.TrimBim.Unity
         public void DitherInstances(IReadOnlyList<int> instances)
         {
             SubObjectRenderFlags.DisableDither();
-            SubObjectRenderFlags.SetFlag(instances, 2, true);
+            SubObjectRenderFlags.SetFlag(instances, SubObjectRenderFlags.Dither, true);
             SubObjectRenderFlags.UpdateInstancePickMask(instances, true);
         }
 
@@ -497,7 +497,7 @@ namespace Brimeto.Technology.TrimBim.Unity
         public void ShowInstances(IReadOnlyList<int> instances)
         {
              SubObjectRenderFlags.Hide();
-             SubObjectRenderFlags.AddFlag(instances, 1);
+             SubObjectRenderFlags.AddFlag(instances, SubObjectRenderFlags.Visible);
              SubObjectRenderFlags.UpdateInstancePickMask(instances, true);
         }
 
