@@ -169,11 +169,11 @@ namespace Brimeto.Technology.TrimBim.Unity
             // stored once.
             var tree = new KdTree3(0.001);
 
-            int[] newVertexIndexList = new int[normalList.Count];
+            int[] normalIndices = new int[normalList.Count];
             for (int counter = 0; counter < normalList.Count; counter++)
             {
-                var newVertexIndex = tree.Insert(normalList[counter]);
-                newVertexIndexList[counter] = newVertexIndex;
+                var normalIndex = tree.Insert(normalList[counter]);
+                normalIndices[counter] = normalIndex;
             }
             var unityNormals = new List<TriangleMesh.Normal>(tree.Vertices.Length);
             foreach (var normalVector in tree.Vertices)
@@ -187,7 +187,7 @@ namespace Brimeto.Technology.TrimBim.Unity
             int[] triangleCorners = new int[vertexIndexList.Count];
             for (int counter = 0; counter < vertexIndexList.Count; counter++)
             {
-                int cornerIndex = GetCorner(newVertexIndexList[counter], vertexIndexList[counter], points);
+                int cornerIndex = GetCorner(normalIndices[counter], vertexIndexList[counter], points);
                 triangleCorners[counter] = cornerIndex;
             }
             var cornerlist = new TriangleMesh.Corner[points.Count];
@@ -495,12 +495,12 @@ namespace Brimeto.Technology.TrimBim.Unity
         /// </summary>
         private static int GetCorner(int normalIndex, int pointIndex0, Dictionary<Tuple<int, int>, int> cornerIndex)
         {
-            var cornerIDString = new Tuple<int, int>(normalIndex, pointIndex0);
+            var cornerKey = new Tuple<int, int>(normalIndex, pointIndex0);
             int index;
-            if (!cornerIndex.TryGetValue(cornerIDString, out index))
+            if (!cornerIndex.TryGetValue(cornerKey, out index))
             {
                 index = cornerIndex.Count;
-                cornerIndex.Add(cornerIDString, index);
+                cornerIndex.Add(cornerKey, index);
             }
             return index;
         }
@@ -598,8 +598,8 @@ namespace Brimeto.Technology.TrimBim.Unity
                     // The number of sweep steps is rounded up when the fraction is at least 0.1,
                     // with at least one step. For example, 1.15 radians at a 0.5 step gives 2.3 +
                     // 0.9, which truncates to 3.
-                    var temp = Math.Max(1, (int)(Math.Abs(arcSegment.Arc.DeltaAngle.Radians) / tesselation.Radians + 0.9));
-                    triangleCount += ((int)Math.Round(Angle.FullCircle / tesselation, MidpointRounding.AwayFromZero) - 1) * 2 * temp;
+                    var sweepSteps = Math.Max(1, (int)(Math.Abs(arcSegment.Arc.DeltaAngle.Radians) / tesselation.Radians + 0.9));
+                    triangleCount += ((int)Math.Round(Angle.FullCircle / tesselation, MidpointRounding.AwayFromZero) - 1) * 2 * sweepSteps;
                 }
             }
 
