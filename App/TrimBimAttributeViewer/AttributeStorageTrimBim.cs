@@ -684,10 +684,10 @@ namespace TrimBimAttributeViewer
                 var values = pSetBinding.Values;
                 foreach (var matchingIndex in matchingIndexes)
                 {
-                    var i = values[(int)matchingIndex];
+                    var rawValue = values[(int)matchingIndex];
                     // The raw uint is cast to int, so stored values above int.MaxValue reach the
                     // qualifier as negative numbers, for example 4294967295 arrives as -1.
-                    if (!intQualifierFunc((int)i)) continue; // unmatching value
+                    if (!intQualifierFunc((int)rawValue)) continue; // unmatching value
 
                     foreach (var entityId in pSetBinding.EntityIds)
                     {
@@ -731,10 +731,10 @@ namespace TrimBimAttributeViewer
                 var values = pSetBinding.Values;
                 foreach (var matchingIndex in matchingIndexes)
                 {
-                    var i = values[(int)matchingIndex];
+                    var rawValue = values[(int)matchingIndex];
                     // Any nonzero raw value counts as true, the same rule CreateProperty and
                     // FindBooleanValues use.
-                    if (!booleanQualifierFunc(i != 0)) continue; // unmatching value
+                    if (!booleanQualifierFunc(rawValue != 0)) continue; // unmatching value
 
                     foreach (var entityId in pSetBinding.EntityIds)
                     {
@@ -804,8 +804,8 @@ namespace TrimBimAttributeViewer
                 var values = pSetBinding.Values;
                 foreach (var matchingIndex in matchingIndexes)
                 {
-                    var i = values[(int)matchingIndex];
-                    if (!matchingValues.Contains(i)) continue; // unmatching value
+                    var valueIndex = values[(int)matchingIndex];
+                    if (!matchingValues.Contains(valueIndex)) continue; // unmatching value
 
                     foreach (var entityId in pSetBinding.EntityIds)
                     {
