@@ -30,9 +30,8 @@ public class MouseOrbit : MonoBehaviour {
 		var ray = UnityEngine.Camera.main.ScreenPointToRay (Input.mousePosition);
 
         if (Input.GetMouseButtonDown (0)) {
-            var r = UnityEngine.Camera.main.ScreenPointToRay (Input.mousePosition);
             // Clicking logs the picked element's identifier and every property set to the console.
-            if (Viewer.SelectInstance (r, out var selection)) {
+            if (Viewer.SelectInstance (ray, out var selection)) {
                 var sb = new System.Text.StringBuilder ();
                 switch (selection.Item1) {
                 case DwgHandleIdentifier guid:

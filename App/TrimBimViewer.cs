@@ -706,10 +706,9 @@ public class TrimBimViewer : MonoBehaviour
 
         LastCameraPosUpdated = cameraPos;
         // Create boundingbox to represent the area to query
-        Vector3 tempCamera = cameraPos;
         // Unity is Y-up and the model space is Z-up, so Y and Z are swapped when crossing between
         // the two. The same swap appears in every ray and hit conversion below.
-        Tekla.Common.Geometry.Vector3 convertedCameraPos = new Tekla.Common.Geometry.Vector3(tempCamera.x, tempCamera.z, tempCamera.y);
+        Tekla.Common.Geometry.Vector3 convertedCameraPos = new Tekla.Common.Geometry.Vector3(cameraPos.x, cameraPos.z, cameraPos.y);
         // The query box half-size is 1.6 times the update distance. With the default of 5, that
         // gives a 16-unit cube around the camera, which still covers the camera after it moves
         // another 5 units.
