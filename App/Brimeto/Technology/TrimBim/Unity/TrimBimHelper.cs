@@ -993,20 +993,20 @@ namespace Brimeto.Technology.TrimBim.Unity
 
                 // The bounds start from the first corner, so they never take in the default
                 // origin.
-                var vertex = TransformedVertices[i][(int)mesh.Corners[0].VertexIndex];
+                var vertex = TransformedVertices[i][mesh.Corners[0].VertexIndex];
                 modelMappingData.bounds.Center = new VbVector3(vertex.x, vertex.z, vertex.y);
 
                 //filling up the vertexbuffers
                 foreach (var edge in mesh.Corners)
                 {
-                    vertex = TransformedVertices[i][(int)edge.VertexIndex];
+                    vertex = TransformedVertices[i][edge.VertexIndex];
                     // Y and Z are swapped to turn the model's Z-up axes into Unity's Y-up.
                     combined.Vertices.Add(new UnityEngine.Vector3(vertex.x, vertex.z, vertex.y));
-                    combined.Normals.Add(normals[(int)edge.NormalIndex]);
+                    combined.Normals.Add(normals[edge.NormalIndex]);
                     combined.UV2s.Add(dataPos);
                     
                     if (meshuvs != null)
-                        combined.UVs.Add(meshuvs[(int)edge.VertexIndex]);
+                        combined.UVs.Add(meshuvs[edge.VertexIndex]);
                     
                     modelMappingData.bounds.Encapsulate(new VbVector3(vertex.x, vertex.z, vertex.y));
                 }
@@ -1107,9 +1107,9 @@ namespace Brimeto.Technology.TrimBim.Unity
                     //filling up the vertexbuffers
                     foreach (var vert in mesh.Vertices)
                     {
-                        var vertex = TransformedVertices[i][(int)vert.PositionIndex];
+                        var vertex = TransformedVertices[i][vert.PositionIndex];
                         combined.Vertices.Add(new UnityEngine.Vector3(vertex.x, vertex.z, vertex.y));
-                        combined.Normals.Add(normals[(int)vert.NormalIndex]);
+                        combined.Normals.Add(normals[vert.NormalIndex]);
                         combined.UV2s.Add(dataPos);
                     }
 
@@ -1126,11 +1126,11 @@ namespace Brimeto.Technology.TrimBim.Unity
                     //filling up the vertexbuffers
                     foreach (var vert in uvmesh.Vertices)
                     {
-                        var vertex = TransformedVertices[i][(int)vert.PositionUvIndex];
+                        var vertex = TransformedVertices[i][vert.PositionUvIndex];
                         combined.Vertices.Add(new UnityEngine.Vector3(vertex.x, vertex.z, vertex.y));
-                        combined.Normals.Add(normals[(int)vert.NormalIndex]);
+                        combined.Normals.Add(normals[vert.NormalIndex]);
                         combined.UV2s.Add(dataPos);
-                        var uv = uvmesh.UVs[(int)vert.PositionUvIndex];
+                        var uv = uvmesh.UVs[vert.PositionUvIndex];
                         // UVs are looked up with the same index as positions, PositionUvIndex.
                         combined.UVs.Add(new UnityEngine.Vector2((float)uv.X, (float)uv.Y));
                     }
@@ -1267,9 +1267,9 @@ namespace Brimeto.Technology.TrimBim.Unity
                 var normals = TransformNormals(i);
                 foreach (var edge in mesh.Corners)
                 {
-                    var vertex = TransformedVertices[i][(int)edge.VertexIndex];
+                    var vertex = TransformedVertices[i][edge.VertexIndex];
                     result.Vertices.Add(new UnityEngine.Vector3(vertex.x, vertex.z, vertex.y));
-                    result.Normals.Add(normals[(int)edge.NormalIndex]);
+                    result.Normals.Add(normals[edge.NormalIndex]);
                 }
 
                 foreach (var tri in mesh.Triangles)
@@ -1329,9 +1329,9 @@ namespace Brimeto.Technology.TrimBim.Unity
                 var normals = TransformNormals(i);
                 foreach (var vert in mesh.Vertices)
                 {
-                    var vertex = TransformedVertices[i][(int)vert.PositionIndex];
+                    var vertex = TransformedVertices[i][vert.PositionIndex];
                     result.Vertices.Add(new UnityEngine.Vector3(vertex.x, vertex.z, vertex.y));
-                    result.Normals.Add(normals[(int)vert.NormalIndex]);
+                    result.Normals.Add(normals[vert.NormalIndex]);
                 }
 
                 for (int j = 0; j < mesh.Indices.Length; j += 3)
@@ -1355,9 +1355,9 @@ namespace Brimeto.Technology.TrimBim.Unity
                 var normals = TransformNormals(i);
                 foreach (var vert in mesh.Vertices)
                 {
-                    var vertex = TransformedVertices[i][(int)vert.PositionUvIndex];
+                    var vertex = TransformedVertices[i][vert.PositionUvIndex];
                     result.Vertices.Add(new UnityEngine.Vector3(vertex.x, vertex.z, vertex.y));
-                    result.Normals.Add(normals[(int)vert.NormalIndex]);
+                    result.Normals.Add(normals[vert.NormalIndex]);
                 }
 
                 for (int j = 0; j < mesh.Indices.Length; j += 3)
