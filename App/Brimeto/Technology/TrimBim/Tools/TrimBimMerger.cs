@@ -97,10 +97,10 @@ namespace Brimeto.Technology.TrimBim.Tools
             var includeSet = new HashSet<uint>(includeEntities);
 
             var hiddenEntities = new List<uint>();
-            for (uint instanceId = 0; instanceId < model.Entities.EntityInformations.Count; instanceId++)
+            for (uint entityId = 0; entityId < model.Entities.EntityInformations.Count; entityId++)
             {
-                if(!includeSet.Contains(instanceId))
-                    hiddenEntities.Add(instanceId);
+                if(!includeSet.Contains(entityId))
+                    hiddenEntities.Add(entityId);
             }
 
             Add(model, modelPlacement, Enumerable.Empty<string>(), hiddenEntities, includeOptions);
@@ -120,27 +120,27 @@ namespace Brimeto.Technology.TrimBim.Tools
         /// </summary>
         public void Add(IModel model, AffineTransform3 modelPlacement, IEnumerable<string> disabledLayers, IEnumerable<uint> hiddenEntities, IDictionary<uint, Color> customColors, TrimBimMergerInclude includeOptions)
         {
-            var includedInstances = new HashSet<uint>();
             var includedEntities = new HashSet<uint>();
-            var includedDefinitions = new HashSet<uint>();
+            var referencedEntities = new HashSet<uint>();
+            var includedInstances = new HashSet<uint>();
             var newDefinitions = new HashSet<uint>();
             var includedMaterials = new HashSet<uint>();
             var disabledLayerSet = new HashSet<string>(disabledLayers);
             var hiddenEntitySet = new HashSet<uint>(hiddenEntities);
             // Each instance is kept only when its layer is enabled and its entity is not hidden;
-            // every instance's entity is still recorded in includedEntities so the entity pass
+            // every instance's entity is still recorded in referencedEntities so the entity pass
             // below can tell referenced entities from those with no geometry.
             for (uint i = 0; i < model.Geometry.Instances.Count; ++i)
             {
                 var instance = model.Geometry.Instances[(int)i];
 
-                includedEntities.Add(instance.EntityId);
+                referencedEntities.Add(instance.EntityId);
 
                 var layer = model.Geometry.Layers[(int)instance.LayerId];
                 if (!disabledLayerSet.Contains(layer) && !hiddenEntitySet.Contains(instance.EntityId))
                 {
-                    includedDefinitions.Add(i);
-                    includedInstances.Add(instance.EntityId);
+                    includedInstances.Add(i);
+                    includedEntities.Add(instance.EntityId);
                     if (!customColors.ContainsKey(i))
                         includedMaterials.Add(instance.SurfaceMaterialId);
                     var definition = model.Geometry.Definitions[(int)instance.DefinitionId];
@@ -159,15 +159,15 @@ namespace Brimeto.Technology.TrimBim.Tools
             {
                 // An entity that is not hidden and that no geometry instance references at all is
                 // still copied, so entities without geometry survive the merge.
-                var partOfALine = (!hiddenEntitySet.Contains(i) && !includedEntities.Contains(i));
+                var keptWithoutGeometry = (!hiddenEntitySet.Contains(i) && !referencedEntities.Contains(i));
 
                 // An entity whose every instance lies on a disabled layer is neither referenced by
                 // an included instance nor free of instances, so it is dropped together with its
                 // geometry.
                 if (// is referenced by an added model geometry instance
-                    includedInstances.Contains(i) ||
+                    includedEntities.Contains(i) ||
                     // is not hidden and is not referenced by any geometry instance
-                    partOfALine)
+                    keptWithoutGeometry)
                 {
                     var entityInfo = model.Entities.EntityInformations[(int) i];
                     // Entity placements are composed with the model placement so all merged models
@@ -188,7 +188,7 @@ namespace Brimeto.Technology.TrimBim.Tools
             // The texture count is read before copying this model's textures, because copied
             // texture ids are offsets from that count in the shared builder.
             var createdTextureCount = (uint)_modelBuilder.GeometryStorage.SurfaceMaterialStorage.Textures.Count;
-            var copiedTextures = CreateTextures(model, includedDefinitions, includedMaterials);
+            var copiedTextures = CreateTextures(model, includedInstances, includedMaterials);
 
             // Copy materials referenced by any instance in this model
             var materialsHandles = new Dictionary<uint, SurfaceMaterialHandle>();
@@ -220,7 +220,7 @@ namespace Brimeto.Technology.TrimBim.Tools
             
             var newDefinitionHandles = new Dictionary<uint, GeometryDefinitionHandle>();
             var newMaterials = new Dictionary<SurfaceMaterial, SurfaceMaterialHandle>();
-            foreach (var instanceId in includedDefinitions)
+            foreach (var instanceId in includedInstances)
             {
                 var instance = model.Geometry.Instances[(int)instanceId];
                 var layer = model.Geometry.Layers[(int)instance.LayerId];
