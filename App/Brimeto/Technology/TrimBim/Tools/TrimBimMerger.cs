@@ -646,10 +646,10 @@ namespace Brimeto.Technology.TrimBim.Tools
                         size += 11*8;
                     }
                     // Add if StringIdentifier
-                    var sHash = entity.Identifier as StringIdentifier;
-                    if (sHash != null)
+                    var stringIdentifier = entity.Identifier as StringIdentifier;
+                    if (stringIdentifier != null)
                     {
-                        size += sHash.StringValue.Length*2; // (wide char strings)
+                        size += stringIdentifier.StringValue.Length*2; // (wide char strings)
                     }
                 }
 
