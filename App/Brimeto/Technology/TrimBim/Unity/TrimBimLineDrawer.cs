@@ -307,12 +307,12 @@ namespace Brimeto.Technology.TrimBim.Unity
         public RaycastHit Pick(List<int> items, Ray3 ray, double tolerance)
         {
             RaycastHit nearestHit = new RaycastHit(-1, double.MaxValue);
-            Tuple<List<int>, Ray3, double> milliContext = null;
+            Tuple<List<int>, Ray3, double> pickJob = null;
             // Small lists run as one job, because splitting them would cost more than it saves.
             if (items.Count < 10)
             {
-                milliContext = Tuple.Create(items, ray, tolerance);
-                PickerPool.Execute(PickObjectWorker, milliContext);
+                pickJob = Tuple.Create(items, ray, tolerance);
+                PickerPool.Execute(PickObjectWorker, pickJob);
             }
             else
             {
@@ -324,14 +324,14 @@ namespace Brimeto.Technology.TrimBim.Unity
                     {
                         // A full bucket is queued only when the next one starts. The last bucket
                         // is queued after the loop.
-                        if (milliContext != null)
-                            PickerPool.Execute(PickObjectWorker, milliContext);
-                        milliContext = Tuple.Create(new List<int>(bucket), ray, tolerance);
+                        if (pickJob != null)
+                            PickerPool.Execute(PickObjectWorker, pickJob);
+                        pickJob = Tuple.Create(new List<int>(bucket), ray, tolerance);
                     }
-                    milliContext.Item1.Add(id);
+                    pickJob.Item1.Add(id);
                     cnt++;
                 }
-                PickerPool.Execute(PickObjectWorker, milliContext);
+                PickerPool.Execute(PickObjectWorker, pickJob);
             }
             
 
