@@ -648,14 +648,14 @@ namespace Brimeto.Technology.TrimBim.Unity
         private IList<Segment3> TesselateArc(Arc3 arc, Angle tessellationAngle)
         {
             int numberOfSegments = (int)Math.Floor(Math.Abs(arc.DeltaAngle / tessellationAngle)) + 1;
-            Angle tempEndAngle = arc.DeltaAngle / numberOfSegments;
+            Angle stepAngle = arc.DeltaAngle / numberOfSegments;
             List<Segment3> lines = new List<Segment3>(numberOfSegments);
 
             for (int i = 0; i < numberOfSegments; i++)
             {
-                Angle tempStartAngle = i * tempEndAngle;
-                Angle tempArcEndAngle = tempStartAngle + tempEndAngle;
-                Segment3 tempLine = new Segment3(arc.GetEdgePoint(tempStartAngle), arc.GetEdgePoint(tempArcEndAngle));
+                Angle startAngle = i * stepAngle;
+                Angle endAngle = startAngle + stepAngle;
+                Segment3 tempLine = new Segment3(arc.GetEdgePoint(startAngle), arc.GetEdgePoint(endAngle));
                 lines.Add(tempLine);
             }
             return lines;
