@@ -322,22 +322,22 @@ namespace Brimeto.Technology.TrimBim.Unity
                 items.AddRange(list);
             }
 
-            Help.GetBrepIndices(items, out List<int> ints, out List<int> sweptDiskSolidIndices);
+            Help.GetBrepIndices(items, out List<int> brepIndices, out List<int> sweptDiskSolidIndices);
 
             int batch = TRIANGULATION_SET;
             // For example, 1200 indices give items of 500, 500 and 200, while 300 indices give
             // three items of 100.
-            if (ints.Count < TRIANGULATION_SET)
+            if (brepIndices.Count < TRIANGULATION_SET)
             {
                 batch = TRIANGULATION_SET / 5;
             }
 
-            for (int j = 0; j < ints.Count; j += batch)
+            for (int j = 0; j < brepIndices.Count; j += batch)
             {
                 List<int> list = new List<int>(batch);
-                for (int i = 0; i < batch && j + i < ints.Count; i++)
+                for (int i = 0; i < batch && j + i < brepIndices.Count; i++)
                 {
-                    list.Add(ints[j + i]);
+                    list.Add(brepIndices[j + i]);
                 }
                 Pool.Execute(Help.TriangulationWorker, list);
             }
@@ -550,19 +550,19 @@ namespace Brimeto.Technology.TrimBim.Unity
             }
             else
             {
-                Help.GetBrepIndices(ids, out List<int> ints, out List<int> sweptDiskSolidIndices);
+                Help.GetBrepIndices(ids, out List<int> brepIndices, out List<int> sweptDiskSolidIndices);
 
-                if (ints.Count > 0)
+                if (brepIndices.Count > 0)
                 {
                     // Fewer than 10 items go to one worker. Larger sets are split into about four
                     // parts.
-                    if (ints.Count < 10)
+                    if (brepIndices.Count < 10)
                     {
-                        Pool.Execute(Help.TriangulationWorker, ints);
+                        Pool.Execute(Help.TriangulationWorker, brepIndices);
                     }
                     else
                     {
-                        List<List<int>> divided = DivideInto(ints, 4);
+                        List<List<int>> divided = DivideInto(brepIndices, 4);
                         for (int i = 0; i < divided.Count; i++)
                         {
                             Pool.Execute(Help.TriangulationWorker, divided[i]);
@@ -699,11 +699,11 @@ namespace Brimeto.Technology.TrimBim.Unity
             {
                 foreach (List<int> batch in Batches)
                 {
-                    Help.SortInstancesBasedOnType(batch, out List<int> ints, out List<int> sweptDiskSolidIndices, out List<int> triMeshInstances);
+                    Help.SortInstancesBasedOnType(batch, out List<int> brepIndices, out List<int> sweptDiskSolidIndices, out List<int> triMeshInstances);
 
-                    if (ints.Count > 0)
+                    if (brepIndices.Count > 0)
                     {
-                        Pool.Execute(Help.ObjectCreationWorker, ints);
+                        Pool.Execute(Help.ObjectCreationWorker, brepIndices);
                     }
                     if (sweptDiskSolidIndices.Count > 0)
                     {
@@ -717,17 +717,17 @@ namespace Brimeto.Technology.TrimBim.Unity
             }
             else
             {
-                Help.SortInstancesBasedOnType(SmallList, out List<int> ints, out List<int> sweptDiskSolidIndices, out List<int> triMeshInstances);
+                Help.SortInstancesBasedOnType(SmallList, out List<int> brepIndices, out List<int> sweptDiskSolidIndices, out List<int> triMeshInstances);
 
-                if (ints.Count > 0)
+                if (brepIndices.Count > 0)
                 {
-                    if (ints.Count < 10)
+                    if (brepIndices.Count < 10)
                     {
-                        Pool.Execute(Help.ObjectCreationWorker, ints);
+                        Pool.Execute(Help.ObjectCreationWorker, brepIndices);
                     }
                     else
                     {
-                        List<List<int>> divided = DivideInto(ints, 4);
+                        List<List<int>> divided = DivideInto(brepIndices, 4);
                         for (int i = 0; i < divided.Count; i++)
                         {
                             Pool.Execute(Help.ObjectCreationWorker, divided[i]);
