@@ -209,8 +209,8 @@ namespace Brimeto.Technology.TrimBim.Alignment
 
             for (var subdiv = 1; subdiv <= searchCount; subdiv++)
             {
-                var midPoint = (double) subdiv / searchCount;
-                var searchDistance = this.SegmentLength * midPoint;
+                var fraction = (double) subdiv / searchCount;
+                var searchDistance = this.SegmentLength * fraction;
 
                 var searchPoint = this.GetPointAt(searchDistance);
                 minAABB = Vector2.Min(minAABB, searchPoint);
