@@ -423,9 +423,9 @@ namespace Brimeto.Technology.TrimBim.Unity
 
             Canceled = false;
 
-            var newdict = new Dictionary<string, bool>();
-            newdict.Add("IFCSPACE", true);
-            FillIgnoredList(newdict);
+            var ignoredTypes = new Dictionary<string, bool>();
+            ignoredTypes.Add("IFCSPACE", true);
+            FillIgnoredList(ignoredTypes);
             SubObjectRenderFlags = new SubObjectRenderFlags(model.Geometry.Instances.Count);
             MapIfcGuids();
         }
