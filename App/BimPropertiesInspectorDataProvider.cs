@@ -339,8 +339,8 @@ public class BimPropertiesInspectorDataProvider : IInspectorDataProvider
 
 	private void ToggleFavorite(string attributeKey)
 	{
-		var favore = GetFavoritePref(attributeKey);
-		favore.Value = !favore.Value;
+		var favoritePref = GetFavoritePref(attributeKey);
+		favoritePref.Value = !favoritePref.Value;
 
 		// Rebuilds so the Favourites section reflects the change at once.
 		Refresh();
