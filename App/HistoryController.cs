@@ -170,116 +170,116 @@ public class HistoryController : IHistoryController, System.IDisposable
     /// non-None column is the primary key and later ones break ties. Example: (0, 2, 1) orders by
     /// id descending, then event path ascending.
     /// </summary>
-    public void SortHistories(int objT, int objId, int eventP)
+    public void SortHistories(int objectTypeOrder, int objectIdOrder, int eventPathOrder)
     {
-        SortBy sortingType = (SortBy)objT;
-        SortBy sortBy = (SortBy)objId;
-        SortBy sortByEvent = (SortBy)eventP;
+        SortBy byObjectType = (SortBy)objectTypeOrder;
+        SortBy byObjectId = (SortBy)objectIdOrder;
+        SortBy byEventPath = (SortBy)eventPathOrder;
 
-        if (sortingType == SortBy.Ascending && sortBy == SortBy.None && sortByEvent == SortBy.None)
+        if (byObjectType == SortBy.Ascending && byObjectId == SortBy.None && byEventPath == SortBy.None)
         {
             // OrderBy and ThenBy are stable and compare strings with the current culture, so equal
             // keys keep their previous relative order and ids sort as text, not numbers ("10"
             // before "9").
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.Ascending && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.Ascending && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectId).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.None && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.None && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.Ascending && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Ascending && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.Ascending && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.Ascending && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.Ascending && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.None && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.None && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.None && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.None && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.Descending && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.Descending && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectId).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.None && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.None && byEventPath == SortBy.Descending)
         {
            _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.Descending && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.Descending && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.Descending && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.Descending && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.Descending && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.Descending && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.None && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.None && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.Ascending && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Descending && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.Descending && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.Ascending && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.Descending && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.Descending && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Descending && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.Descending && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.Ascending && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.Ascending && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.Descending && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.Descending && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectId).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.None && sortBy == SortBy.Ascending && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.None && byObjectId == SortBy.Ascending && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectId).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.None && sortByEvent == SortBy.Descending)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.None && byEventPath == SortBy.Descending)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.None && sortByEvent == SortBy.Ascending)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.None && byEventPath == SortBy.Ascending)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.EventPath).ToList();
         }
-        else if (sortingType == SortBy.Ascending && sortBy == SortBy.Descending && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.Ascending && byObjectId == SortBy.Descending && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderBy(x => x.historyData.ObjectType).ThenByDescending(x => x.historyData.ObjectId).ToList();
         }
-        else if (sortingType == SortBy.Descending && sortBy == SortBy.Ascending && sortByEvent == SortBy.None)
+        else if (byObjectType == SortBy.Descending && byObjectId == SortBy.Ascending && byEventPath == SortBy.None)
         {
             _historyItemViews = _historyItemViews.OrderByDescending(x => x.historyData.ObjectType).ThenBy(x => x.historyData.ObjectId).ToList();
         }
@@ -287,7 +287,7 @@ public class HistoryController : IHistoryController, System.IDisposable
         // With all three columns None, no branch above reorders anything and rows are rebuilt in
         // the data controller's arrival order instead.
         var tmpHistoryDatas = new List<HistoryData>();
-        if(sortingType == SortBy.None && sortBy == SortBy.None && sortByEvent == SortBy.None)
+        if(byObjectType == SortBy.None && byObjectId == SortBy.None && byEventPath == SortBy.None)
         {
             // This aliases the data controller's live list; ClearAndRepopulate only reads it, and
             // AddHistoryItem never adds to it, so the loop does not modify the list it is

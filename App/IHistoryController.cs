@@ -5,5 +5,5 @@ public interface IHistoryController
 	/// The three integers are sort keys for object type, object id and event. OnSortHistory passes
 	/// them in the same order.
 	/// </summary>
-	void SortHistories(int objT, int objId, int eventP);
+	void SortHistories(int objectTypeOrder, int objectIdOrder, int eventPathOrder);
 }
