@@ -16,7 +16,7 @@ public class HistogramController
     private DateTime _finishDate;
     private float _max;
 
-    private List<float> _list = new List<float>();
+    private List<float> _dayCounts = new List<float>();
 
     public HistogramController(IProjectTimeline projectTimeline, IProgrammeTasks programmeTasks, IHistogram histogramData)
     {
@@ -67,7 +67,7 @@ public class HistogramController
 
     private void AddValue(float value)
     {
-        _list.Add(value);
+        _dayCounts.Add(value);
         if (value > _max)
         {
             _max = value;
@@ -78,12 +78,12 @@ public class HistogramController
     {
         // -1 lets any count, even zero, become the max.
         _max = -1;
-        _list.Clear();
+        _dayCounts.Clear();
     }
 
     private void Normalise()
     {
-        CopyNormalised(_list, HistogramData.NormalisedList, _max);
+        CopyNormalised(_dayCounts, HistogramData.NormalisedList, _max);
     }
 
     private void CopyNormalised(List<float> source, IEventfulList<float> dest, float maxVal)
