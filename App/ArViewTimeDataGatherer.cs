@@ -199,9 +199,9 @@ public class ArViewTimeDataGatherer : IArViewTimeDataGatherer
         }
 
         // Add new link
-        var ids2 = new List<int>(entityIds);
-        ids2.Sort();
-        var arLinks = new ArTaskBimLinks(links.ModelName, links.BehaviourType, ids2);
+        var sortedIds = new List<int>(entityIds);
+        sortedIds.Sort();
+        var arLinks = new ArTaskBimLinks(links.ModelName, links.BehaviourType, sortedIds);
         bimLinks ??= new List<ArTaskBimLinks>();
         bimLinks.Add(arLinks);
 
