@@ -148,7 +148,7 @@ public class HorizontalMinMaxScrollbar : MonoBehaviour, IHorizontalMinMaxScrollb
         var scrollBarSize = bounds.Size();
         var pivot = target * scrollBarSize + bounds.min;
         // Keeps 5% of the visible span as margin beside the focused edge.
-        var padding = scrollBarSize * 0.05f;
+        var padding = scrollBarSize * PaddingPercentage;
 
         if (isLeft)
         {
