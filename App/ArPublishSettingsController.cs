@@ -119,15 +119,15 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
         {
             if (arView.locationMarkers is not null && arView.locationMarkers.Count > 0)
             {
-                var visibilitySets = arView.locationMarkers;
-                var visibilitySetInfo = new string[visibilitySets.Count];
-                for (var i = 0; i < visibilitySets.Count; i++)
+                var locationMarkers = arView.locationMarkers;
+                var locationMarkerInfo = new string[locationMarkers.Count];
+                for (var i = 0; i < locationMarkers.Count; i++)
                 {
-                    var m = visibilitySets[i];
-                    visibilitySetInfo[i] = LocationMarkerInfo(m);
+                    var m = locationMarkers[i];
+                    locationMarkerInfo[i] = LocationMarkerInfo(m);
                 }
-                Array.Sort(visibilitySetInfo);
-                dialog.AddMultiLineTextField(HasLocationMarkers).Set(visibilitySetInfo);
+                Array.Sort(locationMarkerInfo);
+                dialog.AddMultiLineTextField(HasLocationMarkers).Set(locationMarkerInfo);
             }
             else dialog.AddLabel(NoLocationMarkers);
         }
