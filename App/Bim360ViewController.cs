@@ -43,9 +43,9 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
                 // Load all top folders based on this project id
                 AdvanceMenuAsync(project.Name, () => GetTopFolders(project.HubId, project.Id), folders => SetTopFolders(project.Id, folders));
                 break;
-            case ImportableBimFolder folList:
+            case ImportableBimFolder bimFolder:
                 // Load all contents based on this top folder
-                AdvanceMenuAsync(folList.Name, () => GetFolderContents(folList.ProjectId, folList.Id), contents => SetFolderContents(folList.ProjectId, contents));
+                AdvanceMenuAsync(bimFolder.Name, () => GetFolderContents(bimFolder.ProjectId, bimFolder.Id), contents => SetFolderContents(bimFolder.ProjectId, contents));
                 break;
             default:
                 Debug.Log("Unknown Bim360 folder type accessed.");
@@ -63,8 +63,8 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
         if (hubs == null) return;
         foreach (var hub in hubs)
         {
-            ImportableHub importableBimProject = new ImportableHub(hub.GetName(), hub.GetId());
-            CurrentImportables.Add(importableBimProject);
+            ImportableHub importableHub = new ImportableHub(hub.GetName(), hub.GetId());
+            CurrentImportables.Add(importableHub);
         }
     }
 
@@ -91,16 +91,16 @@ public class Bim360ViewController : DataSourceViewController<IBim360Api>, IBim36
     private static void SetTopFolders(string projectId, Folders folders)
     {
         if (folders == null) return;
-        foreach (var folList in folders)
+        foreach (var folder in folders)
         {
-            AddFolder(folList.GetName(), folList.GetId(), projectId);
+            AddFolder(folder.GetName(), folder.GetId(), projectId);
         }
     }
 
     private static void AddFolder(string name, string id, string projectId)
     {
-        var folList = new ImportableBimFolder(name, id, projectId);
-        CurrentImportables.Add(folList);
+        var importableBimFolder = new ImportableBimFolder(name, id, projectId);
+        CurrentImportables.Add(importableBimFolder);
     }
 
     private static async Task<Contents> GetFolderContents(string projectId, string folderId)
