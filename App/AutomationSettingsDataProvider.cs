@@ -156,15 +156,15 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
                     }
                     else
                     {
-                        var textAreaData = new InputFieldData(value, null, TMP_InputField.ContentType.DecimalNumber);
-                        textAreaData.Text.OnValueChangedTo += mixed =>
+                        var decimalData = new InputFieldData(value, null, TMP_InputField.ContentType.DecimalNumber);
+                        decimalData.Text.OnValueChangedTo += mixed =>
                         {
                             if (mixed.TryGetValue(out var change))
                                 settings.ParameterValues[name] = change;
 
                             _onChange();
                         };
-                        fieldValue = new EventfulValue<InputFieldData>(textAreaData);
+                        fieldValue = new EventfulValue<InputFieldData>(decimalData);
                     }
 
                     break;
