@@ -83,9 +83,9 @@ public class HistogramView : MaskableGraphic
 
         // There's a few tricky things to do with rect transforms we need to handle. The space can be anything we need predicatability
         // and the pivot of the rect can be anything that might not be what we want either
-        var o = new Vector2(0, 0) - this.rectTransform.pivot;
-        o.x *= width;
-        o.y *= height;
+        var origin = new Vector2(0, 0) - this.rectTransform.pivot;
+        origin.x *= width;
+        origin.y *= height;
 
         var count = _histogramData.NormalisedList.Count;
         // Each bar takes 1/count of the width; 10 values give bars 0.1 wide.
@@ -103,7 +103,7 @@ public class HistogramView : MaskableGraphic
 
             AddQuad(
                 vh,
-                o,
+                origin,
                 new Vector2(x * width, normalisedHeight * height),
                 new Vector2(x2 * width, normalisedHeight2 * height),
                 new Vector2(x, normalisedHeight),
