@@ -141,8 +141,8 @@ public class ArEditorView : DeferCallsUntilEnabledBehaviour, IArEditorView
         // the 19th; Min and Max stop the bound from crossing the other date.
         if (ActiveArView.HasDateRange)
         {
-            minDate = ((DateTime)start.Value.AddDays(1)).Min(end);
-            maxDate = ((DateTime)end.Value.AddDays(-1)).Max(start);
+            minDate = start.Value.AddDays(1).Min(end);
+            maxDate = end.Value.AddDays(-1).Max(start);
         }
 
         StartDateField.SetDatePicker(start.SetValue, start.Value, projectRange.StartDateTime, maxDate);

@@ -43,9 +43,9 @@ public abstract class PopupFactory<T, U> : MonoBehaviour, IPopupFactory<T> where
 		// centered. The prefab's own active state is then restored.
 		Prefab.gameObject.SetActive(value: false);
 		U instance = UnityEngine.Object.Instantiate(Prefab, ContentRoot);
-		((IPopup)instance).PopupContent.Transform.SetCentered();
+		instance.PopupContent.Transform.SetCentered();
 		Prefab.gameObject.SetActive(activeSelf);
-		((Component)instance).gameObject.SetActive(value: true);
+		instance.gameObject.SetActive(value: true);
 		return instance;
 	}
 }
