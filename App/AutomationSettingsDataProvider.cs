@@ -308,8 +308,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
     {
         var settings = eventfulSettings.Value;
         var name = _nameFieldData.Text.Value.Value;
-        var shapeData = _shapeFieldData.Shape;
-        var shape = shapeData.Value;
+        var shape = _shapeFieldData.Shape.Value;
 
         // Copied because Clear and GatherData below reset the settings' parameter dictionary.
         var dictionary = new Dictionary<string, string>(settings.ParameterValues);

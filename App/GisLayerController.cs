@@ -135,12 +135,9 @@ public class GisLayerController : IArcGisLayerController, IGisLayerController, I
 
     void ApplyProjectData(ProjectData projectData)
     {
-        var longitude = projectData.longitude;
-        var latitude = projectData.latitude;
-        
         // The camera takes the project's position, keeping its default rotation.
-        _camLocation.Position.Longitude = longitude;
-        _camLocation.Position.Latitude = latitude;
+        _camLocation.Position.Longitude = projectData.longitude;
+        _camLocation.Position.Latitude = projectData.latitude;
         _camLocation.Position.Altitude = projectData.altitude;
         
         // The custom data flags decide between custom and built-in base map and height map in the
