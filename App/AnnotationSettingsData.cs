@@ -13,7 +13,7 @@ public class AnnotationSettingsData : IInspectorItemData
     /// <summary>
     /// Font size runs from 1 to 100, starts at 12 and is clamped at both ends.
     /// </summary>
-    public readonly EventfulValue<SliderData> FontSize = new EventfulValue<SliderData>(new SliderData(1, 100, 12, SliderWrapMode.Clamped, true));
+    public readonly EventfulValue<SliderData> FontSize = new EventfulValue<SliderData>(new SliderData(AnnotationPC.FontSizeMin, AnnotationPC.FontSizeMax, 12, SliderWrapMode.Clamped, true));
     public readonly EventfulValue<MixedValue<bool>> ScreenSpace = new EventfulValue<MixedValue<bool>>();
 
     public string PanelName => "Annotation Settings";
