@@ -59,7 +59,7 @@ namespace LocalisationUnits
 			metres *= sign;
 			
 			// 1 m is 39.37 in, which gives 3ft 3.37008in.
-			double inches = metres / 0.0254;
+			double inches = metres / Constants.MetresPerInch;
 			int feet = (int)Math.Floor( inches / 12d );
 			float remainingInches = (float) ( inches % 12d );
 
@@ -105,7 +105,7 @@ namespace LocalisationUnits
 		public static string DisplayAreaImperial( double metresSquared, int decimalPlaces = 5 )
 		{
 			// 1 m² is 10.7639 ft², so 2 m² shows as 21.5278ft².
-			return Format( metresSquared * 10.7639, decimalPlaces ) + "ft²";
+			return Format( metresSquared * Constants.SquareFeetPerSquareMetre, decimalPlaces ) + "ft²";
 		}
 
 		public static string Format( double value, int decimalPlaces )
