@@ -98,7 +98,7 @@ public class Bim360ModelDownloader : IBim360ModelDownloader, IDisposable
         IEnumerator<Manifest> webRequest = SendConversionRequest(conversion);
         yield return webRequest;
         
-        Manifest manifest = (Manifest)webRequest.Current;
+        Manifest manifest = webRequest.Current;
         if (payload.CheckAndHandleCancellation()) yield break;
         
         if (manifest == null)
@@ -125,7 +125,7 @@ public class Bim360ModelDownloader : IBim360ModelDownloader, IDisposable
             conversion.urn = manifest.urn;
             webRequest = SendConversionRequest(conversion);
             yield return webRequest;
-            manifest = (Manifest)webRequest.Current;
+            manifest = webRequest.Current;
             
             if (payload.CheckAndHandleCancellation()) yield break;
         }
@@ -181,7 +181,7 @@ public class Bim360ModelDownloader : IBim360ModelDownloader, IDisposable
             IEnumerator<Texture2D> webRequest = SendThumbnailRequest(modelUrn, derivativeUrn);
             yield return webRequest;
             
-            Texture2D texture = (Texture2D)webRequest.Current;
+            Texture2D texture = webRequest.Current;
             if (texture != null) Logger.IfEnabled?.LogFormat(fileName, "ACC Thumbnail Get Success");
             
             onComplete?.Invoke(texture);
@@ -245,7 +245,7 @@ public class Bim360ModelDownloader : IBim360ModelDownloader, IDisposable
             IEnumerator<Manifest> webRequest = SendConversionRequest(conversion);
             yield return webRequest;
             
-            Manifest manifest = (Manifest)webRequest.Current;
+            Manifest manifest = webRequest.Current;
             // A manifest that fails to initialize is reported only as a warning, and onComplete is
             // still invoked with null.
             if (manifest == null)

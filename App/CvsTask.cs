@@ -209,7 +209,7 @@ public class CvsTask
     {
         // Style takes bits 4–5 and colour mode bits 6 and up, which leaves the low four bits at
         // zero.
-        return (byte)((byte)0 | ((int)Style << 4) | ((int)Data.ColorMode << 6));
+        return (byte)(0 | ((int)Style << 4) | ((int)Data.ColorMode << 6));
     }
 
     /// <summary>

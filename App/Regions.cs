@@ -73,7 +73,7 @@ public class Regions : IRegions
     }
 
     // Falls back to the first region when no region has been chosen yet.
-    if (Auth.Equals((object) default(RegionAuth)))
+    if (Auth.Equals(default(RegionAuth)))
     {
       success = SetRegion(Auths[0]);
     }

@@ -111,7 +111,7 @@ public abstract class ShapeData : IShapeData, ISelectable, ITransformableObject,
   {
     // Subscribers hear about the destroy before the scene object goes. The event starts with an
     // empty handler, so the null check only matters after it has been cleared.
-    OnDestroyed?.Invoke((IShapeData) this);
+    OnDestroyed?.Invoke(this);
     Object?.Destroy();
   }
 

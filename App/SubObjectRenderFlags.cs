@@ -176,7 +176,7 @@ public sealed class SubObjectRenderFlags
 
 		for (int i = 0; i < TextureData.Length; i++)
 		{
-			TextureData[i] = (byte)(value);
+			TextureData[i] = value;
 		}
 		ApplyTexture();
 	}

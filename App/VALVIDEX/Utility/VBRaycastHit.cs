@@ -64,7 +64,7 @@ namespace VALVIDEX.Utility {
             }
 
             // ReSharper disable once AssignNullToNotNullAttribute
-            return Array.IndexOf(((IHasMesh) projectObject).Renderers, Renderer);
+            return Array.IndexOf(projectObject.Renderers, Renderer);
         }
 
         private Renderer _renderer;
