@@ -764,9 +764,7 @@ public class MaterialData : ICollectionViewItemData, IHasTags, ISelectable
     HashSet<int> assignedInstanceIds;
     if (rendererIndex < instanceIdsPerRenderer.Length)
     {
-      HashSet<int>[] assignedInstanceIdsPerRenderer = instanceIdsPerRenderer;
-      int rendererIndex1 = rendererIndex;
-      assignedInstanceIds = assignedInstanceIdsPerRenderer[rendererIndex1] ?? (assignedInstanceIdsPerRenderer[rendererIndex1] = new HashSet<int>());
+      assignedInstanceIds = instanceIdsPerRenderer[rendererIndex] ?? (instanceIdsPerRenderer[rendererIndex] = new HashSet<int>());
     }
     else
     {
