@@ -455,11 +455,11 @@ public class MaterialCustomizationController : IDisposable, IMaterialCustomizati
       }
 
       // A null material means the renderer's own default material.
-      MaterialData materialData2 = material ?? projectObject.SubObjectMaterials.GetRendererInfo(rendererIndex).DefaultMaterialData;
-      materialData2.AddAssignedInstances(projectObject, instanceIDs, rendererIndex);
+      MaterialData materialToAssign = material ?? projectObject.SubObjectMaterials.GetRendererInfo(rendererIndex).DefaultMaterialData;
+      materialToAssign.AddAssignedInstances(projectObject, instanceIDs, rendererIndex);
 
       SubObjectMaterials.MaterialAssignmentCommand command = new SubObjectMaterials.MaterialAssignmentCommand(
-        rendererIndex, instanceIDs, materialData2, () =>
+        rendererIndex, instanceIDs, materialToAssign, () =>
         {
           completedAssignments++;
           if (completedAssignments >= startedAssignments && hasStartedAllAssignments)
@@ -793,11 +793,11 @@ public class MaterialData : ICollectionViewItemData, IHasTags, ISelectable
 
     instanceIdsForRenderer.ExceptWith(instanceIds);
 
-    foreach (HashSet<int> instanceIdsForRenderer2 in instanceIdsPerRenderer)
+    foreach (HashSet<int> rendererInstanceIds in instanceIdsPerRenderer)
     {
       // The object entry is dropped only when all its renderer sets are empty, so IsAssigned
       // reflects real use.
-      if (!instanceIdsForRenderer2.IsNullOrEmpty()) return;
+      if (!rendererInstanceIds.IsNullOrEmpty()) return;
     }
 
     AssignedInstanceIds.Remove(projectObject);

@@ -28,10 +28,10 @@ public class OAuthServerDeepLink : IOAuthServerBase
     private void OnDeepLinkActivated(string url)
     {
         // This assumes the code is the first query parameter. A link without '?' or '=' throws.
-        var params0 = url.Split('?')[1];
-        var codeParam = params0.Split('&')[0];
-        var item0 = codeParam.Split('=');
-        _result = item0[1];
+        var query = url.Split('?')[1];
+        var codeParam = query.Split('&')[0];
+        var codeKeyValue = codeParam.Split('=');
+        _result = codeKeyValue[1];
         Debug.Log(_name + " Deep Link received");
     }
 

@@ -34,9 +34,9 @@ public class ProjectObjectReferences
         ProjectObjectDataController.SetTerrainCutting(isTerrainCutting, projectObject.Data,
             result =>
             {
-                var result1 = new ProjectObjectTerrainCuttingData(!isTerrainCutting);
+                var undoData = new ProjectObjectTerrainCuttingData(!isTerrainCutting);
 
-                UndoRedo.RegisterEvent(result, result1, undoRedoGroup);
+                UndoRedo.RegisterEvent(result, undoData, undoRedoGroup);
             },
             () =>
             {
