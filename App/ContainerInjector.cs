@@ -42,17 +42,17 @@ public class ContainerInjector : Injector, IInjector
 
     object IInjector.TryResolve(Type type)
     {
-        DiContainer lastContainer = null;
+        DiContainer previousContainer = null;
 
         for (int i = Containers.Count - 1; i >= 0; i--) {
             var container = Containers[i];
             // The same container added twice in a row is tried only once.
-            if (container != lastContainer) {
+            if (container != previousContainer) {
                 var resolved = container.TryResolve(type);
                 if (resolved != null) {
                     return resolved;
                 } else {
-                    lastContainer = container;
+                    previousContainer = container;
                 }
             }
         }

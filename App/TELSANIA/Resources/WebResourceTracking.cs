@@ -481,8 +481,8 @@ public class FileModificationRegistry
 	/// </summary>
 	public bool WasPathModifiedSince(string path, int version)
 	{
-		return PathToVersion.TryGetValue(path, out int moderVersion)
-			&& moderVersion > version;
+		return PathToVersion.TryGetValue(path, out int pathVersion)
+			&& pathVersion > version;
 	}
 
 
