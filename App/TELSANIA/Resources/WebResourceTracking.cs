@@ -528,8 +528,8 @@ public class FileModificationRegistry
 
 	public void Upload(string bucketKey, string fileName, Action onComplete)
 	{
-		string _json = ToJsonString();
-		byte[] data = Encoding.UTF8.GetBytes(_json);
+		string json = ToJsonString();
+		byte[] data = Encoding.UTF8.GetBytes(json);
 
 		UploadDataTwoLegged request = new UploadDataTwoLegged(data, bucketKey, fileName);
 		// Errors and empty responses still invoke onComplete, so callers continue even though the

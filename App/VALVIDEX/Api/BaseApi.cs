@@ -111,14 +111,14 @@ namespace VALVIDEX.Api
 
         protected void WithBody(string httpVerb, string controller, object body, Action<string> responseAction, ApiErrorAction errorAction, ApiEmptyResponseAction emptyAction)
         {
-            string payRequestJson = JsonConvert.SerializeObject(body);
-            WithBody(httpVerb, controller, payRequestJson, responseAction, errorAction, emptyAction);
+            string bodyJson = JsonConvert.SerializeObject(body);
+            WithBody(httpVerb, controller, bodyJson, responseAction, errorAction, emptyAction);
         }
 
         protected void WithBody(string httpVerb, string controller, Dictionary<string, object> body, Action<string> responseAction, ApiErrorAction errorAction, ApiEmptyResponseAction emptyAction)
         {
-            string payRequestJson = Json.Serialize(body);
-            WithBody(httpVerb, controller, payRequestJson, responseAction, errorAction, emptyAction);
+            string bodyJson = Json.Serialize(body);
+            WithBody(httpVerb, controller, bodyJson, responseAction, errorAction, emptyAction);
         }
 
         /// <summary>
@@ -383,8 +383,8 @@ namespace VALVIDEX.Api
                         {
                             // The result name stands in for body text, since a file or buffer
                             // handler does not give back readable text.
-                            string tmpStr = operation.result.ToString();
-                            ApiError error = new ApiError(operation.responseCode, identity, operation.error, tmpStr, operation.GetResponseHeaders());
+                            string resultName = operation.result.ToString();
+                            ApiError error = new ApiError(operation.responseCode, identity, operation.error, resultName, operation.GetResponseHeaders());
                             // Disposing inside using is repeated at the end of the block; Unity's
                             // Dispose is expected to tolerate a second call.
                             operation.Dispose();
