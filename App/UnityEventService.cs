@@ -276,9 +276,9 @@ public class UnityEventService : IEventService, IDisposable
         
         for (int i = 0; i < events.Length; i++)
         {
-            var _event = events[i];
-            _event.IsLocal = LocalEventIds.Contains(_event.Id);
-            ProcessEvent(_event);
+            var @event = events[i];
+            @event.IsLocal = LocalEventIds.Contains(@event.Id);
+            ProcessEvent(@event);
         }
     }
 
