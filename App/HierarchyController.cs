@@ -296,7 +296,7 @@ public abstract class HierarchyController : IDisposable
         if (rootIndex >= 0)
         {
             var rootItem = OrderedRoots[rootIndex];
-            RunSlowStuffInBackground(projectObject, rootItem);
+            GenerateHierarchyInBackground(projectObject, rootItem);
         }
     }
 
@@ -311,7 +311,7 @@ public abstract class HierarchyController : IDisposable
     /// Because this is async void, an exception from GenerateDefaultHierarchy is not returned to
     /// any caller.
     /// </summary>
-    private async void RunSlowStuffInBackground(IProjectObject projectObject, HierarchyParentNode rootItem)
+    private async void GenerateHierarchyInBackground(IProjectObject projectObject, HierarchyParentNode rootItem)
     {
         rootItem.isChildlessResource = false;
         rootItem.ProjectObject = projectObject;
