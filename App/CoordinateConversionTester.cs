@@ -139,9 +139,9 @@ public class CoordinateConversionTester : MonoBehaviour
           var fa = Convert.ToSingle(field.GetValue(a));
           var fb = Convert.ToSingle(field.GetValue(b));
 
-          var error = Mathf.Max(Mathf.Abs(fa), Mathf.Abs(fb), 1) * 0.1f;
-          var readError = Mathf.Abs(fa - fb);
-          if (readError > error && (wrapAt == 0 || readError - wrapAt > error))
+          var tolerance = Mathf.Max(Mathf.Abs(fa), Mathf.Abs(fb), 1) * 0.1f;
+          var difference = Mathf.Abs(fa - fb);
+          if (difference > tolerance && (wrapAt == 0 || difference - wrapAt > tolerance))
           {
             throw new ArgumentException(
               $"{callerName}: '{a}' is not similar to '{b}'");
