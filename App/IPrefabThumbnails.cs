@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public interface IPrefabThumbnails
 {
-    public PrefabThumbnail GetThumnail(
+    public PrefabThumbnail GetThumbnail(
         PrefabDefinition prefabDefinition);
 
     /// <summary>

@@ -27,7 +27,7 @@ public interface IProjectMenuView
     /// <summary>
     /// Raised when the view of deleted (archived) projects is toggled.
     /// </summary>
-    event Action<bool> OnDeletedFiltedToggled;
+    event Action<bool> OnDeletedFilterToggled;
     event Action<bool> OnAZFilterToggled;
     event Action<bool> OnLastAccessedFilterToggled;
     event Action OnSelectAllArchivedClicked;

@@ -65,8 +65,8 @@ public class ObjectStreamingSettingsDataProvider : IInspectorDataProvider
                 // Per-object info makes no sense for several objects, so stale info from a single
                 // selection is cleared.
                 infoSettings.Value.Info = null;
-                SetMutliSelectionActions(infoSettings, streamObjects);
-                _updateAction = () => SetMutliSelectionActions(infoSettings, streamObjects);
+                SetMultiSelectionActions(infoSettings, streamObjects);
+                _updateAction = () => SetMultiSelectionActions(infoSettings, streamObjects);
             }
             
             // Several objects refresh whenever the active set changes, since any member may have
@@ -134,7 +134,7 @@ public class ObjectStreamingSettingsDataProvider : IInspectorDataProvider
         }
     }
         
-    private void SetMutliSelectionActions(ObjectStreamingInfoData infoSettings, List<StreamObject> streamObjects)
+    private void SetMultiSelectionActions(ObjectStreamingInfoData infoSettings, List<StreamObject> streamObjects)
     {
         // The counts decide the buttons: all active shows Deactivate, none active shows Activate,
         // a mix shows both.

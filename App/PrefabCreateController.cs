@@ -38,7 +38,7 @@ public class PrefabCreateController : IDisposable, IPrefabCreateViewEventReceive
         ISelectionContextActions selectionContextActions,
         IPrefabThumbnails thumbnails,
         ICamera.GetCameraDelegate cameraGetter,
-        IPrefabDefinitionsCreateController pefabDefinitionsController,
+        IPrefabDefinitionsCreateController prefabDefinitionsController,
         IProjectObjectManager projectObjectManager,
         IProjectObjectDataController projectObjectDataController,
         ISvfModelDownloader convertedModelDownloader,
@@ -51,7 +51,7 @@ public class PrefabCreateController : IDisposable, IPrefabCreateViewEventReceive
         SelectionContextActions = selectionContextActions;
         Thumbnails = thumbnails;
         CameraGetter = cameraGetter;
-        PrefabDefinitionsController = pefabDefinitionsController;
+        PrefabDefinitionsController = prefabDefinitionsController;
         ProjectObjectManager = projectObjectManager;
         ProjectObjectDataController = projectObjectDataController;
         ConvertedModelDownloader = convertedModelDownloader;

@@ -14,7 +14,7 @@ public class PrefabThumbnails : IPrefabThumbnails
 		CloudFiles = cloudFiles;
 	}
 
-	public PrefabThumbnail GetThumnail(PrefabDefinition definition) => new PrefabThumbnail(this, definition.Guid);
+	public PrefabThumbnail GetThumbnail(PrefabDefinition definition) => new PrefabThumbnail(this, definition.Guid);
 
 	public void SaveTexture(string guid, Texture2D texture)
 	{

@@ -103,7 +103,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         ProjectMenuView.OnLogoClicked += OnVALVIDEXLogoClicked;
         ProjectMenuView.OnCreateProjectPanelStateChanged += OnCreateProjectPanelStateChanged;
         ProjectMenuView.OnTextFilterSet += OnTextFilter;
-        ProjectMenuView.OnDeletedFiltedToggled += OnDeletedFilterToggled;
+        ProjectMenuView.OnDeletedFilterToggled += OnDeletedFilterToggled;
         ProjectMenuView.OnAZFilterToggled += OnAZFilterToggled;
         ProjectMenuView.OnLastAccessedFilterToggled += OnLastAccessedFilterToggled;
         ProjectMenuView.OnLoadProject += OnLoadProjectClicked;
@@ -147,7 +147,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         ProjectMenuView.OnCreateProjectPanelStateChanged -= OnCreateProjectPanelStateChanged;
 
         ProjectMenuView.OnTextFilterSet -= OnTextFilter;
-        ProjectMenuView.OnDeletedFiltedToggled -= OnDeletedFilterToggled;
+        ProjectMenuView.OnDeletedFilterToggled -= OnDeletedFilterToggled;
         ProjectMenuView.OnAZFilterToggled -= OnAZFilterToggled;
         ProjectMenuView.OnLastAccessedFilterToggled -= OnLastAccessedFilterToggled;
         ProjectMenuView.OnLoadProject -= OnLoadProjectClicked;
@@ -759,7 +759,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
 
     #endregion
 
-    #region CRS Lookup Helpes
+    #region CRS Lookup Helpers
 
     /// <summary>
     /// Gets the query param that will be applied to the UI field.
@@ -1047,7 +1047,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         }
     }
 
-    private void NotitfyRemoveUser(string userEmail)
+    private void NotifyRemoveUser(string userEmail)
     {
         var userInputView = IPopupFactory<IUserInputView>.Create();
         userInputView.Title = $"Remove User: {userEmail}?";
@@ -1082,7 +1082,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         // entry matching CurrentUserEmail.
         if (CurrentProjectUserPermissions.Value.CanWrite() && user.Email != CurrentUserEmail)
         {
-            data.onDelete = () => NotitfyRemoveUser(user.Email);
+            data.onDelete = () => NotifyRemoveUser(user.Email);
             data.onPermissionsChanged = (permissions) =>
             {
                 // The current user set is rebuilt with the changed permission. It is sent only if

@@ -89,7 +89,7 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
     public event Action<double, double, bool> OnLocationChanged = (_, _, _) => { };
     public event Action<bool> OnCreateProjectPanelStateChanged = _ => { };
     public event Action<string> OnTextFilterSet = _ => { };
-    public event Action<bool> OnDeletedFiltedToggled = _ => { };
+    public event Action<bool> OnDeletedFilterToggled = _ => { };
     public event Action<bool> OnAZFilterToggled = _ => { };
     public event Action<bool> OnLastAccessedFilterToggled = _ => { };
     public event Action OnSelectAllArchivedClicked = () => { };
@@ -254,7 +254,7 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
         SearchProjectInputField.onValueChanged.AddListener(text => OnTextFilterSet(text));
         AZFilterToggle.onValueChanged.AddListener(isOn => OnAZFilterToggled(isOn));
         LastAccessedFilterToggle.onValueChanged.AddListener(isOn => OnLastAccessedFilterToggled(isOn));
-        TrashedProjectsFilterToggle.onValueChanged.AddListener(isOn => OnDeletedFiltedToggled(isOn));
+        TrashedProjectsFilterToggle.onValueChanged.AddListener(isOn => OnDeletedFilterToggled(isOn));
         SelectAllArchivedButton.onClick.AddListener(() => OnSelectAllArchivedClicked());
         DeselectAllArchivedButton.onClick.AddListener(() => OnDeselectAllArchivedClicked());
         RestoreAllArchivedButton.onClick.AddListener(() => OnRestoreAllArchivedClicked());

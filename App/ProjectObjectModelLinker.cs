@@ -7,5 +7,5 @@ public static class ProjectObjectModelLinker
 	/// The priority the user's own show and hide commands use (the selection visibility
 	/// controller's); view states save and restore it.
 	/// </summary>
-	public const int VisiblityMaskForController = 1000;
+	public const int VisibilityMaskForController = 1000;
 }

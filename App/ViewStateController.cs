@@ -195,7 +195,7 @@ public partial class ViewStateController : IViewStateController, IDisposable
         {
             // Only the instances on under the controller's mask are recorded, as entity ids; these
             // stay stable between loads, unlike instance indices.
-            var onIdxs = bimModel.ModelLinker.VisibilityMaskSet.GetOnInstances(ProjectObjectModelLinker.VisiblityMaskForController);
+            var onIdxs = bimModel.ModelLinker.VisibilityMaskSet.GetOnInstances(ProjectObjectModelLinker.VisibilityMaskForController);
             var entityIds = new HashSet<int>();
             bimModel.ModelLinker.InstanceIdsToEntityIds(onIdxs, entityIds);
 
@@ -281,13 +281,13 @@ public partial class ViewStateController : IViewStateController, IDisposable
             var pooledIndices = PooledList<int>.Acquire();
             projectObject.ModelLinker.EntityIdsToInstanceIds(bimModel.EntityIds, pooledIndices);
             projectObject.ModelLinker.SetInstancesShown(
-                ProjectObjectModelLinker.VisiblityMaskForController,
+                ProjectObjectModelLinker.VisibilityMaskForController,
                 pooledIndices,
                 true);
         }
         else
         {
-            projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisiblityMaskForController);
+            projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
         }
     }
 

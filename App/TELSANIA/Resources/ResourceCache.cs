@@ -145,7 +145,7 @@ namespace TELSANIA.Resources
 				
 				if (resourceData.Thumbnail == null)
 				{
-					resourceData.SetThumbnail(PrefabThumbnails.GetThumnail(prefab));
+					resourceData.SetThumbnail(PrefabThumbnails.GetThumbnail(prefab));
 				}
 			}
 			
