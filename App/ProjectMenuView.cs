@@ -317,9 +317,9 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
         ProjectItemsList.ItemCallback = UpdateItems;
     }
 
-    private void ValidateLatLongField(string lat, double maxDeg, TBInputLabel label, GameObject error, bool isLatitudeField)
+    private void ValidateLatLongField(string input, double maxDeg, TBInputLabel label, GameObject error, bool isLatitudeField)
     {
-        bool invalidDD = CheckDD(lat, maxDeg, out _, out bool negative);
+        bool invalidDD = CheckDD(input, maxDeg, out _, out bool negative);
 
         string direction = isLatitudeField ? "N" : "E";
         string negativeDirection = isLatitudeField ? "S" : "W";
@@ -444,11 +444,11 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
         LatitudeInputField.SetTextWithoutNotify($"{latitude}");
         LongitudeInputField.SetTextWithoutNotify($"{longitude}");
 
-        const double maxDDU = 90;
-        const double maxDDV = 180;
+        const double maxLatitude = 90;
+        const double maxLongitude = 180;
 
-        ValidateLatLongField($"{latitude}", maxDDU, LatitudeDDText, LatitudeErrorImage, true);
-        ValidateLatLongField($"{longitude}", maxDDV, LongitudeDDText, LongitudeErrorImage, false);
+        ValidateLatLongField($"{latitude}", maxLatitude, LatitudeDDText, LatitudeErrorImage, true);
+        ValidateLatLongField($"{longitude}", maxLongitude, LongitudeDDText, LongitudeErrorImage, false);
 
         ValidateLocationChange();
 
@@ -555,19 +555,19 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
         displayText.text = hasError ? null : (negative ? negativeDirection : direction) ?? string.Empty;
     }
 
-    private bool CheckDD(string lat, double maxDeg, out double parsedLat, out bool negative)
+    private bool CheckDD(string input, double maxDeg, out double degrees, out bool negative)
     {
         negative = false;
-        parsedLat = 0;
+        degrees = 0;
 
-        bool error = string.IsNullOrEmpty(lat);
+        bool error = string.IsNullOrEmpty(input);
 
         if (error)
         {
             return error;
         }
 
-        string value = lat;
+        string value = input;
         // A leading '-' marks S or W for the direction label; a lone "-" is caught as an error by
         // the length check below.
         negative = value[0] == '-';
@@ -584,9 +584,9 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
             return error;
         }
 
-        // Parses the full original string, sign included, so parsedLat keeps its sign; e.g. "-45"
+        // Parses the full original string, sign included, so degrees keeps its sign; e.g. "-45"
         // gives -45 and negative = true.
-        error = !double.TryParse(lat, out parsedLat);
+        error = !double.TryParse(input, out degrees);
 
         if (error)
         {
@@ -595,7 +595,7 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
 
         // Range is inclusive: with maxDeg 90, both 90 and -90 are accepted and 90.0001 is
         // rejected.
-        error = parsedLat > maxDeg || parsedLat < (maxDeg * -1);
+        error = degrees > maxDeg || degrees < (maxDeg * -1);
 
         return error;
     }
