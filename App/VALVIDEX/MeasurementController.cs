@@ -256,7 +256,7 @@ namespace VALVIDEX
 						// full length; for example, end (4, 3, 0) with length 5 centres it at (2,
 						// 1.5, 0).
 						componentTransform.SetLocalPositionAndRotation(positions / 2f, Quaternion.LookRotation(-positions, Vector3.up));
-						componentTransform.localScale = new Vector3(0.15f, 0.15f, (float)data.Length);
+						componentTransform.localScale = new Vector3(0.15f, 0.15f, data.Length);
 						renderer.material.color = data.Color.ToColor();
 						continue;
 					case 1:
