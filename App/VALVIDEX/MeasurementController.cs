@@ -244,7 +244,7 @@ namespace VALVIDEX
 			data.VbTransform.Apply(measurementObject.transform);
 			
 			measurementObject.Renderer.material.color = data.Color.ToColor();
-			var positions = data.EndPosition;
+			var endPosition = data.EndPosition;
 			for (int i = 0; i < 4; i++)
 			{
 				var renderer = i == 0 ? measurementObject.Renderer : measurementObject.ExtraRenderers[i - 1];
@@ -255,27 +255,27 @@ namespace VALVIDEX
 						// The bar sits halfway along the end vector and is stretched in Z to the
 						// full length; for example, end (4, 3, 0) with length 5 centres it at (2,
 						// 1.5, 0).
-						componentTransform.SetLocalPositionAndRotation(positions / 2f, Quaternion.LookRotation(-positions, Vector3.up));
+						componentTransform.SetLocalPositionAndRotation(endPosition / 2f, Quaternion.LookRotation(-endPosition, Vector3.up));
 						componentTransform.localScale = new Vector3(0.15f, 0.15f, data.Length);
 						renderer.material.color = data.Color.ToColor();
 						continue;
 					case 1:
 						// The axis bars trace the path X, then Z, then Y: X runs from the origin,
 						// Z starts at x, and Y drops from the end point by half its height.
-						componentTransform.SetLocalPositionAndRotation(Vector3.right * positions.x / 2f, Quaternion.Euler(0f, 90f, 0f));
+						componentTransform.SetLocalPositionAndRotation(Vector3.right * endPosition.x / 2f, Quaternion.Euler(0f, 90f, 0f));
 						// Negative components give negative scales, which flip the bar but keep
 						// its size.
-						componentTransform.localScale = new Vector3(0.075f, 0.075f, positions.x);
+						componentTransform.localScale = new Vector3(0.075f, 0.075f, endPosition.x);
 						renderer.material.color = Color.red;
 						continue;
 					case 2:
-						componentTransform.SetLocalPositionAndRotation(positions + Vector3.down * positions.y / 2f, Quaternion.Euler(90f, 0f, 0f));
-						componentTransform.localScale = new Vector3(0.075f, 0.075f, positions.y);
+						componentTransform.SetLocalPositionAndRotation(endPosition + Vector3.down * endPosition.y / 2f, Quaternion.Euler(90f, 0f, 0f));
+						componentTransform.localScale = new Vector3(0.075f, 0.075f, endPosition.y);
 						renderer.material.color = Color.green;
 						continue;
 					case 3:
-						componentTransform.SetLocalPositionAndRotation(Vector3.forward * positions.z / 2f + Vector3.right * positions.x, Quaternion.Euler(0f, 0f, 90f));
-						componentTransform.localScale = new Vector3(0.075f, 0.075f, positions.z);
+						componentTransform.SetLocalPositionAndRotation(Vector3.forward * endPosition.z / 2f + Vector3.right * endPosition.x, Quaternion.Euler(0f, 0f, 90f));
+						componentTransform.localScale = new Vector3(0.075f, 0.075f, endPosition.z);
 						renderer.material.color = Color.blue;
 						continue;
 				}
