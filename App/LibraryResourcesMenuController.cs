@@ -69,7 +69,7 @@ public class LibraryResourcesMenuController : SelectableMenuController
         }
         // Ties on name fall back to the Guid, so two resources with the same name still sort in a
         // stable, repeatable order.
-        MenuComparer nameUniqueProgCount = new("A-Z", (SelectableMenuItemData a, SelectableMenuItemData b) =>
+        MenuComparer nameComparer = new("A-Z", (SelectableMenuItemData a, SelectableMenuItemData b) =>
         {
             int cmp = NaturalComparer.Compare(a.Name, b.Name);
             if (cmp != 0)
@@ -82,7 +82,7 @@ public class LibraryResourcesMenuController : SelectableMenuController
         });
 
         Model.Sorters.SetContents(new MenuComparer[] {
-            nameUniqueProgCount,
+            nameComparer,
         });
     }
 

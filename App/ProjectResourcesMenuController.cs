@@ -195,9 +195,9 @@ public class ProjectResourcesMenuController : SelectableMenuController
         {
             return;
         }
-        MenuComparer nameUniqueProgCount = MenuComparer.CreateNameComparer();
+        MenuComparer nameComparer = MenuComparer.CreateNameComparer();
         Model.Sorters.SetContents(new MenuComparer[] {
-            nameUniqueProgCount,
+            nameComparer,
         });
     }
 
