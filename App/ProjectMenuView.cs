@@ -691,11 +691,11 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
         CheckEmptyGridOffsets();
 
         // Unparsable text counts as zero, matching how the create handler reads these fields.
-        bool zero = !double.TryParse(GridOffSetXInputField.text, out double x) || x == 0;
-        bool zero1 = !double.TryParse(GridOffSetYInputField.text, out double y) || y == 0;
-        bool zero2 = !double.TryParse(GridOffSetZInputField.text, out double z) || z == 0;
+        bool xZero = !double.TryParse(GridOffSetXInputField.text, out double x) || x == 0;
+        bool yZero = !double.TryParse(GridOffSetYInputField.text, out double y) || y == 0;
+        bool zZero = !double.TryParse(GridOffSetZInputField.text, out double z) || z == 0;
 
-        return zero && zero1 && zero2;
+        return xZero && yZero && zZero;
     }
 
     private void CheckEmptyGridOffsets()
