@@ -8,7 +8,7 @@ using VALVIDEX.Controller;
 public interface IProgrammeView
 {
     event Action<ProgrammeParentNode> OnNodeExpansion;
-    event Action<ProgrammeNode> OnNodeVisbility;
+    event Action<ProgrammeNode> OnNodeVisibility;
     event Action<ProgrammeNode> OnNodeSelect;
     event Action<ProgrammeNode, string> OnNodeRename;
 

@@ -41,9 +41,9 @@ public class ProgrammeView : MonoBehaviour, IProgrammeView
     public event Action<ProgrammeParentNode> OnNodeExpansion = (ProgrammeParentNode _) => { };
 
     /// <summary>
-    /// Defines the OnNodeVisbility.
+    /// Defines the OnNodeVisibility.
     /// </summary>
-    public event Action<ProgrammeNode> OnNodeVisbility = (ProgrammeNode _) => { };
+    public event Action<ProgrammeNode> OnNodeVisibility = (ProgrammeNode _) => { };
 
     /// <summary>
     /// Defines the OnNodeSelect.
@@ -73,7 +73,7 @@ public class ProgrammeView : MonoBehaviour, IProgrammeView
     {
         // populate the item
         var node = Items[index];
-        (item as ProgrammeViewItem).Initialize(node, OnExpansionClicked, OnVisbilityClicked, OnNodeSelected, OnNodeRenamed);
+        (item as ProgrammeViewItem).Initialize(node, OnExpansionClicked, OnVisibilityClicked, OnNodeSelected, OnNodeRenamed);
     }
 
     /// <summary>
@@ -87,12 +87,12 @@ public class ProgrammeView : MonoBehaviour, IProgrammeView
     }
 
     /// <summary>
-    /// The OnVisbilityClicked.
+    /// The OnVisibilityClicked.
     /// </summary>
     /// <param name="node">The node<see cref="ProgrammeNode"/>.</param>
-    private void OnVisbilityClicked(ProgrammeNode node)
+    private void OnVisibilityClicked(ProgrammeNode node)
     {
-        OnNodeVisbility(node);
+        OnNodeVisibility(node);
     }
 
     /// <summary>

@@ -81,7 +81,7 @@ public class ProgrammeViewController : IDisposable
         ProgrammeDataEventController.OnResourceUpdated += OnResourceUpdated;
         ProgrammeDataEventController.OnProgrammeExcludedResources += OnProgrammeExcludedResources;
         ProgrammeView.OnNodeExpansion += OnNodeExpansion;
-        ProgrammeView.OnNodeVisbility += OnNodeVisbility;
+        ProgrammeView.OnNodeVisibility += OnNodeVisibility;
         ProgrammeView.OnNodeSelect += OnNodeSelect;
         ProgrammeView.OnNodeRename += OnNodeRename;
 
@@ -108,7 +108,7 @@ public class ProgrammeViewController : IDisposable
         ProgrammeDataEventController.OnResourceUpdated -= OnResourceUpdated;
         ProgrammeDataEventController.OnProgrammeExcludedResources -= OnProgrammeExcludedResources;
         ProgrammeView.OnNodeExpansion -= OnNodeExpansion;
-        ProgrammeView.OnNodeVisbility -= OnNodeVisbility;
+        ProgrammeView.OnNodeVisibility -= OnNodeVisibility;
         ProgrammeView.OnNodeSelect -= OnNodeSelect;
         ProgrammeView.OnNodeRename -= OnNodeRename;
     }
@@ -125,7 +125,7 @@ public class ProgrammeViewController : IDisposable
         ProgrammeView.OperateOnNode(_fileRoot, parentNode, operation);
     }
 
-    void OnNodeVisbility(ProgrammeNode node)
+    void OnNodeVisibility(ProgrammeNode node)
     {
         // Resource nodes are checked first; a node that maps to neither a known resource nor a
         // known task is ignored.

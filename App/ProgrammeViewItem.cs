@@ -40,7 +40,7 @@ public class ProgrammeViewItem : RecyclingListViewItem
     Feature Feature => Features.Programme;
 
     public event Action<ProgrammeParentNode> OnExpansionClicked = delegate { };
-    public event Action<ProgrammeNode> OnVisbilityClicked = delegate { };
+    public event Action<ProgrammeNode> OnVisibilityClicked = delegate { };
     public event Action<ProgrammeNode> OnNodeSelected = delegate { };
     public event Action<ProgrammeNode, string> OnNodeRenamed = delegate { };
 
@@ -85,14 +85,14 @@ public class ProgrammeViewItem : RecyclingListViewItem
 
         VisibilityToggle.onValueChanged.AddListener(_ =>
         {
-            OnVisbilityClicked(Node);
+            OnVisibilityClicked(Node);
         });
 
         FeatureEnforcer.Enforce(Feature, EditNameButton);
         FeatureEnforcer.Enforce(Feature, VisibilityToggle);
     }
 
-    public void Initialize(ProgrammeNode node, Action<ProgrammeParentNode> onExpansionClicked, Action<ProgrammeNode> onVisbilityClicked, Action<ProgrammeNode> onNodeSelected, Action<ProgrammeNode, string> onNodeRenamed)
+    public void Initialize(ProgrammeNode node, Action<ProgrammeParentNode> onExpansionClicked, Action<ProgrammeNode> onVisibilityClicked, Action<ProgrammeNode> onNodeSelected, Action<ProgrammeNode, string> onNodeRenamed)
     {
         Node = node;
         NameInput.text = node.Name;
@@ -107,7 +107,7 @@ public class ProgrammeViewItem : RecyclingListViewItem
 
         // Handlers are assigned, not added, so a reused row never fires the last node's handlers.
         OnExpansionClicked = onExpansionClicked;
-        OnVisbilityClicked = onVisbilityClicked;
+        OnVisibilityClicked = onVisibilityClicked;
         OnNodeSelected = onNodeSelected;
         OnNodeRenamed = onNodeRenamed;
 
