@@ -473,9 +473,9 @@ public class ProgrammeViewController : IDisposable
     {
         var excludedTasks = CurrentProgramme.ExcludedTasks;
         var newExcludedTasks = new HashSet<int>(excludedTasks);
-        var previous = excludedTasks.Contains(task.UniqueId);
+        var wasExcluded = excludedTasks.Contains(task.UniqueId);
 
-        SetTaskInclusion(excludedTasks, newExcludedTasks, task, previous);
+        SetTaskInclusion(excludedTasks, newExcludedTasks, task, wasExcluded);
 
         ProgrammeDataController.SetExcludedTasks(newExcludedTasks);
     }
@@ -506,9 +506,9 @@ public class ProgrammeViewController : IDisposable
         var excludedResources = CurrentProgramme.ExcludedResources;
         var newExcludedResources = new HashSet<int>(excludedResources);
         // True means the resource is excluded now, so the click includes it.
-        var included = excludedResources.Contains(resource.UniqueId);
+        var wasExcluded = excludedResources.Contains(resource.UniqueId);
 
-        if (included)
+        if (wasExcluded)
         {
             newExcludedResources.Remove(resource.UniqueId);
         }
