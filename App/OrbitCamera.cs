@@ -410,7 +410,6 @@ public class OrbitCamera : MonoBehaviour, IOrbitCamera,
         var toWorldPosition = cameraPosition - pressWorldPosition;
 
         var adjacentDistance = Vector3.Dot(cameraForward, toWorldPosition);
-        float adjacent = adjacentDistance;
 
         var previousWorldPosition = camera.ScreenPointToRay(pointerPosition - pointerDelta).direction;
         var newWorldPosition = camera.ScreenPointToRay(pointerPosition).direction;
@@ -418,8 +417,8 @@ public class OrbitCamera : MonoBehaviour, IOrbitCamera,
         float previousAngle = Vector3.Angle(cameraForward, previousWorldPosition) * Mathf.Deg2Rad;
         float newAngle = Vector3.Angle(cameraForward, newWorldPosition) * Mathf.Deg2Rad;
 
-        Vector3 previousTranslation = previousWorldPosition * adjacent / Mathf.Cos(previousAngle);
-        Vector3 newTranslation = newWorldPosition * adjacent / Mathf.Cos(newAngle);
+        Vector3 previousTranslation = previousWorldPosition * adjacentDistance / Mathf.Cos(previousAngle);
+        Vector3 newTranslation = newWorldPosition * adjacentDistance / Mathf.Cos(newAngle);
 
         _transform.Translate(newTranslation - previousTranslation, Space.World);
         _cameraPosition = _transform.position;

@@ -370,8 +370,6 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
     /// </summary>
     private bool CheckErrorList(GameObject image, bool errorCondition, Selectable selectable)
     {
-        bool returnError = errorCondition; //To keep track of return state for early exit.
-
         //Set active based off error condition
         image.SetActive(errorCondition);
 
@@ -391,7 +389,7 @@ public class ProjectMenuView : MonoBehaviour, IProjectMenuView
             selectable.SetInteractable(!IsError);
         }
 
-        return returnError;
+        return errorCondition;
     }
 
     private async void DisplayAddressCandidates(string address)
