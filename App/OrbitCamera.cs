@@ -411,14 +411,14 @@ public class OrbitCamera : MonoBehaviour, IOrbitCamera,
 
         var adjacentDistance = Vector3.Dot(cameraForward, toWorldPosition);
 
-        var previousWorldPosition = camera.ScreenPointToRay(pointerPosition - pointerDelta).direction;
-        var newWorldPosition = camera.ScreenPointToRay(pointerPosition).direction;
+        var previousPointerDirection = camera.ScreenPointToRay(pointerPosition - pointerDelta).direction;
+        var newPointerDirection = camera.ScreenPointToRay(pointerPosition).direction;
 
-        float previousAngle = Vector3.Angle(cameraForward, previousWorldPosition) * Mathf.Deg2Rad;
-        float newAngle = Vector3.Angle(cameraForward, newWorldPosition) * Mathf.Deg2Rad;
+        float previousAngle = Vector3.Angle(cameraForward, previousPointerDirection) * Mathf.Deg2Rad;
+        float newAngle = Vector3.Angle(cameraForward, newPointerDirection) * Mathf.Deg2Rad;
 
-        Vector3 previousTranslation = previousWorldPosition * adjacentDistance / Mathf.Cos(previousAngle);
-        Vector3 newTranslation = newWorldPosition * adjacentDistance / Mathf.Cos(newAngle);
+        Vector3 previousTranslation = previousPointerDirection * adjacentDistance / Mathf.Cos(previousAngle);
+        Vector3 newTranslation = newPointerDirection * adjacentDistance / Mathf.Cos(newAngle);
 
         _transform.Translate(newTranslation - previousTranslation, Space.World);
         _cameraPosition = _transform.position;
