@@ -1064,10 +1064,10 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         }
 
         // A new list of everyone except the removed user is sent as the full user set.
-        var arrayList = new List<ProjectUser>(users.Values);
-        arrayList.Remove(user);
+        var remainingUsers = new List<ProjectUser>(users.Values);
+        remainingUsers.Remove(user);
 
-        ProjectDataController.SetProjectUsers(_selectedProjectData.guid, new ProjectUsersData(arrayList));
+        ProjectDataController.SetProjectUsers(_selectedProjectData.guid, new ProjectUsersData(remainingUsers));
     }
 
     private void AddUserItem(ProjectUser user)
