@@ -228,18 +228,18 @@ public class ProceduralPolygonShape : MonoBehaviour, IProceduralPolygonShape
         int count = 0;
         for (int i = 0; i < meshes.Count; i++)
         {
-            var next = meshes[i];
+            var mesh = meshes[i];
             // Invalid meshes are skipped, so collider indices are compacted while positions and
             // rotations still use the source index. Example: with 3 meshes where mesh 1 is
             // invalid, collider 0 gets mesh 0 and collider 1 gets mesh 2 with positions[2]. Both
             // lists need at least meshes.Count entries.
-            if (!next.IsValidCollider())
+            if (!mesh.IsValidCollider())
             {
                 continue;
             }
 
             var collider = GetOrAddCollider(count);
-            collider.sharedMesh = next;
+            collider.sharedMesh = mesh;
             // Offsets apply only to separate holders. A collider on this object would otherwise
             // move the shape itself.
             if (SeparateColliderObjects)
@@ -294,18 +294,18 @@ public class ProceduralPolygonShape : MonoBehaviour, IProceduralPolygonShape
             newHolder.localScale = Vector3.one;
         }
 
-        var next = holder.AddComponent<MeshCollider>();
-        next.convex = IsConvex;
-        next.isTrigger = IsTrigger;
+        var collider = holder.AddComponent<MeshCollider>();
+        collider.convex = IsConvex;
+        collider.isTrigger = IsTrigger;
 
         if (!_collidersEnabled)
         {
-            next.enabled = false;
+            collider.enabled = false;
         }
 
-        AllColliders.Add(next);
-        ActiveColliders.Add(next);
-        return next;
+        AllColliders.Add(collider);
+        ActiveColliders.Add(collider);
+        return collider;
     }
 
     /// <inheritdoc/>
