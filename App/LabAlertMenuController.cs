@@ -65,9 +65,9 @@ public class LabAlertMenuController : SelectableMenuController
         // the alerts by time.
         var dateComparer = MenuComparer.Create<LorsaniaSensGridAlert>("Triggered Date", (a, b) => a.SortableDate.CompareTo(b.SortableDate));
 
-        var alertType = MenuComparer.Create<LorsaniaSensGridAlert>("Type", (a, b) => NaturalComparer.Compare(a.AlertType?.Name, b.AlertType?.Name));
+        var typeComparer = MenuComparer.Create<LorsaniaSensGridAlert>("Type", (a, b) => NaturalComparer.Compare(a.AlertType?.Name, b.AlertType?.Name));
 
-        Model.Sorters.SetContents(new[] { alphabeticalComparer, dateComparer, alertType });
+        Model.Sorters.SetContents(new[] { alphabeticalComparer, dateComparer, typeComparer });
     }
 
     private void InitializeDropdowns()
@@ -78,11 +78,11 @@ public class LabAlertMenuController : SelectableMenuController
         }
 
         // An item whose Selectable is not an alert falls into the "Unknown" bucket.
-        var setFilter = new DropdownFilter("Type", (item) => (item.Selectable as LorsaniaSensGridAlert)?.AlertType?.Name ?? "Unknown");
+        var typeFilter = new DropdownFilter("Type", (item) => (item.Selectable as LorsaniaSensGridAlert)?.AlertType?.Name ?? "Unknown");
 
-        var sessionFilter = new DropdownFilter("Code", item => (item.Selectable as LorsaniaSensGridAlert)?.Code ?? "Unknown");
+        var codeFilter = new DropdownFilter("Code", item => (item.Selectable as LorsaniaSensGridAlert)?.Code ?? "Unknown");
 
-        Model.Dropdowns.SetContents(new[] { setFilter, sessionFilter });
+        Model.Dropdowns.SetContents(new[] { typeFilter, codeFilter });
     }
 
     private void RefreshItems()

@@ -79,9 +79,9 @@ public class LabProjectMenuController : SelectableMenuController
 
         var activeComparer = MenuComparer.Create<LorsaniaSensGridProject>("Active", (a, b) => a.Active.Value.CompareTo(b.Active.Value));
 
-        var authorComparer = MenuComparer.Create<LorsaniaSensGridProject>("Tenant", (a, b) => NaturalComparer.Compare(a.Project.TenantName, b.Project.TenantName));
+        var tenantComparer = MenuComparer.Create<LorsaniaSensGridProject>("Tenant", (a, b) => NaturalComparer.Compare(a.Project.TenantName, b.Project.TenantName));
 
-        Model.Sorters.SetContents(new[] { alphabeticalComparer, activeComparer, authorComparer });
+        Model.Sorters.SetContents(new[] { alphabeticalComparer, activeComparer, tenantComparer });
     }
 
     private void RefreshItems()
