@@ -27,7 +27,7 @@ public class ProjectDataStructureFilterController : IProjectDataStructureFilterC
         ProgrammeDataEventController.OnProgrammeRemoved -= OnProgrammeRemoved;
     }
 
-    private void OnProgrammeRemoved(Programme arg1, bool _)
+    private void OnProgrammeRemoved(Programme programme, bool _)
     {
         Close();
     }
