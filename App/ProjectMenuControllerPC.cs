@@ -48,7 +48,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
 
     private Func<ProjectData, string> _orderByFunc;
     private bool _filterAscending;
-    private bool _removedProjects;
+    private bool _showRemovedProjects;
     private bool _initialized;
     private bool _createdProject;
 
@@ -470,7 +470,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
 
             // A project is shown only when its archived state matches the trash toggle and its
             // name passes the text filter.
-            if (project.isRemoved != _removedProjects || _textFilter.Allows(project.name, true) == false)
+            if (project.isRemoved != _showRemovedProjects || _textFilter.Allows(project.name, true) == false)
             {
                 if (_selectedProjectData == project)
                 {
@@ -578,12 +578,12 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
 
         // Only the creator can delete, and only with write permission.
         ProjectMenuView.SetDeleteButtonInteractable(noProjectItemSelected == false && hasWritePermissions && _selectedProjectData.CreateUserId == _userID);
-        ProjectMenuView.SetRenameButtonInteractable(noProjectItemSelected == false && hasWritePermissions && _removedProjects == false);
+        ProjectMenuView.SetRenameButtonInteractable(noProjectItemSelected == false && hasWritePermissions && _showRemovedProjects == false);
         // Cloning is blocked while a clone is in progress, until the clone arrives or
         // ClearClonedProject runs.
-        ProjectMenuView.SetCloneButtonInteractable(noProjectItemSelected == false && hasWritePermissions && _removedProjects == false && _cloningProject == false);
-        ProjectMenuView.SetLoadButtonInteractable(noProjectItemSelected == false && _removedProjects == false);
-        ProjectMenuView.SetArchiveContentActive(_removedProjects && hasWritePermissions);
+        ProjectMenuView.SetCloneButtonInteractable(noProjectItemSelected == false && hasWritePermissions && _showRemovedProjects == false && _cloningProject == false);
+        ProjectMenuView.SetLoadButtonInteractable(noProjectItemSelected == false && _showRemovedProjects == false);
+        ProjectMenuView.SetArchiveContentActive(_showRemovedProjects && hasWritePermissions);
     }
 
     private void AddOrRemoveDeletedProjectToSelected(ProjectData projectData, bool isSelected)
@@ -809,7 +809,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
             ArchiveSelectedData.Clear();
         }
 
-        _removedProjects = isOn;
+        _showRemovedProjects = isOn;
         RefreshProjectsList();
         RefreshButtonStates();
         RefreshDeleteOrRestoreButtonsState();
