@@ -32,12 +32,12 @@ public class PrefabInstancesController : IInitializable, Zenject.IInitializable,
 	}
 	public void LoadProjectObjects()
 	{
-		foreach (var kvp in ProjectObjectDataController.ProjectObjects.Values)
+		foreach (var projectObjectData in ProjectObjectDataController.ProjectObjects.Values)
 		{
 			// Removed objects stay in the controller's map and must be skipped here.
-			if (kvp.Removed)
+			if (projectObjectData.Removed)
 				continue;
-			OnProjectObjectCreated(kvp);
+			OnProjectObjectCreated(projectObjectData);
 		}
 	}
 
