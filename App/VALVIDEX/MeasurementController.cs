@@ -151,25 +151,25 @@ namespace VALVIDEX
 
 		void RefreshMeasurementsVisible()
 		{
-			var collection = GuidToMeasurement.Values;
+			var measurementObjects = GuidToMeasurement.Values;
 
 			// With timeline visibility off, every measurement follows the global flag alone; with
 			// it on, the second pass overrides this per task.
 			var visible = _measurementsVisible && !ProjectTimeline.ControlsVisibility.Value;
-			foreach (var value in collection)
+			foreach (var measurementObject in measurementObjects)
 			{
-				value.SetEnabledSafe(visible);
+				measurementObject.SetEnabledSafe(visible);
 			}
 
 			if (_measurementsVisible && ProjectTimeline.ControlsVisibility.Value)
 			{
 				var ids = CurrentTasks.ConvertAllToSet(x => x.UniqueId);
-				foreach (var value in collection)
+				foreach (var measurementObject in measurementObjects)
 				{
-					var measurementIds = value.Data.TaskIds;
+					var measurementIds = measurementObject.Data.TaskIds;
 					// A measurement with no task IDs is always shown; otherwise it needs at least
 					// one task in common with the current tasks.
-					value.SetEnabledSafe(measurementIds.IsNullOrEmpty() || measurementIds.Overlaps(ids));
+					measurementObject.SetEnabledSafe(measurementIds.IsNullOrEmpty() || measurementIds.Overlaps(ids));
 				}
 			}
 		}
@@ -286,15 +286,15 @@ namespace VALVIDEX
 
 		void RefreshAllUIItems()
 		{
-			foreach (var value in GuidToMeasurement.Values)
+			foreach (var measurementObject in GuidToMeasurement.Values)
 			{
-				if (value.Data is DistanceMeasurementData distanceData )
+				if (measurementObject.Data is DistanceMeasurementData distanceData )
 				{
-					RefreshUIItems(distanceData, value);
+					RefreshUIItems(distanceData, measurementObject);
 				}
-				else if(value.Data is SurfaceAreaMeasurementData surfaceAreaData)
+				else if(measurementObject.Data is SurfaceAreaMeasurementData surfaceAreaData)
 				{
-					RefreshUIItems(surfaceAreaData, value);
+					RefreshUIItems(surfaceAreaData, measurementObject);
 				}
 			}
 		}
