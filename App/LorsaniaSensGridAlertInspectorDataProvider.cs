@@ -75,7 +75,7 @@ public class LorsaniaSensGridAlertInspectorDataProvider : IInspectorDataProvider
         });
         settings.Value.Video.Value = alert.Alert.VideoUrl != null ? new VideoFieldViewData(alert.Name, alert.Alert.VideoUrl.ToString()) : null;
 
-        var datum = new EventfulField[]
+        var alertData = new EventfulField[]
         {
             EventfulField.Create(nameof(LorsaniaSensGridAlert.Name), alert.Name),
             EventfulField.Create(nameof(LorsaniaSensGridAlert.Code), alert.Code),
@@ -89,7 +89,7 @@ public class LorsaniaSensGridAlertInspectorDataProvider : IInspectorDataProvider
             EventfulField.Create(nameof(alert.Alert.Disqualified), alert.Alert.Disqualified.ToString())
         };
 
-        settings.Value.AlertData = datum;
+        settings.Value.AlertData = alertData;
         settings.InvokeOnValueChanged();
     }
 }
