@@ -26,8 +26,8 @@ public class ProjectObjectTaskLinks : IProjectObjectTaskLinks {
   /// result before iterating.
   /// </summary>
   public bool TryGetEnumerator(IProjectObject projectObject, out Dictionary<ProgrammeTask, List<BimLinksSet>>.Enumerator enumerator) {
-    if (ObjectToLinks.TryGetValue(projectObject, out var dic)) {
-      enumerator = dic.GetEnumerator();
+    if (ObjectToLinks.TryGetValue(projectObject, out var taskToLinks)) {
+      enumerator = taskToLinks.GetEnumerator();
       return true;
     }
     enumerator = default;
