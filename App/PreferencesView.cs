@@ -183,9 +183,9 @@ public class PreferencesView : MonoBehaviour
 
     private static void InputStringToIntEvent(InputFieldView inputField, string stringValue, IEventfulValue<int> pref)
     {
-        if (InputFieldUtility.IsNumberInputValid(stringValue) && int.TryParse(stringValue, out var f))
+        if (InputFieldUtility.IsNumberInputValid(stringValue) && int.TryParse(stringValue, out var i))
         {
-            pref.Value = f;
+            pref.Value = i;
         }
         else
         {
