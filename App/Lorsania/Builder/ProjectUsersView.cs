@@ -51,8 +51,8 @@ namespace Lorsania.Builder
 		/// </summary>
 		private void UpdateItems(RecyclingListViewItem item, int index)
 		{
-			var item_Data = Items[index];
-			(item as ProjectUsersViewItem).Set(item_Data);
+			var itemData = Items[index];
+			(item as ProjectUsersViewItem).Set(itemData);
 		}
 		#endregion Lists
 
