@@ -136,7 +136,7 @@ public class SelectionVisibilityViewController : IDisposable
         foreach (var bimInstance in BimInstances)
         {
             var visibilityMaskSet = bimInstance.ModelLinker.VisibilityMaskSet;
-            var shownObjects = visibilityMaskSet.GetOnInstances(1000);
+            var shownObjects = visibilityMaskSet.GetOnInstances(ProjectObjectModelLinker.VisibilityMaskForController);
             if (SubSelection.TryGet(bimInstance, out var subSelection))
             {
                 var shownObjectSet = shownObjects.ToHashSet();
@@ -177,7 +177,7 @@ public class SelectionVisibilityViewController : IDisposable
             var visibilityHandler = bimInstance.ModelLinker.VisibilityMaskSet;
             if (Selection.Contains(bimInstance))
             {
-                if (!anySelectedHidden && !visibilityHandler.HasOnInstances(1000))
+                if (!anySelectedHidden && !visibilityHandler.HasOnInstances(ProjectObjectModelLinker.VisibilityMaskForController))
                 {
                     anySelectedHidden = true;
                     if (!allUnselectedHidden)
@@ -188,7 +188,7 @@ public class SelectionVisibilityViewController : IDisposable
             }
             else
             {
-                if (allUnselectedHidden && visibilityHandler.HasOnInstances(1000))
+                if (allUnselectedHidden && visibilityHandler.HasOnInstances(ProjectObjectModelLinker.VisibilityMaskForController))
                 {
                     allUnselectedHidden = false;
                     if (anySelectedHidden)
@@ -222,7 +222,7 @@ public class SelectionVisibilityViewController : IDisposable
             var projectObject = subSelection.Target;
             // Rebuilds the full shown set from the current mask so parts outside the sub-selection
             // keep their visibility.
-            var shownObjectSet = projectObject.ModelLinker.VisibilityMaskSet.GetOnInstances(1000).ToSet();
+            var shownObjectSet = projectObject.ModelLinker.VisibilityMaskSet.GetOnInstances(ProjectObjectModelLinker.VisibilityMaskForController).ToSet();
             var selectedIDSet = subSelection.RecursivelySelectedInstanceIDSet;
 
             if (shown)
@@ -234,7 +234,7 @@ public class SelectionVisibilityViewController : IDisposable
                 shownObjectSet.ExceptWith(selectedIDSet);
             }
 
-            projectObject.ModelLinker.SetInstancesShown(1000, shownObjectSet.ToList(), true);
+            projectObject.ModelLinker.SetInstancesShown(ProjectObjectModelLinker.VisibilityMaskForController, shownObjectSet.ToList(), true);
         }
     }
 
@@ -250,11 +250,11 @@ public class SelectionVisibilityViewController : IDisposable
     {
         if (shown)
         {
-            projectObject.ModelLinker.UnHide(1000);
+            projectObject.ModelLinker.UnHide(ProjectObjectModelLinker.VisibilityMaskForController);
         }
         else
         {
-            projectObject.ModelLinker.Hide(1000);
+            projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
         }
     }
 
@@ -281,7 +281,7 @@ public class SelectionVisibilityViewController : IDisposable
             if (SubSelection.TryGet(projectObject, out var subSelection))
             {
                 var linker = projectObject.ModelLinker;
-                var shownObjectSet = linker.VisibilityMaskSet.GetOnInstances(1000).ToSet();
+                var shownObjectSet = linker.VisibilityMaskSet.GetOnInstances(ProjectObjectModelLinker.VisibilityMaskForController).ToSet();
                 // Unselected parts are all instances minus the recursively selected IDs.
                 var unselectedSet = linker.VisibilityMaskSet.GetAllInstances().ToSet();
                 var selectedIDSet = subSelection.RecursivelySelectedInstanceIDSet;
@@ -296,17 +296,17 @@ public class SelectionVisibilityViewController : IDisposable
                     shownObjectSet.ExceptWith(unselectedSet);
                 }
 
-                linker.SetInstancesShown(1000, shownObjectSet.ToList(), true);
+                linker.SetInstancesShown(ProjectObjectModelLinker.VisibilityMaskForController, shownObjectSet.ToList(), true);
             }
             else
             {
                 if (shown)
                 {
-                    projectObject.ModelLinker.UnHide(1000);
+                    projectObject.ModelLinker.UnHide(ProjectObjectModelLinker.VisibilityMaskForController);
                 }
                 else
                 {
-                    projectObject.ModelLinker.Hide(1000);
+                    projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
                 }
             }
         }

@@ -193,13 +193,13 @@ public class VisibilitySetCoordinator : IVisibilitySetCoordinator
             {
                 // Unpublishable objects are always hidden so captured visibility never includes
                 // them.
-                projectObject.ModelLinker.Hide(1000);
+                projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
                 continue;
             }
             var matchingSet = visibilitySets?.Find(x => x.projectObjectGUID == projectObject.Data.GUID);
             if (matchingSet is null)
             {
-                projectObject.ModelLinker.Hide(1000);
+                projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
                 continue;
             }
 
@@ -207,12 +207,12 @@ public class VisibilitySetCoordinator : IVisibilitySetCoordinator
             // Null entity ids mean the whole model is shown.
             if (solidEntityIds is null)
             {
-                projectObject.ModelLinker.UnHide(1000);
+                projectObject.ModelLinker.UnHide(ProjectObjectModelLinker.VisibilityMaskForController);
                 continue;
             }
             var solidInstanceIds = ObjectPool.AcquireList<int>();
             projectObject.ModelLinker.EntityIdsToInstanceIds(solidEntityIds, solidInstanceIds);
-            projectObject.ModelLinker.SetInstancesShown(1000, solidInstanceIds, true);
+            projectObject.ModelLinker.SetInstancesShown(ProjectObjectModelLinker.VisibilityMaskForController, solidInstanceIds, true);
             ObjectPool.Release(solidInstanceIds);
         }
     }
@@ -231,7 +231,7 @@ public class VisibilitySetCoordinator : IVisibilitySetCoordinator
             // list them.
             if (!CanPublishObject(projectObject))
             {
-                projectObject.ModelLinker.Hide(1000);
+                projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
                 VisibilitySet set = null;
                 VisibilitySet existingSet = ActiveArView.CurrentVisibilitySets.FirstOrDefault(x => x.projectObjectGUID == projectObject.Data.GUID);
                 if (existingSet != null)
