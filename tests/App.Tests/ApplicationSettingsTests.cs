@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11 job 8, the application settings on the login menu: window mode, resolution, quality, volume, UI scale and
+/// The application settings on the login menu: window mode, resolution, quality, volume, UI scale and
 /// theme chosen there apply at once and are kept for the next start; Clear Data clears the chosen caches and reloads.
 /// </summary>
 public class ApplicationSettingsTests : IDisposable
@@ -77,7 +77,7 @@ public class ApplicationSettingsTests : IDisposable
         }
     }
 
-    /// <summary>Issue 40 item 5: Ultra chosen on the login menu is Ultra after a restart.</summary>
+    /// <summary>Ultra chosen on the login menu is Ultra after a restart.</summary>
     [Fact]
     public void UltraQualityIsKeptForTheNextStart()
     {
@@ -93,7 +93,7 @@ public class ApplicationSettingsTests : IDisposable
         finally { QualitySettings.SetQualityLevel(0); }
     }
 
-    /// <summary>Issue 50 item 4: the UI scale's twelve options, too many for the room below its dropdown or above it, open
+    /// <summary>The UI scale's twelve options, too many for the room below its dropdown or above it, open
     /// on the screen, and a click at the last one's point picks it.</summary>
     [Fact]
     public void TheUiScalesTwelveOptionsOpenOnTheScreenAndTakeAClickAtTheirPoint()
@@ -112,7 +112,7 @@ public class ApplicationSettingsTests : IDisposable
         finally { var prefs = Injector.TryResolve<IApplicationPreferences>(); if (prefs != null) prefs.GUIScaling.Value = 1; }
     }
 
-    /// <summary>Issue 53 item 5: at a UI scale of 150% the login view lies on the screen and the settings panel against its
+    /// <summary>At a UI scale of 150% the login view lies on the screen and the settings panel against its
     /// right edge, where clicks at the UI scale's header and its 100% option set the scale back.</summary>
     [Fact]
     public void AtAUiScaleOf150TheWindowsLieOnTheScreenAndClicksThereSetItBack()
@@ -131,7 +131,7 @@ public class ApplicationSettingsTests : IDisposable
         finally { var prefs = Injector.TryResolve<IApplicationPreferences>(); if (prefs != null) prefs.GUIScaling.Value = 1; }
     }
 
-    /// <summary>Issue 50 item 8: the Clear Data popup's Open AppData Folder asks the shell to open the folder, which here
+    /// <summary>The Clear Data popup's Open AppData Folder asks the shell to open the folder, which here
     /// runs the desktop's opener found on the PATH (a script standing in for one, which notes what it was given).</summary>
     [Fact]
     public void OpenAppDataFolderAsksTheShellToOpenIt()
@@ -141,7 +141,7 @@ public class ApplicationSettingsTests : IDisposable
         {
             ProgramRun.Start();
             ProgramRun.Command($"click ClearDataButton");
-            // Issue 53 item 2: clicks on the window's empty corner (no × shows there) and beside it reach nothing behind, neither
+            // Clicks on the window's empty corner (no × shows there) and beside it reach nothing behind, neither
             // the region dropdown under the window nor the resolution dropdown beside it.
             ProgramRun.ClickAt(ProgramRun.Popup("Clear Data").PopupContent.Window.CloseButton);
             ProgramRun.Command($"click 1720 706");
@@ -152,7 +152,7 @@ public class ApplicationSettingsTests : IDisposable
         finally { Environment.SetEnvironmentVariable("PATH", path); }
     }
 
-    /// <summary>Issue 62 item 6: Folder Locations' Open Folder in the project menu asks the shell to open its folder too.</summary>
+    /// <summary>Folder Locations' Open Folder in the project menu asks the shell to open its folder too.</summary>
     [Fact]
     public void FolderLocationsOpenFolderAsksTheShellToOpenIt()
     {
@@ -180,9 +180,9 @@ public class ApplicationSettingsTests : IDisposable
         return (path, opened);
     }
 
-    /// <summary>Issue 50 item 3: the login view's and the settings panel's parts lie one beside or below another: clicks at the
+    /// <summary>The login view's and the settings panel's parts lie one beside or below another: clicks at the
     /// region dropdown, its option and Sign in reach them (the user signs in), and the UI scale's and resolution's headers open
-    /// their lists. Issue 53 item 8: a click beside an open list closes it and reaches nothing else.</summary>
+    /// their lists. A click beside an open list closes it and reaches nothing else.</summary>
     [Fact]
     public void ClicksAtTheLoginViewsAndTheSettingsPanelsPartsReachThem()
     {
@@ -201,7 +201,7 @@ public class ApplicationSettingsTests : IDisposable
         Assert.True(resolution.IsExpanded);
     }
 
-    /// <summary>Issue 53 item 4: a user input popup's fields lie one below another and its buttons within its window, and the
+    /// <summary>A user input popup's fields lie one below another and its buttons within its window, and the
     /// add-tenant popup's name field above its Add button: clicks at their points (from the window's bottom left) reach them.</summary>
     [Fact]
     public void ClicksAtTheUserInputPopupsFieldsAndButtonsReachThem()
@@ -226,7 +226,7 @@ public class ApplicationSettingsTests : IDisposable
 
         ProgramRun.Close();
         ProgramRun.OpenProjectMenu("i53d.tenant@example.com", ProgramRun.CreateTenant("i53d.tenant@example.com", "i53d Docks"));
-        // Issue 56: the add-tenant toggle has its own place, where a click opens its popup: a second tenant is added by point.
+        // The add-tenant toggle has its own place, where a click opens its popup: a second tenant is added by point.
         ProgramRun.ClickAt(GameObject.Find("TenantAddPopup").transform);
         TenantAddView add = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (add = Object.FindObjectOfType<TenantAddView>()) != null, 1000, 10));
@@ -239,7 +239,7 @@ public class ApplicationSettingsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<ITenantSettings>().CurrentTenant.Value.tenantName == "i53d Pier", 1000, 10));
     }
 
-    /// <summary>Issue 71 item 2: at 1280 x 720, chosen on the login menu, the project menu is its 1920 x 1080 layout scaled by 2/3:
+    /// <summary>At 1280 x 720, chosen on the login menu, the project menu is its 1920 x 1080 layout scaled by 2/3:
     /// clicks at its Create tab's and Create button's points so scaled create the project typed, which opens in the project scene.</summary>
     [Fact]
     public void At1280x720AProjectIsCreatedAtTheProjectMenusScaledPoints()
@@ -261,7 +261,7 @@ public class ApplicationSettingsTests : IDisposable
         finally { Screen.SetResolution(1920, 1080, FullScreenMode.Windowed); }
     }
 
-    /// <summary>Issue 56 item 3: keys reach a user input popup: Escape presses the Clear Data popup's Cancel, which closes it, and
+    /// <summary>Keys reach a user input popup: Escape presses the Clear Data popup's Cancel, which closes it, and
     /// Return its Accept, which clears the custom layouts chosen and reloads.</summary>
     [Fact]
     public void EscapeCancelsTheClearDataPopupAndReturnAcceptsIt()
@@ -292,7 +292,7 @@ public class ApplicationSettingsTests : IDisposable
 
     static T Field<T>(object target, string name) => (T)typeof(OfflineTestingController).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
-    /// <summary>Issue 11 job 11: offline, the testing panel unlocks for the signed-in user and lists the project it
+    /// <summary>Offline, the testing panel unlocks for the signed-in user and lists the project it
     /// creates, which opens in the project scene; leaving it returns to the menu.</summary>
     [Fact]
     public void TheOfflineTestingPanelCreatesAProjectThatItListsAndOpens()

@@ -7,9 +7,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 15 job 4 in the project scene as the start builds it: an AR view with a model in it is published through its
+/// In the project scene as the start builds it: an AR view with a model in it is published through its
 /// confirm dialog; the request reaches the publishing host and the host's progress shows in the publish notification.
-/// Issue 29: the view's visibility sets are listed and follow the model hidden and shown again.
+/// The view's visibility sets are listed and follow the model hidden and shown again.
 /// </summary>
 public class ArPublishTests : IDisposable
 {
@@ -49,7 +49,7 @@ public class ArPublishTests : IDisposable
         Injector.Resolve<IArGroundAnchor>().Position.Value = new Vector3(1, 0, 2).ToVbPosition();
         Assert.True(HeadlessPlayer.RunUntil(() => active.CurrentVisibilitySets.Any(s => s.projectObjectGUID == modelGuid && !s.IsUnsupported), 1000, 10));
 
-        // Issue 29: the visibility sets window lists the model's set. The model hidden with the selection's visibility toggle
+        // The visibility sets window lists the model's set. The model hidden with the selection's visibility toggle
         // leaves the view; Show All brings it back.
         ProgramRun.Show("VisibilitySetsMenu");
         var sets = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "VisibilitySetsMenu").Model.Items;

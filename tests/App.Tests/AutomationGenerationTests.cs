@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 job 10, generation, in the project scene as the start builds it: an automation is drawn and generated from the
+/// Generation, in the project scene as the start builds it: an automation is drawn and generated from the
 /// selected definition's inspector panel, the generator's IFC is placed in the project, and the instance's IFC is saved.
 /// </summary>
 public class AutomationGenerationTests : IDisposable
@@ -80,7 +80,7 @@ public class AutomationGenerationTests : IDisposable
         Assert.Contains("IFCPOLYLINE((#12,#13))", ifc);
     }
 
-    /// <summary>Issue 56 item 5: the definition form's parameter rows lie beside their Add button, a row's parts side by side:
+    /// <summary>The definition form's parameter rows lie beside their Add button, a row's parts side by side:
     /// Add, a row's name field and Remove each take a click at their point.</summary>
     [Fact]
     public void TheDefinitionFormsParameterRowsAddButtonAndRemoveTakeClicksAtTheirPoints()
@@ -129,7 +129,7 @@ public class AutomationGenerationTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => instances.Count == 0, 1000, 10));
     }
 
-    /// <summary>Issue 76: an automation object whose converted model comes with a malformed mapping file still finishes
+    /// <summary>An automation object whose converted model comes with a malformed mapping file still finishes
     /// loading.</summary>
     [Fact]
     public void AnAutomationObjectWhoseMappingFileIsMalformedFinishesLoading()

@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 56: every active, interactable part of each scene the start builds takes a click at its own point: what the event
+/// Every active, interactable part of each scene the start builds takes a click at its own point: what the event
 /// system's raycast hits at the centre of its rect (as `click X Y` finds it) is the part or its child. One case per scene;
 /// one scene alone: --filter "DisplayName~ClickSweepTests&amp;DisplayName~ProjectScene".
 /// </summary>
@@ -47,7 +47,7 @@ public class ClickSweepTests : IDisposable
                     ProgramRun.Command($"choose {tab} 1");
                     Sweep($"Project menu, {tab.Replace("ContentToggle", "")} tab");
                 }
-                // Issue 62: a Load from the menu shows the loading screen, swept once the project can be used.
+                // A Load from the menu shows the loading screen, swept once the project can be used.
                 foreach (var line in new[] { "choose LoadContentToggle 1", "click 200 382", "click LoadProjectButton" }) ProgramRun.Command($"{line}");
                 var screen = (ProjectLoadingScreenView)IProjectLoadingScreenView.Current;
                 Assert.True(HeadlessPlayer.RunUntil(() => screen.TryGetData(out var loading) && loading.CanContinue.Value, 3000, 10));
@@ -66,7 +66,7 @@ public class ClickSweepTests : IDisposable
                     Sweep($"Project scene, {toggle.WindowToTab.name} shown by its toggle", toggle.WindowToTab.transform);
                     if (!toggle.WindowToTab.activeInHierarchy) sweeps.Add(($"Project scene, {toggle.name} clicked", $"  {toggle.WindowToTab.name} is not shown\n"));
                 }
-                // Issue 59: the preferences and folder locations popups (issue 62: the sky's), each opened by its toggle and closed at its blocker.
+                // The preferences and folder locations popups (and the sky's), each opened by its toggle and closed at its blocker.
                 foreach (var (toggle, view) in new (string, Type)[] { ("PreferencesPopup", typeof(PreferencesView)), ("FolderLocationPopup", typeof(FolderLocationView)), ("SkyboxViewToggle", typeof(VALVIDEX.SkyboxView)) })
                 {
                     foreach (var line in new[] { $"click {toggle}/Toggle", "frames 1" }) ProgramRun.Command($"{line}");
@@ -101,7 +101,7 @@ public class ClickSweepTests : IDisposable
                 Sweep("Project scene, a project resource selected", inspector.transform);
                 foreach (var header in headers) header.CollapsableToggle.isOn = true;
                 Sweep("Project scene, a project resource selected, its collapsible rows open", inspector.transform);
-                // Issue 62: the resource assigned to the first task, two zones in it: its deployment's Work Zone list opened at its field's point (the
+                // The resource assigned to the first task, two zones in it: its deployment's Work Zone list opened at its field's point (the
                 // inspector behind its blocker), a zone picked.
                 var (task, zones, actions) = (Injector.Resolve<IProgrammeController>().IncludedTasks[0], Injector.Resolve<IWorkZoneDataController>(), Injector.Resolve<ISelectionContextActions>());
                 Injector.Resolve<IActiveTask>().Value = task;
@@ -165,7 +165,7 @@ public class ClickSweepTests : IDisposable
                     ProgramRun.Command($"click _loginButton");
                     Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<OfflineTestingController>().GetComponentInChildren<CanvasGroup>().interactable, 1000, 10));
                     Sweep("Testing panel (TestingScene), signed in");
-                    // Issue 59: a project created from the panel opens under it.
+                    // A project created from the panel opens under it.
                     ProgramRun.Command($"type _projectNameInput h59 Slip");
                     ProgramRun.Command($"click _createButton");
                     var projects = Injector.Resolve<ProjectControllerPC>();

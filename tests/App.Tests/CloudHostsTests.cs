@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-/// <summary>Job 4: LorsaniaCloud.SetHosts builds every API URL with its key; Regions keep the chosen region in LocalPrefs.</summary>
+/// <summary>LorsaniaCloud.SetHosts builds every API URL with its key; Regions keep the chosen region in LocalPrefs.</summary>
 public class CloudHostsTests
 {
     static LorsaniaHost Host(string path) => new LorsaniaHost { Url = "http://127.0.0.1:5000/" + path, Key = path.TrimEnd('/') + "-key" };

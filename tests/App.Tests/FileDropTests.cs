@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 13 job 4's last item in the project scene as the start builds it: files dropped on the window are routed by
+/// In the project scene as the start builds it: files dropped on the window are routed by
 /// extension to the local import, which uploads them to the project's files.
 /// </summary>
 public class FileDropTests : IDisposable

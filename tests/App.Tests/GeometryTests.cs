@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 10: the geometry helpers the jobs rest on.</summary>
+/// <summary>The geometry helpers.</summary>
 public class GeometryTests
 {
     [Fact]

@@ -9,7 +9,7 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's jobs 1, 2 and 3 in the project scene as the start builds it, on the paths the other GIS tests leave: the
+/// In the project scene as the start builds it, on the paths the other GIS tests leave: the
 /// map-load timeout's return to the menu; an elevation layer from a file, another user's layers coming back, a layer
 /// edited; the POI base map, quality and elevation settings kept on the device; a model set down on the map's ground.
 /// </summary>

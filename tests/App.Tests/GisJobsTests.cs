@@ -9,7 +9,7 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's jobs in the project scene as the start builds it: the GIS map and its load timeout, the map layers panel
+/// In the project scene as the start builds it: the GIS map and its load timeout, the map layers panel
 /// and its GIS events, the GIS settings and coordinate conversion.
 /// </summary>
 public class GisJobsTests : IDisposable
@@ -55,7 +55,7 @@ public class GisJobsTests : IDisposable
         Assert.Contains(GisMapLoadTimeoutController.ButtonReturnToMenu, buttons);
     }
 
-    /// <summary>Issue 41 item 1: a left drag of the ground pans the globe by the pointer's ground travel: the point grabbed
+    /// <summary>A left drag of the ground pans the globe by the pointer's ground travel: the point grabbed
     /// stays under the pointer, at latitude -25 and at 52, and the camera stays at its height.</summary>
     [Theory]
     [InlineData(-25, 131, "Outback")]
@@ -175,7 +175,7 @@ public class GisJobsTests : IDisposable
         var back = converter.ToVbPosition(converter.ToUniversePosition(world));
         Assert.Equal((Math.Round(east.Longitude, 6), east.Latitude, 50d), (Math.Round(back.Longitude, 6), Math.Round(back.Latitude, 6), Math.Round(back.Altitude, 1)));
 
-        // Issue 74: an object placed by its universe position alone, moved far along its parallel, is turned as its
+        // An object placed by its universe position alone, moved far along its parallel, is turned as its
         // heading, pitch and roll say at the place it moved to.
         var bare = new GameObject("k16a bare");
         bare.transform.SetParent(GisExtensions.HPRootContainerTransform, false);

@@ -9,7 +9,7 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's jobs 1 and 4 in the project scene as the start builds it: the map-load timeout's reload with the base map
+/// In the project scene as the start builds it: the map-load timeout's reload with the base map
 /// cleared; the ArcGIS OAuth sign-in of a custom base map through the local redirect listener.
 /// </summary>
 public class GisMapSignInTests : IDisposable

@@ -5,7 +5,7 @@ using RuntimeGizmos;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 14 job 3 in the project scene as the start builds it: dragging the transform gizmo's handles.</summary>
+/// <summary>In the project scene as the start builds it: dragging the transform gizmo's handles.</summary>
 public class GizmoDragTests : IDisposable
 {
     const string Email = "h14drag.gizmo@example.com";

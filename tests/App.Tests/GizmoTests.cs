@@ -4,7 +4,7 @@ using UnityEngine;
 using VALVIDEX.Utility;
 using Xunit;
 
-/// <summary>Issue 14 job 3 in the project scene as the start builds it: the transform gizmo's ground snap (Ctrl+G).</summary>
+/// <summary>In the project scene as the start builds it: the transform gizmo's ground snap (Ctrl+G).</summary>
 public class GizmoTests : IDisposable
 {
     const string Email = "h14giz.gizmo@example.com";

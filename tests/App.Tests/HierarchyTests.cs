@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 using Zenject;
 
-/// <summary>Issue 8 job 3: the tree view's controller builds nodes from project objects, filters and reorders them.</summary>
+/// <summary>The tree view's controller builds nodes from project objects, filters and reorders them.</summary>
 public class HierarchyTests
 {
     public class Model : DispatchProxy

@@ -5,7 +5,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16 job 7 in the project scene as the start builds it: the history of object events, the device and build
+/// In the project scene as the start builds it: the history of object events, the device and build
 /// vitals panel and the licence view.
 /// </summary>
 public class HistoryJobsTests : IDisposable
@@ -45,7 +45,7 @@ public class HistoryJobsTests : IDisposable
         Assert.Equal(guids[1], Rows().Single().objectIdText.text);
     }
 
-    /// <summary>Issue 74: while a filter word is active, an event that comes in on another object joins the list hidden, and
+    /// <summary>While a filter word is active, an event that comes in on another object joins the list hidden, and
     /// one on the filtered object shows.</summary>
     [Fact]
     public void AnEventComingInWhileAFilterIsActiveShowsOnlyWhenItHoldsTheFilterWord()

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 job 2 in the project scene as the start builds it: the selection inspector's panels that no other test
+/// In the project scene as the start builds it: the selection inspector's panels that no other test
 /// reaches (the transform of a location marker, an annotation, a zone and an XR view's ground anchor; the marker's
 /// settings; the shape panels of a distance and an area measurement, a box zone and a path; a view state's and a
 /// sequence's panel as their windows' rows choose them; a sequence's camera keyframe; a visibility set's quality; a model's

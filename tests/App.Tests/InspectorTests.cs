@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 job 2 in the project scene as the start builds it: the selection inspector shows the selected model's
+/// In the project scene as the start builds it: the selection inspector shows the selected model's
 /// transform panel, and editing a position field moves the model and sends its transform event.
 /// </summary>
 public class InspectorTests : IDisposable
@@ -48,7 +48,7 @@ public class InspectorTests : IDisposable
         Assert.Equal(12, tower.transform.position.x, 3);
     }
 
-    /// <summary>Issue 53 item 6: each part of a selected model's inspector fields takes a click at its own point; the task
+    /// <summary>Each part of a selected model's inspector fields takes a click at its own point; the task
     /// inspector shows a task's type beside its name.</summary>
     [Fact]
     public void EachPartOfTheInspectorsFieldsTakesAClickAtItsOwnPoint()
@@ -87,7 +87,7 @@ public class InspectorTests : IDisposable
         Assert.True(((RectTransform)header.TypeText.transform).GetWorldRect().xMin >= ((RectTransform)header.NameDisplayField.transform).GetWorldRect().xMax);
     }
 
-    /// <summary>Issue 56 item 5: a selected model's resource views each take a click at their parts' own points; the material
+    /// <summary>A selected model's resource views each take a click at their parts' own points; the material
     /// picker's rows lie in its window, a row picking its material by a click at its point.</summary>
     [Fact]
     public void TheResourceViewsPartsAndAMaterialPickersRowEachTakeAClickAtTheirOwnPoint()
@@ -112,7 +112,7 @@ public class InspectorTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).EndsWith($"/object/{modelGuid}/set")), 1000, 10));
     }
 
-    /// <summary>Issue 56 item 5: an automation's parameter in metres takes a click at its input's point and a typed value.</summary>
+    /// <summary>An automation's parameter in metres takes a click at its input's point and a typed value.</summary>
     [Fact]
     public void AMetresFieldsInputTakesAClickAtItsPoint()
     {

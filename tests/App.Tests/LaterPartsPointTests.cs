@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 56 item 5: parts that show later take a click at their point: the calendar popup's days, arrows and Accept, and rows
+/// Parts that show later take a click at their point: the calendar popup's days, arrows and Accept, and rows
 /// added at runtime (GIS layers, history, device vitals, a BIM links group's rows), each list's rows one below another.
 /// </summary>
 public class LaterPartsPointTests : IDisposable

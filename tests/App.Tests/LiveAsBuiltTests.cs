@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16 job 5, live as built (SensGrid), in the project scene as the start builds it: the SensGrid projects, devices and
+/// Live as built (SensGrid), in the project scene as the start builds it: the SensGrid projects, devices and
 /// alerts menus, the live as built on/off events, the alert inspector and an alert pushed over SignalR.
 /// </summary>
 public class LiveAsBuiltTests : IDisposable

@@ -15,7 +15,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Job 6, live events, against the backend stand-in: two program instances, each with the services as GlobalInstaller
+/// Live events, against the backend stand-in: two program instances, each with the services as GlobalInstaller
 /// binds them (AADToken, TenantSettings, Current/TooltipTenantEventSignalR, UnityEventService, UnityViewService,
 /// EventSourcingApiController) and the project scene's ViewStateDataController and EventServiceMonitorController.
 /// Behind the licence check: the sign-in host is the test's own token endpoint, which renews the stored token with

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 9: the loading screen shows the load's names and goes once the project can be used; issue 62 item 1: it lies
+/// <summary>The loading screen shows the load's names and goes once the project can be used; it lies
 /// in front, Continue at its point hides it, and a Load with Shift and Control held then tells of safe mode.</summary>
 public class LoadingScreenTests : IDisposable
 {

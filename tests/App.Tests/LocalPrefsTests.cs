@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 5: LocalPrefs typed values are written through PlayerPrefs and read back from it after a restart.</summary>
+/// <summary>LocalPrefs typed values are written through PlayerPrefs and read back from it after a restart.</summary>
 public class LocalPrefsTests
 {
     [Fact]

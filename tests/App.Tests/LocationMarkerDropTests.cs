@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 job 9 (location markers: place) in the project scene as the start builds it: the XR editor's image targets
+/// In the project scene as the start builds it: the XR editor's image targets
 /// window adds a marker to the selection, a click on the scene drops it where it lands.
 /// </summary>
 public class LocationMarkerDropTests : IDisposable
@@ -41,7 +41,7 @@ public class LocationMarkerDropTests : IDisposable
         Assert.Same(marker, markers.Single());
         Assert.Equal("Image Target 1", marker.Name);
         Assert.True(Vector3.Distance(hit.point, marker.Transform.Position.ToWorldPosition()) < 0.01f, $"{hit.point} {marker.Transform}");
-        // Its label over the scene (issue 29) bears its name.
+        // Its label over the scene bears its name.
         var labels = Object.FindObjectOfType<LocationMarkerLabelsView>().MarkerToLabel;
         Assert.Equal("Image Target 1", labels[marker].Label.text);
 
@@ -56,7 +56,7 @@ public class LocationMarkerDropTests : IDisposable
         Assert.Empty(labels);
     }
 
-    /// <summary>Issue 40 item 1: an image target selected by a click and deleted with the Delete key comes back at its
+    /// <summary>An image target selected by a click and deleted with the Delete key comes back at its
     /// place with Ctrl+Z, where a click selects it, and goes again with Ctrl+Y; the other one stays.</summary>
     [Fact]
     public void AnImageTargetDeletedWithTheDeleteKeyIsUndoneAndRedone()

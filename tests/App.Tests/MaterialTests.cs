@@ -7,7 +7,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 6: material changes go out and come back as events; glTF material import and export.</summary>
+/// <summary>Material changes go out and come back as events; glTF material import and export.</summary>
 public class MaterialTests
 {
     // One triangle (a data URI buffer) with a specular-glossiness material.

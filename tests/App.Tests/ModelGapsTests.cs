@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 items no other test drives, in the project scene as the start builds it: a local glTF file imported, placed in
+/// What no other test drives, in the project scene as the start builds it: a local glTF file imported, placed in
 /// the scene, translated, converted and loaded; a TrimBim model's properties in the inspector; a resource instance moved with the gizmo;
 /// a failed translation reported; a model with its download info (as an AR view publishes it) downloaded without conversion.
 /// </summary>

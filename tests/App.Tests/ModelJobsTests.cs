@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 jobs 1, 4, 5 and 11 in the project scene as the start builds it: TrimBim models downloaded through the
+/// In the project scene as the start builds it: TrimBim models downloaded through the
 /// upload service, loaded, hit, shown and geolocated; the local import menu; model downloads through the project object
 /// loader; project files and the streaming panels.
 /// </summary>
@@ -213,7 +213,7 @@ public class ModelJobsTests : IDisposable
     static void Listed(Player.BackendServer backend, string path, params JObject[] items) => Put("/forge/" + path, new JObject { ["data"] = new JArray(items) }.ToString(), backend);
 
     /// <summary>The listings are put to a backend stand-in started with a data folder, one under another (a hub's projects under
-    /// the hubs): the browser lists them from its next start (issue 41 item 2).</summary>
+    /// the hubs): the browser lists them from its next start.</summary>
     [Fact]
     public void TheBim360BrowserListsHubsProjectsFoldersAndVersionsAndImportsTheChosenOnesInOneUndoStep()
     {
@@ -290,7 +290,7 @@ public class ModelJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Loaded((string)sent["GUID"]) != null, 1000, 10));
     }
 
-    /// <summary>Issue 59 item 6: two levels down in the Brimeto window, its bread crumb reads root first and a click at the root's
+    /// <summary>Two levels down in the Brimeto window, its bread crumb reads root first and a click at the root's
     /// crumb goes back to the projects.</summary>
     [Fact]
     public void TheImportBreadCrumbReadsRootFirstAndAClickAtACrumbGoesToItsLevel()

@@ -5,7 +5,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 job 12 in the project scene as the start builds it: the nav cube's click-to-face.
+/// In the project scene as the start builds it: the nav cube's click-to-face.
 /// </summary>
 public class NavCubeTests : IDisposable
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Job 8: the notifications view lists running and finished jobs with their status.</summary>
+/// <summary>The notifications view lists running and finished jobs with their status.</summary>
 public class NotificationsTests
 {
     class View : MonoBehaviour, INotificationsView
@@ -83,7 +83,7 @@ public class NotificationsTests
         Assert.False(icon.IsLoading);
     }
 
-    /// <summary>Issue 29: the project scene's notifications list shows its jobs as they run: a placed model's load with its steps.</summary>
+    /// <summary>The project scene's notifications list shows its jobs as they run: a placed model's load with its steps.</summary>
     [Fact]
     public void TheProjectScenesListShowsAPlacedModelsLoadWithItsSteps()
     {
@@ -101,7 +101,7 @@ public class NotificationsTests
         finally { ProgramRun.Close(); }
     }
 
-    /// <summary>Issue 59 item 5: with all jobs shown and one expanded, a click at a row's arrow below the jobs' viewport (below
+    /// <summary>With all jobs shown and one expanded, a click at a row's arrow below the jobs' viewport (below
     /// the window, over the scene view) reaches the scene, which lets the selection go; scrolled in, the arrow takes its click.</summary>
     [Fact]
     public void ARowPastTheJobsViewportLeavesItsClickToTheSceneUntilScrolledIn()
@@ -130,7 +130,7 @@ public class NotificationsTests
         finally { ProgramRun.Close(); }
     }
 
-    /// <summary>Issue 65 item 1: with more jobs than the jobs' placeholder content held (the user's files imported at once, an upload
+    /// <summary>With more jobs than the jobs' placeholder content held (the user's files imported at once, an upload
     /// each), each row keeps its height and a wheel over the list scrolls it to its last row.</summary>
     [Fact]
     public void ManyJobsKeepTheirRowsHeightAndAWheelOverTheListReachesTheLast()

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11: the offline testing panel creates a project and loads it from its dropdown; a new
+/// The offline testing panel creates a project and loads it from its dropdown; a new
 /// project's location is picked by a click on the project menu's map.
 /// </summary>
 public class OfflineTestingTests : IDisposable
@@ -56,7 +56,7 @@ public class OfflineTestingTests : IDisposable
         Assert.Single(Object.FindObjectsOfType<Zenject.SceneContext>(), c => c.gameObject.scene.name == IScenes.ProjectScene);
     }
 
-    /// <summary>Issue 34 item 7: opened by name at the start, no user identified, the panel's lock covers its project
+    /// <summary>Opened by name at the start, no user identified, the panel's lock covers its project
     /// controls, so a typed name and a click on Create reach nothing and nothing throws.</summary>
     [Fact]
     public void BeforeTheUserIsIdentifiedThePanelsLockKeepsCreateFromRunning()
@@ -74,12 +74,12 @@ public class OfflineTestingTests : IDisposable
         Assert.Equal("", Field<TMPro.TMP_InputField>(Object.FindObjectOfType<OfflineTestingController>(), "_projectNameInput").text);
     }
 
-    /// <summary>Issue 40 item 4: opened by name at the start, the panel's Login signs in (behind the licence check, with the
+    /// <summary>Opened by name at the start, the panel's Login signs in (behind the licence check, with the
     /// test's licensed sign-in host), which unlocks it, and Create makes the typed project and opens it.</summary>
     [Fact]
     public void OpenedByNameAtTheStartThePanelSignsInAndCreateOpensTheProject() => SignInAndCreate("t40d.testing@example.com", "t40d Yard");
 
-    /// <summary>Issue 50 item 5: opened by name at the start, the panel's Login with a token holding no licence is refused
+    /// <summary>Opened by name at the start, the panel's Login with a token holding no licence is refused
     /// in a popup window that shows its title.</summary>
     [Fact]
     public void OpenedByNameAtTheStartThePanelsLoginIsRefusedInAPopupWindowWithItsTitle()
@@ -94,7 +94,7 @@ public class OfflineTestingTests : IDisposable
         Assert.False(Injector.Resolve<IMainToken>().IsAuthenticated());
     }
 
-    /// <summary>Issue 50 item 6: with the project it created open, the panel's Create makes a second one, lists and opens it.</summary>
+    /// <summary>With the project it created open, the panel's Create makes a second one, lists and opens it.</summary>
     [Fact]
     public void WithTheProjectItCreatedOpenThePanelsCreateListsAndOpensASecondProject()
     {
@@ -105,8 +105,8 @@ public class OfflineTestingTests : IDisposable
         Assert.Contains(Field<TMPro.TMP_Dropdown>(Object.FindObjectOfType<OfflineTestingController>(), "_dropdown").options, o => o.text == "t50f Dredge");
     }
 
-    /// <summary>Issue 56 item 1: the project the panel creates opens under no popup, so a click at the screen's middle reaches
-    /// the scene's pointer receiver and one at Login's point reaches Login. Issue 59 item 5: the panel lies over none of the
+    /// <summary>The project the panel creates opens under no popup, so a click at the screen's middle reaches
+    /// the scene's pointer receiver and one at Login's point reaches Login. The panel lies over none of the
     /// scene's parts; the task inspector's tab (Focus, Maximise, Close) takes a click at each part's point.</summary>
     [Fact]
     public void AProjectOpenedFromThePanelTakesClicksAtTheSceneAndAtLogin()
@@ -136,7 +136,7 @@ public class OfflineTestingTests : IDisposable
         return projects;
     }
 
-    /// <summary>Issue 44 item 3: the project chosen in the panel and loaded over the open one gets a map and a camera of its
+    /// <summary>The project chosen in the panel and loaded over the open one gets a map and a camera of its
     /// own (the open one's were made while the testing scene was active, so they lay in that scene): the load logs no
     /// exception, and a left drag of the ground pans the camera by the pointer's ground travel.</summary>
     [Fact]

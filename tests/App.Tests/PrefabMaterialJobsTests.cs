@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 jobs 6, 7 and 8 in the project scene as the start builds it: prefab instances, material properties and
+/// In the project scene as the start builds it: prefab instances, material properties and
 /// assignment, a resource given a path.
 /// </summary>
 public class PrefabMaterialJobsTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 jobs 6 and 11 in the project scene as the start builds it: a prefab made from a model's sub-selection; the
+/// In the project scene as the start builds it: a prefab made from a model's sub-selection; the
 /// object streaming status and info panels.
 /// </summary>
 public class PrefabStreamingTests : IDisposable

@@ -6,8 +6,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11 jobs 6, 7, 9 and 10 through the start's scenes: opening a project and leaving it, the connection error,
-/// the old data clean-up offer and the version notice at login, and the dev console; issue 29: the demo menu scene.
+/// Through the start's scenes: opening a project and leaving it, the connection error,
+/// the old data clean-up offer and the version notice at login, and the dev console; the demo menu scene.
 /// </summary>
 public class ProgramFlowTests : IDisposable
 {
@@ -15,7 +15,7 @@ public class ProgramFlowTests : IDisposable
 
     static Zenject.SceneContext Scene(string name) => Object.FindObjectsOfType<Zenject.SceneContext>().SingleOrDefault(c => c.gameObject.scene.name == name);
 
-    /// <summary>Issue 29: the demo menu scene, opened by name, lists its data's selectables, creates another and filters them.</summary>
+    /// <summary>The demo menu scene, opened by name, lists its data's selectables, creates another and filters them.</summary>
     [Fact]
     public void TheDemoMenuSceneOpensByNameListsItsSelectablesCreatesAnotherAndFiltersThem()
     {
@@ -36,7 +36,7 @@ public class ProgramFlowTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows() == "Test 0,Test 2", 100, 10), Rows());
     }
 
-    /// <summary>Issue 44 item 4: the demo menu, the first scene as the start opens it by name, logs no error (its fields' labels were
+    /// <summary>The demo menu, the first scene as the start opens it by name, logs no error (its fields' labels were
     /// filled with placeholders, the fields themselves, which each field then tried to make a child of itself).</summary>
     [Fact]
     public void TheDemoMenuOpenedFirstLogsNoError()
@@ -121,7 +121,7 @@ public class ProgramFlowTests : IDisposable
         Assert.False(error.ShowOnFailure.activeSelf);
     }
 
-    /// <summary>Issue 76: leaving a project while the servers stop answering shows the connection error and leaves the
+    /// <summary>Leaving a project while the servers stop answering shows the connection error and leaves the
     /// scene switch free, so the menu's way back to login works once they answer again.</summary>
     [Fact]
     public void LeavingAProjectWhileTheServersStopAnsweringLeavesTheWayBackToLoginOpen()

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12's items that no other test drives, in the project scene as the start builds it: a task's bar dragged along the
+/// What no other test drives, in the project scene as the start builds it: a task's bar dragged along the
 /// Gantt in edit mode; the wheel over the Gantt zooming and panning its span; a task's manual BIM links replaced in the links editor and the replacement undone; a linked task's BIM link
 /// visualisation style edited in the task inspector; the task filter's BIM link button.
 /// </summary>
@@ -95,7 +95,7 @@ public class ProgrammeGapsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => editor.CanAccept, 1000, 10));
         editor.AcceptButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Save BIM Links?") != null, 1000, 10));
-        // Issue 53 item 1: the popup opens in front of the scene's windows, its Save taking a click at its point.
+        // The popup opens in front of the scene's windows, its Save taking a click at its point.
         ProgramRun.ClickAt(ProgramRun.Popup("Save BIM Links?"), "Save");
         Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks.GetLinkedInstances(tower).OrderBy(i => i).SequenceEqual(new[] { 2, 3 }), 1000, 10));
         Assert.Equal(TaskIfcBehaviourType.ContractModelDisplay, task.ManualBimLinks.BehaviourType);
@@ -161,7 +161,7 @@ public class ProgrammeGapsTests : IDisposable
             string.Join(",", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"])));
     }
 
-    /// <summary>Issue 50: the task inspector's fields lie one below another under its header, each taking a click at its point.</summary>
+    /// <summary>The task inspector's fields lie one below another under its header, each taking a click at its point.</summary>
     [Fact]
     public void TheTaskInspectorsEditButtonAndStyleDropdownEachTakeAClickAtTheirPoints()
     {

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 2, 3, 5 and 6 in the project scene as the start builds it: schedule files of each kind imported, the
+/// In the project scene as the start builds it: schedule files of each kind imported, the
 /// programme exported to TSV from the menu bar and imported back with the folder watch, the task timeline (Gantt), and
 /// the task inspector and relationships panels.
 /// </summary>
@@ -108,7 +108,7 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { new[] { second.Name, Date(second.StartDateTime), Date(second.FinishDateTime), "Precessor" } }, RelationshipRows(relationships));
     }
 
-    /// <summary>Issue 31: a task deleted in the Gantt's edit mode leaves its neighbours: the relationships panel of the next
+    /// <summary>A task deleted in the Gantt's edit mode leaves its neighbours: the relationships panel of the next
     /// task, active meanwhile, lists its successor alone, no longer the deleted task as its predecessor.</summary>
     [Fact]
     public void ATaskDeletedInTheGanttIsNoLongerTheNextTasksPredecessor()
@@ -170,7 +170,7 @@ public class ProgrammeJobsTests : IDisposable
         Assert.Equal(new[] { "new", "new" }, SentPaths(tenantId, projectGuid));
     }
 
-    /// <summary>Issue 59 item 3: with task editing on, a click at each task's label makes its task the active one and creates none
+    /// <summary>With task editing on, a click at each task's label makes its task the active one and creates none
     /// (the creation track lay over the labels); a drag from the creation track's own point, under the time scale, creates one. A drag
     /// at a task's bar, beside its label row, asks to move its dates.</summary>
     [Fact]

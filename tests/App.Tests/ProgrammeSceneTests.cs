@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 1 and 4 in the project scene as the start builds it: a programme created, loaded, refreshed and removed
+/// In the project scene as the start builds it: a programme created, loaded, refreshed and removed
 /// through the programme menu, its events reaching the backend; the programme tree's rows and task selection.
 /// </summary>
 public class ProgrammeSceneTests : IDisposable
@@ -33,7 +33,7 @@ public class ProgrammeSceneTests : IDisposable
         var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
         Assert.True(menu.CreateProgrammeButton.gameObject.activeSelf);
 
-        // Issue 56: by point, Create Programme, the popup's name and task count, and Accept.
+        // By point, Create Programme, the popup's name and task count, and Accept.
         ProgramRun.ClickAt(menu.CreateProgrammeButton);
         CreateProgrammeView popup = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (popup = Object.FindObjectOfType<CreateProgrammeView>()) != null, 1000, 10));
@@ -74,7 +74,7 @@ public class ProgrammeSceneTests : IDisposable
         ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Plan.xer", ProgrammeFixtures.Xer("j12a plan, first issue", 2))}\"");
         menu.LoadProgrammeButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
-        // Issue 40: a task the user drags in the Gantt is kept by the refresh in the same session, and its delete after it.
+        // A task the user drags in the Gantt is kept by the refresh in the same session, and its delete after it.
         var mode = Object.FindObjectOfType<TaskTimelineModeView>();
         (mode.LayoutModeToggle.isOn, mode.EditTasksToggle.isOn) = (false, true);
         ProgramRun.Command($"drag CreationTrack {((RectTransform)Object.FindObjectOfType<TaskCreationTrack>().transform).GetWorldRect().width / 4} 0");
@@ -136,7 +136,7 @@ public class ProgrammeSceneTests : IDisposable
         Assert.Same(task, Injector.Resolve<IActiveTask>().Value);
     }
 
-    /// <summary>Issue 62 item 8: a wheel over a row's name scrolls the tree; the programme removed and a shorter one loaded, its
+    /// <summary>A wheel over a row's name scrolls the tree; the programme removed and a shorter one loaded, its
     /// first row is back at the top of the view.</summary>
     [Fact]
     public void AWheelOverARowsNameScrollsTheTreeAndAShorterProgrammeShowsItsFirstRow()
@@ -162,7 +162,7 @@ public class ProgrammeSceneTests : IDisposable
         Assert.Equal(((RectTransform)tree.ListView.transform).GetWorldRect().yMax, ((RectTransform)Row(0).transform).GetWorldRect().yMax, 1);
     }
 
-    /// <summary>Issue 40 item 3: a task's row is clicked at screen points, as a user does: at its name it selects the task (its
+    /// <summary>A task's row is clicked at screen points, as a user does: at its name it selects the task (its
     /// eye untouched), at its eye it hides it.</summary>
     [Fact]
     public void AClickAtATaskRowsNameSelectsItsTaskAndAtItsEyeHidesIt()
@@ -184,7 +184,7 @@ public class ProgrammeSceneTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => !programmes.IncludedTasks.Contains(task), 1000, 10));
     }
 
-    /// <summary>Issue 44 item 1: with the local import menu listing the model and a programme open, a click at the first hierarchy
+    /// <summary>With the local import menu listing the model and a programme open, a click at the first hierarchy
     /// row's name selects the model (the import menu's and the task timeline's rows lay over it).</summary>
     [Fact]
     public void AClickAtTheFirstHierarchyRowsNameSelectsItsModelWithTheImportMenuAndAProgrammeOpen()
@@ -205,7 +205,7 @@ public class ProgrammeSceneTests : IDisposable
         Assert.Equal(new ISelectable[] { (ISelectable)model }, Injector.Resolve<ISelection>().ToArray());
     }
 
-    /// <summary>Issue 47 item 3: a click at the first local import row's point, then at the scene, places that row's model, and a
+    /// <summary>A click at the first local import row's point, then at the scene, places that row's model, and a
     /// click at the first note row selects that note (the rows' toggle graphics lay over their buttons, the next row's parts over them).</summary>
     [Fact]
     public void AClickAtALocalImportRowThenAtTheSceneImportsItsModelAndAClickAtANoteRowSelectsTheNote()

@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11 jobs 1-3, the projects of the project menu: behind the licence check, the chosen tenant's projects are
+/// The projects of the project menu: behind the licence check, the chosen tenant's projects are
 /// listed, filtered and sorted by ProjectMenuControllerPC through ProjectMenuView; a project is created from the menu's
 /// create panel; projects are cloned, renamed, updated, archived and restored.
 /// </summary>
@@ -115,7 +115,7 @@ public class ProjectMenuProjectsTests : IDisposable
             ((string)data["name"], (double)data["latitude"], (double)data["longitude"], (string)data["crsCode"], (double)data["gridOffset"]["y"]));
     }
 
-    /// <summary>Issue 35 item 4: the location map is a globe. Moved to Auckland (typed), a click where the camera sees the
+    /// <summary>The location map is a globe. Moved to Auckland (typed), a click where the camera sees the
     /// earth there sets the place under the pointer: the pointer's ray met with the WGS84 ellipsoid in universe space.</summary>
     [Fact]
     public void AClickOnTheGlobeFarFromTheMapsOriginSetsThePlaceUnderThePointer()
@@ -134,7 +134,7 @@ public class ProjectMenuProjectsTests : IDisposable
             $"{menu.LatitudeInputField.text} {menu.LongitudeInputField.text} / {place.Y} {place.X}");
     }
 
-    /// <summary>Issue 44 item 1: no window lies over the map's middle (the exit view's Exit did), and the map's camera looks down
+    /// <summary>No window lies over the map's middle (the exit view's Exit did), and the map's camera looks down
     /// from 10 km (it looked level, at the sky): a click 20 px above the middle sets the place about 210 m north of the camera's
     /// and leaves the program running, and the wheel there zooms the map.</summary>
     [Fact]
@@ -163,7 +163,7 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.NotEqual(place, (menu.LatitudeInputField.text, menu.LongitudeInputField.text));
     }
 
-    /// <summary>Issue 50 item 2: the connection error window shows nothing while there is no error, and a click there sets the
+    /// <summary>The connection error window shows nothing while there is no error, and a click there sets the
     /// place on the map; once an error shows, its panel takes the click.</summary>
     [Fact]
     public void AClickWhereTheConnectionErrorShowsNothingSetsThePlace()
@@ -245,7 +245,7 @@ public class ProjectMenuProjectsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Rows(menu).Length == 0 && Events(email, tenantId).All(e => e.Key.StartsWith(guid)), 1000, 10));
     }
 
-    /// <summary>Issue 59 item 1: a click at a project's name selects it (the other one was selected), so Clone copies it.</summary>
+    /// <summary>A click at a project's name selects it (the other one was selected), so Clone copies it.</summary>
     [Fact]
     public void AClickAtAProjectsNameSelectsItForClone()
     {

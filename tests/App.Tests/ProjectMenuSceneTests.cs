@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 10 job 5, the project menu: behind the licence check (the test's own licensed token, handed in by the test's
+/// The project menu: behind the licence check (the test's own licensed token, handed in by the test's
 /// sign-in host as the program receives tokens), the login menu's Continue loads the project menu as the start builds
 /// it; every binding of its scene context resolves, every view it binds wakes, and the chosen tenant's projects come
 /// from the backend stand-in.

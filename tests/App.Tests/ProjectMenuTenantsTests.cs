@@ -9,7 +9,7 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 11 jobs 4 and 5 through the scenes as the start builds them: a project's users (add with a permission level,
+/// Through the scenes as the start builds them: a project's users (add with a permission level,
 /// change it, remove; in the project menu and in the project scene's users window), and the tenants (TenantAlerter's popups, choosing or creating a tenant, the tenant's users).
 /// </summary>
 public class ProjectMenuTenantsTests : IDisposable
@@ -49,7 +49,7 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Null(UserOf(tenantId, guid, other));
     }
 
-    /// <summary>Issue 74: a project user added again through the add field with another permission is listed once, with the
+    /// <summary>A project user added again through the add field with another permission is listed once, with the
     /// new permission.</summary>
     [Fact]
     public void AProjectUserAddedAgainWithAnotherPermissionIsListedOnceWithIt()
@@ -76,8 +76,8 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Single(Listed(), other);
     }
 
-    /// <summary>Issue 44 item 1: the project's users and the tenant's users lie apart, so clicks at a project user row's permission
-    /// dropdown and delete button reach that row, and (issue 50 item 3) at its popup's Cancel and Remove: the user leaves the
+    /// <summary>The project's users and the tenant's users lie apart, so clicks at a project user row's permission
+    /// dropdown and delete button reach that row, and at its popup's Cancel and Remove: the user leaves the
     /// project only, the tenant keeps them.</summary>
     [Fact]
     public void ClicksAtAProjectUserRowsDropdownAndDeleteButtonReachThatRow()
@@ -97,7 +97,7 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => users.RowCount == 3 && tenant.RowCount == 3, 1000, 10));
         foreach (var line in new[] { "click 567 730", "click \"Item 1: Viewer\"" }) Command($"{line}");
         Assert.True(HeadlessPlayer.RunUntil(() => UserOf(tenantId, guid, bob) == "Read", 1000, 10));
-        // Issue 50 item 3: the popup's Remove and Cancel lie side by side: a click at Cancel keeps him, one at Remove removes him.
+        // The popup's Remove and Cancel lie side by side: a click at Cancel keeps him, one at Remove removes him.
         foreach (var line in new[] { "click 592 730", "frames 1", "click 1020 480", "frames 5" }) Command($"{line}");
         Assert.Equal(("Read", null), (UserOf(tenantId, guid, bob), Popup($"Remove User: {bob}?")));
         foreach (var line in new[] { "click 592 730", "frames 1", "click 850 480" }) Command($"{line}");
@@ -106,7 +106,7 @@ public class ProjectMenuTenantsTests : IDisposable
         Assert.Equal(3, Injector.Resolve<ITenantSettings>().TenantUsers.Count);
     }
 
-    /// <summary>Issue 47 item 2: an open dropdown's options lie one below another under it, over what lies there, so clicks at
+    /// <summary>An open dropdown's options lie one below another under it, over what lies there, so clicks at
     /// a project user row's second option and at its first pick each.</summary>
     [Fact]
     public void ClicksAtAnOpenPermissionDropdownsOptionsPickThem()
@@ -131,7 +131,7 @@ public class ProjectMenuTenantsTests : IDisposable
         }
     }
 
-    /// <summary>Issue 53 item 6: the project menu's parts, the add-user field's and the exit view's lie apart, each taking a click at
+    /// <summary>The project menu's parts, the add-user field's and the exit view's lie apart, each taking a click at
     /// its point: Back to login leaves for the login menu; a project's row, the field's input, its dropdown's Viewer and Add add a
     /// viewer to that project; Load opens it.</summary>
     [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 4, 5 and 9 in the project scene as the start builds it: undo and redo of scene edits through the
+/// In the project scene as the start builds it: undo and redo of scene edits through the
 /// hotkeys and the buttons, the hierarchy panel, location markers.
 /// </summary>
 public class ProjectSceneEditTests : IDisposable
@@ -53,7 +53,7 @@ public class ProjectSceneEditTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
         PressWithControl(KeyCode.Z);
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles", 1000, 10));
-        // The buttons by point (issue 56: Undo lay under Redo).
+        // The buttons by point (Undo lay under Redo).
         ProgramRun.ClickAt(buttons.RedoButton);
         Assert.True(HeadlessPlayer.RunUntil(() => set.Name == "Piles east", 1000, 10));
         ProgramRun.ClickAt(buttons.UndoButton);

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 10 job 5, the project scene: behind the licence check (the test's own licensed token, handed in by the test's
+/// The project scene: behind the licence check (the test's own licensed token, handed in by the test's
 /// sign-in host as the program receives tokens), with the tenant connected and a project chosen as ProjectControllerPC
 /// loads it, the project scene builds as the start builds it: every binding of its scene context resolves and every
 /// view it binds wakes.
@@ -44,7 +44,7 @@ public class ProjectSceneTests : IDisposable
         finally { Application.logMessageReceived -= log; }
     }
 
-    /// <summary>Issue 53 item 6: parts that lay on one rect each take a click at their own point (a click lands on what the raycast
+    /// <summary>Parts that lay on one rect each take a click at their own point (a click lands on what the raycast
     /// hits there): the hierarchy's eye and Collapse All, the local import menu's Import BIM and sort tab, the sequence editor's
     /// Export and speed dropdown, the save-layout dialogue's Name and Save, the exit menu's Reload, Exit and Back to menu.</summary>
     [Fact]
@@ -100,10 +100,10 @@ public class ProjectSceneTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectOfType<ProjectMenuView>() != null && !Injector.Resolve<ProjectControllerPC>().IsLoadingScene, 1000, 10));
     }
 
-    /// <summary>Issue 56 item 4: each list window of the third column is shown by a click at its toggle, the others hidden, and its
+    /// <summary>Each list window of the third column is shown by a click at its toggle, the others hidden, and its
     /// parts (a menu's UI size, actions, filters, search, dropdown filters with Clear, each sort tab, its button over its toggle; a timeline's
     /// searches, filters, toggles, buttons and scrollbars) each take a click at their point; a sequence, a view state and a note are made by a click at their Create action, and a
-    /// search typed after a click at its field keeps the rows it names. Issue 59 item 5: a click at a sort tab's toggle half sorts.</summary>
+    /// search typed after a click at its field keeps the rows it names. A click at a sort tab's toggle half sorts.</summary>
     [Fact]
     public void EachListWindowIsShownByAClickAtItsToggleAndItsPartsTakeClicksAtTheirPoints()
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 
-/// <summary>Job 9: location markers, terrain cutting, the connection-error and project-menu-exit views.</summary>
+/// <summary>Location markers, terrain cutting, the connection-error and project-menu-exit views.</summary>
 public class ProjectSceneViewsTests
 {
     public class Model : DispatchProxy

@@ -2,7 +2,7 @@ using TELSANIA.Resources;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 7: resource constraints parsed from object names and applied.</summary>
+/// <summary>Resource constraints parsed from object names and applied.</summary>
 public class ResourceConstraintTests
 {
     [Fact]
@@ -30,7 +30,7 @@ public class ResourceConstraintTests
         Assert.Null(none);
     }
 
-    /// <summary>Issue 76: at full weight a rotation constraint gives its target's rotation: the second of two orientation
+    /// <summary>At full weight a rotation constraint gives its target's rotation: the second of two orientation
     /// targets, as the blend toward it ends, and a rotation parent's own rotation for a child that rests turned.</summary>
     [Fact]
     public void ARotationConstraintAtFullWeightGivesItsTargetsRotation()

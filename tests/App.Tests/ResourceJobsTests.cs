@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 13 jobs 8, 10, 6, 7 and 9 in the project scene as the start builds it: resources from the library into the
+/// In the project scene as the start builds it: resources from the library into the
 /// project and the scene, automations, prefabs, materials and distributable objects.
 /// </summary>
 public class ResourceJobsTests : IDisposable
@@ -108,7 +108,7 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => !Menu("ProjectResourcesMenu").Model.Items.Any() && scattered.AllObjects.Count == 0, 1000, 10));
     }
 
-    /// <summary>Issue 76: a library resource whose model fails to load has its downloaded copy removed, so the next load
+    /// <summary>A library resource whose model fails to load has its downloaded copy removed, so the next load
     /// fetches the model again instead of reusing the bad copy.</summary>
     [Fact]
     public void ALibraryResourceWhoseModelFailsToLoadHasItsDownloadedCopyRemoved()
@@ -127,7 +127,7 @@ public class ResourceJobsTests : IDisposable
         Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Injector.Resolve<IResourceLibrary>().Directory, "plant/k76-hoist/hoist.gltf")));
     }
 
-    /// <summary>Issue 74: the project resource dropped a second time while its task is active moves the task's instance to
+    /// <summary>The project resource dropped a second time while its task is active moves the task's instance to
     /// the new point; no second instance of the same assignment is made.</summary>
     [Fact]
     public void AProjectResourceDroppedAgainOnItsTaskMovesItsInstanceAndMakesNoSecondOne()
@@ -269,7 +269,7 @@ public class ResourceJobsTests : IDisposable
         Assert.Equal(2, Sent(tenantId, projectGuid).Count(k => k == "task/assign"));
     }
 
-    /// <summary>Issue 62 item 7: with no active task (the project's programme has no tasks yet), a library resource double clicked
+    /// <summary>With no active task (the project's programme has no tasks yet), a library resource double clicked
     /// and one mobilized to the project are each sent as a new project resource.</summary>
     [Fact]
     public void WithNoActiveTaskALibraryResourceDoubleClickedOrMobilizedToTheProjectIsSent()
@@ -292,7 +292,7 @@ public class ResourceJobsTests : IDisposable
         Assert.Equal(new[] { "resource/new", "resource/new" }, Sent(tenantId, projectGuid).Where(k => k != "programme/new"));
     }
 
-    /// <summary>Issue 47 item 1: a deployed resource's panel shows its Work Zone field with the project's zones; the zone picked in
+    /// <summary>A deployed resource's panel shows its Work Zone field with the project's zones; the zone picked in
     /// its list is the task assignment's, which is sent. In a task the resource is not in, the field has no zones.</summary>
     [Fact]
     public void ADeployedResourcesWorkZoneFieldListsTheProjectsZonesAndThePickedOneIsSent()
@@ -326,7 +326,7 @@ public class ResourceJobsTests : IDisposable
         var inspector = InspectorTests.SelectionInspector();
         Deets.HeaderFieldView header = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (header = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().FirstOrDefault(h => h.Label?.Text == "Zones")) != null, 1000, 10));
-        // Issue 59: a click at the header's point reaches its chevron (the sweep's collapsible states); the state is set as the sweep does.
+        // A click at the header's point reaches its chevron (the sweep's collapsible states); the state is set as the sweep does.
         ProgramRun.Command($"frames 1");
         var chevron = ((RectTransform)header.CollapsableToggle.transform).GetWorldRect().center;
         Assert.Equal(header.CollapsableToggle.gameObject, UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(chevron));
@@ -334,7 +334,7 @@ public class ResourceJobsTests : IDisposable
         Deets.SearchableDropdownFieldView field = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (field = inspector.GetComponentInChildren<Deets.SearchableDropdownFieldView>()) != null, 1000, 10));
         Assert.Equal(new[] { "Polygon Zone 1", "Polygon Zone 2" }, field.DropdownField.AllValues);
-        // Issue 62 item 2: its list lies below it on the screen, a zone picked by a click at its row's point; its clear button lies
+        // Its list lies below it on the screen, a zone picked by a click at its row's point; its clear button lies
         // beside its input, so a click at the Zones chevron closes the header and keeps the zone.
         ProgramRun.ClickAt(field.DropdownField.Input);
         var row = ((RectTransform)Player.Commands.Find("Dropdown/List/Viewport/Content/ListItem(Clone)/_toggle#2").transform).GetWorldRect().center;

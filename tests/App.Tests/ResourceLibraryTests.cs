@@ -8,7 +8,7 @@ using UnityEngine;
 using VALVIDEX.Api.Forge;
 using Xunit;
 
-/// <summary>Job 7: the resource library's manifest and the resource data loaders, fetched from the backend stand-in.</summary>
+/// <summary>The resource library's manifest and the resource data loaders, fetched from the backend stand-in.</summary>
 public class ResourceLibraryTests
 {
     public class Token : DispatchProxy
@@ -83,7 +83,7 @@ public class ResourceLibraryTests
             Assert.Equal("Crawler crane", Load(new ResourceDataLoaders(new ResourceDataModificationRegistry(coroutines))).data.Name));
     }
 
-    /// <summary>Issue 76: the cache is cleared while the save after a download is still pending; the downloads that
+    /// <summary>The cache is cleared while the save after a download is still pending; the downloads that
     /// follow are saved to the local manifest all the same.</summary>
     [Fact]
     public void DownloadsAfterTheCacheIsClearedDuringAPendingSaveAreSavedAgain()

@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 job 7 in the project scene as the start builds it: the resource timeline's rows (labels, selection, isolation),
+/// In the project scene as the start builds it: the resource timeline's rows (labels, selection, isolation),
 /// and its keyframes applied, reverted, made from the preview, selected (a click, a Shift range), dragged, deleted,
 /// interpolated, copied and pasted.
 /// </summary>
@@ -146,7 +146,7 @@ public class ResourceTimelineTests : IDisposable
         var roller = Drop("m12a Roller", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => Labels().OrderBy(l => l).SequenceEqual(new[] { "m12a Digger", "m12a Roller" }), 1000, 10), string.Join(",", Labels()));
 
-        // A click at a label's name, in its row's left quarter, selects its resource (issue 62 item 9: the read-only name lay over the
+        // A click at a label's name, in its row's left quarter, selects its resource (the read-only name lay over the
         // button that selects): the digger's, then the roller's.
         foreach (var (name, assignment) in new[] { ("m12a Digger", digger), ("m12a Roller", roller) })
         {

@@ -5,7 +5,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 56 item 5, the project scene's right-edge cells: parts that lay on one rect each take a click (a drag) at their own
+/// The project scene's right-edge cells: parts that lay on one rect each take a click (a drag) at their own
 /// point, as the user gives it.
 /// </summary>
 public class RightEdgePointTests : IDisposable
@@ -47,7 +47,7 @@ public class RightEdgePointTests : IDisposable
         Assert.False(Injector.Resolve<IMeasurementController>().MeasurementsVisible);
     }
 
-    /// <summary>Issue 59 item 5: the selection's hide toggles (under its button for all objects before) each take a click at
+    /// <summary>The selection's hide toggles (under its button for all objects before) each take a click at
     /// their point: the selected model is hidden, then the unselected one.</summary>
     [Fact]
     public void TheSelectionsHideTogglesByPointHideTheSelectedThenTheUnselectedModel()
@@ -67,7 +67,7 @@ public class RightEdgePointTests : IDisposable
         Assert.False(quay.ModelLinker.VisibilityMaskSet.HasOnInstances(1000));
     }
 
-    /// <summary>Issue 62 item 3: the sky popup opened by a click at its toggle lies on the canvas, its choices one below another:
+    /// <summary>The sky popup opened by a click at its toggle lies on the canvas, its choices one below another:
     /// a click at Day's point picks it, one at the toggle's point closes the popup.</summary>
     [Fact]
     public void TheSkyPopupOpenedAtItsTogglePicksDayAtItsPointAndClosesAtTheToggle()
@@ -85,7 +85,7 @@ public class RightEdgePointTests : IDisposable
         Assert.Null(Object.FindObjectOfType<VALVIDEX.SkyboxView>());
     }
 
-    /// <summary>Issue 62 item 4: a click at the task inspector tab's Maximise shows the task inspector in the maximised panel.</summary>
+    /// <summary>A click at the task inspector tab's Maximise shows the task inspector in the maximised panel.</summary>
     [Fact]
     public void TheTaskInspectorTabsMaximiseByPointShowsTheInspectorInTheMaximisedPanel()
     {
@@ -95,7 +95,7 @@ public class RightEdgePointTests : IDisposable
         Assert.True(inspector.transform.IsChildOf(WinDocky.TabMaximiser.Instance.Panel.ContentRoot) && inspector.gameObject.activeInHierarchy);
     }
 
-    /// <summary>Issue 65 item 2: with the task inspector maximised, a click where its tab's docking panel lies reaches the maximised
+    /// <summary>With the task inspector maximised, a click where its tab's docking panel lies reaches the maximised
     /// inspector (the emptied panel lay in front of the maximised panel).</summary>
     [Fact]
     public void WithTheTaskInspectorMaximisedAClickWhereItsPanelLiesReachesTheInspector()
@@ -107,7 +107,7 @@ public class RightEdgePointTests : IDisposable
         Assert.True(UnityEngine.EventSystems.EventSystem.Ensure().ObjectAt(at).transform.IsChildOf(inspector.transform));
     }
 
-    /// <summary>Issue 68 item 1: with a sequence's editor docked along the bottom, the selection inspector on the right and the XR view
+    /// <summary>With a sequence's editor docked along the bottom, the selection inspector on the right and the XR view
     /// editor docked beside it, a click at the task inspector tab's Maximise shows the inspector in the maximised panel (the XR view
     /// editor lay over the tab).</summary>
     [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 11 and 13 in the project scene as the start builds it: a selection set shown and deleted from its
+/// In the project scene as the start builds it: a selection set shown and deleted from its
 /// context menu; the Delete key deleting the selected thing of each kind through DeleteManager.
 /// </summary>
 public class SceneSetsTests : IDisposable

@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 1, 3, 7 and 12 in the project scene as the start builds it: the marquee within a selected model's parts;
+/// In the project scene as the start builds it: the marquee within a selected model's parts;
 /// the gizmo's space and pivot toggles with the preferences' translation snap; the distance and area measurement tools;
 /// the preferences' field of view and zoom sensitivity, the orbit camera and the default camera location's buttons.
 /// </summary>
@@ -54,7 +54,7 @@ public class SceneToolGapsTests : IDisposable
         HeadlessPlayer.Frame();
     }
 
-    /// <summary>Issue 14 job 1: with a model selected the marquee picks its parts: a small box round a point of its wall
+    /// <summary>With a model selected the marquee picks its parts: a small box round a point of its wall
     /// (its mapped part) picks the wall's instances; a box off the model picks none, which leaves nothing selected.</summary>
     [Fact]
     public void WithAModelSelectedTheMarqueePicksThePartsWithinItsBox()
@@ -74,8 +74,8 @@ public class SceneToolGapsTests : IDisposable
         Assert.Empty(Injector.Resolve<ISelection>());
     }
 
-    /// <summary>Issue 14 jobs 3 and 12: the preferences' Translation Snap typed as 2 and the gizmo toggles set to world space
-    /// and the selection's centre (issue 29: its type toggles turn each other off): a drag along the world's right handle, from the centre of the turned model's bounds, moves
+    /// <summary>The preferences' Translation Snap typed as 2 and the gizmo toggles set to world space
+    /// and the selection's centre (its type toggles turn each other off): a drag along the world's right handle, from the centre of the turned model's bounds, moves
     /// it along the world's x axis in 2 m steps and sends its transform; the field of view slider sets the camera's.</summary>
     [Fact]
     public void ThePreferencesStepAndTheGizmoToggleForWorldSpaceAtTheCentreMoveTheTurnedModelAlongTheWorldsAxisInThoseSteps()
@@ -101,7 +101,7 @@ public class SceneToolGapsTests : IDisposable
             toggles.WorldOrLocalSpaceToggle.isOn = false;
             toggles.PivotOrCentreToggle.isOn = false;
             Assert.Equal((TransformSpace.World, TransformPivot.Center), (mode.Space.Value, mode.Pivot.Value));
-            // One gizmo type at a time: Rotate turns Move off, and Move Rotate, each clicked at its point (issue 56: they lay under
+            // One gizmo type at a time: Rotate turns Move off, and Move Rotate, each clicked at its point (they lay under
             // the world/local toggle), once the closed preferences' blocker has gone at the end of its frame.
             HeadlessPlayer.Frames(1);
             ProgramRun.ClickAt(toggles.RotateToggle);
@@ -129,7 +129,7 @@ public class SceneToolGapsTests : IDisposable
         }
     }
 
-    /// <summary>Issue 14 job 7, issue 29: the measurements window's Create Distance starts the distance tool, whose two clicks
+    /// <summary>The measurements window's Create Distance starts the distance tool, whose two clicks
     /// on the model make a distance measurement, and its Create Surface Area the area tool, whose three clicks and Enter make
     /// a surface area, numbered in turn, each sent, labelled with its length or area and listed in the window; the visibility
     /// settings hide and show them.</summary>
@@ -181,7 +181,7 @@ public class SceneToolGapsTests : IDisposable
         Assert.True(shown[distanceGuid].Enabled && shown[areaGuid].Enabled);
     }
 
-    /// <summary>Issue 14 job 12: the default camera location's Set button asks, then sends the camera's place as the
+    /// <summary>The default camera location's Set button asks, then sends the camera's place as the
     /// project's; its Go To button moves the camera away from elsewhere, and, pressed again there, back to that place.</summary>
     [Fact]
     public void TheDefaultLocationsSetButtonSendsTheCamerasPlaceAndGoToPressedTwiceReturnsThere()
@@ -220,7 +220,7 @@ public class SceneToolGapsTests : IDisposable
         Assert.True(Vector3.Distance(camera.position, located) < 1e-2f, camera.position + " " + located);
     }
 
-    /// <summary>Issue 14 job 12: in orbit mode a scroll over the model zooms toward the point under the pointer by the zoom
+    /// <summary>In orbit mode a scroll over the model zooms toward the point under the pointer by the zoom
     /// sensitivity set in the preferences; an Alt+middle drag then orbits the camera round that point at the same distance.</summary>
     [Fact]
     public void InOrbitModeAScrollZoomsTowardThePointerByThePreferencesSensitivityAndAnAltDragOrbitsRoundIt()
@@ -271,7 +271,7 @@ public class SceneToolGapsTests : IDisposable
         }
     }
 
-    /// <summary>Issue 14 job 1: a clicked model's selection context menu (the selection inspector's Actions panel) offers
+    /// <summary>A clicked model's selection context menu (the selection inspector's Actions panel) offers
     /// Remove Selection; its button asks, and the model is removed and its removal sent.</summary>
     [Fact]
     public void AClickedModelsContextMenuRemovesItThroughItsDialog()

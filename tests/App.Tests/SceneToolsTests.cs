@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 1, 2, 3, 6, 7, 8, 10 and 12 in the project scene as the start builds it: selection, the selection
+/// In the project scene as the start builds it: selection, the selection
 /// inspector, the transform gizmo, shape tools, measurements, sectioning, annotations and the camera.
 /// </summary>
 public class SceneToolsTests : IDisposable
@@ -279,7 +279,7 @@ public class SceneToolsTests : IDisposable
         Assert.Equal(new[] { "new", "new", "new", "update", "transform", "set-tasks", "remove" }, Sent());
     }
 
-    /// <summary>Issue 36: a location marker, a note and a polygon zone placed by clicks on the map, seen from straight
+    /// <summary>A location marker, a note and a polygon zone placed by clicks on the map, seen from straight
     /// above, are each selected by a click on them, after a click on bare ground has cleared the selection; Delete then
     /// removes the zone.</summary>
     [Fact]
@@ -325,7 +325,7 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 0, 1000, 10));
     }
 
-    /// <summary>Issue 44 item 2: after an unfinished area measurement, refused at Return, is discarded (Escape, Exit), the
+    /// <summary>After an unfinished area measurement, refused at Return, is discarded (Escape, Exit), the
     /// distance, path and polygon zone tools each draw their shape on the map.</summary>
     [Fact]
     public void AfterADiscardedMeasurementTheDistancePathAndZoneToolsDraw()
@@ -345,7 +345,7 @@ public class SceneToolsTests : IDisposable
         Assert.Empty(measurements.SurfaceAreas);
     }
 
-    /// <summary>Issue 74: while a distance is drawn, Escape in the distance typed at the pointer cancels the typing only;
+    /// <summary>While a distance is drawn, Escape in the distance typed at the pointer cancels the typing only;
     /// the next Escape asks whether to exit the tool.</summary>
     [Fact]
     public void EscapeInATypedDistanceCancelsOnlyTheTypingAndTheNextEscapeAsksToExitTheTool()
@@ -365,7 +365,7 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Popup("Exit Current Tool?") != null, 100, 10));
     }
 
-    /// <summary>Issue 74: a polygon zone's outline of three corners closes with a click back on its first corner, and the
+    /// <summary>A polygon zone's outline of three corners closes with a click back on its first corner, and the
     /// height click after it makes the zone.</summary>
     [Fact]
     public void APolygonZonesOutlineClosesWithAClickOnItsFirstCorner()
@@ -376,7 +376,7 @@ public class SceneToolsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => zones.Count == 1, 1000, 10));
     }
 
-    /// <summary>Issue 14 job 6: the box zone's toggle starts the box tool with its controls shown; Escape cancels it, which
+    /// <summary>The box zone's toggle starts the box tool with its controls shown; Escape cancels it, which
     /// turns the toggle off.</summary>
     [Fact]
     public void TheBoxZoneToggleStartsTheBoxToolAndEscapeCancelsIt()
@@ -392,7 +392,7 @@ public class SceneToolsTests : IDisposable
         Assert.False(Injector.Resolve<IShapeToolState>().IsToolActive.Value);
     }
 
-    /// <summary>Issue 29: the sun settings' auto rotation puts the sun where it stands at the project's place at the
+    /// <summary>The sun settings' auto rotation puts the sun where it stands at the project's place at the
     /// timeline's time, and locks the manual rotation.</summary>
     [Fact]
     public void TheSunsAutoRotationPutsItWhereItStandsAtTheProjectsPlaceAndTime()

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 jobs 2, 6, 8, 11 and 12 in the project scene as the start builds it: a selection set's inspector panel; a path
+/// In the project scene as the start builds it: a selection set's inspector panel; a path
 /// drawn on a model with snapping; the section plane placed on a model and its settings; a selection set made from a
 /// picked part; focus on the selection with F.
 /// </summary>
@@ -42,7 +42,7 @@ public class SectionZoneJobsTests : IDisposable
         return (point, normal);
     }
 
-    /// <summary>Issue 14 job 8: the toolbar's section toggle starts placing the plane, which follows the pointer over the
+    /// <summary>The toolbar's section toggle starts placing the plane, which follows the pointer over the
     /// model; a click places it there and cuts the scene; the settings panel's Cut BIM Models field stops the models' cut;
     /// the toggle turned off clears the plane and the cut.</summary>
     [Fact]
@@ -82,7 +82,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.False(Shader.IsKeywordEnabled("_CLIPPING_ON"));
     }
 
-    /// <summary>Issue 14 job 12: F turns the camera's view onto the selected model: the camera keeps its rotation and
+    /// <summary>F turns the camera's view onto the selected model: the camera keeps its rotation and
     /// moves to frame the selection's bounds in the middle of the view.</summary>
     [Fact]
     public void FMovesTheCameraToFrameTheSelectedModel()
@@ -104,7 +104,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(Quaternion.Angle(rotation, camera.rotation) < 0.01f);
     }
 
-    /// <summary>Issue 14 job 11: a part picked in the selected model makes a selection set through the context menu: the
+    /// <summary>A part picked in the selected model makes a selection set through the context menu: the
     /// set is sent and the selection sets window opens as a tab, listing it.</summary>
     [Fact]
     public void APickedPartMakesASelectionSetFromTheContextMenuWhichIsSentAndListedInTheOpenedSetsWindow()
@@ -128,7 +128,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Rows(menu).Contains("Selection Set"), 1000, 10));
     }
 
-    /// <summary>Issue 14 job 6, issue 29: the paths window's Create Path starts the path tool, which draws a path on the
+    /// <summary>The paths window's Create Path starts the path tool, which draws a path on the
     /// model: each click a few pixels off a corner of the model's face snaps to the corner; Enter completes the path, which
     /// is made and sent with those corners and listed in the window.</summary>
     [Fact]
@@ -181,7 +181,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => menu.Model.Items.SingleOrDefault()?.Name == "Path 1", 1000, 10));
     }
 
-    /// <summary>Issue 76: a path that another user's program made up a slope, 2 wide, is drawn as a ribbon that lies
+    /// <summary>A path that another user's program made up a slope, 2 wide, is drawn as a ribbon that lies
     /// level across the path, 2 wide, and whose normals face up out of the slope.</summary>
     [Fact]
     public void ASlopedPathIsDrawnAsALevelRibbonOfItsWidthFacingUp()
@@ -208,7 +208,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(mesh.normals.Length == 4 && mesh.normals.All(n => n.y > 0.5f), string.Join(" ", mesh.normals));
     }
 
-    /// <summary>Issue 14 job 6: the polygon zone's toggle starts the polygon tool; three clicks on the model's face, Enter
+    /// <summary>The polygon zone's toggle starts the polygon tool; three clicks on the model's face, Enter
     /// closes the loop, the pointer raised draws the height and a click finishes the zone, which is made and sent.</summary>
     [Fact]
     public void ThePolygonToolsClicksEnterAndAHeightClickMakeAndSendAPolygonZone()
@@ -258,7 +258,7 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(zone.GUID)), 1000, 10));
     }
 
-    /// <summary>Issue 14 job 2: the selection inspector's panel of a selected selection set: its name typed in the name
+    /// <summary>The selection inspector's panel of a selected selection set: its name typed in the name
     /// field renames the set and sends the new name.</summary>
     [Fact]
     public void ASelectedSetsInspectorPanelRenamesItFromItsNameFieldAndSendsTheName()

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>Job 2: the shared selection and its typed views; set, add, toggle and remove.</summary>
+/// <summary>The shared selection and its typed views; set, add, toggle and remove.</summary>
 public class SelectionTests
 {
     class Item : ISelectable

@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 15 in the project scene as the start builds it: sequences made, renamed, cloned and removed through their
+/// In the project scene as the start builds it: sequences made, renamed, cloned and removed through their
 /// window and inspector, keyframes added, moved and removed in the sequence editor and played back.
 /// </summary>
 public class SequenceJobsTests : IDisposable
@@ -121,7 +121,7 @@ public class SequenceJobsTests : IDisposable
         return Object.FindObjectOfType<SequencesView>();
     }
 
-    /// <summary>Issue 56: clicks at two points of the sequence editor's date track add a keyframe at each point's time.</summary>
+    /// <summary>Clicks at two points of the sequence editor's date track add a keyframe at each point's time.</summary>
     [Fact]
     public void ClicksAtTwoPointsOfADateTrackAddAKeyframeAtEachPointsTime()
     {
@@ -134,7 +134,7 @@ public class SequenceJobsTests : IDisposable
         for (var i = 0; i < 2; i++) Assert.True(Math.Abs(((DateTime)times[i].DateTime - SequencesView.GetDateTimeFromViewPos(0.25f + 0.5f * i)).TotalSeconds) <= 1, times[i].DateTime.ToString());
     }
 
-    /// <summary>Issue 74: with the editor's time before a sequence's first date keyframe, as at the start of playback, the
+    /// <summary>With the editor's time before a sequence's first date keyframe, as at the start of playback, the
     /// project time is the first keyframe's.</summary>
     [Fact]
     public void BeforeTheFirstDateKeyframeTheProjectTimeIsTheFirstKeyframes()
@@ -153,7 +153,7 @@ public class SequenceJobsTests : IDisposable
         Assert.Equal(early, timeline.CurrentDateTime.Value);
     }
 
-    /// <summary>Issue 59: the time scale's labels, made once the editor's span changes, lie in the scale's band, below the buttons:
+    /// <summary>The time scale's labels, made once the editor's span changes, lie in the scale's band, below the buttons:
     /// a click at Next keyframe's point moves the time to the keyframe.</summary>
     [Fact]
     public void WithTheTimeScaleLabelledAClickAtNextKeyframeGoesToTheKeyframe()
@@ -259,7 +259,7 @@ public class SequenceJobsTests : IDisposable
         editor.SaveButton.onClick.Invoke();
         Assert.True(HeadlessPlayer.RunUntil(() => views.ArViews.Any(v => v.name == "k15a Pier View" && v.status == ArViewStatus.Draft && v.timeInfo?.DateRange.IsValid == true && v.groundPosition?.IsValid() == true), 1000, 10));
 
-        // The image target is saved as PNG where the file dialog points, its button clicked at its point (issue 62 item 10: it lay under
+        // The image target is saved as PNG where the file dialog points, its button clicked at its point (it lay under
         // the task inspector's tab).
         var target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"k15a-{Guid.NewGuid():N}.png");
         ProgramRun.Command($"answer \"{target}\"");
@@ -362,7 +362,7 @@ public class SequenceJobsTests : IDisposable
         finally { loaders.Remove(headset); }
     }
 
-    /// <summary>Issue 56 item 6: with no headset, the XR toggle dropped at the scene's middle ends its try ("No XR detected"); the
+    /// <summary>With no headset, the XR toggle dropped at the scene's middle ends its try ("No XR detected"); the
     /// camera keeps its mode and a scroll there still zooms it.</summary>
     [Fact]
     public void WithNoHeadsetTheDroppedXrToggleLeavesTheCameraItsModeAndAScrollMovesIt()
@@ -412,7 +412,7 @@ public class SequenceJobsTests : IDisposable
         Assert.True(character.Prefab.activeSelf);
         Assert.Equal(CameraControlMode.FirstPerson, cameraMode.ControlMode.Value);
         Assert.False(character.ThirdPersonController.IsMovementEnabled);
-        // The interactive canvas (issue 29) shows, undocked; Tab docks it.
+        // The interactive canvas shows, undocked; Tab docks it.
         var canvas = Object.FindObjectOfType<InteractiveCanvas>();
         Assert.True(canvas.UndockedPanel.activeSelf && !canvas.DockedPanel.activeSelf);
         Hold(KeyCode.Tab);

@@ -124,7 +124,7 @@ public class StartTests : IDisposable
         // The title shows in the popup's window.
         var window = Popup(title).PopupContent.Window;
         Assert.Equal(title, window.Label.text);
-        // Issue 53 item 3: the release is blocked: its window shows no ×, a click where the × would be leaves it open, and
+        // The release is blocked: its window shows no ×, a click where the × would be leaves it open, and
         // only its Exit leaves it, quitting.
         Assert.False(window.CloseButton.gameObject.activeSelf);
         var quits = 0;

@@ -8,7 +8,7 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 16's jobs 6 and 4 in the project scene as the start builds it: the stream timeline of live devices (live mode,
+/// In the project scene as the start builds it: the stream timeline of live devices (live mode,
 /// playback, following a device, its path's keyframes, deactivating a twin project); the ArcGIS sign-in's set-up with its
 /// local redirect listener.
 /// </summary>

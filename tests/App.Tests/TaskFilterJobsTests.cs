@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 5, 8, 10 and 11 in the project scene as the start builds it: the scene's All / 4D / scene filter modes
+/// In the project scene as the start builds it: the scene's All / 4D / scene filter modes
 /// and the elements each shows at a time, the warning and inspector panel of task elements in conflict, the task labels'
 /// rename and remove, the task filter's search and BIM selection mode, the focus on the active task, the date range
 /// picked in the calendar, the BIM links that select the linked elements and the search set built in its editor.
@@ -301,7 +301,7 @@ public class TaskFilterJobsTests : IDisposable
         Assert.False(editor.Controller.BuiltSearchSet.Valid());
     }
 
-    /// <summary>Issue 74: in a Primavera programme's WBS tree, a search that keeps only a task inside a node leaves no row of
+    /// <summary>In a Primavera programme's WBS tree, a search that keeps only a task inside a node leaves no row of
     /// the nodes it hides, and the focus button on a task two nodes deep opens both nodes above it.</summary>
     [Fact]
     public void TheSearchForANestedTaskLeavesNoRowsOfHiddenNodesAndTheFocusOnATaskTwoNodesDeepOpensBoth()

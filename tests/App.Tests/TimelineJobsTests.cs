@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 8 to 12 in the project scene as the start builds it: the task and stream timelines kept in step and the
+/// In the project scene as the start builds it: the task and stream timelines kept in step and the
 /// task histogram, the active task's budget and PDS panels, the PDS filter popup, the task's manual BIM links, the 4D
 /// scene mode and the warning that time moves while it is off.
 /// </summary>
@@ -132,7 +132,7 @@ public class TimelineJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => task.ManualBimLinks == null, 1000, 10));
     }
 
-    /// <summary>Issue 50 item 7: after Add the behaviour dropdown shows the new link's own LinkOnly; Construction picked there
+    /// <summary>After Add the behaviour dropdown shows the new link's own LinkOnly; Construction picked there
     /// is what Save sends, and with it the task inspector's Visualisation Edit starts edit mode.</summary>
     [Fact]
     public void ANewManualLinksDropdownShowsItsBehaviourAndTheOnePickedThereIsSavedSoVisualisationEditStarts()

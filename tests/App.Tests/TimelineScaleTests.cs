@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 12 jobs 5 and 8 in the project scene as the start builds it: the task timeline's non-working mode set from its
+/// In the project scene as the start builds it: the task timeline's non-working mode set from its
 /// toggle, the Gantt's time scale as it is zoomed, the stream's date range ruler and the export timeline's scale and labels over a sequence's dates.
 /// </summary>
 public class TimelineScaleTests : IDisposable

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>Job 1: UndoRedo steps back and forward through its history.</summary>
+/// <summary>UndoRedo steps back and forward through its history.</summary>
 public class UndoRedoTests
 {
     class Step : IUndoRedoEvent

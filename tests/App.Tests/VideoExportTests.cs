@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 15 job 2 in the project scene as the start builds it: a sequence exported from its editor as an image sequence
+/// In the project scene as the start builds it: a sequence exported from its editor as an image sequence
 /// and as an H.264 MP4 (FFmpeg 7.1's libraries, which .ci/run builds from Debian's source) into the chosen video
 /// folder, and the codec warning.
 /// </summary>
@@ -103,7 +103,7 @@ public class VideoExportTests : IDisposable
         }
     }
 
-    /// <summary>Issue 62 item 5: the export's progress bar shows the percentage its label shows, and a click at the window's
+    /// <summary>The export's progress bar shows the percentage its label shows, and a click at the window's
     /// close button's point or beside the popup leaves it showing while the export runs on.</summary>
     [Fact]
     public void TheExportProgressBarFollowsItsPercentageAndOnlyCancelStopsIt()
@@ -137,7 +137,7 @@ public class VideoExportTests : IDisposable
         }
     }
 
-    /// <summary>Issue 59 item 4: the preferences, the folder locations and the export's progress popup lay their parts in rows, so
+    /// <summary>The preferences, the folder locations and the export's progress popup lay their parts in rows, so
     /// each takes a click at its point: the field of view slider dragged and Image Sequence turned on in the preferences, the
     /// video folder picked in the folder locations (each shown by its toggle), and the export stopped by its popup's Cancel.</summary>
     [Fact]

@@ -9,7 +9,7 @@ using static ProgramRun;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 15 job 3 in the project scene as the start builds it: view states made, chosen, updated, renamed and deleted
+/// In the project scene as the start builds it: view states made, chosen, updated, renamed and deleted
 /// through the view state controller as the view states window calls it and through the view state's inspector, their
 /// screenshots uploaded to the cloud files stand-in and cached as PNG.
 /// </summary>

@@ -201,9 +201,9 @@ public class WinDockyLayoutTests : IDisposable
         Assert.Equal(new[] { sceneView, inspector.Tab.Panel }, split.Children.OfType<Panel>());
     }
 
-    /// <summary>Issue 50 item 1: a panel's tab bar lies along its top whatever size the layout gives it, its tabs side by side; a
-    /// drag at the screen's middle reaches the scene; a panel opened later by a row's double click takes its clicks (issue 53
-    /// item 7: at its empty part too).</summary>
+    /// <summary>A panel's tab bar lies along its top whatever size the layout gives it, its tabs side by side; a
+    /// drag at the screen's middle reaches the scene; a panel opened later by a row's double click takes its clicks
+    /// (at its empty part too).</summary>
     [Fact]
     public void ATabDraggedAtItsPointFloatsAndJoinsAPanelDroppedOnItsTabBarAndClosesByItsButtonsPoint()
     {

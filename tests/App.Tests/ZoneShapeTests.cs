@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 14 job 6 in the project scene as the start builds it: a box zone and a cylinder zone drawn with their tools,
+/// In the project scene as the start builds it: a box zone and a cylinder zone drawn with their tools,
 /// started from the work zones window's actions.
 /// </summary>
 public class ZoneShapeTests : IDisposable
@@ -26,7 +26,7 @@ public class ZoneShapeTests : IDisposable
         Click(face + Vector3.up * height);
     }
 
-    /// <summary>Issue 14 job 6: the work zones window's Create Box starts the box tool; clicks on the model's face draw its
+    /// <summary>The work zones window's Create Box starts the box tool; clicks on the model's face draw its
     /// length and width, the pointer raised its height, and a click makes and sends it. Create Cylinder likewise: the two
     /// clicks span the base circle's diameter, centred between them.</summary>
     [Fact]
