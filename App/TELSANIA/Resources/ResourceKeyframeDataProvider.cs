@@ -230,10 +230,10 @@ namespace TELSANIA.Resources
             void Action(float val)
             {
                 SetAnimationValue(keyFrameTarget, name, val);
-                var dictionary= ObjectPool.AcquireDictionary<string, float>();
-                GatherClipValues(keyFrameTarget, dictionary);
-                UpdateAnimationStates(keyFrameTarget, dictionary);
-                ObjectPool.Release(dictionary);
+                var clipValues = ObjectPool.AcquireDictionary<string, float>();
+                GatherClipValues(keyFrameTarget, clipValues);
+                UpdateAnimationStates(keyFrameTarget, clipValues);
+                ObjectPool.Release(clipValues);
             }
             data.Slider.OnValueChangedTo += Action;
             SliderDatas.Add(name, data);
