@@ -653,13 +653,13 @@ public class TrimBimModel : MonoBehaviour
 
 					for (int j = 0; j < propSets.Count; j++)
 					{
-						var col = propSets[j];
-						BimCategory category = new BimCategory(col.Name);
-						foreach (var property in col.Properties)
+						var propertySet = propSets[j];
+						BimCategory category = new BimCategory(propertySet.Name);
+						foreach (var property in propertySet.Properties)
 						{
 							category.Attributes.Add(new BimProperty(property.Name, property.Value));
 
-							string name = col.Name + "." + property.Name;
+							string name = propertySet.Name + "." + property.Name;
 							if (!listing.ContainsKey(name)) { listing.Add(name, 0); }
 							// listing counts, per "Set.Property" name, how many entities carry it.
 							listing[name] = listing[name] + 1;
@@ -700,8 +700,8 @@ public class TrimBimModel : MonoBehaviour
 					BimCategory identity = new BimCategory("Identity", guidProperties);
 					for (int j = 0; j < guidProperties.Count; j++)
 					{
-						var g = guidProperties[j];
-                        string name = identity.Name + "." + g.Name;
+						var guidProperty = guidProperties[j];
+                        string name = identity.Name + "." + guidProperty.Name;
 						if (!listing.ContainsKey(name)) { listing.Add(name, 0); }
 						listing[name] = listing[name] + 1;
 					}
