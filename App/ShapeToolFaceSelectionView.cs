@@ -175,7 +175,7 @@ public class ShapeToolFaceSelectionView : ShapeToolSelectionView
 
         // Moving the bottom face shifts the base and changes the height by the opposite amount.
         // Moving the top face only sets the height and leaves the base alone.
-        if (index == 0)
+        if (index == ShapeToolSelection.BottomIndex)
         {
             polygon.Height -= faceY;
         }
