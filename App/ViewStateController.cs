@@ -30,7 +30,7 @@ public partial class ViewStateController : IViewStateController, IDisposable
     public const int ThumbnailHeight = 226;
 
     private ViewState _currentVisibilityState;
-    private bool _initalised;
+    private bool _initialised;
 
     public ViewStateController(
         IViewStateDataController dataController,
@@ -123,11 +123,11 @@ public partial class ViewStateController : IViewStateController, IDisposable
     /// </summary>
     private void OnDateRangeChanged()
     {
-        if (!_initalised)
+        if (!_initialised)
         {
             SetTask(GetCurrentViewState);
             SetDateTime(GetCurrentViewState);
-            _initalised = true;
+            _initialised = true;
         }
     }
 

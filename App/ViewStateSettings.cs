@@ -16,7 +16,7 @@ public class ViewStateSettings : IViewStateSettings
     private ILocalPref<ViewState> _localViewState;
     private ILocalPref<ViewState> _defaultViewState;
     private ILocalPref<bool> _cameraPosition;
-    private ILocalPref<bool> _visbilitySet;
+    private ILocalPref<bool> _visibilitySet;
     private ILocalPref<bool> _selection;
     private ILocalPref<bool> _task;
     private ILocalPref<bool> _date;
@@ -59,7 +59,7 @@ public class ViewStateSettings : IViewStateSettings
     /// </summary>
     public ILocalPref<bool> CameraPosition => _cameraPosition ??=
         Bool.Get(PrefKeyPrefix + nameof(CameraPosition) + ProjectController.ProjectDataGuid, true);
-    public ILocalPref<bool> VisbilitySet => _visbilitySet ??=
+    public ILocalPref<bool> VisbilitySet => _visibilitySet ??=
         Bool.Get(PrefKeyPrefix + nameof(VisbilitySet) + ProjectController.ProjectDataGuid, true);
     public ILocalPref<bool> Selection => _selection ??=
         Bool.Get(PrefKeyPrefix + nameof(Selection) + ProjectController.ProjectDataGuid, true);

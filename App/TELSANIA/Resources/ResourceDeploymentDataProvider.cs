@@ -299,12 +299,12 @@ namespace TELSANIA.Resources
             // The pooled list is released on both paths before returning.
             ObjectPool.Release(taskAssignments);
             var resource = _resource;
-            var taskAssignmentsWithResouce = resource.TaskAssignments;
+            var taskAssignmentsWithResource = resource.TaskAssignments;
             var builder = ObjectPool.AcquireStringBuilder();
-            if (taskAssignmentsWithResouce.Count > 0)
+            if (taskAssignmentsWithResource.Count > 0)
             {
                 builder.AppendLine("This resource is currently assigned to:");
-                foreach (var assignment in taskAssignmentsWithResouce)
+                foreach (var assignment in taskAssignmentsWithResource)
                 {
                     builder.AppendLine($"- {assignment.Task.Name}: {assignment.Amount}");
                 }
