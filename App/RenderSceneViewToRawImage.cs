@@ -26,7 +26,7 @@ public class RenderSceneViewToRawImage : RenderCameraToRawImage
 		ApplicationSettings.OnGraphicsModeChanged -= OnGraphicsModeChanged;
 	}
 
-	private void OnGraphicsModeChanged(GraphicsMode obj)
+	private void OnGraphicsModeChanged(GraphicsMode graphicsMode)
 	{
 		// AddUnique collapses several changes within one delay into a single ReEnable.
 		DelayCall.AddUnique(ReEnable);

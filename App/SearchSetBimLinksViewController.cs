@@ -280,9 +280,9 @@ public class SearchSetBimLinksViewController : BimLinksViewController
 			CurrentPropertySearchSet);
 	}
 
-	protected override void OnEditorChanged(object obj)
+	protected override void OnEditorChanged(object editor)
 	{
-		if (obj == View.SearchSetLinksEditor)
+		if (editor == View.SearchSetLinksEditor)
 		{
 			return;
 		}

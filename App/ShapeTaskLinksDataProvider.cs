@@ -41,7 +41,7 @@ public class ShapeTaskLinksDataProvider : IInspectorDataProvider, IDisposable
         WorkZones.OnEditProperties -= OnEditProperties;
     }
 
-    private void OnEditProperties(IShapeData obj)
+    private void OnEditProperties(IShapeData shapeData)
     {
         _updateAction?.Invoke();
     }
