@@ -86,9 +86,9 @@ namespace TELSANIA.Resources
             {
                 if (!obj.Object.IsNullOrDestroyed()
                     && ObjectDistribution.TryGetKeyFrames(obj.Object, out var keyFrames)
-                    && keyFrames.TryGetInterpolatedKeyFrame(target.DateTime, out var interpolate))
+                    && keyFrames.TryGetInterpolatedKeyFrame(target.DateTime, out var interpolated))
                 {
-                    var keyFrame = interpolate.keyFrame;
+                    var keyFrame = interpolated.keyFrame;
                     obj.ParentGuid = keyFrames.GetParentGuid(keyFrame.ParentIndex);
                 }
             }
