@@ -490,9 +490,9 @@ public class TrimBimModel : MonoBehaviour
 		Holder.PruneDataStructures();
 	}
 
-	public void Raycast(Ray ray, out RaycastHit toleratedId)
+	public void Raycast(Ray ray, out RaycastHit toleratedHit)
     {
-		GetToleration(ray.origin, ray.direction, out toleratedId, out bool toleratedToLine);
+		GetToleration(ray.origin, ray.direction, out toleratedHit, out bool toleratedToLine);
     }
 
 	Vector3 GetNormal(Triangle3 tri)
@@ -512,9 +512,9 @@ public class TrimBimModel : MonoBehaviour
 		return RootObject.transform.TransformVector(normal);
 	}
 
-	void GetToleration(Vector3 camPosF, Vector3 camDirF, out RaycastHit toleratedId, out bool toleratedToLine)
+	void GetToleration(Vector3 camPosF, Vector3 camDirF, out RaycastHit toleratedHit, out bool toleratedToLine)
 	{
-		toleratedId = null;
+		toleratedHit = null;
 		toleratedToLine = false;
 
 		if (Loading)
@@ -531,16 +531,16 @@ public class TrimBimModel : MonoBehaviour
 			new Tekla.Common.Geometry.Vector3(camPosF.x, camPosF.z, camPosF.y),
 			dir2.GetNormalized());
 
-		var rch = new RaycastHit(-1, double.MaxValue);
-		var rchline = new RaycastHit(-1, double.MaxValue);
+		var modelHit = new RaycastHit(-1, double.MaxValue);
+		var lineHit = new RaycastHit(-1, double.MaxValue);
 
 		if (Visible) {
-			var idsQ = Tree.RayQuery(ray);
+			var candidateIds = Tree.RayQuery(ray);
 
 			List<int> modelIds = new List<int>();
 			List<int> lineIds = new List<int>();
 
-			foreach (var id in idsQ)
+			foreach (var id in candidateIds)
 			{
 				// lineIds is never filled, so the line pick below never runs.
 				if (Holder.IsInstanceDrawn(id))
@@ -558,9 +558,9 @@ public class TrimBimModel : MonoBehaviour
 				RaycastHit raycastHit = Holder.Pick(modelIds, ray);
 				if (raycastHit.InstanceID != -1)
 				{
-					if (raycastHit.Distance < rch.Distance)
+					if (raycastHit.Distance < modelHit.Distance)
 					{
-						rch = raycastHit;
+						modelHit = raycastHit;
 					}
 				}
 			}
@@ -568,43 +568,43 @@ public class TrimBimModel : MonoBehaviour
 				RaycastHit raycastHit = LineDrawer.Pick(lineIds, ray, 0.5);
 				if (raycastHit.InstanceID != -1)
 				{
-					if (raycastHit.Distance < rchline.Distance)
+					if (raycastHit.Distance < lineHit.Distance)
 					{
-						rchline = raycastHit;
+						lineHit = raycastHit;
 					}
 				}
 			}
 		}
 
-		if (rch.InstanceID != -1 && rchline.InstanceID != -1)
+		if (modelHit.InstanceID != -1 && lineHit.InstanceID != -1)
 		{
-			if (rch.Distance < rchline.Distance)
+			if (modelHit.Distance < lineHit.Distance)
 			{
-				toleratedId = rch;
+				toleratedHit = modelHit;
 				toleratedToLine = false;
 			}
 			else
 			{
-				toleratedId = rchline;
+				toleratedHit = lineHit;
 				toleratedToLine = true;
 			}
 		}
-		else if (rch.InstanceID != -1)
+		else if (modelHit.InstanceID != -1)
 		{
-			toleratedId = rch;
+			toleratedHit = modelHit;
 			toleratedToLine = false;
 		}
-		else if (rchline.InstanceID != -1)
+		else if (lineHit.InstanceID != -1)
 		{
-			toleratedId = rchline;
+			toleratedHit = lineHit;
 			toleratedToLine = true;
 		}
 
-		if (toleratedId != null)
+		if (toleratedHit != null)
         {
 			// The distance is scaled from model units to world units using only the X scale, which
 			// assumes uniform scale.
-			toleratedId.Distance = toleratedId.Distance * RootObject.transform.lossyScale.x;
+			toleratedHit.Distance = toleratedHit.Distance * RootObject.transform.lossyScale.x;
         }
 	}
 
