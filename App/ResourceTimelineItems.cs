@@ -501,7 +501,7 @@ public partial class ResourceTimelineItems : EventfulDictionary<ProgrammeResourc
             RefreshItems();
         }
         
-        private void OnTaskResourceAssignedKeyFrames(ProgrammeTask task, ResourceTaskAssignment assignments)
+        private void OnTaskResourceAssignedKeyFrames(ProgrammeTask task, ResourceTaskAssignment assignment)
         {
             RefreshItems();
         }

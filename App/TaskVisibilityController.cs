@@ -230,13 +230,13 @@ public class TaskVisibilityController : ITaskVisibilityController {
 		Dictionary<IProjectObjectCommon, HashSet<int>> allLinks = new Dictionary<IProjectObjectCommon , HashSet<int>>();
 		foreach ( IProjectObject module in ProjectObjectManager.BimInstances ) {
 			int instanceCount = module.ModelLinker.InstanceCount;
-			var newHashset = new HashSet<int>();
+			var instanceIndices = new HashSet<int>();
 
 			for (int i = 0 ; i < instanceCount ; i++ ) {
-				newHashset.Add( i );
+				instanceIndices.Add( i );
 			}
 
-			allLinks[module] = newHashset;
+			allLinks[module] = instanceIndices;
 		}
 
 		return allLinks;
