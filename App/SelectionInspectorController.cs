@@ -44,10 +44,10 @@ public class SelectionInspectorController : IDisposable
 		
 		// The selection is copied into a pooled list, which is released once the view has its
 		// targets.
-		var wrap = ObjectPool.AcquireList<object>();
-		wrap.AddRange(Selection);
-		InspectorView.SetTargets(wrap);
-		ObjectPool.Release(wrap);
+		var targets = ObjectPool.AcquireList<object>();
+		targets.AddRange(Selection);
+		InspectorView.SetTargets(targets);
+		ObjectPool.Release(targets);
 	}
 
 	public static bool IsOpen()

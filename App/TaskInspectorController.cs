@@ -35,9 +35,9 @@ public class TaskInspectorController : IDisposable
         if (InspectorView.IsNullOrDestroyed()) return;
 
         // A pooled list avoids an allocation per refresh; it is released right after SetTargets.
-        var tempList = ObjectPool.AcquireList<object>();
-        tempList.Add(ActiveTask.Value);
-        InspectorView.SetTargets(tempList);
-        ObjectPool.Release(tempList);
+        var targets = ObjectPool.AcquireList<object>();
+        targets.Add(ActiveTask.Value);
+        InspectorView.SetTargets(targets);
+        ObjectPool.Release(targets);
     }
 }
