@@ -213,8 +213,8 @@ namespace Automation
 		/// </summary>
 		private IEnumerator OnGenerateRequestComplete(GenerationDetails details, UnityWebRequest request, System.Action<string> onComplete)
 		{
-			string requestString = request.downloadHandler.text;
-			string id = JsonConvert.DeserializeObject<GenerationResponse>(requestString).ID;
+			string responseJson = request.downloadHandler.text;
+			string id = JsonConvert.DeserializeObject<GenerationResponse>(responseJson).ID;
 
 			ISubNotification generatingNotification = details.Notification.AddSubNotification("Generating");
 	
