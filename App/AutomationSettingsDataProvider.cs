@@ -117,7 +117,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
         settings.Parameters.Clear();
         settings.ParameterValues.Clear();
 
-        var dictionary = instance?.Parameters;
+        var instanceParameters = instance?.Parameters;
 
         foreach (var parameter in definition.Parameters)
         {
@@ -128,7 +128,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
             var label = type.GetLabelForUnits(parameter.DisplayName, units);
 
             // Parameters missing from the instance take the type's default string.
-            if (dictionary is null || !dictionary.TryGetValue(name, out var value))
+            if (instanceParameters is null || !instanceParameters.TryGetValue(name, out var value))
             {
                 value = type.GetDefaultValueString();
             }
@@ -311,7 +311,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
         var shape = _shapeFieldData.Shape.Value;
 
         // Copied because Clear and GatherData below reset the settings' parameter dictionary.
-        var dictionary = new Dictionary<string, string>(settings.ParameterValues);
+        var parameterValues = new Dictionary<string, string>(settings.ParameterValues);
 
         IProjectObject projectObject;
         if (instance is not null && ProjectObjectManager.TryGetProjectObject(instance, out projectObject))
@@ -328,7 +328,7 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
             Revert(eventfulSettings, definition, instance);
         }
 
-        Generator.Generate(definition, name, dictionary, shape, projectObject);
+        Generator.Generate(definition, name, parameterValues, shape, projectObject);
     }
 
     void Revert(EventfulValue<AutomationSettingsData> eventfulSettings, AutomationDefinition definition,
