@@ -168,9 +168,9 @@ public class ExportTimelineTimeScaleView : MaskableGraphic
 				AddMinorLabel(position, date);
 			}
 		}
-		foreach (var item2 in MinorPositionsDates)
+		foreach (var minorItem in MinorPositionsDates)
 		{
-			var (minorPosition, minorDate) = item2;
+			var (minorPosition, minorDate) = minorItem;
 			AddMinorLabel(minorPosition, minorDate);
 		}
 		void AddMajorLabel(float pos, DateTime labelDate)
