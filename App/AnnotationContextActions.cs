@@ -38,9 +38,9 @@ public class AnnotationContextActions : IDisposable
     /// <summary>
     /// Only edits to a selected annotation can change which actions apply.
     /// </summary>
-    void OnUpdated(AnnotationPC obj)
+    void OnUpdated(AnnotationPC annotation)
     {
-        if (Selection.Contains(obj))
+        if (Selection.Contains(annotation))
         {
             OnSelectionModified();
         }

@@ -32,7 +32,7 @@ public class AnnotationTaskLinksDataProvider : IInspectorDataProvider, IDisposab
     /// Any annotation update rebuilds the links of the one currently shown; the argument is
     /// ignored.
     /// </summary>
-    private void OnUpdated(AnnotationPC obj)
+    private void OnUpdated(AnnotationPC annotation)
     {
         _updateAction?.Invoke();
     }
