@@ -286,24 +286,24 @@ public class HistoryController : IHistoryController, System.IDisposable
 
         // With all three columns None, no branch above reorders anything and rows are rebuilt in
         // the data controller's arrival order instead.
-        var tmpHistoryDatas = new List<HistoryData>();
+        var orderedHistoryData = new List<HistoryData>();
         if(byObjectType == SortBy.None && byObjectId == SortBy.None && byEventPath == SortBy.None)
         {
             // This aliases the data controller's live list; ClearAndRepopulate only reads it, and
             // AddHistoryItem never adds to it, so the loop does not modify the list it is
             // iterating.
-            tmpHistoryDatas = DataController.HistoryDataList;
+            orderedHistoryData = DataController.HistoryDataList;
         }
         else
         {
             foreach (var item in _historyItemViews)
             {
-                tmpHistoryDatas.Add(item.historyData);
+                orderedHistoryData.Add(item.historyData);
             }
         }
 
         // Rebuilding creates new rows; each new row applies the active filters as it is added.
-        ClearAndRepopulate(tmpHistoryDatas);
+        ClearAndRepopulate(orderedHistoryData);
     }
 
 }
