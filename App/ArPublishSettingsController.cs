@@ -89,8 +89,8 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
             var unsupportedModelInfo = new string[unsupportedModels.Count];
             for (var i = 0; i < unsupportedModels.Count; i++)
             {
-                var m = unsupportedModels[i];
-                unsupportedModelInfo[i] = UnsupportedModelInfo(m);
+                var model = unsupportedModels[i];
+                unsupportedModelInfo[i] = UnsupportedModelInfo(model);
             }
             // Lines are sorted as whole strings, and each starts with the same " - " prefix, so
             // the order follows the names.
@@ -105,8 +105,8 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
             var visibilitySetInfo = new string[visibilitySets.Count];
             for (var i = 0; i < visibilitySets.Count; i++)
             {
-                var m = visibilitySets[i];
-                visibilitySetInfo[i] = VisibilitySetInfo(m);
+                var visibilitySet = visibilitySets[i];
+                visibilitySetInfo[i] = VisibilitySetInfo(visibilitySet);
             }
             Array.Sort(visibilitySetInfo);
             dialog.AddMultiLineTextField(HasVisibilitySets).Set(visibilitySetInfo);
@@ -123,8 +123,8 @@ public class ArPublishSettingsController : IArPublishSettingsController, IDispos
                 var locationMarkerInfo = new string[locationMarkers.Count];
                 for (var i = 0; i < locationMarkers.Count; i++)
                 {
-                    var m = locationMarkers[i];
-                    locationMarkerInfo[i] = LocationMarkerInfo(m);
+                    var locationMarker = locationMarkers[i];
+                    locationMarkerInfo[i] = LocationMarkerInfo(locationMarker);
                 }
                 Array.Sort(locationMarkerInfo);
                 dialog.AddMultiLineTextField(HasLocationMarkers).Set(locationMarkerInfo);
