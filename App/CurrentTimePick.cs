@@ -36,9 +36,9 @@ public class CurrentTimePick : Selectable, IPointerDownHandler, IDragHandler, IE
         // camera.
         _isOverlayCanvas = _parentCanvas.renderMode == RenderMode.ScreenSpaceOverlay;
 
-        var myCam = _parentCanvas.worldCamera;
+        var canvasCamera = _parentCanvas.worldCamera;
         // Camera choice: the serialized one first, then the canvas camera, then Camera.main.
-        _mainCamera = CustomCamera != null ? CustomCamera : myCam != null ? myCam : Camera.main;
+        _mainCamera = CustomCamera != null ? CustomCamera : canvasCamera != null ? canvasCamera : Camera.main;
         _dragStartAnchoredPosition = _rectTransform.anchoredPosition;
     }
 
