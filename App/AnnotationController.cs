@@ -28,12 +28,12 @@ public partial class AnnotationController : IDisposable
     public readonly IXRPlayer XRPlayer;
     public readonly IMainCamera MainCamera;
     public readonly Dictionary<AnnotationPC, IAnnotationObject> AnnotationToObject = new Dictionary<AnnotationPC, IAnnotationObject>();
-    private bool _gisInstatiated;
+    private bool _gisInstantiated;
     /// <summary>
     /// Notes show only once GIS data exists, and then either with an active task or when the
     /// programme includes no tasks at all.
     /// </summary>
-    private bool ShouldShowAnnotations => _gisInstatiated && (ActiveTask.Value != null || !(ProgrammeController.IncludedTasks.Count > 0));
+    private bool ShouldShowAnnotations => _gisInstantiated && (ActiveTask.Value != null || !(ProgrammeController.IncludedTasks.Count > 0));
     public AnnotationController(IAnnotations annotations,
         IAnnotationParameters annotationParameters,
         IAnnotationDataController annotationDataController,
@@ -114,7 +114,7 @@ public partial class AnnotationController : IDisposable
     {
         // The flag is set before CreateAnnotations because ShouldShowAnnotations reads it;
         // swapping the two lines would skip every note.
-        _gisInstatiated = true;
+        _gisInstantiated = true;
         CreateAnnotations();
     }
 
