@@ -79,7 +79,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
         HierarchyViewItemEvents.OnReloadClicked += OnNodeReloadClicked;
         HierarchyViewItemEvents.OnTerrainCuttingClicked += OnTerrainCuttingClicked;
         HierarchyViewItemEvents.OnCustomHierarchyClicked += OnCustomHierarchyClicked;
-        HierarchyViewItemEvents.OnOpacityClicked += OnOpactityClicked;
+        HierarchyViewItemEvents.OnOpacityClicked += OnOpacityClicked;
         ProjectObjectController.OnProjectObjectLoadingFailed += OnProjectObjectLoadingFailed;
         ProjectObjectController.OnProjectObjectLoadingRemoved += OnProjectObjectLoadingRemoved;
         ProjectObjectController.OnProjectObjectRemoved += OnProjectObjectRemoved;
@@ -101,7 +101,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
         HierarchyViewItemEvents.OnReloadClicked -= OnNodeReloadClicked;
         HierarchyViewItemEvents.OnTerrainCuttingClicked -= OnTerrainCuttingClicked;
         HierarchyViewItemEvents.OnCustomHierarchyClicked -= OnCustomHierarchyClicked;
-        HierarchyViewItemEvents.OnOpacityClicked -= OnOpactityClicked;
+        HierarchyViewItemEvents.OnOpacityClicked -= OnOpacityClicked;
         ProjectObjectController.OnProjectObjectLoadingFailed -= OnProjectObjectLoadingFailed;
         ProjectObjectController.OnProjectObjectLoadingRemoved -= OnProjectObjectLoadingRemoved;
         ProjectObjectController.OnProjectObjectRemoved -= OnProjectObjectRemoved;
@@ -582,7 +582,7 @@ public class HierarchyControllerPC : HierarchyController, IDisposable
     /// Called when the opacity toggle is clicked, pops up the opacity slider window
     /// </summary>
     /// <param name="node">The root node</param>
-    private void OnOpactityClicked(HierarchyParentNode node)
+    private void OnOpacityClicked(HierarchyParentNode node)
     {
         // The slider view is created once and reused; it is recreated only after it has been
         // destroyed.
