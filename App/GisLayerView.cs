@@ -32,7 +32,7 @@ public class GisLayerView : MonoBehaviour, IGisLayerView
     /// <summary>
     /// File extensions the file picker accepts, without dots.
     /// </summary>
-    private readonly string[] SupportedExtentions = new[] { "slpk", "slpkx", "tpk", "tpkx", "vtpk", "vtpkx", "tif", "tiff", "3tz", "json" };
+    private readonly string[] SupportedExtensions = new[] { "slpk", "slpkx", "tpk", "tpkx", "vtpk", "vtpkx", "tif", "tiff", "3tz", "json" };
     /// <summary>
     /// Index positions match the quality index sent by OnQualityChanged.
     /// </summary>
@@ -276,7 +276,7 @@ public class GisLayerView : MonoBehaviour, IGisLayerView
         userInput.Title = heading;
         userInput.AddButton(apply, onAdd);
         userInput.AddCancelButton("Cancel", onCancel);
-        FilePickerField = userInput.AddPickerField(LayerFile).SetFilePicker(null, SupportedExtentions);
+        FilePickerField = userInput.AddPickerField(LayerFile).SetFilePicker(null, SupportedExtensions);
         FilePickerField.Value = initialPath;
         LayerTypeField = userInput.AddDropdownField(LayerType).Set(layerType.ToString(), _supportedLayerTypes);
     }
