@@ -20,10 +20,10 @@ namespace VALVIDEX.Placement
         {
             if (Proxy == null)
             {
-                var arei = Injector.Resolve<IAssetReferencesPC>();
-                if (arei.ObjectPlacerPrefab == null)
+                var assetReferences = Injector.Resolve<IAssetReferencesPC>();
+                if (assetReferences.ObjectPlacerPrefab == null)
                     return;                
-                Proxy = Object.Instantiate(arei.ObjectPlacerPrefab);
+                Proxy = Object.Instantiate(assetReferences.ObjectPlacerPrefab);
                 Proxy.name = "ArcGISScenePlaceProxy";
             }
 
