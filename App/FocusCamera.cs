@@ -110,20 +110,20 @@ public class FocusCamera : MonoBehaviour, IKeyInputHandler, IFocusCamera
     private void Focus(Bounds bounds, float cameraFrameSize)
     {
         // Rotation the camera will look at the bounds with.
-        Quaternion quatCenter = this.GetBoundsCameraQuaternion(ref bounds);
+        Quaternion cameraRotation = this.GetBoundsCameraQuaternion(ref bounds);
 
         // Creation of the worldspace coordinates from the camera aligned bounds
-        Bounds boundsCenter = GetRelativeBounds(ref bounds, quatCenter);
-        ScreenPoint vecExtentsCenter = boundsCenter.extents;
+        Bounds cameraAlignedBounds = GetRelativeBounds(ref bounds, cameraRotation);
+        ScreenPoint cameraAlignedExtents = cameraAlignedBounds.extents;
 
         // Distance to look from outside
-        float zCenter = GetCameraFramingDistance(vecExtentsCenter, Camera, cameraFrameSize);
+        float framingDistance = GetCameraFramingDistance(cameraAlignedExtents, Camera, cameraFrameSize);
 
         Transform CamTransform = Camera.transform;
 
-        // The camera is set back from the bounds center along its view direction. With zCenter 20
+        // The camera is set back from the bounds center along its view direction. With framingDistance 20
         // it ends up 20 units behind the center.
-        CamTransform.position = bounds.center - (quatCenter * Vector3.forward) * zCenter;
+        CamTransform.position = bounds.center - (cameraRotation * Vector3.forward) * framingDistance;
 
         // Listeners such as the orbit camera move their pivot to the bounds center after the
         // camera has moved.
