@@ -263,11 +263,11 @@ public class CameraTouchControls : MonoBehaviour
         // Subtracting delta gives last frame's positions, so ZoomDelta is the change in finger
         // spacing and is positive when spreading. Example: 200 px apart becoming 220 px at 160 DPI
         // gives 20 × 0.16 = 3.2, and the orbit zoom receives 0.08.
-        var position0 = pointer0.position - pointer0.delta;
-        var position1 = pointer1.position - pointer1.delta;
-        var mouseDistance = (position0 - position1).magnitude;
+        var previousPosition0 = pointer0.position - pointer0.delta;
+        var previousPosition1 = pointer1.position - pointer1.delta;
+        var previousDistance = (previousPosition0 - previousPosition1).magnitude;
         var pointerDistance = (pointer0.position - pointer1.position).magnitude;
-        ZoomDelta = pointerDistance - mouseDistance;
+        ZoomDelta = pointerDistance - previousDistance;
         ZoomDelta *= ScreenDPI.Value * 1e-3f; // Linear zoom makes things bigger than expected on mobile
 
         // Pinch to zoom camera
