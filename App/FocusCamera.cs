@@ -119,11 +119,9 @@ public class FocusCamera : MonoBehaviour, IKeyInputHandler, IFocusCamera
         // Distance to look from outside
         float framingDistance = GetCameraFramingDistance(cameraAlignedExtents, Camera, cameraFrameSize);
 
-        Transform CamTransform = Camera.transform;
-
         // The camera is set back from the bounds center along its view direction. With framingDistance 20
         // it ends up 20 units behind the center.
-        CamTransform.position = bounds.center - (cameraRotation * Vector3.forward) * framingDistance;
+        Camera.transform.position = bounds.center - (cameraRotation * Vector3.forward) * framingDistance;
 
         // Listeners such as the orbit camera move their pivot to the bounds center after the
         // camera has moved.
