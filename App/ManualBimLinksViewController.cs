@@ -114,11 +114,11 @@ public class ManualBimLinksViewController : BimLinksViewController
         CheckCanAccept();
     }
 
-    protected override void OnEditorChanged(object obj)
+    protected override void OnEditorChanged(object editor)
     {
         // Another editor taking over cancels this one's edit, but events from this editor are
         // ignored.
-        if (obj == View.ManualLinksEditor)
+        if (editor == View.ManualLinksEditor)
         {
             return;
         }

@@ -119,7 +119,7 @@ public class OfflineTestingController : MonoBehaviour
         _canvasGroup.interactable = true;
     }
 
-    private void OnProjectCreated(ProjectData obj)
+    private void OnProjectCreated(ProjectData projectData)
     {
         RefreshOptions();
     }

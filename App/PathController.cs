@@ -98,7 +98,7 @@ public class PathController : IPathController
 	/// Loaded paths are built before the events are subscribed, so no path is created twice. Paths
 	/// marked Removed are skipped.
 	/// </summary>
-	public void CreateLoadedObjects(object a)
+	public void CreateLoadedObjects(object gisData)
 	{
 		foreach (var path in PathDataController.AllPaths.Values)
 		{

@@ -71,7 +71,7 @@ public class PrefabCreateController : IDisposable, IPrefabCreateViewEventReceive
     #endregion IDisposable Implementation
 
     #region Allow Create
-    private void OnSubSelectionChanged(ObjectSubSelection a)
+    private void OnSubSelectionChanged(ObjectSubSelection subSelection)
     {
         CheckPrefabConditions();
     }

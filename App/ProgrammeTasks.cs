@@ -100,7 +100,7 @@ public class ProgrammeTasks : IProgrammeTasks
             ProgrammeTasks._allGanttTasks.Add(task);
         }
 
-        private void OnTaskAssignedResources(ProgrammeTask task, HashSet<ResourceTaskAssignment> a)
+        private void OnTaskAssignedResources(ProgrammeTask task, HashSet<ResourceTaskAssignment> assignments)
         {
             // Resource changes use the same membership check as link changes.
             OnTaskAssignLinks(task);

@@ -413,7 +413,7 @@ public class ProjectMenuControllerPC : IKeyInputHandler, IDisposable
         RefreshButtonStates();
     }
 
-    private void RefreshProjects(ProjectData a, bool __)
+    private void RefreshProjects(ProjectData projectData, bool __)
     {
         RefreshProjectsList();
     }

@@ -70,7 +70,7 @@ namespace Lorsania.Builder
 		/// <summary>
 		/// Adapter for the two-argument event signature; the flag is ignored.
 		/// </summary>
-		private void RefreshProjectUsers(ProjectData projectData, bool a)
+		private void RefreshProjectUsers(ProjectData projectData, bool isLocal)
 		{
 			RefreshProjectUsers(projectData);
 		}
