@@ -175,7 +175,7 @@ public class PerformanceWatcher : IDisposable
         {
             // Every project object is hidden, with the same argument for each, before rendering
             // resumes.
-            projectObject.ModelLinker.Hide(1000);
+            projectObject.ModelLinker.Hide(ProjectObjectModelLinker.VisibilityMaskForController);
         }
 
         MainCamera.Camera.enabled = true;
