@@ -171,9 +171,9 @@ public class PolygonTool : PathTool<IPolygonToolView>
         if (plane.Raycast(ray, out float enter))
         {
             var point = ray.GetPoint(enter);
-            var value = point.y - point0.y;
+            var height = point.y - point0.y;
             // The height is never below zero; for example, a hit 3 m below the point gives 0.
-            return Mathf.Max(value, 0f);
+            return Mathf.Max(height, 0f);
         }
 
         return float.NaN;

@@ -55,16 +55,16 @@ namespace Deets
 					text.AppendLine();
 				}
 				
-				var v = split[i];
-				if (v.Length <= MaxBodyLength)
+				var piece = split[i];
+				if (piece.Length <= MaxBodyLength)
 				{
-					text.Append(v);
+					text.Append(piece);
 				}
 				else
 				{
 					// Longer pieces are cut and marked, e.g. 200 characters with a limit of 150
 					// become 153.
-					text.Append(v.Substring(0, MaxBodyLength));
+					text.Append(piece.Substring(0, MaxBodyLength));
 					text.Append("...");
 				}
 			}
