@@ -58,9 +58,7 @@ public class LogToNotification : ILogHandler
     public void LogException(Exception exception, UnityEngine.Object context)
     {
         _previousLogHandler?.LogException(exception, context);
-        string exceptionMessage = exception.Message;
-        string stackTrace = exception.StackTrace;
-        string fullLog = exceptionMessage + "\n" + stackTrace;
+        string fullLog = exception.Message + "\n" + exception.StackTrace;
         AppendLog(fullLog, LogType.Exception);
     }
 

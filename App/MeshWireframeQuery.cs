@@ -223,8 +223,7 @@ public struct MeshWireframeQuery
             }
 
             var ab = b - a;
-            var t = math.dot(p - a, ab) / math.dot(ab, ab);
-            return t;
+            return math.dot(p - a, ab) / math.dot(ab, ab);
 	    }
 
 	    [MethodImpl(MethodImplOptions.AggressiveInlining)]
