@@ -118,15 +118,15 @@ public class ProgrammeController : IProgrammeController, IDisposable
             return;
 
         var popup = IPopupFactory<ICreateProgrammeView>.Create();
-        var dt = DateTime.Now;
+        var now = DateTime.Now;
 
         // The popup starts with the project's name, a 30-day span from now and 5 tasks; for
         // example, opening it at noon today proposes an end date at noon 30 days later.
         popup.Value = new CreateProgrammeData
         {
             Name = Injector.Resolve<IProjectController>().ProjectData.name,
-            StartDate = dt,
-            EndDate = dt.AddDays(30),
+            StartDate = now,
+            EndDate = now.AddDays(30),
             TaskCount = 5,
             OnCreateProgramme = CreateProgramme
         };
