@@ -52,21 +52,21 @@ public class PingEffect : MonoBehaviour
             this.followerImage = this.followerImage == this.pingImageA ? this.pingImageB : this.pingImageA;
         }
 
-        var pp = this.easeInOut.GetValue(this.pingPercentage);
-        MoveImage(this.mainImage.rectTransform, pp);
-        // pp - 1 places the follower just left of the main image, in anchor units.
-        MoveImage(this.followerImage.rectTransform, pp - 1f);
+        var easedPercentage = this.easeInOut.GetValue(this.pingPercentage);
+        MoveImage(this.mainImage.rectTransform, easedPercentage);
+        // easedPercentage - 1 places the follower just left of the main image, in anchor units.
+        MoveImage(this.followerImage.rectTransform, easedPercentage - 1f);
     }
 
-    private void MoveImage(RectTransform transform, float pingPercentage)
+    private void MoveImage(RectTransform transform, float anchorX)
     {
         // Min and max x are set to the same value, so the image moves without stretching.
         var anchorMin = transform.anchorMin;
-        anchorMin.x = pingPercentage;
+        anchorMin.x = anchorX;
         transform.anchorMin = anchorMin;
 
         var anchorMax = transform.anchorMax;
-        anchorMax.x = pingPercentage;
+        anchorMax.x = anchorX;
         transform.anchorMax = anchorMax;
     }
 }
