@@ -388,9 +388,9 @@ public struct MeshWireframeQuery
         var eMin = MinEdgeDistance.IndexOfMin(out var eDmin2);
 
         // Compared against squared distances so no square root is needed for the range check.
-        var minCanSelectDistance2 = maximumPixelDistance * maximumPixelDistance;
-        if (vDmin2 > minCanSelectDistance2) vMin = -1;
-        if (eDmin2 > minCanSelectDistance2) eMin = -1;
+        var maxCanSelectDistance2 = maximumPixelDistance * maximumPixelDistance;
+        if (vDmin2 > maxCanSelectDistance2) vMin = -1;
+        if (eDmin2 > maxCanSelectDistance2) eMin = -1;
         if (vMin < 0 && eMin < 0) return default;
         // When both are in range they are compared as plain distances, with the vertex distance
         // divided by 4, so a vertex wins unless an edge is over four times closer.
