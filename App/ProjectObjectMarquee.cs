@@ -36,13 +36,13 @@ public sealed class ProjectObjectMarquee : MarqueeSelector.Mode
 	{
 		_selectionType = selectionType;
 
-		var origin = ObjectPool.AcquireSet<ISelectable>();
+		var selectables = ObjectPool.AcquireSet<ISelectable>();
 
 		foreach (var projectObject in ProjectObjectManager.ProjectObjects)
 		{
 			if (SubSelectionMarquee.IsAnyVisibleSubObjectWithinRect(projectObject, screenRect))
 			{
-				origin.Add(projectObject);
+				selectables.Add(projectObject);
 			}
 		}
 
@@ -51,11 +51,11 @@ public sealed class ProjectObjectMarquee : MarqueeSelector.Mode
 			if (SubSelectionMarquee.IsAnyVisibleSubObjectWithinRect(shape, screenRect))
 			{
 				// The shape's data object goes into the selection, not the shape itself.
-				origin.Add(shape.Data);
+				selectables.Add(shape.Data);
 			}
 		}
 
-		Selection.ApplySelection(_selectionType, origin);
-		ObjectPool.Release(origin);
+		Selection.ApplySelection(_selectionType, selectables);
+		ObjectPool.Release(selectables);
 	}
 }
