@@ -73,7 +73,7 @@ public class LocationMarkerCoordinator : IDisposable, ILocationMarkerCoordinator
                 LocationMarker arMarker = arMarkers[i];
                 // Clones are stored, so later edits to live markers never change the caller's
                 // list.
-                markers.Add((ILocationMarker)arMarker.Clone());
+                markers.Add(arMarker.Clone());
             }
             LocationMarkers.AllMarkers.ApplySelection(SelectionType.New, markers);
         }

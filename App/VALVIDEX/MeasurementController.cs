@@ -218,7 +218,7 @@ namespace VALVIDEX
 					arrows[i - 1] = centerPoint.GetComponent<Renderer>();
 				}
 
-				items[i] = (IMeasurementUIItem)Instantiator.Instantiate(AssetReferences.MeasurementItemPrefab, MeasurementReferences.transform );
+				items[i] = Instantiator.Instantiate(AssetReferences.MeasurementItemPrefab, MeasurementReferences.transform );
 			}
 
 			var measurement = obj.AddComponent<MeasurementObject>();
