@@ -86,7 +86,7 @@ public class HierarchyViewItem : RecyclingListViewItem
 	/// <summary>
 	/// Every row closes its drop zones when any drag ends.
 	/// </summary>
-	private void OnDragEnd(Vector3 arg1, UnityEngine.EventSystems.PointerEventData arg2, HierarchyViewItem arg3)
+	private void OnDragEnd(Vector3 position, UnityEngine.EventSystems.PointerEventData pointer, HierarchyViewItem otherView)
 	{
 		UpperDropzone.IsEnabled = false;
 		LowerDropzone.IsEnabled = false;
