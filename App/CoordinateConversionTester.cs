@@ -61,30 +61,30 @@ public class CoordinateConversionTester : MonoBehaviour
   static void WorldToUniversePosition(Vector3 worldPosition)
   {
     var universePosition = worldPosition.ToUniversePosition();
-    var b = universePosition.ToWorldPosition();
-    AssertSimilarity(worldPosition, b);
+    var roundTripWorld = universePosition.ToWorldPosition();
+    AssertSimilarity(worldPosition, roundTripWorld);
 
-    var b1 = b.ToUniversePosition();
-    AssertSimilarity(universePosition, b1);
+    var roundTripUniverse = roundTripWorld.ToUniversePosition();
+    AssertSimilarity(universePosition, roundTripUniverse);
   }
 
   static void WorldToVbPosition(Vector3 worldPosition)
   {
-    var e = worldPosition.ToVbPosition().ToWorldPosition();
-    AssertSimilarity(worldPosition, e);
+    var roundTrip = worldPosition.ToVbPosition().ToWorldPosition();
+    AssertSimilarity(worldPosition, roundTrip);
   }
 
   static void UniverseToVbPosition(double3 universePosition)
   {
-    var ue = universePosition.ToVbPosition().ToUniversePosition();
-    AssertSimilarity(universePosition, ue);
+    var roundTrip = universePosition.ToVbPosition().ToUniversePosition();
+    AssertSimilarity(universePosition, roundTrip);
   }
 
   static void VbToWorldRotation(VbRotation rotation, double3 universePosition)
   {
-    var w = rotation.ToWorldRotation(universePosition);
-    var w1 = w.ToVbRotation(universePosition).ToWorldRotation(universePosition);
-    AssertSimilarity(w, w1);
+    var worldRotation = rotation.ToWorldRotation(universePosition);
+    var roundTrip = worldRotation.ToVbRotation(universePosition).ToWorldRotation(universePosition);
+    AssertSimilarity(worldRotation, roundTrip);
   }
 
   /// <summary>
@@ -96,9 +96,9 @@ public class CoordinateConversionTester : MonoBehaviour
 
   static void WorldToVbRotation(quaternion worldRotation, double3 universePosition)
   {
-    var v = worldRotation.ToVbRotation(universePosition);
-    var w1 = v.ToWorldRotation(universePosition);
-    AssertSimilarity(worldRotation, w1, 1);
+    var vbRotation = worldRotation.ToVbRotation(universePosition);
+    var roundTrip = vbRotation.ToWorldRotation(universePosition);
+    AssertSimilarity(worldRotation, roundTrip, 1);
   }
 
   static readonly double3[] UniversePositions =
