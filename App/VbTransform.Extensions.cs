@@ -8,8 +8,8 @@ public static class VbTransformExtensions
 		// The rotation needs the universe position of the same transform, so the position is
 		// converted twice.
 		unityPosition = transform.Position.ToWorldPosition();
-		var d3 = transform.Position.ToUniversePosition();
-		unityRotation = transform.Rotation.ToWorldRotation(d3);
+		var universePosition = transform.Position.ToUniversePosition();
+		unityRotation = transform.Rotation.ToWorldRotation(universePosition);
 	}
 	public static VbTransform From(this Vector3 unityPosition) => new(unityPosition.ToVbPosition(), VbRotation.Default);
 	/// <summary>
@@ -18,9 +18,9 @@ public static class VbTransformExtensions
 	/// </summary>
 	public static VbTransform From(Vector3 unityPosition, quaternion unityRotation)
 	{
-		double3 d3 = CoordinateConversionExtensions.ToUniversePosition(unityPosition);
-		var p = d3.ToVbPosition();
-		var r = unityRotation.ToVbRotation(d3);
+		double3 universePosition = CoordinateConversionExtensions.ToUniversePosition(unityPosition);
+		var p = universePosition.ToVbPosition();
+		var r = unityRotation.ToVbRotation(universePosition);
 		return new(p, r);
 	}
 
