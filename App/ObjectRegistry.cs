@@ -44,11 +44,11 @@ public class ObjectRegistry : IObjectRegistry
   
   public bool TryGet<T>(string guid, out T hasGUID) where T : IHasGuid
   {
-    if (TryGet(guid, out var tmp))
+    if (TryGet(guid, out var storedObject))
     {
       // A direct cast, so a stored object of another type throws InvalidCastException instead of
       // returning false.
-      hasGUID = (T) tmp;
+      hasGUID = (T) storedObject;
       return true;
     }
 	    
