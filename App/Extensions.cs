@@ -1090,8 +1090,7 @@ public static class Extensions
 
         // The array length is the list's capacity. Slots at or past Count hold stale or default
         // values.
-        var items = (T[])_listItemsField.GetValue(list);
-        return items;
+        return (T[])_listItemsField.GetValue(list);
     }
 
     private static FieldInfo _listItemsField;

@@ -7,8 +7,7 @@ public static class FileSizeUtils
 	public static string GetFileSize(string filename)
 	{
 		var fi = new FileInfo(filename);
-		var fileSize = fi.Length;
-		return GetFileSize(fileSize);
+		return GetFileSize(fi.Length);
 	}
 
 	public static string GetFileSize(double len)

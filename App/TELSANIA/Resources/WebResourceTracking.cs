@@ -519,8 +519,7 @@ public class FileModificationRegistry
 	public static FileModificationRegistry Load(string filePath)
 	{
 		string bakString = FileUtilities.ReadAllText((LorsaniaPath)filePath);
-		FileModificationRegistry result = JsonUtility.FromJson<FileModificationRegistry>(bakString);
-		return result;
+		return JsonUtility.FromJson<FileModificationRegistry>(bakString);
 	}
 
 
