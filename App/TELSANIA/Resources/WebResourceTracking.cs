@@ -518,8 +518,8 @@ public class FileModificationRegistry
 
 	public static FileModificationRegistry Load(string filePath)
 	{
-		string bakString = FileUtilities.ReadAllText((LorsaniaPath)filePath);
-		return JsonUtility.FromJson<FileModificationRegistry>(bakString);
+		string json = FileUtilities.ReadAllText((LorsaniaPath)filePath);
+		return JsonUtility.FromJson<FileModificationRegistry>(json);
 	}
 
 
