@@ -485,17 +485,17 @@ public static class SelectionExtensions
 				break;
 			case SelectionType.Add:
 			case SelectionType.AddRange:
-				int count = set.Count;
+				int countBeforeAdd = set.Count;
 				set.UnionWith(items);
-				if (set.Count != count)
+				if (set.Count != countBeforeAdd)
 				{
 					modified = true;
 				}
 				break;
 			case SelectionType.RemoveRange:
-				int count1 = set.Count;
+				int countBeforeRemove = set.Count;
 				set.ExceptWith(items);
-				if (set.Count != count1)
+				if (set.Count != countBeforeRemove)
 				{
 					modified = true;
 				}
