@@ -212,7 +212,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
     private IEnumerator DownloadModel(HashSet<string> downloadingModelsSet, LoadPayload payload, Action<LoadPayload> onSuccess, Action<LoadPayload> onFailure)
     {
         var downloadingFlags = new bool[3];
-        var downloadRecieved = new ulong[3];
+        var downloadReceived = new ulong[3];
         var downloadExpected = new ulong[3];
         ApiError apiError = null;
         ApiEmptyResponse apiEmptyResponse = null;
@@ -231,7 +231,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             }
             for (int i = 0; i < 3; i++)
             {
-                received += downloadRecieved[i];
+                received += downloadReceived[i];
                 var fileExpected = downloadExpected[i];
                 expected += fileExpected == 0 ? largestExpected : fileExpected;
             }
@@ -247,7 +247,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             objectKey: payload.ProjectObjectData.ModelObjectName,
             typeDescription: "Model File",
             downloadExpected: downloadExpected,
-            downloadRecieved: downloadRecieved,
+            downloadReceived: downloadReceived,
             downloadingFlags: downloadingFlags,
             onError: (error) => apiError = error,
             onEmpty: (empty) => apiEmptyResponse = empty,
@@ -263,7 +263,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             objectKey: payload.ProjectObjectData.MappingObjectName,
             typeDescription: "Mapping File",
             downloadExpected: downloadExpected,
-            downloadRecieved: downloadRecieved,
+            downloadReceived: downloadReceived,
             downloadingFlags: downloadingFlags,
             onError: (error) => apiError = error,
             onEmpty: (empty) => apiEmptyResponse = empty,
@@ -278,7 +278,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             objectKey: payload.ProjectObjectData.PropertiesObjectName,
             typeDescription: "Properties File",
             downloadExpected: downloadExpected,
-            downloadRecieved: downloadRecieved,
+            downloadReceived: downloadReceived,
             downloadingFlags: downloadingFlags,
             onError: (error) => apiError = error,
             onEmpty: (empty) => apiEmptyResponse = empty,
@@ -342,7 +342,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
         string objectKey,
         string typeDescription,
         bool[] downloadingFlags,
-        ulong[] downloadRecieved,
+        ulong[] downloadReceived,
         ulong[] downloadExpected,
         ApiErrorAction onError,
         ApiEmptyResponseAction onEmpty,
@@ -381,7 +381,7 @@ public class DirectModelDownloader : IDirectModelDownloader, IDisposable
             },
             (received, expected) =>
             {
-                downloadRecieved[index] = received;
+                downloadReceived[index] = received;
                 downloadExpected[index] = expected;
                 onProgress?.Invoke();
             }, payload.Cancellation);

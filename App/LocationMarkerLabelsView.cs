@@ -187,11 +187,11 @@ public class LocationMarkerLabelsView : MonoBehaviour, ILocationMarkerLabelsView
             var labelRect = rects[index];
             index++;
 
-            var dircection = labelRect.position - initialRect.position;
+            var direction = labelRect.position - initialRect.position;
 
-            if (!dircection.Equals(default(Vector2)))
+            if (!direction.Equals(default(Vector2)))
             {
-                label.Panel.Translate(dircection, Space.World);
+                label.Panel.Translate(direction, Space.World);
             }
         }
         
