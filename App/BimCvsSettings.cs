@@ -58,13 +58,13 @@ public class BimCvsSettings : IDisposable
 	{
 		Bim = bim;
 		TextureMode = bim.SubObjectRenderFlags.Texture;
-		var textureR = TextureMode.width;
-		var textureC = TextureMode.height;
+		var textureWidth = TextureMode.width;
+		var textureHeight = TextureMode.height;
 		ModeData = bim.SubObjectRenderFlags.TextureData;
 
-		TextureScale = new(textureR, textureC, RHalf, false, true) { wrapMode = Clamp, filterMode = FilterMode.Point, hideFlags = HideAndDontSave };
-		TextureVector = new(textureR, textureC, RGBA32, false, true) { wrapMode = Clamp, filterMode = FilterMode.Point, hideFlags = HideAndDontSave };
-		TextureColor = new(textureR, textureC, RGBA32, false, true) { wrapMode = Clamp, filterMode = FilterMode.Point, hideFlags = HideAndDontSave };
+		TextureScale = new(textureWidth, textureHeight, RHalf, false, true) { wrapMode = Clamp, filterMode = FilterMode.Point, hideFlags = HideAndDontSave };
+		TextureVector = new(textureWidth, textureHeight, RGBA32, false, true) { wrapMode = Clamp, filterMode = FilterMode.Point, hideFlags = HideAndDontSave };
+		TextureColor = new(textureWidth, textureHeight, RGBA32, false, true) { wrapMode = Clamp, filterMode = FilterMode.Point, hideFlags = HideAndDontSave };
 
 		ScaleData = TextureScale.GetRawTextureData<half>();
 		VectorData = TextureVector.GetRawTextureData<Color32>();
