@@ -172,7 +172,6 @@ public class PointerManager : IPointerManager,
             // Simulate mouse down on begin touch (ignore screen borders)
             if (touch.phase == TouchPhase.Began)
             {
-                PointersHovering.Add(pointer);
                 OnTouchDown(touch);
             }
         }
@@ -239,6 +238,7 @@ public class PointerManager : IPointerManager,
         pointer.pressPosition = touch.position;
         ApplyTouchToPointer(touch, pointer);
 
+        PointersHovering.Add(pointer);
         HandlePointerDown(pointer);
     }
 
