@@ -20,13 +20,13 @@ public static class DeferCallsUntilEnabledExtensions
         if (caller.IsNullOrDestroyed()) return false;
         if (caller.enabled && caller.gameObject.activeInHierarchy)
         {
-            DelayCall.AddUnique(call);
-            return false;
+            call();
+            return true;
         }
         else if(caller.CallWhenEnabled == null)
         {
-            call();
-            return true;
+            DelayCall.AddUnique(call);
+            return false;
         }
         else
         {
