@@ -72,8 +72,8 @@ namespace VALVIDEX.Placement
         {
             pointer.Use();
 
-            // Without a selection type controller, the click applies the Remove type.
-            SelectionType type = SelectionTypeController == null ? SelectionType.Remove : SelectionTypeController.CurrentType;
+            // Without a selection type controller, the click sets the selection to the target.
+            SelectionType type = SelectionTypeController == null ? SelectionType.Set : SelectionTypeController.CurrentType;
 
             Selection.ApplySelection(type, target?.Selectable);
         }
