@@ -46,6 +46,29 @@ public class InputTests
         Assert.Equal((PointerEventData.InputButton)(-1), manager.GetPointer(9002).button);
     }
 
+    [Fact]
+    public void PointerManager_HoversATouchWhileItIsDownAndNoneOnceItEnds()
+    {
+        var manager = new PointerManager();
+        var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
+        cameraObject.AddComponent<Camera>();
+        try
+        {
+            Input.SetTouches(new[] { new Touch { fingerId = 3, phase = TouchPhase.Began, position = new Vector2(50, 50) } });
+            manager.OnUpdate();
+            Assert.Equal(new[] { manager.GetPointer(9003) }, manager.PointersHovering);
+
+            Input.SetTouches(new[] { new Touch { fingerId = 3, phase = TouchPhase.Ended, position = new Vector2(50, 50) } });
+            manager.OnUpdate();
+            Assert.True(manager.HasNoPointersHovering);
+        }
+        finally
+        {
+            Input.SetTouches(new Touch[0]);
+            Object.DestroyImmediate(cameraObject);
+        }
+    }
+
     class KeyHandler : IKeyInputHandler
     {
         public readonly List<string> Log;
