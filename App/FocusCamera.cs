@@ -130,7 +130,7 @@ public class FocusCamera : MonoBehaviour, IKeyInputHandler, IFocusCamera
 
     protected virtual Quaternion GetBoundsCameraQuaternion(ref Bounds bounds)
     {
-        return default;
+        return Camera.transform.rotation;
     }
 
     public Bounds GetRelativeBounds(ref Bounds bounds, Quaternion boundsCamQuat)
