@@ -43,6 +43,7 @@ public class ToastView : MonoBehaviour
         {
             Toast.Instance.OnNewToastCreated -= DisplayToast;
         }
+        _toastSettings.IsMuted.OnValueChangedTo -= OnMuted;
         _toastPool.Dispose();
     }
 
