@@ -205,9 +205,12 @@ public class GisLayerController : IArcGisLayerController, IGisLayerController, I
     void ProjectDataChanged(ProjectData projectData, bool isLocal)
     {
         // Unlike data creation, a project change reconfigures the existing map rather than
-        // creating a new map and camera.
+        // creating a new map and camera; before the map exists, the change is only kept for its
+        // creation.
         CleanUp();
         ApplyProjectData(projectData);
+        if (_arcGISMapComponent == null)
+            return;
         SetupMap();
         RunRoutine(ref _projectDataChangedRoutine, () =>
         {
