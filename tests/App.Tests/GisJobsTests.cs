@@ -55,6 +55,33 @@ public class GisJobsTests : IDisposable
         Assert.Contains(GisMapLoadTimeoutController.ButtonReturnToMenu, buttons);
     }
 
+    /// <summary>Another user's program moves the project while it opens, before its map exists: the map is
+    /// made at the new location and handling the move fails nowhere.</summary>
+    [Fact]
+    public void AProjectMovedByAnotherUserBeforeItsMapExistsGetsItsMapAtTheNewLocation()
+    {
+        const string email = "k16a.moved@example.com";
+        var tenantId = CreateTenant(email, "k16a Moved");
+        var projectGuid = SendProject(email, tenantId, new ProjectCreateData { guid = Guid.NewGuid().ToString(), name = "k16a Wharf" });
+        OpenProjectMenu(email, tenantId);
+        var projects = Injector.Resolve<ProjectControllerPC>();
+        Assert.True(HeadlessPlayer.RunUntil(() => projects.ProjectDataController.ProjectDatas.Any(p => p.name == "k16a Wharf"), 1000, 10));
+        // What fails in handling an event is only written to the error output.
+        var errors = new StringWriter();
+        var output = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            projects.LoadProject(projects.ProjectDataController.ProjectDatas.Single(p => p.name == "k16a Wharf"));
+            LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[] { new ProjectUpdateData { guid = projectGuid, name = "k16a Wharf", createUserId = email, latitude = 48.85, longitude = 2.35 }.BuildEvent(projectGuid, projectGuid) });
+            Assert.True(HeadlessPlayer.RunUntil(() => Object.FindObjectsOfType<Zenject.SceneContext>().Any(c => c.gameObject.scene.name == IScenes.ProjectScene) && !projects.IsLoadingScene, 3000, 10));
+            Assert.True(HeadlessPlayer.RunUntil(MapLoaded, 1500, 10));
+        }
+        finally { Console.SetError(output); }
+        Assert.Equal((2.35, 48.85), (GisExtensions.ArcGISMapComponent.OriginPosition.X, GisExtensions.ArcGISMapComponent.OriginPosition.Y));
+        Assert.DoesNotContain("Exception", errors.ToString());
+    }
+
     /// <summary>A left drag of the ground pans the globe by the pointer's ground travel: the point grabbed
     /// stays under the pointer, at latitude -25 and at 52, and the camera stays at its height.</summary>
     [Theory]

@@ -178,4 +178,31 @@ public class NotificationsTests
         }
         finally { ProgramRun.Close(); }
     }
+
+    /// <summary>A toast view destroyed with its scene no longer listens to the mute setting, which outlives it:
+    /// muting afterwards reaches no destroyed view.</summary>
+    [Fact]
+    public void ADestroyedToastViewNoLongerListensToTheMuteSetting()
+    {
+        var toast = new Toast();
+        var container = new Zenject.DiContainer();
+        container.Bind<IToast>().FromInstance(toast);
+        var gameObject = new GameObject("toasts", typeof(RectTransform));
+        gameObject.SetActive(false);
+        try
+        {
+            var view = gameObject.AddComponent<ToastView>();
+            container.InjectGameObject(gameObject);
+            gameObject.SetActive(true);
+            Object.DestroyImmediate(gameObject);
+
+            var listeners = (Delegate)typeof(EventfulValue<bool>).GetField("OnValueChangedTo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(toast.IsMuted);
+            Assert.DoesNotContain(listeners?.GetInvocationList() ?? Array.Empty<Delegate>(), d => ReferenceEquals(d.Target, view));
+        }
+        finally
+        {
+            if (gameObject != null) Object.DestroyImmediate(gameObject);
+            toast.Dispose();
+        }
+    }
 }

@@ -104,6 +104,35 @@ public class SectionZoneJobsTests : IDisposable
         Assert.True(Quaternion.Angle(rotation, camera.rotation) < 0.01f);
     }
 
+    /// <summary>A focus camera of the base kind, which takes no rotation from the map, frames the selection
+    /// along its camera's own view: the camera keeps its rotation and the bounds' center comes to the view's middle.</summary>
+    [Fact]
+    public void ABaseFocusCameraFramesTheSelectionAlongItsCamerasOwnView()
+    {
+        var tower = OpenWithTower("m14a Base Focus", "m14a Berth");
+        Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, tower);
+        Assert.True(Injector.Resolve<ISelectionBounds>().TryGetBounds(out var bounds));
+        var holder = new GameObject("base focus");
+        holder.SetActive(false);
+        try
+        {
+            var camera = holder.AddComponent<Camera>();
+            var focus = holder.AddComponent<FocusCamera>();
+            Injector.Inject(focus);
+            typeof(FocusCamera).GetProperty(nameof(FocusCamera.Camera)).SetValue(focus, camera);
+            var far = holder.transform.position = bounds.center + new Vector3(300, 40, -200);
+            var rotation = holder.transform.rotation = Quaternion.Euler(20, -40, 0);
+            holder.SetActive(true);
+
+            focus.FocusSelectedObject();
+            Assert.True(HeadlessPlayer.RunUntil(() => holder.transform.position != far, 100, 10));
+            var seen = camera.WorldToViewportPoint(bounds.center);
+            Assert.True(Mathf.Abs(seen.x - 0.5f) < 1e-3f && Mathf.Abs(seen.y - 0.5f) < 1e-3f && seen.z > 0, seen.ToString());
+            Assert.True(Quaternion.Angle(rotation, holder.transform.rotation) < 0.01f);
+        }
+        finally { Object.DestroyImmediate(holder); }
+    }
+
     /// <summary>A part picked in the selected model makes a selection set through the context menu: the
     /// set is sent and the selection sets window opens as a tab, listing it.</summary>
     [Fact]
