@@ -19,6 +19,8 @@ using Quanovia.Runtime.Common;
 		public Dictionary<string, MeasurementData> AllMeasurements { get; } = new Dictionary<string, MeasurementData>();
 		public Dictionary<string, DistanceMeasurementData> Distances { get; } = new Dictionary<string, DistanceMeasurementData>();
 		public Dictionary<string, SurfaceAreaMeasurementData> SurfaceAreas { get; } = new Dictionary<string, SurfaceAreaMeasurementData>();
+		// Measurements taken out by a remove event, kept so they can be restored.
+		private readonly Dictionary<string, MeasurementData> RemovedMeasurements = new Dictionary<string, MeasurementData>();
 		/// <summary>
 		/// Events start with empty handlers, so raising them never needs a null check.
 		/// </summary>
@@ -171,16 +173,36 @@ using Quanovia.Runtime.Common;
 		void Remove(IEvent<MeasurementRemoveData> iEvent)
 		{
 			var guid = iEvent.ObjectId;
+			var data = iEvent.Data;
+			// A measurement removed earlier is put back and announced again through its create event.
+			if (!data.Removed)
+			{
+				if (RemovedMeasurements.Remove(guid, out var removed))
+				{
+					removed.Removed = false;
+					AllMeasurements[guid] = removed;
+					if (removed is DistanceMeasurementData distance)
+					{
+						Distances[guid] = distance;
+						OnCreateDistance(distance);
+					}
+					else if (removed is SurfaceAreaMeasurementData surfaceArea)
+					{
+						SurfaceAreas[guid] = surfaceArea;
+						OnCreateSurfaceArea(surfaceArea);
+					}
+				}
+				return;
+			}
+
 			if (!AllMeasurements.TryGetValue(guid, out var measurement))
 				return;
 			
-			var data = iEvent.Data;
-			// The record is removed even when Removed is false, so a later restore event finds
-			// nothing and is dropped.
 			measurement.Removed = data.Removed;
 			AllMeasurements.Remove(guid);
 			Distances.Remove(guid);
 			SurfaceAreas.Remove(guid);
+			RemovedMeasurements[guid] = measurement;
 			OnRemove(measurement);
 		}
 
