@@ -32,6 +32,8 @@ namespace VALVIDEX.Controller
         public Dictionary<string, BoxZoneData> BoxZones { get; } = new Dictionary<string, BoxZoneData>();
         public Dictionary<string, CylinderZoneData> CylinderZones { get; } = new Dictionary<string, CylinderZoneData>();
         public Dictionary<string, PolygonZoneData> PolygonZones { get; } = new Dictionary<string, PolygonZoneData>();
+        // Zones taken out by a remove event, kept so they can be restored.
+        private readonly Dictionary<string, WorkZoneData> RemovedWorkZones = new Dictionary<string, WorkZoneData>();
 
         /// <summary>
         /// Orange with low alpha; replaces a missing or unusable colour on create events.
@@ -466,19 +468,44 @@ namespace VALVIDEX.Controller
         }
         
         /// <summary>
-        /// The zone leaves all dictionaries whatever the Removed flag is; the flag is only passed
-        /// on to listeners.
+        /// A removed zone leaves all dictionaries and is kept aside; a Removed flag of false puts
+        /// it back and announces it again through its create event.
         /// </summary>
         private void Remove(IEvent<WorkZoneRemoveData> iEvent)
         {
             string id = iEvent.ObjectId;
+            WorkZoneRemoveData editData = iEvent.Data;
+
+            if (!editData.Removed)
+            {
+                if (RemovedWorkZones.Remove(id, out WorkZoneData removedZone))
+                {
+                    removedZone.Removed = false;
+                    AllWorkZones[id] = removedZone;
+                    switch (removedZone)
+                    {
+                        case BoxZoneData box:
+                            BoxZones[id] = box;
+                            OnCreateBox(box);
+                            break;
+                        case CylinderZoneData cylinder:
+                            CylinderZones[id] = cylinder;
+                            OnCreateCylinder(cylinder);
+                            break;
+                        case PolygonZoneData polygon:
+                            PolygonZones[id] = polygon;
+                            OnCreatePolygon(polygon);
+                            break;
+                    }
+                }
+                return;
+            }
             
             if (!AllWorkZones.TryGetValue(id, out WorkZoneData workZoneData))
             {
                 return;
             }
 
-            WorkZoneRemoveData editData = iEvent.Data;
             workZoneData.Removed = editData.Removed;
 
             AllWorkZones.Remove(id);
@@ -487,6 +514,7 @@ namespace VALVIDEX.Controller
             BoxZones.Remove(id);
             CylinderZones.Remove(id);
             PolygonZones.Remove(id);
+            RemovedWorkZones[id] = workZoneData;
             OnRemove(workZoneData);
         }
         
