@@ -59,9 +59,8 @@ public class CvsSettings : IDisposable
 
         for (int i = 0; i < instanceIds.Count; i++)
         {
-            // XOR clears this task's bits only if they were set; clearing ids that never had them
-            // would set them instead.
-            BimSettings.ModeData[instanceIds[i]] ^= mode;
+            // Clears this task's bits; ids whose bits were already cleared stay cleared.
+            BimSettings.ModeData[instanceIds[i]] &= (byte)~mode;
         }
     }
 
