@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// What no other test drives, in the project scene as the start builds it: a task's bar dragged along the
 /// Gantt in edit mode; the wheel over the Gantt zooming and panning its span; a task's manual BIM links replaced in the links editor and the replacement undone; a linked task's BIM link
-/// visualisation style edited in the task inspector; the task filter's BIM link button.
+/// visualisation style edited in the task inspector; a reset visualised task's parts regathered; the task filter's BIM link button.
 /// </summary>
 public class ProgrammeGapsTests : IDisposable
 {
@@ -159,6 +159,27 @@ public class ProgrammeGapsTests : IDisposable
             && !Injector.Resolve<IBimCvsPrefs>().IsEditing.Value, 1000, 10));
         Assert.True(HeadlessPlayer.RunUntil(() => ProgramRun.Events(Email, tenantId, projectGuid).Any(e => ((string)e["Key"]).Contains(BimLinkVisualisationEventData.Type)), 1000, 10),
             string.Join(",", ProgramRun.Events(Email, tenantId, projectGuid).Select(e => (string)e["Key"])));
+    }
+
+    /// <summary>A linked task's Move visualisation marks its two parts in the model; after the task is reset, the parts it is
+    /// marked for regathered without the first leave that part unmarked and the other marked.</summary>
+    [Fact]
+    public void APartLeftOutWhenAResetVisualisedTaskIsRegatheredIsLeftUnmarked()
+    {
+        var (_, _, tower, task) = OpenWithLinkedTask("h4cvs Links", "h4cvs Slip", TaskIfcBehaviourType.Construction);
+        Assert.True(BimCvsSettings.TryCreateFor(tower, out var model));
+        var settings = model.GetOrCreateAndMarkSettings(new CvsTask(task, new BimLinkVisualisationSetData { Style = BimLinkVisualisationStyle.Move }), new() { 0, 1 }, true);
+        var during = task.StartDateTime.Value + (task.FinishDateTime.Value - task.StartDateTime.Value) / 2;
+        var marks = tower.SubObjectRenderFlags.TextureData;
+        var unmarked = (marks[0], marks[1]);
+        model.Apply(during, out _);
+        Assert.True(marks[0] != unmarked.Item1 && marks[1] != unmarked.Item2, $"{marks[0]} {marks[1]}");
+
+        settings.Reset();
+        settings.Mark(new() { 1 }, true);
+        model.Apply(during, out _);
+        Assert.Equal(unmarked.Item1, marks[0]);
+        Assert.NotEqual(unmarked.Item2, marks[1]);
     }
 
     /// <summary>The task inspector's fields lie one below another under its header, each taking a click at its point.</summary>

@@ -11,6 +11,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// In the project scene as the start builds it: the marquee within a selected model's parts;
 /// the gizmo's space and pivot toggles with the preferences' translation snap; the distance and area measurement tools;
+/// a measurement another user's program removed and put back;
 /// the preferences' field of view and zoom sensitivity, the orbit camera and the default camera location's buttons.
 /// </summary>
 public class SceneToolGapsTests : IDisposable
@@ -179,6 +180,30 @@ public class SceneToolGapsTests : IDisposable
         Assert.False(shown[distanceGuid].Enabled || shown[areaGuid].Enabled);
         settings.MeasurementsToggle.isOn = true;
         Assert.True(shown[distanceGuid].Enabled && shown[areaGuid].Enabled);
+    }
+
+    /// <summary>Another user's program made a distance measurement, removed it and put it back: the project opened has
+    /// it, shown in the scene and listed in the measurements window.</summary>
+    [Fact]
+    public void AMeasurementRemovedAndPutBackByAnotherUsersProgramIsInTheOpenedProject()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h4aud Restore");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h4aud Jetty");
+        var measurement = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new IEventData[]
+        {
+            new Quanovia.Runtime.Common.MeasurementCreateDistanceData("Distance Measurement 1", new VBColor32(0, 0, 255, 75), new System.Collections.Generic.HashSet<int>(),
+                new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default), new System.Collections.Generic.List<Vector3> { new(0, 0, 0), new(4, 0, 0) }),
+            new Quanovia.Runtime.Common.MeasurementRemoveData(true), new Quanovia.Runtime.Common.MeasurementRemoveData(false)
+        }.Select(e => e.BuildEvent(projectGuid, measurement)));
+        ProgramRun.OpenProject(Email, tenantId, "h4aud Jetty");
+        ProgramRun.WaitForMap();
+        var shown = ((VALVIDEX.MeasurementController)Injector.Resolve<IMeasurementController>()).GuidToMeasurement;
+        Assert.True(HeadlessPlayer.RunUntil(() => shown.ContainsKey(measurement), 1000, 10));
+        Assert.True(((VALVIDEX.MeasurementDataController)Injector.Resolve<IMeasurementDataController>()).Distances.ContainsKey(measurement));
+        ProgramRun.Show("MeasurementsMenu");
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "MeasurementsMenu");
+        Assert.Equal(new[] { "Distance Measurement 1" }, menu.Model.Items.Select(i => i.Name));
     }
 
     /// <summary>The default camera location's Set button asks, then sends the camera's place as the

@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// In the project scene as the start builds it: a box zone and a cylinder zone drawn with their tools,
-/// started from the work zones window's actions.
+/// started from the work zones window's actions; a zone another user's program removed and put back.
 /// </summary>
 public class ZoneShapeTests : IDisposable
 {
@@ -92,5 +92,28 @@ public class ZoneShapeTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => SelectionInspectorController.IsOpen() && InspectorTests.SelectionInspector().GetComponentInChildren<ShapeFieldView>() != null, 100, 10));
         ProgramRun.ClickRow(menu, "Box Zone 1", 2);
         Assert.True(HeadlessPlayer.RunUntil(() => tools.CurrentTool is BoxTool, 100, 10));
+    }
+
+    /// <summary>Another user's program made a polygon zone, removed it and put it back: the project opened has it,
+    /// shown in the scene and listed in the work zones window.</summary>
+    [Fact]
+    public void AZoneRemovedAndPutBackByAnotherUsersProgramIsInTheOpenedProject()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "h4zone Restore");
+        var projectGuid = ProgramRun.CreateProject(Email, tenantId, "h4zone Wharf");
+        var zone = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new IEventData[]
+        {
+            new WorkZoneCreatePolygonData("Polygon Zone 1", new VBColor32(255, 127, 0, 75), new System.Collections.Generic.HashSet<int>(), new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default),
+                new System.Collections.Generic.List<Vector3> { new(0, 0, 0), new(4, 0, 0), new(4, 0, 4) }, 2),
+            new WorkZoneRemoveData(true), new WorkZoneRemoveData(false)
+        }.Select(e => e.BuildEvent(projectGuid, zone)));
+        ProgramRun.OpenProject(Email, tenantId, "h4zone Wharf");
+        ProgramRun.WaitForMap();
+        Assert.True(HeadlessPlayer.RunUntil(() => Injector.Resolve<IWorkZoneController>().AllWorkZones.ContainsKey(zone), 1000, 10));
+        Assert.True(Injector.Resolve<IWorkZoneDataController>().PolygonZones.ContainsKey(zone));
+        ProgramRun.Show("WorkZonesMenu");
+        var menu = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "WorkZonesMenu");
+        Assert.Equal(new[] { "Polygon Zone 1" }, ProgramRun.Rows(menu));
     }
 }
