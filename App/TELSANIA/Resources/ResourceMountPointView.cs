@@ -21,10 +21,10 @@ namespace TELSANIA.Resources
 		
 		public void Hide()
 		{
-			Label.text = "No Mount Point Assigned";
 			// Hide can run during teardown, when the GameObject may already be destroyed.
 			if (!gameObject.IsNullOrDestroyed(true))
 			{
+				Label.text = "No Mount Point Assigned";
 				gameObject.SetActive(false);
 			}
 		}
