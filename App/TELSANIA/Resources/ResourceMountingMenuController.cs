@@ -296,7 +296,7 @@ namespace TELSANIA.Resources
 
         private void OnPositionOffsetChanged()
         {
-            OnOffsetChanged(obj =>
+            OnOffsetChanged(ResourceParentMenu.PositionOffset.Value, obj =>
             {
                 var originalPosition = (VbVector3d)obj.LocalTransform.Position;
                 var newPosition = originalPosition;
@@ -312,7 +312,7 @@ namespace TELSANIA.Resources
 
         private void OnRotationOffsetChanged()
         {
-            OnOffsetChanged(obj =>
+            OnOffsetChanged(ResourceParentMenu.RotationOffset.Value, obj =>
             {
                 var originalRotation = (VbVector3d)obj.LocalTransform.Rotation;
                 var newRotation = originalRotation;
@@ -328,12 +328,12 @@ namespace TELSANIA.Resources
         /// Changes only selected objects that are in Selection. The modification count rises once
         /// per call, and only if some object changed.
         /// </summary>
-        private void OnOffsetChanged(Func<ResourceKeyFrameObjectInfo, bool> apply)
+        private void OnOffsetChanged(VbVector3d offset, Func<ResourceKeyFrameObjectInfo, bool> apply)
         {
             if (!ResourceKeyframeEditor.TryGetTarget(out var target))
                 return;
 
-            if (VbVector3d.IsAllNaN(ResourceParentMenu.PositionOffset.Value))
+            if (VbVector3d.IsAllNaN(offset))
                 return;
 
             bool performedAnyChanges = false;
