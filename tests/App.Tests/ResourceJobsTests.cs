@@ -393,6 +393,58 @@ public class ResourceJobsTests : IDisposable
         Assert.True(HeadlessPlayer.RunUntil(() => carried.MountPoints.CurrentParent?.Owner == carrier, 1000, 10));
     }
 
+    /// <summary>Two of a crane's instances mounted on the first at offsets apart on every axis, the mount panel's
+    /// rotation turns them both.</summary>
+    [Fact]
+    public void TwoCranesMountedAtDifferentOffsetsAreBothTurnedWhenTheMountPanelsRotationIsEdited()
+    {
+        PublishLibrary();
+        var tenantId = ProgramRun.CreateTenant(MountEmail, "h3m Turn");
+        ProgramRun.CreateProject(MountEmail, tenantId, "h3m Quay");
+        ProgramRun.OpenProject(MountEmail, tenantId, "h3m Quay");
+        var task = ProgramRun.CreateProgramme(1).IncludedTasks[0];
+        Injector.Resolve<IActiveTask>().Value = task;
+
+        // A crane dropped from the library, its allocation to the task raised to three in its deployment panel.
+        PrefabMaterialJobsTests.Drop(Row(Menu("LibraryResourcesMenu"), "k13b Crane"));
+        var scattered = Injector.Resolve<IDistributableObjects>();
+        Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 1, 1000, 10));
+        var assignment = task.ResourceAssignments.Single();
+        var selection = Injector.Resolve<ISelection>();
+        selection.ApplySelection(SelectionType.Set, assignment.Resource);
+        var inspector = InspectorTests.SelectionInspector();
+        Deets.HeaderFieldView header = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (header = inspector.GetComponentsInChildren<Deets.HeaderFieldView>().FirstOrDefault(h => h.Label?.Text == "Allocation")) != null, 1000, 10));
+        header.CollapsableToggle.isOn = true;
+        Deets.InputFieldView count = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (count = inspector.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.Label.Text == "Allocation Count")) != null, 1000, 10));
+        count.InputField.text = "3";
+        count.InputField.onEndEdit.Invoke("3");
+        Assert.True(HeadlessPlayer.RunUntil(() => scattered.AllObjects.Count == 3 && assignment.Instances.Count == 3, 1000, 10), scattered.AllObjects.Count + " " + assignment.Instances.Count);
+
+        // The second and third stand apart from each other on every axis; both selected, the inspector's mount panel
+        // mounts them on the first's mount point.
+        var (first, second) = (scattered.AllObjects.Single(o => o.Resource == assignment.Instances[1]), scattered.AllObjects.Single(o => o.Resource == assignment.Instances[2]));
+        ((Component)first).transform.position += new Vector3(1, 2, 3);
+        ((Component)second).transform.position += new Vector3(4, 5, 6);
+        selection.ApplySelection(SelectionType.Set, first.Resource);
+        selection.ApplySelection(SelectionType.Add, second.Resource);
+        Deets.ObjectSelectorFieldView picker = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => inspector.HasPanel("Resource Mount") && (picker = inspector.GetComponentsInChildren<Deets.ObjectSelectorFieldView>()
+            .FirstOrDefault(p => p.Eventful.Value?.PickerTitle.Value == "Pick Available Mount Point")) != null, 1000, 10));
+        picker.ObjectSelectorButton.onClick.Invoke();
+        ProgramRun.ClickRow(Object.FindObjectOfType<ObjectSelectorMenu>(), "k13b Crane[0].DefaultMount");
+
+        // The user types 90 into the Y of the panel's rotation offset.
+        Deets.InputFieldView y = null;
+        Assert.True(HeadlessPlayer.RunUntil(() => (y = inspector.GetComponentsInChildren<Deets.VectorFieldView>().Where(v => v.GetComponentInParent<InspectorViewPanel>().Name == "Resource Mount")
+            .ElementAtOrDefault(1)?.GetComponentsInChildren<Deets.InputFieldView>().FirstOrDefault(f => f.Label.Text == "Y")) != null && y.InputField.interactable, 1000, 10));
+        y.InputField.text = "90";
+        y.InputField.onEndEdit.Invoke("90");
+        Assert.True(HeadlessPlayer.RunUntil(() => new[] { first, second }.All(c => Mathf.Abs(Mathf.DeltaAngle(((Component)c).transform.eulerAngles.y, 90)) < 0.01f), 1000, 10),
+            string.Join(",", new[] { first, second }.Select(c => ((Component)c).transform.eulerAngles)));
+    }
+
     [Fact]
     public void ASelectedAutomationDefinitionIsPublishedAndSetBackToDraftThroughItsContextActions()
     {
