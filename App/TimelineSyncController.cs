@@ -16,6 +16,7 @@ public class TimelineSyncController : IDisposable
     private DateTimePeriod _originalProjectDates;
     private DateTimePeriod _originalStreamDates;
     private bool _isSettingDates;
+    private bool _isEnabled;
 
     public TimelineSyncController(ITimelineSync timelineSync, IProjectTimeline projectTimeline, IStreamTimeline streamTimeline, IProgrammeController programmeController, IProgrammeDataController programmeDataController)
     {
@@ -47,6 +48,11 @@ public class TimelineSyncController : IDisposable
     {
         if (enabled)
         {
+            // A re-check while sync is already on (a programme created meanwhile) keeps the
+            // handlers and recorded ranges it has.
+            if (_isEnabled) return;
+            _isEnabled = true;
+
             ProjectTimeline.ProjectDateRange.OnValueChangedTo += OnProjectDatesChanged;
             StreamTimeline.StreamDateRange.OnValueChangedTo += OnStreamDatesChanged;
             ProjectTimeline.CurrentDateTime.OnValueChangedTo += OnCurrentDateTimeChanged;
@@ -70,6 +76,7 @@ public class TimelineSyncController : IDisposable
 
         // The disable path also runs when sync was never on. In that case it puts back the ranges
         // recorded at construction.
+        _isEnabled = false;
         ProjectTimeline.ProjectDateRange.OnValueChangedTo -= OnProjectDatesChanged;
         StreamTimeline.StreamDateRange.OnValueChangedTo -= OnStreamDatesChanged;
         ProjectTimeline.CurrentDateTime.OnValueChangedTo -= OnCurrentDateTimeChanged;
