@@ -75,10 +75,10 @@ public class SearchSetEditorItem : MonoBehaviour, ISearchSetEditorItem
 
   public void SetValueOptions(string[] options, string selected)
   {
-    // Runs before the new options are applied. Its check against AllValues therefore uses the
-    // previous value list.
-    SetValueDropdownOverride();
+    // Runs after the new options are applied, so its check against AllValues uses the new value
+    // list.
     SetOptions(ValuesDropdown, options, selected);
+    SetValueDropdownOverride();
   }
 
   private void OnPropertyDropdownChanged(string value, int index)
