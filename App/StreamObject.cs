@@ -116,8 +116,8 @@ public class StreamObject : ISelectable, IHasMesh, IHasTags
 
     private void UpdateCurrent()
     {
-        // Only the first reading is taken; after that the handler unsubscribes, so later readings
-        // do not move Current.
+        // Only the first reading is taken; once Current holds one the handler unsubscribes, so later
+        // readings do not move Current.
         if (Current.Value == null)
         {
             if (Item.Data.Count == 0)
@@ -129,13 +129,15 @@ public class StreamObject : ISelectable, IHasMesh, IHasTags
             if (datum is LorsaniaSensGridInstrument.DatumAlert alert)
             {
                 LatestAlert.Value = alert;
+                // As in StreamAnimation, the position comes from the nearest earlier reading.
+                Current.Value = Item.FindPreviousNonAlertDatum(Item.Data.Count - 1);
             }
             else
             {
                 Current.Value = datum;
             }
 
-            Item.Data.OnItemAdded -= OnDataAdded;
+            if (Current.Value != null) Item.Data.OnItemAdded -= OnDataAdded;
             return;
         }
     }
