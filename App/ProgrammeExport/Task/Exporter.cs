@@ -162,8 +162,8 @@ namespace ProgrammeExport.Task
             if (!Inspector.ReadField(key, value, task))
             {
                 // Columns that are not fields become PDS entries; empty cells are skipped. A NULL
-                // marker is also skipped here, so the empty-string branch below is never reached.
-                if (string.IsNullOrEmpty(value) || value == NULL) return;
+                // marker comes back as an empty value.
+                if (string.IsNullOrEmpty(value)) return;
                 task.PdsFields ??= new Dictionary<string, string>();
                 // Add throws if the same key appears twice in one row.
                 task.PdsFields.Add(key, value == NULL ? string.Empty : value);
