@@ -145,6 +145,9 @@ public class StreamObject : ISelectable, IHasMesh, IHasTags
     public void Clear()
     {
         Item.Data.Clear();
+        // Listens again, so the readings of the next activation set Current.
+        Item.Data.OnItemAdded -= OnDataAdded;
+        Item.Data.OnItemAdded += OnDataAdded;
         Current.Value = null;
         CurrentAlert.Value = null;
         SelectedAlert.Value = null;
