@@ -52,6 +52,34 @@ public class ProgrammeExportTests
     }
 
     [Fact]
+    public void AnUpdatedTaskKeepsItsEmptyPdsFieldThroughTheFile()
+    {
+        var programme = ProgrammeFixtures.Programme();
+        var task = programme.Tasks[0];
+        task.PdsFields = new System.Collections.Generic.Dictionary<string, string> { ["Area"] = "North", ["Zone"] = "" };
+        programme.AddPdsFields(task);
+        var controller = new RecordingProgrammeDataController { CurrentProgramme = programme };
+        var directory = Directory.CreateTempSubdirectory().FullName;
+        new ProgrammeExporter(programme, controller, new NoModels()).Export(directory);
+
+        // The user renames the task in the file and marks it for update.
+        var path = Path.Combine(directory, "tasks.tsv");
+        var rows = File.ReadAllLines(path).Select(line => line.Split('\t')).ToList();
+        int Column(string name) => Array.IndexOf(rows[0], name);
+        var row = rows.FindIndex(r => r[Column("TaskId")] == task.UniqueId.ToString());
+        rows[row][Column("ActionName")] = "Update";
+        rows[row][Column("Name")] = "Groundworks";
+        File.WriteAllLines(path, rows.Select(r => string.Join('\t', r)));
+
+        var importer = new ProgrammeExporter(programme, controller, new NoModels());
+        Assert.True(importer.Import(directory));
+        Assert.False(importer.HasErrors);
+        importer.Apply();
+        var edit = Assert.IsType<ProgrammeTaskEditData>(Assert.Single(controller.Applied));
+        Assert.Equal(new[] { ("Area", "North"), ("Zone", "") }, edit.PdsFields.value.OrderBy(f => f.Key).Select(f => (f.Key, f.Value)));
+    }
+
+    [Fact]
     public void ExportReferencesHandBackTheTaskLinkedInstancesOfAModel()
     {
         var model = new TestModel("V01_Tower.ifc", null, 0, 1, 2);

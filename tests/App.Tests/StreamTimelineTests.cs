@@ -111,6 +111,57 @@ public class StreamTimelineTests : IDisposable
     }
 
     [Fact]
+    public void ADeviceWhoseLatestEntryIsAnAlertTakesItsLatestReadingAsCurrent()
+    {
+        const string email = "m16b.alert@example.com";
+        const long sgProject = 1603, instrument = 8;
+        var start = DateTime.UtcNow.AddHours(-3);
+        SensGrid("projects", new[] { new { TenantId = SgTenant, PrjId = sgProject, Name = "m16b Culvert", TimeZoneName = TimeZoneInfo.Local.Id } });
+        SensGrid($"PrjInstru/types/tenant/{SgTenant}/{sgProject}", new[] { new { PrjInsTypeId = 1 } });
+        SensGrid($"dx/prjinstru/{SgTenant}/{sgProject}", new { data = new[] { new { TenantId = SgTenant, PrjId = sgProject, PrjInstruId = instrument, PrjInsTypeId = 1, DisplayName = "m16b Tilt" } } });
+        SensGrid($"instrudata/{SgTenant}/{sgProject}/{instrument}", new { columns = new object[0],
+            data = Enumerable.Range(0, 3).Select(i => new { dataId = i + 1, instrumentDateTime = start.AddMinutes(10 * i).ToString("o"), latitude = 51.5 + i * 0.001, longitude = -0.12 }) });
+        // The device raised an alert after its last reading.
+        SensGrid($"prjalerttypes/{SgTenant}/{sgProject}", new[] { new { PrjAlertTypeId = 3, Name = "Tilt", Code = "T-AMBER", AlertColor = "#FFA500" } });
+        SensGrid($"dx/prjalert/{SgTenant}/{sgProject}", new { data = new[] { new { PrjInstruId = instrument, PrjAlertTypeId = 3, TriggeredOn = start.AddMinutes(30).ToString("o"), TriggeredBy = "m16b sensor", Message = "Tilt over amber" } } });
+        var tenantId = CreateTenant(email, "m16b Alert");
+        var projectGuid = CreateProject(email, tenantId, "m16b Adit");
+        LicensedSignIn.Post(Backend, LicensedSignIn.Token(email), $"api/tenants/{tenantId}/events", new[]
+        {
+            ((IEventData)new LaBProjectData { TenantId = SgTenant, ProjectId = sgProject, IsActive = true }).BuildEvent(projectGuid, LaBProjectData.ObjectIdFor(SgTenant, sgProject)),
+            ((IEventData)new LaBInstrumentData { TenantId = SgTenant, ProjectId = sgProject, InstrumentId = instrument, IsActive = true }).BuildEvent(projectGuid, LaBInstrumentData.ObjectIdFor(SgTenant, sgProject, instrument)),
+        });
+        OpenProject(email, tenantId, "m16b Adit");
+        Show("StreamTimeline");
+        var models = Injector.Resolve<ISensGridModels>();
+        Assert.True(HeadlessPlayer.RunUntil(() => models.FilteredObjects.Count == 1 && models.FilteredObjects.Single().Item.Data.Count == 4, 1500, 10));
+        var device = models.FilteredObjects.Single();
+        Assert.IsType<LorsaniaSensGridInstrument.StaticAlertDatum>(device.Item.Data[^1]);
+
+        // Its position is its latest reading, the one before the alert.
+        Assert.True(HeadlessPlayer.RunUntil(() => device.Current.Value != null, 200, 10));
+        Assert.Equal(3L, device.Current.Value.Id);
+    }
+
+    [Fact]
+    public void TheRoverTurnedOffAndOnAgainTakesItsLatestReadingAsCurrentAgain()
+    {
+        var (_, _, rover) = OpenWithRover("m16b.again@example.com", "m16b Again");
+        Assert.True(HeadlessPlayer.RunUntil(() => rover.Current.Value != null, 200, 10));
+        Show("LabDevicesMenu");
+        var devices = Object.FindObjectsOfType<SelectableMenuDeets>().Single(m => m.name == "LabDevicesMenu");
+
+        // The user turns the rover off (double-click, then the dialog's Deactivate) and on again (double-click).
+        ClickRow(devices, "m16b Rover", 2);
+        Click(Popup("Deactivate m16b Rover?"), "Deactivate");
+        Assert.True(HeadlessPlayer.RunUntil(() => rover.Item.Data.Count == 0 && rover.Current.Value == null, 1000, 10));
+        ClickRow(devices, "m16b Rover", 2);
+        Assert.True(HeadlessPlayer.RunUntil(() => rover.Item.Data.Count == 3, 1500, 10));
+        Assert.True(HeadlessPlayer.RunUntil(() => rover.Current.Value != null, 200, 10));
+        Assert.Equal(3L, rover.Current.Value.Id);
+    }
+
+    [Fact]
     public void ACustomBaseMapOnAnArcGisPortalSetsUpItsSignInWithTheRedirectOnTheFirstFreeLocalPort()
     {
         const string email = "m16b.signin@example.com", portal = "https://m16b.maps.arcgis.com";

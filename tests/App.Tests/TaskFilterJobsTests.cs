@@ -301,6 +301,27 @@ public class TaskFilterJobsTests : IDisposable
         Assert.False(editor.Controller.BuiltSearchSet.Valid());
     }
 
+    [Fact]
+    public void AClausesPropertyChangedToOneWithoutItsValueClearsTheClausesValue()
+    {
+        var (programmes, tower) = LoadWithTower("m12b Stale", "m12b Dock", Plan());
+        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
+        var editor = OpenSearchSetEditor(tower);
+
+        editor.TopFilterGroup.AddItemButton.onClick.Invoke();
+        var clause = editor.TopFilterGroup.ContentRect.GetComponentInChildren<SearchSetEditorItem>();
+        var properties = clause.PropertiesDropdown.AllValues.ToList();
+        clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => v.StartsWith("Pset_Slab.Length")));
+        clause.ValuesDropdown.DropdownChanged(clause.ValuesDropdown.AllValues.ToList().FindIndex(v => v.StartsWith("300")));
+        var length = clause.ValueValue;
+        Assert.StartsWith("300", length);
+
+        // Another property, whose values do not hold the length's: the clause keeps no value.
+        clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => !v.StartsWith("Pset_Slab.Length")));
+        Assert.DoesNotContain(length, clause.ValuesDropdown.AllValues);
+        Assert.Null(clause.ValueValue);
+    }
+
     /// <summary>In a Primavera programme's WBS tree, a search that keeps only a task inside a node leaves no row of
     /// the nodes it hides, and the focus button on a task two nodes deep opens both nodes above it.</summary>
     [Fact]

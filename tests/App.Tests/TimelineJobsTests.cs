@@ -191,6 +191,32 @@ public class TimelineJobsTests : IDisposable
     }
 
     [Fact]
+    public void AProgrammeRefreshedWhileTheTimelinesAreSyncedLeavesEachItsOwnRangeWhenTheSyncIsOff()
+    {
+        var tenantId = ProgramRun.CreateTenant(Email, "k12b Resync");
+        ProgramRun.CreateProject(Email, tenantId, "k12b Mole");
+        ProgramRun.OpenProject(Email, tenantId, "k12b Mole");
+        var programmes = (ProgrammeController)Injector.Resolve<IProgrammeController>();
+        var menu = Object.FindObjectOfType<ProgrammeMenuView>();
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Mole.xer", ProgrammeFixtures.Xer("Mole", 2))}\"");
+        menu.LoadProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 2 && menu.RefreshProgrammeButton.gameObject.activeSelf, 1000, 10));
+        var stream = Injector.Resolve<IStreamTimeline>();
+        var streamRange = stream.StreamDateRange.Value;
+        var sync = Object.FindObjectOfType<TimelineSyncToggle>().Toggle;
+        sync.isOn = true;
+        Assert.NotEqual(streamRange, stream.StreamDateRange.Value);
+
+        // The user refreshes the programme from its file, now of three phases, then turns the sync off.
+        ProgramRun.Command($"answer \"{ProgrammeFixtures.ScheduleFile("Mole.xer", ProgrammeFixtures.Xer("Mole", 3))}\"");
+        menu.RefreshProgrammeButton.onClick.Invoke();
+        Assert.True(HeadlessPlayer.RunUntil(() => programmes.IncludedTasks.Count == 3, 1000, 10));
+        HeadlessPlayer.Frames(5);
+        sync.isOn = false;
+        Assert.Equal(streamRange, stream.StreamDateRange.Value);
+    }
+
+    [Fact]
     public void MovingTheTimeOutside4DModeWarnsAndTurningOnTheControlFromTheWarningEnters4DMode()
     {
         var tenantId = ProgramRun.CreateTenant(Email, "k12b Modes");
