@@ -20,13 +20,13 @@ public static class DeferCallsUntilEnabledExtensions
         if (caller.IsNullOrDestroyed()) return false;
         if (caller.enabled && caller.gameObject.activeInHierarchy)
         {
-            call();
-            return true;
+            DelayCall.AddUnique(call);
+            return false;
         }
         else if(caller.CallWhenEnabled == null)
         {
-            DelayCall.AddUnique(call);
-            return false;
+            call();
+            return true;
         }
         else
         {

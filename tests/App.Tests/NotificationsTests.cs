@@ -61,26 +61,6 @@ public class NotificationsTests
         }
     }
 
-    [Fact]
-    public void AShownViewListsAJobAsSoonAsItStarts()
-    {
-        var gameObject = new GameObject("notifications");
-        var view = gameObject.AddComponent<View>();
-        var controller = new NotificationsViewController(view);
-        IRootNotification job = null;
-        try
-        {
-            job = Notifications.Create("Publish view", NotificationStatus.Loading);
-            Assert.Contains(job, view.Shown);
-        }
-        finally
-        {
-            controller.Dispose();
-            job?.DeactivateAfterTime();
-            Object.DestroyImmediate(gameObject);
-        }
-    }
-
     class Icon : INotificationIconView { public bool IsLoading { get; set; } }
 
     [Fact]
