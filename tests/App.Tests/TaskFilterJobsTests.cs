@@ -293,31 +293,14 @@ public class TaskFilterJobsTests : IDisposable
         var properties = clause.PropertiesDropdown.AllValues.ToList();
         clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => v.StartsWith("Pset_Slab.Length")));
         clause.ValuesDropdown.DropdownChanged(clause.ValuesDropdown.AllValues.ToList().FindIndex(v => v.StartsWith("300")));
-        Assert.True(editor.Controller.BuiltSearchSet.Valid());
-
-        // Another property: the length's value no longer applies to it.
-        clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => !v.StartsWith("Pset_Slab.Length")));
-        Assert.Null(editor.Controller.BuiltSearchSet.allOfThese.Single().PropertyValue);
-        Assert.False(editor.Controller.BuiltSearchSet.Valid());
-    }
-
-    [Fact]
-    public void AClausesPropertyChangedToOneWithoutItsValueClearsTheClausesValue()
-    {
-        var (programmes, tower) = LoadWithTower("m12b Stale", "m12b Dock", Plan());
-        Injector.Resolve<IActiveTask>().Value = programmes.IncludedTasks[1];
-        var editor = OpenSearchSetEditor(tower);
-
-        editor.TopFilterGroup.AddItemButton.onClick.Invoke();
-        var clause = editor.TopFilterGroup.ContentRect.GetComponentInChildren<SearchSetEditorItem>();
-        var properties = clause.PropertiesDropdown.AllValues.ToList();
-        clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => v.StartsWith("Pset_Slab.Length")));
-        clause.ValuesDropdown.DropdownChanged(clause.ValuesDropdown.AllValues.ToList().FindIndex(v => v.StartsWith("300")));
         var length = clause.ValueValue;
         Assert.StartsWith("300", length);
+        Assert.True(editor.Controller.BuiltSearchSet.Valid());
 
         // Another property, whose values do not hold the length's: the clause keeps no value.
         clause.PropertiesDropdown.DropdownChanged(properties.FindIndex(v => !v.StartsWith("Pset_Slab.Length")));
+        Assert.Null(editor.Controller.BuiltSearchSet.allOfThese.Single().PropertyValue);
+        Assert.False(editor.Controller.BuiltSearchSet.Valid());
         Assert.DoesNotContain(length, clause.ValuesDropdown.AllValues);
         Assert.Null(clause.ValueValue);
     }
