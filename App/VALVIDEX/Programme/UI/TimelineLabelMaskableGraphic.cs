@@ -24,12 +24,11 @@ namespace VALVIDEX.Programme.UI
 
         protected override void OnPopulateMesh(VertexHelper vh)
         {
-            // Returns before vh.Clear, so a null or empty list keeps whatever mesh is already
-            // there.
+            vh.Clear();
+
+            // A null or empty list draws no bars.
             if (_parentColours.IsNullOrEmpty())
                 return;
-
-            vh.Clear();
 
             var width = rectTransform.rect.width;
             var barWidth = 3f;
