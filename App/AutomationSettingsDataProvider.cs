@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Automation;
 using Deets;
 using TMPro;
@@ -142,13 +143,13 @@ public class AutomationSettingsDataProvider : IInspectorDataProvider, IDisposabl
                     if (type.IsMetres(units))
                     {
                         // An unparsable value leaves zero.
-                        float.TryParse(value, out var floatValue);
+                        float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var floatValue);
 
                         var metresData = new InputMetresData(floatValue);
                         metresData.Metres.OnValueChangedTo += mixed =>
                         {
                             if (mixed.TryGetValue(out var change))
-                                settings.ParameterValues[name] = change.ToString();
+                                settings.ParameterValues[name] = change.ToString(CultureInfo.InvariantCulture);
 
                             _onChange();
                         };

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace Automation
@@ -52,7 +53,7 @@ namespace Automation
 		/// </summary>
 		public float ParseFloatParameter(string key)
 		{
-			if (Parameters == null || !Parameters.TryGetValue(key, out var value) || !float.TryParse(value, out var result))
+			if (Parameters == null || !Parameters.TryGetValue(key, out var value) || !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
 			{
 				return 0f;
 			}
