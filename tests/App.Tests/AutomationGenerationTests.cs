@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -52,7 +53,10 @@ public class AutomationGenerationTests : IDisposable
         // The definition's default parameter, a distance in metres, has its field; what is typed in it is sent.
         var metres = inspector.GetComponentInChildren<Deets.InputMetresFieldView>();
         Assert.Equal("New Parameter (ln m)", metres?.Label.Text);
-        metres.InputField.Input.text = "2.5";
+        // Typed under a locale with a decimal comma as well, it is stored and sent in invariant form.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { metres.InputField.Input.text = "2.5"; } finally { CultureInfo.CurrentCulture = culture; }
         Deets.LabelledButton generate = null;
         Assert.True(HeadlessPlayer.RunUntil(() => (generate = inspector.GetComponentsInChildren<Deets.LabelledButton>().FirstOrDefault(l => l.Text == "Generate" && l.IsInteractable)) != null, 1000, 10));
         generate.Click();
@@ -78,6 +82,19 @@ public class AutomationGenerationTests : IDisposable
         var ifc = System.IO.File.ReadAllText(saved);
         Assert.Matches(@"IFCPROJECT\('.{22}',\$,'h13gen_Kerb'", ifc);
         Assert.Contains("IFCPOLYLINE((#12,#13))", ifc);
+
+        // Another program's instance of the definition (its model a TrimBim file), selected under that locale, shows its stored "2.5" as 2.5 m, not 25.
+        ProgramRun.PutFile(tenantId, projectGuid, "models/Kerb.trb", new System.Net.Http.ByteArrayContent(App.Tests.TrimBimTestModel.Build()));
+        var guid = Guid.NewGuid().ToString();
+        LicensedSignIn.Post(ProgramRun.Backend, LicensedSignIn.Token(Email), $"api/tenants/{tenantId}/events", new[] { ((IEventData)new Automation.AutomationObjectCreateData(new ProjectObjectCreateData { GUID = guid, ModelFileName = "Kerb.trb", BucketKey = "models", ObjectName = "Kerb.trb",
+            Transform = new VbTransform(new VbPosition(0, 0, 0), VbRotation.Default) }, new() { new VbVector3(0, 0, 0), new VbVector3(5, 0, 0) }, "h13gen_Kerb", "Line", new() { ["New Parameter"] = "2.5" }, true, "h13gen_Kerb_2")).BuildEvent(projectGuid, guid) });
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Injector.Resolve<ISelection>().ApplySelection(SelectionType.Set, ProgramRun.WaitForModel(guid).Data);
+            Assert.True(HeadlessPlayer.RunUntil(() => inspector.GetComponentInChildren<Deets.InputMetresFieldView>()?.Metres == 2.5, 1000, 10));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     /// <summary>The definition form's parameter rows lie beside their Add button, a row's parts side by side:
